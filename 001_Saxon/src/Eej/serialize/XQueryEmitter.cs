@@ -1,0 +1,71 @@
+using Saxon.Hej.str;
+using Saxon.Hej.serialize;
+
+namespace Saxon.Eej.serialize
+{
+	/// <summary>
+	/// This Emitter allows XML to be generated using a more XQuery-friendly lexical convention
+	/// </summary>
+	public class XQueryEmitter : XMLEmitter
+	{
+
+        /// <summary>
+        /// Inside a "{...}" region, markers are inserted around the braces and around string
+        /// literals before normal escaping. "{{" does not open a region.
+        /// </summary>
+        protected internal override void writeEscape(UnicodeString chars, bool inAttribute)
+        {
+            bool inBraces = false;
+            chars = chars.tidy();
+            // Twenty extra characters of capacity leave room for the inserted markers.
+            TwineBuilder fsb = TwineBuilder.make(chars.length32() + 20);
+            for (int i = 0; i < chars.length(); i++)
+            {
+                int c = chars.codePointAt(i);
+                if (!inBraces && c == '{' && chars.codePointAt(i + 1) != '{')
+                {
+                    inBraces = true;
+                    // The marker goes in before the brace, because the brace itself is appended at
+                    // the end of the loop body. So "{x}" becomes "\0{x\0}".
+                    fsb = fsb.append('\0');   // XQuery braced expression delimiter
+                }
+                else if (inBraces && c == '}')
+                {
+                    inBraces = false;
+                    fsb = fsb.append('\0');   // XQuery braced expression delimiter
+                }
+                else if (inBraces && c == '"')
+                {
+                    fsb = fsb.append('\0');   // XQuery braced expression delimiter
+                    // The loop copies the opening quote and the literal's content. i-- then leaves
+                    // the closing quote to be appended at the end of the loop body, so {"ab"}
+                    // becomes \0{\0"ab\0"\0}.
+                    i++;
+                    do
+                    {
+                        fsb = fsb.append(c);
+                        c = chars.codePointAt(i++);
+                    } while (c != '"');
+                    fsb = fsb.append('\0');   // XQuery braced expression delimiter
+                    i--;
+                }
+                else if (inBraces && c == '\'')
+                {
+                    fsb = fsb.append('\0');   // XQuery braced expression delimiter
+                    i++;
+                    do
+                    {
+                        fsb = fsb.append(c);
+                        c = chars.codePointAt(i++);
+                    } while (c != '\'');
+                    fsb = fsb.append('\0');   // XQuery braced expression delimiter
+                    i--;
+                }
+                fsb = fsb.append(c);                
+            }
+            base.writeEscape(fsb.toUnicodeString(), inAttribute);
+        }
+
+    }
+
+}
