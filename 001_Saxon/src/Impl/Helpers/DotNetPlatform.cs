@@ -401,7 +401,7 @@ namespace Saxon.Impl.Helpers {
             return null;
         }
 
-        public static XmlResolver getXmlResolverFromResourceResolver(JJ_ResourceResolver resourceResolver) {
+        public static System.Xml.XmlResolver getXmlResolverFromResourceResolver(JJ_ResourceResolver resourceResolver) {
             if (resourceResolver is Callbacks.CatalogResourceResolver) {
                 return ((Callbacks.CatalogResourceResolver) resourceResolver).GetEntityResolver().GetXmlResolver();
             }
