@@ -15,7 +15,7 @@ namespace XmlResolver
     /// catalog has no answer. Other entries and elements outside the catalog namespace are ignored;
     /// a catalog that cannot be read counts as empty.
     /// </summary>
-    public class CatalogManager
+    internal class CatalogManager
     {
         private const string CatalogNamespace = "urn:oasis:names:tc:entity:xmlns:xml:catalog";
 
@@ -112,12 +112,20 @@ namespace XmlResolver
 
         private List<Entry> Load(string catalog)
         {
-            if (loaded.TryGetValue(catalog, out List<Entry> entries))
+            lock (loaded)
             {
+                if (!loaded.TryGetValue(catalog, out List<Entry> entries))
+                {
+                    entries = ReadCatalog(catalog);
+                    loaded[catalog] = entries;
+                }
                 return entries;
             }
-            entries = new List<Entry>();
-            loaded[catalog] = entries;
+        }
+
+        private List<Entry> ReadCatalog(string catalog)
+        {
+            var entries = new List<Entry>();
             try
             {
                 var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Ignore, XmlResolver = null };

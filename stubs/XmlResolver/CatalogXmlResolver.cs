@@ -9,7 +9,7 @@ namespace XmlResolver
     /// An <see cref="XmlUrlResolver"/> that first maps a reference through a <see cref="Resolver"/>'s
     /// catalogs (system, uri, then public entries), and otherwise resolves it against the base URI.
     /// </summary>
-    public class CatalogXmlResolver : XmlUrlResolver
+    internal class CatalogXmlResolver : XmlUrlResolver
     {
         private readonly Resolver resolver;
 
