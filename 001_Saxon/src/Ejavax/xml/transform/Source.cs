@@ -4,8 +4,6 @@ using Saxon.Ejava.io;
 using Saxon.Ejava.lang;
 using Saxon.Hej;
 using Saxon.Hej.@event;
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
 
 namespace Saxon.Ejavax.xml.transform
 {
