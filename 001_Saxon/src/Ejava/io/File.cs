@@ -220,6 +220,8 @@ namespace Saxon.Ejava.io
             }
         }
 
+        public Saxon.Ejava.nio.file.Path toPath() => new Saxon.Ejava.nio.file.Path(path);
+
         /// <summary>The absolute "file" URI of this path, ending with "/" if it names a directory.</summary>
         public Uri toURI()
         {
