@@ -70,8 +70,6 @@ namespace Saxon.Ejava.io
 
         public string getPath() => path;
 
-        public override string ToString() => path;
-
         public string getName() => path.Substring(path.LastIndexOf(Path.DirectorySeparatorChar) + 1);
 
         /// <summary>The path without its last name, or null if there is none.</summary>

@@ -32,8 +32,6 @@ namespace Saxon.Ejava.net
 
         public Uri toURI() => uri;
 
-        public override string ToString() => uri.AbsoluteUri;
-
         /// <summary>Opens the resource for reading.</summary>
         /// <exception cref="IOException">if the protocol is not file, http or https, or the resource cannot be read</exception>
         public Stream openStream()

@@ -18,7 +18,5 @@ namespace Saxon.Ejava.nio.file
         /// The absolute "file" URI of the path; a Windows UNC path \\host\share\x gives file://host/share/x.
         /// </summary>
         public Uri toUri() => new Uri(System.IO.Path.GetFullPath(path));
-
-        public override string ToString() => path;
     }
 }
