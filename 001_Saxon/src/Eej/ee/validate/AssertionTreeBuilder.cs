@@ -1,4 +1,3 @@
-using Saxon.Hej.z.saxon;
 
 namespace Saxon.Eej.ee.validate
 {

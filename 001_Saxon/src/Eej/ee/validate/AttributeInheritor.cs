@@ -1,4 +1,3 @@
-using Saxon.Hej.z.saxon;
 using System;
 using System.Collections.Generic;
 
