@@ -10,7 +10,7 @@ public interface Comparable<T>
 }
 
 
-public interface Iterable<T> : System.Collections.Generic.IEnumerable<T>
+public interface Iterable<T> : global::System.Collections.Generic.IEnumerable<T>
 {
     /// <summary>
     /// Gives the Java-style iterator alongside the .NET enumeration.
