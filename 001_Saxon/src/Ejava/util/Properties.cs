@@ -47,7 +47,7 @@ namespace Saxon.Ejava.util
         /// </summary>
         public ISet<string> stringPropertyNames()
         {
-            return new HashSet<string>(table.Keys);
+            return new global::System.Collections.Generic.HashSet<string>(table.Keys);
         }
     }
 }
