@@ -2,7 +2,7 @@ using System;
 using Saxon.Ejava.util;
 using Xunit;
 
-namespace Saxon.Tests.Ejava
+namespace Saxon.Tests
 {
     public class ArraysTest
     {

@@ -1,7 +1,7 @@
 using Saxon.Ejava.text;
 using Xunit;
 
-namespace Saxon.Tests.Ejava
+namespace Saxon.Tests
 {
     public class CollationKeyUsingCSharpTest
     {

@@ -4,7 +4,7 @@ using Saxon.Ejava.lang;
 using Saxon.Ejava.util.concurrent;
 using Xunit;
 
-namespace Saxon.Tests.Ejava
+namespace Saxon.Tests
 {
     public class ExecutorCompletionServiceTest
     {

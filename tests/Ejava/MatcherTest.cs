@@ -2,7 +2,7 @@ using Saxon.Ejava.lang;
 using Saxon.Ejava.util.regex;
 using Xunit;
 
-namespace Saxon.Tests.Ejava
+namespace Saxon.Tests
 {
     public class MatcherTest
     {

@@ -2,7 +2,7 @@ using System;
 using Xunit;
 using StringBuilder = Saxon.Ejava.lang.StringBuilder;
 
-namespace Saxon.Tests.Ejava
+namespace Saxon.Tests
 {
     public class StringBuilderTest
     {

@@ -1,7 +1,7 @@
 using Saxon.Ejava.util;
 using Xunit;
 
-namespace Saxon.Tests.Ejava
+namespace Saxon.Tests
 {
     public class StringTokenizerTest
     {

@@ -2,7 +2,7 @@ using System.Threading;
 using Xunit;
 using JThread = Saxon.Ejava.lang.Thread;
 
-namespace Saxon.Tests.Ejava
+namespace Saxon.Tests
 {
     public class ThreadTest
     {
