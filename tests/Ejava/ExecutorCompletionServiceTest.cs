@@ -19,6 +19,14 @@ namespace Saxon.Tests
             public void run() => Interlocked.Increment(ref runs);
         }
 
+        private sealed class CountingService : ExecutorCompletionService<string>
+        {
+            public int submissions;
+            public CountingService(Executor executor) : base(executor) { }
+            public override Future<string> submit(Callable<string> task) { submissions++; return base.submit(task); }
+            public override Future<string> submit(Runnable task, string result) { submissions++; return base.submit(task, result); }
+        }
+
         [Fact]
         public void HandsBackFuturesInCompletionOrderAndWrapsFailures()
         {
@@ -39,6 +47,11 @@ namespace Saxon.Tests
             var counter = new Counter();
             Assert.Equal("done", service.submit(counter, "done").get());
             Assert.Equal(1, counter.runs);
+
+            var counting = new CountingService(new ThreadPerTask());
+            counting.submit(counter, "r").get();
+            counting.submit(() => "c").get();
+            Assert.Equal(2, counting.submissions);
         }
     }
 }

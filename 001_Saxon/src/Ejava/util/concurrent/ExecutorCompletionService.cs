@@ -28,9 +28,7 @@ namespace Saxon.Ejava.util.concurrent
             {
                 throw new NullPointerException();
             }
-            var future = new QueueingFuture(task, completionQueue);
-            executor.execute(future);
-            return future;
+            return execute(task);
         }
 
         /// <summary>
@@ -42,7 +40,18 @@ namespace Saxon.Ejava.util.concurrent
             {
                 throw new NullPointerException();
             }
-            return submit(() => { task.run(); return result; });
+            return execute(() => { task.run(); return result; });
+        }
+
+        /// <summary>
+        /// Not routed through the overridable submit methods, so a subclass that counts
+        /// submissions sees each task once.
+        /// </summary>
+        private Future<V> execute(Callable<V> task)
+        {
+            var future = new QueueingFuture(task, completionQueue);
+            executor.execute(future);
+            return future;
         }
 
         /// <summary>
