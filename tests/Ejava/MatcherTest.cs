@@ -16,6 +16,10 @@ namespace Saxon.Tests
             Assert.Equal("example.com", m.group(2));
             Assert.Null(m.group(1));
             Assert.Null(m.group(4));
+            var v6 = Pattern.compile("^([^@]*@)?(\\[[^]]*])(:([^:]*))?$").matcher("user@[::1]:8080");
+            Assert.True(v6.find());
+            Assert.Equal("[::1]", v6.group(2));
+            Assert.Equal("8080", v6.group(4));
             var digits = Pattern.compile("[0-9]").matcher("a1b22");
             Assert.True(digits.find());
             Assert.True(digits.find());
