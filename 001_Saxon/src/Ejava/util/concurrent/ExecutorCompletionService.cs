@@ -16,9 +16,13 @@ namespace Saxon.Ejava.util.concurrent
 
         public ExecutorCompletionService(Executor executor) : this(executor, new BlockingCollection<Future<V>>()) { }
 
+        /// <summary>
+        /// The executor is first used when a task is submitted, so a service made before any
+        /// executor exists (null) can still be created and polled.
+        /// </summary>
         public ExecutorCompletionService(Executor executor, BlockingCollection<Future<V>> completionQueue)
         {
-            this.executor = executor ?? throw new NullPointerException();
+            this.executor = executor;
             this.completionQueue = completionQueue ?? throw new NullPointerException();
         }
 
