@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.util;
+using Saxon.Ejava.util;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.trans;
 using Saxon.Eej.ee.stream.watch;
@@ -10,7 +10,7 @@ using Saxon.Hej.expr;
 
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.om;
-using System.util.function;
+using Saxon.Ejava.util.function;
 using Saxon.Hej.pattern;
 using Saxon.Hej.value;
 using Saxon.Hej.s9api;

@@ -1,5 +1,5 @@
 using System;
-using System.util;
+using Saxon.Ejava.util;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.trans;
 using Saxon.Hej.expr;

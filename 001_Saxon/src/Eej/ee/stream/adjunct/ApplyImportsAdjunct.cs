@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.util;
+using Saxon.Ejava.util;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.trans;
 using Saxon.Hej.expr;

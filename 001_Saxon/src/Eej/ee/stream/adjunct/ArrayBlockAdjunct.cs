@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.util;
+using Saxon.Ejava.util;
 using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.watch;
 using Saxon.Hej.@event;

@@ -1,5 +1,5 @@
 using System;
-using System.util;
+using Saxon.Ejava.util;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 

@@ -1,4 +1,4 @@
-using System.util;
+using Saxon.Ejava.util;
 using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;

@@ -1,5 +1,5 @@
 using System;
-using System.util;
+using Saxon.Ejava.util;
 using Saxon.Ejava.lang;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr;
