@@ -54,7 +54,7 @@ namespace Saxon.Ejava.io
             if (sep == '\\') {
                 p = p.Replace('/', '\\');
             }
-            StringBuilder sb = new StringBuilder(p.Length);
+            System.Text.StringBuilder sb = new System.Text.StringBuilder(p.Length);
             for (int i = 0; i < p.Length; i++) {
                 // A leading double separator on Windows starts a UNC path, so it is kept.
                 if (p[i] == sep && sb.Length > 0 && sb[sb.Length - 1] == sep && !(sep == '\\' && i == 1)) {
