@@ -1,0 +1,64 @@
+namespace Saxon.Hej.om
+{
+    /// <summary>
+    /// Checks names against the XML 1.1 / XML 1.0 fifth edition rules for NCNames and QNames.
+    /// </summary>
+    public static class NameChecker
+    {
+        public static bool isNCNameStartChar(int ch)
+        {
+            return (ch >= 'a' && ch <= 'z') || (ch >= 'A' && ch <= 'Z') || ch == '_'
+                || (ch >= 0xC0 && ch <= 0xD6) || (ch >= 0xD8 && ch <= 0xF6) || (ch >= 0xF8 && ch <= 0x2FF)
+                || (ch >= 0x370 && ch <= 0x37D) || (ch >= 0x37F && ch <= 0x1FFF) || (ch >= 0x200C && ch <= 0x200D)
+                || (ch >= 0x2070 && ch <= 0x218F) || (ch >= 0x2C00 && ch <= 0x2FEF) || (ch >= 0x3001 && ch <= 0xD7FF)
+                || (ch >= 0xF900 && ch <= 0xFDCF) || (ch >= 0xFDF0 && ch <= 0xFFFD) || (ch >= 0x10000 && ch <= 0xEFFFF);
+        }
+
+        public static bool isNCNameChar(int ch)
+        {
+            return isNCNameStartChar(ch) || (ch >= '0' && ch <= '9') || ch == '-' || ch == '.' || ch == 0xB7
+                || (ch >= 0x300 && ch <= 0x36F) || ch == 0x203F || ch == 0x2040;
+        }
+
+        public static bool isValidNCName(string name)
+        {
+            if (string.IsNullOrEmpty(name))
+            {
+                return false;
+            }
+            for (int i = 0; i < name.Length; i++)
+            {
+                int ch = char.IsSurrogatePair(name, i) ? char.ConvertToUtf32(name, i) : name[i];
+                if (!(i == 0 ? isNCNameStartChar(ch) : isNCNameChar(ch)))
+                {
+                    return false;
+                }
+                if (ch > 0xFFFF)
+                {
+                    i++;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Split a lexical QName into prefix and local part; the prefix is "" when there is none.
+        /// </summary>
+        /// <exception cref="QNameException">if the string is not a valid lexical QName</exception>
+        public static string[] getQNameParts(string qname)
+        {
+            int colon = qname.IndexOf(':');
+            string prefix = colon < 0 ? "" : qname.Substring(0, colon);
+            string local = colon < 0 ? qname : qname.Substring(colon + 1);
+            if (colon >= 0 && !isValidNCName(prefix))
+            {
+                throw new QNameException("Invalid QName prefix " + Saxon.Hej.trans.Err.wrap(qname));
+            }
+            if (!isValidNCName(local))
+            {
+                throw new QNameException("Invalid QName local part " + Saxon.Hej.trans.Err.wrap(qname));
+            }
+            return new[] { prefix, local };
+        }
+    }
+}
