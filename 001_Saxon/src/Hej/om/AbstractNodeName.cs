@@ -18,6 +18,11 @@ namespace Saxon.Hej.om
 
         public abstract int obtainFingerprint(NamePool namePool);
 
+        public string getURI()
+        {
+            return getNamespaceUri().ToString();
+        }
+
         public string getDisplayName()
         {
             string prefix = getPrefix();

@@ -35,6 +35,12 @@ namespace Saxon.Hej.om
             obtainFingerprint(pool);
         }
 
+        /// <summary>Make a name from <c>Q{uri}local</c>, or from a plain local name, which is in no namespace.</summary>
+        public static FingerprintedQName fromEQName(string eqName)
+        {
+            return new FingerprintedQName(StructuredQName.fromEQName40(eqName));
+        }
+
         public override string getPrefix()
         {
             return prefix;

@@ -11,6 +11,9 @@ namespace Saxon.Hej.om
 
         NamespaceUri getNamespaceUri();
 
+        /// <summary>The namespace URI as a string, "" for no namespace.</summary>
+        string getURI();
+
         string getLocalPart();
 
         /// <summary>The name as written: <c>prefix:local</c>, or <c>local</c>.</summary>

@@ -16,6 +16,7 @@ namespace Saxon.Hej.trans
         private bool warning;
         private bool staticError;
         private string terminationMessage;
+        private Exception cause;
 
         public XmlProcessingIncident(string message)
         {
@@ -75,7 +76,12 @@ namespace Saxon.Hej.trans
 
         public Exception getCause()
         {
-            return null;
+            return cause;
+        }
+
+        public void setCause(Exception cause)
+        {
+            this.cause = cause;
         }
 
         /// <summary>Mark this incident as a warning, and return it.</summary>
