@@ -1,3 +1,6 @@
+using Saxon.Hej.str;
+using Saxon.Hej.z;
+
 namespace Saxon.Hej.om
 {
     /// <summary>
@@ -22,20 +25,40 @@ namespace Saxon.Hej.om
 
         public static bool isValidNCName(string name)
         {
-            if (string.IsNullOrEmpty(name))
+            return name != null && isValidNCName(StringTool.codePoints(name));
+        }
+
+        /// <summary>Ask whether a sequence of code points is a valid NCName.</summary>
+        public static bool isValidNCName(IntIterator codePoints)
+        {
+            if (!codePoints.hasNext() || !isNCNameStartChar(codePoints.next()))
             {
                 return false;
             }
-            for (int i = 0; i < name.Length; i++)
+            while (codePoints.hasNext())
             {
-                int ch = char.IsSurrogatePair(name, i) ? char.ConvertToUtf32(name, i) : name[i];
-                if (!(i == 0 ? isNCNameStartChar(ch) : isNCNameChar(ch)))
+                if (!isNCNameChar(codePoints.next()))
                 {
                     return false;
                 }
-                if (ch > 0xFFFF)
+            }
+            return true;
+        }
+
+        /// <summary>Ask whether a string is a valid NMTOKEN: one or more name characters, colons included.</summary>
+        public static bool isValidNmtoken(UnicodeString token)
+        {
+            if (token.isEmpty())
+            {
+                return false;
+            }
+            IntIterator it = token.codePoints();
+            while (it.hasNext())
+            {
+                int ch = it.next();
+                if (ch != ':' && !isNCNameChar(ch))
                 {
-                    i++;
+                    return false;
                 }
             }
             return true;

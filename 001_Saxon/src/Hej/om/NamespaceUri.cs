@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using Saxon.Hej.str;
 
 namespace Saxon.Hej.om
 {
@@ -11,10 +12,12 @@ namespace Saxon.Hej.om
         private static readonly ConcurrentDictionary<string, NamespaceUri> known = new ConcurrentDictionary<string, NamespaceUri>();
 
         private readonly string content;
+        private readonly UnicodeString unicodeContent;
 
         private NamespaceUri(string content)
         {
             this.content = content;
+            unicodeContent = StringView.of(content);
         }
 
         /// <summary>The null namespace, represented by the zero-length URI.</summary>
@@ -88,6 +91,11 @@ namespace Saxon.Hej.om
         public StructuredQName qName(string local)
         {
             return new StructuredQName("", this, local);
+        }
+
+        public UnicodeString toUnicodeString()
+        {
+            return unicodeContent;
         }
 
         public override string ToString()

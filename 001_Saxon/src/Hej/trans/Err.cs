@@ -1,4 +1,5 @@
 using System.Text;
+using Saxon.Hej.str;
 
 namespace Saxon.Hej.trans
 {
@@ -16,6 +17,16 @@ namespace Saxon.Hej.trans
         public static string wrap(string text)
         {
             return wrap(text, GENERAL);
+        }
+
+        public static string wrap(UnicodeString text)
+        {
+            return wrap(text?.ToString(), GENERAL);
+        }
+
+        public static string wrap(UnicodeString text, int kind)
+        {
+            return wrap(text?.ToString(), kind);
         }
 
         /// <summary>
