@@ -1,4 +1,5 @@
 using Saxon.Hej.om;
+using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Xunit;
 
@@ -42,6 +43,8 @@ namespace Saxon.Tests.Om
             Assert.Throws<QNameException>(() => NameChecker.getQNameParts("a:b:c"));
             Assert.True(NameChecker.isValidNCName("\U00010000x-1"));
             Assert.False(NameChecker.isValidNCName("-x"));
+            Assert.True(NameChecker.isValidNmtoken(StringView.of("-a:b.1")));
+            Assert.False(NameChecker.isValidNmtoken(StringView.of("a b")));
         }
 
         [Fact]
