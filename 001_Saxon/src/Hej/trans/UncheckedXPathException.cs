@@ -15,6 +15,11 @@ namespace Saxon.Hej.trans
             this.cause = cause;
         }
 
+        /// <summary>Wrap any exception, as an XPathException (see <see cref="XPathException.makeXPathException"/>).</summary>
+        public UncheckedXPathException(global::System.Exception cause) : this(XPathException.makeXPathException(cause))
+        {
+        }
+
         /// <param name="errorCode">the local part of an error code in the standard error namespace</param>
         public UncheckedXPathException(string message, string errorCode) : this(new XPathException(message, errorCode))
         {
