@@ -10,12 +10,8 @@ using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
 using Saxon.Eej.config;
 
-using JArrayList = Saxon.Ejava.util.ArrayList<object>;
-using IList = Saxon.Ejava.util.List<object>;
 using StringTokenizer = Saxon.Ejava.util.StringTokenizer;
 using Properties = Saxon.Ejava.util.Properties;
-using HashMap = Saxon.Ejava.util.HashMap<string, object>;
-using HashSet = Saxon.Ejava.util.HashSet<object>;
 using DirectResourceResolver = Saxon.Callbacks.DirectResourceResolver;
 using ResourceResolver = Saxon.Hej.lib.JJ_ResourceResolver;
 using ResourceRequest = Saxon.Hej.lib.JJ_ResourceRequest;
