@@ -95,6 +95,12 @@ namespace Saxon.Ejava.lang
             return this;
         }
 
+        public StringBuilder insert(int offset, string str)
+        {
+            sb.Insert(offset, str);
+            return this;
+        }
+
         /// <summary>
         /// Position of the first occurrence of str (compared ordinally), or -1.
         /// </summary>

@@ -1,5 +1,6 @@
 using System;
 using Saxon.Hej.z;
+using Saxon.Ejava.util;
 
 namespace Saxon.Hej.str
 {
@@ -15,6 +16,24 @@ namespace Saxon.Hej.str
         public static UnicodeString fromCharSequence(string value)
         {
             return StringView.of(value);
+        }
+
+        /// <summary>Appends count copies of a character; nothing when count is zero or less.</summary>
+        public static void appendRepeated(Saxon.Ejava.lang.StringBuilder builder, char ch, int count)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                builder.append(ch);
+            }
+        }
+
+        /// <summary>Inserts count copies of a character at the start; nothing when count is zero or less.</summary>
+        public static void prependRepeated(Saxon.Ejava.lang.StringBuilder builder, char ch, int count)
+        {
+            if (count > 0)
+            {
+                builder.insert(0, new string(ch, count));
+            }
         }
 
         private sealed class StringCodePoints : IntIterator
@@ -36,7 +55,7 @@ namespace Saxon.Hej.str
             {
                 if (pos >= value.Length)
                 {
-                    throw new InvalidOperationException("No more code points in the string");
+                    throw new NoSuchElementException("No more code points in the string");
                 }
                 char c = value[pos++];
                 if (char.IsHighSurrogate(c) && pos < value.Length && char.IsLowSurrogate(value[pos]))

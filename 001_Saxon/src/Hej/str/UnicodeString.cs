@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Saxon.Hej.z;
+using Saxon.Ejava.util;
 
 namespace Saxon.Hej.str
 {
@@ -229,7 +230,7 @@ namespace Saxon.Hej.str
             {
                 if (pos >= len)
                 {
-                    throw new InvalidOperationException("No more code points in the string");
+                    throw new NoSuchElementException("No more code points in the string");
                 }
                 return str.codePointAt(pos++);
             }

@@ -1,4 +1,5 @@
 using System;
+using Saxon.Ejava.util;
 
 namespace Saxon.Hej.z
 {
@@ -79,7 +80,7 @@ namespace Saxon.Hej.z
             {
                 if (pos >= limit)
                 {
-                    throw new InvalidOperationException("No more integers in the iteration");
+                    throw new NoSuchElementException("No more integers in the iteration");
                 }
                 return values[pos++];
             }

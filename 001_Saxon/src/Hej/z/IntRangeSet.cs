@@ -1,4 +1,5 @@
 using System;
+using Saxon.Ejava.util;
 
 namespace Saxon.Hej.z
 {
@@ -95,7 +96,7 @@ namespace Saxon.Hej.z
             {
                 if (range >= set.used)
                 {
-                    throw new InvalidOperationException("No more integers in the iteration");
+                    throw new NoSuchElementException("No more integers in the iteration");
                 }
                 int result = (int)nextValue;
                 if (nextValue++ == set.endPoints[range] && ++range < set.used)
