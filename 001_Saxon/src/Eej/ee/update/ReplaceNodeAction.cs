@@ -1,9 +1,9 @@
-using net.sf.saxon.expr;
-using net.sf.saxon.om;
-using net.sf.saxon.trans;
+using Saxon.Hej.expr;
+using Saxon.Hej.om;
+using Saxon.Hej.trans;
 using System.Collections.Generic;
 
-namespace com.weldelia.ee.update {
+namespace Saxon.Eej.ee.update {
     /// <summary>
     /// A pending update action that swaps a non-attribute node for a prepared list of nodes; an
     /// empty list simply removes the target.

@@ -1,11 +1,11 @@
-using net.sf.saxon.expr;
-using net.sf.saxon.om;
-using net.sf.saxon.str;
-using net.sf.saxon.type;
+using Saxon.Hej.expr;
+using Saxon.Hej.om;
+using Saxon.Hej.str;
+using Saxon.Hej.type;
 using System;
 using System.Collections.Generic;
 
-namespace com.weldelia.ee.update {
+namespace Saxon.Eej.ee.update {
     /// <summary>
     /// A pending update action that sets a node's string value.
     /// </summary>
@@ -25,9 +25,9 @@ namespace com.weldelia.ee.update {
             // For elements, text and attributes the old type annotation no longer fits the new
             // value and is removed; other kinds keep theirs.
             switch (targetNode.getNodeKind()) {
-                case net.sf.saxon.type.Type.ELEMENT:
-                case net.sf.saxon.type.Type.TEXT:
-                case net.sf.saxon.type.Type.ATTRIBUTE:
+                case Saxon.Hej.type.Type.ELEMENT:
+                case Saxon.Hej.type.Type.TEXT:
+                case Saxon.Hej.type.Type.ATTRIBUTE:
                     targetNode.removeTypeAnnotation();
                     break;
             }
@@ -40,6 +40,6 @@ namespace com.weldelia.ee.update {
         /// An element's value replacement runs in phase 4, after the phase 3 replacements; every
         /// other kind runs in phase 1.
         /// </summary>
-        public override int getApplyPhase() => targetNode.getNodeKind() == net.sf.saxon.type.Type.ELEMENT ? 4 : 1;
+        public override int getApplyPhase() => targetNode.getNodeKind() == Saxon.Hej.type.Type.ELEMENT ? 4 : 1;
     }
 }

@@ -1,18 +1,18 @@
-using net.sf.saxon.expr.elab;
-using net.sf.saxon.expr.parser;
-using net.sf.saxon.expr;
-using net.sf.saxon.@event;
-using net.sf.saxon.om;
-using net.sf.saxon.pattern.nodetest;
-using net.sf.saxon.trace;
-using net.sf.saxon.trans;
-using net.sf.saxon.type;
-using net.sf.saxon.value;
+using Saxon.Hej.expr.elab;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr;
+using Saxon.Hej.@event;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern.nodetest;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
 using System;
 using System.Collections.Generic;
-using com.weldelia.ee.validate;
+using Saxon.Eej.ee.validate;
 
-namespace com.weldelia.ee.update
+namespace Saxon.Eej.ee.update
 {
 	/// <summary>
 	/// Implements "replace node (target) with (replacement)"; evaluation only adds a pending action
@@ -131,11 +131,11 @@ namespace com.weldelia.ee.update
                     var kind = target.getNodeKind();
                     // Namespace and document nodes cannot be replaced; a parentless node fails
                     // with XUDY0009 because there is no place to put the new nodes.
-                    if (kind == net.sf.saxon.type.Type.NAMESPACE) {
+                    if (kind == Saxon.Hej.type.Type.NAMESPACE) {
                         throw new XPathException("Target of replace expression must not be a namespace node",
                             "XUTY0008").withLocation(expr.getLocation());
                     }
-                    if (kind == net.sf.saxon.type.Type.DOCUMENT) {
+                    if (kind == Saxon.Hej.type.Type.DOCUMENT) {
                         throw new XPathException("Target of replace expression must not be a document node", "XUTY0008")
                             .withLocation(expr.getLocation());
                     }
@@ -152,12 +152,12 @@ namespace com.weldelia.ee.update
 
                     // An attribute target takes only attribute replacements, collected into an
                     // AttributeMap that is applied to the parent element.
-                    if (kind == net.sf.saxon.type.Type.ATTRIBUTE) {
+                    if (kind == Saxon.Hej.type.Type.ATTRIBUTE) {
                         var replacements = replacementEval(context);
                         AttributeMap attributes = EmptyAttributeMap.INSTANCE;
                         Item item;
                         while ((item = replacements.next()) != null) {
-                            if (!(item is NodeInfo && ((NodeInfo) item).getNodeKind() == net.sf.saxon.type.Type.ATTRIBUTE)) {
+                            if (!(item is NodeInfo && ((NodeInfo) item).getNodeKind() == Saxon.Hej.type.Type.ATTRIBUTE)) {
                                 throw new XPathException(
                                         "The replacement nodes for an attribute must all be attributes",
                                         "XUTY0011").withLocation(expr.getLocation());
@@ -168,8 +168,8 @@ namespace com.weldelia.ee.update
                             // With construction mode STRIP, or an untyped parent, the new
                             // attributes become untypedAtomic and lose ID and IDREF flags;
                             // otherwise their type is kept.
-                            if (expr.constructionMode == net.sf.saxon.expr.parser.Validation.STRIP ||
-                                net.sf.saxon.type.Untyped.INSTANCE.Equals(parent.getSchemaType())) {
+                            if (expr.constructionMode == Saxon.Hej.expr.parser.Validation.STRIP ||
+                                Saxon.Hej.type.Untyped.INSTANCE.Equals(parent.getSchemaType())) {
                                 type = BuiltInAtomicType.UNTYPED_ATOMIC;
                             } else {
                                 type = (SimpleType) attribute.getSchemaType();
@@ -186,7 +186,7 @@ namespace com.weldelia.ee.update
                             // The attribute is rebuilt by name, type and string value, so the new
                             // map does not refer to the source node.
                             attributes = attributes.put(new AttributeInfo(NameOfNode.makeName(attribute), type,
-                                    attribute.getStringValue(), net.sf.saxon.expr.parser.Loc.NONE, properties));
+                                    attribute.getStringValue(), Saxon.Hej.expr.parser.Loc.NONE, properties));
                         }
                         var action = new ReplaceAttributeAction(parent, target, attributes, expr.inheritNamespaces);
                         action.setOriginator(expr);
@@ -198,7 +198,7 @@ namespace com.weldelia.ee.update
                             // Any non-attribute item is accepted here, atomic values included; an
                             // attribute fails with XUTY0010 because it cannot replace a
                             // non-attribute node.
-                            if (item is NodeInfo && ((NodeInfo) item).getNodeKind() == net.sf.saxon.type.Type.ATTRIBUTE) {
+                            if (item is NodeInfo && ((NodeInfo) item).getNodeKind() == Saxon.Hej.type.Type.ATTRIBUTE) {
                                 throw new XPathException(
                                         "An attribute node cannot replace a node that is not itself an attribute",
                                         "XUTY0010").withLocation(expr.getLocation());
@@ -234,8 +234,8 @@ namespace com.weldelia.ee.update
 						Receiver outputter = builder;
                         // The same stripping rule as for attributes applies: SkipValidator drops
                         // type annotations from the copied content.
-                        if (expr.constructionMode == net.sf.saxon.expr.parser.Validation.STRIP ||
-                            net.sf.saxon.type.Untyped.INSTANCE.Equals(parent.getSchemaType())) {
+                        if (expr.constructionMode == Saxon.Hej.expr.parser.Validation.STRIP ||
+                            Saxon.Hej.type.Untyped.INSTANCE.Equals(parent.getSchemaType())) {
                             outputter = new SkipValidator(builder);
                         }
 
@@ -247,7 +247,7 @@ namespace com.weldelia.ee.update
                             // ALL_NAMESPACES copies every in-scope namespace of each appended
                             // node; adjacent atomic values may be joined into text by the tree
                             // receiver.
-                            tree.append((Item)it, net.sf.saxon.expr.parser.Loc.NONE, ReceiverOption.ALL_NAMESPACES);
+                            tree.append((Item)it, Saxon.Hej.expr.parser.Loc.NONE, ReceiverOption.ALL_NAMESPACES);
                         }
                         tree.endDocument();
                         tree.close();

@@ -1,23 +1,23 @@
-using com.weldelia.ee.validate;
-using net.sf.saxon.expr;
-using net.sf.saxon.expr.elab;
-using net.sf.saxon.expr.parser;
-using net.sf.saxon.om;
-using net.sf.saxon.pattern.nodetest;
-using net.sf.saxon.trace;
-using net.sf.saxon.type;
-using net.sf.saxon.value;
+using Saxon.Eej.ee.validate;
+using Saxon.Hej.expr;
+using Saxon.Hej.expr.elab;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern.nodetest;
+using Saxon.Hej.trace;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
 using System;
 using System.Collections.Generic;
 
-namespace com.weldelia.ee.update {
+namespace Saxon.Eej.ee.update {
     /// <summary>
     /// A rename expression is of the form "rename (expr1) as (expr2)"
     /// </summary>
     public class RenameExpression: BasicUpdatingExpression {
 
-        private readonly net.sf.saxon.om.NamespaceResolver nsContext; // needed for evaluating QNames
+        private readonly Saxon.Hej.om.NamespaceResolver nsContext; // needed for evaluating QNames
         private readonly NamespaceUri defaultNamespace; // the default namespace for element names
         private readonly Operand nameOp;
         private readonly Operand targetOp;
@@ -26,7 +26,7 @@ namespace com.weldelia.ee.update {
 
 
         public RenameExpression(Expression target, Expression name,
-                                net.sf.saxon.om.NamespaceResolver nsContext,
+                                Saxon.Hej.om.NamespaceResolver nsContext,
                                 NamespaceUri defaultNamespace, bool inherit) {
             nameOp = new Operand(this, name, OperandRole.SINGLE_ATOMIC);
             targetOp = new Operand(this, target, OperandRole.INSPECT);
@@ -95,7 +95,7 @@ namespace com.weldelia.ee.update {
                 th.relationship(nameItemType, BuiltInAtomicType.UNTYPED_ATOMIC) == Affinity.DISJOINT &&
                 th.relationship(nameItemType, BuiltInAtomicType.QNAME) == Affinity.DISJOINT) {
 
-                throw new net.sf.saxon.trans.XPathException("The new name must be a string, QName, or untypedAtomic")
+                throw new Saxon.Hej.trans.XPathException("The new name must be a string, QName, or untypedAtomic")
                     .withErrorCode("XPTY0004")
                     .asTypeError()
                     .withLocation(getLocation());
@@ -139,15 +139,15 @@ namespace com.weldelia.ee.update {
                     // Only elements, attributes and processing instructions can be renamed; any
                     // other kind fails with XUTY0012 before the name is evaluated.
                     int kind = item.getNodeKind();
-                    if (kind != net.sf.saxon.type.Type.ELEMENT && kind != net.sf.saxon.type.Type.ATTRIBUTE
-                                                               && kind != net.sf.saxon.type.Type.PROCESSING_INSTRUCTION) {
-                        throw new net.sf.saxon.trans.XPathException("Node to be renamed is not an element, attribute, or processing-instruction", "XUTY0012")
+                    if (kind != Saxon.Hej.type.Type.ELEMENT && kind != Saxon.Hej.type.Type.ATTRIBUTE
+                                                               && kind != Saxon.Hej.type.Type.PROCESSING_INSTRUCTION) {
+                        throw new Saxon.Hej.trans.XPathException("Node to be renamed is not an element, attribute, or processing-instruction", "XUTY0012")
                             .withLocation(expr.getLocation());
                     }
                     // Renaming needs a mutable tree; an immutable one fails with SXUP0081 rather
                     // than adding an action that could never be applied.
                     if (!item.getTreeInfo().isMutable()) {
-                        throw new net.sf.saxon.trans.XPathException("Node to be renamed is not updatable", "SXUP0081")
+                        throw new Saxon.Hej.trans.XPathException("Node to be renamed is not updatable", "SXUP0081")
                             .withLocation(expr.getLocation());
                     }
 
@@ -166,21 +166,21 @@ namespace com.weldelia.ee.update {
                             prefix = parts[0];
                             newLocalName = parts[1];
                         } catch (QNameException err) {
-                            throw new net.sf.saxon.trans.XPathException("Invalid node name. " + err.Message, "XQDY0074", expr.getLocation())
+                            throw new Saxon.Hej.trans.XPathException("Invalid node name. " + err.Message, "XQDY0074", expr.getLocation())
                                 .withXPathContext(context);
                         }
                         // An unprefixed string takes the default element namespace only when the
                         // target is an element; attributes and processing instructions get no
                         // namespace.
                         if (prefix.Length == 0) {
-                            uri = kind == net.sf.saxon.type.Type.ELEMENT ? expr.defaultNamespace : NamespaceUri.NULL;
+                            uri = kind == Saxon.Hej.type.Type.ELEMENT ? expr.defaultNamespace : NamespaceUri.NULL;
                         } else {
                             // The second argument asks the resolver to use the default namespace
                             // as well; a null result means the prefix is undeclared and raises
                             // XQDY0074.
                             uri = expr.nsContext.getURIForPrefix(prefix, true);
                             if (uri == null) {
-                                throw new net.sf.saxon.trans.XPathException("Undeclared prefix in new node name: " + prefix, "XQDY0074", expr.getLocation())
+                                throw new Saxon.Hej.trans.XPathException("Undeclared prefix in new node name: " + prefix, "XQDY0074", expr.getLocation())
                                     .withXPathContext(context);
                             }
                         }
@@ -189,7 +189,7 @@ namespace com.weldelia.ee.update {
                         uri = ((QNameValue)newNameEval).getNamespaceURI();
                         prefix = ((QNameValue)newNameEval).getPrefix();
                     } else {
-                        throw new net.sf.saxon.trans.XPathException("Computed element name has incorrect type")
+                        throw new Saxon.Hej.trans.XPathException("Computed element name has incorrect type")
                             .withErrorCode("XPTY0004")
                             .asTypeError()
                             .withXPathContext(context)
@@ -208,16 +208,16 @@ namespace com.weldelia.ee.update {
                     }
                     // Processing instruction targets must be unprefixed and in no namespace, and
                     // may not be "xml" in any mix of case, e.g. "XmL" is rejected with XQDY0064.
-                    if (kind == net.sf.saxon.type.Type.PROCESSING_INSTRUCTION) {
+                    if (kind == Saxon.Hej.type.Type.PROCESSING_INSTRUCTION) {
                         if (prefix.Length > 0 || !uri.isEmpty()) {
-                            throw new net.sf.saxon.trans.XPathException("Processing instruction cannot be in a namespace")
+                            throw new Saxon.Hej.trans.XPathException("Processing instruction cannot be in a namespace")
                                 .withErrorCode("XUDY0025")
                                 .asTypeError()
                                 .withXPathContext(context)
                                 .withLocation(expr.getLocation());
                         }
                         if (StringUtils.stringEqualsIgnoreCase(newLocalName, "xml")) {
-                            throw new net.sf.saxon.trans.XPathException("Processing instruction cannot be named 'xml'")
+                            throw new Saxon.Hej.trans.XPathException("Processing instruction cannot be named 'xml'")
                                 .withErrorCode("XQDY0064")
                                 .withXPathContext(context)
                                 .withLocation(expr.getLocation());
@@ -226,26 +226,26 @@ namespace com.weldelia.ee.update {
 
                     // Construct the new name
 
-                    var newName = new net.sf.saxon.om.FingerprintedQName(prefix, uri, newLocalName);
+                    var newName = new Saxon.Hej.om.FingerprintedQName(prefix, uri, newLocalName);
 
                     // Check there's no conflict: that the proposed attribute name or prefix for an element does not
                     // conflict with another binding for the same prefix
 
                     var parent = item;
-                    if (kind == net.sf.saxon.type.Type.ATTRIBUTE) {
+                    if (kind == Saxon.Hej.type.Type.ATTRIBUTE) {
                         parent = (NodeInfo)item.getParent();
-                    } else if (kind == net.sf.saxon.type.Type.PROCESSING_INSTRUCTION) {
+                    } else if (kind == Saxon.Hej.type.Type.PROCESSING_INSTRUCTION) {
                         parent = null;
                     }
                     // An attribute with no parent skips the check, as does an unprefixed
                     // attribute, which takes no default namespace.
                     if (parent != null) {
-                        if (kind == net.sf.saxon.type.Type.ELEMENT || prefix.Length != 0) {
+                        if (kind == Saxon.Hej.type.Type.ELEMENT || prefix.Length != 0) {
                             var uriInScope = parent.getAllNamespaces().getURIForPrefix(prefix, true);
                             // Only a prefix already bound to a different, non-empty URI counts as
                             // a clash (XUDY0023); a binding to the same URI, or none, is accepted.
                             if (uriInScope != null && !uriInScope.isEmpty() && !uriInScope.Equals(uri)) {
-                                throw new net.sf.saxon.trans.XPathException("New name conflicts with existing namespace binding")
+                                throw new Saxon.Hej.trans.XPathException("New name conflicts with existing namespace binding")
                                     .withErrorCode("XUDY0023")
                                     .asTypeError()
                                     .withXPathContext(context)
@@ -260,7 +260,7 @@ namespace com.weldelia.ee.update {
                         var action = new RenameAction(item, newName, expr.inheritNamespaces);
                         action.setOriginator(expr);
                         ((PendingUpdateListImpl)pul).add(action);
-                    } catch (net.sf.saxon.trans.XPathException err) {
+                    } catch (Saxon.Hej.trans.XPathException err) {
                         // Errors from building or adding the action get this expression's location
                         // and context only when they do not already have them.
                         throw err.maybeWithLocation(expr.getLocation()).maybeWithContext(context);

@@ -1,9 +1,9 @@
-using net.sf.saxon.expr.parser;
-using net.sf.saxon.om;
-using net.sf.saxon.type;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.om;
+using Saxon.Hej.type;
 using System.Collections.Generic;
 
-namespace com.weldelia.ee.update {
+namespace Saxon.Eej.ee.update {
     /// <summary>
     /// A pending update action for replacing attributes.
     /// </summary>
@@ -28,9 +28,9 @@ namespace com.weldelia.ee.update {
         /// Removes the old attribute, adds each replacement, then drops the element's type
         /// annotation because its content has changed.
         /// </summary>
-        public override void apply(net.sf.saxon.expr.XPathContext context, ISet<MutableNodeInfo> affectedRootSet) {
+        public override void apply(Saxon.Hej.expr.XPathContext context, ISet<MutableNodeInfo> affectedRootSet) {
             if (!(element is MutableNodeInfo) || !element.getTreeInfo().isMutable()) {
-                throw new net.sf.saxon.trans.XPathException("Attempting to update a non-updatable element", "SXUP0081");
+                throw new Saxon.Hej.trans.XPathException("Attempting to update a non-updatable element", "SXUP0081");
             }
             affectedRootSet.Add((MutableNodeInfo)element.getRoot());
             var targetNode = (MutableNodeInfo)element;
@@ -46,7 +46,7 @@ namespace com.weldelia.ee.update {
                 // A replacement whose name is already on the element, including one added earlier
                 // in this loop, fails instead of overwriting it.
                 if (element.getAttributeValue(newName.getNamespaceUri(), newName.getLocalPart()) != null) {
-                    throw new net.sf.saxon.trans.XPathException("Attempting to add an attribute that already exists");
+                    throw new Saxon.Hej.trans.XPathException("Attempting to add an attribute that already exists");
                 }
                 ((MutableNodeInfo)element).addAttribute(newName, type, value, props, inherit);
             }
