@@ -1,5 +1,7 @@
 using System.Text;
+using Saxon.Hej.om;
 using Saxon.Hej.str;
+using Saxon.Hej.value;
 
 namespace Saxon.Hej.trans
 {
@@ -64,6 +66,58 @@ namespace Saxon.Hej.trans
             }
             string quote = text.IndexOf('"') >= 0 ? "'" : "\"";
             return quote + sb + quote;
+        }
+
+        /// <summary>
+        /// Depict a sequence for an error message: "()" if empty, the item if single, else the
+        /// first three items in parentheses followed by "..." if there are more.
+        /// </summary>
+        public static string depictSequence(Sequence seq)
+        {
+            if (seq == null)
+            {
+                return "(*null*)";
+            }
+            GroundedValue value = seq.materialize();
+            int length = value.getLength();
+            if (length == 0)
+            {
+                return "()";
+            }
+            if (length == 1)
+            {
+                return depict(value.itemAt(0));
+            }
+            StringBuilder sb = new StringBuilder("(");
+            for (int i = 0; i < length && i < 3; i++)
+            {
+                sb.Append(i == 0 ? "" : ", ").Append(depict(value.itemAt(i)));
+            }
+            return sb.Append(length > 3 ? ", ...)" : ")").ToString();
+        }
+
+        /// <summary>Depict an item: a node by its kind and name, an atomic value by its quoted value.</summary>
+        public static string depict(Item item)
+        {
+            if (item is NodeInfo node)
+            {
+                switch (node.getNodeKind())
+                {
+                    case 9: return "document-node()";
+                    case 1: return "<" + node.getDisplayName() + ">";
+                    case 2: return "@" + node.getDisplayName();
+                    case 3: return "text{" + wrap(node.getUnicodeStringValue(), VALUE) + "}";
+                    case 8: return "<!--" + wrap(node.getUnicodeStringValue(), VALUE) + "-->";
+                    case 7: return "<?" + node.getDisplayName() + "?>";
+                    case 13: return "xmlns:" + node.getLocalPart() + "=" + wrap(node.getUnicodeStringValue(), VALUE);
+                    default: return "node()";
+                }
+            }
+            if (item is AtomicValue)
+            {
+                return wrap(item.getUnicodeStringValue(), VALUE);
+            }
+            return item.getGenre().ToString().ToLowerInvariant() + " item";
         }
     }
 }

@@ -1,0 +1,56 @@
+using Saxon.Hej.om;
+
+namespace Saxon.Hej.type
+{
+    /// <summary>A type defined in XML Schema, simple or complex, built-in or user-defined.</summary>
+    public interface SchemaType
+    {
+        /// <summary>The local name of the type, or null for an anonymous type.</summary>
+        string getName();
+
+        NamespaceUri getTargetNamespace();
+
+        int getFingerprint();
+
+        /// <summary>The name of the type as a structured QName (for an anonymous type, a generated one).</summary>
+        StructuredQName getStructuredQName();
+
+        /// <summary>The name as an EQName, <c>Q{uri}local</c>.</summary>
+        string getEQName();
+
+        bool isAnonymousType();
+
+        string getDisplayName();
+
+        bool isComplexType();
+
+        bool isSimpleType();
+
+        bool isAtomicType();
+
+        bool isIdType();
+
+        bool isIdRefType();
+
+        /// <summary>The derivation methods blocked by this type, as a bit set of derivation constants.</summary>
+        int getBlock();
+
+        /// <summary>The base type, or null for xs:anyType.</summary>
+        SchemaType getBaseType();
+
+        /// <summary>The derivation method by which this type is derived from its base type.</summary>
+        int getDerivationMethod();
+
+        /// <summary>True if this type allows derivation by the given method.</summary>
+        bool allowsDerivation(int derivation);
+
+        int getFinalProhibitions();
+
+        bool isSameType(SchemaType other);
+
+        string getDescription();
+
+        /// <summary>The typed value of a node annotated with this type.</summary>
+        AtomicSequence atomize(NodeInfo node);
+    }
+}

@@ -1,0 +1,144 @@
+using System.Collections;
+using System.Collections.Generic;
+using Saxon.Hej.om;
+using Saxon.Hej.str;
+using Saxon.Hej.trans;
+using Saxon.Hej.tree.iter;
+using Saxon.Hej.type;
+
+namespace Saxon.Hej.value
+{
+    /// <summary>
+    /// The base of all atomic values. An atomic value is an item, and also a sequence of one
+    /// atomic value. Its type label is the most specific type it is known to be an instance of.
+    /// </summary>
+    public abstract class AtomicValue : Item, AtomicSequence
+    {
+        protected AtomicType typeLabel;
+
+        /// <summary>The type label of the value.</summary>
+        public virtual AtomicType getItemType()
+        {
+            return typeLabel;
+        }
+
+        /// <summary>The primitive kind of the value, from its type label.</summary>
+        public virtual UType getUType()
+        {
+            return getItemType().getUType();
+        }
+
+        public virtual Genre getGenre()
+        {
+            return Genre.ATOMIC;
+        }
+
+        /// <summary>The value as a string, as it is cast to xs:string.</summary>
+        public abstract UnicodeString getUnicodeStringValue();
+
+        public virtual string getStringValue()
+        {
+            return getUnicodeStringValue().ToString();
+        }
+
+        /// <summary>The canonical lexical form as defined in XML Schema; by default the string value.</summary>
+        public virtual UnicodeString getCanonicalLexicalRepresentation()
+        {
+            return getUnicodeStringValue();
+        }
+
+        public virtual AtomicSequence atomize()
+        {
+            return this;
+        }
+
+        public virtual Item head()
+        {
+            return this;
+        }
+
+        public virtual Item itemAt(int n)
+        {
+            return n == 0 ? this : null;
+        }
+
+        public virtual int getLength()
+        {
+            return 1;
+        }
+
+        public virtual SequenceIterator iterate()
+        {
+            return SingletonIterator.makeIterator(this);
+        }
+
+        public virtual GroundedValue subsequence(int start, int length)
+        {
+            return start <= 0 && start + length > 0 ? this : EmptySequence.INSTANCE;
+        }
+
+        /// <summary>The effective boolean value; defined only for the types that override this (FORG0006 otherwise).</summary>
+        public virtual bool effectiveBooleanValue()
+        {
+            throw new XPathException("Effective boolean value is not defined for an atomic value of type " +
+                (typeLabel == null ? "unknown" : typeLabel.ToString()), "FORG0006");
+        }
+
+        public virtual GroundedValue reduce()
+        {
+            return this;
+        }
+
+        public virtual GroundedValue materialize()
+        {
+            return this;
+        }
+
+        public virtual Sequence makeRepeatable()
+        {
+            return this;
+        }
+
+        public virtual bool isStreamed()
+        {
+            return false;
+        }
+
+        public virtual string toShortString()
+        {
+            return Err.depictSequence(this);
+        }
+
+        public virtual IEnumerable<Item> asIterable()
+        {
+            return new GroundedValueAsIterable(this);
+        }
+
+        public virtual bool containsNode(NodeInfo sought)
+        {
+            return false;
+        }
+
+        public virtual GroundedValue concatenate(params GroundedValue[] others)
+        {
+            List<Item> items = new List<Item> { this };
+            foreach (GroundedValue other in others)
+            {
+                items.AddRange(other.asIterable());
+            }
+            return SequenceExtent.makeSequenceExtent(items);
+        }
+
+        public IEnumerator<AtomicValue> GetEnumerator()
+        {
+            yield return this;
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        public override string ToString()
+        {
+            return getStringValue();
+        }
+    }
+}
