@@ -1,11 +1,11 @@
-using System.Collections;
-using System.Collections.Generic;
-using Saxon.Hej.str;
-using Saxon.Hej.tree.iter;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.om
 {
+    using System.Collections;
+    using System.Collections.Generic;
+    using Saxon.Hej.str;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.value;
+
     /// <summary>A sequence of atomic values held in a list, such as the typed value of a list-typed node.</summary>
     public class AtomicArray : AtomicSequence
     {

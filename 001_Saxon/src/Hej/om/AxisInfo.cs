@@ -1,7 +1,7 @@
-using Saxon.Hej.trans;
-
 namespace Saxon.Hej.om
 {
+    using Saxon.Hej.trans;
+
     /// <summary>The XPath axes: their numbers, names and properties.</summary>
     public static class AxisInfo
     {

@@ -1,10 +1,10 @@
-using System.Collections.Generic;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.om
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// A sequence whose items are all available in memory, so that it can be read any number of
     /// times, and its length and items can be had directly.

@@ -1,8 +1,8 @@
-using System.Collections;
-using System.Collections.Generic;
-
 namespace Saxon.Hej.om
 {
+    using System.Collections;
+    using System.Collections.Generic;
+
     /// <summary>The items of a grounded value as an enumerable, read by position.</summary>
     public class GroundedValueAsIterable : IEnumerable<Item>
     {

@@ -1,10 +1,10 @@
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.tree.iter;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.om
 {
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// An item: a node, an atomic value or a function item. An item is a sequence of length one.
     /// </summary>

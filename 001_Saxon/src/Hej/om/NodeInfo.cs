@@ -1,10 +1,10 @@
-using Saxon.Ejava.lang;
-using Saxon.Ejavax.xml.transform;
-using Saxon.Hej.s9api;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.om
 {
+    using Saxon.Ejava.lang;
+    using Saxon.Ejavax.xml.transform;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.type;
+
     /// <summary>
     /// A node in an XML tree (XDM node). Implementations that cannot support a member throw
     /// UnsupportedOperationException from it.

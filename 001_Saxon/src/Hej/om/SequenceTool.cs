@@ -1,12 +1,12 @@
-using System.Collections.Generic;
-using Saxon.Hej.expr;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.tree.iter;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.om
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.value;
+
     /// <summary>Static helpers for sequences and iterators.</summary>
     public static class SequenceTool
     {

@@ -1,8 +1,8 @@
-using System.Collections.Generic;
-using Saxon.Ejavax.xml.transform;
-
 namespace Saxon.Hej.om
 {
+    using System.Collections.Generic;
+    using Saxon.Ejavax.xml.transform;
+
     /// <summary>Information about a tree (a document or fragment) as a whole.</summary>
     public interface TreeInfo : Source
     {

@@ -1,10 +1,11 @@
 using System.Text;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.value;
 
 namespace Saxon.Hej.trans
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// Formats names and values for inclusion in error messages.
     /// </summary>

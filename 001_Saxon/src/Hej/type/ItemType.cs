@@ -1,7 +1,7 @@
-using Saxon.Hej.om;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.om;
+
     /// <summary>A type of items, as used in a sequence type: item(), node(), xs:string, function(*), ...</summary>
     public interface ItemType
     {

@@ -1,7 +1,7 @@
-using Saxon.Hej.om;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.om;
+
     /// <summary>A type defined in XML Schema, simple or complex, built-in or user-defined.</summary>
     public interface SchemaType
     {

@@ -1,7 +1,7 @@
-using System.Text;
-
 namespace Saxon.Hej.type
 {
+    using System.Text;
+
     /// <summary>
     /// A set of primitive item kinds (node kinds, primitive atomic types, functions, maps, arrays),
     /// held as bits: a coarse description of an item type used for quick type reasoning.

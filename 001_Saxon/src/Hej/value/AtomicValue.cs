@@ -1,13 +1,13 @@
-using System.Collections;
-using System.Collections.Generic;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.tree.iter;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using System.Collections;
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.type;
+
     /// <summary>
     /// The base of all atomic values. An atomic value is an item, and also a sequence of one
     /// atomic value. Its type label is the most specific type it is known to be an instance of.

@@ -1,9 +1,9 @@
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.tree.iter;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.tree.iter;
+
     /// <summary>The empty sequence; there is a single instance.</summary>
     public sealed class EmptySequence : GroundedValue
     {

@@ -1,8 +1,8 @@
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+
     /// <summary>
     /// A sequence whose items are delivered by an iterator on demand. It can be read only once:
     /// <c>makeRepeatable()</c> gives a form that can be read again.

@@ -1,11 +1,11 @@
-using System.Collections.Generic;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.tree.iter;
-
 namespace Saxon.Hej.value
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+
     /// <summary>A sequence of items held in memory.</summary>
     public abstract class SequenceExtent : GroundedValue
     {

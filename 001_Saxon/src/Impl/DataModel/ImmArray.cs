@@ -19,7 +19,7 @@ using Saxon.Hej.z;
 
 using Array = System.Array;
 
-using AtomicSequence = Saxon.Hej.value.AtomicSequence;
+using AtomicSequence = Saxon.Hej.om.AtomicSequence;
 
 using AtomicValue = Saxon.Hej.value.AtomicValue;
 

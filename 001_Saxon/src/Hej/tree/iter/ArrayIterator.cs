@@ -1,10 +1,10 @@
-using System.Collections.Generic;
-using Saxon.Hej.expr;
-using Saxon.Hej.om;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.tree.iter
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.om;
+    using Saxon.Hej.value;
+
     /// <summary>Iterators over a slice of an array of items.</summary>
     public static class ArrayIterator
     {

@@ -1,9 +1,9 @@
-using Saxon.Hej.expr;
-using Saxon.Hej.om;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.tree.iter
 {
+    using Saxon.Hej.expr;
+    using Saxon.Hej.om;
+    using Saxon.Hej.value;
+
     /// <summary>An iterator over the empty sequence.</summary>
     public class EmptyIterator : LookaheadIterator, LastPositionFinder, GroundedIterator
     {

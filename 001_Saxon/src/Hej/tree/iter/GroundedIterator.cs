@@ -1,7 +1,7 @@
-using Saxon.Hej.om;
-
 namespace Saxon.Hej.tree.iter
 {
+    using Saxon.Hej.om;
+
     /// <summary>An iterator over items that are already held in memory.</summary>
     public interface GroundedIterator : SequenceIterator
     {

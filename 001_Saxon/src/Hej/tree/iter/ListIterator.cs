@@ -1,10 +1,10 @@
-using System.Collections.Generic;
-using Saxon.Hej.expr;
-using Saxon.Hej.om;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.tree.iter
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.om;
+    using Saxon.Hej.value;
+
     /// <summary>Iterators over the items of a list.</summary>
     public static class ListIterator
     {

@@ -1,7 +1,7 @@
-using Saxon.Hej.om;
-
 namespace Saxon.Hej.tree.iter
 {
+    using Saxon.Hej.om;
+
     /// <summary>An iterator that can tell whether there is a next item without consuming it.</summary>
     public interface LookaheadIterator : SequenceIterator
     {

@@ -1,8 +1,8 @@
-using Saxon.Hej.expr;
-using Saxon.Hej.om;
-
 namespace Saxon.Hej.tree.iter
 {
+    using Saxon.Hej.expr;
+    using Saxon.Hej.om;
+
     /// <summary>An iterator over a sequence of exactly one item.</summary>
     public class SingletonIterator : LookaheadIterator, LastPositionFinder, GroundedIterator
     {
