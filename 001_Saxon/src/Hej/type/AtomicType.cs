@@ -1,9 +1,18 @@
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.om;
+
     /// <summary>An atomic type, built-in or user-defined.</summary>
     public interface AtomicType : SchemaType, PlainType
     {
         new bool isAtomicType();
+
+        new string getBasicAlphaCode();
+
+        StructuredQName getTypeName();
+
+        /// <summary>True if the values of the type are ordered (can be compared with &lt;); if optimistic, true also when some subtype may be.</summary>
+        bool isOrdered(bool optimistic);
 
         /// <summary>True if the type is primitive in the XPath sense (including xs:integer and xs:untypedAtomic).</summary>
         bool isPrimitiveType();

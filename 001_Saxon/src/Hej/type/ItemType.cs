@@ -16,5 +16,23 @@ namespace Saxon.Hej.type
 
         /// <summary>True if the type is atomic, or a union of atomic types whose members are all plain.</summary>
         bool isPlainType();
+
+        /// <summary>True if the item is an instance of this type.</summary>
+        bool matches(Item item);
+
+        /// <summary>The primitive type from which this type derives: a built-in primitive atomic type, a node kind type, or a function type.</summary>
+        ItemType getPrimitiveItemType();
+
+        /// <summary>The fingerprint of the primitive type (for a node type, its node kind).</summary>
+        int getPrimitiveType();
+
+        /// <summary>The default priority of a match pattern consisting of this type alone.</summary>
+        double getDefaultPriority();
+
+        /// <summary>A short code identifying the type's place in the type hierarchy.</summary>
+        string getBasicAlphaCode();
+
+        /// <summary>The type as it is written in an exported package.</summary>
+        string toExportString();
     }
 }

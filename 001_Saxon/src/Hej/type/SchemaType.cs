@@ -5,6 +5,14 @@ namespace Saxon.Hej.type
     /// <summary>A type defined in XML Schema, simple or complex, built-in or user-defined.</summary>
     public interface SchemaType
     {
+        /// <summary>Derivation methods, as bits that can be combined in block and final sets.</summary>
+        public const int DERIVATION_RESTRICTION = 1;
+        public const int DERIVATION_EXTENSION = 2;
+        public const int DERIVATION_UNION = 4;
+        public const int DERIVATION_LIST = 8;
+        /// <summary>Substitution of one element by a member of its substitution group, as blocked by block="substitution".</summary>
+        public const int DERIVE_BY_SUBSTITUTION = 16;
+
         /// <summary>The local name of the type, or null for an anonymous type.</summary>
         string getName();
 
@@ -49,6 +57,12 @@ namespace Saxon.Hej.type
         bool isSameType(SchemaType other);
 
         string getDescription();
+
+        /// <summary>A short code identifying the type's place in the type hierarchy, used to test subsumption of built-in types.</summary>
+        string getBasicAlphaCode();
+
+        /// <summary>Checks that this type can be derived from the given type when the derivations in block are disallowed; a schema error otherwise.</summary>
+        void checkTypeDerivationIsOK(SchemaType type, int block);
 
         /// <summary>The typed value of a node annotated with this type.</summary>
         AtomicSequence atomize(NodeInfo node);

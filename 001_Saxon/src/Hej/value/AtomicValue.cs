@@ -28,6 +28,18 @@ namespace Saxon.Hej.value
             return getItemType().getUType();
         }
 
+        /// <summary>True if the value is NaN; only a numeric value can be.</summary>
+        public virtual bool isNaN()
+        {
+            return false;
+        }
+
+        /// <summary>True if the value is of type xs:untypedAtomic.</summary>
+        public virtual bool isUntypedAtomic()
+        {
+            return false;
+        }
+
         public virtual Genre getGenre()
         {
             return Genre.ATOMIC;

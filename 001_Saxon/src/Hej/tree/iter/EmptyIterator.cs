@@ -5,7 +5,7 @@ namespace Saxon.Hej.tree.iter
     using Saxon.Hej.value;
 
     /// <summary>An iterator over the empty sequence.</summary>
-    public class EmptyIterator : LookaheadIterator, LastPositionFinder, GroundedIterator
+    public class EmptyIterator : LookaheadIterator, LastPositionFinder, GroundedIterator, AtomicIterator
     {
         public static readonly EmptyIterator INSTANCE = new EmptyIterator();
 
@@ -16,6 +16,8 @@ namespace Saxon.Hej.tree.iter
         public static EmptyIterator getInstance() => INSTANCE;
 
         public Item next() => null;
+
+        AtomicValue AtomicIterator.next() => null;
 
         public bool supportsHasNext() => true;
 
