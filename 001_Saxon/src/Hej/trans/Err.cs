@@ -118,7 +118,36 @@ namespace Saxon.Hej.trans
             {
                 return wrap(item.getUnicodeStringValue(), VALUE);
             }
-            return item.getGenre().ToString().ToLowerInvariant() + " item";
+            switch (item.getGenre())
+            {
+                case Genre.XNODE:
+                case Genre.JNODE:
+                    return "node()";
+                case Genre.MAP:
+                    return "map(*)";
+                case Genre.ARRAY:
+                    return "array(*)";
+                case Genre.FUNCTION:
+                    return "function(*)";
+                default:
+                    return describeGenre(item.getGenre());
+            }
+        }
+
+        /// <summary>Describe the kind of an item for an error message, e.g. "an atomic value", "a map".</summary>
+        public static string describeGenre(Genre genre)
+        {
+            switch (genre)
+            {
+                case Genre.ATOMIC: return "an atomic value";
+                case Genre.XNODE: return "a node";
+                case Genre.JNODE: return "a JSON node";
+                case Genre.FUNCTION: return "a function item";
+                case Genre.MAP: return "a map";
+                case Genre.ARRAY: return "an array";
+                case Genre.EXTERNAL: return "an external object";
+                default: return "an item";
+            }
         }
     }
 }

@@ -1,6 +1,5 @@
-namespace Saxon.Hej.value
+namespace Saxon.Hej.om
 {
-    using Saxon.Hej.om;
     using Saxon.Hej.trans;
 
     /// <summary>
