@@ -58,8 +58,11 @@ namespace Saxon.Hej.type
 
         string getDescription();
 
-        /// <summary>A short code identifying the type's place in the type hierarchy, used to test subsumption of built-in types.</summary>
-        string getBasicAlphaCode();
+        /// <summary>
+        /// A short code identifying the type's place in the hierarchy of item types, used to test
+        /// subsumption of built-in types; empty for a type that is not an item type (a complex type).
+        /// </summary>
+        string getBasicAlphaCode() => "";
 
         /// <summary>Checks that this type can be derived from the given type when the derivations in block are disallowed; a schema error otherwise.</summary>
         void checkTypeDerivationIsOK(SchemaType type, int block);
