@@ -1,7 +1,10 @@
+using Saxon.Hej.str;
+using Saxon.Hej.value;
+
 namespace Saxon.Hej.type
 {
     /// <summary>An atomic type, built-in or user-defined.</summary>
-    public interface AtomicType : SchemaType, PlainType
+    public interface AtomicType : SimpleType, PlainType
     {
         new bool isAtomicType();
 
@@ -12,6 +15,12 @@ namespace Saxon.Hej.type
         bool isAbstract();
 
         /// <summary>True if the type is a built-in type.</summary>
-        bool isBuiltInType();
+        new bool isBuiltInType();
+
+        /// <summary>The converter from strings to values of this type.</summary>
+        StringConverter getStringConverter(ConversionRules rules);
+
+        /// <summary>Check a value of the primitive type (and its lexical form, if known) against this type's constraints; null if valid.</summary>
+        ValidationFailure validate(AtomicValue primValue, UnicodeString lexicalValue, ConversionRules rules);
     }
 }

@@ -5,6 +5,12 @@ namespace Saxon.Hej.type
     /// <summary>A type defined in XML Schema, simple or complex, built-in or user-defined.</summary>
     public interface SchemaType
     {
+        public const int DERIVATION_RESTRICTION = 1;
+        public const int DERIVATION_EXTENSION = 2;
+        public const int DERIVATION_UNION = 4;
+        public const int DERIVATION_LIST = 8;
+        public const int DERIVE_BY_SUBSTITUTION = 16;
+
         /// <summary>The local name of the type, or null for an anonymous type.</summary>
         string getName();
 

@@ -12,7 +12,7 @@ namespace Saxon.Hej.value
     /// The base of all atomic values. An atomic value is an item, and also a sequence of one
     /// atomic value. Its type label is the most specific type it is known to be an instance of.
     /// </summary>
-    public abstract class AtomicValue : Item, AtomicSequence
+    public abstract class AtomicValue : Item, AtomicSequence, ConversionResult
     {
         protected AtomicType typeLabel;
 
@@ -35,6 +35,18 @@ namespace Saxon.Hej.value
 
         /// <summary>The value as a string, as it is cast to xs:string.</summary>
         public abstract UnicodeString getUnicodeStringValue();
+
+        /// <summary>The primitive type of the value (xs:integer counting as primitive).</summary>
+        public abstract BuiltInAtomicType getPrimitiveType();
+
+        /// <summary>A copy of the value labelled with another type, which must be one whose constraints the value meets.</summary>
+        public abstract AtomicValue copyAsSubType(AtomicType typeLabel);
+
+        public virtual bool isNaN() => false;
+
+        public bool isUntypedAtomic() => getPrimitiveType() == BuiltInAtomicType.UNTYPED_ATOMIC;
+
+        public AtomicValue asAtomic() => this;
 
         public virtual string getStringValue()
         {

@@ -1,0 +1,82 @@
+using Saxon.Hej.om;
+using Saxon.Hej.value;
+
+namespace Saxon.Hej.type
+{
+    /// <summary>The type xs:untyped: the type annotation of elements that have not been validated.</summary>
+    public sealed class Untyped : ComplexType
+    {
+        public static readonly Untyped INSTANCE = new Untyped();
+
+        private Untyped() { }
+
+        public static Untyped getInstance() => INSTANCE;
+
+        public string getName() => "untyped";
+
+        public NamespaceUri getTargetNamespace() => NamespaceUri.SCHEMA;
+
+        public int getFingerprint() => StandardNames.XS_UNTYPED;
+
+        public StructuredQName getStructuredQName() => StandardNames.getStructuredQName(StandardNames.XS_UNTYPED);
+
+        public string getEQName() => getStructuredQName().getEQName();
+
+        public bool isAnonymousType() => false;
+
+        public string getDisplayName() => "xs:untyped";
+
+        public string getDescription() => getDisplayName();
+
+        public bool isComplexType() => true;
+
+        public bool isSimpleType() => false;
+
+        public bool isAtomicType() => false;
+
+        public bool isIdType() => false;
+
+        public bool isIdRefType() => false;
+
+        public bool isAbstract() => false;
+
+        public bool isComplexContent() => true;
+
+        public bool isSimpleContent() => false;
+
+        public bool isAllContent() => false;
+
+        public SimpleType getSimpleContentType() => null;
+
+        public bool isRestricted() => true;
+
+        public bool isEmptyContent() => false;
+
+        public bool isMixedContent() => true;
+
+        public bool isEmptiable() => true;
+
+        public bool hasAssertions() => false;
+
+        public int getBlock() => 0;
+
+        public SchemaType getBaseType() => AnyType.INSTANCE;
+
+        public int getDerivationMethod() => SchemaType.DERIVATION_RESTRICTION;
+
+        public bool allowsDerivation(int derivation) => true;
+
+        public int getFinalProhibitions() => 0;
+
+        public bool isSameType(SchemaType other) => other == this;
+
+        public int getRedefinitionLevel() => 0;
+
+        public SchemaValidationStatus getValidationStatus() => SchemaValidationStatus.VALIDATED;
+
+        /// <summary>The typed value of an element of this type is its string value as xs:untypedAtomic.</summary>
+        public AtomicSequence atomize(NodeInfo node) => new UntypedAtomicValue(node.getUnicodeStringValue());
+
+        public override string ToString() => getDisplayName();
+    }
+}

@@ -1,0 +1,98 @@
+using System.Numerics;
+using Saxon.Hej.str;
+using Saxon.Hej.type;
+using Singulink.Numerics;
+
+namespace Saxon.Hej.value
+{
+    /// <summary>
+    /// The base of the numeric values (xs:double, xs:float, xs:decimal, xs:integer and their subtypes).
+    /// Values of different numeric types compare and hash by their numeric value, so 1 eq 1.0e0.
+    /// </summary>
+    public abstract class NumericValue : AtomicValue
+    {
+        public abstract double getDoubleValue();
+
+        public virtual float getFloatValue() => (float)getDoubleValue();
+
+        /// <summary>The value as a decimal; throws XPathException (FOCA0002) for NaN and infinities.</summary>
+        public abstract BigDecimal getDecimalValue();
+
+        /// <summary>The value truncated to a long.</summary>
+        public abstract long longValue();
+
+        public abstract int signum();
+
+        public abstract bool isWholeNumber();
+
+        public abstract NumericValue negate();
+
+        public abstract NumericValue abs();
+
+        /// <summary>Round to the given number of decimal places, halves rounded towards positive infinity (fn:round).</summary>
+        public abstract NumericValue round(int scale);
+
+        public override bool effectiveBooleanValue() => signum() != 0 && !isNaN();
+
+        /// <summary>Compare numerically: as doubles if either is a double or float, else exactly.</summary>
+        public virtual int compareTo(NumericValue other)
+        {
+            if (this is DoubleValue || this is FloatValue || other is DoubleValue || other is FloatValue)
+            {
+                return getDoubleValue().CompareTo(other.getDoubleValue());
+            }
+            if (this is IntegerValue a && other is IntegerValue b)
+            {
+                return a.asBigInteger().CompareTo(b.asBigInteger());
+            }
+            return getDecimalValue().CompareTo(other.getDecimalValue());
+        }
+
+        public int compareTo(long other) => compareTo(Int64Value.makeIntegerValue(other));
+
+        /// <summary>
+        /// Read a number: an integer, a decimal or a double, by the form of the string (whitespace
+        /// ignored); NaN if it is none of these.
+        /// </summary>
+        public static NumericValue parseNumber(string s)
+        {
+            UnicodeString us = StringView.tidy(s);
+            if (IntegerValue.stringToInteger(us) is IntegerValue i)
+            {
+                return i;
+            }
+            if (BigDecimalValue.makeDecimalValue(us, true) is DecimalValue d)
+            {
+                return d;
+            }
+            return StringToDouble.getInstance().convertString(us) is DoubleValue dv ? dv : DoubleValue.NaN;
+        }
+
+        public override bool Equals(object other)
+        {
+            if (!(other is NumericValue n))
+            {
+                return false;
+            }
+            if (isNaN() || n.isNaN())
+            {
+                return isNaN() && n.isNaN();
+            }
+            return compareTo(n) == 0;
+        }
+
+        public override int GetHashCode()
+        {
+            if (isNaN())
+            {
+                return double.NaN.GetHashCode();
+            }
+            double d = getDoubleValue();
+            if (isWholeNumber() && d > long.MinValue && d < long.MaxValue)
+            {
+                return longValue().GetHashCode();
+            }
+            return d.GetHashCode();
+        }
+    }
+}

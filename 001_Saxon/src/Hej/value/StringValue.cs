@@ -1,0 +1,52 @@
+using Saxon.Hej.str;
+using Saxon.Hej.type;
+
+namespace Saxon.Hej.value
+{
+    /// <summary>An atomic value of type xs:string or a type derived from it; also the base of xs:untypedAtomic and xs:anyURI values.</summary>
+    public class StringValue : AtomicValue
+    {
+        public static readonly StringValue EMPTY_STRING = new StringValue(EmptyUnicodeString.getInstance());
+
+        protected readonly UnicodeString value;
+
+        public StringValue(UnicodeString value) : this(value, BuiltInAtomicType.STRING) { }
+
+        public StringValue(string value) : this(StringView.tidy(value)) { }
+
+        public StringValue(string value, AtomicType typeLabel) : this(StringView.tidy(value), typeLabel) { }
+
+        public StringValue(UnicodeString value, AtomicType typeLabel)
+        {
+            this.value = value;
+            this.typeLabel = typeLabel;
+        }
+
+        public static StringValue makeStringValue(string value) => string.IsNullOrEmpty(value) ? EMPTY_STRING : new StringValue(value);
+
+        public static StringValue makeStringValue(UnicodeString value) => value == null || value.isEmpty() ? EMPTY_STRING : new StringValue(value);
+
+        /// <summary>A string value from a string known to hold only characters of the Basic Multilingual Plane.</summary>
+        public static StringValue bmp(string value) => new StringValue(BMPString.of(value));
+
+        public static UntypedAtomicValue makeUntypedAtomic(UnicodeString value) => new UntypedAtomicValue(value);
+
+        public override UnicodeString getUnicodeStringValue() => value;
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.STRING;
+
+        public override AtomicValue copyAsSubType(AtomicType typeLabel) => new StringValue(value, typeLabel);
+
+        /// <summary>The length in characters (code points).</summary>
+        public int length32() => value.length32();
+
+        public bool isEmpty() => value.isEmpty();
+
+        public override bool effectiveBooleanValue() => !value.isEmpty();
+
+        /// <summary>Equal if both are string-like values with the same code points (xs:string, xs:anyURI and xs:untypedAtomic compare as strings).</summary>
+        public override bool Equals(object other) => other is StringValue s && value.Equals(s.value);
+
+        public override int GetHashCode() => value.GetHashCode();
+    }
+}
