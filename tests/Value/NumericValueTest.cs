@@ -43,13 +43,13 @@ namespace Saxon.Tests.Value
         public void ValuesOfDifferentNumericTypesCompareAndHashByValue()
         {
             NumericValue one = Int64Value.makeIntegerValue(1);
-            Assert.Equal<NumericValue>(one, new DoubleValue(1.0));
+            Assert.True(one.Equals(new DoubleValue(1.0)));
             Assert.Equal(one.GetHashCode(), new DoubleValue(1.0).GetHashCode());
-            Assert.Equal<NumericValue>(Decimal("0.5"), new FloatValue(0.5f));
+            Assert.True(Decimal("0.5").Equals(new FloatValue(0.5f)));
             Assert.Equal(Decimal("0.5").GetHashCode(), new FloatValue(0.5f).GetHashCode());
             Assert.True(IntegerValue.makeIntegerValue(System.Numerics.BigInteger.Pow(10, 30)).compareTo(new Int64Value(long.MaxValue)) > 0);
             Assert.True(Decimal("0.1").compareTo(Decimal("0.10000000000000000001")) < 0);
-            Assert.NotEqual((NumericValue)DoubleValue.NaN, one);
+            Assert.False(DoubleValue.NaN.Equals(one));
         }
     }
 }
