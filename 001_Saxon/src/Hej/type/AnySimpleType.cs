@@ -61,6 +61,10 @@ namespace Saxon.Hej.type
 
         public bool isSameType(SchemaType other) => other == this;
 
+        public void checkTypeDerivationIsOK(SchemaType type, int block) => BuiltInType.checkDerivation(this, type, block);
+
+        public string getBasicAlphaCode() => "";
+
         public int getWhitespaceAction() => Whitespace.PRESERVE;
 
         public int getRedefinitionLevel() => 0;

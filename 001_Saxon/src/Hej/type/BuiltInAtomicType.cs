@@ -100,6 +100,8 @@ namespace Saxon.Hej.type
 
         public StructuredQName getStructuredQName() => StandardNames.getStructuredQName(fingerprint);
 
+        public StructuredQName getTypeName() => getStructuredQName();
+
         public string getEQName() => getStructuredQName().getEQName();
 
         public string getDisplayName() => "xs:" + getName();
@@ -150,9 +152,11 @@ namespace Saxon.Hej.type
         public SchemaType getBuiltInBaseType() => this;
 
         /// <summary>The fingerprint of the primitive type (xs:integer counts as primitive).</summary>
-        public int getPrimitiveType() => getPrimitiveItemType().getFingerprint();
+        public int getPrimitiveType() => primitive().getFingerprint();
 
-        public BuiltInAtomicType getPrimitiveItemType()
+        public ItemType getPrimitiveItemType() => primitive();
+
+        private BuiltInAtomicType primitive()
         {
             BuiltInAtomicType t = this;
             while (!t.isPrimitiveType())
@@ -175,6 +179,27 @@ namespace Saxon.Hej.type
         public SchemaValidationStatus getValidationStatus() => SchemaValidationStatus.VALIDATED;
 
         public bool isSameType(SchemaType other) => other == this;
+
+        public void checkTypeDerivationIsOK(SchemaType type, int block) => BuiltInType.checkDerivation(this, type, block);
+
+        public IList<PlainType> getPlainMemberTypes() => new List<PlainType> { this };
+
+        /// <summary>The priority of a match pattern for this type: -0.5 for xs:anyAtomicType, rising towards 0.5 with each level of derivation below it.</summary>
+        public double getDefaultPriority()
+        {
+            if (this == ANY_ATOMIC)
+            {
+                return -0.5;
+            }
+            double d = 1.0;
+            for (SchemaType t = this; t != ANY_ATOMIC; t = t.getBaseType())
+            {
+                d *= 0.5;
+            }
+            return 0.5 - d;
+        }
+
+        public string toExportString() => getEQName();
 
         public int getWhitespaceAction()
         {

@@ -70,6 +70,10 @@ namespace Saxon.Hej.type
 
         public bool isSameType(SchemaType other) => other == this;
 
+        public void checkTypeDerivationIsOK(SchemaType type, int block) => BuiltInType.checkDerivation(this, type, block);
+
+        public string getBasicAlphaCode() => "";
+
         public int getRedefinitionLevel() => 0;
 
         public SchemaValidationStatus getValidationStatus() => SchemaValidationStatus.VALIDATED;

@@ -1,13 +1,13 @@
-using System.Collections;
-using System.Collections.Generic;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.tree.iter;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using System.Collections;
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.type;
+
     /// <summary>
     /// The base of all atomic values. An atomic value is an item, and also a sequence of one
     /// atomic value. Its type label is the most specific type it is known to be an instance of.
@@ -28,6 +28,18 @@ namespace Saxon.Hej.value
             return getItemType().getUType();
         }
 
+        /// <summary>True if the value is NaN; only a numeric value can be.</summary>
+        public virtual bool isNaN()
+        {
+            return false;
+        }
+
+        /// <summary>True if the value is of type xs:untypedAtomic.</summary>
+        public virtual bool isUntypedAtomic()
+        {
+            return false;
+        }
+
         public virtual Genre getGenre()
         {
             return Genre.ATOMIC;
@@ -41,10 +53,6 @@ namespace Saxon.Hej.value
 
         /// <summary>A copy of the value labelled with another type, which must be one whose constraints the value meets.</summary>
         public abstract AtomicValue copyAsSubType(AtomicType typeLabel);
-
-        public virtual bool isNaN() => false;
-
-        public bool isUntypedAtomic() => getPrimitiveType() == BuiltInAtomicType.UNTYPED_ATOMIC;
 
         public AtomicValue asAtomic() => this;
 

@@ -11,5 +11,7 @@ namespace Saxon.Hej.value
         public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.UNTYPED_ATOMIC;
 
         public override AtomicValue copyAsSubType(AtomicType typeLabel) => new UntypedAtomicValue(value);
+
+        public override bool isUntypedAtomic() => true;
     }
 }
