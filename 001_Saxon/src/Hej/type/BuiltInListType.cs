@@ -78,6 +78,8 @@ namespace Saxon.Hej.type
 
         public bool isSameType(SchemaType other) => other == this;
 
+        public bool isZeroLength() => false;
+
         public void checkTypeDerivationIsOK(SchemaType type, int block) => BuiltInType.checkDerivation(this, type, block);
 
         public string getBasicAlphaCode() => "";

@@ -3,7 +3,7 @@ namespace Saxon.Hej.type
     using Saxon.Hej.om;
 
     /// <summary>A type defined in XML Schema, simple or complex, built-in or user-defined.</summary>
-    public interface SchemaType
+    public interface SchemaType : SchemaComponent
     {
         /// <summary>Derivation methods, as bits that can be combined in block and final sets.</summary>
         public const int DERIVATION_RESTRICTION = 1;

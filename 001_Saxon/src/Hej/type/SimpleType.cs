@@ -26,5 +26,8 @@ namespace Saxon.Hej.type
 
         /// <summary>True if the type's values depend on in-scope namespaces (QName, NOTATION and types derived from them).</summary>
         bool isNamespaceSensitive();
+
+        /// <summary>True if every valid value of the type is zero-length.</summary>
+        bool isZeroLength();
     }
 }

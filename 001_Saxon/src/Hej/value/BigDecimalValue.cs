@@ -125,6 +125,10 @@ namespace Saxon.Hej.value
 
         public override NumericValue negate() => new BigDecimalValue(-value);
 
+        public override NumericValue floor() => new BigDecimalValue(BigDecimal.Floor(value));
+
+        public override NumericValue ceiling() => new BigDecimalValue(BigDecimal.Ceiling(value));
+
         public override NumericValue abs() => value.Sign < 0 ? new BigDecimalValue(-value) : this;
 
         public override NumericValue round(int scale) => new BigDecimalValue(BigDecimal.Round(value, scale, RoundingMode.MidpointToPositiveInfinity));

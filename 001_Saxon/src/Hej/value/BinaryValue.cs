@@ -11,6 +11,8 @@ namespace Saxon.Hej.value
 
         public int getLengthInOctets() => binaryValue.Length;
 
+        public bool startsWith(byte[] prefix) => binaryValue.Length >= prefix.Length && binaryValue.Take(prefix.Length).SequenceEqual(prefix);
+
         public override bool Equals(object other) => other is BinaryValue b && b.GetType() == GetType() && b.binaryValue.SequenceEqual(binaryValue);
 
         public override int GetHashCode()

@@ -40,6 +40,10 @@ namespace Saxon.Hej.value
 
         public override NumericValue negate() => new DoubleValue(-value);
 
+        public override NumericValue floor() => new DoubleValue(Math.Floor(value));
+
+        public override NumericValue ceiling() => new DoubleValue(Math.Ceiling(value));
+
         public override NumericValue abs() => new DoubleValue(Math.Abs(value));
 
         public override NumericValue round(int scale) => new DoubleValue(roundDouble(value, scale));

@@ -42,6 +42,10 @@ namespace Saxon.Hej.value
 
         public override NumericValue negate() => new FloatValue(-value);
 
+        public override NumericValue floor() => new FloatValue(MathF.Floor(value));
+
+        public override NumericValue ceiling() => new FloatValue(MathF.Ceiling(value));
+
         public override NumericValue abs() => new FloatValue(Math.Abs(value));
 
         public override NumericValue round(int scale) => new FloatValue((float)DoubleValue.roundDouble(value, scale));

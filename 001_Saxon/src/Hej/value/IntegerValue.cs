@@ -19,6 +19,10 @@ namespace Saxon.Hej.value
 
         public override bool isWholeNumber() => true;
 
+        public override NumericValue floor() => this;
+
+        public override NumericValue ceiling() => this;
+
         public override NumericValue round(int scale)
         {
             if (scale >= 0)

@@ -29,6 +29,20 @@ namespace Saxon.Hej.value
 
         public abstract NumericValue abs();
 
+        public abstract NumericValue floor();
+
+        public abstract NumericValue ceiling();
+
+        /// <summary>The value as a 1-based position: the integer if it is whole and between 1 and int.MaxValue, else -1.</summary>
+        public int asSubscript()
+        {
+            if (!isWholeNumber() || isNaN() || compareTo(1L) < 0 || compareTo((long)int.MaxValue) > 0)
+            {
+                return -1;
+            }
+            return (int)longValue();
+        }
+
         /// <summary>Round to the given number of decimal places, halves rounded towards positive infinity (fn:round).</summary>
         public abstract NumericValue round(int scale);
 

@@ -1,4 +1,6 @@
+using Saxon.Hej.om;
 using Saxon.Hej.str;
+using Saxon.Hej.z;
 using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
@@ -41,6 +43,21 @@ namespace Saxon.Hej.value
         public int length32() => value.length32();
 
         public bool isEmpty() => value.isEmpty();
+
+        /// <summary>The characters of the string as a sequence of xs:integer code points, produced on demand.</summary>
+        public SequenceIterator iterateCharacters() => new CodePointIterator(value.codePoints());
+
+        private sealed class CodePointIterator : SequenceIterator
+        {
+            private readonly IntIterator codePoints;
+
+            public CodePointIterator(IntIterator codePoints)
+            {
+                this.codePoints = codePoints;
+            }
+
+            public Item next() => codePoints.hasNext() ? Int64Value.makeIntegerValue(codePoints.next()) : null;
+        }
 
         public override bool effectiveBooleanValue() => !value.isEmpty();
 
