@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Text.RegularExpressions;
 using Saxon.Ejava.lang;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
@@ -14,7 +13,6 @@ namespace Saxon.Hej.type
     public sealed class BuiltInAtomicType : AtomicType
     {
         private static readonly Dictionary<int, BuiltInAtomicType> byFingerprint = new Dictionary<int, BuiltInAtomicType>();
-        private static readonly Regex languagePattern = new Regex("^[a-zA-Z]{1,8}(-[a-zA-Z0-9]{1,8})*$");
 
         private readonly int fingerprint;
         private readonly SchemaType baseType;
@@ -273,8 +271,7 @@ namespace Saxon.Hej.type
                     c = StringConverter.StringToInteger.INSTANCE;
                     break;
                 case StandardNames.XS_FLOAT:
-                    c = new StringConverter.StringToFloat(rules);
-                    break;
+                    return new StringConverter.StringToFloat(rules);
                 case StandardNames.XS_DOUBLE:
                     return rules.getStringToDoubleConverter();
                 case StandardNames.XS_ANY_URI:
@@ -368,7 +365,7 @@ namespace Saxon.Hej.type
             }
             if (this == LANGUAGE)
             {
-                return languagePattern.IsMatch(str);
+                return StringConverter.StringToLanguage.INSTANCE.validate(s) == null;
             }
             if (this == NMTOKEN)
             {
