@@ -24,6 +24,7 @@ using Location = Saxon.Hej.s9api.Location;
 using UnicodeString = Saxon.Hej.str.UnicodeString;
 using GNodeType = Saxon.Hej.type.gnode.GNodeType;
 using Path = System.String;
+using ValidationFailure = Saxon.Hej.type.ValidationFailure;
 using Ejava.Extensions;
 using Saxon.Api;
 using Saxon.Ejavax.xml.transform;

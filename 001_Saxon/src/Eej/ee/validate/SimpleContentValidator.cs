@@ -9,6 +9,7 @@ using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Eej.ee.schema;
 using Saxon.Hej.str;
+using ValidationFailure = Saxon.Hej.type.ValidationFailure;
 
 namespace Saxon.Eej.ee.validate
 {
