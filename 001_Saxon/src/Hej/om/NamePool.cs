@@ -32,6 +32,11 @@ namespace Saxon.Hej.om
         /// <summary>Get the fingerprint of a name, allocating one if the name is new.</summary>
         public int allocateFingerprint(NamespaceUri uri, string local)
         {
+            int standard = StandardNames.getFingerprint(uri, local);
+            if (standard != -1)
+            {
+                return standard;
+            }
             lock (sync)
             {
                 if (!index.TryGetValue(uri, out Dictionary<string, int> locals))
@@ -64,6 +69,11 @@ namespace Saxon.Hej.om
         /// <summary>Get the fingerprint of a name, or -1 if none has been allocated.</summary>
         public int getFingerprint(NamespaceUri uri, string local)
         {
+            int standard = StandardNames.getFingerprint(uri, local);
+            if (standard != -1)
+            {
+                return standard;
+            }
             lock (sync)
             {
                 return index.TryGetValue(uri, out Dictionary<string, int> locals) && locals.TryGetValue(local, out int fp) ? fp : -1;
@@ -73,6 +83,11 @@ namespace Saxon.Hej.om
         private StructuredQName lookup(int nameCode)
         {
             int fp = nameCode & FP_MASK;
+            StructuredQName standard = fp < FIRST_ALLOCATED ? StandardNames.getStructuredQName(fp) : null;
+            if (standard != null)
+            {
+                return standard;
+            }
             lock (sync)
             {
                 if (fp < FIRST_ALLOCATED || fp >= FIRST_ALLOCATED + names.Count)
