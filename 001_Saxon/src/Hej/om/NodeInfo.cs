@@ -1,8 +1,10 @@
 namespace Saxon.Hej.om
 {
+    using System.Collections.Generic;
     using Saxon.Ejava.lang;
     using Saxon.Ejavax.xml.transform;
     using Saxon.Hej.s9api;
+    using Saxon.Hej.tree.util;
     using Saxon.Hej.type;
 
     /// <summary>
@@ -46,6 +48,13 @@ namespace Saxon.Hej.om
         NodeInfo getRoot();
 
         bool hasChildNodes();
+
+        /// <summary>The attributes of an element that satisfy the predicate (all if it is null); nothing for other kinds.</summary>
+        SequenceIterator iterateAttributeAxis(NodePredicate predicate);
+
+        IEnumerable<NodeInfo> children() => new Navigator.ChildrenAsIterable(this, null);
+
+        IEnumerable<NodeInfo> children(NodePredicate filter) => new Navigator.ChildrenAsIterable(this, filter);
 
         /// <summary>Appends to the buffer an identifier that is unique to this node among all the trees in use.</summary>
         void generateId(StringBuilder buffer);

@@ -1,7 +1,10 @@
 namespace Saxon.Hej.tree.util
 {
     using System;
+    using System.Collections;
+    using System.Collections.Generic;
     using Saxon.Hej.om;
+    using Saxon.Hej.tree.iter;
 
     /// <summary>Static helpers for navigating a tree, for any implementation of NodeInfo.</summary>
     public static class Navigator
@@ -55,6 +58,79 @@ namespace Saxon.Hej.tree.util
                 }
             }
             return parentBase;
+        }
+
+        /// <summary>The items of the iterator that are nodes satisfying the predicate; all of them if it is null.</summary>
+        public static SequenceIterator filter(SequenceIterator iter, NodePredicate predicate)
+        {
+            return predicate == null ? iter : new FilteringIterator(iter, predicate);
+        }
+
+        /// <summary>The node alone if it exists and satisfies the predicate (or the predicate is null), else nothing.</summary>
+        public static SequenceIterator filteredSingleton(GNode node, NodePredicate predicate)
+        {
+            return node != null && (predicate == null || predicate.test(node)) ? SingletonIterator.makeIterator(node) : EmptyIterator.INSTANCE;
+        }
+
+        /// <summary>The node itself, if it satisfies the predicate, followed by the nodes of the iterator.</summary>
+        public static SequenceIterator orSelf(GNode self, SequenceIterator iter, NodePredicate predicate)
+        {
+            return predicate == null || predicate.test(self) ? new PrependIterator(self, iter) : iter;
+        }
+
+        private sealed class FilteringIterator : SequenceIterator
+        {
+            private readonly SequenceIterator @base;
+            private readonly NodePredicate predicate;
+
+            public FilteringIterator(SequenceIterator @base, NodePredicate predicate)
+            {
+                this.@base = @base;
+                this.predicate = predicate;
+            }
+
+            public Item next()
+            {
+                Item item;
+                while ((item = @base.next()) != null)
+                {
+                    if (item is GNode node && predicate.test(node))
+                    {
+                        return item;
+                    }
+                }
+                return null;
+            }
+
+            public void close()
+            {
+                @base.close();
+            }
+        }
+
+        /// <summary>The children of a node that satisfy a predicate, as an enumerable that can be read more than once.</summary>
+        public sealed class ChildrenAsIterable : IEnumerable<NodeInfo>
+        {
+            private readonly NodeInfo parent;
+            private readonly NodePredicate filter;
+
+            public ChildrenAsIterable(NodeInfo parent, NodePredicate filter)
+            {
+                this.parent = parent;
+                this.filter = filter;
+            }
+
+            public IEnumerator<NodeInfo> GetEnumerator()
+            {
+                SequenceIterator iter = parent.iterateChildAxis(filter);
+                Item item;
+                while ((item = iter.next()) != null)
+                {
+                    yield return (NodeInfo)item;
+                }
+            }
+
+            IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
 
         private static string resolve(string relative, string baseUri)
