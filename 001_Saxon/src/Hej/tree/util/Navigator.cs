@@ -48,7 +48,7 @@ namespace Saxon.Hej.tree.util
                 string xmlBase = kind == ELEMENT ? node.getAttributeValue(NamespaceUri.XML, "base") : null;
                 return xmlBase == null ? node.getSystemId() : resolve(xmlBase, node.getSystemId());
             }
-            string parentBase = getBaseURI(parent);
+            string parentBase = parent.getBaseURI();
             if (kind == ELEMENT)
             {
                 string xmlBase = node.getAttributeValue(NamespaceUri.XML, "base");
