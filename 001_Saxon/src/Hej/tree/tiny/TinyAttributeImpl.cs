@@ -22,6 +22,8 @@ namespace Saxon.Hej.tree.tiny
 
         protected override int getNameCode() => tree.attCode[nodeNr];
 
+        protected override int getRootNr() => tree.getRootNr(getParentNr());
+
         public override NodeInfo getParent() => tree.getNode(getParentNr());
 
         protected override long getSequenceKey() => ((long)getParentNr() << 32) + 1 + (nodeNr - tree.alpha[getParentNr()]);

@@ -79,7 +79,10 @@ namespace Saxon.Hej.tree.tiny
 
         public virtual string getAttributeValue(NamespaceUri uri, string local) => null;
 
-        public NodeInfo getRoot() => tree.getRootNode();
+        public NodeInfo getRoot() => tree.getNode(getRootNr());
+
+        /// <summary>The number of the root of the node's tree (a tiny tree may hold several, one after another).</summary>
+        protected virtual int getRootNr() => tree.getRootNr(nodeNr);
 
         public virtual bool hasChildNodes() => false;
 
@@ -137,21 +140,25 @@ namespace Saxon.Hej.tree.tiny
             followingFrom(tree.getEndOfSubtree(nodeNr), predicate);
 
         /// <summary>The nodes from the given number to the end of the tree.</summary>
-        protected SequenceIterator followingFrom(int start, NodePredicate predicate) =>
-            new TinyAxisIterator(tree, start < tree.numberOfNodes ? start : -1, k => k + 1 < tree.numberOfNodes ? k + 1 : -1, predicate);
+        protected SequenceIterator followingFrom(int start, NodePredicate predicate)
+        {
+            int end = tree.getEndOfSubtree(getRootNr());
+            return new TinyAxisIterator(tree, start < end ? start : -1, k => k + 1 < end ? k + 1 : -1, predicate);
+        }
 
         public virtual SequenceIterator iteratePrecedingAxis(NodePredicate predicate)
         {
             int ancestor = tree.getParentNr(nodeNr);
+            int root = getRootNr();
             int step(int k)
             {
                 int j = k - 1;
-                while (j >= 0 && j == ancestor)
+                while (j >= root && j == ancestor)
                 {
                     ancestor = tree.getParentNr(ancestor);
                     j--;
                 }
-                return j;
+                return j >= root ? j : -1;
             }
             return new TinyAxisIterator(tree, step(nodeNr), step, predicate);
         }

@@ -258,6 +258,15 @@ namespace Saxon.Hej.tree.tiny
             return k;
         }
 
+        internal int getRootNr(int nr)
+        {
+            for (int p = getParentNr(nr); p >= 0; p = getParentNr(nr))
+            {
+                nr = p;
+            }
+            return nr;
+        }
+
         internal int getFirstChildNr(int nr) => nr + 1 < numberOfNodes && depth[nr + 1] > depth[nr] ? nr + 1 : -1;
 
         internal int getNextSiblingNr(int nr) => next[nr] > nr ? next[nr] : -1;
