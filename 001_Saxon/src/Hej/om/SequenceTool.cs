@@ -131,5 +131,11 @@ namespace Saxon.Hej.om
         {
             return getStringValue(sequence).ToString();
         }
+
+        /// <summary>An attribute map of the attributes in a list, which must have distinct names.</summary>
+        public static AttributeMap attributeMapFromList(System.Collections.Generic.IList<AttributeInfo> list)
+        {
+            return SmallAttributeMap.of(list);
+        }
     }
 }

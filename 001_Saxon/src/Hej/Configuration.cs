@@ -1,0 +1,241 @@
+namespace Saxon.Hej
+{
+    using System.Collections.Generic;
+    using Saxon.Ejava.lang;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.type;
+    using Saxon.Hej.z;
+
+    /// <summary>
+    /// The settings and shared resources (name pool, conversion rules, feature values) that govern
+    /// processing. This base class is the open edition: it licenses no feature. Editions that can be
+    /// licensed are subclasses.
+    /// </summary>
+    public class Configuration
+    {
+        public const int XSD10 = 10;
+        public const int XSD11 = 11;
+
+        /// <summary>Codes of the features that a licence can grant; single bits, so they can be combined.</summary>
+        public static class LicenseFeature
+        {
+            public const int SCHEMA_VALIDATION = 1;
+            public const int ENTERPRISE_XSLT = 2;
+            public const int ENTERPRISE_XQUERY = 4;
+            public const int PROFESSIONAL_EDITION = 8;
+        }
+
+        private const int WRONG_EDITION_REASON = 6;
+
+        protected NamePool namePool = new NamePool();
+        private readonly ConversionRules conversionRules = new ConversionRules();
+        protected int xsdVersion = XSD11;
+        private Logger logger = new StandardLogger();
+
+        /// <summary>Codes of the features that take a boolean value.</summary>
+        protected readonly IntHashSet booleanFeatures = new IntHashSet();
+        private readonly Dictionary<int, object> featureValues = new Dictionary<int, object>();
+
+        public Configuration()
+        {
+            foreach (FeatureData f in FeatureIndex.all())
+            {
+                if (f.type == typeof(bool))
+                {
+                    booleanFeatures.add(f.code);
+                }
+            }
+        }
+
+        public NamePool getNamePool() => namePool;
+
+        public void setNamePool(NamePool targetNamePool)
+        {
+            namePool = targetNamePool;
+        }
+
+        public ConversionRules getConversionRules() => conversionRules;
+
+        /// <summary>The version of XML Schema in use: XSD10 or XSD11.</summary>
+        public int getXsdVersion() => xsdVersion;
+
+        public Logger getLogger() => logger;
+
+        public void setLogger(Logger logger)
+        {
+            this.logger = logger;
+        }
+
+        public bool isTiming() => getBooleanProperty(Feature<bool>.TIMING);
+
+        /// <summary>"HE": the open edition.</summary>
+        public virtual string getEditionCode() => "HE";
+
+        public virtual bool isLicensedFeature(int feature) => false;
+
+        /// <summary>Throws a LicenseException: no licensed feature is available in this edition.</summary>
+        public virtual void checkLicensedFeature(int feature, string name, int localLicenseId)
+        {
+            throw new LicenseException("Requested feature (" + name + ") requires a licensed edition, but the current Configuration is the open edition", WRONG_EDITION_REASON);
+        }
+
+        /// <summary>A property of the licence; null, as there is no licence.</summary>
+        public virtual string getLicenseFeature(string name) => null;
+
+        public virtual bool isFeatureAllowedBySecondaryLicense(int localLicenseId, int feature) => false;
+
+        /// <summary>Share the licence state of another configuration; there is none to share here.</summary>
+        public virtual void importLicenseDetails(Configuration other)
+        {
+        }
+
+        public virtual void disableLicensing()
+        {
+        }
+
+        public virtual void displayLicenseMessage()
+        {
+        }
+
+        /// <summary>A checker of the characters allowed in XML documents of the XML version in use.</summary>
+        public IntPredicateProxy getValidCharacterChecker()
+        {
+            if ("1.1".Equals(getConfigurationProperty(Feature<string>.XML_VERSION)))
+            {
+                return IntPredicateLambda.of(c => (c >= 1 && c <= 0xD7FF) || (c >= 0xE000 && c <= 0xFFFD) || (c >= 0x10000 && c <= 0x10FFFF));
+            }
+            return IntPredicateLambda.of(c => c == 0x9 || c == 0xA || c == 0xD || (c >= 0x20 && c <= 0xD7FF)
+                || (c >= 0xE000 && c <= 0xFFFD) || (c >= 0x10000 && c <= 0x10FFFF));
+        }
+
+        public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
+
+        public bool getBooleanProperty(Feature<bool> feature) => (bool)getFeature(feature.data);
+
+        public T getConfigurationProperty<T>(Feature<T> feature) => (T)getFeature(feature.data);
+
+        public void setConfigurationProperty<T>(Feature<T> feature, T value)
+        {
+            setFeature(feature.data, value);
+        }
+
+        /// <summary>The value of the feature with this URI.</summary>
+        public object getConfigurationProperty(string name) => getFeature(requireFeature(name));
+
+        /// <summary>Set the feature with this URI. Throws IllegalArgumentException if there is no such feature or the value is of the wrong type.</summary>
+        public virtual void setConfigurationProperty(string name, object value)
+        {
+            setFeature(requireFeature(name), value);
+        }
+
+        private static FeatureData requireFeature(string name)
+        {
+            FeatureData data = FeatureIndex.getData(name);
+            if (data == null)
+            {
+                throw new IllegalArgumentException("Unknown configuration property " + name);
+            }
+            return data;
+        }
+
+        public virtual void setFeature(FeatureData feature, object value)
+        {
+            string name = feature.uri;
+            if (booleanFeatures.contains(feature.code))
+            {
+                internalSetBooleanProperty(feature.code, name, requireBoolean(name, value));
+            }
+            else if (feature.type == typeof(int))
+            {
+                featureValues[feature.code] = requireInteger(name, value);
+            }
+            else if (feature.code == Feature<string>.XSD_VERSION.code)
+            {
+                string v = requireString(name, value);
+                if (v != "1.0" && v != "1.1")
+                {
+                    throw new IllegalArgumentException("XSD version must be \"1.0\" or \"1.1\"");
+                }
+                xsdVersion = v == "1.0" ? XSD10 : XSD11;
+                featureValues[feature.code] = v;
+            }
+            else if (feature.code == Feature<string>.XML_VERSION.code)
+            {
+                string v = requireString(name, value);
+                if (v != "1.0" && v != "1.1")
+                {
+                    throw new IllegalArgumentException("XML version must be \"1.0\" or \"1.1\"");
+                }
+                featureValues[feature.code] = v;
+            }
+            else if (value is NamePool pool && feature.code == Api.Feature.NAME_POOL.Code)
+            {
+                namePool = pool;
+            }
+            else
+            {
+                featureValues[feature.code] = value;
+            }
+        }
+
+        protected internal virtual object getFeature(FeatureData feature)
+        {
+            if (feature.code == Api.Feature.NAME_POOL.Code)
+            {
+                return namePool;
+            }
+            return featureValues.TryGetValue(feature.code, out object v) ? v : feature.defaultValue;
+        }
+
+        protected void internalSetBooleanProperty(int code, string name, bool value)
+        {
+            featureValues[code] = value;
+        }
+
+        /// <summary>The value as a boolean: a bool, or one of the strings true/false, yes/no, on/off, 1/0.</summary>
+        public static bool requireBoolean(string propertyName, object value)
+        {
+            if (value is bool b)
+            {
+                return b;
+            }
+            if (value is string s)
+            {
+                switch (s.Trim())
+                {
+                    case "true": case "yes": case "on": case "1":
+                        return true;
+                    case "false": case "no": case "off": case "0":
+                        return false;
+                }
+            }
+            throw new IllegalArgumentException(propertyName + " must be a boolean, or the string \"true\" or \"false\"");
+        }
+
+        /// <summary>The value as an integer: an int, or a string holding one.</summary>
+        public static int requireInteger(string propertyName, object value)
+        {
+            if (value is int i)
+            {
+                return i;
+            }
+            if (value is string s && int.TryParse(s.Trim(), out int n))
+            {
+                return n;
+            }
+            throw new IllegalArgumentException(propertyName + " must be an integer");
+        }
+
+        public static string requireString(string propertyName, object value)
+        {
+            if (value is string s)
+            {
+                return s;
+            }
+            throw new IllegalArgumentException(propertyName + " must be a string");
+        }
+    }
+}

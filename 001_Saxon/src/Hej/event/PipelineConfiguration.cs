@@ -1,0 +1,96 @@
+namespace Saxon.Hej.@event
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.lib;
+
+    /// <summary>
+    /// Settings shared by the stages of one push pipeline: the configuration, the error reporter,
+    /// named components, and options affecting validation and copying.
+    /// </summary>
+    public class PipelineConfiguration
+    {
+        private Configuration config;
+        private ErrorReporter errorReporter;
+        private CopyInformee copyInformee;
+        private bool recoverFromValidationErrors;
+        private bool useXsiSchemaLocation;
+        private Dictionary<string, object> components;
+
+        public PipelineConfiguration(Configuration config)
+        {
+            this.config = config;
+            useXsiSchemaLocation = config.getBooleanProperty(Feature<bool>.USE_XSI_SCHEMA_LOCATION);
+        }
+
+        /// <summary>A copy whose settings can then be changed without affecting the original.</summary>
+        public PipelineConfiguration(PipelineConfiguration p)
+        {
+            config = p.config;
+            errorReporter = p.errorReporter;
+            copyInformee = p.copyInformee;
+            recoverFromValidationErrors = p.recoverFromValidationErrors;
+            useXsiSchemaLocation = p.useXsiSchemaLocation;
+            if (p.components != null)
+            {
+                components = new Dictionary<string, object>(p.components);
+            }
+        }
+
+        public Configuration getConfiguration() => config;
+
+        public void setConfiguration(Configuration config)
+        {
+            this.config = config;
+        }
+
+        public ErrorReporter getErrorReporter() => errorReporter;
+
+        public void setErrorReporter(ErrorReporter errorReporter)
+        {
+            this.errorReporter = errorReporter;
+        }
+
+        public CopyInformee getCopyInformee() => copyInformee;
+
+        public void setCopyInformee(CopyInformee informee)
+        {
+            copyInformee = informee;
+        }
+
+        public bool isRecoverFromValidationErrors() => recoverFromValidationErrors;
+
+        public void setRecoverFromValidationErrors(bool recover)
+        {
+            recoverFromValidationErrors = recover;
+        }
+
+        public bool isUseXsiSchemaLocation() => useXsiSchemaLocation;
+
+        public void setUseXsiSchemaLocation(bool recognize)
+        {
+            useXsiSchemaLocation = recognize;
+        }
+
+        /// <summary>Register a named object for use by any stage of the pipeline (null removes it).</summary>
+        public void setComponent(string name, object value)
+        {
+            if (components == null)
+            {
+                components = new Dictionary<string, object>();
+            }
+            if (value == null)
+            {
+                components.Remove(name);
+            }
+            else
+            {
+                components[name] = value;
+            }
+        }
+
+        public object getComponent(string name)
+        {
+            return components != null && components.TryGetValue(name, out object value) ? value : null;
+        }
+    }
+}

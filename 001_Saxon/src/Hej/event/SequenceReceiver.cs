@@ -1,0 +1,71 @@
+namespace Saxon.Hej.@event
+{
+    using Saxon.Hej.expr.parser;
+    using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+
+    /// <summary>
+    /// Base class of receivers that accept a sequence of arbitrary items (through append) as well
+    /// as the events of a document or element tree.
+    /// </summary>
+    public abstract class SequenceReceiver : Receiver
+    {
+        protected bool previousAtomic = false;
+        protected PipelineConfiguration pipelineConfiguration;
+        protected string systemId = null;
+
+        public SequenceReceiver(PipelineConfiguration pipe)
+        {
+            pipelineConfiguration = pipe;
+        }
+
+        public virtual PipelineConfiguration getPipelineConfiguration() => pipelineConfiguration;
+
+        public virtual void setPipelineConfiguration(PipelineConfiguration pipelineConfiguration)
+        {
+            this.pipelineConfiguration = pipelineConfiguration;
+        }
+
+        public Configuration getConfiguration() => pipelineConfiguration.getConfiguration();
+
+        public NamePool getNamePool() => pipelineConfiguration.getConfiguration().getNamePool();
+
+        public virtual void setSystemId(string systemId)
+        {
+            this.systemId = systemId;
+        }
+
+        public virtual string getSystemId() => systemId;
+
+        public virtual void setUnparsedEntity(string name, string systemID, string publicID)
+        {
+        }
+
+        public virtual void open()
+        {
+            previousAtomic = false;
+        }
+
+        public abstract void append(Item item, Location locationId, int copyNamespaces);
+
+        public virtual void append(Item item)
+        {
+            append(item, Loc.NONE, ReceiverOption.ALL_NAMESPACES);
+        }
+
+        public abstract void startDocument(int properties);
+        public abstract void endDocument();
+        public abstract void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties);
+        public abstract void endElement();
+        public abstract void characters(UnicodeString chars, Location locationId, int properties);
+        public abstract void processingInstruction(string name, UnicodeString data, Location locationId, int properties);
+        public abstract void comment(UnicodeString content, Location locationId, int properties);
+        public abstract void close();
+
+        public virtual bool usesTypeAnnotations() => false;
+
+        public virtual bool handlesAppend() => true;
+    }
+}
