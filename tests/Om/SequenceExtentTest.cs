@@ -20,6 +20,12 @@ namespace Saxon.Tests.Om
         public int getNodeKind() => 3;
         public GNode getParent() => null;
         public int compareOrder(GNode other) => 0;
+        public SequenceIterator iterateChildAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
+        public SequenceIterator iterateDescendantAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
+        public SequenceIterator iterateFollowingAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
+        public SequenceIterator iterateFollowingSiblingAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
+        public SequenceIterator iteratePrecedingAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
+        public SequenceIterator iteratePrecedingSiblingAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
         public override string ToString() => value;
     }
 

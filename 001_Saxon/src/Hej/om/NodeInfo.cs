@@ -3,6 +3,8 @@ namespace Saxon.Hej.om
     using System.Collections.Generic;
     using Saxon.Ejava.lang;
     using Saxon.Ejavax.xml.transform;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.s9api;
     using Saxon.Hej.tree.util;
     using Saxon.Hej.type;
@@ -14,6 +16,8 @@ namespace Saxon.Hej.om
     public interface NodeInfo : GNode, Source, Location
     {
         TreeInfo getTreeInfo();
+
+        Configuration getConfiguration() => getTreeInfo().getConfiguration();
 
         new string getSystemId();
 
@@ -55,6 +59,18 @@ namespace Saxon.Hej.om
         IEnumerable<NodeInfo> children() => new Navigator.ChildrenAsIterable(this, null);
 
         IEnumerable<NodeInfo> children(NodePredicate filter) => new Navigator.ChildrenAsIterable(this, filter);
+
+        /// <summary>The attributes of an element, empty for other kinds.</summary>
+        AttributeMap attributes()
+        {
+            List<AttributeInfo> list = new List<AttributeInfo>();
+            SequenceIterator atts = iterateAttributeAxis(null);
+            for (NodeInfo att; (att = (NodeInfo)atts.next()) != null;)
+            {
+                list.Add(new AttributeInfo(NameOfNode.makeName(att), (SimpleType)att.getSchemaType(), att.getStringValue(), Loc.NONE, ReceiverOption.NONE));
+            }
+            return SmallAttributeMap.of(list);
+        }
 
         /// <summary>Appends to the buffer an identifier that is unique to this node among all the trees in use.</summary>
         void generateId(StringBuilder buffer);

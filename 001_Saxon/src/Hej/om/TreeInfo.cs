@@ -8,6 +8,8 @@ namespace Saxon.Hej.om
     {
         NodeInfo getRootNode();
 
+        Configuration getConfiguration();
+
         /// <summary>A number that identifies the tree; document order between trees follows it.</summary>
         long getDocumentNumber();
 

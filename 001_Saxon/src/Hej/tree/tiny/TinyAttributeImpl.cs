@@ -1,6 +1,7 @@
 namespace Saxon.Hej.tree.tiny
 {
     using Saxon.Ejava.lang;
+    using Saxon.Hej.@event;
     using Saxon.Hej.om;
     using Saxon.Hej.str;
     using Saxon.Hej.tree.iter;
@@ -33,7 +34,7 @@ namespace Saxon.Hej.tree.tiny
         public override SchemaType getSchemaType() => (SchemaType)tree.getAttributeType(nodeNr) ?? BuiltInAtomicType.UNTYPED_ATOMIC;
 
         /// <summary>True if the attribute was not in the source but was added from a default in the schema.</summary>
-        public bool isDefaultedAttribute() => (tree.getAttributeProperties(nodeNr) & TinyTree.DEFAULTED) != 0;
+        public bool isDefaultedAttribute() => (tree.getAttributeProperties(nodeNr) & ReceiverOption.DEFAULTED_VALUE) != 0;
 
         public override void generateId(StringBuilder buffer)
         {

@@ -2,6 +2,7 @@ namespace Saxon.Hej.tree.tiny
 {
     using System.Collections.Generic;
     using System.Threading;
+    using Saxon.Hej.@event;
     using Saxon.Hej.om;
     using Saxon.Hej.str;
     using Saxon.Hej.type;
@@ -20,6 +21,7 @@ namespace Saxon.Hej.tree.tiny
     {
         private static long documentNumberAllocator;
 
+        private readonly Configuration config;
         private readonly NamePool namePool;
         private readonly long documentNumber = Interlocked.Increment(ref documentNumberAllocator);
 
@@ -55,9 +57,10 @@ namespace Saxon.Hej.tree.tiny
         private Dictionary<string, object> userData;
         private Dictionary<string, int> idTable;
 
-        public TinyTree(NamePool namePool, Statistics statistics)
+        public TinyTree(Configuration config, Statistics statistics)
         {
-            this.namePool = namePool;
+            this.config = config;
+            namePool = config.getNamePool();
             int nodes = (int)statistics.getAverageNodes() + 1;
             nodeKind = new byte[nodes];
             depth = new short[nodes];
@@ -72,6 +75,8 @@ namespace Saxon.Hej.tree.tiny
             namespaceMaps = new NamespaceMap[(int)statistics.getAverageNamespaces() + 1];
             charBuffer = new System.Text.StringBuilder((int)statistics.getAverageCharacters() + 1);
         }
+
+        public Configuration getConfiguration() => config;
 
         public NamePool getNamePool() => namePool;
 
@@ -273,6 +278,10 @@ namespace Saxon.Hej.tree.tiny
 
         internal int getPreviousSiblingNr(int nr)
         {
+            if (depth[nr] == 0)
+            {
+                return -1;
+            }
             int k = nr - 1;
             while (k >= 0 && depth[k] > depth[nr])
             {
@@ -334,7 +343,7 @@ namespace Saxon.Hej.tree.tiny
                 {
                     SimpleType t = getAttributeType(a);
                     if ((attCode[a] & NamePool.FP_MASK) == xmlId || (t != null && t.isIdType())
-                        || (getAttributeProperties(a) & IS_ID) != 0)
+                        || (getAttributeProperties(a) & ReceiverOption.IS_ID) != 0)
                     {
                         idTable.TryAdd(attValue[a].Trim(), attParent[a]);
                     }
@@ -354,12 +363,6 @@ namespace Saxon.Hej.tree.tiny
             }
             return idTable.TryGetValue(id, out int nr) ? getNode(nr) : null;
         }
-
-        /// <summary>The receiver property marking an attribute as an ID.</summary>
-        internal const int IS_ID = 0x800;
-
-        /// <summary>The receiver property marking an attribute as supplied from a schema default.</summary>
-        internal const int DEFAULTED = 8;
 
         public void setUnparsedEntity(string name, string systemId, string publicId)
         {
