@@ -6,6 +6,7 @@ namespace Saxon.Hej.tree.tiny
     using Saxon.Hej.str;
     using Saxon.Hej.tree.iter;
     using Saxon.Hej.type;
+    using Type = Saxon.Hej.type.Type;
 
     /// <summary>
     /// An attribute node of a tiny tree, known by its number among the tree's attributes. In document

@@ -7,6 +7,7 @@ namespace Saxon.Hej.tree.tiny
     using Saxon.Hej.str;
     using Saxon.Hej.trans;
     using Saxon.Hej.type;
+    using Type = Saxon.Hej.type.Type;
 
     /// <summary>A builder that makes a <see cref="TinyTree"/> from the events it receives.</summary>
     public class TinyBuilder : Builder

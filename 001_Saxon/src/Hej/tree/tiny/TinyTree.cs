@@ -6,6 +6,7 @@ namespace Saxon.Hej.tree.tiny
     using Saxon.Hej.om;
     using Saxon.Hej.str;
     using Saxon.Hej.type;
+    using Type = Saxon.Hej.type.Type;
 
     /// <summary>
     /// A tree held as parallel arrays indexed by node number, nodes numbered in document order. For
