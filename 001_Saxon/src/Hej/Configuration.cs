@@ -113,6 +113,11 @@ namespace Saxon.Hej
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
 
+        private readonly tree.tiny.TreeStatistics treeStatistics = new tree.tiny.TreeStatistics();
+
+        /// <summary>The statistics used to size the tiny trees built for each purpose.</summary>
+        public tree.tiny.TreeStatistics getTreeStatistics() => treeStatistics;
+
         public bool getBooleanProperty(Feature<bool> feature) => (bool)getFeature(feature.data);
 
         public T getConfigurationProperty<T>(Feature<T> feature) => (T)getFeature(feature.data);

@@ -19,7 +19,7 @@ using Saxon.Hej.ma.trie;
 using Saxon.Hej.s9api;
 using Saxon.Hej.type;
 using Saxon.Hej.type.gnode;
-using TinyTree = Saxon.Impl.Tiny.TinyTree;
+using TinyTree = Saxon.Hej.tree.tiny.TinyTree;
 using Saxon.Hej.value;
 using Saxon.Hej.functions;
 using Saxon.Hej.ma.map;
