@@ -16,6 +16,7 @@ namespace Saxon.Tests.Tree
     public class TinyBuilderTest
     {
         private static readonly NamespaceUri NS = NamespaceUri.of("urn:t");
+        private static readonly Configuration config = new Configuration();
 
         private static List<NodeInfo> all(SequenceIterator iter)
         {
@@ -44,7 +45,7 @@ namespace Saxon.Tests.Tree
         // <?pi go?><r xmlns="urn:t" a="1" d="x"><p:x xmlns:p="urn:p">one<!--c-->two</p:x><y/>tail</r>
         private static TinyBuilder build()
         {
-            TinyBuilder b = new TinyBuilder(new PipelineConfiguration(new Configuration()));
+            TinyBuilder b = new TinyBuilder(new PipelineConfiguration(config));
             b.setSystemId("file:///doc.xml");
             b.open();
             b.startDocument(0);
@@ -112,6 +113,20 @@ namespace Saxon.Tests.Tree
             Assert.Equal(new List<NodeInfo> { doc, r, attributes[0], attributes[1], x, xKids[2] }, ordered);
             Assert.True(doc.compareOrder(build().getCurrentRoot()) < 0);
             Assert.Equal("file:///doc.xml", xKids[0].getBaseURI());
+
+            // appending a node copies its subtree; appending an atomic value adds its string as text
+            TinyBuilder c = new TinyBuilder(new PipelineConfiguration(config));
+            c.open();
+            c.startDocument(0);
+            c.append(r);
+            c.append(new StringValue("!"));
+            c.endDocument();
+            c.close();
+            NodeInfo copy = (NodeInfo)c.getCurrentRoot().iterateChildAxis(null).next();
+            Assert.Equal("p:x,y,'tail'", names(copy.iterateChildAxis(null)));
+            Assert.Equal("a,d", names(copy.iterateAttributeAxis(null)));
+            Assert.Equal(x.getAllNamespaces(), ((NodeInfo)copy.iterateChildAxis(null).next()).getAllNamespaces());
+            Assert.Equal("onetwotail!", c.getCurrentRoot().getStringValue());
         }
     }
 }
