@@ -127,6 +127,14 @@ namespace Saxon.Tests.Tree
             Assert.Equal("a,d", names(copy.iterateAttributeAxis(null)));
             Assert.Equal(x.getAllNamespaces(), ((NodeInfo)copy.iterateChildAxis(null).next()).getAllNamespaces());
             Assert.Equal("onetwotail!", c.getCurrentRoot().getStringValue());
+
+            // without ALL_NAMESPACES a copy keeps only the namespaces its names use
+            TinyBuilder d = new TinyBuilder(new PipelineConfiguration(config));
+            d.open();
+            x.copy(d, 0, Loc.NONE);
+            d.close();
+            Assert.Equal(NamespaceMap.of("p", NamespaceUri.of("urn:p")), d.getCurrentRoot().getAllNamespaces());
+            Assert.Equal("onetwo", d.getCurrentRoot().getStringValue());
         }
     }
 }

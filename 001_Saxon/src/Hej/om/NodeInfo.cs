@@ -60,6 +60,9 @@ namespace Saxon.Hej.om
 
         IEnumerable<NodeInfo> children(NodePredicate filter) => new Navigator.ChildrenAsIterable(this, filter);
 
+        /// <summary>Send the node, with its subtree, to a receiver as events; options from <see cref="CopyOptions"/>.</summary>
+        void copy(Receiver @out, int copyOptions, Location locationId) => Navigator.copy(this, @out, copyOptions, locationId);
+
         /// <summary>The attributes of an element, empty for other kinds.</summary>
         AttributeMap attributes()
         {

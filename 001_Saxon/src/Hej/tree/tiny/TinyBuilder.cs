@@ -205,53 +205,24 @@ namespace Saxon.Hej.tree.tiny
             tree.setUnparsedEntity(name, systemID, publicID);
         }
 
-        /// <summary>Add a copy of a node (with its subtree), or the string value of any other item as text.</summary>
+        /// <summary>
+        /// Add a copy of a node with its subtree (all its in-scope namespaces if the properties include
+        /// ALL_NAMESPACES), or the string value of any other item as text.
+        /// </summary>
         public override void append(Item item, Location location, int properties)
         {
             if (item is NodeInfo node)
             {
-                copy(node, location);
+                int kind = node.getNodeKind();
+                if (kind == Type.ATTRIBUTE || kind == Type.NAMESPACE)
+                {
+                    throw new IllegalArgumentException("A tiny tree cannot hold a parentless " + (kind == Type.ATTRIBUTE ? "attribute" : "namespace") + " node");
+                }
+                node.copy(this, CopyOptions.TYPE_ANNOTATIONS | ((properties & ReceiverOption.ALL_NAMESPACES) != 0 ? CopyOptions.ALL_NAMESPACES : 0), location);
             }
             else
             {
                 characters(item.getUnicodeStringValue(), location, properties);
-            }
-        }
-
-        private void copy(NodeInfo node, Location location)
-        {
-            switch (node.getNodeKind())
-            {
-                case Type.DOCUMENT:
-                    startDocument(ReceiverOption.NONE);
-                    copyChildren(node, location);
-                    endDocument();
-                    break;
-                case Type.ELEMENT:
-                    startElement(NameOfNode.makeName(node), node.getSchemaType(), node.attributes(), node.getAllNamespaces(), location, ReceiverOption.NONE);
-                    copyChildren(node, location);
-                    endElement();
-                    break;
-                case Type.TEXT:
-                    characters(node.getUnicodeStringValue(), location, ReceiverOption.NONE);
-                    break;
-                case Type.COMMENT:
-                    comment(node.getUnicodeStringValue(), location, ReceiverOption.NONE);
-                    break;
-                case Type.PROCESSING_INSTRUCTION:
-                    processingInstruction(node.getLocalPart(), node.getUnicodeStringValue(), location, ReceiverOption.NONE);
-                    break;
-                default:
-                    throw new IllegalArgumentException("A tiny tree cannot hold a parentless " + (node.getNodeKind() == Type.ATTRIBUTE ? "attribute" : "namespace") + " node");
-            }
-        }
-
-        private void copyChildren(NodeInfo node, Location location)
-        {
-            SequenceIterator children = node.iterateChildAxis(null);
-            for (Item child; (child = children.next()) != null;)
-            {
-                copy((NodeInfo)child, location);
             }
         }
 

@@ -3,13 +3,16 @@ namespace Saxon.Hej.tree.util
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using Saxon.Hej.@event;
     using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
     using Saxon.Hej.tree.iter;
+    using Saxon.Hej.type;
 
     /// <summary>Static helpers for navigating a tree, for any implementation of NodeInfo.</summary>
     public static class Navigator
     {
-        private const int ELEMENT = 1, DOCUMENT = 9;
+        private const int ELEMENT = 1, TEXT = 3, PROCESSING_INSTRUCTION = 7, COMMENT = 8, DOCUMENT = 9;
 
         /// <summary>True if a is d, or an ancestor of d.</summary>
         public static bool isAncestorOrSelf(NodeInfo a, NodeInfo d)
@@ -132,6 +135,66 @@ namespace Saxon.Hej.tree.util
 
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
         }
+
+        /// <summary>
+        /// Send a node, with its subtree, to a receiver as events. Each element copied is notified to the
+        /// pipeline's copy informee, if there is one, and the location it returns is that of the element's
+        /// start tag. A parentless attribute or namespace node is appended as an item.
+        /// </summary>
+        public static void copy(NodeInfo node, Receiver @out, int copyOptions, Location locationId)
+        {
+            switch (node.getNodeKind())
+            {
+                case DOCUMENT:
+                    @out.startDocument(ReceiverOption.NONE);
+                    copyChildren(node, @out, copyOptions, locationId);
+                    @out.endDocument();
+                    break;
+                case ELEMENT:
+                    bool typed = (copyOptions & CopyOptions.TYPE_ANNOTATIONS) != 0;
+                    NodeName name = NameOfNode.makeName(node);
+                    List<AttributeInfo> atts = new List<AttributeInfo>();
+                    NamespaceMap namespaces = (copyOptions & CopyOptions.ALL_NAMESPACES) != 0 ? node.getAllNamespaces() : bindingOf(NamespaceMap.emptyMap(), name);
+                    foreach (AttributeInfo att in node.attributes())
+                    {
+                        atts.Add(typed ? att : new AttributeInfo(att.getNodeName(), BuiltInAtomicType.UNTYPED_ATOMIC, att.getValue(), att.getLocation(), att.getProperties()));
+                        if ((copyOptions & CopyOptions.ALL_NAMESPACES) == 0)
+                        {
+                            namespaces = bindingOf(namespaces, att.getNodeName());
+                        }
+                    }
+                    CopyInformee informee = @out.getPipelineConfiguration()?.getCopyInformee();
+                    Location location = informee == null ? locationId : (Location)informee.notifyElementNode(node);
+                    @out.startElement(name, typed ? node.getSchemaType() : Untyped.INSTANCE, SmallAttributeMap.of(atts), namespaces, location, ReceiverOption.NONE);
+                    copyChildren(node, @out, copyOptions, locationId);
+                    @out.endElement();
+                    break;
+                case TEXT:
+                    @out.characters(node.getUnicodeStringValue(), locationId, ReceiverOption.NONE);
+                    break;
+                case COMMENT:
+                    @out.comment(node.getUnicodeStringValue(), locationId, ReceiverOption.NONE);
+                    break;
+                case PROCESSING_INSTRUCTION:
+                    @out.processingInstruction(node.getLocalPart(), node.getUnicodeStringValue(), locationId, ReceiverOption.NONE);
+                    break;
+                default:
+                    @out.append(node, locationId, ReceiverOption.NONE);
+                    break;
+            }
+        }
+
+        private static void copyChildren(NodeInfo node, Receiver @out, int copyOptions, Location locationId)
+        {
+            SequenceIterator children = node.iterateChildAxis(null);
+            for (Item child; (child = children.next()) != null;)
+            {
+                copy((NodeInfo)child, @out, copyOptions, locationId);
+            }
+        }
+
+        private static NamespaceMap bindingOf(NamespaceMap map, NodeName name) =>
+            name.getNamespaceUri().isEmpty() ? map : map.put(name.getPrefix(), name.getNamespaceUri());
 
         private static string resolve(string relative, string baseUri)
         {
