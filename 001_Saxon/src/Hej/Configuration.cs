@@ -8,6 +8,7 @@ namespace Saxon.Hej
     using Saxon.Hej.trans;
     using Saxon.Hej.type;
     using Saxon.Hej.z;
+    using ConversionRules = Saxon.Hej.type.ConversionRules;
 
     /// <summary>
     /// The settings and shared resources (name pool, conversion rules, feature values) that govern
