@@ -323,13 +323,15 @@ namespace Saxon.Hej.@event
         }
 
         /// <summary>
-        /// Append an item to the content: an atomic value becomes text (separated by a space from
-        /// an atomic value just before it), an attribute or namespace node is added to the element
-        /// being started, and any other item is passed on to the next receiver.
+        /// Append an item. Outside any element or document the item is passed on as it is. Inside,
+        /// an atomic value becomes text (separated by a space from an atomic value just before
+        /// it), an attribute or namespace node is added to the element being started, and any
+        /// other item is passed on to the next receiver.
         /// </summary>
         public void append(Item item, Location location, int properties)
         {
-            if (item is AtomicValue av)
+            bool topLevel = pendingStartTag == null && isElement.Count == 0;
+            if (item is AtomicValue av && !topLevel)
             {
                 if (previousAtomic)
                 {
@@ -339,7 +341,6 @@ namespace Saxon.Hej.@event
                 previousAtomic = true;
                 return;
             }
-            bool topLevel = pendingStartTag == null && isElement.Count == 0;
             if (item is NodeInfo node && node.getNodeKind() == ATTRIBUTE_NODE && !topLevel)
             {
                 SimpleType type = node.getSchemaType() as SimpleType ?? BuiltInAtomicType.UNTYPED_ATOMIC;

@@ -47,7 +47,7 @@ namespace Saxon.Hej.@event
                     }
                     ns = ns.put(p2, attUri);
                     attributes = attributes.put(new AttributeInfo(new FingerprintedQName(p2, attUri, name.getLocalPart()),
-                        att.getType(), att.getValue(), att.getLocation(), att.getProperties())).remove(name);
+                        att.getType(), att.getValue(), att.getLocation(), att.getProperties()));
                 }
             }
             nextReceiver.startElement(elemName, type, attributes, ns, location, properties);

@@ -1,0 +1,46 @@
+using Saxon.Ejava.lang;
+using Saxon.Hej;
+using Saxon.Hej.lib;
+using Saxon.Hej.trans;
+using Xunit;
+
+namespace Saxon.Tests.Event
+{
+    public class ConfigurationTest
+    {
+        [Fact]
+        public void FeaturesAreTypedAndValidated()
+        {
+            Configuration config = new Configuration();
+            Assert.True(config.getBooleanProperty(Feature<bool>.ALLOW_EXTERNAL_FUNCTIONS));
+            Assert.False(config.getBooleanProperty(Feature<bool>.LINE_NUMBERING));
+
+            config.setConfigurationProperty(Feature<bool>.LINE_NUMBERING, true);
+            Assert.True(config.getBooleanProperty(Feature<bool>.LINE_NUMBERING));
+            // By URI, a boolean feature also takes the strings "false"/"no"...
+            config.setConfigurationProperty(Saxon.Api.FeatureKeys.LINE_NUMBERING, "no");
+            Assert.Equal(false, config.getConfigurationProperty(Saxon.Api.FeatureKeys.LINE_NUMBERING));
+            // ...and an integer feature a numeric string.
+            config.setConfigurationProperty(Saxon.Api.FeatureKeys.XPATH_VERSION_FOR_XSD, "31");
+            Assert.Equal(31, config.getConfigurationProperty(Feature<int>.XPATH_VERSION_FOR_XSD));
+
+            Assert.Equal(Configuration.XSD11, config.getXsdVersion());
+            config.setConfigurationProperty(Feature<string>.XSD_VERSION, "1.0");
+            Assert.Equal(Configuration.XSD10, config.getXsdVersion());
+
+            Assert.Throws<IllegalArgumentException>(() => config.setConfigurationProperty(Saxon.Api.FeatureKeys.XSD_VERSION, "2.0"));
+            Assert.Throws<IllegalArgumentException>(() => config.setConfigurationProperty(Saxon.Api.FeatureKeys.TIMING, "maybe"));
+            Assert.Throws<IllegalArgumentException>(() => config.setConfigurationProperty("http://example.com/no-such-feature", true));
+            Assert.Throws<IllegalArgumentException>(() => config.getConfigurationProperty("http://example.com/no-such-feature"));
+
+            // XML 1.0 forbids most control characters; XML 1.1 allows them.
+            Assert.False(config.getValidCharacterChecker().test(0x1));
+            config.setConfigurationProperty(Feature<string>.XML_VERSION, "1.1");
+            Assert.True(config.getValidCharacterChecker().test(0x1));
+
+            // The open edition licenses nothing.
+            Assert.False(config.isLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION));
+            Assert.Throws<LicenseException>(() => config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "streaming", -1));
+        }
+    }
+}
