@@ -9,6 +9,7 @@ namespace Saxon.Hej
     using Saxon.Hej.type;
     using Saxon.Hej.z;
     using ConversionRules = Saxon.Hej.type.ConversionRules;
+    using Properties = Saxon.Ejava.util.Properties;
 
     /// <summary>
     /// The settings and shared resources (name pool, conversion rules, feature values) that govern
@@ -72,6 +73,11 @@ namespace Saxon.Hej
 
         public bool isTiming() => getBooleanProperty(Feature<bool>.TIMING);
 
+        public bool isLineNumbering() => getBooleanProperty(Feature<bool>.LINE_NUMBERING);
+
+        /// <summary>True if validation errors in result documents are to be reported as warnings rather than errors.</summary>
+        public bool isValidationWarnings() => getBooleanProperty(Feature<bool>.VALIDATION_WARNINGS);
+
         /// <summary>"HE": the open edition.</summary>
         public virtual string getEditionCode() => "HE";
 
@@ -85,6 +91,18 @@ namespace Saxon.Hej
 
         /// <summary>A property of the licence; null, as there is no licence.</summary>
         public virtual string getLicenseFeature(string name) => null;
+
+        /// <summary>The properties of the licence; null, as there is no licence.</summary>
+        public virtual Properties getLicenseFeatures() => null;
+
+        /// <summary>Register the licence of a dependent module; none can be registered here, so the result is -1, no local licence.</summary>
+        public virtual int registerLocalLicense(string dmk) => -1;
+
+        /// <summary>Report that an operation needs an edition with more capabilities than this one.</summary>
+        protected internal virtual void needEnterpriseEdition()
+        {
+            throw new UnsupportedOperationException("This operation requires a licensed edition of the processor with an enterprise configuration");
+        }
 
         public virtual bool isFeatureAllowedBySecondaryLicense(int localLicenseId, int feature) => false;
 

@@ -33,6 +33,7 @@ namespace Saxon.Hej.lib
         public static readonly Feature<bool> IMPLICIT_SCHEMA_IMPORTS = new Feature<bool>(ApiFeature.IMPLICIT_SCHEMA_IMPORTS.Code);
         public static readonly Feature<bool> EXPATH_FILE_DELETE_TEMPORARY_FILES = new Feature<bool>(ApiFeature.EXPATH_FILE_DELETE_TEMPORARY_FILES.Code);
         public static readonly Feature<bool> LINE_NUMBERING = new Feature<bool>(ApiFeature.LINE_NUMBERING.Code);
+        public static readonly Feature<bool> VALIDATION_WARNINGS = new Feature<bool>(ApiFeature.VALIDATION_WARNINGS.Code);
         public static readonly Feature<bool> TIMING = new Feature<bool>(ApiFeature.TIMING.Code);
         public static readonly Feature<string> XSD_VERSION = new Feature<string>(ApiFeature.XSD_VERSION.Code);
         public static readonly Feature<string> STREAMABILITY = new Feature<string>(ApiFeature.STREAMABILITY.Code);
