@@ -1,7 +1,7 @@
-using System.Collections.Generic;
-
 namespace Saxon.Hej.om
 {
+    using System.Collections.Generic;
+
     /// <summary>
     /// Fixed fingerprints (below the NamePool's first allocated one) for the names of the built-in
     /// XML Schema types, and lookups between them and their expanded names.

@@ -1,7 +1,7 @@
-using Saxon.Hej.om;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.om;
+
     /// <summary>The item type item(), which matches every item.</summary>
     public sealed class AnyItemType : ItemType
     {

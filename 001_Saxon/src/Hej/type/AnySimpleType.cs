@@ -1,9 +1,10 @@
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.om;
+    using AtomicSequence = Saxon.Hej.om.AtomicSequence;
+    using Saxon.Hej.str;
+    using Saxon.Hej.value;
+
     /// <summary>The type xs:anySimpleType: the base of all simple types; any string is valid and its typed value is xs:untypedAtomic.</summary>
     public sealed class AnySimpleType : SimpleType
     {

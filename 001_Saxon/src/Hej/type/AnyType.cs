@@ -1,8 +1,9 @@
-using Saxon.Hej.om;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.om;
+    using AtomicSequence = Saxon.Hej.om.AtomicSequence;
+    using Saxon.Hej.value;
+
     /// <summary>The type xs:anyType: the root of the type hierarchy, allowing any attributes and any mixed content.</summary>
     public sealed class AnyType : ComplexType
     {

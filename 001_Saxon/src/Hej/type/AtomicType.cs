@@ -1,8 +1,8 @@
-using Saxon.Hej.str;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.str;
+    using Saxon.Hej.value;
+
     using Saxon.Hej.om;
 
     /// <summary>An atomic type, built-in or user-defined.</summary>

@@ -1,11 +1,12 @@
-using System.Collections.Generic;
-using Saxon.Ejava.lang;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using System.Collections.Generic;
+    using Saxon.Ejava.lang;
+    using Saxon.Hej.om;
+    using AtomicSequence = Saxon.Hej.om.AtomicSequence;
+    using Saxon.Hej.str;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// One of the built-in atomic types of XML Schema and XPath (xs:string, xs:integer, xs:untypedAtomic,
     /// ...), each a single static instance identified by its standard fingerprint.

@@ -1,10 +1,11 @@
-using System.Collections.Generic;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+    using AtomicSequence = Saxon.Hej.om.AtomicSequence;
+    using Saxon.Hej.str;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// A built-in list type: xs:NMTOKENS, xs:IDREFS and xs:ENTITIES (each requiring at least one
     /// item), and ANY_URIS, an anonymous list of xs:anyURI as used by xsi:schemaLocation.

@@ -1,8 +1,8 @@
-using System.Collections.Generic;
-using Saxon.Hej.om;
-
 namespace Saxon.Hej.type
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+
     /// <summary>The registry of the built-in schema types (atomic, list, anySimpleType, anyType, untyped), by fingerprint and by local name.</summary>
     public static class BuiltInType
     {

@@ -1,7 +1,7 @@
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.value;
+
     /// <summary>The outcome of a conversion: either an AtomicValue or a ValidationFailure.</summary>
     public interface ConversionResult
     {

@@ -1,7 +1,7 @@
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.value;
+
     /// <summary>
     /// The rules that govern conversions between atomic values (casting, and validating strings
     /// against simple types) that may vary between configurations, and the choice of converter

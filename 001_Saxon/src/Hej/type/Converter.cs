@@ -1,9 +1,9 @@
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// Converts atomic values from one type to another following the casting rules of XPath.
     /// A converter is chosen for a source and target type (see ConversionRules.getConverter),

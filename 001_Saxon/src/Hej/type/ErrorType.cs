@@ -1,10 +1,11 @@
-using System.Collections.Generic;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+    using AtomicSequence = Saxon.Hej.om.AtomicSequence;
+    using Saxon.Hej.str;
+    using Saxon.Hej.value;
+
     /// <summary>The type xs:error: a union with no member types, so it has no valid values and matches no item.</summary>
     public sealed class ErrorType : SimpleType, PlainType
     {

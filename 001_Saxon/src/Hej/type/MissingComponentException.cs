@@ -1,7 +1,7 @@
-using Saxon.Ejava.lang;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Ejava.lang;
+
     /// <summary>
     /// Thrown when a reference to a schema component cannot be resolved because no component
     /// of that name is present.

@@ -1,9 +1,9 @@
-using System;
-using Saxon.Hej.s9api;
-using Saxon.Hej.trans;
-
 namespace Saxon.Hej.type
 {
+    using System;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.trans;
+
     /// <summary>An error found in a schema, or in the use of schema components.</summary>
     public class SchemaException : XPathException
     {

@@ -1,8 +1,8 @@
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+
     /// <summary>A simple type: atomic, list or union; built-in or user-defined.</summary>
     public interface SimpleType : SchemaType
     {

@@ -1,11 +1,11 @@
-using System.Text.RegularExpressions;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using System.Text.RegularExpressions;
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// A converter from strings (xs:string or xs:untypedAtomic values, or plain text being
     /// validated) to values of one atomic type, applying that type's lexical rules.

@@ -1,10 +1,10 @@
-using System.Globalization;
-using Saxon.Ejava.lang;
-using Saxon.Hej.str;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using System.Globalization;
+    using Saxon.Ejava.lang;
+    using Saxon.Hej.str;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// Converts strings to xs:double under the XSD 1.0 lexical rules: optional sign, digits with an
     /// optional decimal point, optional exponent; or "INF", "-INF", "NaN". Surrounding whitespace is

@@ -1,8 +1,9 @@
-using Saxon.Hej.om;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.om;
+    using AtomicSequence = Saxon.Hej.om.AtomicSequence;
+    using Saxon.Hej.value;
+
     /// <summary>The type xs:untyped: the type annotation of elements that have not been validated.</summary>
     public sealed class Untyped : ComplexType
     {

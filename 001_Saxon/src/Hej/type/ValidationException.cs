@@ -1,8 +1,8 @@
-using System;
-using Saxon.Hej.trans;
-
 namespace Saxon.Hej.type
 {
+    using System;
+    using Saxon.Hej.trans;
+
     /// <summary>
     /// The exception raised when a value or document is found invalid against a schema type; it
     /// carries the ValidationFailure that describes the problem.

@@ -1,11 +1,11 @@
-using System.Collections.Generic;
-using Saxon.Hej.om;
-using Saxon.Hej.s9api;
-using Saxon.Hej.trans;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// A description of why a value or node is invalid. It is returned, rather than thrown, by
     /// conversions and validation methods, and turned into a ValidationException when it must be

@@ -1,9 +1,9 @@
-using System;
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using System;
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+
     /// <summary>An xs:anyURI value. Any string is accepted (as in XSD 1.1); it compares as a string.</summary>
     public class AnyURIValue : StringValue
     {

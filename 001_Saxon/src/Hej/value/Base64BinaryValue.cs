@@ -1,10 +1,10 @@
-using System;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using System;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.type;
+
     /// <summary>An xs:base64Binary value.</summary>
     public class Base64BinaryValue : BinaryValue
     {

@@ -1,11 +1,11 @@
-using System.Numerics;
-using Saxon.Ejava.lang;
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-using Singulink.Numerics;
-
 namespace Saxon.Hej.value
 {
+    using System.Numerics;
+    using Saxon.Ejava.lang;
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+    using Singulink.Numerics;
+
     /// <summary>An xs:decimal value that is not held as an integer: an exact BigDecimal.</summary>
     public class BigDecimalValue : DecimalValue
     {
@@ -33,7 +33,7 @@ namespace Saxon.Hej.value
                 negative = s[i] == '-';
                 i++;
             }
-            System.Text.StringBuilder digits = new System.Text.StringBuilder(n);
+            global::System.Text.StringBuilder digits = new global::System.Text.StringBuilder(n);
             int scale = 0;
             bool point = false;
             for (; i < n; i++)
@@ -60,7 +60,7 @@ namespace Saxon.Hej.value
             {
                 return new ValidationFailure("Cannot convert string " + Hej.trans.Err.wrap(s, Hej.trans.Err.VALUE) + " to xs:decimal: no digits");
             }
-            BigInteger mantissa = BigInteger.Parse(digits.ToString(), System.Globalization.CultureInfo.InvariantCulture);
+            BigInteger mantissa = BigInteger.Parse(digits.ToString(), global::System.Globalization.CultureInfo.InvariantCulture);
             return new BigDecimalValue(new BigDecimal(negative ? -mantissa : mantissa, -scale));
         }
 
@@ -88,7 +88,7 @@ namespace Saxon.Hej.value
         internal static string toPlainString(BigDecimal value)
         {
             BigInteger m = BigInteger.Abs(value.Mantissa);
-            string digits = m.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            string digits = m.ToString(global::System.Globalization.CultureInfo.InvariantCulture);
             int exp = value.Exponent;
             string body;
             if (exp >= 0)

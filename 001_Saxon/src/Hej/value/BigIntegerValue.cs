@@ -1,9 +1,9 @@
-using System.Numerics;
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using System.Numerics;
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+
     /// <summary>An integer value of any size (normally one outside the range of a long).</summary>
     public sealed class BigIntegerValue : IntegerValue
     {

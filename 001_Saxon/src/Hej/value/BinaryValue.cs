@@ -1,7 +1,7 @@
-using System.Linq;
-
 namespace Saxon.Hej.value
 {
+    using System.Linq;
+
     /// <summary>The base of xs:hexBinary and xs:base64Binary values: a sequence of octets.</summary>
     public abstract class BinaryValue : AtomicValue
     {

@@ -1,8 +1,8 @@
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+
     /// <summary>An xs:boolean value; the two instances are TRUE and FALSE.</summary>
     public sealed class BooleanValue : AtomicValue
     {

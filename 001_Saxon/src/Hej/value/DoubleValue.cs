@@ -1,11 +1,11 @@
-using System;
-using System.Globalization;
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-using Singulink.Numerics;
-
 namespace Saxon.Hej.value
 {
+    using System;
+    using System.Globalization;
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+    using Singulink.Numerics;
+
     /// <summary>An xs:double value.</summary>
     public sealed class DoubleValue : NumericValue
     {

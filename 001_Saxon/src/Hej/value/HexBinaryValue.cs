@@ -1,10 +1,10 @@
-using System;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using System;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.type;
+
     /// <summary>An xs:hexBinary value; its string form uses upper-case hex digits.</summary>
     public class HexBinaryValue : BinaryValue
     {

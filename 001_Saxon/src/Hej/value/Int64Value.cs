@@ -1,10 +1,10 @@
-using System.Numerics;
-using Saxon.Ejava.lang;
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using System.Numerics;
+    using Saxon.Ejava.lang;
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+
     /// <summary>An integer value that fits in a long.</summary>
     public sealed class Int64Value : IntegerValue
     {
@@ -54,7 +54,7 @@ namespace Saxon.Hej.value
 
         public override NumericValue abs() => value >= 0 ? this : negate();
 
-        public override UnicodeString getUnicodeStringValue() => new Twine8(value.ToString(System.Globalization.CultureInfo.InvariantCulture));
+        public override UnicodeString getUnicodeStringValue() => new Twine8(value.ToString(global::System.Globalization.CultureInfo.InvariantCulture));
 
         public override AtomicValue copyAsSubType(AtomicType typeLabel) => new Int64Value(value, typeLabel);
 

@@ -1,11 +1,11 @@
-using System;
-using System.Numerics;
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-using Singulink.Numerics;
-
 namespace Saxon.Hej.value
 {
+    using System;
+    using System.Numerics;
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+    using Singulink.Numerics;
+
     /// <summary>An xs:integer value (or one of a built-in or user subtype): an Int64Value when it fits a long, else a BigIntegerValue.</summary>
     public abstract class IntegerValue : DecimalValue
     {

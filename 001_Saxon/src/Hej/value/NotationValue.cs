@@ -1,8 +1,8 @@
-using Saxon.Hej.om;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.type;
+
     /// <summary>An xs:NOTATION value (in practice, of a user type derived from xs:NOTATION).</summary>
     public class NotationValue : QualifiedNameValue
     {

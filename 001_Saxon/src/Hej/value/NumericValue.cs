@@ -1,10 +1,10 @@
-using System.Numerics;
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-using Singulink.Numerics;
-
 namespace Saxon.Hej.value
 {
+    using System.Numerics;
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+    using Singulink.Numerics;
+
     /// <summary>
     /// The base of the numeric values (xs:double, xs:float, xs:decimal, xs:integer and their subtypes).
     /// Values of different numeric types compare and hash by their numeric value, so 1 eq 1.0e0.

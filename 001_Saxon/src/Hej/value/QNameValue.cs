@@ -1,9 +1,9 @@
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.type;
+
     /// <summary>An xs:QName value.</summary>
     public class QNameValue : QualifiedNameValue
     {

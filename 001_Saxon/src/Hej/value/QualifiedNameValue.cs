@@ -1,8 +1,8 @@
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+
     /// <summary>The base of xs:QName and xs:NOTATION values: an expanded name with the prefix it was written with.</summary>
     public abstract class QualifiedNameValue : AtomicValue
     {

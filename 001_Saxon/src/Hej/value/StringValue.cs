@@ -1,10 +1,10 @@
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.z;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.z;
+    using Saxon.Hej.type;
+
     /// <summary>An atomic value of type xs:string or a type derived from it; also the base of xs:untypedAtomic and xs:anyURI values.</summary>
     public class StringValue : AtomicValue
     {

@@ -1,8 +1,8 @@
-using Saxon.Hej.str;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.str;
+    using Saxon.Hej.type;
+
     /// <summary>An xs:untypedAtomic value: the typed value of an unvalidated node.</summary>
     public class UntypedAtomicValue : StringValue
     {

@@ -1,7 +1,7 @@
-using Saxon.Hej.str;
-
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.str;
+
     /// <summary>
     /// XML whitespace (space, tab, newline, carriage return) handling: trimming, testing, and the
     /// three whitespace facet actions of XML Schema.
