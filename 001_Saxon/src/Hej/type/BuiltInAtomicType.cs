@@ -368,18 +368,14 @@ namespace Saxon.Hej.type
             {
                 return StringConverter.StringToLanguage.INSTANCE.validate(s) == null;
             }
-            if (this == NMTOKEN)
+            if (this == NMTOKEN || this == NAME)
             {
-                return NameChecker.isValidNmtoken(s);
-            }
-            if (this == NAME)
-            {
-                return isValidName(s);
+                return isValidName(s, this == NMTOKEN);
             }
             return NameChecker.isValidNCName(str);
         }
 
-        private static bool isValidName(UnicodeString s)
+        private static bool isValidName(UnicodeString s, bool anyStart)
         {
             long n = s.length();
             if (n == 0)
@@ -389,7 +385,7 @@ namespace Saxon.Hej.type
             for (long i = 0; i < n; i++)
             {
                 int c = s.codePointAt(i);
-                if (c != ':' && !(i == 0 ? NameChecker.isNCNameStartChar(c) : NameChecker.isNCNameChar(c)))
+                if (c != ':' && !(i == 0 && !anyStart ? NameChecker.isNCNameStartChar(c) : NameChecker.isNCNameChar(c)))
                 {
                     return false;
                 }
