@@ -38,7 +38,7 @@ namespace Saxon.Hej.type
         public static readonly BuiltInAtomicType BASE64_BINARY = make(StandardNames.XS_BASE64_BINARY, ANY_ATOMIC, "A2", true, UType.BASE64_BINARY);
         public static readonly BuiltInAtomicType ANY_URI = make(StandardNames.XS_ANY_URI, ANY_ATOMIC, "AU", true, UType.ANY_URI);
         public static readonly BuiltInAtomicType QNAME = make(StandardNames.XS_QNAME, ANY_ATOMIC, "AQ", false, UType.QNAME);
-        public static readonly BuiltInAtomicType NOTATION = make(StandardNames.XS_NOTATION, ANY_ATOMIC, "AN", false, UType.NOTATION);
+        public static readonly BuiltInAtomicType NOTATION = make(StandardNames.XS_NOTATION_TYPE, ANY_ATOMIC, "AN", false, UType.NOTATION);
         public static readonly BuiltInAtomicType UNTYPED_ATOMIC = make(StandardNames.XS_UNTYPED_ATOMIC, ANY_ATOMIC, "AZ", true, UType.UNTYPED_ATOMIC);
         public static readonly BuiltInAtomicType DECIMAL = make(StandardNames.XS_DECIMAL, ANY_ATOMIC, "AD", true, UType.DECIMAL);
         public static readonly BuiltInAtomicType FLOAT = make(StandardNames.XS_FLOAT, ANY_ATOMIC, "AF", true, UType.FLOAT);
@@ -127,9 +127,9 @@ namespace Saxon.Hej.type
 
         public bool isIdRefType() => fingerprint == StandardNames.XS_IDREF;
 
-        public bool isAbstract() => fingerprint == StandardNames.XS_NOTATION || fingerprint == StandardNames.XS_ANY_ATOMIC_TYPE;
+        public bool isAbstract() => fingerprint == StandardNames.XS_NOTATION_TYPE || fingerprint == StandardNames.XS_ANY_ATOMIC_TYPE;
 
-        public bool isNamespaceSensitive() => fingerprint == StandardNames.XS_QNAME || fingerprint == StandardNames.XS_NOTATION;
+        public bool isNamespaceSensitive() => fingerprint == StandardNames.XS_QNAME || fingerprint == StandardNames.XS_NOTATION_TYPE;
 
         /// <summary>True for the primitive types of XPath: those of XML Schema plus xs:integer, xs:untypedAtomic and xs:anyAtomicType.</summary>
         public bool isPrimitiveType()
@@ -280,7 +280,7 @@ namespace Saxon.Hej.type
                     break;
                 case StandardNames.XS_QNAME:
                     return new StringConverter.StringToQName(rules);
-                case StandardNames.XS_NOTATION:
+                case StandardNames.XS_NOTATION_TYPE:
                     return new StringConverter.StringToNotation(rules);
                 case StandardNames.XS_HEX_BINARY:
                     c = StringConverter.StringToHexBinary.INSTANCE;

@@ -16,7 +16,7 @@ namespace Saxon.Hej.type
                 StandardNames.XS_DATE_TIME, StandardNames.XS_DATE, StandardNames.XS_TIME, StandardNames.XS_G_YEAR_MONTH,
                 StandardNames.XS_G_MONTH, StandardNames.XS_G_MONTH_DAY, StandardNames.XS_G_YEAR, StandardNames.XS_G_DAY,
                 StandardNames.XS_HEX_BINARY, StandardNames.XS_BASE64_BINARY, StandardNames.XS_ANY_URI, StandardNames.XS_QNAME,
-                StandardNames.XS_NOTATION, StandardNames.XS_UNTYPED_ATOMIC, StandardNames.XS_DECIMAL, StandardNames.XS_FLOAT,
+                StandardNames.XS_NOTATION_TYPE, StandardNames.XS_UNTYPED_ATOMIC, StandardNames.XS_DECIMAL, StandardNames.XS_FLOAT,
                 StandardNames.XS_DOUBLE, StandardNames.XS_INTEGER, StandardNames.XS_NON_POSITIVE_INTEGER,
                 StandardNames.XS_NEGATIVE_INTEGER, StandardNames.XS_LONG, StandardNames.XS_INT, StandardNames.XS_SHORT,
                 StandardNames.XS_BYTE, StandardNames.XS_NON_NEGATIVE_INTEGER, StandardNames.XS_POSITIVE_INTEGER,

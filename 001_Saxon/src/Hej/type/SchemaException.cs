@@ -17,5 +17,10 @@ namespace Saxon.Hej.type
         {
             setLocator(locator);
         }
+
+        public void setLocation(Location location)
+        {
+            setLocator(location);
+        }
     }
 }
