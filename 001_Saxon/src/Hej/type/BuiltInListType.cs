@@ -91,22 +91,27 @@ namespace Saxon.Hej.type
 
         public SchemaValidationStatus getValidationStatus() => SchemaValidationStatus.VALIDATED;
 
-        private static string[] tokens(UnicodeString value)
+        private static List<UnicodeString> tokens(UnicodeString value)
         {
-            string s = Whitespace.collapseWhitespace(value).ToString();
-            return s.Length == 0 ? new string[0] : s.Split(' ');
+            List<UnicodeString> result = new List<UnicodeString>();
+            Whitespace.Tokenizer tokenizer = new Whitespace.Tokenizer(value);
+            for (AtomicValue token; (token = tokenizer.next()) != null;)
+            {
+                result.Add(token.getUnicodeStringValue());
+            }
+            return result;
         }
 
         public ValidationFailure validateContent(UnicodeString value, NamespaceResolver nsResolver, ConversionRules rules)
         {
-            string[] items = tokens(value);
-            if (items.Length < minLength)
+            List<UnicodeString> items = tokens(value);
+            if (items.Count < minLength)
             {
                 return new ValidationFailure("The value of type " + getDisplayName() + " must contain at least one item");
             }
-            foreach (string item in items)
+            foreach (UnicodeString item in items)
             {
-                ValidationFailure f = itemType.validateContent(StringView.tidy(item), nsResolver, rules);
+                ValidationFailure f = itemType.validateContent(item, nsResolver, rules);
                 if (f != null)
                 {
                     return f;
@@ -123,9 +128,9 @@ namespace Saxon.Hej.type
                 throw f.makeException();
             }
             List<AtomicValue> values = new List<AtomicValue>();
-            foreach (string item in tokens(value))
+            foreach (UnicodeString item in tokens(value))
             {
-                values.Add((AtomicValue)itemType.getTypedValue(StringView.tidy(item), resolver, rules));
+                values.Add((AtomicValue)itemType.getTypedValue(item, resolver, rules));
             }
             return new AtomicArray(values);
         }

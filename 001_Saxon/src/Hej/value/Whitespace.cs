@@ -1,5 +1,6 @@
 namespace Saxon.Hej.value
 {
+    using Saxon.Hej.om;
     using Saxon.Hej.str;
 
     /// <summary>
@@ -87,6 +88,37 @@ namespace Saxon.Hej.value
                 }
             }
             return sb.toUnicodeString();
+        }
+
+        /// <summary>Iterates over the whitespace-separated tokens of a string, as xs:string values.</summary>
+        public sealed class Tokenizer : AtomicIterator
+        {
+            private readonly UnicodeString input;
+            private long position;
+
+            public Tokenizer(UnicodeString input)
+            {
+                this.input = input;
+            }
+
+            public AtomicValue next()
+            {
+                long n = input.length();
+                while (position < n && isWhite(input.codePointAt(position)))
+                {
+                    position++;
+                }
+                if (position >= n)
+                {
+                    return null;
+                }
+                long start = position;
+                while (position < n && !isWhite(input.codePointAt(position)))
+                {
+                    position++;
+                }
+                return new StringValue(input.substring(start, position));
+            }
         }
 
         public static UnicodeString applyWhitespaceNormalization(int action, UnicodeString value)
