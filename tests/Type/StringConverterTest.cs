@@ -1,3 +1,4 @@
+using Saxon.Hej.om;
 using Saxon.Hej.str;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
@@ -58,6 +59,19 @@ namespace Saxon.Tests.Type
             Assert.IsType<StringValue>(Convert(BuiltInAtomicType.NMTOKEN, "1a"));
             Assert.IsType<StringValue>(Convert(BuiltInAtomicType.LANGUAGE, " en-GB "));
             Assert.IsType<ValidationFailure>(Convert(BuiltInAtomicType.LANGUAGE, "en-toolongsubtag"));
+        }
+
+        [Fact]
+        public void QNamesResolveTheirPrefixAndCompareByExpandedName()
+        {
+            NamespaceUri ns = NamespaceUri.of("http://example.com/ns");
+            StringConverter converter = BuiltInAtomicType.QNAME.getStringConverter(ConversionRules.DEFAULT);
+            QNameValue q = (QNameValue)converter.setNamespaceResolver(NamespaceMap.of("p", ns)).convertString(StringView.of(" p:local "));
+            Assert.Equal("p:local", q.getStringValue());
+            Assert.True(q.Equals(new QNameValue("other", ns, "local")));
+            ValidationFailure undeclared = (ValidationFailure)converter.setNamespaceResolver(NamespaceMap.emptyMap()).convertString(StringView.of("q:local"));
+            Assert.Equal("FONS0004", undeclared.getErrorCode());
+            Assert.IsType<ValidationFailure>(converter.convertString(StringView.of("p:a:b")));
         }
 
         [Fact]
