@@ -4,7 +4,7 @@ using Saxon.Ejava.lang;
 namespace Saxon.Eej.ee.schema {
     using Configuration = Saxon.Hej.Configuration;
     using Sequence = Saxon.Hej.om.Sequence;
-    using ValidationFailure = Saxon.Hej.expr.parser.ValidationFailure;
+    using ValidationFailure = Saxon.Hej.type.ValidationFailure;
     using SimpleTypeComparison = Saxon.Hej.expr.sort.SimpleTypeComparison;
     using BooleanValue = Saxon.Hej.value.BooleanValue;
     using EmptySequence = Saxon.Hej.value.EmptySequence;

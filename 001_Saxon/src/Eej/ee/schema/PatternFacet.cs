@@ -5,7 +5,7 @@ namespace Saxon.Eej.ee.schema {
     using Configuration = Saxon.Hej.Configuration;
     using Sequence = Saxon.Hej.om.Sequence;
     using StringCollator = Saxon.Hej.om.StringCollator;
-    using ValidationFailure = Saxon.Hej.expr.parser.ValidationFailure;
+    using ValidationFailure = Saxon.Hej.type.ValidationFailure;
     using XPathContext = Saxon.Hej.expr.XPathContext;
     using Comparison = Saxon.Hej.expr.sort.Comparison;
     using SimpleTypeComparison = Saxon.Hej.expr.sort.SimpleTypeComparison;
