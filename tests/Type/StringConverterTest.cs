@@ -89,6 +89,8 @@ namespace Saxon.Tests.Type
             Assert.Equal(BuiltInAtomicType.SHORT, Converter.convert(b, BuiltInAtomicType.SHORT, rules).getItemType());
             XPathExceptionCode("FORG0001", () => Converter.convert(new Int64Value(300), BuiltInAtomicType.UNSIGNED_BYTE, rules));
             Assert.Equal("0.1", Converter.convert(new DoubleValue(0.1), BuiltInAtomicType.DECIMAL, rules).getStringValue());
+            Assert.Equal("0.1", Converter.convert(new FloatValue(0.1f), BuiltInAtomicType.DECIMAL, rules).getStringValue());
+            XPathExceptionCode("FOCA0002", () => Converter.convert(new FloatValue(float.NegativeInfinity), BuiltInAtomicType.DECIMAL, rules));
         }
 
         private static void XPathExceptionCode(string code, System.Action action)

@@ -166,7 +166,7 @@ namespace Saxon.Hej.type
                     case Hej.om.StandardNames.XS_FLOAT:
                         return new FloatValue(n.getFloatValue());
                     case Hej.om.StandardNames.XS_DECIMAL:
-                        if (n is DoubleValue || n is FloatValue)
+                        if ((n is DoubleValue || n is FloatValue) && (n.isNaN() || double.IsInfinity(n.getDoubleValue())))
                         {
                             return BigDecimalValue.fromDouble(n.getDoubleValue());
                         }
