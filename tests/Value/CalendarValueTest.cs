@@ -46,8 +46,8 @@ namespace Saxon.Tests.Value
         public void ComparesAsInstantsUsingTheImplicitTimezone()
         {
             Assert.Equal(0, DT("2002-04-02T12:00:00-01:00").compareTo(DT("2002-04-02T17:00:00+04:00"), 0));
-            Assert.Equal(DT("2002-04-02T12:00:00-01:00"), DT("2002-04-02T17:00:00+04:00"));
-            Assert.NotEqual(DT("2002-04-02T13:00:00Z"), DT("2002-04-02T13:00:00"));
+            Assert.True(DT("2002-04-02T12:00:00-01:00").Equals(DT("2002-04-02T17:00:00+04:00")));
+            Assert.False(DT("2002-04-02T13:00:00Z").Equals(DT("2002-04-02T13:00:00")));
             Assert.Equal(0, DT("2002-04-02T12:00:00").compareTo(DT("2002-04-02T23:00:00+06:00"), -300));
             Assert.Equal(-1, TimeValue.parseTime("08:00:00+09:00").compareTo(TimeValue.parseTime("17:00:00-06:00"), 0));
             Assert.Equal(1, GDayValue.parseGDay("---12-05:00").compareTo(GDayValue.parseGDay("---12Z"), 0));

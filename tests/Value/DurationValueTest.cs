@@ -39,10 +39,10 @@ namespace Saxon.Tests.Value
         [Fact]
         public void ComparesAcrossSubtypesByMonthsAndSeconds()
         {
-            Assert.Equal(DTD("PT0S"), YMD("P0M"));
-            Assert.Equal(D("P1Y"), D("P12M"));
-            Assert.Equal(D("PT24H"), D("P1D"));
-            Assert.NotEqual(D("P1M"), D("P30D"));
+            Assert.True(DTD("PT0S").Equals(YMD("P0M")));
+            Assert.True(D("P1Y").Equals(D("P12M")));
+            Assert.True(D("PT24H").Equals(D("P1D")));
+            Assert.False(D("P1M").Equals(D("P30D")));
             Assert.Equal(-1, DTD("-PT1S").compareTo(DTD("PT0.5S")));
             Assert.Equal("XPTY0004", Code(() => D("P1Y").compareTo(D("P1Y"))));
         }
