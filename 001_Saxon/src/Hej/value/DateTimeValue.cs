@@ -2,6 +2,7 @@ using System;
 using System.Numerics;
 using System.Text;
 using Saxon.Hej.trans;
+using Saxon.Hej.type;
 using Singulink.Numerics;
 
 namespace Saxon.Hej.value
@@ -61,6 +62,12 @@ namespace Saxon.Hej.value
             int secs = (int)(seconds - days * 86400);
             long[] ymd = dateFromDays(days);
             return new DateTimeValue(checkYear(ymd[0]), (int)ymd[1], (int)ymd[2], secs / 3600, secs / 60 % 60, secs % 60, nanos, tz);
+        }
+
+        /// <summary>A copy labelled with the given type, for example xs:dateTimeStamp.</summary>
+        public DateTimeValue withMetadata(AtomicType type)
+        {
+            return new DateTimeValue(year, month, day, hour, minute, second, nanosecond, tzMinutes) { typeLabel = type };
         }
 
         public int getYear() => year;
