@@ -1,13 +1,13 @@
-using System.Collections;
-using System.Collections.Generic;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.tree.iter;
-using Saxon.Hej.type;
-
 namespace Saxon.Hej.value
 {
+    using System.Collections;
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.type;
+
     /// <summary>
     /// The base of all atomic values. An atomic value is an item, and also a sequence of one
     /// atomic value. Its type label is the most specific type it is known to be an instance of.
@@ -26,6 +26,18 @@ namespace Saxon.Hej.value
         public virtual UType getUType()
         {
             return getItemType().getUType();
+        }
+
+        /// <summary>True if the value is NaN; only a numeric value can be.</summary>
+        public virtual bool isNaN()
+        {
+            return false;
+        }
+
+        /// <summary>True if the value is of type xs:untypedAtomic.</summary>
+        public virtual bool isUntypedAtomic()
+        {
+            return false;
         }
 
         public virtual Genre getGenre()

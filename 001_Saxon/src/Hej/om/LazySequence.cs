@@ -1,8 +1,7 @@
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-
-namespace Saxon.Hej.value
+namespace Saxon.Hej.om
 {
+    using Saxon.Hej.trans;
+
     /// <summary>
     /// A sequence whose items are delivered by an iterator on demand. It can be read only once:
     /// <c>makeRepeatable()</c> gives a form that can be read again.
