@@ -1,5 +1,7 @@
 using System;
+using Saxon.Hej.str;
 using Saxon.Hej.trans;
+using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Xunit;
 
@@ -81,6 +83,22 @@ namespace Saxon.Tests.Value
             Assert.Equal("03:00:00+10:00", TimeValue.parseTime("10:00:00-07:00").adjustTimezone(600).getStringValue());
             Assert.Equal("FODT0003", Code(() => DateTimeValue.EPOCH.adjustTimezone(15 * 60)));
             Assert.Equal(-0.5m, (decimal)DT("1969-12-31T23:59:59.5Z").secondsSinceEpoch());
+        }
+
+        [Fact]
+        public void CastsFromStringsThroughTheConverters()
+        {
+            ConversionRules rules = ConversionRules.DEFAULT;
+            AtomicValue stamp = Converter.convert(new StringValue("2020-01-01T00:00:00Z"), BuiltInAtomicType.DATE_TIME_STAMP, rules);
+            Assert.IsType<DateTimeValue>(stamp);
+            Assert.Same(BuiltInAtomicType.DATE_TIME_STAMP, stamp.getItemType());
+            Assert.Equal("FORG0001", Code(() => Converter.convert(new StringValue("2020-01-01T00:00:00"), BuiltInAtomicType.DATE_TIME_STAMP, rules)));
+            Assert.IsType<DayTimeDurationValue>(Converter.convert(new StringValue("P1D"), BuiltInAtomicType.DAY_TIME_DURATION, rules));
+            Assert.Equal("FORG0001", Code(() => Converter.convert(new StringValue("P1Y"), BuiltInAtomicType.DAY_TIME_DURATION, rules)));
+            ValidationFailure f = (ValidationFailure)BuiltInAtomicType.G_YEAR.getStringConverter(rules).convertString(StringView.of("99999999999"));
+            Assert.Equal("FODT0001", f.getErrorCode());
+            Assert.IsType<ValidationFailure>(BuiltInAtomicType.G_DAY.getStringConverter(rules).convertString(StringView.of("---32")));
+            Assert.Same(BuiltInAtomicType.G_MONTH_DAY, ((AtomicValue)BuiltInAtomicType.G_MONTH_DAY.getStringConverter(rules).convertString(StringView.of("--12-25"))).getItemType());
         }
     }
 }

@@ -291,6 +291,42 @@ namespace Saxon.Hej.type
                 case StandardNames.XS_LANGUAGE:
                     c = StringConverter.StringToLanguage.INSTANCE;
                     break;
+                case StandardNames.XS_DATE_TIME:
+                    c = new StringConverter.StringToCalendarOrDuration(DateTimeValue.parseDateTime);
+                    break;
+                case StandardNames.XS_DATE_TIME_STAMP:
+                    c = new StringConverter.StringToNonStringDerivedType(DATE_TIME.getStringConverter(rules), new Converter.DownCastingConverter(this, rules));
+                    break;
+                case StandardNames.XS_DATE:
+                    c = new StringConverter.StringToCalendarOrDuration(DateValue.parseDate);
+                    break;
+                case StandardNames.XS_TIME:
+                    c = new StringConverter.StringToCalendarOrDuration(TimeValue.parseTime);
+                    break;
+                case StandardNames.XS_G_YEAR:
+                    c = new StringConverter.StringToCalendarOrDuration(GYearValue.parseGYear);
+                    break;
+                case StandardNames.XS_G_YEAR_MONTH:
+                    c = new StringConverter.StringToCalendarOrDuration(GYearMonthValue.parseGYearMonth);
+                    break;
+                case StandardNames.XS_G_MONTH:
+                    c = new StringConverter.StringToCalendarOrDuration(GMonthValue.parseGMonth);
+                    break;
+                case StandardNames.XS_G_MONTH_DAY:
+                    c = new StringConverter.StringToCalendarOrDuration(GMonthDayValue.parseGMonthDay);
+                    break;
+                case StandardNames.XS_G_DAY:
+                    c = new StringConverter.StringToCalendarOrDuration(GDayValue.parseGDay);
+                    break;
+                case StandardNames.XS_DURATION:
+                    c = new StringConverter.StringToCalendarOrDuration(DurationValue.parseDuration);
+                    break;
+                case StandardNames.XS_DAY_TIME_DURATION:
+                    c = new StringConverter.StringToCalendarOrDuration(DayTimeDurationValue.parseDayTimeDuration);
+                    break;
+                case StandardNames.XS_YEAR_MONTH_DURATION:
+                    c = new StringConverter.StringToCalendarOrDuration(YearMonthDurationValue.parseYearMonthDuration);
+                    break;
                 default:
                     if (isSubTypeOf(STRING))
                     {
@@ -326,6 +362,15 @@ namespace Saxon.Hej.type
                 IntegerValue iv = (IntegerValue)primValue;
                 return IntegerValue.checkBigRange(iv.asBigInteger(), this) ? null
                     : new ValidationFailure("Value " + iv.getStringValue() + " is out of range for the type " + getDisplayName());
+            }
+            if (this == DATE_TIME_STAMP && !((CalendarValue)primValue).hasTimezone())
+            {
+                return new ValidationFailure("The value " + primValue.getStringValue() + " is not a valid xs:dateTimeStamp: it has no timezone");
+            }
+            if ((this == DAY_TIME_DURATION && ((DurationValue)primValue).signedMonths() != 0) ||
+                (this == YEAR_MONTH_DURATION && (((DurationValue)primValue).signedSeconds() != 0 || ((DurationValue)primValue).signedNanoseconds() != 0)))
+            {
+                return new ValidationFailure("The value " + primValue.getStringValue() + " is not a valid " + getDisplayName());
             }
             if (isSubTypeOf(STRING))
             {

@@ -253,6 +253,31 @@ namespace Saxon.Hej.type
             }
         }
 
+        /// <summary>Converts to a date/time or duration type with the parser of its value class; a parse error becomes the failure, with its code.</summary>
+        public sealed class StringToCalendarOrDuration : StringConverter
+        {
+            private readonly System.Func<string, AtomicValue> parser;
+
+            public StringToCalendarOrDuration(System.Func<string, AtomicValue> parser)
+            {
+                this.parser = parser;
+            }
+
+            public override ConversionResult convertString(UnicodeString input)
+            {
+                try
+                {
+                    return parser(input.ToString());
+                }
+                catch (XPathException e)
+                {
+                    ValidationFailure f = new ValidationFailure(e.Message);
+                    f.setErrorCodeQName(e.getErrorCodeQName());
+                    return f;
+                }
+            }
+        }
+
         /// <summary>Converts to xs:language.</summary>
         public sealed class StringToLanguage : StringConverter
         {

@@ -27,6 +27,7 @@ namespace Saxon.Hej.value
             this.second = second;
             this.nanosecond = nanosecond;
             tzMinutes = tz;
+            typeLabel = BuiltInAtomicType.DATE_TIME;
         }
 
         /// <summary>Parses the lexical form of an xs:dateTime; 24:00:00 becomes the start of the next day.</summary>
@@ -67,8 +68,15 @@ namespace Saxon.Hej.value
         /// <summary>A copy labelled with the given type, for example xs:dateTimeStamp.</summary>
         public DateTimeValue withMetadata(AtomicType type)
         {
+            return copyAsSubType(type);
+        }
+
+        public override DateTimeValue copyAsSubType(AtomicType type)
+        {
             return new DateTimeValue(year, month, day, hour, minute, second, nanosecond, tzMinutes) { typeLabel = type };
         }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.DATE_TIME;
 
         public int getYear() => year;
         public int getMonth() => month;

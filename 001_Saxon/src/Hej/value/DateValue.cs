@@ -1,4 +1,5 @@
 using System.Text;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
 {
@@ -7,6 +8,7 @@ namespace Saxon.Hej.value
     {
         public DateValue(int year, int month, int day, int tz) : base(year, month, day, tz)
         {
+            typeLabel = BuiltInAtomicType.DATE;
         }
 
         /// <summary>Parses the lexical form of an xs:date.</summary>
@@ -20,6 +22,8 @@ namespace Saxon.Hej.value
             int d = lex.day(y, m);
             return new DateValue(y, m, d, lex.timezone());
         }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.DATE;
 
         protected override GDateValue make(int year, int month, int day, int tz)
         {

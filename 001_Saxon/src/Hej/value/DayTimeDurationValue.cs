@@ -1,6 +1,7 @@
 using System;
 using System.Numerics;
 using Saxon.Hej.trans;
+using Saxon.Hej.type;
 using Singulink.Numerics;
 
 namespace Saxon.Hej.value
@@ -10,6 +11,7 @@ namespace Saxon.Hej.value
     {
         public DayTimeDurationValue(bool negative, long seconds, int nanoseconds) : base(negative, 0, seconds, nanoseconds)
         {
+            typeLabel = BuiltInAtomicType.DAY_TIME_DURATION;
         }
 
         /// <summary>Parses the lexical form of an xs:dayTimeDuration.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Text;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
 {
@@ -22,6 +23,7 @@ namespace Saxon.Hej.value
             this.months = months;
             this.seconds = seconds;
             this.nanoseconds = nanoseconds;
+            typeLabel = BuiltInAtomicType.DURATION;
         }
 
         /// <summary>Parses the lexical form of an xs:duration.</summary>
@@ -125,6 +127,30 @@ namespace Saxon.Hej.value
             {
                 throw new XPathException("Duration '" + s + "' is too large", "FODT0002");
             }
+        }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.DURATION;
+
+        /// <summary>A copy with the given label, as a dayTimeDuration or yearMonthDuration value when the type derives from one.</summary>
+        public override AtomicValue copyAsSubType(AtomicType type)
+        {
+            DurationValue v = derivesFrom(type, BuiltInAtomicType.DAY_TIME_DURATION) ? new DayTimeDurationValue(negative, seconds, nanoseconds)
+                : derivesFrom(type, BuiltInAtomicType.YEAR_MONTH_DURATION) ? new YearMonthDurationValue(signedMonths())
+                : new DurationValue(negative, months, seconds, nanoseconds);
+            v.typeLabel = type;
+            return v;
+        }
+
+        private static bool derivesFrom(SchemaType type, BuiltInAtomicType ancestor)
+        {
+            for (SchemaType t = type; t != null; t = t.getBaseType())
+            {
+                if (t == ancestor)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public int signum()

@@ -1,4 +1,5 @@
 using Saxon.Hej.trans;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
 {
@@ -25,6 +26,13 @@ namespace Saxon.Hej.value
 
         /// <summary>A value of the same type with the given fields.</summary>
         protected abstract GDateValue make(int year, int month, int day, int tz);
+
+        public override AtomicValue copyAsSubType(AtomicType type)
+        {
+            GDateValue v = make(year, month, day, tzMinutes);
+            v.typeLabel = type;
+            return v;
+        }
 
         public override DateTimeValue toDateTime()
         {

@@ -1,4 +1,5 @@
 using System.Text;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
 {
@@ -7,6 +8,7 @@ namespace Saxon.Hej.value
     {
         public GDayValue(int day, int tz) : base(1972, 12, day, tz)
         {
+            typeLabel = BuiltInAtomicType.G_DAY;
         }
 
         /// <summary>Parses the lexical form of an xs:gDay.</summary>
@@ -19,6 +21,8 @@ namespace Saxon.Hej.value
             int d = lex.range(2, 1, 31, "day");
             return new GDayValue(d, lex.timezone());
         }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.G_DAY;
 
         protected override GDateValue make(int year, int month, int day, int tz)
         {

@@ -1,4 +1,5 @@
 using System.Text;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
 {
@@ -7,6 +8,7 @@ namespace Saxon.Hej.value
     {
         public GMonthDayValue(int month, int day, int tz) : base(1972, month, day, tz)
         {
+            typeLabel = BuiltInAtomicType.G_MONTH_DAY;
         }
 
         /// <summary>Parses the lexical form of an xs:gMonthDay.</summary>
@@ -20,6 +22,8 @@ namespace Saxon.Hej.value
             int d = lex.day(1972, m);
             return new GMonthDayValue(m, d, lex.timezone());
         }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.G_MONTH_DAY;
 
         protected override GDateValue make(int year, int month, int day, int tz)
         {

@@ -1,4 +1,5 @@
 using System.Text;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
 {
@@ -7,6 +8,7 @@ namespace Saxon.Hej.value
     {
         public GYearMonthValue(int year, int month, int tz) : base(year, month, 1, tz)
         {
+            typeLabel = BuiltInAtomicType.G_YEAR_MONTH;
         }
 
         /// <summary>Parses the lexical form of an xs:gYearMonth.</summary>
@@ -18,6 +20,8 @@ namespace Saxon.Hej.value
             int m = lex.range(2, 1, 12, "month");
             return new GYearMonthValue(y, m, lex.timezone());
         }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.G_YEAR_MONTH;
 
         protected override GDateValue make(int year, int month, int day, int tz)
         {

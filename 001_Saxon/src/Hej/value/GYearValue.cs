@@ -1,4 +1,5 @@
 using System.Text;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
 {
@@ -7,6 +8,7 @@ namespace Saxon.Hej.value
     {
         public GYearValue(int year, int tz) : base(year, 1, 1, tz)
         {
+            typeLabel = BuiltInAtomicType.G_YEAR;
         }
 
         /// <summary>Parses the lexical form of an xs:gYear.</summary>
@@ -16,6 +18,8 @@ namespace Saxon.Hej.value
             int y = lex.year();
             return new GYearValue(y, lex.timezone());
         }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.G_YEAR;
 
         protected override GDateValue make(int year, int month, int day, int tz)
         {

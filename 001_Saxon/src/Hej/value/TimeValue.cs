@@ -1,5 +1,6 @@
 using System.Text;
 using Saxon.Hej.trans;
+using Saxon.Hej.type;
 
 namespace Saxon.Hej.value
 {
@@ -15,6 +16,7 @@ namespace Saxon.Hej.value
             this.second = second;
             this.nanosecond = nanosecond;
             tzMinutes = tz;
+            typeLabel = BuiltInAtomicType.TIME;
         }
 
         /// <summary>Parses the lexical form of an xs:time; 24:00:00 becomes 00:00:00.</summary>
@@ -23,6 +25,13 @@ namespace Saxon.Hej.value
             Lexer lex = new Lexer(s, "xs:time");
             int[] t = lex.time();
             return new TimeValue(t[0] % 24, t[1], t[2], t[3], lex.timezone());
+        }
+
+        public override BuiltInAtomicType getPrimitiveType() => BuiltInAtomicType.TIME;
+
+        public override AtomicValue copyAsSubType(AtomicType type)
+        {
+            return new TimeValue(hour, minute, second, nanosecond, tzMinutes) { typeLabel = type };
         }
 
         public int getHour() => hour;

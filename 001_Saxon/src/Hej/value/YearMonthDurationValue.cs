@@ -1,5 +1,6 @@
 using System;
 using Saxon.Hej.trans;
+using Saxon.Hej.type;
 using Singulink.Numerics;
 
 namespace Saxon.Hej.value
@@ -9,6 +10,7 @@ namespace Saxon.Hej.value
     {
         public YearMonthDurationValue(int signedMonths) : base(signedMonths < 0, Math.Abs(signedMonths), 0, 0)
         {
+            typeLabel = BuiltInAtomicType.YEAR_MONTH_DURATION;
         }
 
         /// <summary>Parses the lexical form of an xs:yearMonthDuration.</summary>
