@@ -99,6 +99,11 @@ namespace Saxon.Tests.Value
             Assert.Equal("FODT0001", f.getErrorCode());
             Assert.IsType<ValidationFailure>(BuiltInAtomicType.G_DAY.getStringConverter(rules).convertString(StringView.of("---32")));
             Assert.Same(BuiltInAtomicType.G_MONTH_DAY, ((AtomicValue)BuiltInAtomicType.G_MONTH_DAY.getStringConverter(rules).convertString(StringView.of("--12-25"))).getItemType());
+            Assert.Equal("--02-29-05:00", Converter.convert(DT("2000-02-29T23:00:00-05:00"), BuiltInAtomicType.G_MONTH_DAY, rules).getStringValue());
+            Assert.Equal("2000-02-29T00:00:00Z", Converter.convert(DateValue.parseDate("2000-02-29Z"), BuiltInAtomicType.DATE_TIME, rules).getStringValue());
+            Assert.Equal("XPTY0004", Code(() => Converter.convert(TimeValue.parseTime("10:00:00"), BuiltInAtomicType.DATE, rules)));
+            Assert.Equal("-P1DT2H", Converter.convert(DurationValue.parseDuration("-P1Y1DT2H"), BuiltInAtomicType.DAY_TIME_DURATION, rules).getStringValue());
+            Assert.Equal("P0M", Converter.convert(DTD("P5D"), BuiltInAtomicType.YEAR_MONTH_DURATION, rules).getStringValue());
         }
     }
 }

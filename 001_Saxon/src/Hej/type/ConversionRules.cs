@@ -37,6 +37,11 @@ namespace Saxon.Hej.type
             {
                 return Converter.IdentityConverter.INSTANCE;
             }
+            if ((target == BuiltInAtomicType.DAY_TIME_DURATION || target == BuiltInAtomicType.YEAR_MONTH_DURATION) &&
+                primitiveOf(source) == BuiltInAtomicType.DURATION)
+            {
+                return new Converter.DurationConverter((BuiltInAtomicType)target);
+            }
             if (!(target is BuiltInAtomicType bt) || !bt.isPrimitiveType())
             {
                 SimpleType t = target;

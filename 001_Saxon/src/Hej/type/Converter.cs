@@ -59,8 +59,74 @@ namespace Saxon.Hej.type
                     return from == BuiltInAtomicType.BASE64_BINARY ? new BinaryConverter(to) : null;
                 case Hej.om.StandardNames.XS_BASE64_BINARY:
                     return from == BuiltInAtomicType.HEX_BINARY ? new BinaryConverter(to) : null;
+                case Hej.om.StandardNames.XS_DATE_TIME:
+                    return from == BuiltInAtomicType.DATE ? new CalendarConverter(to) : null;
+                case Hej.om.StandardNames.XS_TIME:
+                    return from == BuiltInAtomicType.DATE_TIME ? new CalendarConverter(to) : null;
+                case Hej.om.StandardNames.XS_DATE:
+                case Hej.om.StandardNames.XS_G_YEAR:
+                case Hej.om.StandardNames.XS_G_YEAR_MONTH:
+                case Hej.om.StandardNames.XS_G_MONTH:
+                case Hej.om.StandardNames.XS_G_MONTH_DAY:
+                case Hej.om.StandardNames.XS_G_DAY:
+                    return from == BuiltInAtomicType.DATE_TIME || from == BuiltInAtomicType.DATE ? new CalendarConverter(to) : null;
                 default:
                     return null;
+            }
+        }
+
+        /// <summary>Casts an xs:dateTime or xs:date to another date/time type: the fields the target has, and the timezone.</summary>
+        public sealed class CalendarConverter : Converter
+        {
+            private readonly BuiltInAtomicType target;
+
+            public CalendarConverter(BuiltInAtomicType target)
+            {
+                this.target = target;
+            }
+
+            public override ConversionResult convert(AtomicValue input)
+            {
+                DateTimeValue dt = ((CalendarValue)input).toDateTime();
+                int tz = dt.getTimezoneInMinutes();
+                switch (target.getFingerprint())
+                {
+                    case Hej.om.StandardNames.XS_DATE_TIME:
+                        return dt;
+                    case Hej.om.StandardNames.XS_TIME:
+                        return dt.toTime();
+                    case Hej.om.StandardNames.XS_DATE:
+                        return dt.toDate();
+                    case Hej.om.StandardNames.XS_G_YEAR:
+                        return new GYearValue(dt.getYear(), tz);
+                    case Hej.om.StandardNames.XS_G_YEAR_MONTH:
+                        return new GYearMonthValue(dt.getYear(), dt.getMonth(), tz);
+                    case Hej.om.StandardNames.XS_G_MONTH:
+                        return new GMonthValue(dt.getMonth(), tz);
+                    case Hej.om.StandardNames.XS_G_MONTH_DAY:
+                        return new GMonthDayValue(dt.getMonth(), dt.getDay(), tz);
+                    default:
+                        return new GDayValue(dt.getDay(), tz);
+                }
+            }
+        }
+
+        /// <summary>Casts any duration to xs:dayTimeDuration or xs:yearMonthDuration, dropping the part the target lacks.</summary>
+        public sealed class DurationConverter : Converter
+        {
+            private readonly BuiltInAtomicType target;
+
+            public DurationConverter(BuiltInAtomicType target)
+            {
+                this.target = target;
+            }
+
+            public override ConversionResult convert(AtomicValue input)
+            {
+                DurationValue d = (DurationValue)input;
+                return target == BuiltInAtomicType.DAY_TIME_DURATION
+                    ? new DayTimeDurationValue(d.signum() < 0, System.Math.Abs(d.signedSeconds()), System.Math.Abs(d.signedNanoseconds()))
+                    : (ConversionResult)new YearMonthDurationValue(d.signedMonths());
             }
         }
 
