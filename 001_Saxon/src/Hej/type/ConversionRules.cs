@@ -1,7 +1,7 @@
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.value;
+
     /// <summary>
     /// The rules that govern conversions between atomic values (casting, and validating strings
     /// against simple types) that may vary between configurations, and the choice of converter
@@ -36,6 +36,11 @@ namespace Saxon.Hej.type
             if (source == target)
             {
                 return Converter.IdentityConverter.INSTANCE;
+            }
+            if ((target == BuiltInAtomicType.DAY_TIME_DURATION || target == BuiltInAtomicType.YEAR_MONTH_DURATION) &&
+                primitiveOf(source) == BuiltInAtomicType.DURATION)
+            {
+                return new Converter.DurationConverter((BuiltInAtomicType)target);
             }
             if (!(target is BuiltInAtomicType bt) || !bt.isPrimitiveType())
             {
