@@ -1,3 +1,4 @@
+using Saxon.Hej.om;
 using Saxon.Hej.str;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
@@ -61,6 +62,19 @@ namespace Saxon.Tests.Type
         }
 
         [Fact]
+        public void QNamesResolveTheirPrefixAndCompareByExpandedName()
+        {
+            NamespaceUri ns = NamespaceUri.of("http://example.com/ns");
+            StringConverter converter = BuiltInAtomicType.QNAME.getStringConverter(ConversionRules.DEFAULT);
+            QNameValue q = (QNameValue)converter.setNamespaceResolver(NamespaceMap.of("p", ns)).convertString(StringView.of(" p:local "));
+            Assert.Equal("p:local", q.getStringValue());
+            Assert.True(q.Equals(new QNameValue("other", ns, "local")));
+            ValidationFailure undeclared = (ValidationFailure)converter.setNamespaceResolver(NamespaceMap.emptyMap()).convertString(StringView.of("q:local"));
+            Assert.Equal("FONS0004", undeclared.getErrorCode());
+            Assert.IsType<ValidationFailure>(converter.convertString(StringView.of("p:a:b")));
+        }
+
+        [Fact]
         public void CastsBetweenPrimitiveTypesFollowTheCastingTable()
         {
             ConversionRules rules = ConversionRules.DEFAULT;
@@ -75,6 +89,8 @@ namespace Saxon.Tests.Type
             Assert.Equal(BuiltInAtomicType.SHORT, Converter.convert(b, BuiltInAtomicType.SHORT, rules).getItemType());
             XPathExceptionCode("FORG0001", () => Converter.convert(new Int64Value(300), BuiltInAtomicType.UNSIGNED_BYTE, rules));
             Assert.Equal("0.1", Converter.convert(new DoubleValue(0.1), BuiltInAtomicType.DECIMAL, rules).getStringValue());
+            Assert.Equal("0.1", Converter.convert(new FloatValue(0.1f), BuiltInAtomicType.DECIMAL, rules).getStringValue());
+            XPathExceptionCode("FOCA0002", () => Converter.convert(new FloatValue(float.NegativeInfinity), BuiltInAtomicType.DECIMAL, rules));
         }
 
         private static void XPathExceptionCode(string code, System.Action action)

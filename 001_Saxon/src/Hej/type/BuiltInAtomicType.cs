@@ -1,11 +1,12 @@
-using System.Collections.Generic;
-using Saxon.Ejava.lang;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using System.Collections.Generic;
+    using Saxon.Ejava.lang;
+    using Saxon.Hej.om;
+    using AtomicSequence = Saxon.Hej.om.AtomicSequence;
+    using Saxon.Hej.str;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// One of the built-in atomic types of XML Schema and XPath (xs:string, xs:integer, xs:untypedAtomic,
     /// ...), each a single static instance identified by its standard fingerprint.
@@ -37,7 +38,7 @@ namespace Saxon.Hej.type
         public static readonly BuiltInAtomicType BASE64_BINARY = make(StandardNames.XS_BASE64_BINARY, ANY_ATOMIC, "A2", true, UType.BASE64_BINARY);
         public static readonly BuiltInAtomicType ANY_URI = make(StandardNames.XS_ANY_URI, ANY_ATOMIC, "AU", true, UType.ANY_URI);
         public static readonly BuiltInAtomicType QNAME = make(StandardNames.XS_QNAME, ANY_ATOMIC, "AQ", false, UType.QNAME);
-        public static readonly BuiltInAtomicType NOTATION = make(StandardNames.XS_NOTATION, ANY_ATOMIC, "AN", false, UType.NOTATION);
+        public static readonly BuiltInAtomicType NOTATION = make(StandardNames.XS_NOTATION_TYPE, ANY_ATOMIC, "AN", false, UType.NOTATION);
         public static readonly BuiltInAtomicType UNTYPED_ATOMIC = make(StandardNames.XS_UNTYPED_ATOMIC, ANY_ATOMIC, "AZ", true, UType.UNTYPED_ATOMIC);
         public static readonly BuiltInAtomicType DECIMAL = make(StandardNames.XS_DECIMAL, ANY_ATOMIC, "AD", true, UType.DECIMAL);
         public static readonly BuiltInAtomicType FLOAT = make(StandardNames.XS_FLOAT, ANY_ATOMIC, "AF", true, UType.FLOAT);
@@ -126,9 +127,9 @@ namespace Saxon.Hej.type
 
         public bool isIdRefType() => fingerprint == StandardNames.XS_IDREF;
 
-        public bool isAbstract() => fingerprint == StandardNames.XS_NOTATION || fingerprint == StandardNames.XS_ANY_ATOMIC_TYPE;
+        public bool isAbstract() => fingerprint == StandardNames.XS_NOTATION_TYPE || fingerprint == StandardNames.XS_ANY_ATOMIC_TYPE;
 
-        public bool isNamespaceSensitive() => fingerprint == StandardNames.XS_QNAME || fingerprint == StandardNames.XS_NOTATION;
+        public bool isNamespaceSensitive() => fingerprint == StandardNames.XS_QNAME || fingerprint == StandardNames.XS_NOTATION_TYPE;
 
         /// <summary>True for the primitive types of XPath: those of XML Schema plus xs:integer, xs:untypedAtomic and xs:anyAtomicType.</summary>
         public bool isPrimitiveType()
@@ -279,7 +280,7 @@ namespace Saxon.Hej.type
                     break;
                 case StandardNames.XS_QNAME:
                     return new StringConverter.StringToQName(rules);
-                case StandardNames.XS_NOTATION:
+                case StandardNames.XS_NOTATION_TYPE:
                     return new StringConverter.StringToNotation(rules);
                 case StandardNames.XS_HEX_BINARY:
                     c = StringConverter.StringToHexBinary.INSTANCE;
@@ -289,6 +290,42 @@ namespace Saxon.Hej.type
                     break;
                 case StandardNames.XS_LANGUAGE:
                     c = StringConverter.StringToLanguage.INSTANCE;
+                    break;
+                case StandardNames.XS_DATE_TIME:
+                    c = new StringConverter.StringToCalendarOrDuration(DateTimeValue.parseDateTime);
+                    break;
+                case StandardNames.XS_DATE_TIME_STAMP:
+                    c = new StringConverter.StringToNonStringDerivedType(DATE_TIME.getStringConverter(rules), new Converter.DownCastingConverter(this, rules));
+                    break;
+                case StandardNames.XS_DATE:
+                    c = new StringConverter.StringToCalendarOrDuration(DateValue.parseDate);
+                    break;
+                case StandardNames.XS_TIME:
+                    c = new StringConverter.StringToCalendarOrDuration(TimeValue.parseTime);
+                    break;
+                case StandardNames.XS_G_YEAR:
+                    c = new StringConverter.StringToCalendarOrDuration(GYearValue.parseGYear);
+                    break;
+                case StandardNames.XS_G_YEAR_MONTH:
+                    c = new StringConverter.StringToCalendarOrDuration(GYearMonthValue.parseGYearMonth);
+                    break;
+                case StandardNames.XS_G_MONTH:
+                    c = new StringConverter.StringToCalendarOrDuration(GMonthValue.parseGMonth);
+                    break;
+                case StandardNames.XS_G_MONTH_DAY:
+                    c = new StringConverter.StringToCalendarOrDuration(GMonthDayValue.parseGMonthDay);
+                    break;
+                case StandardNames.XS_G_DAY:
+                    c = new StringConverter.StringToCalendarOrDuration(GDayValue.parseGDay);
+                    break;
+                case StandardNames.XS_DURATION:
+                    c = new StringConverter.StringToCalendarOrDuration(DurationValue.parseDuration);
+                    break;
+                case StandardNames.XS_DAY_TIME_DURATION:
+                    c = new StringConverter.StringToCalendarOrDuration(DayTimeDurationValue.parseDayTimeDuration);
+                    break;
+                case StandardNames.XS_YEAR_MONTH_DURATION:
+                    c = new StringConverter.StringToCalendarOrDuration(YearMonthDurationValue.parseYearMonthDuration);
                     break;
                 default:
                     if (isSubTypeOf(STRING))
@@ -325,6 +362,15 @@ namespace Saxon.Hej.type
                 IntegerValue iv = (IntegerValue)primValue;
                 return IntegerValue.checkBigRange(iv.asBigInteger(), this) ? null
                     : new ValidationFailure("Value " + iv.getStringValue() + " is out of range for the type " + getDisplayName());
+            }
+            if (this == DATE_TIME_STAMP && !((CalendarValue)primValue).hasTimezone())
+            {
+                return new ValidationFailure("The value " + primValue.getStringValue() + " is not a valid xs:dateTimeStamp: it has no timezone");
+            }
+            if ((this == DAY_TIME_DURATION && ((DurationValue)primValue).signedMonths() != 0) ||
+                (this == YEAR_MONTH_DURATION && (((DurationValue)primValue).signedSeconds() != 0 || ((DurationValue)primValue).signedNanoseconds() != 0)))
+            {
+                return new ValidationFailure("The value " + primValue.getStringValue() + " is not a valid " + getDisplayName());
             }
             if (isSubTypeOf(STRING))
             {
@@ -367,18 +413,14 @@ namespace Saxon.Hej.type
             {
                 return StringConverter.StringToLanguage.INSTANCE.validate(s) == null;
             }
-            if (this == NMTOKEN)
+            if (this == NMTOKEN || this == NAME)
             {
-                return NameChecker.isValidNmtoken(s);
-            }
-            if (this == NAME)
-            {
-                return isValidName(s);
+                return isValidName(s, this == NMTOKEN);
             }
             return NameChecker.isValidNCName(str);
         }
 
-        private static bool isValidName(UnicodeString s)
+        private static bool isValidName(UnicodeString s, bool anyStart)
         {
             long n = s.length();
             if (n == 0)
@@ -388,7 +430,7 @@ namespace Saxon.Hej.type
             for (long i = 0; i < n; i++)
             {
                 int c = s.codePointAt(i);
-                if (c != ':' && !(i == 0 ? NameChecker.isNCNameStartChar(c) : NameChecker.isNCNameChar(c)))
+                if (c != ':' && !(i == 0 && !anyStart ? NameChecker.isNCNameStartChar(c) : NameChecker.isNCNameChar(c)))
                 {
                     return false;
                 }

@@ -1,9 +1,9 @@
-using System;
-using Saxon.Hej.s9api;
-using Saxon.Hej.trans;
-
 namespace Saxon.Hej.type
 {
+    using System;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.trans;
+
     /// <summary>An error found in a schema, or in the use of schema components.</summary>
     public class SchemaException : XPathException
     {
@@ -16,6 +16,11 @@ namespace Saxon.Hej.type
         public SchemaException(string message, Location locator) : base(message)
         {
             setLocator(locator);
+        }
+
+        public void setLocation(Location location)
+        {
+            setLocator(location);
         }
     }
 }

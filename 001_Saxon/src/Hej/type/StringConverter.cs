@@ -1,11 +1,11 @@
-using System.Text.RegularExpressions;
-using Saxon.Hej.om;
-using Saxon.Hej.str;
-using Saxon.Hej.trans;
-using Saxon.Hej.value;
-
 namespace Saxon.Hej.type
 {
+    using System.Text.RegularExpressions;
+    using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.value;
+
     /// <summary>
     /// A converter from strings (xs:string or xs:untypedAtomic values, or plain text being
     /// validated) to values of one atomic type, applying that type's lexical rules.
@@ -250,6 +250,31 @@ namespace Saxon.Hej.type
             {
                 ConversionResult r = phaseOne.convertString(input);
                 return r is AtomicValue av ? phaseTwo.convert(av, input) : r;
+            }
+        }
+
+        /// <summary>Converts to a date/time or duration type with the parser of its value class; a parse error becomes the failure, with its code.</summary>
+        public sealed class StringToCalendarOrDuration : StringConverter
+        {
+            private readonly System.Func<string, AtomicValue> parser;
+
+            public StringToCalendarOrDuration(System.Func<string, AtomicValue> parser)
+            {
+                this.parser = parser;
+            }
+
+            public override ConversionResult convertString(UnicodeString input)
+            {
+                try
+                {
+                    return parser(input.ToString());
+                }
+                catch (XPathException e)
+                {
+                    ValidationFailure f = new ValidationFailure(e.Message);
+                    f.setErrorCodeQName(e.getErrorCodeQName());
+                    return f;
+                }
             }
         }
 
