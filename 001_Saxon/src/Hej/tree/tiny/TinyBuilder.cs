@@ -12,10 +12,8 @@ namespace Saxon.Hej.tree.tiny
     /// <summary>A builder that makes a <see cref="TinyTree"/> from the events it receives.</summary>
     public class TinyBuilder : Builder
     {
-        private static readonly Statistics defaultStatistics = new Statistics(20, 5, 1, 200);
-
         private TinyTree tree;
-        private Statistics statistics = defaultStatistics;
+        private Statistics statistics;
         private int currentDepth;
         private int nestedDocuments;
         // the node most recently added at each depth under the currently open parent, or -1
@@ -28,7 +26,10 @@ namespace Saxon.Hej.tree.tiny
         {
         }
 
-        /// <summary>The statistics used to size the tree, which are updated with its size when it is closed.</summary>
+        /// <summary>
+        /// The statistics used to size the tree, which are updated with its size when it is closed; by
+        /// default those of the configuration for temporary trees.
+        /// </summary>
         public void setStatistics(Statistics statistics)
         {
             this.statistics = statistics;
@@ -62,6 +63,7 @@ namespace Saxon.Hej.tree.tiny
         {
             if (tree == null)
             {
+                statistics ??= config.getTreeStatistics().TEMPORARY_TREE_STATISTICS;
                 tree = new TinyTree(config, statistics);
                 tree.setSystemId(systemId);
                 tree.setBaseURI(baseURI);
