@@ -2,6 +2,7 @@ namespace Saxon.Hej
 {
     using System.Collections.Generic;
     using Saxon.Ejava.lang;
+    using Saxon.Callbacks;
     using Saxon.Hej.@event;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
