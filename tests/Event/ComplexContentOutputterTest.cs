@@ -52,7 +52,7 @@ namespace Saxon.Tests.Event
             Assert.Equal(new[] {
                 "open", "item 1", "item 2",
                 "<p_1:e [x=2 p:y=3] {p:http://b p_1:http://a}",
-                "text a", "text  ", "text b",
+                "text a", "sep  ", "text b",
                 "<f [] {p:http://b p_1:http://a q:http://a}", "</>", "</>", "close"
             }, rec.events);
         }

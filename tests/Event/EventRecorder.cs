@@ -30,7 +30,7 @@ namespace Saxon.Tests.Event
         }
 
         public override void endElement() => events.Add("</>");
-        public override void characters(UnicodeString chars, Location locationId, int properties) => events.Add("text " + chars);
+        public override void characters(UnicodeString chars, Location locationId, int properties) => events.Add((ReceiverOption.contains(properties, ReceiverOption.SEPARATOR) ? "sep " : "text ") + chars);
         public override void processingInstruction(string target, UnicodeString data, Location locationId, int properties) => events.Add("pi " + target);
         public override void comment(UnicodeString chars, Location locationId, int properties) => events.Add("comment " + chars);
         public override void append(Item item, Location locationId, int copyNamespaces) => events.Add("item " + item.getStringValue());

@@ -335,7 +335,7 @@ namespace Saxon.Hej.@event
             {
                 if (previousAtomic)
                 {
-                    characters(StringConstants.SINGLE_SPACE, location, ReceiverOption.NONE);
+                    characters(StringConstants.SINGLE_SPACE, location, ReceiverOption.SEPARATOR);
                 }
                 characters(av.getUnicodeStringValue(), location, ReceiverOption.NONE);
                 previousAtomic = true;

@@ -119,7 +119,7 @@ namespace Saxon.Hej.@event
             {
                 if (previousAtomic)
                 {
-                    nextReceiver.characters(StringConstants.SINGLE_SPACE, locationId, ReceiverOption.NONE);
+                    nextReceiver.characters(StringConstants.SINGLE_SPACE, locationId, ReceiverOption.SEPARATOR);
                 }
                 nextReceiver.characters(av.getUnicodeStringValue(), locationId, ReceiverOption.NONE);
                 previousAtomic = true;
