@@ -1,5 +1,7 @@
 using Saxon.Ejava.lang;
+using System.Collections.Generic;
 using Saxon.Hej;
+using Saxon.Hej.expr.parser;
 using Saxon.Hej.lib;
 using Saxon.Hej.trans;
 using Xunit;
@@ -38,9 +40,25 @@ namespace Saxon.Tests.Event
             config.setConfigurationProperty(Feature<string>.XML_VERSION, "1.1");
             Assert.True(config.getValidCharacterChecker().test(0x1));
 
+            // Errors go, with their location and code, to the configuration's logger.
+            RecordingLogger log = new RecordingLogger();
+            config.setLogger(log);
+            config.makePipelineConfiguration().getErrorReporter().report(new XmlProcessingIncident("bad", "XTDE0410", new Loc("a.xml", 3, 5)));
+            StandardErrorReporter quiet = (StandardErrorReporter)config.makeErrorReporter();
+            quiet.setOutputErrorCodes(false);
+            quiet.report(new XmlProcessingIncident("odd", "XTDE0420", Loc.NONE).asWarning());
+            Assert.Equal(new[] { "2:Error on line 3 column 5 of a.xml:\n  XTDE0410  bad", "1:Warning:\n  odd" }, log.lines);
+
             // The open edition licenses nothing.
             Assert.False(config.isLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION));
             Assert.Throws<LicenseException>(() => config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "streaming", -1));
+        }
+
+        private class RecordingLogger : Logger
+        {
+            public readonly List<string> lines = new List<string>();
+
+            public override void println(string message, int severity) => lines.Add(severity + ":" + message);
         }
     }
 }

@@ -133,6 +133,9 @@ namespace Saxon.Hej
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
 
+        /// <summary>A new error reporter of the default kind, writing to this configuration's logger.</summary>
+        public ErrorReporter makeErrorReporter() => new StandardErrorReporter(logger);
+
         public bool getBooleanProperty(Feature<bool> feature) => (bool)getFeature(feature.data);
 
         public T getConfigurationProperty<T>(Feature<T> feature) => (T)getFeature(feature.data);

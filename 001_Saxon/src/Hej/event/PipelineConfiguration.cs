@@ -19,6 +19,7 @@ namespace Saxon.Hej.@event
         public PipelineConfiguration(Configuration config)
         {
             this.config = config;
+            errorReporter = config.makeErrorReporter();
             useXsiSchemaLocation = config.getBooleanProperty(Feature<bool>.USE_XSI_SCHEMA_LOCATION);
         }
 
