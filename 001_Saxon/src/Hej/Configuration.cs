@@ -2,6 +2,7 @@ namespace Saxon.Hej
 {
     using System.Collections.Generic;
     using Saxon.Ejava.lang;
+    using Saxon.Callbacks;
     using Saxon.Hej.@event;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
@@ -131,6 +132,9 @@ namespace Saxon.Hej
         }
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
+
+        /// <summary>A new error reporter of the default kind, writing to this configuration's logger.</summary>
+        public ErrorReporter makeErrorReporter() => new StandardErrorReporter(logger);
 
         private readonly tree.tiny.TreeStatistics treeStatistics = new tree.tiny.TreeStatistics();
 
