@@ -52,7 +52,7 @@ namespace Saxon.Tests.Tree
             NodeInfo open = b.getTree().getNode(b.getTree().getNumberOfNodes() - 1);
             Assert.Equal("b", ((NodeInfo)open.getParent()).getLocalPart());
             b.endElement();
-            start(b, "d");
+            start(b, "d", SmallAttributeMap.of(new List<AttributeInfo> { new AttributeInfo(new FingerprintedQName("xml", NamespaceUri.XML, "id"), null, " k ", Loc.NONE, 0) }));
             b.endElement();
             b.endElement();
             b.endDocument();
@@ -77,6 +77,10 @@ namespace Saxon.Tests.Tree
             Assert.Equal("", names(t.iterateDescendantAxis(null)) + names(d.iterateChildAxis(null)));
             Assert.Equal("", names(doc.iterateParentAxis(null)) + names(doc.iterateFollowingAxis(null)) + names(doc.iteratePrecedingAxis(null)));
             Assert.Equal("b", names(x.iterateParentAxis(null)));
+            Assert.True(((NodeInfo)d.iterateAttributeAxis(null).next()).isId());
+            Assert.False(x.isId());
+            Assert.Equal(d, doc.getTreeInfo().selectID("k", false));
+            Assert.Null(doc.getTreeInfo().selectID("1", false));
             Assert.False(t.hasChildNodes());
             Assert.True(eb.hasChildNodes());
 

@@ -37,6 +37,14 @@ namespace Saxon.Hej.tree.tiny
         /// <summary>True if the attribute was not in the source but was added from a default in the schema.</summary>
         public bool isDefaultedAttribute() => (tree.getAttributeProperties(nodeNr) & ReceiverOption.DEFAULTED_VALUE) != 0;
 
+        /// <summary>True for xml:id and for an attribute marked or typed as an ID.</summary>
+        public override bool isId() =>
+            (tree.getAttributeProperties(nodeNr) & ReceiverOption.IS_ID) != 0 || getSchemaType().isIdType()
+            || (getLocalPart() == "id" && getNamespaceUri().Equals(NamespaceUri.XML));
+
+        /// <summary>True for an attribute marked or typed as an IDREF or IDREFS.</summary>
+        public override bool isIdref() => (tree.getAttributeProperties(nodeNr) & ReceiverOption.IS_IDREF) != 0 || getSchemaType().isIdRefType();
+
         public override void generateId(StringBuilder buffer)
         {
             getParent().generateId(buffer);

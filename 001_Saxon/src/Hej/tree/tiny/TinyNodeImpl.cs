@@ -86,6 +86,10 @@ namespace Saxon.Hej.tree.tiny
 
         public virtual bool hasChildNodes() => false;
 
+        public virtual bool isId() => false;
+
+        public virtual bool isIdref() => false;
+
         public virtual void generateId(StringBuilder buffer)
         {
             buffer.append("d" + tree.getDocumentNumber() + "n" + nodeNr);
