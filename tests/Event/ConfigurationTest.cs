@@ -40,11 +40,11 @@ namespace Saxon.Tests.Event
             config.setConfigurationProperty(Feature<string>.XML_VERSION, "1.1");
             Assert.True(config.getValidCharacterChecker().test(0x1));
 
-            // Errors go, with their location and code, to the configuration's logger.
+            // Errors are written with their location and code.
+            Assert.IsType<StandardErrorReporter>(config.makePipelineConfiguration().getErrorReporter());
             RecordingLogger log = new RecordingLogger();
-            config.setLogger(log);
-            config.makePipelineConfiguration().getErrorReporter().report(new XmlProcessingIncident("bad", "XTDE0410", new Loc("a.xml", 3, 5)));
-            StandardErrorReporter quiet = (StandardErrorReporter)config.makeErrorReporter();
+            new StandardErrorReporter(log).report(new XmlProcessingIncident("bad", "XTDE0410", new Loc("a.xml", 3, 5)));
+            StandardErrorReporter quiet = new StandardErrorReporter(log);
             quiet.setOutputErrorCodes(false);
             quiet.report(new XmlProcessingIncident("odd", "XTDE0420", Loc.NONE).asWarning());
             Assert.Equal(new[] { "2:Error on line 3 column 5 of a.xml:\n  XTDE0410  bad", "1:Warning:\n  odd" }, log.lines);

@@ -36,7 +36,7 @@ namespace Saxon.Hej
         protected NamePool namePool = new NamePool();
         private readonly ConversionRules conversionRules = new ConversionRules();
         protected int xsdVersion = XSD11;
-        private Logger logger = new StandardLogger();
+        private readonly Logger logger = new StandardLogger();
 
         /// <summary>Codes of the features that take a boolean value.</summary>
         protected readonly IntHashSet booleanFeatures = new IntHashSet();
@@ -55,22 +55,12 @@ namespace Saxon.Hej
 
         public NamePool getNamePool() => namePool;
 
-        public void setNamePool(NamePool targetNamePool)
-        {
-            namePool = targetNamePool;
-        }
-
         public ConversionRules getConversionRules() => conversionRules;
 
         /// <summary>The version of XML Schema in use: XSD10 or XSD11.</summary>
         public int getXsdVersion() => xsdVersion;
 
         public Logger getLogger() => logger;
-
-        public void setLogger(Logger logger)
-        {
-            this.logger = logger;
-        }
 
         public bool isTiming() => getBooleanProperty(Feature<bool>.TIMING);
 

@@ -22,7 +22,7 @@ namespace Saxon.Hej.@event
         private const int ATTRIBUTE_NODE = 2;
         private const int NAMESPACE_NODE = 13;
 
-        private Receiver nextReceiver;
+        private readonly Receiver nextReceiver;
         private NodeName pendingStartTag;
         private SchemaType pendingType;
         private Location pendingLocation;
@@ -40,11 +40,6 @@ namespace Saxon.Hej.@event
         }
 
         public Receiver getReceiver() => nextReceiver;
-
-        public void setReceiver(Receiver receiver)
-        {
-            nextReceiver = receiver;
-        }
 
         public void setPipelineConfiguration(PipelineConfiguration pipe) => nextReceiver.setPipelineConfiguration(pipe);
         public PipelineConfiguration getPipelineConfiguration() => nextReceiver.getPipelineConfiguration();

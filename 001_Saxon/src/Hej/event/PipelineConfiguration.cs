@@ -39,11 +39,6 @@ namespace Saxon.Hej.@event
 
         public Configuration getConfiguration() => config;
 
-        public void setConfiguration(Configuration config)
-        {
-            this.config = config;
-        }
-
         public ErrorReporter getErrorReporter() => errorReporter;
 
         public void setErrorReporter(ErrorReporter errorReporter)

@@ -7,20 +7,10 @@ namespace Saxon.Hej.@event
     /// <summary>A sequence writer that keeps the items it is given, in order, in a list.</summary>
     public class SequenceCollector : SequenceWriter
     {
-        private List<Item> list;
+        private readonly List<Item> list = new List<Item>();
 
-        public SequenceCollector(PipelineConfiguration pipe) : this(pipe, 50)
+        public SequenceCollector(PipelineConfiguration pipe) : base(pipe)
         {
-        }
-
-        public SequenceCollector(PipelineConfiguration pipe, int estimatedSize) : base(pipe)
-        {
-            list = new List<Item>(estimatedSize);
-        }
-
-        public void reset()
-        {
-            list = new List<Item>(list.Count);
         }
 
         public override void write(Item item)
@@ -29,9 +19,7 @@ namespace Saxon.Hej.@event
         }
 
         /// <summary>The items collected, as a sequence.</summary>
-        public Sequence getSequence() => SequenceExtent.makeSequenceExtent(list);
-
-        public SequenceIterator iterate() => getSequence().iterate();
+        public GroundedValue getSequence() => SequenceExtent.makeSequenceExtent(list);
 
         public IList<Item> getList() => list;
 

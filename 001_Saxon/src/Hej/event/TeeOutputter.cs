@@ -8,20 +8,13 @@ namespace Saxon.Hej.@event
     /// <summary>A receiver that sends a copy of every event it receives to two destinations.</summary>
     public class TeeOutputter : SequenceReceiver
     {
-        private Receiver seq1;
+        private readonly Receiver seq1;
         private Receiver seq2;
 
         public TeeOutputter(Receiver seq1, Receiver seq2) : base(seq1.getPipelineConfiguration())
         {
             this.seq1 = seq1;
             this.seq2 = seq2;
-        }
-
-        public Receiver getFirstDestination() => seq1;
-
-        public void setFirstDestination(Receiver seq1)
-        {
-            this.seq1 = seq1;
         }
 
         public Receiver getSecondDestination() => seq2;

@@ -106,7 +106,7 @@ namespace Saxon.Hej.om
             return list.Count == size() ? this : SmallAttributeMap.of(list);
         }
 
-        IList<AttributeInfo> asList()
+        List<AttributeInfo> asList()
         {
             return new List<AttributeInfo>(this);
         }
