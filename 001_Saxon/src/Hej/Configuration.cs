@@ -184,9 +184,13 @@ namespace Saxon.Hej
                 }
                 featureValues[feature.code] = v;
             }
-            else if (value is NamePool pool && feature.code == Api.Feature.NAME_POOL.Code)
+            else if (feature.code == Api.Feature.NAME_POOL.Code)
             {
-                namePool = pool;
+                namePool = value as NamePool ?? throw new IllegalArgumentException(name + " must be a NamePool");
+            }
+            else if (feature.type == typeof(string))
+            {
+                featureValues[feature.code] = requireString(name, value);
             }
             else
             {

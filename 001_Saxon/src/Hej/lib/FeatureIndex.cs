@@ -9,7 +9,7 @@ namespace Saxon.Hej.lib
     /// <summary>
     /// The table of configuration features, by code and by URI. Codes come from the public
     /// Feature class and URIs from FeatureKeys (the two declare each feature under the same name);
-    /// the value type and default are recorded here.
+    /// the value type (bool, int, string, or any object) and default are recorded here.
     /// </summary>
     public static class FeatureIndex
     {
@@ -42,6 +42,15 @@ namespace Saxon.Hej.lib
             "THRESHOLD_FOR_FUNCTION_INLINING", "THRESHOLD_FOR_HOTSPOT_BYTE_CODE"
         };
 
+        private static readonly HashSet<string> STRING = new HashSet<string> {
+            "ALLOWED_PROTOCOLS", "CONFIGURATION_FILE", "DEBUG_BYTE_CODE_DIR", "DEFAULT_COLLATION", "DEFAULT_COLLECTION",
+            "DEFAULT_COUNTRY", "DEFAULT_LANGUAGE", "DEFAULT_REGEX_ENGINE", "LICENSE_FILE_LOCATION", "OPTIMIZATION_LEVEL",
+            "RECOVERY_POLICY_NAME", "SCHEMA_VALIDATION_MODE", "STANDARD_ERROR_OUTPUT_FILE", "STREAMABILITY",
+            "TRACE_LISTENER_OUTPUT_FILE", "TREE_MODEL_NAME", "XML_VERSION", "XQUERY_CONSTRUCTION_MODE",
+            "XQUERY_DEFAULT_ELEMENT_NAMESPACE", "XQUERY_DEFAULT_FUNCTION_NAMESPACE", "XQUERY_REQUIRED_CONTEXT_ITEM_TYPE",
+            "XQUERY_VERSION", "XSD_VERSION", "XSLT_INITIAL_MODE", "XSLT_INITIAL_TEMPLATE", "XSLT_VERSION", "ZIP_URI_PATTERN"
+        };
+
         private static readonly Dictionary<string, object> DEFAULTS = new Dictionary<string, object> {
             { "XSD_VERSION", "1.1" }, { "XML_VERSION", "1.0" }, { "ALLOWED_PROTOCOLS", "all" }, { "STREAMABILITY", "off" },
             { "LICENSE_FILE_LOCATION", "" }, { "XPATH_VERSION_FOR_XSD", 20 }, { "XPATH_VERSION_FOR_XSLT", 31 },
@@ -61,6 +70,7 @@ namespace Saxon.Hej.lib
                 string uri = (string)key.GetValue(null);
                 Type type = BOOLEAN_TRUE.Contains(f.Name) || BOOLEAN_FALSE.Contains(f.Name) ? typeof(bool)
                     : INTEGER.Contains(f.Name) ? typeof(int)
+                    : STRING.Contains(f.Name) || f.Name.EndsWith("_CLASS") ? typeof(string)
                     : typeof(object);
                 object dflt = type == typeof(bool) ? BOOLEAN_TRUE.Contains(f.Name) : DEFAULTS.GetValueOrDefault(f.Name);
                 FeatureData data = new FeatureData(code, uri, type, dflt);
