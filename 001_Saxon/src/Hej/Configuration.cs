@@ -36,7 +36,7 @@ namespace Saxon.Hej
         protected NamePool namePool = new NamePool();
         private readonly ConversionRules conversionRules = new ConversionRules();
         protected int xsdVersion = XSD11;
-        private Logger logger = new StandardLogger();
+        private readonly Logger logger = new StandardLogger();
 
         /// <summary>Codes of the features that take a boolean value.</summary>
         protected readonly IntHashSet booleanFeatures = new IntHashSet();
@@ -55,22 +55,12 @@ namespace Saxon.Hej
 
         public NamePool getNamePool() => namePool;
 
-        public void setNamePool(NamePool targetNamePool)
-        {
-            namePool = targetNamePool;
-        }
-
         public ConversionRules getConversionRules() => conversionRules;
 
         /// <summary>The version of XML Schema in use: XSD10 or XSD11.</summary>
         public int getXsdVersion() => xsdVersion;
 
         public Logger getLogger() => logger;
-
-        public void setLogger(Logger logger)
-        {
-            this.logger = logger;
-        }
 
         public bool isTiming() => getBooleanProperty(Feature<bool>.TIMING);
 
@@ -199,9 +189,13 @@ namespace Saxon.Hej
                 }
                 featureValues[feature.code] = v;
             }
-            else if (value is NamePool pool && feature.code == Api.Feature.NAME_POOL.Code)
+            else if (feature.code == Api.Feature.NAME_POOL.Code)
             {
-                namePool = pool;
+                namePool = value as NamePool ?? throw new IllegalArgumentException(name + " must be a NamePool");
+            }
+            else if (feature.type == typeof(string))
+            {
+                featureValues[feature.code] = requireString(name, value);
             }
             else
             {
