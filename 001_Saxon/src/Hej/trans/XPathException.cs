@@ -1,5 +1,6 @@
 using System;
 using Saxon.Ejava.lang;
+using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
@@ -21,6 +22,7 @@ namespace Saxon.Hej.trans
         private bool typeError;
         private bool globalError;
         private bool reported;
+        private XPathContext context;
 
         public XPathException(string message) : base(message) { }
 
@@ -37,6 +39,12 @@ namespace Saxon.Hej.trans
         public XPathException(string message, string errorCode, Location locator) : this(message, errorCode)
         {
             this.locator = locator;
+        }
+
+        /// <summary>An error raised during evaluation, recording the dynamic context in which it happened.</summary>
+        public XPathException(string message, string errorCode, XPathContext context) : this(message, errorCode)
+        {
+            this.context = context;
         }
 
         /// <summary>
@@ -158,7 +166,37 @@ namespace Saxon.Hej.trans
             e.typeError = typeError;
             e.globalError = globalError;
             e.reported = reported;
+            e.context = context;
             return e;
+        }
+
+        /// <summary>The dynamic context in which the error happened, or null if not known.</summary>
+        public XPathContext getXPathContext() => context;
+
+        public void setXPathContext(XPathContext context)
+        {
+            this.context = context;
+        }
+
+        public XPathException withXPathContext(XPathContext context)
+        {
+            this.context = context;
+            return this;
+        }
+
+        /// <summary>Record the dynamic context unless one is already recorded.</summary>
+        public void maybeSetContext(XPathContext context)
+        {
+            if (this.context == null)
+            {
+                this.context = context;
+            }
+        }
+
+        public XPathException maybeWithContext(XPathContext context)
+        {
+            maybeSetContext(context);
+            return this;
         }
 
         public void setIsStaticError(bool isStatic)

@@ -61,6 +61,15 @@ namespace Saxon.Hej.value
         }
 
         /// <summary>
+        /// The difference this - other, with the implicit timezone of the dynamic context, or of
+        /// this machine's clock when there is no context.
+        /// </summary>
+        public DayTimeDurationValue subtract(CalendarValue other, Saxon.Hej.expr.XPathContext context)
+        {
+            return subtract(other, context == null ? (int)DateTimeOffset.Now.Offset.TotalMinutes : context.getImplicitTimezone());
+        }
+
+        /// <summary>
         /// Compares two values of the same type by XPath rules: as instants, a value without a
         /// timezone being taken to be in the implicit timezone. Throws NoDynamicContextException when
         /// that is needed and MISSING_TIMEZONE is supplied.

@@ -49,6 +49,12 @@ namespace Saxon.Hej.value
             return new DateTimeValue(y, m, d, t[0], t[1], t[2], t[3], tz);
         }
 
+        /// <summary>The current date-time of the execution the context belongs to; the clock's now when there is no context.</summary>
+        public static DateTimeValue getCurrentDateTime(Saxon.Hej.expr.XPathContext context)
+        {
+            return context == null ? now() : context.getCurrentDateTime();
+        }
+
         /// <summary>The current date and time, in the local timezone.</summary>
         public static DateTimeValue now()
         {

@@ -1,0 +1,63 @@
+namespace Saxon.Hej
+{
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.om;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// The run-time state of one execution (a transformation, query or validation): it owns the
+    /// configuration in use, the error reporter, and the current date-time, which is fixed at the
+    /// first request so that every call of current-dateTime() in one execution agrees.
+    /// </summary>
+    public class Controller
+    {
+        private readonly Configuration config;
+        private DateTimeValue currentDateTime;
+        private ErrorReporter errorReporter;
+
+        public Controller(Configuration config)
+        {
+            this.config = config;
+        }
+
+        public Configuration getConfiguration() => config;
+
+        public NamePool getNamePool() => config.getNamePool();
+
+        public ErrorReporter getErrorReporter() => errorReporter;
+
+        public void setErrorReporter(ErrorReporter reporter)
+        {
+            errorReporter = reporter;
+        }
+
+        /// <summary>The date and time of this execution, taken from the clock at the first request.</summary>
+        public DateTimeValue getCurrentDateTime()
+        {
+            if (currentDateTime == null)
+            {
+                currentDateTime = DateTimeValue.now();
+            }
+            return currentDateTime;
+        }
+
+        /// <summary>The implicit timezone in minutes: that of the current date-time.</summary>
+        public int getImplicitTimezone() => getCurrentDateTime().getTimezoneInMinutes();
+
+        /// <summary>A pipeline configuration for this execution, reporting errors to its error reporter.</summary>
+        public PipelineConfiguration makePipelineConfiguration()
+        {
+            PipelineConfiguration pipe = config.makePipelineConfiguration();
+            if (errorReporter != null)
+            {
+                pipe.setErrorReporter(errorReporter);
+            }
+            return pipe;
+        }
+
+        /// <summary>A new outermost dynamic context for evaluating expressions under this controller.</summary>
+        public XPathContextMajor newXPathContext() => new XPathContextMajor(this);
+    }
+}

@@ -1,0 +1,309 @@
+namespace Saxon.Hej.expr
+{
+    using System;
+    using System.Collections.Generic;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.expr.parser;
+    using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.type;
+
+    /// <summary>
+    /// The abstract base of every node in a compiled expression tree. A subclass supplies its
+    /// operands, its static type and cardinality, a copy method, and at least one of the
+    /// evaluation methods (evaluateItem, iterate or process); the others default to it.
+    /// Static properties (cardinality, dependencies, special properties) are computed on first
+    /// request and cached until the expression or one of its operands changes.
+    /// </summary>
+    public abstract class Expression
+    {
+        public const int EVALUATE_METHOD = 1;
+        public const int ITERATE_METHOD = 2;
+        public const int PROCESS_METHOD = 4;
+        public const int WATCH_METHOD = 8;
+        public const int ITEM_FEED_METHOD = 16;
+        public const int EFFECTIVE_BOOLEAN_VALUE = 32;
+        public const int UPDATE_METHOD = 64;
+
+        protected int staticProperties = -1;
+        private Location location = Loc.NONE;
+        private Expression parentExpression;
+        private int cachedHashCode = -1;
+        private Dictionary<string, object> extraProperties;
+
+        /// <summary>A name for the kind of expression, used in diagnostics and exported plans.</summary>
+        public virtual string getExpressionName() => GetType().Name;
+
+        /// <summary>The direct subexpressions, each with its role. The default is none.</summary>
+        public virtual IEnumerable<Operand> operands() => new List<Operand>();
+
+        protected IEnumerable<Operand> operandList(params Operand[] a) => new List<Operand>(a);
+
+        /// <summary>The operands that are present, skipping nulls.</summary>
+        protected IEnumerable<Operand> operandSparseList(params Operand[] a)
+        {
+            List<Operand> list = new List<Operand>();
+            foreach (Operand o in a)
+            {
+                if (o != null)
+                {
+                    list.Add(o);
+                }
+            }
+            return list;
+        }
+
+        public Expression getParentExpression() => parentExpression;
+
+        public void setParentExpression(Expression parent)
+        {
+            parentExpression = parent;
+        }
+
+        /// <summary>Make this the parent of a new child, which takes this location if it has none of its own.</summary>
+        public void adoptChildExpression(Expression child)
+        {
+            if (child == null)
+            {
+                return;
+            }
+            child.setParentExpression(this);
+            if (Loc.isUnknown(child.getLocation()) && !Loc.isUnknown(location))
+            {
+                child.setLocation(location);
+            }
+        }
+
+        /// <summary>Set the parent pointer of every subexpression, throughout the tree.</summary>
+        public void restoreParentPointers()
+        {
+            foreach (Operand o in operands())
+            {
+                Expression child = o.getChildExpression();
+                child.setParentExpression(this);
+                child.restoreParentPointers();
+            }
+        }
+
+        public virtual Location getLocation() => location;
+
+        public virtual void setLocation(Location location)
+        {
+            this.location = location ?? Loc.NONE;
+        }
+
+        public virtual bool isInstruction() => false;
+
+        /// <summary>True if this is an updating expression (XQuery Update); by default, if any operand is.</summary>
+        public virtual bool isUpdatingExpression()
+        {
+            foreach (Operand o in operands())
+            {
+                if (o.getChildExpression().isUpdatingExpression())
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>True if the expression is vacuous: it returns an empty sequence or raises an error.</summary>
+        public virtual bool isVacuousExpression() => false;
+
+        /// <summary>Report XUST0001 if an operand is an updating expression where none is allowed.</summary>
+        public virtual void checkForUpdatingSubexpressions()
+        {
+            foreach (Operand o in operands())
+            {
+                Expression sub = o.getChildExpression();
+                sub.checkForUpdatingSubexpressions();
+                if (sub.isUpdatingExpression())
+                {
+                    throw new XPathException("Updating expression appears in a context where it is not permitted",
+                        "XUST0001", sub.getLocation());
+                }
+            }
+        }
+
+        public virtual bool allowExtractingCommonSubexpressions() => true;
+
+        /// <summary>
+        /// The expression with the order of its result made irrelevant: returns an equivalent
+        /// expression that may deliver the items in any order. The default is unchanged.
+        /// </summary>
+        public virtual Expression unordered(bool retainAllNodes, bool forStreaming) => this;
+
+        /// <summary>The name of the streaming adjunct class for this expression, or null to use the generic one.</summary>
+        public virtual string getStreamerName() => null;
+
+        /// <summary>Which of evaluateItem, iterate and process the expression implements natively.</summary>
+        public virtual int getImplementationMethod()
+        {
+            return (getCardinality() & StaticProperty.ALLOWS_MANY) != 0 ? ITERATE_METHOD : EVALUATE_METHOD;
+        }
+
+        public abstract ItemType getItemType();
+
+        /// <summary>The static type as a UType, given the UType of the context item.</summary>
+        public virtual UType getStaticUType(UType contextItemType) => getItemType().getUType();
+
+        public abstract Expression copy(RebindingMap rebindings);
+
+        protected internal abstract int computeCardinality();
+
+        protected internal virtual int computeSpecialProperties() => 0;
+
+        /// <summary>Dependencies of the expression itself, not counting those of its operands.</summary>
+        public virtual int getIntrinsicDependencies() => 0;
+
+        /// <summary>
+        /// The intrinsic dependencies combined with those of the operands; an operand evaluated
+        /// with a focus of its own passes on none of its focus dependencies.
+        /// </summary>
+        public virtual int computeDependencies()
+        {
+            int dependencies = getIntrinsicDependencies();
+            foreach (Operand o in operands())
+            {
+                int d = o.getChildExpression().getDependencies();
+                if (!o.hasSameFocus())
+                {
+                    d &= ~StaticProperty.DEPENDS_ON_FOCUS;
+                }
+                dependencies |= d;
+            }
+            return dependencies;
+        }
+
+        public void computeStaticProperties()
+        {
+            staticProperties = computeDependencies() | computeCardinality() | computeSpecialProperties();
+        }
+
+        private int getStaticProperties()
+        {
+            if (staticProperties == -1)
+            {
+                computeStaticProperties();
+            }
+            return staticProperties;
+        }
+
+        /// <summary>Forget the cached static properties of this expression and of its ancestors.</summary>
+        public void resetLocalStaticProperties()
+        {
+            staticProperties = -1;
+            cachedHashCode = -1;
+            parentExpression?.resetLocalStaticProperties();
+        }
+
+        public virtual int getCardinality() => getStaticProperties() & StaticProperty.CARDINALITY_MASK;
+
+        public virtual int getDependencies() => getStaticProperties() & StaticProperty.DEPENDENCY_MASK;
+
+        public virtual int getSpecialProperties() => getStaticProperties() & StaticProperty.SPECIAL_PROPERTY_MASK;
+
+        public bool hasSpecialProperty(int property) => (getSpecialProperties() & property) != 0;
+
+        /// <summary>
+        /// The single item result, or null for an empty sequence. The default takes the first item of
+        /// iterate(); an expression that can return more than one item must not rely on it.
+        /// </summary>
+        public virtual Item evaluateItem(XPathContext context) => iterate(context).next();
+
+        /// <summary>
+        /// The result as an iterator. The default wraps evaluateItem() or, for an expression that
+        /// only implements process(), collects the pushed result first.
+        /// </summary>
+        public virtual SequenceIterator iterate(XPathContext context)
+        {
+            if ((getImplementationMethod() & EVALUATE_METHOD) != 0)
+            {
+                Item item = evaluateItem(context);
+                return item == null ? EmptyIterator.INSTANCE : SingletonIterator.makeIterator(item);
+            }
+            if ((getImplementationMethod() & PROCESS_METHOD) != 0)
+            {
+                SequenceCollector seq = new SequenceCollector(context.getController().makePipelineConfiguration());
+                ComplexContentOutputter output = new ComplexContentOutputter(seq);
+                output.open();
+                process(output, context);
+                output.close();
+                return seq.iterate();
+            }
+            throw new InvalidOperationException("iterate() is not implemented for " + GetType().Name);
+        }
+
+        /// <summary>The effective boolean value of the result (FORG0006 where it is not defined).</summary>
+        public virtual bool effectiveBooleanValue(XPathContext context)
+        {
+            return ExpressionTool.effectiveBooleanValue(iterate(context));
+        }
+
+        /// <summary>The string value of a result of at most one item; the empty string for an empty result.</summary>
+        public virtual UnicodeString evaluateAsString(XPathContext context)
+        {
+            Item item = evaluateItem(context);
+            return item == null ? EmptyUnicodeString.getInstance() : item.getUnicodeStringValue();
+        }
+
+        /// <summary>Push the result to an outputter; the default appends each item of iterate().</summary>
+        public virtual void process(Outputter output, XPathContext context)
+        {
+            SequenceIterator iter = iterate(context);
+            Item item;
+            while ((item = iter.next()) != null)
+            {
+                output.append(item, getLocation(), ReceiverOption.ALL_NAMESPACES);
+            }
+        }
+
+        /// <summary>Run a chain of tail calls to completion.</summary>
+        public static void dispatchTailCall(TailCall tailCall)
+        {
+            while (tailCall != null)
+            {
+                tailCall = tailCall.processLeavingTail();
+            }
+        }
+
+        public object getExtraProperty(string name)
+        {
+            return extraProperties != null && extraProperties.TryGetValue(name, out object v) ? v : null;
+        }
+
+        /// <summary>Attach an arbitrary named property (used by streaming analysis); null removes it.</summary>
+        public void setExtraProperty(string name, object value)
+        {
+            if (value == null)
+            {
+                extraProperties?.Remove(name);
+                return;
+            }
+            extraProperties ??= new Dictionary<string, object>();
+            extraProperties[name] = value;
+        }
+
+        /// <summary>True if the two expressions compute the same thing (the same object, or Equals).</summary>
+        public bool isEqual(Expression other) => ReferenceEquals(this, other) || Equals(other);
+
+        /// <summary>A hash code consistent with a subclass's structural Equals; the default is identity.</summary>
+        protected internal virtual int computeHashCode() => base.GetHashCode();
+
+        public override int GetHashCode()
+        {
+            if (cachedHashCode == -1)
+            {
+                cachedHashCode = computeHashCode();
+            }
+            return cachedHashCode;
+        }
+
+        /// <summary>A short description of the expression, for diagnostics.</summary>
+        public virtual string toShortString() => getExpressionName();
+    }
+}

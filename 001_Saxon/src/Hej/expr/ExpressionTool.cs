@@ -1,0 +1,128 @@
+namespace Saxon.Hej.expr
+{
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.value;
+
+    /// <summary>Static helpers for analysing and evaluating expression trees.</summary>
+    public static class ExpressionTool
+    {
+        public const int EVALUATE_METHOD = Expression.EVALUATE_METHOD;
+        public const int ITERATE_METHOD = Expression.ITERATE_METHOD;
+        public const int PROCESS_METHOD = Expression.PROCESS_METHOD;
+
+        /// <summary>Give the target the location of the source, unless the target has a known location of its own.</summary>
+        public static void copyLocationInfo(Expression from, Expression to)
+        {
+            if (from != null && to != null && parser.Loc.isUnknown(to.getLocation()))
+            {
+                to.setLocation(from.getLocation());
+            }
+        }
+
+        /// <summary>
+        /// The effective boolean value of a sequence delivered by an iterator: false if empty, true
+        /// if it starts with a node, the value's own EBV for a single atomic value, and FORG0006
+        /// otherwise. Reads no more items than it needs.
+        /// </summary>
+        public static bool effectiveBooleanValue(SequenceIterator iterator)
+        {
+            Item first = iterator.next();
+            if (first == null)
+            {
+                return false;
+            }
+            if (first is GNode)
+            {
+                iterator.close();
+                return true;
+            }
+            if (first is AtomicValue)
+            {
+                if (iterator.next() != null)
+                {
+                    iterator.close();
+                    ebvError("a sequence of two or more items starting with an atomic value", null);
+                }
+                return first.effectiveBooleanValue();
+            }
+            iterator.close();
+            ebvError("a sequence starting with a " + Err.describeGenre(first.getGenre()), null);
+            return false;
+        }
+
+        /// <summary>Throw the FORG0006 type error for a value whose effective boolean value is not defined.</summary>
+        public static void ebvError(string reason, Expression cause)
+        {
+            XPathException err = new XPathException("Effective boolean value is not defined for " + reason, "FORG0006");
+            err.setIsTypeError(true);
+            if (cause != null)
+            {
+                err.setLocator(cause.getLocation());
+            }
+            throw err;
+        }
+
+        /// <summary>True if the expression depends on the context item, position, size or context document.</summary>
+        public static bool dependsOnFocus(Expression exp)
+        {
+            return (exp.getDependencies() & StaticProperty.DEPENDS_ON_FOCUS) != 0;
+        }
+
+        /// <summary>The number of expressions in the tree rooted at the given one.</summary>
+        public static int expressionSize(Expression exp)
+        {
+            int total = 1;
+            foreach (Operand o in exp.operands())
+            {
+                total += expressionSize(o.getChildExpression());
+            }
+            return total;
+        }
+
+        /// <summary>
+        /// Apply an action to every expression of a tree, children before their parent; stops and
+        /// returns true as soon as the action returns true.
+        /// </summary>
+        public static bool processExpressionTree(Expression root, object result, ExpressionAction action)
+        {
+            foreach (Operand o in root.operands())
+            {
+                if (processExpressionTree(o.getChildExpression(), result, action))
+                {
+                    return true;
+                }
+            }
+            return action(root, result);
+        }
+
+        /// <summary>The operand of the parent whose child is the given expression, or null.</summary>
+        public static Operand findOperand(Expression parentExpression, Expression childExpression)
+        {
+            foreach (Operand o in parentExpression.operands())
+            {
+                if (o.getChildExpression() == childExpression)
+                {
+                    return o;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Forget the cached static properties of the expression, its ancestors, and all its descendants.</summary>
+        public static void resetPropertiesWithinSubtree(Expression exp)
+        {
+            exp.resetLocalStaticProperties();
+            foreach (Operand o in exp.operands())
+            {
+                resetPropertiesWithinSubtree(o.getChildExpression());
+            }
+        }
+
+        /// <summary>Forget the cached static properties of the expression and all its ancestors.</summary>
+        public static void resetStaticProperties(Expression exp)
+        {
+            exp.resetLocalStaticProperties();
+        }
+    }
+}

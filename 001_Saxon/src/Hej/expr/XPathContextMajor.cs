@@ -1,0 +1,77 @@
+namespace Saxon.Hej.expr
+{
+    using Saxon.Hej.trans;
+
+    /// <summary>
+    /// A dynamic context that can hold its own stack frame of local variables (for a function or
+    /// template call) and the error being handled by a catch.
+    /// </summary>
+    public class XPathContextMajor : XPathContextMinor
+    {
+        private XPathException currentException;
+
+        /// <summary>An outermost context for the controller: no focus, an empty stack frame.</summary>
+        public XPathContextMajor(Controller controller)
+        {
+            this.controller = controller;
+            stackFrame = StackFrame.EMPTY;
+        }
+
+        /// <summary>A new major context whose caller is the given one, sharing its focus and stack frame.</summary>
+        public static XPathContextMajor newContext(XPathContextMinor prev)
+        {
+            XPathContextMajor c = new XPathContextMajor(prev.getController());
+            c.currentIterator = prev.currentIterator;
+            c.stackFrame = prev.getStackFrame();
+            c.temporaryOutputState = prev.temporaryOutputState;
+            c.caller = prev;
+            return c;
+        }
+
+        /// <summary>
+        /// A context for work done in another thread: like newContext, but with a copy of the stack
+        /// frame so that variables set by the thread do not disturb the caller's.
+        /// </summary>
+        public static XPathContextMajor newThreadContext(XPathContextMinor prev)
+        {
+            XPathContextMajor c = newContext(prev);
+            c.stackFrame = prev.getStackFrame().copy();
+            return c;
+        }
+
+        public override XPathContextMajor newContext() => newContext(this);
+
+        /// <summary>Give this context a new stack frame with the slots the slot manager allocates.</summary>
+        public void openStackFrame(SlotManager map)
+        {
+            int n = map.getNumberOfVariables();
+            stackFrame = new StackFrame(map, n == 0 ? StackFrame.NO_VALUES : new om.Sequence[n]);
+        }
+
+        /// <summary>Give this context a new stack frame of the given size, with no slot names.</summary>
+        public void openStackFrame(int numberOfVariables)
+        {
+            stackFrame = new StackFrame(new SlotManager(numberOfVariables), new om.Sequence[numberOfVariables]);
+        }
+
+        /// <summary>Give this context a stack frame holding the given values, enlarged to the size the map needs.</summary>
+        public void setStackFrame(SlotManager map, om.Sequence[] variables)
+        {
+            int n = map.getNumberOfVariables();
+            if (variables.Length < n)
+            {
+                om.Sequence[] v = new om.Sequence[n];
+                global::System.Array.Copy(variables, v, variables.Length);
+                variables = v;
+            }
+            stackFrame = new StackFrame(map, variables);
+        }
+
+        public void setCurrentException(XPathException exception)
+        {
+            currentException = exception;
+        }
+
+        public override XPathException getCurrentException() => currentException ?? base.getCurrentException();
+    }
+}
