@@ -1,0 +1,58 @@
+namespace Saxon.Hej.expr
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr.parser;
+
+    /// <summary>An expression made of two operands and an operator, such as a comparison or arithmetic.</summary>
+    public abstract class BinaryExpression : Expression
+    {
+        private readonly Operand lhs;
+        private readonly Operand rhs;
+        protected OperatorSymbol @operator;
+
+        protected BinaryExpression(Expression p0, OperatorSymbol op, Expression p1)
+        {
+            @operator = op;
+            lhs = new Operand(this, p0, getOperandRole(0));
+            rhs = new Operand(this, p1, getOperandRole(1));
+            ExpressionTool.copyLocationInfo(p0, this);
+        }
+
+        /// <summary>The role of the first (0) or second (1) operand; by default a single atomic value.</summary>
+        protected virtual OperandRole getOperandRole(int arg) => OperandRole.SINGLE_ATOMIC;
+
+        public Operand getLhs() => lhs;
+
+        public Operand getRhs() => rhs;
+
+        public Expression getLhsExpression() => lhs.getChildExpression();
+
+        public Expression getRhsExpression() => rhs.getChildExpression();
+
+        public void setLhsExpression(Expression child)
+        {
+            lhs.setChildExpression(child);
+        }
+
+        public void setRhsExpression(Expression child)
+        {
+            rhs.setChildExpression(child);
+        }
+
+        public OperatorSymbol getOperator() => @operator;
+
+        public override IEnumerable<Operand> operands() => operandList(lhs, rhs);
+
+        public override bool Equals(object other)
+        {
+            return other is BinaryExpression b && b.GetType() == GetType() && b.@operator == @operator
+                && getLhsExpression().isEqual(b.getLhsExpression()) && getRhsExpression().isEqual(b.getRhsExpression());
+        }
+
+        protected internal override int computeHashCode()
+        {
+            return (GetType().GetHashCode() * 31 + (int)@operator) * 31 + getLhsExpression().GetHashCode() * 7
+                + getRhsExpression().GetHashCode();
+        }
+    }
+}

@@ -1,0 +1,56 @@
+namespace Saxon.Hej.expr
+{
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.type;
+
+    /// <summary>The expression ".", returning the context item; XPDY0002 when the context item is absent.</summary>
+    public class ContextItemExpression : Expression
+    {
+        public override string getExpressionName() => "dot";
+
+        public override ItemType getItemType() => AnyItemType.getInstance();
+
+        protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
+
+        /// <summary>The context item is one node (if a node), so it is sorted, a peer set, in the context document and its own subtree, and never new.</summary>
+        protected internal override int computeSpecialProperties()
+        {
+            return StaticProperty.CONTEXT_DOCUMENT_NODESET | StaticProperty.SINGLE_DOCUMENT_NODESET
+                | StaticProperty.ORDERED_NODESET | StaticProperty.PEER_NODESET | StaticProperty.SUBTREE_NODESET
+                | StaticProperty.NO_NODES_NEWLY_CREATED;
+        }
+
+        public override int getIntrinsicDependencies() => StaticProperty.DEPENDS_ON_CONTEXT_ITEM;
+
+        public override int getImplementationMethod() => EVALUATE_METHOD | ITERATE_METHOD;
+
+        public override Item evaluateItem(XPathContext context)
+        {
+            Item item = context.getContextItem();
+            if (item == null)
+            {
+                throw new XPathException("The context item is absent", "XPDY0002", context).withLocation(getLocation());
+            }
+            return item;
+        }
+
+        public override SequenceIterator iterate(XPathContext context) => SingletonIterator.makeIterator(evaluateItem(context));
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            ContextItemExpression cie2 = new ContextItemExpression();
+            ExpressionTool.copyLocationInfo(this, cie2);
+            return cie2;
+        }
+
+        public override bool Equals(object other) => other is ContextItemExpression;
+
+        protected internal override int computeHashCode() => "ContextItemExpression".GetHashCode();
+
+        public override string toShortString() => ".";
+
+        public override string ToString() => ".";
+    }
+}
