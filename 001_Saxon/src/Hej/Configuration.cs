@@ -2,6 +2,7 @@ namespace Saxon.Hej
 {
     using System.Collections.Generic;
     using Saxon.Ejava.lang;
+    using Saxon.Callbacks;
     using Saxon.Hej.@event;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
@@ -9,6 +10,7 @@ namespace Saxon.Hej
     using Saxon.Hej.type;
     using Saxon.Hej.z;
     using ConversionRules = Saxon.Hej.type.ConversionRules;
+    using Properties = Saxon.Ejava.util.Properties;
 
     /// <summary>
     /// The settings and shared resources (name pool, conversion rules, feature values) that govern
@@ -34,7 +36,7 @@ namespace Saxon.Hej
         protected NamePool namePool = new NamePool();
         private readonly ConversionRules conversionRules = new ConversionRules();
         protected int xsdVersion = XSD11;
-        private Logger logger = new StandardLogger();
+        private readonly Logger logger = new StandardLogger();
 
         /// <summary>Codes of the features that take a boolean value.</summary>
         protected readonly IntHashSet booleanFeatures = new IntHashSet();
@@ -53,11 +55,6 @@ namespace Saxon.Hej
 
         public NamePool getNamePool() => namePool;
 
-        public void setNamePool(NamePool targetNamePool)
-        {
-            namePool = targetNamePool;
-        }
-
         public ConversionRules getConversionRules() => conversionRules;
 
         /// <summary>The version of XML Schema in use: XSD10 or XSD11.</summary>
@@ -65,12 +62,12 @@ namespace Saxon.Hej
 
         public Logger getLogger() => logger;
 
-        public void setLogger(Logger logger)
-        {
-            this.logger = logger;
-        }
-
         public bool isTiming() => getBooleanProperty(Feature<bool>.TIMING);
+
+        public bool isLineNumbering() => getBooleanProperty(Feature<bool>.LINE_NUMBERING);
+
+        /// <summary>True if validation errors in result documents are to be reported as warnings rather than errors.</summary>
+        public bool isValidationWarnings() => getBooleanProperty(Feature<bool>.VALIDATION_WARNINGS);
 
         /// <summary>"HE": the open edition.</summary>
         public virtual string getEditionCode() => "HE";
@@ -85,6 +82,18 @@ namespace Saxon.Hej
 
         /// <summary>A property of the licence; null, as there is no licence.</summary>
         public virtual string getLicenseFeature(string name) => null;
+
+        /// <summary>The properties of the licence; null, as there is no licence.</summary>
+        public virtual Properties getLicenseFeatures() => null;
+
+        /// <summary>Register the licence of a dependent module; none can be registered here, so the result is -1, no local licence.</summary>
+        public virtual int registerLocalLicense(string dmk) => -1;
+
+        /// <summary>Report that an operation needs an edition with more capabilities than this one.</summary>
+        protected internal virtual void needEnterpriseEdition()
+        {
+            throw new UnsupportedOperationException("This operation requires a licensed edition of the processor with an enterprise configuration");
+        }
 
         public virtual bool isFeatureAllowedBySecondaryLicense(int localLicenseId, int feature) => false;
 
@@ -113,6 +122,9 @@ namespace Saxon.Hej
         }
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
+
+        /// <summary>A new error reporter of the default kind, writing to this configuration's logger.</summary>
+        public ErrorReporter makeErrorReporter() => new StandardErrorReporter(logger);
 
         public bool getBooleanProperty(Feature<bool> feature) => (bool)getFeature(feature.data);
 
@@ -172,9 +184,13 @@ namespace Saxon.Hej
                 }
                 featureValues[feature.code] = v;
             }
-            else if (value is NamePool pool && feature.code == Api.Feature.NAME_POOL.Code)
+            else if (feature.code == Api.Feature.NAME_POOL.Code)
             {
-                namePool = pool;
+                namePool = value as NamePool ?? throw new IllegalArgumentException(name + " must be a NamePool");
+            }
+            else if (feature.type == typeof(string))
+            {
+                featureValues[feature.code] = requireString(name, value);
             }
             else
             {

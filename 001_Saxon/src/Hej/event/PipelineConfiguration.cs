@@ -19,6 +19,7 @@ namespace Saxon.Hej.@event
         public PipelineConfiguration(Configuration config)
         {
             this.config = config;
+            errorReporter = config.makeErrorReporter();
             useXsiSchemaLocation = config.getBooleanProperty(Feature<bool>.USE_XSI_SCHEMA_LOCATION);
         }
 
@@ -37,11 +38,6 @@ namespace Saxon.Hej.@event
         }
 
         public Configuration getConfiguration() => config;
-
-        public void setConfiguration(Configuration config)
-        {
-            this.config = config;
-        }
 
         public ErrorReporter getErrorReporter() => errorReporter;
 
