@@ -8,7 +8,7 @@ namespace Saxon.Hej
 
     /// <summary>
     /// The run-time state of one execution (a transformation, query or validation): it owns the
-    /// configuration in use, the error reporter, and the current date-time, which is fixed at the
+    /// configuration in use, the error reporter (by default the configuration's), and the current date-time, which is fixed at the
     /// first request so that every call of current-dateTime() in one execution agrees.
     /// </summary>
     public class Controller
@@ -20,6 +20,7 @@ namespace Saxon.Hej
         public Controller(Configuration config)
         {
             this.config = config;
+            errorReporter = config.makeErrorReporter();
         }
 
         public Configuration getConfiguration() => config;
@@ -50,10 +51,7 @@ namespace Saxon.Hej
         public PipelineConfiguration makePipelineConfiguration()
         {
             PipelineConfiguration pipe = config.makePipelineConfiguration();
-            if (errorReporter != null)
-            {
-                pipe.setErrorReporter(errorReporter);
-            }
+            pipe.setErrorReporter(errorReporter);
             return pipe;
         }
 

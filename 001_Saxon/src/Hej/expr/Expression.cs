@@ -233,7 +233,7 @@ namespace Saxon.Hej.expr
                 output.open();
                 process(output, context);
                 output.close();
-                return seq.iterate();
+                return seq.getSequence().iterate();
             }
             throw new InvalidOperationException("iterate() is not implemented for " + GetType().Name);
         }
