@@ -34,6 +34,7 @@ namespace Saxon.Hej.expr
         private Expression parentExpression;
         private int cachedHashCode = -1;
         private Dictionary<string, object> extraProperties;
+        private double cost = -1;
 
         /// <summary>A name for the kind of expression, used in diagnostics and exported plans.</summary>
         public virtual string getExpressionName() => GetType().Name;
@@ -137,6 +138,36 @@ namespace Saxon.Hej.expr
         /// </summary>
         public virtual Expression unordered(bool retainAllNodes, bool forStreaming) => this;
 
+        /// <summary>
+        /// True if the expression may be evaluated somewhere other than where it appears (lifted out
+        /// of a loop, or into a global variable) when its dependencies allow: false if it has side
+        /// effects or depends on XSLT context (current(), current-group(), regex groups,
+        /// assignable globals), which may differ at the new place.
+        /// </summary>
+        public virtual bool isLiftable(bool forStreaming)
+        {
+            return (getSpecialProperties() & StaticProperty.HAS_SIDE_EFFECTS) == 0
+                && (getDependencies() & StaticProperty.DEPENDS_ON_XSLT_CONTEXT) == 0;
+        }
+
+        /// <summary>An estimate of the work done by this expression alone, not counting its operands.</summary>
+        public virtual double getNetCost() => 1;
+
+        /// <summary>An estimate of the work of evaluating the whole subtree: the net cost plus the operands' costs.</summary>
+        public double getCost()
+        {
+            if (cost < 0)
+            {
+                double total = getNetCost();
+                foreach (Operand o in operands())
+                {
+                    total += o.getChildExpression().getCost();
+                }
+                cost = total;
+            }
+            return cost;
+        }
+
         /// <summary>The name of the streaming adjunct class for this expression, or null to use the generic one.</summary>
         public virtual string getStreamerName() => null;
 
@@ -198,6 +229,7 @@ namespace Saxon.Hej.expr
         {
             staticProperties = -1;
             cachedHashCode = -1;
+            cost = -1;
             parentExpression?.resetLocalStaticProperties();
         }
 

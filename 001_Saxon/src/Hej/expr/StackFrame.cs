@@ -14,6 +14,7 @@ namespace Saxon.Hej.expr
 
         internal readonly SlotManager map;
         internal readonly Sequence[] slots;
+        private System.Collections.Generic.Stack<Sequence> dynamicStack;
 
         public StackFrame(SlotManager map, Sequence[] slots)
         {
@@ -24,6 +25,19 @@ namespace Saxon.Hej.expr
         public SlotManager getStackFrameMap() => map;
 
         public Sequence[] getStackFrameValues() => slots;
+
+        /// <summary>
+        /// Hold a value computed outside the normal flow (a buffered streamed input) for an expression
+        /// evaluated in this frame to take with popDynamicValue.
+        /// </summary>
+        public void pushDynamicValue(Sequence value)
+        {
+            dynamicStack ??= new System.Collections.Generic.Stack<Sequence>();
+            dynamicStack.Push(value);
+        }
+
+        /// <summary>Take the value most recently pushed with pushDynamicValue.</summary>
+        public Sequence popDynamicValue() => dynamicStack.Pop();
 
         /// <summary>A frame with the same map and a separate copy of the values.</summary>
         public StackFrame copy()

@@ -10,6 +10,13 @@ namespace Saxon.Hej.expr
     {
         private XPathException currentException;
 
+        /// <summary>Keeps track of threads started by an execution (for asynchronous result documents) so it can wait for them to finish.</summary>
+        public abstract class ThreadManager
+        {
+            /// <summary>Block until every thread started through this manager has finished.</summary>
+            public abstract void waitForChildThreads();
+        }
+
         /// <summary>An outermost context for the controller: no focus, an empty stack frame.</summary>
         public XPathContextMajor(Controller controller)
         {

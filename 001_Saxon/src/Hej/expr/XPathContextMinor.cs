@@ -86,6 +86,15 @@ namespace Saxon.Hej.expr
 
         public StackFrame getStackFrame() => stackFrame;
 
+        /// <summary>Give this context a frame of its own if it has the shared empty one, so that values can be pushed on it.</summary>
+        public void makeStackFrameMutable()
+        {
+            if (stackFrame == StackFrame.EMPTY)
+            {
+                stackFrame = new StackFrame(stackFrame.getStackFrameMap(), StackFrame.NO_VALUES);
+            }
+        }
+
         public Sequence evaluateLocalVariable(int slotNumber) => stackFrame.slots[slotNumber];
 
         public void setLocalVariable(int slotNumber, Sequence value)
