@@ -78,6 +78,7 @@ namespace Saxon.Tests.Expr
             Assert.Equal("q", it.next().getStringValue());
             Assert.Null(it.next());
             Assert.Equal("p", p.evaluateItem(c).getStringValue());
+            Assert.Equal(2, ExpressionTool.eagerEvaluate(p, c).getLength());
 
             List<string> order = new List<string>();
             ExpressionTool.processExpressionTree(w, null, (e, r) => { order.Add(e.getExpressionName()); return false; });

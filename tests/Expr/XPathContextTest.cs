@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using Saxon.Hej;
+using Saxon.Hej.lib;
+using Saxon.Hej.s9api;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
@@ -44,6 +47,7 @@ namespace Saxon.Tests.Expr
             Assert.Null(clean.getContextItem());
             Assert.Empty(clean.getStackFrame().getStackFrameValues());
             Assert.Same(outer, clean.getCaller());
+            Assert.Same(outer, outer.newMinorContext().newMinorContext().getMajorContext());
         }
 
         [Fact]
@@ -65,6 +69,27 @@ namespace Saxon.Tests.Expr
             focus.next();
             Assert.True(m.isAtLast());
             Assert.Null(c.getContextItem());
+        }
+
+        private class Recorder : ErrorReporter
+        {
+            public readonly List<XmlProcessingError> errors = new List<XmlProcessingError>();
+
+            public void report(XmlProcessingError error) => errors.Add(error);
+        }
+
+        [Fact]
+        public void AFatalErrorIsReportedOnce()
+        {
+            Controller controller = new Controller(new Configuration());
+            Recorder recorder = new Recorder();
+            controller.setErrorReporter(recorder);
+            XPathException err = new XPathException("boom", "FOER0000");
+            controller.reportFatalError(err);
+            controller.reportFatalError(err);
+            Assert.Single(recorder.errors);
+            Assert.Equal("FOER0000", recorder.errors[0].getErrorCodeQName().getLocalPart());
+            Assert.Same(recorder, controller.newXPathContext().newMinorContext().getErrorReporter());
         }
 
         [Fact]

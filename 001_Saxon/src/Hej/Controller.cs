@@ -4,6 +4,7 @@ namespace Saxon.Hej
     using Saxon.Hej.expr;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
+    using Saxon.Hej.trans;
     using Saxon.Hej.value;
 
     /// <summary>
@@ -16,6 +17,8 @@ namespace Saxon.Hej
         private readonly Configuration config;
         private DateTimeValue currentDateTime;
         private ErrorReporter errorReporter;
+        private readonly System.Collections.Generic.Dictionary<(object, string), object> userData =
+            new System.Collections.Generic.Dictionary<(object, string), object>();
 
         public Controller(Configuration config)
         {
@@ -32,6 +35,35 @@ namespace Saxon.Hej
         public void setErrorReporter(ErrorReporter reporter)
         {
             errorReporter = reporter;
+        }
+
+        /// <summary>Report an error that ends the execution, unless it has been reported already.</summary>
+        public void reportFatalError(XPathException err)
+        {
+            if (!err.hasBeenReported())
+            {
+                errorReporter.report(new XmlProcessingException(err));
+                err.setHasBeenReported(true);
+            }
+        }
+
+        /// <summary>Data attached to this execution by a key object and a name, or null.</summary>
+        public object getUserData(object key, string name)
+        {
+            return userData.TryGetValue((key, name), out object v) ? v : null;
+        }
+
+        /// <summary>Attach data to this execution under a key object and a name; null removes it.</summary>
+        public void setUserData(object key, string name, object data)
+        {
+            if (data == null)
+            {
+                userData.Remove((key, name));
+            }
+            else
+            {
+                userData[(key, name)] = data;
+            }
         }
 
         /// <summary>The date and time of this execution, taken from the clock at the first request.</summary>

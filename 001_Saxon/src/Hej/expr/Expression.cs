@@ -233,6 +233,12 @@ namespace Saxon.Hej.expr
             parentExpression?.resetLocalStaticProperties();
         }
 
+        /// <summary>Add a property (for example a special property known from elsewhere) to those computed.</summary>
+        public void setStaticProperty(int property)
+        {
+            staticProperties = getStaticProperties() | property;
+        }
+
         public virtual int getCardinality() => getStaticProperties() & StaticProperty.CARDINALITY_MASK;
 
         public virtual int getDependencies() => getStaticProperties() & StaticProperty.DEPENDENCY_MASK;
@@ -318,6 +324,11 @@ namespace Saxon.Hej.expr
             }
             extraProperties ??= new Dictionary<string, object>();
             extraProperties[name] = value;
+        }
+
+        internal void clearExtraProperties()
+        {
+            extraProperties = null;
         }
 
         /// <summary>True if the two expressions compute the same thing (the same object, or Equals).</summary>

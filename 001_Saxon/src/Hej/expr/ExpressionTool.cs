@@ -63,6 +63,31 @@ namespace Saxon.Hej.expr
             throw err;
         }
 
+        /// <summary>Evaluate the expression completely, returning its whole value.</summary>
+        public static GroundedValue eagerEvaluate(Expression exp, XPathContext context)
+        {
+            if (exp is Literal lit)
+            {
+                return lit.getGroundedValue();
+            }
+            int m = exp.getImplementationMethod();
+            if ((m & Expression.EVALUATE_METHOD) != 0 && (m & Expression.ITERATE_METHOD) == 0)
+            {
+                return SequenceTool.itemOrEmpty(exp.evaluateItem(context));
+            }
+            return SequenceTool.toGroundedValue(exp.iterate(context));
+        }
+
+        /// <summary>Remove the results of streamability analysis (held as extra properties) throughout the tree, so it can be redone.</summary>
+        public static void clearStreamabilityData(Expression exp)
+        {
+            exp.clearExtraProperties();
+            foreach (Operand o in exp.operands())
+            {
+                clearStreamabilityData(o.getChildExpression());
+            }
+        }
+
         /// <summary>True if the expression depends on the context item, position, size or context document.</summary>
         public static bool dependsOnFocus(Expression exp)
         {

@@ -1,5 +1,8 @@
 namespace Saxon.Hej.expr
 {
+    using Saxon.Hej.om;
+    using Saxon.Hej.type;
+
     /// <summary>
     /// The link between an expression and one of its direct subexpressions, recording the role
     /// the subexpression plays. Replacing the child through the operand keeps the tree's parent
@@ -45,6 +48,31 @@ namespace Saxon.Hej.expr
         }
 
         public OperandUsage getUsage() => role.getUsage();
+
+        public void setUsage(OperandUsage usage)
+        {
+            if (usage != role.getUsage())
+            {
+                role = new OperandRole(role.getProperties(), usage);
+            }
+        }
+
+        /// <summary>
+        /// The usage of an operand implied by its required item type: atomic values are absorbed,
+        /// XML nodes navigated, and anything else (functions, maps, arrays, item()) inspected.
+        /// </summary>
+        public static OperandUsage typeDeterminedUsage(ItemType type)
+        {
+            switch (type.getGenre())
+            {
+                case Genre.ATOMIC:
+                    return OperandUsage.ABSORPTION;
+                case Genre.XNODE:
+                    return OperandUsage.NAVIGATION;
+                default:
+                    return OperandUsage.INSPECTION;
+            }
+        }
 
         public bool hasSameFocus() => role.hasSameFocus();
 

@@ -17,6 +17,8 @@ namespace Saxon.Hej.expr
         public const int HAS_SPECIAL_FOCUS_RULES = 8;
         /// <summary>The operand is one of several alternatives, of which one is evaluated.</summary>
         public const int IN_CHOICE_GROUP = 16;
+        /// <summary>The operand must stay an expression of its kind, so it may not be replaced by a variable reference.</summary>
+        public const int CONSTRAINED_CLASS = 32;
 
         public static readonly OperandRole SAME_FOCUS_ACTION = new OperandRole(0, OperandUsage.TRANSMISSION);
         public static readonly OperandRole FOCUS_CONTROLLING_SELECT = new OperandRole(USES_NEW_FOCUS, OperandUsage.INSPECTION);
@@ -47,6 +49,8 @@ namespace Saxon.Hej.expr
         public bool hasSameFocus() => (properties & (SETS_NEW_FOCUS | HAS_SPECIAL_FOCUS_RULES)) == 0;
 
         public bool isHigherOrder() => (properties & HIGHER_ORDER) != 0;
+
+        public bool isConstrainedClass() => (properties & CONSTRAINED_CLASS) != 0;
 
         public bool isInChoiceGroup() => (properties & IN_CHOICE_GROUP) != 0;
 

@@ -1,5 +1,6 @@
 namespace Saxon.Hej.expr
 {
+    using Saxon.Hej.lib;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
     using Saxon.Hej.value;
@@ -22,6 +23,11 @@ namespace Saxon.Hej.expr
         XPathContextMajor newCleanContext();
 
         Controller getController();
+
+        /// <summary>The nearest major context: this one, or the nearest caller that is one.</summary>
+        XPathContextMajor getMajorContext();
+
+        ErrorReporter getErrorReporter();
 
         Configuration getConfiguration();
 

@@ -48,6 +48,8 @@ namespace Saxon.Hej.expr
 
         public override XPathContextMajor newContext() => newContext(this);
 
+        public override XPathContextMajor getMajorContext() => this;
+
         /// <summary>Give this context a new stack frame with the slots the slot manager allocates.</summary>
         public void openStackFrame(SlotManager map)
         {

@@ -1,5 +1,6 @@
 namespace Saxon.Hej.expr
 {
+    using Saxon.Hej.lib;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
     using Saxon.Hej.value;
@@ -41,6 +42,18 @@ namespace Saxon.Hej.expr
         }
 
         public Controller getController() => controller;
+
+        public virtual XPathContextMajor getMajorContext()
+        {
+            XPathContext c = caller;
+            while (!(c is XPathContextMajor))
+            {
+                c = c.getCaller();
+            }
+            return (XPathContextMajor)c;
+        }
+
+        public ErrorReporter getErrorReporter() => controller.getErrorReporter();
 
         public Configuration getConfiguration() => controller.getConfiguration();
 
