@@ -138,6 +138,30 @@ namespace Saxon.Hej.expr
         /// </summary>
         public virtual Expression unordered(bool retainAllNodes, bool forStreaming) => this;
 
+        /// <summary>Simplify the expression after parsing; by default, simplify each operand in place and return this.</summary>
+        public virtual Expression simplify()
+        {
+            foreach (Operand o in operands())
+            {
+                o.setChildExpression(o.getChildExpression().simplify());
+            }
+            return this;
+        }
+
+        /// <summary>Get ready to be evaluated in streaming mode; most expressions need nothing.</summary>
+        public virtual void prepareForStreaming()
+        {
+        }
+
+        /// <summary>
+        /// Check, at compile time, that the content this expression constructs is allowed by the
+        /// schema type of its parent (the whole content if <paramref name="whole"/>). Only expressions
+        /// that construct nodes check anything.
+        /// </summary>
+        public virtual void checkPermittedContents(SchemaType parentType, bool whole)
+        {
+        }
+
         /// <summary>
         /// True if the expression may be evaluated somewhere other than where it appears (lifted out
         /// of a loop, or into a global variable) when its dependencies allow: false if it has side
