@@ -24,10 +24,8 @@ namespace Saxon.Hej.expr
         public const int EVALUATE_METHOD = 1;
         public const int ITERATE_METHOD = 2;
         public const int PROCESS_METHOD = 4;
-        public const int WATCH_METHOD = 8;
-        public const int ITEM_FEED_METHOD = 16;
-        public const int EFFECTIVE_BOOLEAN_VALUE = 32;
-        public const int UPDATE_METHOD = 64;
+        /// <summary>Evaluated by computing a pending update list (XQuery Update).</summary>
+        public const int UPDATE_METHOD = 8;
 
         protected int staticProperties = -1;
         private Location location = Loc.NONE;
