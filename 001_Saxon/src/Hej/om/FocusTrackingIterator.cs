@@ -2,6 +2,7 @@ namespace Saxon.Hej.om
 {
     using System.Collections.Generic;
     using Saxon.Hej.expr;
+    using Saxon.Hej.pattern.nodetest;
     using Saxon.Hej.tree.iter;
     using Saxon.Hej.value;
 
@@ -17,6 +18,9 @@ namespace Saxon.Hej.om
         private int pos;
         private int last = -1;
         private int bufferedAfter = -1;
+        private NodeInfo siblingNode;
+        private NodeTest siblingTest;
+        private int siblingPosition;
 
         public FocusTrackingIterator(SequenceIterator @base)
         {
@@ -44,6 +48,32 @@ namespace Saxon.Hej.om
                 pos++;
             }
             return curr;
+        }
+
+        /// <summary>
+        /// The position, counting from 1, of the node among itself and those of its preceding siblings
+        /// that pass the test; counting stops at max. The last uncapped answer is remembered, so that
+        /// asking for each node of a run of siblings in turn costs one step per node.
+        /// </summary>
+        public virtual int getSiblingPosition(NodeInfo node, NodeTest nodeTest, int max)
+        {
+            int count = 1;
+            SequenceIterator preceding = node.iteratePrecedingSiblingAxis(nodeTest);
+            for (Item p; count < max && (p = preceding.next()) != null; count++)
+            {
+                if (nodeTest == siblingTest && siblingNode != null && siblingNode.isSameNodeInfo((NodeInfo)p))
+                {
+                    count += siblingPosition;
+                    break;
+                }
+            }
+            if (count < max)
+            {
+                siblingNode = node;
+                siblingTest = nodeTest;
+                siblingPosition = count;
+            }
+            return global::System.Math.Min(count, max);
         }
 
         public virtual Item current()

@@ -5,6 +5,7 @@ namespace Saxon.Hej.tree.util
     using System.Collections.Generic;
     using Saxon.Hej.@event;
     using Saxon.Hej.om;
+    using Saxon.Hej.pattern.nodetest;
     using Saxon.Hej.s9api;
     using Saxon.Hej.tree.iter;
     using Saxon.Hej.type;
@@ -67,6 +68,12 @@ namespace Saxon.Hej.tree.util
         public static SequenceIterator filter(SequenceIterator iter, NodePredicate predicate)
         {
             return predicate == null ? iter : new FilteringIterator(iter, predicate);
+        }
+
+        /// <summary>The kinds of node the predicate can accept: those of its node test, or all kinds if it is no node test.</summary>
+        public static UType getPotentialNodeKinds(NodePredicate predicate)
+        {
+            return predicate is NodeTest test ? test.getUType() : UType.ANY;
         }
 
         /// <summary>The node alone if it exists and satisfies the predicate (or the predicate is null), else nothing.</summary>
