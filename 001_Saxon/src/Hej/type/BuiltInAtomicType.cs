@@ -469,5 +469,11 @@ namespace Saxon.Hej.type
         }
 
         public override string ToString() => getDisplayName();
+
+        public SequenceType one() => SequenceType.one(this);
+
+        public SequenceType oneOrMore() => SequenceType.oneOrMore(this);
+
+        public SequenceType zeroOrMore() => SequenceType.zeroOrMore(this);
     }
 }
