@@ -34,6 +34,8 @@ namespace Saxon.Hej
         private const int WRONG_EDITION_REASON = 6;
 
         protected NamePool namePool = new NamePool();
+
+        protected TypeHierarchy typeHierarchy;
         private readonly ConversionRules conversionRules = new ConversionRules();
         protected int xsdVersion = XSD11;
         private readonly Logger logger = new StandardLogger();
@@ -71,6 +73,9 @@ namespace Saxon.Hej
 
         /// <summary>"HE": the open edition.</summary>
         public virtual string getEditionCode() => "HE";
+
+        /// <summary>The type hierarchy used to relate item types under this configuration; made on first use.</summary>
+        public virtual TypeHierarchy getTypeHierarchy() => typeHierarchy ??= new TypeHierarchy(this);
 
         public virtual bool isLicensedFeature(int feature) => false;
 

@@ -1,8 +1,17 @@
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.type.gnode;
+
     /// <summary>Reasoning about the relationships between types.</summary>
     public class TypeHierarchy
     {
+        protected readonly Configuration config;
+
+        public TypeHierarchy(Configuration config)
+        {
+            this.config = config;
+        }
+
         /// <summary>The type itself if it is named, else its nearest named ancestor.</summary>
         public static SchemaType getNearestNamedType(SchemaType type)
         {
@@ -11,6 +20,54 @@ namespace Saxon.Hej.type
                 type = type.getBaseType();
             }
             return type;
+        }
+
+        /// <summary>True if every instance of <paramref name="subtype"/> is an instance of <paramref name="supertype"/>.</summary>
+        public bool isSubType(ItemType subtype, ItemType supertype)
+        {
+            Affinity a = relationship(subtype, supertype);
+            return a == Affinity.SAME_TYPE || a == Affinity.SUBSUMED_BY;
+        }
+
+        /// <summary>How the set of instances of <paramref name="t1"/> relates to that of <paramref name="t2"/>.</summary>
+        public virtual Affinity relationship(ItemType t1, ItemType t2)
+        {
+            if (t1 == t2)
+            {
+                return Affinity.SAME_TYPE;
+            }
+            if (t1 is AnyItemType || t2 is AnyItemType)
+            {
+                return t2 is AnyItemType ? (t1 is AnyItemType ? Affinity.SAME_TYPE : Affinity.SUBSUMED_BY) : Affinity.SUBSUMES;
+            }
+            if (t1 is AtomicType a1 && t2 is AtomicType a2)
+            {
+                return Subsumption.schemaTypeRelationship(a1, a2);
+            }
+            if (t1 is XNodeType n1 && t2 is XNodeType n2)
+            {
+                Affinity kinds = Subsumption.uTypeRelationship(n1.getUType(), n2.getUType());
+                if (kinds == Affinity.DISJOINT)
+                {
+                    return kinds;
+                }
+                Affinity content = Subsumption.computeContentRelationship(n1, n2);
+                if (n1.isNillable() != n2.isNillable() && n1.getUType().union(n2.getUType()).overlaps(UType.ELEMENT))
+                {
+                    content = Subsumption.combine(content, n1.isNillable() ? Affinity.SUBSUMES : Affinity.SUBSUMED_BY);
+                }
+                return Subsumption.combine(kinds, Subsumption.nameRelationship(n1.getAllowedNodeNames(), n2.getAllowedNodeNames()), content);
+            }
+            UType u1 = t1.getUType(), u2 = t2.getUType();
+            if (!u1.overlaps(u2))
+            {
+                return Affinity.DISJOINT;
+            }
+            if (t1 is AnyGNodeType || t2 is AnyGNodeType)
+            {
+                return t2 is AnyGNodeType ? (u2.subsumes(u1) ? Affinity.SUBSUMED_BY : Affinity.OVERLAPS) : u1.subsumes(u2) ? Affinity.SUBSUMES : Affinity.OVERLAPS;
+            }
+            return Affinity.OVERLAPS;
         }
     }
 }
