@@ -1,0 +1,40 @@
+namespace Saxon.Hej.expr
+{
+    using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
+
+    /// <summary>The information available while an expression is being compiled: namespaces, defaults, base URI, language level.</summary>
+    public interface StaticContext
+    {
+        Configuration getConfiguration();
+
+        /// <summary>The data of the package (query, stylesheet, schema) the expression belongs to.</summary>
+        PackageData getPackageData();
+
+        /// <summary>The static base URI, or null if unknown.</summary>
+        string getStaticBaseURI();
+
+        /// <summary>The location of the construct holding the expression, for diagnostics.</summary>
+        Location getContainingLocation();
+
+        /// <summary>Reports a warning found during compilation.</summary>
+        void issueWarning(string message, string errorCode, Location locator);
+
+        string getDefaultCollationName();
+
+        NamespaceUri getDefaultElementNamespace();
+
+        NamespaceUri getDefaultFunctionNamespace();
+
+        NamespaceResolver getNamespaceResolver();
+
+        /// <summary>The XPath language level, e.g. 31 or 40.</summary>
+        int getXPathVersion();
+
+        /// <summary>True if XPath 1.0 compatibility mode is in force.</summary>
+        bool isInBackwardsCompatibleMode();
+
+        /// <summary>A snapshot of the parts of this context an expression needs to keep after compilation.</summary>
+        RetainedStaticContext makeRetainedStaticContext() => new RetainedStaticContext(this);
+    }
+}
