@@ -4,10 +4,12 @@ namespace Saxon.Hej
     using Saxon.Ejava.lang;
     using Saxon.Callbacks;
     using Saxon.Hej.@event;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
     using Saxon.Hej.type;
+    using Saxon.Hej.value;
     using Saxon.Hej.z;
     using ConversionRules = Saxon.Hej.type.ConversionRules;
     using Properties = Saxon.Ejava.util.Properties;
@@ -76,6 +78,20 @@ namespace Saxon.Hej
 
         /// <summary>The type hierarchy used to relate item types under this configuration; made on first use.</summary>
         public virtual TypeHierarchy getTypeHierarchy() => typeHierarchy ??= new TypeHierarchy(this);
+
+        /// <summary>Static information about a context item of the given type, which must be present.</summary>
+        public virtual ContextItemStaticInfo makeContextItemStaticInfo(ItemType itemType) => makeContextItemStaticInfo(itemType, Optionality.REQUIRED);
+
+        public virtual ContextItemStaticInfo makeContextItemStaticInfo(ItemType itemType, Optionality optionality) =>
+            makeContextItemStaticInfo(SequenceType.one(itemType), optionality);
+
+        public virtual ContextItemStaticInfo makeContextItemStaticInfo(SequenceType sequenceType) => new ContextItemStaticInfo(sequenceType, Optionality.REQUIRED);
+
+        public virtual ContextItemStaticInfo makeContextItemStaticInfo(SequenceType sequenceType, Optionality optionality) =>
+            new ContextItemStaticInfo(sequenceType, optionality);
+
+        /// <summary>What is assumed of the context item when nothing is known: any item, possibly absent.</summary>
+        public virtual ContextItemStaticInfo getDefaultContextItemStaticInfo() => makeContextItemStaticInfo(AnyItemType.INSTANCE, Optionality.IN_SCOPE);
 
         public virtual bool isLicensedFeature(int feature) => false;
 

@@ -11,6 +11,7 @@ namespace Saxon.Hej.expr
     using Saxon.Hej.trans;
     using Saxon.Hej.tree.iter;
     using Saxon.Hej.type;
+    using Saxon.Hej.value;
 
     /// <summary>
     /// The abstract base of every node in a compiled expression tree. A subclass supplies its
@@ -33,6 +34,7 @@ namespace Saxon.Hej.expr
         private int cachedHashCode = -1;
         private Dictionary<string, object> extraProperties;
         private double cost = -1;
+        private RetainedStaticContext retainedStaticContext;
 
         /// <summary>A name for the kind of expression, used in diagnostics and exported plans.</summary>
         public virtual string getExpressionName() => GetType().Name;
@@ -200,6 +202,84 @@ namespace Saxon.Hej.expr
         }
 
         public abstract ItemType getItemType();
+
+        /// <summary>The static type of the expression's value: its item type with its cardinality.</summary>
+        public SequenceType getStaticType() => SequenceType.makeSequenceType(getItemType(), getCardinality());
+
+        /// <summary>The retained static context of this expression, or failing that, of the nearest ancestor that has one.</summary>
+        public RetainedStaticContext getRetainedStaticContext()
+        {
+            for (Expression e = this; e != null; e = e.parentExpression)
+            {
+                if (e.retainedStaticContext != null)
+                {
+                    return e.retainedStaticContext;
+                }
+            }
+            return null;
+        }
+
+        public virtual void setRetainedStaticContext(RetainedStaticContext rsc)
+        {
+            retainedStaticContext = rsc;
+        }
+
+        public PackageData getPackageData() => getRetainedStaticContext()?.getPackageData();
+
+        public Configuration getConfiguration() => getRetainedStaticContext()?.getConfiguration();
+
+        /// <summary>
+        /// Static type checking: checks the operands, and lets the expression replace itself by one suited to the
+        /// types found. By default only the operands are checked.
+        /// </summary>
+        public virtual Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            typeCheckChildren(visitor, contextInfo);
+            return this;
+        }
+
+        /// <summary>Optimization after type checking; by default only the operands are optimized.</summary>
+        public virtual Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return this;
+        }
+
+        protected void typeCheckChildren(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            visitChildren(visitor, contextInfo, (o, c) => o.typeCheck(visitor, c));
+        }
+
+        protected void optimizeChildren(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            visitChildren(visitor, contextInfo, (o, c) => o.optimize(visitor, c));
+        }
+
+        /// <summary>
+        /// Visits the operands: first those controlling a new focus, then the rest. An operand evaluated with a new
+        /// focus sees as context item the items of the focus-controlling operand; one with special focus rules is
+        /// left to the expression's own typeCheck/optimize.
+        /// </summary>
+        private void visitChildren(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo, Action<Operand, ContextItemStaticInfo> action)
+        {
+            ItemType focus = null;
+            foreach (Operand o in operands())
+            {
+                if ((o.getOperandRole().getProperties() & OperandRole.USES_NEW_FOCUS) != 0)
+                {
+                    action(o, contextInfo);
+                    focus = o.getChildExpression().getItemType();
+                }
+            }
+            foreach (Operand o in operands())
+            {
+                if ((o.getOperandRole().getProperties() & OperandRole.USES_NEW_FOCUS) != 0 || o.hasSpecialFocusRules())
+                {
+                    continue;
+                }
+                action(o, o.setsNewFocus() && focus != null ? visitor.getConfiguration().makeContextItemStaticInfo(focus) : contextInfo);
+            }
+        }
 
         /// <summary>The static type as a UType, given the UType of the context item.</summary>
         public virtual UType getStaticUType(UType contextItemType) => getItemType().getUType();

@@ -1,7 +1,9 @@
 namespace Saxon.Hej.expr
 {
     using Saxon.Hej.om;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.type;
+    using Saxon.Hej.value;
 
     /// <summary>
     /// The link between an expression and one of its direct subexpressions, recording the role
@@ -53,7 +55,7 @@ namespace Saxon.Hej.expr
         {
             if (usage != role.getUsage())
             {
-                role = new OperandRole(role.getProperties(), usage);
+                role = new OperandRole(role.getProperties(), usage, role.getRequiredType());
             }
         }
 
@@ -72,6 +74,21 @@ namespace Saxon.Hej.expr
                 default:
                     return OperandUsage.INSPECTION;
             }
+        }
+
+        /// <summary>The type the operand's value must have, as its role requires.</summary>
+        public SequenceType getRequiredType() => role.getRequiredType();
+
+        /// <summary>Type-checks the child expression, replacing it by the result.</summary>
+        public void typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            setChildExpression(childExpression.typeCheck(visitor, contextInfo));
+        }
+
+        /// <summary>Optimizes the child expression, replacing it by the result.</summary>
+        public void optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            setChildExpression(childExpression.optimize(visitor, contextInfo));
         }
 
         public bool hasSameFocus() => role.hasSameFocus();

@@ -1,5 +1,7 @@
 namespace Saxon.Hej.expr
 {
+    using Saxon.Hej.value;
+
     /// <summary>
     /// The role an operand plays in its parent expression: whether the parent evaluates it with
     /// a new focus, whether it is evaluated once or repeatedly, whether it is a higher-order
@@ -25,17 +27,26 @@ namespace Saxon.Hej.expr
         public static readonly OperandRole FOCUS_CONTROLLED_ACTION = new OperandRole(SETS_NEW_FOCUS | HIGHER_ORDER, OperandUsage.TRANSMISSION);
         public static readonly OperandRole INSPECT = new OperandRole(0, OperandUsage.INSPECTION);
         public static readonly OperandRole NAVIGATE = new OperandRole(0, OperandUsage.NAVIGATION);
-        public static readonly OperandRole SINGLE_ATOMIC = new OperandRole(0, OperandUsage.ABSORPTION);
-        public static readonly OperandRole ATOMIC_SEQUENCE = new OperandRole(0, OperandUsage.ABSORPTION);
+        public static readonly OperandRole SINGLE_ATOMIC = new OperandRole(0, OperandUsage.ABSORPTION, SequenceType.SINGLE_ATOMIC);
+        public static readonly OperandRole ATOMIC_SEQUENCE = new OperandRole(0, OperandUsage.ABSORPTION, SequenceType.ATOMIC_SEQUENCE);
 
         private readonly int properties;
         private readonly OperandUsage usage;
+        private readonly SequenceType requiredType;
 
-        public OperandRole(int properties, OperandUsage usage)
+        public OperandRole(int properties, OperandUsage usage) : this(properties, usage, SequenceType.ANY_SEQUENCE)
+        {
+        }
+
+        /// <summary>A role whose operand must have a value of <paramref name="requiredType"/>.</summary>
+        public OperandRole(int properties, OperandUsage usage, SequenceType requiredType)
         {
             this.properties = properties;
             this.usage = usage;
+            this.requiredType = requiredType;
         }
+
+        public SequenceType getRequiredType() => requiredType;
 
         public int getProperties() => properties;
 
