@@ -1,0 +1,60 @@
+namespace Saxon.Hej.expr.parser
+{
+    using Saxon.Ejava.util.function;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.type;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// Static type checking of an expression against the sequence type its context requires: a type error at
+    /// compile time when no value of the expression can fit, the expression unchanged when every value fits,
+    /// and otherwise the expression wrapped in run-time item and cardinality checks.
+    /// </summary>
+    public class TypeChecker
+    {
+        public virtual Expression staticTypeCheck(Expression supplied, SequenceType req, Supplier<RoleDiagnostic> role, ExpressionVisitor visitor)
+        {
+            ItemType reqItemType = req.getPrimaryType();
+            int reqCard = req.getCardinality();
+            if (reqItemType is AnyItemType && reqCard == StaticProperty.ALLOWS_ZERO_OR_MORE)
+            {
+                return supplied;
+            }
+            TypeHierarchy th = visitor.getConfiguration().getTypeHierarchy();
+            ItemType suppliedItemType = supplied.getItemType();
+            int suppliedCard = supplied.getCardinality();
+            Affinity rel = th.relationship(suppliedItemType, reqItemType);
+            bool itemsFit = rel == Affinity.SAME_TYPE || rel == Affinity.SUBSUMED_BY;
+            if ((reqCard & suppliedCard) == 0)
+            {
+                throw staticError(Cardinality.allowsZero(suppliedCard) ? 0 : reqCard == StaticProperty.EMPTY ? 1 : 2, role(), supplied);
+            }
+            if (rel == Affinity.DISJOINT)
+            {
+                if (!Cardinality.allowsZero(suppliedCard) || !Cardinality.allowsZero(reqCard))
+                {
+                    RoleDiagnostic r = role();
+                    XPathException err = new XPathException(r.composeErrorMessage(reqItemType, suppliedItemType), r.getErrorCode(), supplied.getLocation());
+                    err.setIsTypeError(true);
+                    err.setIsStaticError(true);
+                    throw err;
+                }
+                return CardinalityChecker.makeCardinalityChecker(supplied, StaticProperty.EMPTY, role);
+            }
+            Expression result = itemsFit ? supplied : new ItemChecker(supplied, reqItemType, role);
+            return CardinalityChecker.makeCardinalityChecker(result, reqCard, role);
+        }
+
+        /// <summary>The static error for a supplied cardinality that no allowed length meets: empty (0), non-empty (1), or more than one (2).</summary>
+        private static XPathException staticError(int kind, RoleDiagnostic r, Expression supplied)
+        {
+            string message = kind == 0 ? "An empty sequence is not allowed as the " + r.getMessage()
+                : kind == 1 ? "The only value allowed for the " + r.getMessage() + " is an empty sequence"
+                : "A sequence of more than one item is not allowed as the " + r.getMessage();
+            XPathException err = new XPathException(message, r.getErrorCode(), supplied.getLocation());
+            err.setIsTypeError(true);
+            err.setIsStaticError(true);
+            return err;
+        }
+    }
+}
