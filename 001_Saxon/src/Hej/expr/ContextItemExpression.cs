@@ -1,5 +1,6 @@
 namespace Saxon.Hej.expr
 {
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
     using Saxon.Hej.tree.iter;
@@ -8,9 +9,31 @@ namespace Saxon.Hej.expr
     /// <summary>The expression ".", returning the context item; XPDY0002 when the context item is absent.</summary>
     public class ContextItemExpression : Expression
     {
+        private ContextItemStaticInfo staticInfo;
+
         public override string getExpressionName() => "dot";
 
-        public override ItemType getItemType() => AnyItemType.getInstance();
+        /// <summary>The type of the context item as known at compile time; item() until type checking says more.</summary>
+        public override ItemType getItemType() => staticInfo == null ? AnyItemType.getInstance() : staticInfo.getItemType();
+
+        /// <summary>Records what is known statically about the context item.</summary>
+        public void setStaticInfo(ContextItemStaticInfo info)
+        {
+            staticInfo = info;
+        }
+
+        /// <summary>Records the static context item type; a context known to hold no item (type error-type) is the static error XPDY0002.</summary>
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            if (contextInfo.getItemType() is ErrorType)
+            {
+                XPathException err = new XPathException("The context item is absent at this point", "XPDY0002", getLocation());
+                err.setIsStaticError(true);
+                throw err;
+            }
+            setStaticInfo(contextInfo);
+            return this;
+        }
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
 
@@ -41,6 +64,7 @@ namespace Saxon.Hej.expr
         public override Expression copy(RebindingMap rebindings)
         {
             ContextItemExpression cie2 = new ContextItemExpression();
+            cie2.staticInfo = staticInfo;
             ExpressionTool.copyLocationInfo(this, cie2);
             return cie2;
         }

@@ -34,6 +34,9 @@ namespace Saxon.Hej.expr
         /// <summary>True if XPath 1.0 compatibility mode is in force.</summary>
         bool isInBackwardsCompatibleMode();
 
+        /// <summary>A dynamic context for evaluating constant subexpressions at compile time.</summary>
+        XPathContext makeEarlyEvaluationContext() => new Controller(getConfiguration()).newXPathContext();
+
         /// <summary>A snapshot of the parts of this context an expression needs to keep after compilation.</summary>
         RetainedStaticContext makeRetainedStaticContext() => new RetainedStaticContext(this);
     }

@@ -65,19 +65,5 @@ namespace Saxon.Hej.value
                 default: return "*";
             }
         }
-
-        /// <summary>The cardinality described in words, for error messages.</summary>
-        public static string describe(int cardinality)
-        {
-            switch (cardinality & StaticProperty.CARDINALITY_MASK)
-            {
-                case StaticProperty.ALLOWS_ZERO_OR_ONE: return "zero or one";
-                case StaticProperty.EXACTLY_ONE: return "exactly one";
-                case StaticProperty.ALLOWS_ONE_OR_MORE: return "one or more";
-                case StaticProperty.EMPTY: return "exactly zero";
-                case 0: return "no items (an error)";
-                default: return "zero or more";
-            }
-        }
     }
 }

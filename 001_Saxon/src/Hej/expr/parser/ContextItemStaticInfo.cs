@@ -36,8 +36,8 @@ namespace Saxon.Hej.expr.parser
 
         public ItemType getItemType() => sequenceType.getPrimaryType();
 
-        /// <summary>True if the context item may be absent (undefined) when the expression is evaluated.</summary>
-        public bool isPossiblyAbsent() => optionality != Optionality.REQUIRED;
+        /// <summary>Whether the context item is required, or may be absent.</summary>
+        public Optionality getOptionality() => optionality;
 
         public bool isParentless() => parentless;
 
