@@ -13,7 +13,8 @@ namespace Saxon.Hej.regex
     /// that works on code points: every character class, '.', and literal character above U+FFFF matches a
     /// whole surrogate pair. In the XPath dialect '^' and '$' are anchors, and back-references, reluctant
     /// quantifiers and non-capturing groups are allowed; in the Schema dialect '^' and '$' are ordinary
-    /// characters. Case-blind matching (flag i) is done by widening the character sets themselves.
+    /// characters. Case-blind matching (flag i) widens the set of each character, escape or class expression,
+    /// once complete, by every character with a case mapping to or from a member: so under i, [^Q] matches "q".
     /// </summary>
     public sealed class RegexTranslator
     {
@@ -278,7 +279,7 @@ namespace Saxon.Hej.regex
                         return "(" + inner + ")";
                     }
                 case '[':
-                    return parseCharClassExpr().toRegex();
+                    return fold(parseCharClassExpr()).toRegex();
                 case '.':
                     pos++;
                     return (dotAll ? CharacterClass.ALL : CharacterClass.ALL.subtract(NEWLINES)).toRegex();
@@ -288,7 +289,7 @@ namespace Saxon.Hej.regex
                     {
                         return parseBackReference();
                     }
-                    return parseEscape(out int _).toRegex();
+                    return fold(parseEscape(out int _)).toRegex();
                 case '?':
                 case '*':
                 case '+':
@@ -376,14 +377,14 @@ namespace Saxon.Hej.regex
                 case 'p':
                 case 'P':
                     {
-                        CharacterClass cc = fold(parseProperty());
+                        CharacterClass cc = parseProperty();
                         return c == 'p' ? cc : cc.complement();
                     }
                 default:
                     error("Invalid escape '\\" + char.ConvertFromUtf32(c) + "'");
                     break;
             }
-            return fold(CharacterClass.of(single));
+            return CharacterClass.of(single);
         }
 
         private CharacterClass parseProperty()
@@ -547,11 +548,11 @@ namespace Saxon.Hej.regex
                     {
                         error("Invalid range: the end is before the start");
                     }
-                    part = fold(CharacterClass.range(start, end));
+                    part = CharacterClass.range(start, end);
                 }
                 else
                 {
-                    part = fold(CharacterClass.of(start));
+                    part = CharacterClass.of(start);
                 }
                 set = set.union(part);
                 first = false;
