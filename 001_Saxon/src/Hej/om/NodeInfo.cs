@@ -1,8 +1,12 @@
 namespace Saxon.Hej.om
 {
+    using System.Collections.Generic;
     using Saxon.Ejava.lang;
     using Saxon.Ejavax.xml.transform;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.s9api;
+    using Saxon.Hej.tree.util;
     using Saxon.Hej.type;
 
     /// <summary>
@@ -12,6 +16,8 @@ namespace Saxon.Hej.om
     public interface NodeInfo : GNode, Source, Location
     {
         TreeInfo getTreeInfo();
+
+        Configuration getConfiguration() => getTreeInfo().getConfiguration();
 
         new string getSystemId();
 
@@ -46,6 +52,28 @@ namespace Saxon.Hej.om
         NodeInfo getRoot();
 
         bool hasChildNodes();
+
+        /// <summary>The attributes of an element that satisfy the predicate (all if it is null); nothing for other kinds.</summary>
+        SequenceIterator iterateAttributeAxis(NodePredicate predicate);
+
+        IEnumerable<NodeInfo> children() => new Navigator.ChildrenAsIterable(this, null);
+
+        IEnumerable<NodeInfo> children(NodePredicate filter) => new Navigator.ChildrenAsIterable(this, filter);
+
+        /// <summary>Send the node, with its subtree, to a receiver as events; options from <see cref="CopyOptions"/>.</summary>
+        void copy(Receiver @out, int copyOptions, Location locationId) => Navigator.copy(this, @out, copyOptions, locationId);
+
+        /// <summary>The attributes of an element, empty for other kinds.</summary>
+        AttributeMap attributes()
+        {
+            List<AttributeInfo> list = new List<AttributeInfo>();
+            SequenceIterator atts = iterateAttributeAxis(null);
+            for (NodeInfo att; (att = (NodeInfo)atts.next()) != null;)
+            {
+                list.Add(new AttributeInfo(NameOfNode.makeName(att), (SimpleType)att.getSchemaType(), att.getStringValue(), Loc.NONE, ReceiverOption.NONE));
+            }
+            return SmallAttributeMap.of(list);
+        }
 
         /// <summary>Appends to the buffer an identifier that is unique to this node among all the trees in use.</summary>
         void generateId(StringBuilder buffer);
