@@ -15,9 +15,9 @@ namespace Saxon.Tests.Regex
 
         private static UnicodeString U(string s) => StringView.of(s);
 
-        private static RegularExpression XPath(string regex, string flags = "") => new ARegularExpression(U(regex), flags, "XP31", null);
+        private static RegularExpression XPath(string regex, string flags = "") => new ARegularExpression(U(regex), flags, "XP31", null, null);
 
-        private static RegularExpression Xsd(string regex, IList<string> warnings = null) => new ARegularExpression(U(regex), "", "XSD11", warnings);
+        private static RegularExpression Xsd(string regex, IList<string> warnings = null) => new ARegularExpression(U(regex), "", "XSD11", warnings, null);
 
         private static string ErrorCode(System.Action action) =>
             Assert.Throws<XPathException>(action).getErrorCodeQName().getLocalPart();
