@@ -2,6 +2,8 @@ namespace Saxon.Hej.value
 {
     using System.Collections;
     using System.Collections.Generic;
+    using Saxon.Hej.expr.sort;
+    using Saxon.Hej.lib;
     using Saxon.Hej.om;
     using Saxon.Hej.str;
     using Saxon.Hej.trans;
@@ -12,7 +14,7 @@ namespace Saxon.Hej.value
     /// The base of all atomic values. An atomic value is an item, and also a sequence of one
     /// atomic value. Its type label is the most specific type it is known to be an instance of.
     /// </summary>
-    public abstract class AtomicValue : Item, AtomicSequence, ConversionResult
+    public abstract class AtomicValue : Item, AtomicSequence, ConversionResult, AtomicMatchKey
     {
         protected AtomicType typeLabel;
 
@@ -55,6 +57,28 @@ namespace Saxon.Hej.value
         public abstract AtomicValue copyAsSubType(AtomicType typeLabel);
 
         public AtomicValue asAtomic() => this;
+
+        /// <summary>
+        /// A key that is Equal to the key of every value this one is equal to by the eq operator,
+        /// strings compared under the collation (null: codepoints) and date/time values without a
+        /// timezone taken to be in the implicit timezone; by XPath 3.1 rules.
+        /// </summary>
+        public AtomicMatchKey getXPathMatchKey(StringCollator collator, int implicitTimezone)
+        {
+            return getXPathMatchKey(collator, implicitTimezone, 31);
+        }
+
+        /// <summary>As getXPathMatchKey(collator, implicitTimezone), by the rules of the given language version (31, 40...).</summary>
+        public virtual AtomicMatchKey getXPathMatchKey(StringCollator collator, int implicitTimezone, int languageVersion)
+        {
+            return this;
+        }
+
+        /// <summary>A key that is Equal to the key of every value that is the same map key (op:same-key) as this one.</summary>
+        public virtual AtomicMatchKey asMapKey(int specVersion)
+        {
+            return this;
+        }
 
         public virtual string getStringValue()
         {

@@ -78,6 +78,23 @@ namespace Saxon.Hej.value
         }
 
         /// <summary>
+        /// The value itself if it has a timezone, else the same local time in the implicit timezone;
+        /// NoDynamicContextException if that is needed and MISSING_TIMEZONE is supplied.
+        /// </summary>
+        public override Saxon.Hej.expr.sort.AtomicMatchKey getXPathMatchKey(Saxon.Hej.lib.StringCollator collator, int implicitTimezone, int languageVersion)
+        {
+            if (hasTimezone())
+            {
+                return this;
+            }
+            if (implicitTimezone == MISSING_TIMEZONE)
+            {
+                throw new NoDynamicContextException("implicit timezone");
+            }
+            return adjustTimezone(implicitTimezone);
+        }
+
+        /// <summary>
         /// Equal when of the same type and either both have a timezone and are the same instant, or
         /// neither has one and the fields are equal.
         /// </summary>

@@ -82,6 +82,30 @@ namespace Saxon.Hej.value
             return StringToDouble.getInstance().convertString(us) is DoubleValue dv ? dv : DoubleValue.NaN;
         }
 
+        /// <summary>
+        /// NaN gets a key equal to no other; from version 40 on, a finite double or float gets the key
+        /// of its exact decimal value, since numbers of different types are then compared exactly.
+        /// </summary>
+        public override Saxon.Hej.expr.sort.AtomicMatchKey getXPathMatchKey(Saxon.Hej.lib.StringCollator collator, int implicitTimezone, int languageVersion)
+        {
+            return isNaN() ? new NaNKey() : asMapKey(languageVersion);
+        }
+
+        /// <summary>NaN is the same key as NaN; otherwise as for getXPathMatchKey.</summary>
+        public override Saxon.Hej.expr.sort.AtomicMatchKey asMapKey(int specVersion)
+        {
+            if (specVersion >= 40 && (this is DoubleValue || this is FloatValue) && !isNaN() && !double.IsInfinity(getDoubleValue()))
+            {
+                return new BigDecimalValue(BigDecimal.FromDouble(getDoubleValue(), FloatConversion.Exact));
+            }
+            return this;
+        }
+
+        private sealed class NaNKey : Saxon.Hej.expr.sort.AtomicMatchKey
+        {
+            public AtomicValue asAtomic() => DoubleValue.NaN;
+        }
+
         public override bool Equals(object other)
         {
             if (!(other is NumericValue n))

@@ -65,5 +65,10 @@ namespace Saxon.Hej.value
         public override bool Equals(object other) => other is StringValue s && value.Equals(s.value);
 
         public override int GetHashCode() => value.GetHashCode();
+
+        public override Saxon.Hej.expr.sort.AtomicMatchKey getXPathMatchKey(Saxon.Hej.lib.StringCollator collator, int implicitTimezone, int languageVersion)
+        {
+            return (collator ?? Saxon.Hej.expr.sort.CodepointCollator.getInstance()).getCollationKey(value);
+        }
     }
 }
