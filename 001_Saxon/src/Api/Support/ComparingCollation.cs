@@ -226,10 +226,10 @@ namespace Saxon.Api.Support
 
             public int compareTo(Object other)
             {
-                return System.Globalization.SortKey.Compare(key, (SortKey)other);
+                return System.Globalization.SortKey.Compare(key, ((SortKeyWrapper)other).key);
             }
 
-            public int hashCode()
+            public override int GetHashCode()
             {
                 byte[] data = key.KeyData;
                 int c = 0x7d6a8521;
@@ -245,11 +245,11 @@ namespace Saxon.Api.Support
 
             public long longHashCode()
             {
-                int h = hashCode();
+                int h = GetHashCode();
                 return ((long)h << 32) | h;
             }
 
-            public bool equals(Object obj)
+            public override bool Equals(Object obj)
             {
                 if (!(obj is SortKeyWrapper))
                 {
