@@ -231,7 +231,7 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
 
     }
 
-    private StringValue stringValueFrom(String s, int from) {
+    private StringValue stringValueFrom(string s, int from) {
         return new StringValue(s.Substring(from));
     }
 
@@ -264,7 +264,7 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
         }
 
         public int compareTo(object other) {
-            return SortKey.Compare(key, (SortKey) other);
+            return SortKey.Compare(key, ((SortKeyWrapper) other).key);
         }
 
         public override int GetHashCode() {
