@@ -4,7 +4,7 @@ using Saxon.Ejava.lang;
 namespace Saxon.Eej.ee.schema {
     using Configuration = Saxon.Hej.Configuration;
     using Sequence = Saxon.Hej.om.Sequence;
-    using StringCollator = Saxon.Hej.om.StringCollator;
+    using StringCollator = Saxon.Hej.lib.StringCollator;
     using ValidationFailure = Saxon.Hej.type.ValidationFailure;
     using XPathContext = Saxon.Hej.expr.XPathContext;
     using Comparison = Saxon.Hej.expr.sort.Comparison;

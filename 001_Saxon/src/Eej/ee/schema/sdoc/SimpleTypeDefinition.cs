@@ -7,7 +7,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
     using SchemaValidationStatus = Saxon.Hej.type.SchemaValidationStatus;
     using SimpleType = Saxon.Hej.type.SimpleType;
     using System = Saxon.Ejava.lang;
-    using ConversionRules = Saxon.Hej.lib.ConversionRules;
+    using ConversionRules = Saxon.Hej.type.ConversionRules;
     using AtomicSequence = Saxon.Hej.om.AtomicSequence;
     using NamespaceResolver = Saxon.Hej.om.NamespaceResolver;
     using XPathException = Saxon.Hej.trans.XPathException;
