@@ -12,14 +12,16 @@ namespace Saxon.Tests.Sort
         private static DurationValue D(string s) => DurationValue.parseDuration(s);
 
         [Fact]
-        public void EqualityNeedsTheSamePrimitiveTypeAndTreatsNaNAsIdentical()
+        public void EqualityNeedsTheSamePrimitiveTypeAndNaNIsOnlyIdenticalToNaN()
         {
             var dec = (DecimalValue)BigDecimalValue.makeDecimalValue("1.0", true);
             Assert.True(C.equal(Int64Value.makeIntegerValue(1), dec));
             Assert.Equal(C.hash(Int64Value.makeIntegerValue(1)), C.hash(dec));
             Assert.False(C.equal(new FloatValue(1f), new DoubleValue(1.0)));
             Assert.False(C.equal(new StringValue("a"), new AnyURIValue("a")));
-            Assert.True(C.equal(DoubleValue.NaN, DoubleValue.NaN));
+            Assert.False(C.equal(DoubleValue.NaN, DoubleValue.NaN));
+            Assert.True(C.equalOrIdentical(DoubleValue.NaN, DoubleValue.NaN));
+            Assert.True(C.equalOrIdentical(new DoubleValue(0.0), new DoubleValue(-0.0)));
             Assert.Equal(SequenceTool.INDETERMINATE_ORDERING, C.compareItems(DoubleValue.NaN, DoubleValue.NaN));
             Assert.Equal(SequenceTool.INDETERMINATE_ORDERING, C.compareItems(new FloatValue(1f), new DoubleValue(2.0)));
         }

@@ -8,8 +8,8 @@ namespace Saxon.Hej.expr.sort
     /// <summary>
     /// Compares typed values of simple types by XML Schema rules (fixed values, enumerations and
     /// range facets), item by item for lists. Values of different primitive types (xs:integer
-    /// counting as xs:decimal) are never equal and have no order; NaN equals (is identical to)
-    /// NaN but has no order; durations and date/time values are partially ordered, giving
+    /// counting as xs:decimal) are never equal and have no order; NaN is identical to NaN but
+    /// equal to nothing, and has no order; durations and date/time values are partially ordered, giving
     /// SequenceTool.INDETERMINATE_ORDERING where the order is not determined.
     /// </summary>
     public class SimpleTypeComparison
@@ -30,24 +30,19 @@ namespace Saxon.Hej.expr.sort
             return instance;
         }
 
+        /// <summary>Equal by XML Schema equality, item by item: NaN equals nothing.</summary>
         public bool equal(AtomicSequence a, AtomicSequence b)
         {
-            List<AtomicValue> x = new List<AtomicValue>(a), y = new List<AtomicValue>(b);
-            if (x.Count != y.Count)
-            {
-                return false;
-            }
-            for (int i = 0; i < x.Count; i++)
-            {
-                if (!equalItems(x[i], y[i]))
-                {
-                    return false;
-                }
-            }
-            return true;
+            return allPairs(a, b, (x, y) => !x.isNaN() && equalItems(x, y));
         }
 
-        /// <summary>A hash code that is the same for values that are equal.</summary>
+        /// <summary>Equal or identical, item by item: as equal, except that NaN is identical to NaN.</summary>
+        public bool equalOrIdentical(AtomicSequence a, AtomicSequence b)
+        {
+            return allPairs(a, b, equalItems);
+        }
+
+        /// <summary>A hash code that is the same for values that are equal or identical.</summary>
         public int hash(AtomicSequence a)
         {
             int h = 17;
@@ -58,8 +53,14 @@ namespace Saxon.Hej.expr.sort
             return h;
         }
 
-        /// <summary>Negative, zero or positive, or SequenceTool.INDETERMINATE_ORDERING; lists are compared item by item, then by length.</summary>
-        public int compareItems(AtomicSequence a, AtomicSequence b)
+        /// <summary>Negative, zero or positive, or SequenceTool.INDETERMINATE_ORDERING where the values have no determined order.</summary>
+        public int compareItems(AtomicValue a, AtomicValue b)
+        {
+            return compareAtomic(a, b);
+        }
+
+        /// <summary>As compareItems, item by item, then by length.</summary>
+        public int compareSequences(AtomicSequence a, AtomicSequence b)
         {
             List<AtomicValue> x = new List<AtomicValue>(a), y = new List<AtomicValue>(b);
             for (int i = 0; i < x.Count && i < y.Count; i++)
@@ -71,6 +72,23 @@ namespace Saxon.Hej.expr.sort
                 }
             }
             return x.Count.CompareTo(y.Count);
+        }
+
+        private static bool allPairs(AtomicSequence a, AtomicSequence b, global::System.Func<AtomicValue, AtomicValue, bool> test)
+        {
+            List<AtomicValue> x = new List<AtomicValue>(a), y = new List<AtomicValue>(b);
+            if (x.Count != y.Count)
+            {
+                return false;
+            }
+            for (int i = 0; i < x.Count; i++)
+            {
+                if (!test(x[i], y[i]))
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         private static bool equalItems(AtomicValue a, AtomicValue b)
