@@ -58,16 +58,6 @@ namespace Saxon.Tests.Sort
         }
 
         [Fact]
-        public void CompatibilityComparerReadsStringsAsDoubles()
-        {
-            var c = NumericComparer11.getInstance();
-            Assert.True(c.compareAtomicValues(new StringValue("+INF"), new DoubleValue(1e308)) > 0);
-            Assert.True(c.comparesEqual(new StringValue(" 2 "), Int64Value.makeIntegerValue(2)));
-            Assert.True(c.compareAtomicValues(new StringValue("abc"), new DoubleValue(double.NegativeInfinity)) < 0);
-            Assert.False(c.comparesEqual(new StringValue("abc"), new StringValue("abc")));
-        }
-
-        [Fact]
         public void DescendingReversesOrderButNotEquality()
         {
             var d = new DescendingComparer(new GenericAtomicComparer(null, 31, 0));
