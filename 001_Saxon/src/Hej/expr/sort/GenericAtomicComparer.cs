@@ -1,5 +1,6 @@
 namespace Saxon.Hej.expr.sort
 {
+    using Saxon.Hej.expr;
     using Saxon.Hej.lib;
     using Saxon.Hej.trans;
     using Saxon.Hej.value;
@@ -20,8 +21,14 @@ namespace Saxon.Hej.expr.sort
 
         /// <param name="collator">the collation for strings; null for the codepoint collation</param>
         /// <param name="languageVersion">the language version (31, 40...); from 40 on, numbers of different types are compared exactly, not as doubles</param>
+        /// <param name="context">supplies the implicit timezone; null when there is no dynamic context</param>
+        public GenericAtomicComparer(StringCollator collator, int languageVersion, XPathContext context)
+            : this(collator, languageVersion, context == null ? CalendarValue.MISSING_TIMEZONE : context.getImplicitTimezone())
+        {
+        }
+
         /// <param name="implicitTimezone">in minutes, or CalendarValue.MISSING_TIMEZONE when not known</param>
-        public GenericAtomicComparer(StringCollator collator, int languageVersion, int implicitTimezone)
+        internal GenericAtomicComparer(StringCollator collator, int languageVersion, int implicitTimezone)
         {
             this.collator = collator ?? CodepointCollator.getInstance();
             this.languageVersion = languageVersion;
