@@ -121,6 +121,27 @@ namespace Saxon.Hej
                 || (c >= 0xE000 && c <= 0xFFFD) || (c >= 0x10000 && c <= 0x10FFFF));
         }
 
+        private JJ_ResourceResolver resourceResolver = new CatalogResourceResolver();
+
+        /// <summary>The resolver asked first for documents, schemas and other resources; by default a catalog resolver with no catalogs.</summary>
+        public JJ_ResourceResolver getResourceResolver() => resourceResolver;
+
+        public void setResourceResolver(JJ_ResourceResolver resolver)
+        {
+            resourceResolver = resolver;
+        }
+
+        /// <summary>The options for parsing source documents, as this configuration's features set them.</summary>
+        public ParseOptions getParseOptions() => new ParseOptions()
+            .withSchemaValidationMode((int)getFeature(FeatureIndex.getData(Api.Feature.SCHEMA_VALIDATION.Code)))
+            .withDTDValidationMode(isOn(Api.Feature.DTD_VALIDATION) ? Validation.STRICT : Validation.SKIP)
+            .withExpandAttributeDefaults(isOn(Api.Feature.EXPAND_ATTRIBUTE_DEFAULTS))
+            .withUseXsiSchemaLocation(isOn(Api.Feature.USE_XSI_SCHEMA_LOCATION))
+            .withXIncludeAware(isOn(Api.Feature.XINCLUDE))
+            .withAddCommentsAfterValidationErrors(isOn(Api.Feature.VALIDATION_COMMENTS));
+
+        private bool isOn(Api.Feature feature) => (bool)getFeature(FeatureIndex.getData(feature.Code));
+
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
 
         /// <summary>A new error reporter of the default kind, writing to this configuration's logger.</summary>
@@ -189,6 +210,16 @@ namespace Saxon.Hej
                 }
                 featureValues[feature.code] = v;
             }
+            else if (feature.code == Api.Feature.RESOURCE_RESOLVER.Code)
+            {
+                resourceResolver = value as JJ_ResourceResolver ?? throw new IllegalArgumentException(name + " must be a resource resolver");
+            }
+            else if (feature.code == Api.Feature.SCHEMA_VALIDATION_MODE.Code)
+            {
+                string mode = requireString(name, value);
+                featureValues[Api.Feature.SCHEMA_VALIDATION.Code] = Validation.getCode(mode);
+                featureValues[feature.code] = mode;
+            }
             else if (feature.code == Api.Feature.NAME_POOL.Code)
             {
                 namePool = value as NamePool ?? throw new IllegalArgumentException(name + " must be a NamePool");
@@ -208,6 +239,10 @@ namespace Saxon.Hej
             if (feature.code == Api.Feature.NAME_POOL.Code)
             {
                 return namePool;
+            }
+            if (feature.code == Api.Feature.RESOURCE_RESOLVER.Code)
+            {
+                return resourceResolver;
             }
             return featureValues.TryGetValue(feature.code, out object v) ? v : feature.defaultValue;
         }
