@@ -138,7 +138,13 @@ namespace Saxon.Hej
             .withExpandAttributeDefaults(isOn(Api.Feature.EXPAND_ATTRIBUTE_DEFAULTS))
             .withUseXsiSchemaLocation(isOn(Api.Feature.USE_XSI_SCHEMA_LOCATION))
             .withXIncludeAware(isOn(Api.Feature.XINCLUDE))
-            .withAddCommentsAfterValidationErrors(isOn(Api.Feature.VALIDATION_COMMENTS));
+            .withAddCommentsAfterValidationErrors(isOn(Api.Feature.VALIDATION_COMMENTS))
+            .withSpaceStrippingRule(getFeature(FeatureIndex.getData(Api.Feature.STRIP_WHITESPACE.Code)) switch
+            {
+                "all" => AllElementsSpaceStrippingRule.INSTANCE,
+                "none" => NoElementsSpaceStrippingRule.INSTANCE,
+                _ => IgnorableSpaceStrippingRule.INSTANCE
+            });
 
         private bool isOn(Api.Feature feature) => (bool)getFeature(FeatureIndex.getData(feature.Code));
 
@@ -219,6 +225,15 @@ namespace Saxon.Hej
                 string mode = requireString(name, value);
                 featureValues[Api.Feature.SCHEMA_VALIDATION.Code] = Validation.getCode(mode);
                 featureValues[feature.code] = mode;
+            }
+            else if (feature.code == Api.Feature.STRIP_WHITESPACE.Code)
+            {
+                string v = requireString(name, value);
+                if (v != "all" && v != "none" && v != "ignorable")
+                {
+                    throw new IllegalArgumentException(name + " must be \"all\", \"none\" or \"ignorable\"");
+                }
+                featureValues[feature.code] = v;
             }
             else if (feature.code == Api.Feature.NAME_POOL.Code)
             {

@@ -25,6 +25,7 @@ namespace Saxon.Hej.lib
         private bool xIncludeAware;
         private bool pleaseClose;
         private int validationErrorLimit = int.MaxValue;
+        private SpaceStrippingRule spaceStrippingRule;
 
         private ParseOptions copy() => (ParseOptions)MemberwiseClone();
 
@@ -155,6 +156,16 @@ namespace Saxon.Hej.lib
         {
             ParseOptions p = copy();
             p.validationErrorLimit = limit;
+            return p;
+        }
+
+        /// <summary>The rule for removing whitespace text when the document is built; null to use the configuration's rule.</summary>
+        public SpaceStrippingRule getSpaceStrippingRule() => spaceStrippingRule;
+
+        public ParseOptions withSpaceStrippingRule(SpaceStrippingRule rule)
+        {
+            ParseOptions p = copy();
+            p.spaceStrippingRule = rule;
             return p;
         }
 
