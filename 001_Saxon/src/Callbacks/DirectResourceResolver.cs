@@ -2,12 +2,12 @@ namespace Saxon.Callbacks
 {
     using System;
     using System.IO;
-    using Saxon.Ejava.net;
     using Saxon.Ejavax.xml.transform;
     using Saxon.Ejavax.xml.transform.stream;
     using Saxon.Hej;
     using Saxon.Hej.lib;
     using Saxon.Hej.trans;
+    using Saxon.Impl.Overrides;
 
     /// <summary>
     /// The resolver of last resort: reads the resource at the requested URI itself (made absolute against
@@ -33,9 +33,9 @@ namespace Saxon.Callbacks
             }
             try
             {
-                return new StreamSource(new URL(absolute).openStream(), absolute.AbsoluteUri);
+                return new StreamSource(ResourceLoader.urlStream(config, absolute.AbsoluteUri), absolute.AbsoluteUri);
             }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            catch (IOException e)
             {
                 throw new XPathException("Cannot read " + absolute.AbsoluteUri + ": " + e.Message, "FODC0002");
             }
