@@ -32,6 +32,13 @@ namespace Saxon.Tests.Lib
             Assert.Equal(Validation.LAX, d.getSchemaValidationMode());
             Assert.Same(AllElementsSpaceStrippingRule.INSTANCE, d.getSpaceStrippingRule());
             Assert.Equal(Validation.STRICT, d.getDTDValidationMode());
+
+            // A pipeline starts with the configuration's options; its xsi:schemaLocation switch is one of them.
+            var pipe = config.makePipelineConfiguration();
+            Assert.Equal(Validation.LAX, pipe.getParseOptions().getSchemaValidationMode());
+            pipe.setUseXsiSchemaLocation(false);
+            Assert.False(pipe.getParseOptions().isUseXsiSchemaLocation());
+            Assert.True(config.getParseOptions().isUseXsiSchemaLocation());
             Assert.Throws<IllegalArgumentException>(() => config.setConfigurationProperty(Saxon.Api.FeatureKeys.STRIP_WHITESPACE, "some"));
             Assert.Throws<IllegalArgumentException>(() => config.setConfigurationProperty(Saxon.Api.FeatureKeys.SCHEMA_VALIDATION_MODE, "loose"));
         }

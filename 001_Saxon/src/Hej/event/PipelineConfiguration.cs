@@ -13,14 +13,14 @@ namespace Saxon.Hej.@event
         private ErrorReporter errorReporter;
         private CopyInformee copyInformee;
         private bool recoverFromValidationErrors;
-        private bool useXsiSchemaLocation;
+        private ParseOptions parseOptions;
         private Dictionary<string, object> components;
 
         public PipelineConfiguration(Configuration config)
         {
             this.config = config;
             errorReporter = config.makeErrorReporter();
-            useXsiSchemaLocation = config.getBooleanProperty(Feature<bool>.USE_XSI_SCHEMA_LOCATION);
+            parseOptions = config.getParseOptions();
         }
 
         /// <summary>A copy whose settings can then be changed without affecting the original.</summary>
@@ -30,7 +30,7 @@ namespace Saxon.Hej.@event
             errorReporter = p.errorReporter;
             copyInformee = p.copyInformee;
             recoverFromValidationErrors = p.recoverFromValidationErrors;
-            useXsiSchemaLocation = p.useXsiSchemaLocation;
+            parseOptions = p.parseOptions;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -60,11 +60,19 @@ namespace Saxon.Hej.@event
             recoverFromValidationErrors = recover;
         }
 
-        public bool isUseXsiSchemaLocation() => useXsiSchemaLocation;
+        public bool isUseXsiSchemaLocation() => parseOptions.isUseXsiSchemaLocation();
 
         public void setUseXsiSchemaLocation(bool recognize)
         {
-            useXsiSchemaLocation = recognize;
+            parseOptions = parseOptions.withUseXsiSchemaLocation(recognize);
+        }
+
+        /// <summary>The options for parsing and validating the documents passing through the pipeline; at first the configuration's.</summary>
+        public ParseOptions getParseOptions() => parseOptions;
+
+        public void setParseOptions(ParseOptions options)
+        {
+            parseOptions = options;
         }
 
         /// <summary>Register a named object for use by any stage of the pipeline (null removes it).</summary>
