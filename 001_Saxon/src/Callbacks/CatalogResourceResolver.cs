@@ -40,7 +40,7 @@ namespace Saxon.Callbacks
         }
 
         /// <summary>The resource at the URI the catalogs map the request to, or null if they do not map it.</summary>
-        /// <exception cref="XPathException">FODC0002, if the mapped resource cannot be read</exception>
+        /// <exception cref="XPathException">with no error code (the caller adds the one its function defines), if the mapped resource cannot be read</exception>
         public Source resolve(JJ_ResourceRequest request)
         {
             if (request.uri == null)
@@ -64,7 +64,7 @@ namespace Saxon.Callbacks
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is UriFormatException)
             {
-                throw new XPathException("Cannot read " + mapped + " (catalog entry for " + request.uri + "): " + e.Message, "FODC0002");
+                throw new XPathException("Cannot read " + mapped + " (catalog entry for " + request.uri + "): " + e.Message);
             }
         }
     }
