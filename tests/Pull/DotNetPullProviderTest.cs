@@ -1,6 +1,7 @@
 using System.IO;
 using System.Text;
 using System.Xml;
+using Saxon.Ejavax.xml.transform;
 using Saxon.Hej;
 using Saxon.Hej.@event;
 using Saxon.Hej.om;
@@ -22,13 +23,13 @@ namespace Saxon.Tests.Pull
             XmlReader.Create(new StringReader(xml),
                 new XmlReaderSettings { DtdProcessing = DtdProcessing.Parse, ValidationType = validation }, "file:///in.xml");
 
-        private static NodeInfo build(DotNetPullProvider provider)
+        private static NodeInfo build(DotNetPullProvider provider) => build(new PullSource(provider), "file:///in.xml");
+
+        private static NodeInfo build(Source source, string systemId)
         {
-            PipelineConfiguration pipe = config.makePipelineConfiguration();
-            provider.setPipelineConfiguration(pipe);
-            TinyBuilder builder = new TinyBuilder(pipe);
-            builder.setSystemId("file:///in.xml");
-            new PullPushCopier(provider, builder).copy();
+            source.setSystemId(systemId);
+            TinyBuilder builder = new TinyBuilder(config.makePipelineConfiguration());
+            Sender.send(source, builder, null);
             return builder.getCurrentRoot();
         }
 
@@ -79,6 +80,13 @@ namespace Saxon.Tests.Pull
             NodeInfo r = (NodeInfo)doc.iterateChildAxis(NodePredicateLambda.of(n => n.getNodeKind() == Type.ELEMENT)).next();
             Assert.Equal(NamespaceUri.of("urn:r"), r.getNamespaceUri());
             Assert.Equal("file:///in.xml", r.getBaseURI());
+
+            // a node sent as a source is copied with its namespaces
+            Assert.Equal(show(doc).Replace("'!", "'"), show(build(doc, "file:///copy.xml")));
+            NodeInfo x = (NodeInfo)r.iterateChildAxis(NodePredicateLambda.of(n => n.getNodeKind() == Type.ELEMENT)).next();
+            NodeInfo xCopy = build(x, "file:///copy.xml");
+            Assert.Equal(x.getAllNamespaces(), xCopy.getAllNamespaces());
+            Assert.Equal("file:///copy.xml", xCopy.getBaseURI());
 
             // a reader already on an element gives a document holding just that element
             XmlReader inner = reader(xml);

@@ -63,6 +63,9 @@ namespace Saxon.Hej.om
         /// <summary>Send the node, with its subtree, to a receiver as events; options from <see cref="CopyOptions"/>.</summary>
         void copy(Receiver @out, int copyOptions, Location locationId) => Navigator.copy(this, @out, copyOptions, locationId);
 
+        /// <summary>The node as a source whose delivery sends a copy of it to a receiver.</summary>
+        Saxon.Hej.lib.ActiveSource asActiveSource() => new NodeSource(this);
+
         /// <summary>The attributes of an element, empty for other kinds.</summary>
         AttributeMap attributes()
         {

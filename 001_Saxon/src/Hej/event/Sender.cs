@@ -1,0 +1,30 @@
+namespace Saxon.Hej.@event
+{
+    using Saxon.Ejavax.xml.transform;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+
+    /// <summary>Sends the document a Source supplies, as events, into a Receiver.</summary>
+    public static class Sender
+    {
+        /// <summary>
+        /// Deliver the source to the receiver, which is opened and closed. The receiver takes the
+        /// source's system ID when it has one; null options mean the configuration's parse options.
+        /// </summary>
+        public static void send(Source source, Receiver receiver, ParseOptions options)
+        {
+            options ??= receiver.getPipelineConfiguration().getConfiguration().getParseOptions();
+            ActiveSource active = source as ActiveSource ?? (source as NodeInfo)?.asActiveSource();
+            if (active == null)
+            {
+                throw new XPathException("A Source of class " + source.GetType().Name + " is not supported here");
+            }
+            if (source.getSystemId() != null)
+            {
+                receiver.setSystemId(source.getSystemId());
+            }
+            active.deliver(receiver, options);
+        }
+    }
+}
