@@ -1,6 +1,13 @@
 using System.Collections.Generic;
+using Saxon.Hej;
+using Saxon.Hej.@event;
 using Saxon.Hej.expr;
+using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;
+using Saxon.Hej.str;
+using Saxon.Hej.tree.tiny;
+using Saxon.Hej.type;
+using Saxon.Hej.type.gnode;
 using Saxon.Impl.DataModel;
 using Xunit;
 
@@ -46,6 +53,35 @@ namespace Saxon.Tests.Om
                 return parts.Count == 0 ? null : new Saxon.Hej.tree.iter.ListIterator.Of<Item>(parts);
             }));
             Assert.Equal("a b c", SequenceTool.stringify(new LazySequence(chars)));
+        }
+    
+
+        [Fact]
+        public void SiblingPositionCountsMatchingPrecedingSiblingsUpToMax()
+        {
+            // <r><a/>t<b/><a/><a/></r>
+            TinyBuilder b = new TinyBuilder(new PipelineConfiguration(new Configuration()));
+            b.open();
+            b.startElement(new NoNamespaceName("r"), Untyped.INSTANCE, EmptyAttributeMap.INSTANCE, NamespaceMap.emptyMap(), Loc.NONE, 0);
+            foreach (string name in new[] { "a", "t", "b", "a", "a" })
+            {
+                if (name == "t")
+                {
+                    b.characters(StringView.of("t"), Loc.NONE, 0);
+                    continue;
+                }
+                b.startElement(new NoNamespaceName(name), Untyped.INSTANCE, EmptyAttributeMap.INSTANCE, NamespaceMap.emptyMap(), Loc.NONE, 0);
+                b.endElement();
+            }
+            b.endElement();
+            b.close();
+            List<NodeInfo> kids = new List<NodeInfo>(b.getCurrentRoot().children());
+            FocusTrackingIterator focus = new FocusTrackingIterator(b.getCurrentRoot().iterateChildAxis(null));
+            NamedXNodeType a = NamedXNodeType.make(Saxon.Hej.type.Type.ELEMENT, NamespaceUri.NULL, "a", b.getConfiguration());
+            Assert.Equal(new[] { 1, 2, 2, 3, 4 }, kids.ConvertAll(k => focus.getSiblingPosition(k, NodeKindType.ELEMENT, 10)));
+            Assert.Equal(3, focus.getSiblingPosition(kids[4], a, 10));
+            Assert.Equal(2, focus.getSiblingPosition(kids[4], a, 2));
+            Assert.Equal(2, focus.getSiblingPosition(kids[3], a, 10));
         }
     }
 }
