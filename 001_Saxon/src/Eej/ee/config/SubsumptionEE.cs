@@ -167,7 +167,7 @@ namespace Saxon.Eej.ee.config
             {
                 return SubsumptionEE.optionalAffinity(Affinity.SUBSUMED_BY);
             }
-            if (t2 is NamedXNodeType && ((NamedXNodeType)t2).getNodeKind() == Saxon.Hej.om.Type.ATTRIBUTE
+            if (t2 is NamedXNodeType && ((NamedXNodeType)t2).getNodeKind() == Saxon.Hej.type.Type.ATTRIBUTE
             && ((NamedXNodeType)t2).getQNameTest().matches(attrType1.getNodeName()))
             {
                 Affinity a = Subsumption.schemaTypeRelationship(attrType1.getContentType(), ((NamedXNodeType)t2).getContentType());
@@ -229,7 +229,7 @@ namespace Saxon.Eej.ee.config
             {
                 return SubsumptionEE.optionalAffinity(Affinity.SUBSUMED_BY);
             }
-            if (t2 is NamedXNodeType && ((NamedXNodeType)t2).getNodeKind() == Saxon.Hej.om.Type.ELEMENT
+            if (t2 is NamedXNodeType && ((NamedXNodeType)t2).getNodeKind() == Saxon.Hej.type.Type.ELEMENT
             && ((NamedXNodeType)t2).getQNameTest() is AnyQNameTest)
             {
                 // A nillable schema element can match nilled elements that the non-nillable
