@@ -17,6 +17,9 @@ namespace Saxon.Hej.type
         public const int DOCUMENT = 9;
         public const int NAMESPACE = 13;
 
+        /// <summary>The type item(), matching every item.</summary>
+        public static readonly ItemType ITEM_TYPE = AnyItemType.getInstance();
+
         /// <summary>True if the fingerprint is that of a primitive atomic type (including xs:integer and xs:untypedAtomic).</summary>
         public static bool isPrimitiveAtomicType(int fingerprint)
         {
@@ -55,6 +58,39 @@ namespace Saxon.Hej.type
                         default: return "item()";
                     }
             }
+        }
+    
+
+        /// <summary>
+        /// True if any two values of these primitive types can be compared (with lt and gt as well if
+        /// ordered) without a type error: same kind, both numeric, or both string-like.
+        /// </summary>
+        public static bool isGuaranteedComparable(BuiltInAtomicType t1, BuiltInAtomicType t2, bool ordered)
+        {
+            if (t1 == BuiltInAtomicType.ANY_ATOMIC || t2 == BuiltInAtomicType.ANY_ATOMIC || (ordered && !(t1.isOrdered(false) && t2.isOrdered(false))))
+            {
+                return false;
+            }
+            UType u1 = t1.getUType(), u2 = t2.getUType();
+            return u1.Equals(u2) || (UType.NUMERIC.subsumes(u1) && UType.NUMERIC.subsumes(u2))
+                || (UType.STRING_LIKE.subsumes(u1) && UType.STRING_LIKE.subsumes(u2));
+        }
+
+        /// <summary>
+        /// True if some values of these primitive types may be compared by a general comparison:
+        /// xs:anyAtomicType may be anything, and xs:untypedAtomic is converted to the other type.
+        /// </summary>
+        public static bool isGenerallyComparable(BuiltInAtomicType t1, BuiltInAtomicType t2, bool ordered)
+        {
+            if (t1 == BuiltInAtomicType.ANY_ATOMIC || t2 == BuiltInAtomicType.ANY_ATOMIC)
+            {
+                return true;
+            }
+            if (t1 == BuiltInAtomicType.UNTYPED_ATOMIC || t2 == BuiltInAtomicType.UNTYPED_ATOMIC)
+            {
+                return !ordered || (t1 == BuiltInAtomicType.UNTYPED_ATOMIC ? t2 : t1).isOrdered(true);
+            }
+            return (!ordered || (t1.isOrdered(true) && t2.isOrdered(true))) && isGuaranteedComparable(t1, t2, false);
         }
     }
 }
