@@ -18,6 +18,6 @@ namespace Saxon.Hej.pattern.qname
 
         public bool matches(StructuredQName qname) => tests.Any(t => t.matches(qname));
 
-        public override string ToString() => "(" + string.Join("|", tests) + ")";
+        public override string ToString() => string.Join("|", tests);
     }
 }

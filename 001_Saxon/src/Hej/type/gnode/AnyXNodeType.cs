@@ -18,8 +18,6 @@ namespace Saxon.Hej.type.gnode
 
         public override int getPrimitiveType() => Type.NODE;
 
-        public override ItemType getPrimitiveItemType() => this;
-
         public override double getDefaultPriority() => -0.5;
 
         public override string getBasicAlphaCode() => "N";

@@ -65,8 +65,6 @@ namespace Saxon.Hej.type.gnode
 
         public override int getPrimitiveType() => kind;
 
-        public override ItemType getPrimitiveItemType() => this;
-
         public override double getDefaultPriority() => -0.5;
 
         public override string getBasicAlphaCode() => alphaCode;
