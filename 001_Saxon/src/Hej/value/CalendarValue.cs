@@ -61,6 +61,15 @@ namespace Saxon.Hej.value
         }
 
         /// <summary>
+        /// The difference this - other, with the implicit timezone of the dynamic context, or of
+        /// this machine's clock when there is no context.
+        /// </summary>
+        public DayTimeDurationValue subtract(CalendarValue other, Saxon.Hej.expr.XPathContext context)
+        {
+            return subtract(other, context == null ? (int)DateTimeOffset.Now.Offset.TotalMinutes : context.getImplicitTimezone());
+        }
+
+        /// <summary>
         /// Compares two values of the same type by XPath rules: as instants, a value without a
         /// timezone being taken to be in the implicit timezone. Throws NoDynamicContextException when
         /// that is needed and MISSING_TIMEZONE is supplied.
@@ -75,6 +84,23 @@ namespace Saxon.Hej.value
             DateTimeValue b = other.toDateTime().withImplicitTimezone(implicitTimezone);
             int c = a.utcSeconds().CompareTo(b.utcSeconds());
             return c != 0 ? c : a.getNanosecond().CompareTo(b.getNanosecond());
+        }
+
+        /// <summary>
+        /// The value itself if it has a timezone, else the same local time in the implicit timezone;
+        /// NoDynamicContextException if that is needed and MISSING_TIMEZONE is supplied.
+        /// </summary>
+        public override Saxon.Hej.expr.sort.AtomicMatchKey getXPathMatchKey(Saxon.Hej.lib.StringCollator collator, int implicitTimezone, int languageVersion)
+        {
+            if (hasTimezone())
+            {
+                return this;
+            }
+            if (implicitTimezone == MISSING_TIMEZONE)
+            {
+                throw new NoDynamicContextException("implicit timezone");
+            }
+            return adjustTimezone(implicitTimezone);
         }
 
         /// <summary>
