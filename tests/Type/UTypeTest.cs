@@ -1,5 +1,6 @@
 using Saxon.Hej.om;
 using Saxon.Hej.type;
+using Saxon.Hej.type.gnode;
 using Xunit;
 
 namespace Saxon.Tests.Type
@@ -37,6 +38,18 @@ namespace Saxon.Tests.Type
             Assert.False(AxisInfo.isAlwaysEmpty(AxisInfo.CHILD, 1));
             Assert.Equal(AxisInfo.PRECEDING_SIBLING, AxisInfo.getAxisNumber("preceding-sibling"));
             Assert.Throws<Saxon.Hej.trans.XPathException>(() => AxisInfo.getAxisNumber("sideways"));
+        }
+    
+
+        [Fact]
+        public void ToItemTypeGivesTheNarrowestCoveringType()
+        {
+            Assert.Same(NodeKindType.ELEMENT, UType.ELEMENT.toItemType());
+            Assert.Same(AnyXNodeType.getInstance(), UType.ELEMENT.union(UType.TEXT).toItemType());
+            Assert.Same(BuiltInAtomicType.DECIMAL, UType.DECIMAL.toItemType());
+            Assert.Same(BuiltInAtomicType.ANY_ATOMIC, UType.NUMERIC.toItemType());
+            Assert.Same(ErrorType.getInstance(), UType.VOID.toItemType());
+            Assert.Same(AnyItemType.getInstance(), UType.ELEMENT.union(UType.STRING).toItemType());
         }
     }
 }

@@ -1,6 +1,7 @@
 namespace Saxon.Hej.type
 {
     using System.Text;
+    using Saxon.Hej.type.gnode;
 
     /// <summary>
     /// A set of primitive item kinds (node kinds, primitive atomic types, functions, maps, arrays),
@@ -123,6 +124,47 @@ namespace Saxon.Hej.type
                 return true;
             }
             return (NUMERIC.subsumes(t1) && NUMERIC.subsumes(t2)) || (STRING_LIKE.subsumes(t1) && STRING_LIKE.subsumes(t2));
+        }
+
+        /// <summary>
+        /// The most specific item type here that covers the kinds: a node kind test or node(), a
+        /// primitive atomic type or xs:anyAtomicType, the empty type for no kinds, and item()
+        /// otherwise (functions, maps, arrays, mixtures).
+        /// </summary>
+        public ItemType toItemType()
+        {
+            if (bits == 0)
+            {
+                return ErrorType.getInstance();
+            }
+            if (XNODE.subsumes(this))
+            {
+                foreach (int kind in new[] { Type.DOCUMENT, Type.ELEMENT, Type.ATTRIBUTE, Type.TEXT, Type.COMMENT, Type.PROCESSING_INSTRUCTION, Type.NAMESPACE })
+                {
+                    if (NodeKindType.of(kind).getUType().Equals(this))
+                    {
+                        return NodeKindType.of(kind);
+                    }
+                }
+                return AnyXNodeType.getInstance();
+            }
+            if (ANY_ATOMIC.subsumes(this))
+            {
+                foreach (BuiltInAtomicType t in new[] {
+                    BuiltInAtomicType.STRING, BuiltInAtomicType.BOOLEAN, BuiltInAtomicType.DECIMAL, BuiltInAtomicType.FLOAT, BuiltInAtomicType.DOUBLE,
+                    BuiltInAtomicType.DURATION, BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.TIME, BuiltInAtomicType.DATE,
+                    BuiltInAtomicType.G_YEAR_MONTH, BuiltInAtomicType.G_YEAR, BuiltInAtomicType.G_MONTH_DAY, BuiltInAtomicType.G_DAY,
+                    BuiltInAtomicType.G_MONTH, BuiltInAtomicType.HEX_BINARY, BuiltInAtomicType.BASE64_BINARY, BuiltInAtomicType.ANY_URI,
+                    BuiltInAtomicType.QNAME, BuiltInAtomicType.NOTATION, BuiltInAtomicType.UNTYPED_ATOMIC })
+                {
+                    if (t.getUType().Equals(this))
+                    {
+                        return t;
+                    }
+                }
+                return BuiltInAtomicType.ANY_ATOMIC;
+            }
+            return AnyItemType.getInstance();
         }
 
         public override bool Equals(object obj) => obj is UType other && other.bits == bits;
