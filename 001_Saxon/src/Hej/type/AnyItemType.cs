@@ -21,6 +21,8 @@ namespace Saxon.Hej.type
 
         public bool matches(Item item) => true;
 
+        public PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
+
         public ItemType getPrimitiveItemType() => this;
 
         /// <summary>item() is not derived from any named type, so it has no fingerprint: -1.</summary>

@@ -144,6 +144,8 @@ namespace Saxon.Hej.type
 
         public Genre getGenre() => Genre.ATOMIC;
 
+        public PlainType getAtomizedItemType() => this;
+
         public UType getUType() => uType;
 
         public SchemaType getBaseType() => baseType;

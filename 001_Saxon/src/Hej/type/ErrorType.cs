@@ -77,6 +77,8 @@ namespace Saxon.Hej.type
 
         public Genre getGenre() => Genre.ATOMIC;
 
+        public PlainType getAtomizedItemType() => this;
+
         public UType getUType() => UType.VOID;
 
         public bool isPlainType() => true;

@@ -26,6 +26,9 @@ namespace Saxon.Hej.type
         /// <summary>The fingerprint of the primitive type (for a node type, its node kind).</summary>
         int getPrimitiveType();
 
+        /// <summary>The type of the atomic values that atomizing an instance yields, or null if instances cannot be atomized.</summary>
+        PlainType getAtomizedItemType();
+
         /// <summary>The default priority of a match pattern consisting of this type alone.</summary>
         double getDefaultPriority();
 

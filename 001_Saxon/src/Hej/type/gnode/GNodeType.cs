@@ -23,6 +23,8 @@ namespace Saxon.Hej.type.gnode
 
         public virtual ItemType getPrimitiveItemType() => this;
 
+        public virtual PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
+
         public abstract int getPrimitiveType();
 
         public abstract double getDefaultPriority();

@@ -31,7 +31,7 @@ namespace Saxon.Hej.type.gnode
         /// The type of the atomic values that atomizing a matched node yields, or null if the nodes
         /// have no typed value made of atomic values (element-only or empty content).
         /// </summary>
-        public virtual PlainType getAtomizedItemType()
+        public override PlainType getAtomizedItemType()
         {
             UType u = getUType();
             if (UType.COMMENT.union(UType.PI).union(UType.NAMESPACE).subsumes(u))
