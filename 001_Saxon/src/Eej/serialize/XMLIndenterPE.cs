@@ -55,7 +55,7 @@ namespace Saxon.Eej.serialize
 					// Trimmed so " 4 " parses. A value that fails to parse falls back to 3.
 					indentSpaces = Utils.ParseInt(Whitespace.trim(sindent));
 				}
-				catch (FormatException)
+				catch (NumberFormatException)
 				{
 					indentSpaces = 3;
 				}
@@ -69,7 +69,7 @@ namespace Saxon.Eej.serialize
 				{
 					lineLength = Utils.ParseInt(Whitespace.trim(sindent));
 				}
-				catch (FormatException)
+				catch (NumberFormatException)
 				{
 					lineLength = 80;
 				}

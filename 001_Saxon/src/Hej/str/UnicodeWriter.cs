@@ -6,5 +6,9 @@ namespace Saxon.Hej.str
         void write(string chars);
 
         void writeCodePoint(int codePoint);
+
+        void flush() { }
+
+        void close() { }
     }
 }

@@ -1,0 +1,36 @@
+namespace Saxon.Hej.serialize
+{
+    using Saxon.Ejava.util;
+
+    /// <summary>A set of serialization parameters: output properties plus the character maps they may name.</summary>
+    public class SerializationProperties
+    {
+        private readonly Properties properties;
+        private CharacterMapIndex charMapIndex;
+
+        public SerializationProperties() : this(new Properties())
+        {
+        }
+
+        public SerializationProperties(Properties props) : this(props, null)
+        {
+        }
+
+        public SerializationProperties(Properties props, CharacterMapIndex charMapIndex)
+        {
+            properties = props;
+            this.charMapIndex = charMapIndex;
+        }
+
+        public void setProperty(string name, string value)
+        {
+            properties.setProperty(name, value);
+        }
+
+        public string getProperty(string name) => properties.getProperty(name);
+
+        public Properties getProperties() => properties;
+
+        public CharacterMapIndex getCharacterMapIndex() => charMapIndex;
+    }
+}
