@@ -203,13 +203,13 @@ namespace Saxon.Hej.serialize
             bool first = true;
             foreach (NamespaceBinding ns in namespaces)
             {
-                if (!ns.getNamespaceUri().Equals(parent.getURIForPrefix(ns.getPrefix(), true)))
+                if (!ns.getNamespaceUri().Equals(parent.getNamespaceUri(ns.getPrefix())))
                 {
                     writeSeparator(ref first, attIndent);
                     writeNamespace(ns.getPrefix(), ns.getNamespaceUri().ToString());
                 }
             }
-            if (namespaces.getURIForPrefix("", true) == null && parent.getURIForPrefix("", true) != null)
+            if (namespaces.getNamespaceUri("") == null && parent.getNamespaceUri("") != null)
             {
                 writeSeparator(ref first, attIndent);
                 writeNamespace("", "");
@@ -220,7 +220,7 @@ namespace Saxon.Hej.serialize
                 while (prefixes.MoveNext())
                 {
                     string p = prefixes.Current;
-                    if (p.Length != 0 && namespaces.getURIForPrefix(p, false) == null)
+                    if (p.Length != 0 && namespaces.getNamespaceUri(p) == null)
                     {
                         writeSeparator(ref first, attIndent);
                         writeNamespace(p, "");

@@ -1,0 +1,66 @@
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.om;
+using Saxon.Hej.str;
+using Xunit;
+using static Saxon.Tests.Serialize.XMLEmitterTest;
+
+namespace Saxon.Tests.Serialize
+{
+    public class HTMLEmitterTest
+    {
+        [Fact]
+        public void HtmlMethodWritesVoidElementsBooleanAttributesScriptsAndUris()
+        {
+            string output = serialize("method=html|indent=no", r =>
+            {
+                start(r, "html");
+                start(r, "body", "onload", "a&b&{c}<\"");
+                start(r, "br");
+                r.endElement();
+                start(r, "p");
+                r.endElement();
+                start(r, "input", "checked", "CHECKED", "value", "checked");
+                r.endElement();
+                start(r, "a", "href", "x y\u00E9", "title", "\u00E9");
+                text(r, "1 < 2 & \u00A0");
+                r.endElement();
+                start(r, "SCRIPT");
+                text(r, "if (a < b && c) {}");
+                r.endElement();
+                start(r, new FingerprintedQName("", A, "svg"), NamespaceMap.of("", A));
+                r.endElement();
+                r.processingInstruction("php", StringView.of("x"), Loc.NONE, 0);
+                r.endElement();
+                r.endElement();
+            });
+            Assert.Equal("<!DOCTYPE html>\n<html><body onload=\"a&amp;b&{c}<&quot;\"><br><p></p><input checked value=\"checked\">"
+                + "<a href=\"x y%C3%A9\" title=\"\u00E9\">1 &lt; 2 &amp; &nbsp;</a><SCRIPT>if (a < b && c) {}</SCRIPT>"
+                + "<svg xmlns=\"http://a\"/><?php x></body></html>", output);
+            // HTML 4: no doctype unless asked for.
+            Assert.Equal("<!DOCTYPE html SYSTEM \"s\">\n<p x=\"&{y}\"></p>", serialize("method=html|html-version=4.01|doctype-system=s|indent=no", r => { start(r, "p", "x", "&{y}"); r.endElement(); }));
+        }
+
+        [Fact]
+        public void XhtmlMethodClosesEmptyElementsByHtmlRules()
+        {
+            NamespaceMap ns = NamespaceMap.of("", NamespaceUri.XHTML);
+            System.Action<Saxon.Hej.@event.Receiver> body = r =>
+            {
+                start(r, new FingerprintedQName("", NamespaceUri.XHTML, "html"), ns);
+                start(r, new FingerprintedQName("", NamespaceUri.XHTML, "embed"), ns);
+                r.endElement();
+                start(r, new FingerprintedQName("", NamespaceUri.XHTML, "br"), ns);
+                r.endElement();
+                start(r, new FingerprintedQName("", NamespaceUri.XHTML, "p"), ns);
+                r.endElement();
+                start(r, "x");
+                r.endElement();
+                r.endElement();
+            };
+            Assert.Equal("<html xmlns=\"http://www.w3.org/1999/xhtml\"><embed></embed><br /><p></p><x xmlns=\"\"/></html>",
+                serialize("method=xhtml|omit-xml-declaration=yes", body));
+            Assert.Equal("<!DOCTYPE html>\n<html xmlns=\"http://www.w3.org/1999/xhtml\"><embed /><br /><p></p><x xmlns=\"\"/></html>",
+                serialize("method=xhtml|html-version=5|omit-xml-declaration=yes", body));
+        }
+    }
+}
