@@ -1,12 +1,7 @@
 using System.Collections.Generic;
-using System.IO;
-using Saxon.Eej.serialize;
-using Saxon.Ejava.util;
-using Saxon.Hej;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;
-using Saxon.Hej.serialize;
 using Saxon.Hej.type;
 using Xunit;
 using static Saxon.Tests.Serialize.XMLEmitterTest;
@@ -18,48 +13,33 @@ namespace Saxon.Tests.Serialize
         [Fact]
         public void IndentsElementContentButNotMixedOrPreservedContent()
         {
-            Properties p = new Properties();
-            p.setProperty("indent", "yes");
-            p.setProperty("omit-xml-declaration", "yes");
-            p.setProperty("suppress-indentation", "s");
-            p.setProperty("{http://saxon.sf.net/}indent-spaces", " 2 ");
-            p.setProperty("{http://saxon.sf.net/}line-length", "30");
-            p.setProperty("{http://saxon.sf.net/}double-space", "d");
-            StringWriter sw = new StringWriter();
-            XMLEmitter emitter = new XMLEmitter();
-            emitter.setPipelineConfiguration(new Configuration().makePipelineConfiguration());
-            emitter.setUnicodeWriter(new UnicodeWriterToWriter(sw));
-            emitter.setOutputProperties(p);
-            XMLIndenterPE r = new XMLIndenterPE(emitter);
-            r.setOutputProperties(p);
-            r.open();
-            r.startDocument(0);
-            start(r, "a");
-            text(r, "\n   ");
-            start(r, "b", "first", "1111111111", "second", "2222222222");
-            r.endElement();
-            start(r, "m");
-            text(r, "x");
-            start(r, "i");
-            r.endElement();
-            r.endElement();
-            start(r, "d");
-            start(r, "s");
-            start(r, "t");
-            r.endElement();
-            r.endElement();
-            r.endElement();
-            List<AttributeInfo> space = new List<AttributeInfo> { new AttributeInfo(new FingerprintedQName("xml", NamespaceUri.XML, "space"), null, "preserve", Loc.NONE, 0) };
-            r.startElement(new NoNamespaceName("p"), Untyped.INSTANCE, SmallAttributeMap.of(space), NamespaceMap.emptyMap(), Loc.NONE, 0);
-            start(r, "t");
-            r.endElement();
-            r.endElement();
-            r.comment(Saxon.Hej.str.StringView.of("c"), Loc.NONE, 0);
-            r.endElement();
-            r.endDocument();
-            r.close();
-            Assert.Equal("<a>\n  <b first=\"1111111111\"\n     second=\"2222222222\"/>\n  <m>x<i/></m>\n\n  <d>\n    <s><t/></s>\n  </d>"
-                + "\n  <p xml:space=\"preserve\"><t/></p>\n  <!--c-->\n</a>", sw.ToString());
+            string output = serialize("indent=yes|omit-xml-declaration=yes|suppress-indentation=s", r =>
+            {
+                start(r, "a");
+                text(r, "\n   ");
+                start(r, "b", "first", "11111111111111111111111111111111", "second", "22222222222222222222222222222222");
+                r.endElement();
+                start(r, "m");
+                text(r, "x");
+                start(r, "i");
+                r.endElement();
+                r.endElement();
+                start(r, "d");
+                start(r, "s");
+                start(r, "t");
+                r.endElement();
+                r.endElement();
+                r.endElement();
+                List<AttributeInfo> space = new List<AttributeInfo> { new AttributeInfo(new FingerprintedQName("xml", NamespaceUri.XML, "space"), null, "preserve", Loc.NONE, 0) };
+                r.startElement(new NoNamespaceName("p"), Untyped.INSTANCE, SmallAttributeMap.of(space), NamespaceMap.emptyMap(), Loc.NONE, 0);
+                start(r, "t");
+                r.endElement();
+                r.endElement();
+                r.comment(Saxon.Hej.str.StringView.of("c"), Loc.NONE, 0);
+                r.endElement();
+            });
+            Assert.Equal("<a>\n   <b first=\"11111111111111111111111111111111\"\n      second=\"22222222222222222222222222222222\"/>\n   <m>x<i/></m>\n   <d>\n      <s><t/></s>\n   </d>"
+                + "\n   <p xml:space=\"preserve\"><t/></p>\n   <!--c-->\n</a>", output);
         }
 
         [Fact]
