@@ -49,7 +49,7 @@ namespace Saxon.Hej.serialize
             string form = Whitespace.trim(props.getProperty("normalization-form"));
             ProxyReceiver normalizer = form == null || form == "none" ? null : new UnicodeNormalizer(form, new Sink(pipe));
             ExpandedStreamResult expanded = result is StreamResult sr ? new ExpandedStreamResult(sr, props) : null;
-            SequenceReceiver target;
+            Receiver target;
             bool indent = "yes".Equals(Whitespace.trim(props.getProperty(SaxonOutputKeys.INDENT)));
             switch (method)
             {
@@ -78,7 +78,7 @@ namespace Saxon.Hej.serialize
                     {
                         Emitter emitter = new TEXTEmitter();
                         prepareEmitter(emitter, props, pipe, expanded, result);
-                        target = emitter;
+                        target = addTextOutputFilter(emitter, props);
                         break;
                     }
                 default:
@@ -163,6 +163,162 @@ namespace Saxon.Hej.serialize
         protected internal virtual SequenceReceiver createSaxonSerializationMethod(string method, SerializationProperties serProps, PipelineConfiguration pipe, CharacterMapExpander characterMapExpander, ProxyReceiver normalizer, ExpandedStreamResult expandedResult, Result result)
         {
             throw new XPathException("Unknown serialization method " + method).withErrorCode("SXCH0004");
+        }
+
+        /// <summary>
+        /// Checks the value of a serialization parameter and returns it in normalized form (for
+        /// example "true" becomes "yes"). An unknown parameter in no namespace is an error (XQST0109);
+        /// parameters in other namespaces are accepted unchanged, except those in the vendor
+        /// namespace, which need the extensions (see checkExtensions).
+        /// </summary>
+        public virtual string checkOutputProperty(string key, string value)
+        {
+            if (key.StartsWith("{"))
+            {
+                if (key.StartsWith("{http://saxon.sf.net/}"))
+                {
+                    checkExtensions(key);
+                }
+                return value;
+            }
+            if (value == null)
+            {
+                return null;
+            }
+            switch (key)
+            {
+                case "allow-duplicate-names":
+                case "byte-order-mark":
+                case "escape-solidus":
+                case "escape-uri-attributes":
+                case "include-content-type":
+                case "indent":
+                case "omit-xml-declaration":
+                case "undeclare-prefixes":
+                case "build-tree":
+                    return checkYesOrNo(key, value);
+                case "standalone":
+                    return Whitespace.trim(value) == "omit" ? "omit" : checkYesOrNo(key, value);
+                case "cdata-section-elements":
+                case "suppress-indentation":
+                case "use-character-maps":
+                    return checkListOfEQNames(key, value);
+                case "method":
+                    {
+                        string m = Whitespace.trim(value);
+                        if (m == "xml" || m == "html" || m == "xhtml" || m == "text" || m == "json" || m == "adaptive")
+                        {
+                            return m;
+                        }
+                        if ((m.StartsWith("Q{") || m.StartsWith("{")) && m.IndexOf(' ') < 0)
+                        {
+                            return "Q" + checkListOfEQNames(key, m);
+                        }
+                        throw new XPathException("Invalid value for serialization method: must be xml|html|xhtml|text|json|adaptive or an EQName", "SEPM0016");
+                    }
+                case "html-version":
+                case "version":
+                    if (key == "html-version" && !decimal.TryParse(Whitespace.trim(value), global::System.Globalization.NumberStyles.AllowDecimalPoint, global::System.Globalization.CultureInfo.InvariantCulture, out _))
+                    {
+                        throw new XPathException("Invalid html-version " + Err.wrap(value), "SEPM0016");
+                    }
+                    return value;
+                case "normalization-form":
+                    {
+                        string f = Whitespace.trim(value);
+                        if (NameChecker.isValidNmtoken(StringView.of(f)))
+                        {
+                            return f;
+                        }
+                        throw new XPathException("Invalid value for normalization-form", "SEPM0016");
+                    }
+                case "doctype-public":
+                case "doctype-system":
+                case "encoding":
+                case "item-separator":
+                case "json-node-output-method":
+                case "media-type":
+                case "parameter-document":
+                    return value;
+                default:
+                    throw new XPathException("Unknown serialization parameter " + Err.wrap(key), "XQST0109");
+            }
+        }
+
+        /// <summary>
+        /// Called for a vendor-namespace serialization parameter: such parameters are extensions,
+        /// which this factory does not support.
+        /// </summary>
+        protected internal virtual void checkExtensions(string key)
+        {
+            throw new XPathException("Serialization parameter " + key + " is an extension not available in this configuration");
+        }
+
+        /// <summary>"yes" or "no" for a boolean parameter value (yes/no, true/false, 1/0); SEPM0016 otherwise.</summary>
+        protected string checkYesOrNo(string key, string value)
+        {
+            switch (Whitespace.trim(value))
+            {
+                case "yes":
+                case "true":
+                case "1":
+                    return "yes";
+                case "no":
+                case "false":
+                case "0":
+                    return "no";
+                default:
+                    throw new XPathException("Serialization parameter " + Err.wrap(key) + " must have the value yes or no", "SEPM0016");
+            }
+        }
+
+        protected string checkNonNegativeInteger(string key, string value)
+        {
+            if (!int.TryParse(Whitespace.trim(value), global::System.Globalization.NumberStyles.None, global::System.Globalization.CultureInfo.InvariantCulture, out _))
+            {
+                throw new XPathException("Serialization parameter " + Err.wrap(key) + " must be a non-negative integer", "SEPM0016");
+            }
+            return Whitespace.trim(value);
+        }
+
+        /// <summary>A whitespace-separated list of EQNames (or Clark names, or NCNames) rewritten as Clark names.</summary>
+        protected string checkListOfEQNames(string key, string value)
+        {
+            return checkNames(key, value, false);
+        }
+
+        /// <summary>As checkListOfEQNames, also allowing the token "*".</summary>
+        protected string checkListOfEQNamesAllowingStar(string key, string value)
+        {
+            return checkNames(key, value, true);
+        }
+
+        private static string checkNames(string key, string value, bool allowStar)
+        {
+            List<string> names = new List<string>();
+            foreach (string tok in value.Split(new[] { ' ', '\t', '\r', '\n' }, global::System.StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (allowStar && tok == "*")
+                {
+                    names.Add(tok);
+                    continue;
+                }
+                string clark = tok.StartsWith("Q{") ? tok.Substring(1) : tok;
+                int close = clark.StartsWith("{") ? clark.IndexOf('}') : -1;
+                string local = clark.StartsWith("{") ? (close < 0 ? "" : clark.Substring(close + 1)) : clark;
+                if (!NameChecker.isValidNCName(local))
+                {
+                    throw new XPathException("Serialization parameter " + Err.wrap(key) + ": " + Err.wrap(tok) + " is not a valid EQName", "SEPM0016");
+                }
+                names.Add(clark);
+            }
+            return string.Join(" ", names);
+        }
+
+        /// <summary>The filter in front of a text-method emitter: none here.</summary>
+        public virtual Receiver addTextOutputFilter(Receiver next, Properties properties)
+        {
+            return next;
         }
 
         protected internal virtual Emitter newXMLEmitter(Properties properties) => new XMLEmitter();
