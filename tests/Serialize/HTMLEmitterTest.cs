@@ -1,4 +1,9 @@
+using System.IO;
+using Saxon.Eej.serialize;
+using Saxon.Ejava.util;
+using Saxon.Hej;
 using Saxon.Hej.expr.parser;
+using Saxon.Hej.serialize;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
 using Xunit;
@@ -61,6 +66,29 @@ namespace Saxon.Tests.Serialize
                 serialize("method=xhtml|omit-xml-declaration=yes", body));
             Assert.Equal("<!DOCTYPE html>\n<html xmlns=\"http://www.w3.org/1999/xhtml\"><embed /><br /><p></p><x xmlns=\"\"/></html>",
                 serialize("method=xhtml|html-version=5|omit-xml-declaration=yes", body));
+        }
+    
+        [Fact]
+        public void CharacterReferencesUseEntityNamesWhereTheyExist()
+        {
+            string run(XMLEmitter emitter, CharacterReferenceGenerator generator)
+            {
+                StringWriter sw = new StringWriter();
+                emitter.setPipelineConfiguration(new Configuration().makePipelineConfiguration());
+                emitter.setUnicodeWriter(new UnicodeWriterToWriter(sw));
+                emitter.setOutputProperties(new Properties());
+                emitter.setEscapeNonAscii(true);
+                emitter.setCharacterReferenceGenerator(generator);
+                emitter.open();
+                start(emitter, "p");
+                text(emitter, "\u00E9\u03C2\u20AC\u4E00\U0001F600");
+                emitter.endElement();
+                emitter.close();
+                return sw.ToString();
+            }
+            Assert.Equal("<p>&eacute;&sigmaf;&euro;&#19968;&#128512;</p>", run(new HTML50Emitter(), HTMLEntityReferenceGenerator.DECIMAL));
+            Assert.Equal("<p>&eacute;&sigmaf;&euro;&#x4E00;&#x1F600;</p>", run(new HTML40Emitter(), HTMLEntityReferenceGenerator.HEX));
+            Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><p>&#233;&#962;&#8364;&#19968;&#128512;</p>", run(new XMLEmitter(), DecimalCharacterReferenceGenerator.THE_INSTANCE));
         }
     }
 }
