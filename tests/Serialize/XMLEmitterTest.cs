@@ -21,9 +21,12 @@ namespace Saxon.Tests.Serialize
         internal static readonly NamespaceUri A = NamespaceUri.of("http://a");
 
         /// <summary>Serializes the events written by body, through a SerializerFactory pipeline with the given properties.</summary>
-        internal static string serialize(string props, Action<Receiver> body, CharacterMapIndex maps = null)
+        internal static string serialize(string props, Action<Receiver> body, CharacterMapIndex maps = null) =>
+            serialize(props, body, new SerializationProperties(new Properties(), maps));
+
+        internal static string serialize(string props, Action<Receiver> body, SerializationProperties sp)
         {
-            Properties p = new Properties();
+            Properties p = sp.getProperties();
             foreach (string kv in props.Split('|', StringSplitOptions.RemoveEmptyEntries))
             {
                 int eq = kv.IndexOf('=');
@@ -31,7 +34,7 @@ namespace Saxon.Tests.Serialize
             }
             StringWriter sw = new StringWriter();
             Configuration config = new Configuration();
-            Receiver r = new SerializerFactory(config).getReceiver(new StreamResult(sw), new SerializationProperties(p, maps), config.makePipelineConfiguration());
+            Receiver r = new SerializerFactory(config).getReceiver(new StreamResult(sw), sp, config.makePipelineConfiguration());
             r.open();
             r.startDocument(0);
             body(r);
