@@ -90,5 +90,27 @@ namespace Saxon.Tests.Serialize
             Assert.Equal("<p>&eacute;&sigmaf;&euro;&#x4E00;&#x1F600;</p>", run(new HTML40Emitter(), HTMLEntityReferenceGenerator.HEX));
             Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><p>&#233;&#962;&#8364;&#19968;&#128512;</p>", run(new XMLEmitter(), DecimalCharacterReferenceGenerator.THE_INSTANCE));
         }
+    
+        [Fact]
+        public void HeadGetsAContentTypeMetaElementInPlaceOfAnyOther()
+        {
+            System.Action<Saxon.Hej.@event.Receiver> body(NodeName html, NodeName head, NodeName meta, NamespaceMap ns) => r =>
+            {
+                start(r, html, ns);
+                start(r, head, ns);
+                start(r, meta, ns, "HTTP-EQUIV", "content-type", "content", "old");
+                r.endElement();
+                start(r, meta, ns, "name", "k");
+                r.endElement();
+                r.endElement();
+                r.endElement();
+            };
+            Assert.Equal("<!DOCTYPE html>\n<html>\n   <HEAD>\n      <meta http-equiv=\"Content-Type\" content=\"text/plain; charset=US-ASCII\">\n      <meta name=\"k\">\n   </HEAD>\n</html>",
+                serialize("method=html|media-type=text/plain|encoding=US-ASCII", body(new NoNamespaceName("html"), new NoNamespaceName("HEAD"), new NoNamespaceName("meta"), NamespaceMap.emptyMap())));
+            NamespaceMap x = NamespaceMap.of("", NamespaceUri.XHTML);
+            Assert.Equal("<html xmlns=\"http://www.w3.org/1999/xhtml\"><head><meta http-equiv=\"Content-Type\" content=\"text/html; charset=UTF-8\" /><meta name=\"k\" /></head></html>",
+                serialize("method=xhtml|omit-xml-declaration=yes", body(new FingerprintedQName("", NamespaceUri.XHTML, "html"), new FingerprintedQName("", NamespaceUri.XHTML, "head"), new FingerprintedQName("", NamespaceUri.XHTML, "meta"), x)));
+            Assert.Equal("<html><head></head></html>", serialize("method=html|indent=no|include-content-type=no|html-version=4", r => { start(r, "html"); start(r, "head"); r.endElement(); r.endElement(); }));
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace Saxon.Tests.Serialize
             }
             StringWriter sw = new StringWriter();
             Configuration config = new Configuration();
-            Receiver r = new SerializerFactory(config).getReceiver(new StreamResult(sw), sp, config.makePipelineConfiguration());
+            Receiver r = config.getSerializerFactory().getReceiver(new StreamResult(sw), sp, config.makePipelineConfiguration());
             r.open();
             r.startDocument(0);
             body(r);

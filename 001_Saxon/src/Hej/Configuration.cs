@@ -123,6 +123,16 @@ namespace Saxon.Hej
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
 
+        private serialize.SerializerFactory serializerFactory;
+
+        /// <summary>The factory that builds serialization pipelines for this configuration.</summary>
+        public serialize.SerializerFactory getSerializerFactory() => serializerFactory ??= new serialize.SerializerFactory(this);
+
+        public void setSerializerFactory(serialize.SerializerFactory factory)
+        {
+            serializerFactory = factory;
+        }
+
         /// <summary>A new error reporter of the default kind, writing to this configuration's logger.</summary>
         public ErrorReporter makeErrorReporter() => new StandardErrorReporter(logger);
 

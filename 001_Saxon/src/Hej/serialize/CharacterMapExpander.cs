@@ -23,8 +23,6 @@ namespace Saxon.Hej.serialize
             charMap = map;
         }
 
-        public CharacterMap getCharacterMap() => charMap;
-
         public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties)
         {
             AttributeMap mapped = attributes.apply(att =>

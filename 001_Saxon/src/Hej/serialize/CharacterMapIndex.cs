@@ -19,8 +19,6 @@ namespace Saxon.Hej.serialize
             index[name] = charMap;
         }
 
-        public bool isEmpty() => index.Count == 0;
-
         public IEnumerator<CharacterMap> GetEnumerator() => index.Values.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -30,14 +30,10 @@ namespace Saxon.Hej.serialize
             characterSet = CharacterSet.forEncoding(encoding ?? "UTF-8");
         }
 
-        public Properties getOutputProperties() => outputProperties;
-
         public void setUnicodeWriter(UnicodeWriter writer)
         {
             this.writer = writer;
         }
-
-        public UnicodeWriter getUnicodeWriter() => writer;
 
         /// <summary>Says whether the writer is to be closed (rather than just flushed) by close().</summary>
         public void setMustClose(bool mustClose)

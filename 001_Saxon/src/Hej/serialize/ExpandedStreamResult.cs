@@ -25,8 +25,6 @@ namespace Saxon.Hej.serialize
             encoding = properties.getProperty(SaxonOutputKeys.ENCODING) ?? "UTF-8";
         }
 
-        public CharacterSet getCharacterSet() => CharacterSet.forEncoding(encoding);
-
         /// <summary>
         /// The writer for the output: the result's TextWriter if it has one, else a writer in the
         /// output encoding over its stream, else over a new file named by its system ID.

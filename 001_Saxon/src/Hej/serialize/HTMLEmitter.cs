@@ -134,7 +134,7 @@ namespace Saxon.Hej.serialize
         }
 
         /// <summary>Escapes the non-ASCII characters of a URI as %HH octets of their UTF-8 encoding.</summary>
-        public static string escapeURL(string url)
+        private static string escapeURL(string url)
         {
             StringBuilder sb = new StringBuilder(url.Length);
             for (int i = 0; i < url.Length; i++)

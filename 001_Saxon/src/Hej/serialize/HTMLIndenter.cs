@@ -29,7 +29,8 @@ namespace Saxon.Hej.serialize
 
         private readonly string method;
         private int level;
-        private bool afterTag;
+        private bool afterStartTag;
+        private bool afterEndTag;
         private int suppressedAtLevel = -1;
         private readonly List<bool> mixed = new List<bool>();
         private readonly List<bool> inlineStack = new List<bool>();
@@ -59,7 +60,7 @@ namespace Saxon.Hej.serialize
             return name.hasURI(NamespaceUri.XHTML) ? name.getLocalPart() : null;
         }
 
-        private bool canIndent() => afterTag && suppressedAtLevel < 0 && !(mixed.Count != 0 && mixed[mixed.Count - 1]);
+        private bool canIndent() => (afterStartTag || afterEndTag) && suppressedAtLevel < 0 && !(mixed.Count != 0 && mixed[mixed.Count - 1]);
 
         public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties)
         {
@@ -97,14 +98,15 @@ namespace Saxon.Hej.serialize
             level++;
             mixed.Add(false);
             inlineStack.Add(inline);
-            afterTag = true;
+            afterStartTag = true;
+            afterEndTag = false;
         }
 
         public override void endElement()
         {
             level--;
             bool inline = inlineStack[inlineStack.Count - 1];
-            if (!inline && canIndent())
+            if (!inline && afterEndTag && canIndent())
             {
                 indent();
             }
@@ -115,7 +117,8 @@ namespace Saxon.Hej.serialize
             {
                 suppressedAtLevel = -1;
             }
-            afterTag = true;
+            afterStartTag = false;
+            afterEndTag = true;
         }
 
         public override void characters(UnicodeString chars, Location locationId, int properties)
@@ -132,7 +135,8 @@ namespace Saxon.Hej.serialize
                 mixed[mixed.Count - 1] = true;
             }
             nextReceiver.characters(chars, locationId, properties);
-            afterTag = false;
+            afterStartTag = false;
+            afterEndTag = false;
         }
 
         public override void comment(UnicodeString chars, Location locationId, int properties)
@@ -142,7 +146,8 @@ namespace Saxon.Hej.serialize
                 indent();
             }
             nextReceiver.comment(chars, locationId, properties);
-            afterTag = true;
+            afterStartTag = false;
+            afterEndTag = true;
         }
 
         private void indent()

@@ -17,7 +17,6 @@ namespace Saxon.Hej.serialize
         public const string MEDIA_TYPE = "media-type";
         public const string HTML_VERSION = "html-version";
         public const string ESCAPE_URI_ATTRIBUTES = "escape-uri-attributes";
-        public const string INCLUDE_CONTENT_TYPE = "include-content-type";
         public const string UNDECLARE_PREFIXES = "undeclare-prefixes";
         public const string USE_CHARACTER_MAPS = "use-character-maps";
         public const string SUPPRESS_INDENTATION = "suppress-indentation";

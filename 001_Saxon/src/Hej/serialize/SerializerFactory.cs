@@ -65,13 +65,14 @@ namespace Saxon.Hej.serialize
                         Emitter emitter = newHTMLEmitter(props);
                         prepareEmitter(emitter, props, pipe, expanded, result);
                         target = "no".Equals(Whitespace.trim(props.getProperty(SaxonOutputKeys.INDENT))) ? emitter : newHTMLIndenter(emitter, props);
+                        target = addMetaTagAdjuster(target, props, false);
                         break;
                     }
                 case "xhtml":
                     {
                         Emitter emitter = newXHTMLEmitter(props);
                         prepareEmitter(emitter, props, pipe, expanded, result);
-                        target = indent ? newXHTMLIndenter(emitter, props) : emitter;
+                        target = addMetaTagAdjuster(indent ? newXHTMLIndenter(emitter, props) : emitter, props, true);
                         break;
                     }
                 case "text":
@@ -100,6 +101,11 @@ namespace Saxon.Hej.serialize
                 target = normalizer;
             }
             return target;
+        }
+
+        private static Receiver addMetaTagAdjuster(Receiver next, Properties props, bool xhtml)
+        {
+            return "no".Equals(Whitespace.trim(props.getProperty("include-content-type"))) ? next : new MetaTagAdjuster(next, props, xhtml);
         }
 
         private void prepareEmitter(Emitter emitter, Properties props, PipelineConfiguration pipe, ExpandedStreamResult expanded, Result result)

@@ -34,7 +34,7 @@ namespace Saxon.Hej.serialize
             }
         }
 
-        public UnicodeString normalize(UnicodeString input)
+        private UnicodeString normalize(UnicodeString input)
         {
             string s = input.ToString();
             return s.IsNormalized(form) ? input : StringView.of(s.Normalize(form));
