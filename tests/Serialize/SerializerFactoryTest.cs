@@ -1,4 +1,9 @@
+using System.IO;
+using Saxon.Ejava.util;
+using Saxon.Ejavax.xml.transform;
+using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej;
+using Saxon.Hej.@event;
 using Saxon.Hej.serialize;
 using Saxon.Hej.trans;
 using Xunit;
@@ -22,6 +27,35 @@ namespace Saxon.Tests.Serialize
             Assert.Equal("SEPM0016", Assert.Throws<XPathException>(() => sf.checkOutputProperty("method", "pdf")).getErrorCodeQName().getLocalPart());
             Assert.Equal("XQST0109", Assert.Throws<XPathException>(() => sf.checkOutputProperty("colour", "red")).getErrorCodeQName().getLocalPart());
             Assert.Throws<XPathException>(() => sf.checkOutputProperty("{http://saxon.sf.net/}indent-spaces", "2"));
+        }
+    
+        [Fact]
+        public void WritesBytesInTheRequestedEncodingToStreamsAndFiles()
+        {
+            byte[] run(Result result, string encoding, string bom)
+            {
+                Properties p = new Properties();
+                p.setProperty("encoding", encoding);
+                p.setProperty("omit-xml-declaration", "yes");
+                p.setProperty("byte-order-mark", bom);
+                Configuration config = new Configuration();
+                Receiver r = config.getSerializerFactory().getReceiver(result, new SerializationProperties(p), config.makePipelineConfiguration());
+                r.open();
+                XMLEmitterTest.start(r, "a");
+                XMLEmitterTest.text(r, "\u00E9\u20AC");
+                r.endElement();
+                r.close();
+                return result is StreamResult sr && sr.getOutputStream() is MemoryStream ms ? ms.ToArray() : null;
+            }
+            Assert.Equal(new byte[] { 0x3C, 0x61, 0x3E, 0xE9, 0x26, 0x23, 0x78, 0x32, 0x30, 0x41, 0x43, 0x3B, 0x3C, 0x2F, 0x61, 0x3E },
+                run(new StreamResult(new MemoryStream()), "ISO-8859-1", "no"));
+            Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF, 0x3C, 0x61, 0x3E, 0xC3, 0xA9, 0xE2, 0x82, 0xAC, 0x3C, 0x2F, 0x61, 0x3E },
+                run(new StreamResult(new MemoryStream()), "UTF-8", "yes"));
+            string dir = Path.Combine(Path.GetTempPath(), "ser-" + System.Guid.NewGuid());
+            string file = Path.Combine(dir, "sub", "out.xml");
+            run(new StreamResult(new System.Uri(file).AbsoluteUri), "UTF-8", "no");
+            Assert.Equal("<a>\u00E9\u20AC</a>", File.ReadAllText(file));
+            Directory.Delete(dir, true);
         }
     }
 }

@@ -17,17 +17,19 @@ namespace Saxon.Hej.serialize
     {
         private readonly StreamResult result;
         private readonly string encoding;
+        private readonly bool byteOrderMark;
         private bool mustClose;
 
         public ExpandedStreamResult(StreamResult result, Properties properties)
         {
             this.result = result;
             encoding = properties.getProperty(SaxonOutputKeys.ENCODING) ?? "UTF-8";
+            byteOrderMark = "yes".Equals(Saxon.Hej.value.Whitespace.trim(properties.getProperty("byte-order-mark")));
         }
 
         /// <summary>
         /// The writer for the output: the result's TextWriter if it has one, else a writer in the
-        /// output encoding over its stream, else over a new file named by its system ID.
+        /// output encoding over its stream (with a byte order mark if byte-order-mark="yes"), else over a new file named by its system ID.
         /// </summary>
         public UnicodeWriter obtainUnicodeWriter()
         {
@@ -48,7 +50,12 @@ namespace Saxon.Hej.serialize
                 result.setOutputStream(stream);
                 mustClose = true;
             }
-            return new UnicodeWriterToWriter(new StreamWriter(stream, CharacterSet.getEncoding(encoding)));
+            global::System.Text.Encoding enc = CharacterSet.getEncoding(encoding);
+            if (byteOrderMark && enc is global::System.Text.UTF8Encoding)
+            {
+                enc = new global::System.Text.UTF8Encoding(true);
+            }
+            return new UnicodeWriterToWriter(new StreamWriter(stream, enc));
         }
 
         /// <summary>True if the writer was opened here (on a file) and so is to be closed after use.</summary>

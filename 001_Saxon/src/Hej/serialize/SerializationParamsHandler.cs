@@ -5,7 +5,7 @@ namespace Saxon.Hej.serialize
     using Saxon.Hej.om;
     using Saxon.Hej.str;
     using Saxon.Hej.trans;
-    using Saxon.Hej.type;
+    using Type = Saxon.Hej.type.Type;
     using Saxon.Hej.z;
 
     /// <summary>
