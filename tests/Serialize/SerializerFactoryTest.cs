@@ -51,6 +51,7 @@ namespace Saxon.Tests.Serialize
                 run(new StreamResult(new MemoryStream()), "ISO-8859-1", "no"));
             Assert.Equal(new byte[] { 0xEF, 0xBB, 0xBF, 0x3C, 0x61, 0x3E, 0xC3, 0xA9, 0xE2, 0x82, 0xAC, 0x3C, 0x2F, 0x61, 0x3E },
                 run(new StreamResult(new MemoryStream()), "UTF-8", "yes"));
+            Assert.Equal(new byte[] { 0x3C, 0x61, 0x3E, 0xE9, 0x80, 0x3C, 0x2F, 0x61, 0x3E }, run(new StreamResult(new MemoryStream()), "windows-1252", "no"));
             string dir = Path.Combine(Path.GetTempPath(), "ser-" + System.Guid.NewGuid());
             string file = Path.Combine(dir, "sub", "out.xml");
             run(new StreamResult(new System.Uri(file).AbsoluteUri), "UTF-8", "no");

@@ -11,6 +11,7 @@ using Saxon.Hej.serialize;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
+using Saxon.Hej.value;
 using Saxon.Hej.z;
 using Xunit;
 
@@ -111,6 +112,7 @@ namespace Saxon.Tests.Serialize
             Assert.Equal("SESU0007", e.getErrorCodeQName().getLocalPart());
             // An empty document still gets its XML declaration; the text method writes no markup.
             Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?>", serialize("", r => { }));
+            Assert.Equal("1;2", serialize("method=text|item-separator=;", r => { r.append(new Int64Value(1)); r.append(new Int64Value(2)); }));
             Assert.Equal("a<b>c", serialize("method=text", r => { start(r, "x", "y", "z"); text(r, "a<b>"); r.comment(StringView.of("no"), Loc.NONE, 0); r.endElement(); text(r, "c"); }));
         }
     }

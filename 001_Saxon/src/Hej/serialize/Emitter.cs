@@ -58,7 +58,7 @@ namespace Saxon.Hej.serialize
 
         public override bool usesTypeAnnotations() => false;
 
-        /// <summary>Atomic values are written as text, separated by a single space.</summary>
+        /// <summary>Atomic values are written as text, separated by the item-separator (by default a single space).</summary>
         public override void append(Item item, Location locationId, int copyNamespaces)
         {
             if (item is NodeInfo node)
@@ -69,7 +69,8 @@ namespace Saxon.Hej.serialize
             {
                 if (previousAtomic)
                 {
-                    characters(StringConstants.SINGLE_SPACE, locationId, ReceiverOption.NONE);
+                    string separator = outputProperties.getProperty("item-separator");
+                    characters(separator == null ? StringConstants.SINGLE_SPACE : StringView.of(separator), locationId, ReceiverOption.NONE);
                 }
                 characters(item.getUnicodeStringValue(), locationId, ReceiverOption.NONE);
                 previousAtomic = true;

@@ -23,7 +23,7 @@ namespace Saxon.Hej.serialize
             {
                 if (name.getLocalPart().Equals("html", global::System.StringComparison.OrdinalIgnoreCase))
                 {
-                    writer.write("<!DOCTYPE " + name.getDisplayName() + ">\n");
+                    writer.write("<!DOCTYPE html>\n");
                 }
             }
             else

@@ -10,6 +10,11 @@ namespace Saxon.Hej.serialize.charcode
         private readonly Encoding encoding;
         private readonly int limit;
 
+        static CharacterSet()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         private CharacterSet(Encoding encoding, int limit)
         {
             this.encoding = encoding;
