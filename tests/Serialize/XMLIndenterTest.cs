@@ -45,7 +45,7 @@ namespace Saxon.Tests.Serialize
         [Fact]
         public void HtmlIndenterKeepsInlineAndFormattedContentOnItsLine()
         {
-            string output = serialize("method=html", r =>
+            string output = serialize("method=html|suppress-indentation=ol", r =>
             {
                 start(r, "div");
                 start(r, "p");
@@ -58,9 +58,13 @@ namespace Saxon.Tests.Serialize
                 start(r, "ul");
                 r.endElement();
                 r.endElement();
+                start(r, "ol");
+                start(r, "li");
+                r.endElement();
+                r.endElement();
                 r.endElement();
             });
-            Assert.Equal("<div>\n   <p>a <b>b</b></p>\n   <pre><ul></ul></pre>\n</div>", output);
+            Assert.Equal("<div>\n   <p>a <b>b</b></p>\n   <pre><ul></ul></pre>\n   <ol><li></li></ol>\n</div>", output);
         }
     }
 }

@@ -55,10 +55,6 @@ namespace Saxon.Hej.serialize
             started = true;
         }
 
-        public override void writeDeclaration()
-        {
-        }
-
         protected override void writeDocTypeIfRequested(NodeName name)
         {
             string systemId = outputProperties.getProperty(SaxonOutputKeys.DOCTYPE_SYSTEM);

@@ -13,7 +13,8 @@ namespace Saxon.Hej.serialize
     /// <summary>
     /// A filter that indents HTML or XHTML output: block-level elements start on new lines;
     /// inline elements and text are left on the line where they fall, and nothing is added inside
-    /// elements whose whitespace is significant (pre, script, style, textarea, xmp, plaintext).
+    /// elements whose whitespace is significant (pre, script, style, textarea, xmp, plaintext) or
+    /// that are named in suppress-indentation.
     /// </summary>
     public class HTMLIndenter : ProxyReceiver
     {
@@ -34,6 +35,7 @@ namespace Saxon.Hej.serialize
         private int suppressedAtLevel = -1;
         private readonly List<bool> mixed = new List<bool>();
         private readonly List<bool> inlineStack = new List<bool>();
+        private ISet<string> suppressedElements = new global::System.Collections.Generic.HashSet<string>();
 
         public HTMLIndenter(Receiver next, string method) : base(next)
         {
@@ -42,6 +44,7 @@ namespace Saxon.Hej.serialize
 
         public virtual void setOutputProperties(Properties props)
         {
+            suppressedElements = XMLEmitter.clarkNames(props.getProperty(SaxonOutputKeys.SUPPRESS_INDENTATION));
         }
 
         /// <summary>The number of spaces per level of indentation.</summary>
@@ -91,7 +94,8 @@ namespace Saxon.Hej.serialize
                 }
             }
             nextReceiver.startElement(elemName, type, attributes, namespaces, location, properties);
-            if (suppressedAtLevel < 0 && local != null && formattedTags.Contains(local))
+            if (suppressedAtLevel < 0 && ((local != null && formattedTags.Contains(local))
+                || (suppressedElements.Count != 0 && suppressedElements.Contains(XMLEmitter.clarkName(elemName)))))
             {
                 suppressedAtLevel = level;
             }

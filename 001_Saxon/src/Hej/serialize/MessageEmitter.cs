@@ -18,7 +18,7 @@ namespace Saxon.Hej.serialize
             base.open();
         }
 
-        public override void writeDeclaration()
+        protected override void writeDeclaration()
         {
         }
 

@@ -17,10 +17,6 @@ namespace Saxon.Hej.serialize
             started = true;
         }
 
-        public override void writeDeclaration()
-        {
-        }
-
         public override void characters(UnicodeString chars, Location locationId, int properties)
         {
             started = true;

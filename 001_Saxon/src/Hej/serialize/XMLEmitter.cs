@@ -115,7 +115,7 @@ namespace Saxon.Hej.serialize
             writeDeclaration();
         }
 
-        public virtual void writeDeclaration()
+        protected virtual void writeDeclaration()
         {
             string omit = Whitespace.trim(outputProperties.getProperty(SaxonOutputKeys.OMIT_XML_DECLARATION));
             string standalone = Whitespace.trim(outputProperties.getProperty(SaxonOutputKeys.STANDALONE));
