@@ -56,8 +56,6 @@ namespace Saxon.Hej.serialize
             }
         }
 
-        public override bool usesTypeAnnotations() => false;
-
         /// <summary>Atomic values are written as text, separated by the item-separator (by default a single space).</summary>
         public override void append(Item item, Location locationId, int copyNamespaces)
         {
