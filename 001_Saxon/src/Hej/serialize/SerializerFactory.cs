@@ -83,9 +83,13 @@ namespace Saxon.Hej.serialize
                         break;
                     }
                 default:
+                    if (method == "json" || method == "adaptive")
+                    {
+                        throw new XPathException("The " + method + " serialization method is not available in this serializer");
+                    }
                     if (!method.StartsWith("Q{"))
                     {
-                        throw new XPathException("Unsupported serialization method " + method, "SEPM0016");
+                        throw new XPathException("Unknown serialization method " + method, "SEPM0016");
                     }
                     target = createSaxonSerializationMethod(method, parameters, pipe, expander, normalizer, expanded, result);
                     break;
