@@ -30,6 +30,9 @@ namespace Saxon.Tests.Static
             Assert.True(empty.matches(none, Th));
             Assert.False(empty.matches(one, Th));
 
+            Assert.True(SequenceType.SINGLE_STRING.isSameType(BuiltInAtomicType.STRING.one(), Th));
+            Assert.False(SequenceType.SINGLE_STRING.isSameType(SequenceType.OPTIONAL_STRING, Th));
+
             Assert.Equal("xs:string?", SequenceType.OPTIONAL_STRING.ToString());
             Assert.Equal("node()*", SequenceType.NODE_SEQUENCE.ToString());
             Assert.Equal("empty-sequence()", empty.ToString());

@@ -51,6 +51,12 @@ namespace Saxon.Hej.value
 
         public int getCardinality() => cardinality;
 
+        /// <summary>True if both types have the same cardinality and item types with the same instances.</summary>
+        public bool isSameType(SequenceType other, TypeHierarchy th)
+        {
+            return cardinality == other.cardinality && th.relationship(primaryType, other.primaryType) == Affinity.SAME_TYPE;
+        }
+
         /// <summary>True if the value is an instance of this sequence type: every item matches the item type and the length fits the cardinality.</summary>
         public bool matches(Sequence value, TypeHierarchy th)
         {
