@@ -25,8 +25,8 @@ namespace Saxon.Tests.Static
             Assert.Equal(PLUS, Cardinality.multiply(PLUS, ONE));
             Assert.True(Cardinality.subsumes(STAR, OPT));
             Assert.False(Cardinality.subsumes(OPT, PLUS));
-            Assert.Equal(new[] { "0", "", "?", "+", "*" },
-                new[] { E, ONE, OPT, PLUS, STAR }.Select(Cardinality.getOccurrenceIndicator));
+            Assert.Equal(new[] { "0", "", "?", "+", "*", "+" },
+                new[] { E, ONE, OPT, PLUS, STAR, StaticProperty.ALLOWS_MANY }.Select(Cardinality.getOccurrenceIndicator));
         }
     }
 }

@@ -55,7 +55,7 @@ namespace Saxon.Hej.value
         /// <summary>The occurrence indicator of a sequence type with this cardinality: "", "?", "*", "+", or "0" for the empty sequence.</summary>
         public static string getOccurrenceIndicator(int cardinality)
         {
-            switch (cardinality & StaticProperty.CARDINALITY_MASK)
+            switch (normalize(cardinality & StaticProperty.CARDINALITY_MASK))
             {
                 case StaticProperty.ALLOWS_ZERO_OR_ONE: return "?";
                 case StaticProperty.EXACTLY_ONE: return "";
