@@ -70,7 +70,7 @@ namespace Saxon.Hej.expr.parser
         /// <summary>The message for a supplied item that is not an instance of the required item type.</summary>
         public string composeErrorMessage(ItemType requiredItemType, Item item, TypeHierarchy th)
         {
-            return "Required item type of " + getMessage() + " is " + requiredItemType + "; supplied value has item type " + Type.displayTypeName(item);
+            return "Required item type of " + getMessage() + " is " + requiredItemType + "; supplied value has item type " + Saxon.Hej.type.Type.displayTypeName(item);
         }
 
         /// <summary>The message for a supplied expression whose static item type excludes the required item type.</summary>
