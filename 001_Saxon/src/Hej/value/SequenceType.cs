@@ -21,6 +21,7 @@ namespace Saxon.Hej.value
         public static readonly SequenceType OPTIONAL_STRING = optional(BuiltInAtomicType.STRING);
         public static readonly SequenceType STRING_SEQUENCE = zeroOrMore(BuiltInAtomicType.STRING);
         public static readonly SequenceType SINGLE_INTEGER = one(BuiltInAtomicType.INTEGER);
+        public static readonly SequenceType OPTIONAL_DECIMAL = optional(BuiltInAtomicType.DECIMAL);
         public static readonly SequenceType SINGLE_BOOLEAN = one(BuiltInAtomicType.BOOLEAN);
         public static readonly SequenceType OPTIONAL_BOOLEAN = optional(BuiltInAtomicType.BOOLEAN);
         public static readonly SequenceType SINGLE_QNAME = one(BuiltInAtomicType.QNAME);
