@@ -383,7 +383,7 @@ public class XNodeWrapper : AbstractNodeWrapper, SiblingCountingNode
                 // so we have to go through the attributes checking for them.
  
                 IList<NodeInfo> attributes = new List<NodeInfo>();
-         
+                int index = 0;
                 foreach (XAttribute curAtt in elem.Attributes()) {
                     // xmlns attributes are namespace nodes in XDM, not attributes, so they never
                     // reach the node test.

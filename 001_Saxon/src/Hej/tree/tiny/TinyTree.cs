@@ -1,7 +1,6 @@
 namespace Saxon.Hej.tree.tiny
 {
     using System.Collections.Generic;
-    using System.Threading;
     using Saxon.Hej.@event;
     using Saxon.Hej.om;
     using Saxon.Hej.str;
@@ -20,11 +19,9 @@ namespace Saxon.Hej.tree.tiny
     /// </summary>
     public sealed class TinyTree : TreeInfo
     {
-        private static long documentNumberAllocator;
-
         private readonly Configuration config;
         private readonly NamePool namePool;
-        private readonly long documentNumber = Interlocked.Increment(ref documentNumberAllocator);
+        private readonly long documentNumber = GenericTreeInfo.allocateDocumentNumber();
 
         internal byte[] nodeKind;
         internal short[] depth;

@@ -3,17 +3,19 @@ namespace Saxon.Hej.tree.util
     using System;
     using System.Collections;
     using System.Collections.Generic;
+    using Saxon.Ejava.lang;
     using Saxon.Hej.@event;
     using Saxon.Hej.om;
     using Saxon.Hej.pattern.nodetest;
     using Saxon.Hej.s9api;
     using Saxon.Hej.tree.iter;
+    using Saxon.Hej.tree.wrapper;
     using Saxon.Hej.type;
 
     /// <summary>Static helpers for navigating a tree, for any implementation of NodeInfo.</summary>
     public static class Navigator
     {
-        private const int ELEMENT = 1, TEXT = 3, PROCESSING_INSTRUCTION = 7, COMMENT = 8, DOCUMENT = 9;
+        private const int ELEMENT = 1, ATTRIBUTE = 2, TEXT = 3, PROCESSING_INSTRUCTION = 7, COMMENT = 8, DOCUMENT = 9, NAMESPACE = 13;
 
         /// <summary>True if a is d, or an ancestor of d.</summary>
         public static bool isAncestorOrSelf(NodeInfo a, NodeInfo d)
@@ -62,6 +64,129 @@ namespace Saxon.Hej.tree.util
                 }
             }
             return parentBase;
+        }
+
+        /// <summary>
+        /// Document order of two nodes that know their sibling positions: negative, zero or positive as
+        /// the first precedes, is, or follows the second. Namespace and attribute nodes come after their
+        /// element and before its children. Nodes of different trees are ordered by document number.
+        /// </summary>
+        public static int compareOrder(SiblingCountingNode first, SiblingCountingNode second)
+        {
+            if (first.Equals(second))
+            {
+                return 0;
+            }
+            int depth1 = depth(first), depth2 = depth(second);
+            SiblingCountingNode a = first, b = second;
+            while (depth1 > depth2)
+            {
+                a = (SiblingCountingNode)a.getParent();
+                depth1--;
+            }
+            if (a.Equals(second))
+            {
+                return +1;
+            }
+            while (depth2 > depth1)
+            {
+                b = (SiblingCountingNode)b.getParent();
+                depth2--;
+            }
+            if (b.Equals(first))
+            {
+                return -1;
+            }
+            while (true)
+            {
+                GNode pa = a.getParent(), pb = b.getParent();
+                if (pa == null || pb == null)
+                {
+                    return a.getTreeInfo().getDocumentNumber().CompareTo(b.getTreeInfo().getDocumentNumber());
+                }
+                if (pa.Equals(pb))
+                {
+                    int c = childRank(a.getNodeKind()).CompareTo(childRank(b.getNodeKind()));
+                    return c != 0 ? c : a.getSiblingPosition().CompareTo(b.getSiblingPosition());
+                }
+                a = (SiblingCountingNode)pa;
+                b = (SiblingCountingNode)pb;
+            }
+        }
+
+        private static int depth(GNode node)
+        {
+            int d = 0;
+            for (GNode p = node.getParent(); p != null; p = p.getParent())
+            {
+                d++;
+            }
+            return d;
+        }
+
+        private static int childRank(int kind) => kind == NAMESPACE ? 0 : kind == ATTRIBUTE ? 1 : 2;
+
+        /// <summary>
+        /// Appends a key that identifies the node within all trees in use: the document number (if
+        /// asked), then the sibling position of each ancestor-or-self below the root, preceded by "."
+        /// for children, "A" for attributes and "N" for namespaces.
+        /// </summary>
+        public static void appendSequentialKey(SiblingCountingNode node, StringBuilder sb, bool addDocNr)
+        {
+            if (addDocNr)
+            {
+                sb.append('w');
+                sb.append(node.getTreeInfo().getDocumentNumber().ToString());
+            }
+            if (node.getNodeKind() != DOCUMENT)
+            {
+                if (node.getParent() is SiblingCountingNode parent)
+                {
+                    appendSequentialKey(parent, sb, false);
+                }
+                int kind = node.getNodeKind();
+                sb.append(kind == ATTRIBUTE ? 'A' : kind == NAMESPACE ? 'N' : '.');
+                sb.append(node.getSiblingPosition().ToString());
+            }
+        }
+
+        /// <summary>
+        /// The descendants of a node, found through its child axis, and the node itself if asked:
+        /// in document order if forwards, else in reverse document order.
+        /// </summary>
+        public sealed class DescendantIterator : SequenceIterator
+        {
+            private readonly IEnumerator<NodeInfo> nodes;
+
+            public DescendantIterator(NodeInfo start, bool includeSelf, bool forwards)
+            {
+                IEnumerable<NodeInfo> nodes = subtree(start, includeSelf);
+                if (!forwards)
+                {
+                    List<NodeInfo> list = new List<NodeInfo>(nodes);
+                    list.Reverse();
+                    nodes = list;
+                }
+                this.nodes = nodes.GetEnumerator();
+            }
+
+            private static IEnumerable<NodeInfo> subtree(NodeInfo node, bool includeSelf)
+            {
+                if (includeSelf)
+                {
+                    yield return node;
+                }
+                SequenceIterator children = node.iterateChildAxis(null);
+                for (Item child; (child = children.next()) != null;)
+                {
+                    foreach (NodeInfo d in subtree((NodeInfo)child, true))
+                    {
+                        yield return d;
+                    }
+                }
+            }
+
+            public Item next() => nodes.MoveNext() ? nodes.Current : null;
         }
 
         /// <summary>The items of the iterator that are nodes satisfying the predicate; all of them if it is null.</summary>
