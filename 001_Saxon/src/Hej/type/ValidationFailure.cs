@@ -24,6 +24,8 @@ namespace Saxon.Hej.type
         private string clause;
         private SchemaType schemaType;
         private NodeInfo invalidNode;
+        private AbsolutePath path;
+        private AbsolutePath contextPath;
         private List<NodeInfo> offendingNodes;
         private bool reported;
 
@@ -78,6 +80,22 @@ namespace Saxon.Hej.type
         {
             schemaType = type;
         }
+
+        /// <summary>Set the path to the invalid node (or attribute).</summary>
+        public void setPath(AbsolutePath path)
+        {
+            this.path = path;
+        }
+
+        public AbsolutePath getPath() => path;
+
+        /// <summary>Set the path to the context node of the validation, where there is one.</summary>
+        public void setContextPath(AbsolutePath contextPath)
+        {
+            this.contextPath = contextPath;
+        }
+
+        public AbsolutePath getContextPath() => contextPath;
 
         public void setInvalidNode(NodeInfo node)
         {

@@ -11,6 +11,7 @@ namespace Saxon.Hej.tree.util
     using Saxon.Hej.tree.iter;
     using Saxon.Hej.tree.wrapper;
     using Saxon.Hej.type;
+    using Saxon.Impl.DataModel;
 
     /// <summary>Static helpers for navigating a tree, for any implementation of NodeInfo.</summary>
     public static class Navigator
@@ -64,6 +65,39 @@ namespace Saxon.Hej.tree.util
                 }
             }
             return parentBase;
+        }
+
+        /// <summary>The path from the root of the node's tree to the node.</summary>
+        public static AbsolutePath getAbsolutePath(NodeInfo node) => AbsolutePath.pathToNode(node);
+
+        /// <summary>The path from the root of the node's tree to the node, as an XPath expression for diagnostics.</summary>
+        public static string getPath(NodeInfo node) => AbsolutePath.pathToNode(node).ToString();
+
+        /// <summary>
+        /// The nodes before the given one in document order, its ancestors included, nearest first,
+        /// that satisfy the predicate (all if it is null).
+        /// </summary>
+        public static SequenceIterator iteratePrecedingOrAncestorAxis(NodeInfo node, NodePredicate predicate) =>
+            filter(new AxisIteratorOverEnumerator<NodeInfo>(precedingOrAncestors(node).GetEnumerator(), n => n), predicate);
+
+        private static IEnumerable<NodeInfo> precedingOrAncestors(NodeInfo node)
+        {
+            for (NodeInfo n = node; n != null; n = (NodeInfo)n.getParent())
+            {
+                SequenceIterator siblings = n.iteratePrecedingSiblingAxis(null);
+                for (Item sibling; (sibling = siblings.next()) != null;)
+                {
+                    SequenceIterator subtree = new DescendantIterator((NodeInfo)sibling, true, false);
+                    for (Item d; (d = subtree.next()) != null;)
+                    {
+                        yield return (NodeInfo)d;
+                    }
+                }
+                if (n.getParent() is NodeInfo parent)
+                {
+                    yield return parent;
+                }
+            }
         }
 
         /// <summary>
