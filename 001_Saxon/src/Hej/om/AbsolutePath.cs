@@ -2,6 +2,7 @@ namespace Saxon.Hej.om
 {
     using System.Collections.Generic;
     using System.Text;
+    using Saxon.Hej.tree.util;
     using Type = Saxon.Hej.type.Type;
 
     /// <summary>
@@ -41,19 +42,7 @@ namespace Saxon.Hej.om
                 int kind = n.getNodeKind();
                 bool named = kind == Type.ELEMENT || kind == Type.ATTRIBUTE || kind == Type.PROCESSING_INSTRUCTION || kind == Type.NAMESPACE;
                 NodeName name = named ? new FingerprintedQName(n.getPrefix(), n.getNamespaceUri(), n.getLocalPart()) : null;
-                int index = 1;
-                if (kind != Type.ATTRIBUTE && kind != Type.NAMESPACE)
-                {
-                    SequenceIterator preceding = n.iteratePrecedingSiblingAxis(null);
-                    for (Item item; (item = preceding.next()) != null;)
-                    {
-                        NodeInfo sibling = (NodeInfo)item;
-                        if (sibling.getNodeKind() == kind && (!named || (sibling.getLocalPart() == n.getLocalPart() && sibling.getNamespaceUri().Equals(n.getNamespaceUri()))))
-                        {
-                            index++;
-                        }
-                    }
-                }
+                int index = kind == Type.ATTRIBUTE || kind == Type.NAMESPACE ? 1 : Navigator.getNumberSimple(n, null);
                 steps.Add(new PathElement(kind, name, index));
             }
             steps.Reverse();

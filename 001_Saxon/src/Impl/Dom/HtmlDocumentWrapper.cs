@@ -90,12 +90,12 @@ public class HtmlDocumentWrapper : AbstractNodeWrapper, HtmlContainerNodeWrapper
         ((GenericTreeInfo)treeInfo).setSystemId(baseURI);
         ((GenericTreeInfo)treeInfo).setRootNode(this);
         // Comments, text or a doctype that come before the first element are passed over. That
-        // element is wrapped with position 0.
+        // element is wrapped with its position left to be worked out, as the child axis numbers it.
         foreach (INode child in doc.ChildNodes)
         {
             if (child.NodeType == NodeType.Element)
             {
-                outermostElement = HtmlNodeWrapper.makeWrapper(child, this, this, 0);
+                outermostElement = HtmlNodeWrapper.makeWrapper(child, this, this, -1);
                 break;
             }
             // Ignore whitespace before the outermost element

@@ -373,8 +373,8 @@ public class HtmlNodeWrapper : AbstractNodeWrapper, HtmlContainerNodeWrapper, Si
         {
             // scan the siblings of this node to determine its position
             int i = 0;
-            // Counts every preceding DOM sibling, whatever its kind. The third child of a parent
-            // gets position 2.
+            // Counts every preceding DOM sibling except a doctype, as the child axis numbers them. The
+            // third child of a parent gets position 2.
             INode prev = node;
             while (true)
             {
@@ -384,7 +384,7 @@ public class HtmlNodeWrapper : AbstractNodeWrapper, HtmlContainerNodeWrapper, Si
                     index = i;
                     break;
                 }
-                else
+                else if (prev.NodeType != NodeType.DocumentType)
                 {
                     i++;
                 }

@@ -5,6 +5,7 @@ namespace Saxon.Hej.tree.util
     using System.Collections.Generic;
     using Saxon.Ejava.lang;
     using Saxon.Hej.@event;
+    using Saxon.Hej.expr;
     using Saxon.Hej.om;
     using Saxon.Hej.pattern.nodetest;
     using Saxon.Hej.s9api;
@@ -65,6 +66,26 @@ namespace Saxon.Hej.tree.util
                 }
             }
             return parentBase;
+        }
+
+        /// <summary>
+        /// The position (from 1) of a node among its siblings of the same kind and name, as xsl:number
+        /// gives it with no count or from pattern. The context is not needed to find it.
+        /// </summary>
+        public static int getNumberSimple(NodeInfo node, XPathContext context)
+        {
+            int kind = node.getNodeKind();
+            int number = 1;
+            SequenceIterator preceding = node.iteratePrecedingSiblingAxis(null);
+            for (Item item; (item = preceding.next()) != null;)
+            {
+                NodeInfo sibling = (NodeInfo)item;
+                if (sibling.getNodeKind() == kind && sibling.getLocalPart() == node.getLocalPart() && sibling.getNamespaceUri().Equals(node.getNamespaceUri()))
+                {
+                    number++;
+                }
+            }
+            return number;
         }
 
         /// <summary>The path from the root of the node's tree to the node.</summary>
