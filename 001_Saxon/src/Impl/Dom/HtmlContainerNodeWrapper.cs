@@ -2,7 +2,7 @@ namespace Saxon.Impl.Dom
 {
     using Saxon.Hej.tree.wrapper;
 
-    /// <summary>A wrapped HTML node that can contain others: the document or an element (also, as the parent type, text and comment nodes).</summary>
+    /// <summary>The HTML wrappers that can stand as the parent of a wrapped node: the document wrapper and the node wrapper (which also wraps text and comments).</summary>
     public interface HtmlContainerNodeWrapper : SteppingNode
     {
     }
