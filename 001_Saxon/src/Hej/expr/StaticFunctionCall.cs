@@ -1,0 +1,42 @@
+namespace Saxon.Hej.expr
+{
+    using Saxon.Hej.om;
+    using Saxon.Hej.type;
+    using Saxon.Hej.value;
+
+    /// <summary>A call on a function item known at compile time.</summary>
+    public class StaticFunctionCall : FunctionCall
+    {
+        private readonly FunctionItem target;
+
+        public StaticFunctionCall(FunctionItem target, Expression[] arguments)
+        {
+            this.target = target;
+            setArguments(arguments);
+        }
+
+        public virtual FunctionItem getTargetFunction() => target;
+
+        public override FunctionItem getTargetFunction(XPathContext context) => target;
+
+        public override StructuredQName getFunctionName() => target.getFunctionName();
+
+        protected override OperandRole getOperandRole(int i) => target.getOperandRoles()[i];
+
+        public override ItemType getItemType() => target.getFunctionItemType().getResultType().getPrimaryType();
+
+        protected internal override int computeCardinality() => target.getFunctionItemType().getResultType().getCardinality();
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            Expression[] args = getArguments();
+            for (int i = 0; i < args.Length; i++)
+            {
+                args[i] = args[i].copy(rebindings);
+            }
+            StaticFunctionCall c = new StaticFunctionCall(target, args);
+            ExpressionTool.copyLocationInfo(this, c);
+            return c;
+        }
+    }
+}

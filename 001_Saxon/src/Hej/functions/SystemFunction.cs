@@ -1,0 +1,87 @@
+namespace Saxon.Hej.functions
+{
+    using Saxon.Hej.expr;
+    using Saxon.Hej.functions.registry;
+    using Saxon.Hej.om;
+    using Saxon.Hej.type;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// Base of the built-in functions. An instance is one function at one arity; its signature and
+    /// properties come from the <see cref="BuiltInFunctionSet.Entry"/> it was made from.
+    /// </summary>
+    public abstract class SystemFunction : AbstractFunction
+    {
+        private int arity;
+        private BuiltInFunctionSet.Entry details;
+
+        public override int getArity() => arity;
+
+        public void setArity(int arity)
+        {
+            this.arity = arity;
+        }
+
+        public BuiltInFunctionSet.Entry getDetails() => details;
+
+        public void setDetails(BuiltInFunctionSet.Entry entry)
+        {
+            details = entry;
+        }
+
+        public override StructuredQName getFunctionName() => details.name;
+
+        /// <summary>The name and arity, e.g. fn:concat#3.</summary>
+        public override string getDescription() => details.name.getDisplayName() + "#" + arity;
+
+        /// <summary>Built-in functions deliver results of their declared type, so results need no checking.</summary>
+        public override bool isTrustedResultType() => true;
+
+        public override FunctionItemType getFunctionItemType()
+        {
+            return new SpecificFunctionType(details.argumentTypes, SequenceType.makeSequenceType(details.itemType, details.cardinality));
+        }
+
+        /// <summary>The declared type of argument arg.</summary>
+        public SequenceType getRequiredType(int arg) => details.argumentTypes[arg];
+
+        /// <summary>The static item type of a call with these arguments; by default the declared result type.</summary>
+        public virtual ItemType getResultItemType(Expression[] args) => details.itemType;
+
+        /// <summary>The static cardinality of a call with these arguments; by default the declared one.</summary>
+        public virtual int getCardinality(Expression[] args) => details.cardinality;
+
+        /// <summary>Special properties (StaticProperty) of a call with these arguments; by default none.</summary>
+        public virtual int getSpecialProperties(Expression[] arguments) => 0;
+
+        public override OperandRole[] getOperandRoles()
+        {
+            OperandRole[] roles = new OperandRole[arity];
+            for (int i = 0; i < arity; i++)
+            {
+                roles[i] = new OperandRole(0, details.usage[i]);
+            }
+            return roles;
+        }
+
+        /// <summary>Name of the streaming implementation of this function, or null if it has none.</summary>
+        public virtual string getStreamerName() => null;
+
+        /// <summary>A static call on this function with the given arguments.</summary>
+        public virtual Expression makeFunctionCall(params Expression[] arguments)
+        {
+            return new SystemFunctionCall(this, arguments);
+        }
+
+        /// <summary>Calls a function item dynamically, in the context the function asks for.</summary>
+        public static Sequence dynamicCall(FunctionItem f, XPathContext context, Sequence[] args)
+        {
+            return f.call(f.makeNewContext(context, null), args);
+        }
+
+        public override bool Equals(object obj) =>
+            obj is SystemFunction f && f.GetType() == GetType() && f.arity == arity && f.details == details;
+
+        public override int GetHashCode() => GetType().GetHashCode() ^ arity;
+    }
+}
