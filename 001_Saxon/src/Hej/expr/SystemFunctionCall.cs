@@ -1,5 +1,6 @@
 namespace Saxon.Hej.expr
 {
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.functions;
     using Saxon.Hej.type;
 
@@ -21,6 +22,17 @@ namespace Saxon.Hej.expr
         protected internal override int computeSpecialProperties() => getTargetFunction().getSpecialProperties(getArguments());
 
         public override string getStreamerName() => getTargetFunction().getStreamerName();
+
+        /// <summary>Optimizes the arguments, then lets the function rewrite the call.</summary>
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            Expression e = base.optimize(visitor, contextInfo);
+            if (e != this)
+            {
+                return e;
+            }
+            return getTargetFunction().makeOptimizedFunctionCall(visitor, contextInfo, getArguments()) ?? this;
+        }
 
         public override Expression copy(RebindingMap rebindings)
         {

@@ -1,6 +1,7 @@
 namespace Saxon.Hej.functions
 {
     using Saxon.Hej.expr;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.functions.registry;
     using Saxon.Hej.om;
     using Saxon.Hej.type;
@@ -14,6 +15,7 @@ namespace Saxon.Hej.functions
     {
         private int arity;
         private BuiltInFunctionSet.Entry details;
+        private RetainedStaticContext retainedStaticContext;
 
         public override int getArity() => arity;
 
@@ -28,6 +30,15 @@ namespace Saxon.Hej.functions
         {
             details = entry;
         }
+
+        public RetainedStaticContext getRetainedStaticContext() => retainedStaticContext;
+
+        public void setRetainedStaticContext(RetainedStaticContext rsc)
+        {
+            retainedStaticContext = rsc;
+        }
+
+        public string getStaticBaseUriString() => retainedStaticContext.getStaticBaseUriString();
 
         public override StructuredQName getFunctionName() => details.name;
 
@@ -70,7 +81,21 @@ namespace Saxon.Hej.functions
         /// <summary>A static call on this function with the given arguments.</summary>
         public virtual Expression makeFunctionCall(params Expression[] arguments)
         {
-            return new SystemFunctionCall(this, arguments);
+            SystemFunctionCall call = new SystemFunctionCall(this, arguments);
+            if (retainedStaticContext != null)
+            {
+                call.setRetainedStaticContext(retainedStaticContext);
+            }
+            return call;
+        }
+
+        /// <summary>
+        /// A rewrite of a call on this function with these (already optimized) arguments, or null
+        /// if the function has no special optimization and the call stays as it is.
+        /// </summary>
+        public virtual Expression makeOptimizedFunctionCall(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo, params Expression[] arguments)
+        {
+            return null;
         }
 
         /// <summary>Calls a function item dynamically, in the context the function asks for.</summary>

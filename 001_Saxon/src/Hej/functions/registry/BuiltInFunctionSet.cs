@@ -15,7 +15,7 @@ namespace Saxon.Hej.functions.registry
     /// the implementation factory, the result type and cardinality, property flags, and for each argument
     /// its required type, its usage and the result to return when that argument is empty.
     /// </summary>
-    public abstract class BuiltInFunctionSet
+    public abstract class BuiltInFunctionSet : FunctionLibrary
     {
         public const int ONE = StaticProperty.EXACTLY_ONE;
         public const int OPT = StaticProperty.ALLOWS_ZERO_OR_ONE;
@@ -97,6 +97,41 @@ namespace Saxon.Hej.functions.registry
             f.setArity(arity);
             return f;
         }
+
+        /// <summary>
+        /// A call on the function if it is in this set's namespace and registered at this arity. Built-in
+        /// functions here have no parameter names, so a call with keyword arguments is not bound.
+        /// </summary>
+        public virtual Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<string> reasons)
+        {
+            SystemFunction f = getFunctionItem(functionName, env) as SystemFunction;
+            if (f == null)
+            {
+                return null;
+            }
+            if (keywords != null && keywords.Count > 0)
+            {
+                reasons?.Add("Function " + f.getDescription() + " does not accept keyword arguments");
+                return null;
+            }
+            return f.makeFunctionCall(staticArgs);
+        }
+
+        /// <summary>The function as an item bound to the static context, or null if this set does not have it.</summary>
+        public virtual FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext)
+        {
+            StructuredQName name = functionName.getComponentName();
+            if (!name.getNamespaceUri().Equals(getNamespace()) || getFunctionDetails(name.getLocalPart(), functionName.getArity()) == null)
+            {
+                return null;
+            }
+            SystemFunction f = makeFunction(name.getLocalPart(), functionName.getArity());
+            f.setRetainedStaticContext(staticContext.makeRetainedStaticContext());
+            return f;
+        }
+
+        /// <summary>The set is immutable once built, so it is its own copy.</summary>
+        public virtual FunctionLibrary copy() => this;
 
         /// <summary>The definition of one built-in function at one arity.</summary>
         public class Entry

@@ -1,0 +1,23 @@
+namespace Saxon.Hej.functions
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+
+    /// <summary>A source of functions, looked up by name and arity: for static calls and for named function references.</summary>
+    public interface FunctionLibrary
+    {
+        /// <summary>
+        /// A call on the named function with these arguments, or null if this library has no such function
+        /// (adding to reasons, when not null, any explanation worth reporting).
+        /// </summary>
+        Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<string> reasons);
+
+        /// <summary>The named function as a function item, or null if this library has no such function.</summary>
+        FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext);
+
+        /// <summary>A copy to which functions may be added independently of this one (the library itself if immutable).</summary>
+        FunctionLibrary copy();
+    }
+}
