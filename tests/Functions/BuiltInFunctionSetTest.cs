@@ -53,6 +53,8 @@ namespace Saxon.Tests.Functions
                 new SpecificFunctionType(new[] { SequenceType.SINGLE_INTEGER, SequenceType.SINGLE_BOOLEAN }));
             Expression call = f.makeFunctionCall(Literal.makeLiteral(Ints(3, 4, 5, 6, 8).materialize()), Literal.makeLiteral(isEven));
             Assert.IsType<SystemFunctionCall>(call);
+            Assert.True(call.isCallOn(typeof(SystemFunction)));
+            Assert.False(call.isCallOn(typeof(VoidFn)));
             Assert.Same(BuiltInAtomicType.INTEGER, call.getItemType());
             Assert.Equal(StaticProperty.ALLOWS_ZERO_OR_MORE, call.getCardinality());
 

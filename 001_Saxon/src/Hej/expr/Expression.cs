@@ -115,6 +115,9 @@ namespace Saxon.Hej.expr
         /// <summary>True if the expression is vacuous: it returns an empty sequence or raises an error.</summary>
         public virtual bool isVacuousExpression() => false;
 
+        /// <summary>True if this is a static call on a built-in function implemented by the given class (or a subclass).</summary>
+        public virtual bool isCallOn(global::System.Type function) => false;
+
         /// <summary>Report XUST0001 if an operand is an updating expression where none is allowed.</summary>
         public virtual void checkForUpdatingSubexpressions()
         {

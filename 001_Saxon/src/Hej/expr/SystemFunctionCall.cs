@@ -15,6 +15,8 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "sysFuncCall";
 
+        public override bool isCallOn(System.Type function) => function.IsInstanceOfType(getTargetFunction());
+
         public override ItemType getItemType() => getTargetFunction().getResultItemType(getArguments());
 
         protected internal override int computeCardinality() => getTargetFunction().getCardinality(getArguments());
