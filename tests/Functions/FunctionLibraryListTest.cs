@@ -2,12 +2,14 @@ using System.Collections.Generic;
 using Saxon.Eej.functions.qt4;
 using Saxon.Hej;
 using Saxon.Hej.expr;
+using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
 using Saxon.Hej.functions.registry;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
+using Saxon.Hej.value;
 using Xunit;
 
 namespace Saxon.Tests.Functions
@@ -29,8 +31,8 @@ namespace Saxon.Tests.Functions
             public SaxonSet()
             {
                 register("is-NaN", 1, e => e
-                    .populate(() => new IsNaN(), BuiltInAtomicType.BOOLEAN, ONE, 0)
-                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, ONE, null));
+                    .populate(() => new IsNaN(), BuiltInAtomicType.BOOLEAN, OPT, CARD0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, OPT, null));
             }
 
             public override NamespaceUri getNamespace() => NamespaceUri.SAXON;
@@ -81,6 +83,30 @@ namespace Saxon.Tests.Functions
             Dictionary<StructuredQName, int> keywords = new Dictionary<StructuredQName, int> { { new StructuredQName("", NamespaceUri.NULL, "input"), 0 } };
             Assert.Null(list.bind(identity, new Expression[] { new StringLiteral("a") }, keywords, env, reasons));
             Assert.Single(reasons);
+        }
+    
+        [Fact]
+        public void CallsOnLiteralsAreEvaluatedEarlyUnlessLate()
+        {
+            FunctionLibraryList list = new FunctionLibraryList();
+            list.addFunctionLibrary(new FnSet());
+            list.addFunctionLibrary(new SaxonSet());
+            Env env = new Env();
+            ExpressionVisitor visitor = ExpressionVisitor.make(env);
+            ContextItemStaticInfo cit = env.getConfiguration().getDefaultContextItemStaticInfo();
+            SymbolicName.F isNaN = new SymbolicName.F(new StructuredQName("", NamespaceUri.SAXON, "is-NaN"), 1);
+
+            Expression nan = list.bind(isNaN, new Expression[] { Literal.makeLiteral(DoubleValue.NaN) }, null, env, null);
+            // CARD0: a never-empty argument gives a never-empty result.
+            Assert.Equal(StaticProperty.EXACTLY_ONE, nan.getCardinality());
+            Expression folded = nan.optimize(visitor, cit);
+            Assert.Same(BooleanValue.TRUE, ((Literal)folded).getGroundedValue());
+
+            Expression late = list.bind(new SymbolicName.F(new StructuredQName("", NamespaceUri.FN, "identity"), 1),
+                new Expression[] { new StringLiteral("a") }, null, env, null);
+            Assert.Same(late, late.optimize(visitor, cit));
+            Expression maybeEmpty = list.bind(isNaN, new Expression[] { Literal.makeEmptySequence() }, null, env, null);
+            Assert.Equal(StaticProperty.ALLOWS_ZERO_OR_ONE, maybeEmpty.getCardinality());
         }
     }
 }

@@ -2,6 +2,9 @@ namespace Saxon.Hej.expr
 {
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.functions;
+    using Saxon.Hej.functions.registry;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
     using Saxon.Hej.type;
 
     /// <summary>A static call on a built-in function; its type and properties come from the function's definition.</summary>
@@ -25,7 +28,11 @@ namespace Saxon.Hej.expr
 
         public override string getStreamerName() => getTargetFunction().getStreamerName();
 
-        /// <summary>Optimizes the arguments, then lets the function rewrite the call.</summary>
+        /// <summary>
+        /// Optimizes the arguments, then lets the function rewrite the call. A call whose arguments are all
+        /// literals is evaluated now, unless the function is marked LATE; if that fails the call is kept, so
+        /// the error is raised only if it is evaluated at run time.
+        /// </summary>
         public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
             Expression e = base.optimize(visitor, contextInfo);
@@ -33,7 +40,34 @@ namespace Saxon.Hej.expr
             {
                 return e;
             }
-            return getTargetFunction().makeOptimizedFunctionCall(visitor, contextInfo, getArguments()) ?? this;
+            Expression rewritten = getTargetFunction().makeOptimizedFunctionCall(visitor, contextInfo, getArguments());
+            if (rewritten != null)
+            {
+                return rewritten;
+            }
+            if ((getTargetFunction().getDetails().properties & BuiltInFunctionSet.LATE) == 0 && visitor.getStaticContext() != null)
+            {
+                foreach (Expression arg in getArguments())
+                {
+                    if (!(arg is Literal))
+                    {
+                        return this;
+                    }
+                }
+                try
+                {
+                    return Literal.makeLiteral(SequenceTool.toGroundedValue(iterate(visitor.getStaticContext().makeEarlyEvaluationContext())), this);
+                }
+                catch (XPathException)
+                {
+                    return this;
+                }
+                catch (UncheckedXPathException)
+                {
+                    return this;
+                }
+            }
+            return this;
         }
 
         public override Expression copy(RebindingMap rebindings)

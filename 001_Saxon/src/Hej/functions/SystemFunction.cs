@@ -59,8 +59,19 @@ namespace Saxon.Hej.functions
         /// <summary>The static item type of a call with these arguments; by default the declared result type.</summary>
         public virtual ItemType getResultItemType(Expression[] args) => details.itemType;
 
-        /// <summary>The static cardinality of a call with these arguments; by default the declared one.</summary>
-        public virtual int getCardinality(Expression[] args) => details.cardinality;
+        /// <summary>
+        /// The static cardinality of a call with these arguments: the declared one, except that a function
+        /// whose result is empty only for an empty first argument cannot return empty when that argument is never empty.
+        /// </summary>
+        public virtual int getCardinality(Expression[] args)
+        {
+            int card = details.cardinality;
+            if ((details.properties & BuiltInFunctionSet.CARD0) != 0 && !Cardinality.allowsZero(args[0].getCardinality()))
+            {
+                card &= ~StaticProperty.ALLOWS_ZERO;
+            }
+            return card;
+        }
 
         /// <summary>Special properties (StaticProperty) of a call with these arguments; by default none.</summary>
         public virtual int getSpecialProperties(Expression[] arguments) => 0;

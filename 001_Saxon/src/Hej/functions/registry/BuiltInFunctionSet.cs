@@ -22,14 +22,14 @@ namespace Saxon.Hej.functions.registry
         public const int STAR = StaticProperty.ALLOWS_ZERO_OR_MORE;
         public const int PLUS = StaticProperty.ALLOWS_ONE_OR_MORE;
 
-        /// <summary>Result cardinality of a function whose result is always empty.</summary>
-        public const int CARD0 = StaticProperty.EMPTY;
-
         /// <summary>Result cardinality of a function called only for its side effects: the result is always empty.</summary>
         public const int SIDE = StaticProperty.EMPTY;
 
         /// <summary>Property: calls must not be evaluated early (at compile time or out of a loop).</summary>
         public const int LATE = 512;
+
+        /// <summary>Property: the result is empty only when argument 0 is empty.</summary>
+        public const int CARD0 = 1 << 7;
 
         /// <summary>Argument usage flags, combined with the argument cardinality.</summary>
         public const int INS = 1 << 24;
