@@ -88,6 +88,7 @@ namespace Saxon.Tests.Functions
             Assert.Equal(OperandUsage.INSPECTION, iw.usage[1]);
             Assert.Same(BuiltInFunctionSet.EMPTY, iw.resultIfEmpty[0]);
             Assert.Null(iw.resultIfEmpty[1]);
+            Assert.Equal(StaticProperty.EXACTLY_ONE, new TestSet().makeFunction("index-where", 2).getOperandRoles()[1].getRequiredType().getCardinality());
 
             Assert.Null(set.getFunctionDetails("index-where", 1));
             XPathException e = Assert.Throws<XPathException>(() => set.makeFunction("index-where", 3));

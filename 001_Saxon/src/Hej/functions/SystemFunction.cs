@@ -81,7 +81,7 @@ namespace Saxon.Hej.functions
             OperandRole[] roles = new OperandRole[arity];
             for (int i = 0; i < arity; i++)
             {
-                roles[i] = new OperandRole(0, details.usage[i]);
+                roles[i] = new OperandRole(0, details.usage[i], details.argumentTypes[i] ?? SequenceType.ANY_SEQUENCE);
             }
             return roles;
         }
