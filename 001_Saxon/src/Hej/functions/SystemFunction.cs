@@ -53,9 +53,6 @@ namespace Saxon.Hej.functions
             return new SpecificFunctionType(details.argumentTypes, SequenceType.makeSequenceType(details.itemType, details.cardinality));
         }
 
-        /// <summary>The declared type of argument arg.</summary>
-        public SequenceType getRequiredType(int arg) => details.argumentTypes[arg];
-
         /// <summary>The static item type of a call with these arguments; by default the declared result type.</summary>
         public virtual ItemType getResultItemType(Expression[] args) => details.itemType;
 

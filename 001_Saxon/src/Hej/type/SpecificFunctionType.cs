@@ -39,8 +39,6 @@ namespace Saxon.Hej.type
 
         public bool isAcceptReducedArity() => acceptReducedArity;
 
-        public int getArity() => argTypes.Length;
-
         public SequenceType[] getArgumentTypes() => argTypes;
 
         public SequenceType getResultType() => resultType;
