@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Saxon.Api;
+using Saxon.Hej;
+using Saxon.Hej.@event;
+using Saxon.Hej.om;
+using Saxon.Hej.pull;
+using Saxon.Hej.tree.tiny;
+using Saxon.Hej.value;
+using Saxon.Impl.Helpers;
+using Xunit;
+
+namespace Saxon.Tests.Api
+{
+    public class XdmNodeTest
+    {
+        private static XdmNode build(string xml)
+        {
+            PullSource source = new PullSource(new DotNetPullProvider(XmlReader.Create(new StringReader(xml), new XmlReaderSettings(), "file:///in.xml")));
+            source.setSystemId("file:///in.xml");
+            TinyBuilder builder = new TinyBuilder(new Configuration().makePipelineConfiguration());
+            Sender.send(source, builder, null);
+            return (XdmNode)XdmValue.Wrap(builder.getCurrentRoot());
+        }
+
+        [Fact]
+        public void NavigatesKindsNamesChildrenParentsAndAttributes()
+        {
+            XdmNode doc = build("<?xml-stylesheet href='s.xsl'?><x:a xmlns:x='urn:x' id='7'>t<!--c--><b/></x:a>");
+            Assert.Equal(XdmNodeKind.Document, doc.NodeKind);
+            Assert.Null(doc.NodeName);
+            Assert.Null(doc.Parent);
+            Assert.Equal(new Uri("file:///in.xml"), doc.BaseUri);
+
+            List<XdmNode> top = doc.Children().ToList();
+            Assert.Equal(XdmNodeKind.ProcessingInstruction, top[0].NodeKind);
+            Assert.Equal(new QName("", "xml-stylesheet"), top[0].NodeName);
+            Assert.Equal("href='s.xsl'", top[0].StringValue);
+
+            XdmNode a = doc.Children(n => n.NodeKind == XdmNodeKind.Element).Single();
+            Assert.Equal("{urn:x}a", a.NodeName.ClarkName);
+            Assert.Equal("x", a.NodeName.Prefix);
+            Assert.Equal("7", a.GetAttributeValue(new QName("", "id")));
+            Assert.Null(a.GetAttributeValue(new QName("urn:x", "id")));
+            Assert.Equal("t", a.StringValue);
+            Assert.Equal(new[] { XdmNodeKind.Text, XdmNodeKind.Comment, XdmNodeKind.Element }, a.Children().Select(n => n.NodeKind));
+            XdmNode b = a.Children().Last();
+            Assert.Equal(a.Implementation, b.Parent.Implementation);
+            Assert.Equal(doc.Implementation, (NodeInfo)b.Parent.Parent.Unwrap());
+            Assert.True(XdmAnyItemType.Instance.Matches(b));
+        }
+
+        [Fact]
+        public void WrapChoosesTheMostSpecificClass()
+        {
+            Assert.Null(XdmValue.Wrap(null));
+            Assert.Same(XdmEmptySequence.Instance, XdmValue.Wrap(EmptySequence.INSTANCE));
+            Assert.IsType<XdmAtomicValue>(XdmValue.Wrap(new Int64Value(3)));
+
+            XdmValue seq = new XdmValue(new XdmItem[] { new XdmAtomicValue(1L), new XdmAtomicValue("s") });
+            Assert.Equal(2, seq.Count);
+            Assert.True(new XdmAtomicValue("s").Equals(seq.ItemAt(1)));
+            Assert.Equal(new[] { "1", "s" }, seq.Select(i => i.ToString()));
+            Assert.Throws<IndexOutOfRangeException>(() => seq.ItemAt(2));
+            Assert.IsType<XdmAtomicValue>(new XdmValue(new XdmItem[] { new XdmAtomicValue(2L) }).Simplify());
+            Assert.Same(XdmEmptySequence.Instance, new XdmValue(new XdmItem[0]).Simplify());
+            Assert.Throws<ArgumentException>(() => new XdmSequenceType(XdmAnyItemType.Instance, '!'));
+        }
+    }
+}
