@@ -11,8 +11,6 @@ namespace Saxon.Api
     [Serializable]
     public class XdmItem : XdmValue
     {
-        internal XdmItem() { }
-
         internal XdmItem(Item item) : base(item) { }
 
         /// <summary>Wrap an engine item in the subclass that matches its kind (null stays null).</summary>

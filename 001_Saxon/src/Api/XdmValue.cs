@@ -15,8 +15,6 @@ namespace Saxon.Api
     {
         internal GroundedValue value;
 
-        internal XdmValue() { }
-
         internal XdmValue(GroundedValue value)
         {
             this.value = value;
