@@ -54,6 +54,17 @@ namespace Saxon.Tests.Api
         }
 
         [Fact]
+        public void OuterXmlSerializesWithInScopeNamespaces()
+        {
+            XdmNode doc = build("<x:a xmlns:x='urn:x' id='7'>t&lt;<!--c--><x:b/></x:a>");
+            XdmNode a = doc.Children().Single();
+            Assert.Equal("<x:a xmlns:x=\"urn:x\" id=\"7\">t&lt;<!--c--><x:b/></x:a>", a.OuterXml);
+            Assert.Equal("<x:b xmlns:x=\"urn:x\"/>", a.Children().Last().OuterXml);
+            Assert.Equal(a.OuterXml, doc.OuterXml);
+            Assert.Equal("t&lt;", a.Children().First().OuterXml);
+        }
+
+        [Fact]
         public void WrapChoosesTheMostSpecificClass()
         {
             Assert.Null(XdmValue.Wrap(null));

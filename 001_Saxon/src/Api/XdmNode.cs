@@ -2,7 +2,14 @@ namespace Saxon.Api
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
+    using Saxon.Ejava.util;
+    using Saxon.Ejavax.xml.transform.stream;
+    using Saxon.Hej;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.om;
+    using Saxon.Hej.serialize;
     using Type = Saxon.Hej.type.Type;
 
     /// <summary>A node in the XDM data model, wrapping a node of any of the engine's tree models.</summary>
@@ -67,6 +74,26 @@ namespace Saxon.Api
             {
                 string b = Implementation.getBaseURI();
                 return string.IsNullOrEmpty(b) ? null : new Uri(b);
+            }
+        }
+
+        /// <summary>The node serialized as XML, without an XML declaration or indentation.</summary>
+        public string OuterXml
+        {
+            get
+            {
+                NodeInfo node = Implementation;
+                Configuration config = node.getConfiguration();
+                Properties props = new Properties();
+                props.setProperty("method", "xml");
+                props.setProperty("omit-xml-declaration", "yes");
+                props.setProperty("indent", "no");
+                StringWriter sw = new StringWriter();
+                Receiver r = config.getSerializerFactory().getReceiver(new StreamResult(sw), new SerializationProperties(props), config.makePipelineConfiguration());
+                r.open();
+                node.copy(r, CopyOptions.ALL_NAMESPACES, Loc.NONE);
+                r.close();
+                return sw.ToString();
             }
         }
 
