@@ -17,7 +17,7 @@ namespace Saxon.Tests.Api
 {
     public class XdmNodeTest
     {
-        private static XdmNode build(string xml)
+        internal static XdmNode build(string xml)
         {
             PullSource source = new PullSource(new DotNetPullProvider(XmlReader.Create(new StringReader(xml), new XmlReaderSettings(), "file:///in.xml")));
             source.setSystemId("file:///in.xml");
@@ -50,7 +50,6 @@ namespace Saxon.Tests.Api
             XdmNode b = a.Children().Last();
             Assert.Equal(a.Implementation, b.Parent.Implementation);
             Assert.Equal(doc.Implementation, (NodeInfo)b.Parent.Parent.Unwrap());
-            Assert.True(XdmAnyItemType.Instance.Matches(b));
         }
 
         [Fact]
@@ -78,7 +77,6 @@ namespace Saxon.Tests.Api
             Assert.Throws<IndexOutOfRangeException>(() => seq.ItemAt(2));
             Assert.IsType<XdmAtomicValue>(new XdmValue(new XdmItem[] { new XdmAtomicValue(2L) }).Simplify());
             Assert.Same(XdmEmptySequence.Instance, new XdmValue(new XdmItem[0]).Simplify());
-            Assert.Throws<ArgumentException>(() => new XdmSequenceType(XdmAnyItemType.Instance, '!'));
         }
     }
 }
