@@ -1,0 +1,18 @@
+namespace Saxon.Hej.ma.map
+{
+    using Saxon.Hej.om;
+    using Saxon.Hej.value;
+
+    /// <summary>One entry of a map: an atomic key and the value bound to it.</summary>
+    public class KeyValuePair
+    {
+        public readonly AtomicValue key;
+        public readonly GroundedValue value;
+
+        public KeyValuePair(AtomicValue key, GroundedValue value)
+        {
+            this.key = key;
+            this.value = value;
+        }
+    }
+}
