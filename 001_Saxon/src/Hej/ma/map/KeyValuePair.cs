@@ -1,3 +1,7 @@
+// System.Collections.Generic also has a non-generic KeyValuePair (a static helper); files importing both
+// namespaces mean this one, so the alias settles the name (generic KeyValuePair<K, V> is unaffected).
+global using KeyValuePair = Saxon.Hej.ma.map.KeyValuePair;
+
 namespace Saxon.Hej.ma.map
 {
     using Saxon.Hej.om;
