@@ -12,6 +12,7 @@ using Saxon.Hej.functions;
 using Saxon.Hej.functions.registry;
 using Saxon.Hej.lib;
 using Saxon.Hej.ma.map;
+using KeyValuePair = Saxon.Hej.ma.map.KeyValuePair;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern;
 using Saxon.Hej.pattern.nodetest;

@@ -6,6 +6,7 @@ using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
 using Saxon.Hej.lib;
 using Saxon.Hej.ma.map;
+using KeyValuePair = Saxon.Hej.ma.map.KeyValuePair;
 using Saxon.Hej.om;
 using Saxon.Hej.@event;
 using Saxon.Hej.str;

@@ -7,6 +7,7 @@ using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.functions;
 using Saxon.Hej.ma.map;
+using KeyValuePair = Saxon.Hej.ma.map.KeyValuePair;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.tree.tiny;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Saxon.Hej.ma.map;
+using KeyValuePair = Saxon.Hej.ma.map.KeyValuePair;
 using Saxon.Hej.om;
 using Saxon.Hej.tree.iter;
 using Saxon.Hej.type;

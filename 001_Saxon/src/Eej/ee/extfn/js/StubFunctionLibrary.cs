@@ -14,6 +14,7 @@ using Saxon.Hej.lib;
 using Saxon.Hej.ma.arrays;
 using Saxon.Hej.ma.json;
 using Saxon.Hej.ma.map;
+using KeyValuePair = Saxon.Hej.ma.map.KeyValuePair;
 using Saxon.Hej.om;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.trace;

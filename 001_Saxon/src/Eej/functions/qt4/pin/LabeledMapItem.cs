@@ -4,6 +4,7 @@ using Saxon.Eej.xsltextn.pedigree;
 using Saxon.Hej.functions;
 using Saxon.Hej.ma.arrays;
 using Saxon.Hej.ma.map;
+using KeyValuePair = Saxon.Hej.ma.map.KeyValuePair;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
 using Saxon.Hej.value;
