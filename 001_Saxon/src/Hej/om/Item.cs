@@ -18,6 +18,9 @@ namespace Saxon.Hej.om
         /// <summary>True if the item is a node of a streamed document.</summary>
         bool isStreamed() => false;
 
+        /// <summary>The label attached to the item (a map telling where it sits in its container), or null if it has none.</summary>
+        Saxon.Hej.ma.map.MapItem getLabel() => null;
+
         Item Sequence.head() => this;
 
         Item GroundedValue.itemAt(int n) => n == 0 ? this : null;

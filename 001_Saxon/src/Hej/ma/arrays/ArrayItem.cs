@@ -46,6 +46,9 @@ namespace Saxon.Hej.ma.arrays
         /// <summary>The array with the member inserted before the given position (from zero; the length to append).</summary>
         public abstract ArrayItem insert(int position, GroundedValue member);
 
+        /// <summary>Null: only a labeled wrapper carries a label.</summary>
+        public virtual Saxon.Hej.ma.map.MapItem getLabel() => null;
+
         public virtual bool isMap() => false;
 
         public virtual bool isArray() => true;

@@ -73,6 +73,9 @@ namespace Saxon.Hej.ma.map
             return new MapType((PlainType)keyType, SequenceType.ANY_SEQUENCE);
         }
 
+        /// <summary>Null: only a labeled wrapper carries a label.</summary>
+        public virtual MapItem getLabel() => null;
+
         public virtual bool isMap() => true;
 
         public virtual bool isArray() => false;
