@@ -113,6 +113,9 @@ namespace Saxon.Hej.type
             return false;
         }
 
+        /// <summary>Arrays are instances too and atomize to their members, so any atomic type may result.</summary>
+        public PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
+
         public ItemType getPrimitiveItemType() => AnyFunctionType.INSTANCE;
 
         /// <summary>Function types are not derived from a named type, so there is no fingerprint: -1.</summary>
