@@ -52,6 +52,9 @@ namespace Saxon.Hej.ma.arrays
 
         public int getPrimitiveType() => -1;
 
+        /// <summary>Atomizing an array atomizes its members.</summary>
+        public PlainType getAtomizedItemType() => memberType.getPrimaryType().getAtomizedItemType();
+
         public double getDefaultPriority() => this == ANY_ARRAY_TYPE ? -1.0 / 3 : 0.5;
 
         public string getBasicAlphaCode() => "FA";

@@ -37,6 +37,9 @@ namespace Saxon.Hej.ma.map
 
         public int getPrimitiveType() => -1;
 
+        /// <summary>Null: maps cannot be atomized.</summary>
+        public PlainType getAtomizedItemType() => null;
+
         public double getDefaultPriority() => this == ANY_MAP_TYPE ? -1.0 / 3 : 0.5;
 
         public string getBasicAlphaCode() => "FM";
