@@ -71,5 +71,19 @@ namespace Saxon.Tests.Ma
             builder.put(new Twine8("k"), new StringValue("c"));
             Assert.Equal(2, builder.getCompletedMap().get(new StringValue("k")).getLength());
         }
+
+        [Fact]
+        public void RecordTypeNeedsMandatoryFieldsAndRejectsOtherKeysUnlessExtensible()
+        {
+            RecordType closed = RecordType.nonExtensible(new RecordType.Field("a", SequenceType.SINGLE_INTEGER, false),
+                new RecordType.Field("b", SequenceType.SINGLE_STRING, true));
+            RecordType open = new RecordType(new[] { "a" }, new[] { SequenceType.SINGLE_INTEGER }, new string[0], true);
+            MapItem a = new SingleEntryMap(new StringValue("a"), Int64Value.PLUS_ONE, 40);
+            Assert.True(closed.matches(a));
+            Assert.False(closed.matches(a.put(new StringValue("b"), Int64Value.ZERO)));
+            Assert.False(closed.matches(a.put(new StringValue("c"), Int64Value.ZERO)));
+            Assert.True(open.matches(a.put(new StringValue("c"), Int64Value.ZERO)));
+            Assert.False(open.matches(EmptyMap.INSTANCE_40));
+        }
     }
 }
