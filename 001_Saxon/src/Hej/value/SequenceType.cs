@@ -21,6 +21,7 @@ namespace Saxon.Hej.value
         public static readonly SequenceType OPTIONAL_STRING = optional(BuiltInAtomicType.STRING);
         public static readonly SequenceType STRING_SEQUENCE = zeroOrMore(BuiltInAtomicType.STRING);
         public static readonly SequenceType SINGLE_INTEGER = one(BuiltInAtomicType.INTEGER);
+        public static readonly SequenceType OPTIONAL_DECIMAL = optional(BuiltInAtomicType.DECIMAL);
         public static readonly SequenceType SINGLE_BOOLEAN = one(BuiltInAtomicType.BOOLEAN);
         public static readonly SequenceType OPTIONAL_BOOLEAN = optional(BuiltInAtomicType.BOOLEAN);
         public static readonly SequenceType SINGLE_QNAME = one(BuiltInAtomicType.QNAME);
@@ -50,6 +51,12 @@ namespace Saxon.Hej.value
         public ItemType getPrimaryType() => primaryType;
 
         public int getCardinality() => cardinality;
+
+        /// <summary>True if both types have the same cardinality and item types with the same instances.</summary>
+        public bool isSameType(SequenceType other, TypeHierarchy th)
+        {
+            return cardinality == other.cardinality && th.relationship(primaryType, other.primaryType) == Affinity.SAME_TYPE;
+        }
 
         /// <summary>True if the value is an instance of this sequence type: every item matches the item type and the length fits the cardinality.</summary>
         public bool matches(Sequence value, TypeHierarchy th)
