@@ -52,6 +52,13 @@ public class MapUtils
 
     }
 
+    /// <summary>Puts the value for an absent key, else the result of combining the existing value with it; returns the value now held.</summary>
+    public static V Merge<K, V>(IDictionary<K, V> map, K key, V value, Func<V, V, V> combine) {
+        V result = map.TryGetValue(key, out var existing) ? combine(existing, value) : value;
+        map[key] = result;
+        return result;
+    }
+
     public static V PutIfAbsent<K, V>(IDictionary<K, V> map, K key, V newVal) {
         if (map.ContainsKey(key)) {
             return map[key];

@@ -13,7 +13,7 @@ namespace Saxon.Hej.ma.map
         protected readonly Shape shape;
         protected readonly GroundedValue[] values;
 
-        public ShapedMap(Shape shape, GroundedValue[] values)
+        public ShapedMap(Shape shape, params GroundedValue[] values)
         {
             this.shape = shape;
             this.values = values;
@@ -24,6 +24,9 @@ namespace Saxon.Hej.ma.map
         {
             values[slot] = value;
         }
+
+        /// <summary>The value in the slot as given (null for an empty or absent entry).</summary>
+        public GroundedValue getByPosition(int slot) => values[slot];
 
         protected virtual bool isPresent(int slot) => true;
 
