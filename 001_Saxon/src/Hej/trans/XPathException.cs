@@ -216,6 +216,12 @@ namespace Saxon.Hej.trans
             return this;
         }
 
+        public XPathException asTypeError()
+        {
+            typeError = true;
+            return this;
+        }
+
         public void setIsTypeError(bool isTypeError)
         {
             typeError = isTypeError;
