@@ -59,6 +59,22 @@ namespace Saxon.Hej
 
         public NamePool getNamePool() => namePool;
 
+        /// <summary>The language for numbering and dates when none is given: the DEFAULT_LANGUAGE property, else the current culture's.</summary>
+        public string getDefaultLanguage()
+        {
+            string lang = (string)getFeature(FeatureIndex.getData(Api.Feature.DEFAULT_LANGUAGE.Code));
+            global::System.Globalization.CultureInfo ci = global::System.Globalization.CultureInfo.CurrentCulture;
+            return lang ?? (ci.Equals(global::System.Globalization.CultureInfo.InvariantCulture) ? "en" : ci.Name);
+        }
+
+        /// <summary>The country when none is given: the DEFAULT_COUNTRY property, else the current culture's region.</summary>
+        public string getDefaultCountry()
+        {
+            string country = (string)getFeature(FeatureIndex.getData(Api.Feature.DEFAULT_COUNTRY.Code));
+            global::System.Globalization.CultureInfo ci = global::System.Globalization.CultureInfo.CurrentCulture;
+            return country ?? (ci.Equals(global::System.Globalization.CultureInfo.InvariantCulture) || ci.IsNeutralCulture ? "US" : new global::System.Globalization.RegionInfo(ci.Name).TwoLetterISORegionName);
+        }
+
         public ConversionRules getConversionRules() => conversionRules;
 
         /// <summary>The version of XML Schema in use: XSD10 or XSD11.</summary>

@@ -1,4 +1,3 @@
-using Saxon.Eej.Impl.Overrides.dotnet;
 using Saxon.Hej;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
