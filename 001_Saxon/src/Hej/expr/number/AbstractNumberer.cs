@@ -125,13 +125,13 @@ namespace Saxon.Hej.expr.number
         /// <summary>The ordinal number in words, in the given case.</summary>
         public abstract string toOrdinalWords(string ordinalParam, long number, int wordCase);
 
-        /// <summary>Upper-cases the first letter of each space-separated word and lower-cases the rest.</summary>
+        /// <summary>Upper-cases the first letter of each word (after a space or hyphen) and lower-cases the rest.</summary>
         public virtual string toTitleCase(string s)
         {
             char[] chars = s.ToLowerInvariant().ToCharArray();
             for (int i = 0; i < chars.Length; i++)
             {
-                if (i == 0 || chars[i - 1] == ' ')
+                if (i == 0 || chars[i - 1] == ' ' || chars[i - 1] == '-')
                 {
                     chars[i] = char.ToUpperInvariant(chars[i]);
                 }
