@@ -167,7 +167,7 @@ namespace Saxon.Hej.functions
                     throw bad("a grouping separator at the end of the integer part");
                 }
                 int count = 0;
-                bool digitSeen = false;
+                bool optionalSeen = false;
                 for (int i = wholeEnd; i >= first; i--)
                 {
                     if (cp[i] == dfs.getGroupingSeparator())
@@ -176,18 +176,21 @@ namespace Saxon.Hej.functions
                         continue;
                     }
                     count++;
-                    if (isDigit(cp[i]))
+                    if (!isDigit(cp[i]))
                     {
-                        minWholePartSize++;
-                        digitSeen = true;
+                        optionalSeen = true;
                     }
-                    else if (digitSeen)
+                    else if (optionalSeen)
                     {
                         throw bad("an optional digit after a mandatory digit in the integer part");
                     }
+                    else
+                    {
+                        minWholePartSize++;
+                    }
                 }
                 count = 0;
-                bool optionalSeen = false;
+                optionalSeen = false;
                 for (int i = point + 1; point >= 0 && i <= mantissaEnd; i++)
                 {
                     if (cp[i] == dfs.getGroupingSeparator())
