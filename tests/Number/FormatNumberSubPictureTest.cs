@@ -51,6 +51,7 @@ namespace Saxon.Tests.Number
             Assert.Equal("NaN", Fmt(null, "0"));
             Assert.Equal("-Infinity%", Fmt(new DoubleValue(double.NegativeInfinity), "#%"));
             Assert.Equal("-0", Fmt(new DoubleValue(-0.0), "0"));
+            Assert.Equal("1" + new string('0', 400), Dec("1e400", "0"));
         }
 
         [Fact]

@@ -33,8 +33,7 @@ namespace Saxon.Hej.functions
             {
                 return StringView.of(dfs.getNaN());
             }
-            double d = number.getDoubleValue();
-            bool negative = number.signum() < 0 || d == 0 && double.IsNegative(d) && (number is DoubleValue || number is FloatValue);
+            bool negative = number.signum() < 0 || double.IsNegative(number.getDoubleValue());
             SubPicture pic = negative && pics.Length > 1 ? pics[1] : pics[0];
             UnicodeBuilder result = new UnicodeBuilder();
             if (negative && pics.Length == 1)
@@ -251,8 +250,7 @@ namespace Saxon.Hej.functions
                 {
                     result.append(c);
                 }
-                double d = number.getDoubleValue();
-                if (double.IsInfinity(d))
+                if ((number is DoubleValue || number is FloatValue) && double.IsInfinity(number.getDoubleValue()))
                 {
                     result.append(dfs.getInfinity());
                 }

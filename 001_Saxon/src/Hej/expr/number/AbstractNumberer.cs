@@ -25,7 +25,7 @@ namespace Saxon.Hej.expr.number
             {
                 return number.ToString(CultureInfo.InvariantCulture);
             }
-            bool ordinalWanted = !string.IsNullOrEmpty(ordinal) && ordinal != "no";
+            bool ordinalWanted = !string.IsNullOrEmpty(ordinal);
             int first = picture.codePointAt(0);
             if (picture.length() == 1 && (first == 'a' || first == 'A' || (first == 'i' || first == 'I') && letterValue == "alphabetic"))
             {
