@@ -53,6 +53,8 @@ namespace Saxon.Tests.Functions
                 new SpecificFunctionType(new[] { SequenceType.SINGLE_INTEGER, SequenceType.SINGLE_BOOLEAN }));
             Expression call = f.makeFunctionCall(Literal.makeLiteral(Ints(3, 4, 5, 6, 8).materialize()), Literal.makeLiteral(isEven));
             Assert.IsType<SystemFunctionCall>(call);
+            Assert.True(call.isCallOn(typeof(SystemFunction)));
+            Assert.False(call.isCallOn(typeof(VoidFn)));
             Assert.Same(BuiltInAtomicType.INTEGER, call.getItemType());
             Assert.Equal(StaticProperty.ALLOWS_ZERO_OR_MORE, call.getCardinality());
 
@@ -86,6 +88,7 @@ namespace Saxon.Tests.Functions
             Assert.Equal(OperandUsage.INSPECTION, iw.usage[1]);
             Assert.Same(BuiltInFunctionSet.EMPTY, iw.resultIfEmpty[0]);
             Assert.Null(iw.resultIfEmpty[1]);
+            Assert.Equal(StaticProperty.EXACTLY_ONE, new TestSet().makeFunction("index-where", 2).getOperandRoles()[1].getRequiredType().getCardinality());
 
             Assert.Null(set.getFunctionDetails("index-where", 1));
             XPathException e = Assert.Throws<XPathException>(() => set.makeFunction("index-where", 3));

@@ -22,6 +22,9 @@ namespace Saxon.Hej.type
 
         public bool matches(Item item) => item is FunctionItem;
 
+        /// <summary>Arrays are instances too and atomize to their members, so any atomic type may result.</summary>
+        public PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
+
         public ItemType getPrimitiveItemType() => this;
 
         /// <summary>Function types are not derived from a named type, so there is no fingerprint: -1.</summary>

@@ -39,8 +39,6 @@ namespace Saxon.Hej.type
 
         public bool isAcceptReducedArity() => acceptReducedArity;
 
-        public int getArity() => argTypes.Length;
-
         public SequenceType[] getArgumentTypes() => argTypes;
 
         public SequenceType getResultType() => resultType;
@@ -112,6 +110,9 @@ namespace Saxon.Hej.type
             }
             return false;
         }
+
+        /// <summary>Arrays are instances too and atomize to their members, so any atomic type may result.</summary>
+        public PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
 
         public ItemType getPrimitiveItemType() => AnyFunctionType.INSTANCE;
 

@@ -55,7 +55,7 @@ namespace Saxon.Hej.value
         /// <summary>The occurrence indicator of a sequence type with this cardinality: "", "?", "*", "+", or "0" for the empty sequence.</summary>
         public static string getOccurrenceIndicator(int cardinality)
         {
-            switch (cardinality & StaticProperty.CARDINALITY_MASK)
+            switch (normalize(cardinality & StaticProperty.CARDINALITY_MASK))
             {
                 case StaticProperty.ALLOWS_ZERO_OR_ONE: return "?";
                 case StaticProperty.EXACTLY_ONE: return "";
@@ -63,20 +63,6 @@ namespace Saxon.Hej.value
                 case StaticProperty.ALLOWS_ONE_OR_MORE: return "+";
                 case StaticProperty.EMPTY: return "0";
                 default: return "*";
-            }
-        }
-
-        /// <summary>The cardinality described in words, for error messages.</summary>
-        public static string describe(int cardinality)
-        {
-            switch (cardinality & StaticProperty.CARDINALITY_MASK)
-            {
-                case StaticProperty.ALLOWS_ZERO_OR_ONE: return "zero or one";
-                case StaticProperty.EXACTLY_ONE: return "exactly one";
-                case StaticProperty.ALLOWS_ONE_OR_MORE: return "one or more";
-                case StaticProperty.EMPTY: return "exactly zero";
-                case 0: return "no items (an error)";
-                default: return "zero or more";
             }
         }
     }
