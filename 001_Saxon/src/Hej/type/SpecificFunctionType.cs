@@ -118,7 +118,6 @@ namespace Saxon.Hej.type
 
         /// <summary>Function types are not derived from a named type, so there is no fingerprint: -1.</summary>
         public int getPrimitiveType() => -1;
-        public PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
 
         public double getDefaultPriority() => 0.5;
 
