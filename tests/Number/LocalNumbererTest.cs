@@ -44,9 +44,18 @@ namespace Saxon.Tests.Number
             Assert.Equal("forty-two", Format(n, 42, "w"));
             Assert.Equal("ONE HUNDRED TWENTY-THREE", Format(n, 123, "W"));
             Assert.Equal("Twenty-First", Format(n, 21, "Ww", ordinal: "yes"));
-            Assert.Equal("vingt-et-un", new LocalNumberer("fr", null).toWords("", 21));
             Assert.Equal("zweite", new LocalNumberer("de", null).toOrdinalWords("-e", 2, AbstractNumberer.LOWER_CASE));
             Assert.NotNull(new LocalNumberer("no-such-language-xx", null).defaultedLocale());
+        }
+
+        [Fact]
+        public void LocalizerFactoryFallsBackToTheConfiguredLanguage()
+        {
+            Saxon.Hej.Configuration config = new Saxon.Hej.Configuration();
+            config.setConfigurationProperty(Saxon.Api.FeatureKeys.DEFAULT_LANGUAGE, "fr");
+            LocalizerFactory factory = new DotNetLocalizerFactory(config);
+            Assert.Equal("vingt-et-un", Format(factory.getNumberer(null, null), 21, "w"));
+            Assert.Equal("twenty-one", Format(factory.getNumberer("en", "GB"), 21, "w"));
         }
 
         [Fact]
