@@ -57,7 +57,7 @@ namespace Saxon.Tests.Number
         [Fact]
         public void RejectsBadPicturesWithFODF1310()
         {
-            foreach (string picture in new[] { "#.#.#", "#,.#", "0#", "0.#0", "%#%", "#;#;#", "0e0%", "abc", "#,,#", "#,", "# #" })
+            foreach (string picture in new[] { "#.#.#", "#,.#", "0#", "0.#0", "%#%", "#;#;#", "0e0%", "abc", "#,,#", "#,", "# #", ".", ".e0" })
             {
                 XPathException e = Assert.Throws<XPathException>(() => Dec("1", picture));
                 Assert.Equal("FODF1310", e.getErrorCodeQName().getLocalPart());

@@ -188,6 +188,7 @@ namespace Saxon.Hej.functions
                         minWholePartSize++;
                     }
                 }
+                int wholeDigits = count;
                 count = 0;
                 optionalSeen = false;
                 for (int i = point + 1; point >= 0 && i <= mantissaEnd; i++)
@@ -211,6 +212,10 @@ namespace Saxon.Hej.functions
                     {
                         optionalSeen = true;
                     }
+                }
+                if (wholeDigits + maxFractionPartSize == 0)
+                {
+                    throw bad("no digit or optional digit in the mantissa");
                 }
                 scalingFactor = minWholePartSize;
                 if (minWholePartSize == 0 && point < 0 && minFractionPartSize == 0)
