@@ -121,6 +121,13 @@ namespace Saxon.Hej.tree.linked
             throw new IllegalArgumentException("Cannot compare the document order of an XML node with a node of another kind");
         }
 
+        public IEnumerable<NodeInfo> children() => new Navigator.ChildrenAsIterable(this, null);
+
+        public IEnumerable<NodeInfo> children(NodePredicate filter) => new Navigator.ChildrenAsIterable(this, filter);
+
+        public SequenceIterator iterateAncestorAxis(NodePredicate predicate) =>
+            Navigator.filter(new IncrementalIterator(this, n => n.getParent()), predicate);
+
         public virtual SequenceIterator iterateAttributeAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
 
         public virtual SequenceIterator iterateChildAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
