@@ -1,5 +1,6 @@
 namespace Saxon.Hej.tree.linked
 {
+    using System.Collections.Generic;
     using Saxon.Ejava.lang;
     using Saxon.Hej.@event;
     using Saxon.Hej.om;
@@ -39,6 +40,49 @@ namespace Saxon.Hej.tree.linked
         public bool isId() =>
             (getInfo().getProperties() & ReceiverOption.IS_ID) != 0 || getSchemaType().isIdType()
             || (getLocalPart() == "id" && getNamespaceUri().Equals(NamespaceUri.XML));
+
+        private ElementImpl element => (ElementImpl)rawParent;
+
+        public override void delete()
+        {
+            element.removeAttribute(this);
+            rawParent = null;
+        }
+
+        public override void replace(NodeInfo[] replacement, bool inherit)
+        {
+            ElementImpl e = element;
+            delete();
+            foreach (NodeInfo n in replacement)
+            {
+                e.addAttribute(NameOfNode.makeName(n), (SimpleType)n.getSchemaType(), n.getStringValue(), 0, inherit);
+            }
+        }
+
+        private void update(NodeName name, SimpleType type, string value)
+        {
+            AttributeInfo info = getInfo();
+            List<AttributeInfo> atts = element.attributes().asList();
+            atts[siblingIndex] = new AttributeInfo(name, type, value, info.getLocation(), info.getProperties());
+            element.setAttributes(SmallAttributeMap.of(atts));
+        }
+
+        public override void rename(NodeName newName, bool inheritNamespaces)
+        {
+            update(newName, getInfo().getType(), getInfo().getValue());
+            element.bindPrefixOf(newName);
+        }
+
+        public override void replaceStringValue(UnicodeString stringValue)
+        {
+            update(getNodeName(), getInfo().getType(), stringValue.ToString());
+        }
+
+        public override void removeTypeAnnotation()
+        {
+            update(getNodeName(), BuiltInAtomicType.UNTYPED_ATOMIC, getInfo().getValue());
+            element.removeTypeAnnotation();
+        }
 
         public override NodeImpl getNextSibling() => null;
 

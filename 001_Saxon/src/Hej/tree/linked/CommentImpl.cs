@@ -7,11 +7,16 @@ namespace Saxon.Hej.tree.linked
     /// <summary>A comment node of the linked tree.</summary>
     public class CommentImpl : NodeImpl
     {
-        private readonly UnicodeString content;
+        private UnicodeString content;
 
         public CommentImpl(UnicodeString content)
         {
             this.content = content;
+        }
+
+        public override void replaceStringValue(UnicodeString stringValue)
+        {
+            content = stringValue;
         }
 
         public override int getNodeKind() => Type.COMMENT;

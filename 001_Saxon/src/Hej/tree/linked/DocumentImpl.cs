@@ -58,6 +58,27 @@ namespace Saxon.Hej.tree.linked
 
         public long getDocumentNumber() => documentNumber;
 
+        public bool isMutable() => true;
+
+        /// <summary>Number the nodes again in document order, after the tree has changed.</summary>
+        internal void renumber()
+        {
+            int next = 0;
+            void visit(NodeImpl node)
+            {
+                node.sequence = next++;
+                if (node is ParentNodeImpl p)
+                {
+                    for (int i = 0; i < p.getNumberOfChildren(); i++)
+                    {
+                        visit(p.getChildAt(i));
+                    }
+                }
+            }
+            visit(this);
+            idTable = null;
+        }
+
         public Durability getDurability() => durability;
 
         public void setDurability(Durability durability)

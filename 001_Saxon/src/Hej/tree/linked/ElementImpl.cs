@@ -1,6 +1,7 @@
 namespace Saxon.Hej.tree.linked
 {
     using System.Collections.Generic;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.om;
     using Saxon.Hej.tree.util;
     using Saxon.Hej.type;
@@ -61,6 +62,66 @@ namespace Saxon.Hej.tree.linked
         public override int getColumnNumber() => columnNumber;
 
         public AttributeMap attributes() => attributeMap;
+
+        internal void setAttributes(AttributeMap atts)
+        {
+            attributeMap = atts;
+        }
+
+        public override void addAttribute(NodeName name, SimpleType attType, string value, int properties, bool inheritNamespaces)
+        {
+            attributeMap = attributeMap.put(new AttributeInfo(name, attType, value, Loc.NONE, properties));
+            bindPrefixOf(name);
+        }
+
+        public override void removeAttribute(NodeInfo attribute)
+        {
+            if (attribute is AttributeImpl a && a.rawParent == this)
+            {
+                attributeMap = attributeMap.remove(a.getNodeName());
+            }
+        }
+
+        public override void rename(NodeName newName, bool inheritNamespaces)
+        {
+            nodeName = newName;
+            bindPrefixOf(newName);
+        }
+
+        /// <summary>Make sure the prefix of a name given to the element or an attribute is bound to its namespace.</summary>
+        internal void bindPrefixOf(NodeName name)
+        {
+            if (!name.getNamespaceUri().isEmpty() && name.getPrefix().Length > 0)
+            {
+                namespaceMap = namespaceMap.put(name.getPrefix(), name.getNamespaceUri());
+            }
+        }
+
+        /// <summary>Add to this element and its descendants the bindings of the map whose prefixes they do not bind.</summary>
+        internal void inheritNamespaces(NamespaceMap inherited)
+        {
+            foreach (NamespaceBinding b in inherited)
+            {
+                if (namespaceMap.getNamespaceUri(b.getPrefix()) == null)
+                {
+                    namespaceMap = namespaceMap.put(b.getPrefix(), b.getNamespaceUri());
+                }
+            }
+            for (int i = 0; i < getNumberOfChildren(); i++)
+            {
+                (getChildAt(i) as ElementImpl)?.inheritNamespaces(inherited);
+            }
+        }
+
+        /// <summary>A typed element and its typed ancestors become of type xs:anyType, as their content may no longer match their types.</summary>
+        public override void removeTypeAnnotation()
+        {
+            if (type != null && type != Untyped.INSTANCE)
+            {
+                type = AnyType.INSTANCE;
+                (getParent() as ElementImpl)?.removeTypeAnnotation();
+            }
+        }
 
         public override string getAttributeValue(NamespaceUri uri, string local) => attributeMap.getValue(uri, local);
 

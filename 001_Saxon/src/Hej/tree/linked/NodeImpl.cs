@@ -2,6 +2,8 @@ namespace Saxon.Hej.tree.linked
 {
     using System.Collections.Generic;
     using Saxon.Ejava.lang;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.om;
     using Saxon.Hej.str;
     using Saxon.Hej.tree.iter;
@@ -12,7 +14,7 @@ namespace Saxon.Hej.tree.linked
     /// A node of the linked tree: an object per node that knows its parent and its position among the
     /// parent's children. Document order follows the sequence number given when the node was built.
     /// </summary>
-    public abstract class NodeImpl : NodeInfo
+    public abstract class NodeImpl : MutableNodeInfo
     {
         // the parent as held in the tree: for the root of a parentless tree, its imaginary document
         internal ParentNodeImpl rawParent;
@@ -184,6 +186,70 @@ namespace Saxon.Hej.tree.linked
                 nodes.Add((NodeInfo)item);
             }
         }
+
+        public bool isDeleted() => rawParent == null && getNodeKind() != Saxon.Hej.type.Type.DOCUMENT;
+
+        public virtual void delete()
+        {
+            if (rawParent != null)
+            {
+                DocumentImpl root = getPhysicalRoot();
+                rawParent.removeChildAt(siblingIndex);
+                rawParent = null;
+                root?.renumber();
+            }
+        }
+
+        public void insertSiblings(NodeInfo[] source, bool before, bool inherit)
+        {
+            if (rawParent == null || getNodeKind() == Saxon.Hej.type.Type.ATTRIBUTE)
+            {
+                throw new IllegalStateException("Cannot add siblings to a node with no parent");
+            }
+            rawParent.insertChildrenAt(before ? siblingIndex : siblingIndex + 1, source, inherit);
+        }
+
+        public virtual void replace(NodeInfo[] replacement, bool inherit)
+        {
+            ParentNodeImpl parent = rawParent;
+            if (parent == null)
+            {
+                throw new IllegalStateException("Cannot replace a node with no parent");
+            }
+            int index = siblingIndex;
+            delete();
+            parent.insertChildrenAt(index, replacement, inherit);
+        }
+
+        public virtual void insertChildren(NodeInfo[] source, bool atStart, bool inherit)
+        {
+            throw new UnsupportedOperationException("Only a document or element node can have children");
+        }
+
+        public virtual void removeAttribute(NodeInfo attribute)
+        {
+        }
+
+        public virtual void addAttribute(NodeName name, SimpleType attType, string value, int properties, bool inheritNamespaces)
+        {
+            throw new UnsupportedOperationException("Only an element can have attributes");
+        }
+
+        public virtual void rename(NodeName newName, bool inheritNamespaces)
+        {
+            throw new UnsupportedOperationException("Only an element, attribute or processing instruction can be renamed");
+        }
+
+        public virtual void replaceStringValue(UnicodeString stringValue)
+        {
+            throw new UnsupportedOperationException("The value of a node of this kind cannot be replaced");
+        }
+
+        public virtual void removeTypeAnnotation()
+        {
+        }
+
+        public Builder newBuilder() => new LinkedTreeBuilder(new PipelineConfiguration(getConfiguration()), Durability.LASTING);
 
         public override string ToString()
         {

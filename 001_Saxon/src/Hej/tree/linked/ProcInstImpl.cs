@@ -8,13 +8,23 @@ namespace Saxon.Hej.tree.linked
     /// <summary>A processing instruction node of the linked tree.</summary>
     public class ProcInstImpl : NodeImpl
     {
-        private readonly NodeName name;
-        private readonly UnicodeString content;
+        private NodeName name;
+        private UnicodeString content;
 
         public ProcInstImpl(string target, UnicodeString content)
         {
             name = new NoNamespaceName(target);
             this.content = content;
+        }
+
+        public override void rename(NodeName newName, bool inheritNamespaces)
+        {
+            name = newName;
+        }
+
+        public override void replaceStringValue(UnicodeString stringValue)
+        {
+            content = stringValue;
         }
 
         public override int getNodeKind() => Type.PROCESSING_INSTRUCTION;

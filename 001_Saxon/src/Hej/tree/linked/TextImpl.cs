@@ -20,6 +20,17 @@ namespace Saxon.Hej.tree.linked
             content = new UnicodeBuilder().accept(content).accept(chars).toUnicodeString();
         }
 
+        public override void replaceStringValue(UnicodeString stringValue)
+        {
+            content = stringValue;
+        }
+
+        /// <summary>The content of the parent element has changed, so it loses its type.</summary>
+        public override void removeTypeAnnotation()
+        {
+            rawParent?.removeTypeAnnotation();
+        }
+
         public override int getNodeKind() => Type.TEXT;
 
         public override UnicodeString getUnicodeStringValue() => content;
