@@ -32,8 +32,6 @@ namespace Saxon.Hej.tree.linked
 
         public override SchemaType getSchemaType() => (SchemaType)getInfo().getType() ?? BuiltInAtomicType.UNTYPED_ATOMIC;
 
-        public override int getLineNumber() => rawParent.getLineNumber();
-
         protected internal override long getSequenceNumber() => rawParent.getSequenceNumber() + 1 + siblingIndex;
 
         /// <summary>True for xml:id and for an attribute marked or typed as an ID.</summary>

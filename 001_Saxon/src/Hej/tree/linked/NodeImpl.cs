@@ -3,7 +3,6 @@ namespace Saxon.Hej.tree.linked
     using System.Collections.Generic;
     using Saxon.Ejava.lang;
     using Saxon.Hej.@event;
-    using Saxon.Hej.expr.parser;
     using Saxon.Hej.om;
     using Saxon.Hej.str;
     using Saxon.Hej.tree.iter;
