@@ -184,6 +184,9 @@ namespace Saxon.Hej
         /// <summary>A new error reporter of the default kind, writing to this configuration's logger.</summary>
         public ErrorReporter makeErrorReporter() => new StandardErrorReporter(logger);
 
+        /// <summary>A new handler that writes a validation report as XML; the edition may supply its own kind.</summary>
+        public virtual InvalidityReportGenerator createValidityReporter() => new InvalidityReportGenerator(this);
+
         private readonly tree.tiny.TreeStatistics treeStatistics = new tree.tiny.TreeStatistics();
 
         /// <summary>The statistics used to size the tiny trees built for each purpose.</summary>

@@ -26,6 +26,9 @@ namespace Saxon.Hej.lib
         private bool pleaseClose;
         private int validationErrorLimit = int.MaxValue;
         private SpaceStrippingRule spaceStrippingRule;
+        private InvalidityHandler invalidityHandler;
+        private ValidationParams validationParams;
+        private ValidationStatisticsRecipient validationStatisticsRecipient;
 
         private ParseOptions copy() => (ParseOptions)MemberwiseClone();
 
@@ -166,6 +169,36 @@ namespace Saxon.Hej.lib
         {
             ParseOptions p = copy();
             p.spaceStrippingRule = rule;
+            return p;
+        }
+
+        /// <summary>The handler of validation errors; null to report them through the error reporter.</summary>
+        public InvalidityHandler getInvalidityHandler() => invalidityHandler;
+
+        public ParseOptions withInvalidityHandler(InvalidityHandler handler)
+        {
+            ParseOptions p = copy();
+            p.invalidityHandler = handler;
+            return p;
+        }
+
+        /// <summary>The values of the schema's parameters for this validation; null if none were supplied.</summary>
+        public ValidationParams getValidationParams() => validationParams;
+
+        public ParseOptions withValidationParams(ValidationParams validationParams)
+        {
+            ParseOptions p = copy();
+            p.validationParams = validationParams;
+            return p;
+        }
+
+        /// <summary>The recipient of the counts of schema components used in validation; null if none are kept.</summary>
+        public ValidationStatisticsRecipient getValidationStatisticsRecipient() => validationStatisticsRecipient;
+
+        public ParseOptions withValidationStatisticsRecipient(ValidationStatisticsRecipient recipient)
+        {
+            ParseOptions p = copy();
+            p.validationStatisticsRecipient = recipient;
             return p;
         }
 

@@ -1,6 +1,7 @@
 namespace Saxon.Hej.type
 {
     using System.Collections.Generic;
+    using Saxon.Hej.lib;
     using Saxon.Hej.om;
     using Saxon.Hej.s9api;
     using Saxon.Hej.trans;
@@ -11,7 +12,7 @@ namespace Saxon.Hej.type
     /// conversions and validation methods, and turned into a ValidationException when it must be
     /// thrown.
     /// </summary>
-    public class ValidationFailure : Location, ConversionResult
+    public class ValidationFailure : Invalidity, ConversionResult
     {
         private string message;
         private StructuredQName errorCode;
@@ -101,6 +102,9 @@ namespace Saxon.Hej.type
         {
             invalidNode = node;
         }
+
+        /// <summary>The invalid node, where it is known.</summary>
+        public NodeInfo getInvalidNode() => invalidNode;
 
         public void addOffendingNode(NodeInfo node)
         {
