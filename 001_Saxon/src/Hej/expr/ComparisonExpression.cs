@@ -11,10 +11,6 @@ namespace Saxon.Hej.expr
 
         Expression getRhsExpression();
 
-        Operand getLhs();
-
-        Operand getRhs();
-
         /// <summary>The operator applied to each pair of atomic values (FEQ, FNE, FLT...).</summary>
         OperatorSymbol getSingletonOperator();
 
