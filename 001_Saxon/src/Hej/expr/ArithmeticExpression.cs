@@ -90,30 +90,8 @@ namespace Saxon.Hej.expr
 
         private AtomicValue operandValue(Expression operand, XPathContext context)
         {
-            Item item = operand.evaluateItem(context);
-            if (item == null)
-            {
-                return null;
-            }
-            AtomicValue v;
-            if (item is AtomicValue av)
-            {
-                v = av;
-            }
-            else
-            {
-                AtomicSequence seq = item.atomize();
-                if (seq.getLength() > 1)
-                {
-                    throw new XPathException("An operand of an arithmetic expression must be a single atomic value", "XPTY0004", getLocation()).asTypeError();
-                }
-                v = (AtomicValue)seq.head();
-                if (v == null)
-                {
-                    return null;
-                }
-            }
-            return v.isUntypedAtomic() ? Converter.convert(v, BuiltInAtomicType.DOUBLE, context.getConfiguration().getConversionRules()) : v;
+            AtomicValue v = Atomizer.atomizeSingle(operand, this, "an arithmetic expression", context);
+            return v != null && v.isUntypedAtomic() ? Converter.convert(v, BuiltInAtomicType.DOUBLE, context.getConfiguration().getConversionRules()) : v;
         }
 
         public override Expression copy(RebindingMap rebindings)

@@ -67,6 +67,30 @@ namespace Saxon.Hej.expr
             }
         }
 
+        /// <summary>
+        /// The single atomic value of an operand, or null if it is empty; XPTY0004 if atomization
+        /// gives more than one value. The expression supplies the location and a description for the message.
+        /// </summary>
+        internal static AtomicValue atomizeSingle(Expression operand, Expression parent, string description, XPathContext context)
+        {
+            AtomicValue result = null;
+            SequenceIterator iter = operand.iterate(context);
+            Item item;
+            while ((item = iter.next()) != null)
+            {
+                foreach (AtomicValue v in item is AtomicValue av ? av : item.atomize())
+                {
+                    if (result != null)
+                    {
+                        throw new XPathException("A sequence of more than one item is not allowed as an operand of " + description,
+                            "XPTY0004", parent.getLocation()).asTypeError();
+                    }
+                    result = v;
+                }
+            }
+            return result;
+        }
+
         public override Expression copy(RebindingMap rebindings)
         {
             Atomizer a = new Atomizer(getBaseExpression().copy(rebindings), role);

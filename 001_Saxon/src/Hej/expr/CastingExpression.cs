@@ -42,20 +42,7 @@ namespace Saxon.Hej.expr
         /// </summary>
         protected AtomicValue atomizedOperand(XPathContext context)
         {
-            AtomicValue result = null;
-            SequenceIterator iter = getBaseExpression().iterate(context);
-            Item item;
-            while ((item = iter.next()) != null)
-            {
-                foreach (AtomicValue v in item.atomize())
-                {
-                    if (result != null)
-                    {
-                        throw new XPathException("Cannot cast a sequence of more than one item", "XPTY0004", getLocation()).asTypeError();
-                    }
-                    result = v;
-                }
-            }
+            AtomicValue result = Atomizer.atomizeSingle(getBaseExpression(), this, "a cast", context);
             if (result == null && !allowEmpty)
             {
                 throw new XPathException("Cannot cast an empty sequence to " + targetType.getDisplayName(), "XPTY0004", getLocation()).asTypeError();

@@ -66,10 +66,11 @@ namespace Saxon.Hej.expr
 
         private NodeInfo node(Expression operand, XPathContext context)
         {
-            Item item = operand.evaluateItem(context);
-            if (item != null && !(item is NodeInfo))
+            SequenceIterator iter = operand.iterate(context);
+            Item item = iter.next();
+            if (item != null && !(item is NodeInfo) || item != null && iter.next() != null)
             {
-                throw new XPathException("An operand of a node comparison must be a node", "XPTY0004", getLocation()).asTypeError();
+                throw new XPathException("An operand of a node comparison must be a single node", "XPTY0004", getLocation()).asTypeError();
             }
             return (NodeInfo)item;
         }

@@ -28,12 +28,7 @@ namespace Saxon.Hej.expr
 
         public override Item evaluateItem(XPathContext context)
         {
-            Item item = getBaseExpression().evaluateItem(context);
-            if (item == null)
-            {
-                return null;
-            }
-            AtomicValue v = item as AtomicValue ?? (AtomicValue)item.atomize().head();
+            AtomicValue v = Atomizer.atomizeSingle(getBaseExpression(), this, "unary minus", context);
             if (v != null && v.isUntypedAtomic())
             {
                 v = Converter.convert(v, BuiltInAtomicType.DOUBLE, context.getConfiguration().getConversionRules());

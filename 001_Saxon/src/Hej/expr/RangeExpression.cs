@@ -39,8 +39,7 @@ namespace Saxon.Hej.expr
 
         private IntegerValue bound(Expression operand, XPathContext context)
         {
-            Item item = operand.evaluateItem(context);
-            AtomicValue v = item == null ? null : item as AtomicValue ?? (AtomicValue)item.atomize().head();
+            AtomicValue v = Atomizer.atomizeSingle(operand, this, "the 'to' operator", context);
             if (v != null && v.isUntypedAtomic())
             {
                 v = Converter.convert(v, BuiltInAtomicType.INTEGER, context.getConfiguration().getConversionRules());

@@ -142,17 +142,7 @@ namespace Saxon.Hej.expr
 
         private AtomicValue operandValue(Expression operand, XPathContext context)
         {
-            Item item = operand.evaluateItem(context);
-            if (item != null && !(item is AtomicValue))
-            {
-                AtomicSequence seq = item.atomize();
-                if (seq.getLength() > 1)
-                {
-                    throw new XPathException("An operand of a value comparison must be a single atomic value", "XPTY0004", getLocation()).asTypeError();
-                }
-                item = seq.head();
-            }
-            AtomicValue v = (AtomicValue)item;
+            AtomicValue v = Atomizer.atomizeSingle(operand, this, "a value comparison", context);
             return v != null && v.isUntypedAtomic() ? new StringValue(v.getUnicodeStringValue()) : v;
         }
 
