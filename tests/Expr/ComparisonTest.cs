@@ -28,6 +28,7 @@ namespace Saxon.Tests.Expr
             Assert.False(General(OperatorSymbol.EQUALS, Lit(U("1.0")), Lit(new StringValue("1"))));
             Assert.True(General(OperatorSymbol.LT, Lit(U("10")), Lit(U("9"))));
             Assert.True(General(OperatorSymbol.GT, Lit(U("10")), Lit(new Int64Value(9))));
+            Assert.True(General(OperatorSymbol.LT, Lit(U("PT1H")), Lit(DayTimeDurationValue.parseDayTimeDuration("PT2H"))));
             Assert.Equal("FORG0001", Code(() => General(OperatorSymbol.EQUALS, Lit(U("x")), Lit(new Int64Value(1)))));
             Assert.True(General(OperatorSymbol.EQUALS, Lit(new Int64Value(1), new Int64Value(2)), Lit(new Int64Value(3), new DoubleValue(2))));
             Assert.True(General(OperatorSymbol.NE, Lit(new Int64Value(1), new Int64Value(2)), Lit(new Int64Value(1))));

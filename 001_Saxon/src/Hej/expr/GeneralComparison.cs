@@ -13,7 +13,7 @@ namespace Saxon.Hej.expr
     /// A general comparison (= != &lt; &gt; &lt;= &gt;=): true if some pair of atomic values, one
     /// from each atomized operand, satisfies the corresponding value comparison, after an
     /// untypedAtomic value is converted to xs:double (against a number), xs:string (against
-    /// untypedAtomic or a string) or the primitive type of the other value.
+    /// untypedAtomic or a string), the duration subtype or else the primitive type of the other value.
     /// </summary>
     public abstract class GeneralComparison : BinaryExpression, ComparisonExpression
     {
@@ -79,6 +79,25 @@ namespace Saxon.Hej.expr
 
         /// <summary>The same comparison with the operands swapped and the operator inverted.</summary>
         protected internal abstract GeneralComparison getInverseComparison();
+
+        /// <summary>Type-checks the operands and records the comparison cardinality, putting a multi-valued operand first.</summary>
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            typeCheckChildren(visitor, contextInfo);
+            bool many0 = Cardinality.allowsMany(getLhsExpression().getCardinality());
+            bool many1 = Cardinality.allowsMany(getRhsExpression().getCardinality());
+            if (many1 && !many0)
+            {
+                GeneralComparison inverse = getInverseComparison();
+                ExpressionTool.copyLocationInfo(this, inverse);
+                inverse.comparer = comparer;
+                inverse.runtimeCheckNeeded = runtimeCheckNeeded;
+                inverse.comparisonCardinality = MANY_TO_ONE;
+                return inverse;
+            }
+            comparisonCardinality = many0 && many1 ? MANY_TO_MANY : many0 ? MANY_TO_ONE : ONE_TO_ONE;
+            return this;
+        }
 
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
 
@@ -155,7 +174,9 @@ namespace Saxon.Hej.expr
             {
                 return untyped;
             }
-            return Converter.convert(untyped, other.getPrimitiveType(), rules);
+            BuiltInAtomicType target = other is DayTimeDurationValue ? BuiltInAtomicType.DAY_TIME_DURATION
+                : other is YearMonthDurationValue ? BuiltInAtomicType.YEAR_MONTH_DURATION : other.getPrimitiveType();
+            return Converter.convert(untyped, target, rules);
         }
     }
 }

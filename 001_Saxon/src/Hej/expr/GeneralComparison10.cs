@@ -9,8 +9,8 @@ namespace Saxon.Hej.expr
 
     /// <summary>
     /// A general comparison in XPath 1.0 compatibility mode: a single boolean operand makes the
-    /// other operand compare by its effective boolean value, and a pair of values where one is a
-    /// number is compared as two xs:double values (a value that is not a number gives NaN).
+    /// other operand compare by its effective boolean value, and an ordering comparison, or a pair of
+    /// values where one is a number, compares two xs:double values (a value that is not a number gives NaN).
     /// </summary>
     public sealed class GeneralComparison10 : GeneralComparison
     {
@@ -32,7 +32,7 @@ namespace Saxon.Hej.expr
             {
                 foreach (AtomicValue b in rhs)
                 {
-                    bool numeric = a is NumericValue || b is NumericValue;
+                    bool numeric = a is NumericValue || b is NumericValue || singletonOperator != OperatorSymbol.FEQ && singletonOperator != OperatorSymbol.FNE;
                     if (numeric ? ValueComparison.compare(number(a), singletonOperator, number(b), c, false)
                         : compare(a, singletonOperator, b, c, runtimeCheckNeeded, context, getRetainedStaticContext()))
                     {
