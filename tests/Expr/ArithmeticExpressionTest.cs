@@ -50,6 +50,18 @@ namespace Saxon.Tests.Expr
         }
 
         [Fact]
+        public void RangeGivesAnIntegerRange()
+        {
+            Expression range = new RangeExpression(Literal.makeLiteral(new Int64Value(3)), Literal.makeLiteral(new UntypedAtomicValue(StringView.tidy("6"))));
+            GroundedValue v = SequenceTool.toGroundedValue(range.iterate(Context));
+            IntegerRange r = Assert.IsType<IntegerRange>(v);
+            Assert.Equal(4, r.getLength());
+            Assert.Equal("4 5", r.subsequence(1, 2).getUnicodeStringValue().ToString());
+            Assert.Null(new RangeExpression(Literal.makeLiteral(new Int64Value(3)), Literal.makeLiteral(new Int64Value(2))).iterate(Context).next());
+            Assert.Equal("XPTY0004", Code(() => new RangeExpression(Literal.makeLiteral(new DoubleValue(1)), Literal.makeLiteral(new Int64Value(2))).iterate(Context)));
+        }
+
+        [Fact]
         public void DateAndDurationArithmetic()
         {
             AtomicValue d = DateValue.parseDate("2024-02-28");

@@ -3,6 +3,7 @@ namespace Saxon.Hej.value
     using Saxon.Hej.om;
     using Saxon.Hej.str;
     using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
 
     /// <summary>
     /// A sequence of consecutive integers start, start+step, ... up to end (down to end for a
@@ -64,7 +65,7 @@ namespace Saxon.Hej.value
 
         public UnicodeString getUnicodeStringValue() => SequenceTool.getStringValue(this);
 
-        private sealed class RangeIterator : SequenceIterator
+        private sealed class RangeIterator : GroundedIterator
         {
             private readonly IntegerRange range;
             private int position;
@@ -75,6 +76,10 @@ namespace Saxon.Hej.value
             }
 
             public Item next() => range.itemAt(position++);
+
+            public GroundedValue materialize() => range;
+
+            public GroundedValue getResidue() => position == 0 ? range : range.subsequence(position, int.MaxValue);
         }
     }
 }
