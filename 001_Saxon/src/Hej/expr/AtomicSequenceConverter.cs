@@ -19,8 +19,6 @@ namespace Saxon.Hej.expr
             this.requiredItemType = requiredItemType;
         }
 
-        public AtomicType getRequiredItemType() => requiredItemType;
-
         public Converter getConverter() => converter;
 
         public void setConverter(Converter converter)

@@ -26,8 +26,6 @@ namespace Saxon.Hej.expr
             return sequence.getItemType().isPlainType() ? sequence : new Atomizer(sequence, role);
         }
 
-        public RoleDiagnostic getRole() => role;
-
         protected override OperandRole getOperandRole() => OperandRole.ATOMIC_SEQUENCE;
 
         public override string getExpressionName() => "data";

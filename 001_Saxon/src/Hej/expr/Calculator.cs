@@ -27,8 +27,6 @@ namespace Saxon.Hej.expr
             @operator = op;
         }
 
-        public int getOperator() => @operator;
-
         /// <summary>The operator code (PLUS..MOD) of an arithmetic operator symbol.</summary>
         public static int getTokenOperator(parser.OperatorSymbol op)
         {

@@ -40,7 +40,6 @@ namespace Saxon.Hej.expr
         public override Expression copy(RebindingMap rebindings)
         {
             CastExpression c = new CastExpression(getBaseExpression().copy(rebindings), getTargetType(), allowsEmpty());
-            c.converter = converter;
             ExpressionTool.copyLocationInfo(this, c);
             return c;
         }

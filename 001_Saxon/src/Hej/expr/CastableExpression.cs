@@ -45,7 +45,6 @@ namespace Saxon.Hej.expr
         public override Expression copy(RebindingMap rebindings)
         {
             CastableExpression c = new CastableExpression(getBaseExpression().copy(rebindings), getTargetType(), allowsEmpty());
-            c.converter = converter;
             ExpressionTool.copyLocationInfo(this, c);
             return c;
         }

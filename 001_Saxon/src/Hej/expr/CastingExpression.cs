@@ -13,7 +13,6 @@ namespace Saxon.Hej.expr
     {
         private readonly AtomicType targetType;
         private readonly bool allowEmpty;
-        protected Converter converter;
 
         protected CastingExpression(Expression source, AtomicType target, bool allowEmpty) : base(source)
         {
@@ -24,13 +23,6 @@ namespace Saxon.Hej.expr
         public AtomicType getTargetType() => targetType;
 
         public bool allowsEmpty() => allowEmpty;
-
-        public Converter getConverter() => converter;
-
-        public void setConverter(Converter converter)
-        {
-            this.converter = converter;
-        }
 
         protected override OperandRole getOperandRole() => OperandRole.SINGLE_ATOMIC;
 
@@ -57,7 +49,7 @@ namespace Saxon.Hej.expr
             {
                 throw new XPathException("Cannot cast to the abstract type " + targetType.getDisplayName(), "XPST0080", getLocation()).asStaticError();
             }
-            Converter c = converter ?? context.getConfiguration().getConversionRules().getConverter(value.getItemType(), targetType);
+            Converter c = context.getConfiguration().getConversionRules().getConverter(value.getItemType(), targetType);
             if (c == null)
             {
                 throw new XPathException("Casting from " + value.getItemType().getDisplayName() + " to " + targetType.getDisplayName() + " is not allowed",

@@ -23,8 +23,6 @@ namespace Saxon.Hej.expr
 
         public abstract Expression getRhsExpression();
 
-        public OperatorSymbol getComparisonOperator() => @operator;
-
         public OperatorSymbol getSingletonOperator() => @operator;
 
         public AtomicComparer getAtomicComparer() => new GenericAtomicComparer(CodepointCollator.getInstance(), ValueComparison.LANGUAGE_VERSION, null);

@@ -69,11 +69,6 @@ namespace Saxon.Hej.expr
         /// <summary>ONE_TO_ONE, MANY_TO_ONE or MANY_TO_MANY, as far as the operand cardinalities are known.</summary>
         public int getComparisonCardinality() => comparisonCardinality;
 
-        public void setComparisonCardinality(int card)
-        {
-            comparisonCardinality = card;
-        }
-
         /// <summary>True unless the operand types are known to be comparable.</summary>
         public bool needsRuntimeCheck() => runtimeCheckNeeded;
 

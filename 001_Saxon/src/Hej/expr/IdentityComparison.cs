@@ -28,8 +28,6 @@ namespace Saxon.Hej.expr
             generateIdEmulation = flag;
         }
 
-        public bool isGenerateIdEmulation() => generateIdEmulation;
-
         public override string getExpressionName() => "nodeComparison";
 
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;

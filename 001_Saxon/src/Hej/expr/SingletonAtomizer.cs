@@ -21,10 +21,6 @@ namespace Saxon.Hej.expr
             this.role = role;
         }
 
-        public bool isAllowEmpty() => allowEmpty;
-
-        public RoleDiagnostic getRole() => role;
-
         protected override OperandRole getOperandRole() => OperandRole.SINGLE_ATOMIC;
 
         public override string getExpressionName() => "atomizeSingleton";
