@@ -232,13 +232,6 @@ namespace Saxon.Hej.trans
             return typeError;
         }
 
-        /// <summary>Mark this as a type error and return it.</summary>
-        public XPathException asTypeError()
-        {
-            typeError = true;
-            return this;
-        }
-
         /// <summary>Mark the error as arising while evaluating a global variable (so the location of the caller is not relevant).</summary>
         public void setIsGlobalError(bool isGlobal)
         {
