@@ -1,6 +1,7 @@
 namespace Saxon.Hej.expr
 {
     using Saxon.Hej.om;
+    using Saxon.Hej.value;
 
     /// <summary>
     /// The declaration of a variable (local or global, parameter or range variable) to which
@@ -9,6 +10,9 @@ namespace Saxon.Hej.expr
     public interface Binding
     {
         StructuredQName getVariableQName();
+
+        /// <summary>The declared type of the variable.</summary>
+        SequenceType getRequiredType();
 
         /// <summary>The value of the variable in the given dynamic context.</summary>
         Sequence evaluateVariable(XPathContext context);

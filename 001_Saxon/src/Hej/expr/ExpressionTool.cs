@@ -149,5 +149,94 @@ namespace Saxon.Hej.expr
         {
             exp.resetLocalStaticProperties();
         }
+
+        /// <summary>
+        /// Give each range variable bound within the tree a slot of the stack frame, numbering from
+        /// <paramref name="nextFree"/>, and make the frame's slot manager (if any) large enough.
+        /// Returns the next slot number left free.
+        /// </summary>
+        public static int allocateSlots(Expression exp, int nextFree, SlotManager frame)
+        {
+            if (exp is Assignation a)
+            {
+                a.setSlotNumber(nextFree);
+                if (frame != null && frame.getNumberOfVariables() == nextFree)
+                {
+                    frame.allocateSlotNumber(a.getVariableQName(), a);
+                }
+                nextFree++;
+            }
+            foreach (Operand o in exp.operands())
+            {
+                nextFree = allocateSlots(o.getChildExpression(), nextFree, frame);
+            }
+            if (frame != null && frame.getNumberOfVariables() < nextFree)
+            {
+                frame.setNumberOfVariables(nextFree);
+            }
+            return nextFree;
+        }
+
+        /// <summary>True if the tree contains a reference to any of the given bindings.</summary>
+        public static bool dependsOnVariable(Expression exp, Binding[] bindings)
+        {
+            return processExpressionTree(exp, null, (e, r) =>
+                e is VariableReference v && global::System.Array.Exists(bindings, b => ReferenceEquals(b, v.getBinding())));
+        }
+
+        /// <summary>Make every reference to <paramref name="oldBinding"/> within the tree refer to <paramref name="newBinding"/>.</summary>
+        public static void rebindVariableReferences(Expression exp, Binding oldBinding, Binding newBinding)
+        {
+            processExpressionTree(exp, null, (e, r) =>
+            {
+                if (e is VariableReference v && ReferenceEquals(v.getBinding(), oldBinding))
+                {
+                    v.fixup(newBinding);
+                }
+                return false;
+            });
+        }
+
+        /// <summary>True if the tree contains a reference to a local variable bound outside it.</summary>
+        public static bool containsLocalVariableReference(Expression exp)
+        {
+            return processExpressionTree(exp, null, (e, r) =>
+            {
+                if (!(e is LocalVariableReference v))
+                {
+                    return false;
+                }
+                for (Expression p = v; p != null && p != exp; p = p.getParentExpression())
+                {
+                    if (ReferenceEquals(p.getParentExpression(), v.getBinding()))
+                    {
+                        return false;
+                    }
+                }
+                return true;
+            });
+        }
+
+        /// <summary>
+        /// True if the reference is evaluated repeatedly for one value of its binding: some expression
+        /// between it and the binding evaluates the operand leading to it more than once.
+        /// </summary>
+        public static bool isLoopingReference(VariableReference reference, LocalBinding binding)
+        {
+            Expression child = reference;
+            for (Expression parent = child.getParentExpression(); parent != null; child = parent, parent = parent.getParentExpression())
+            {
+                if (ReferenceEquals(parent, binding))
+                {
+                    return false;
+                }
+                Operand o = findOperand(parent, child);
+                if (o != null && o.isEvaluatedRepeatedly())
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
     }
 }
