@@ -125,6 +125,9 @@ namespace Saxon.Hej.expr
             public Item head() => get().head();
 
             public SequenceIterator iterate() => get().iterate();
+
+            /// <summary>Already repeatable: the value, once computed, is kept.</summary>
+            public Sequence makeRepeatable() => this;
         }
     }
 }

@@ -1,0 +1,28 @@
+using Saxon.Hej.expr;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.value;
+using Xunit;
+using static Saxon.Tests.Expr.LetExpressionTest;
+
+namespace Saxon.Tests.Expr
+{
+    public class ChooseTest
+    {
+        [Fact]
+        public void ChooseEvaluatesTheActionOfTheFirstTrueConditionOnly()
+        {
+            Literal f = Literal.makeLiteral(BooleanValue.FALSE), t = Literal.makeLiteral(BooleanValue.TRUE);
+            Choose ch = new Choose(new Expression[] { f, Ints(0), t, Ints(9) },
+                new Expression[] { Ints(1), Ints(2), Ints(3), Ints(4) });
+            XPathContextMajor c = ContextFor(ch);
+            Assert.Equal("3", Eval(ch, c));
+            Assert.Equal("3", ch.evaluateItem(c).getStringValue());
+            Assert.Equal(StaticProperty.EXACTLY_ONE, ch.getCardinality());
+
+            Choose none = new Choose(new Expression[] { f }, new Expression[] { Ints(1) });
+            Assert.Equal("", Eval(none, c));
+            Assert.Null(none.evaluateItem(c));
+            Assert.Equal(StaticProperty.ALLOWS_ZERO_OR_ONE, none.getCardinality());
+        }
+    }
+}
