@@ -24,5 +24,15 @@ namespace Saxon.Tests.Expr
             Assert.Null(none.evaluateItem(c));
             Assert.Equal(StaticProperty.ALLOWS_ZERO_OR_ONE, none.getCardinality());
         }
+
+        [Fact]
+        public void OnEmptyAndOnNonEmptyContentDependOnWhetherTheRestYieldsASignificantItem()
+        {
+            Expression[] Children(Expression first) => new Expression[] { first, new OnNonEmptyExpr(Ints(1)), new OnEmptyExpr(Ints(2)) };
+            ConditionalBlock vacuous = new ConditionalBlock(Children(new StringLiteral("")));
+            XPathContextMajor c = ContextFor(vacuous);
+            Assert.Equal(",2", Eval(vacuous, c));
+            Assert.Equal("5,1", Eval(new ConditionalBlock(Children(Ints(5))), c));
+        }
     }
 }

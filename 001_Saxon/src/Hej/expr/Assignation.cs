@@ -59,6 +59,9 @@ namespace Saxon.Hej.expr
             variableName = name;
         }
 
+        /// <summary>The variable name for display: a lexical QName.</summary>
+        public string getVariableName() => variableName.getDisplayName();
+
         public virtual SequenceType getRequiredType() => requiredType ?? SequenceType.ANY_SEQUENCE;
 
         public void setRequiredType(SequenceType type)

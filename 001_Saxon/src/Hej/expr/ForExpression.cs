@@ -17,6 +17,8 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "for";
 
+        public override string getStreamerName() => "ForExpression";
+
         /// <summary>The type of the variable: one item of the declared item type.</summary>
         public override SequenceType getRequiredType() => SequenceType.one(base.getRequiredType().getPrimaryType());
 

@@ -101,6 +101,8 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "varRef";
 
+        public override string getStreamerName() => "VariableReference";
+
         /// <summary>The value of the variable in the given dynamic context.</summary>
         public virtual Sequence evaluateVariable(XPathContext c) => constantValue ?? (Sequence)binding.evaluateVariable(c);
 

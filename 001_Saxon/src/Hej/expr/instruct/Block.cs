@@ -41,6 +41,8 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "sequence";
 
+        public override string getStreamerName() => "Block";
+
         public Operand[] getOperanda() => operanda;
 
         private Expression getChildExpression(int n) => operanda[n].getChildExpression();

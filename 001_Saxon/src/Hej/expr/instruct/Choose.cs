@@ -33,6 +33,8 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "choose";
 
+        public override string getStreamerName() => "Choose";
+
         /// <summary>The number of branches.</summary>
         public int size() => conditionOps.Length;
 
