@@ -46,6 +46,9 @@ namespace Saxon.Hej.expr
         /// <summary>The variable name in Q{uri}local form.</summary>
         public string getEQName() => variableName.getEQName();
 
+        /// <summary>The variable name as a lexical QName, for messages.</summary>
+        public string getDisplayName() => variableName.getDisplayName();
+
         /// <summary>
         /// Record what is known of the variable's value at compile time: its type, its value if it
         /// is a constant, and the special properties of the expression that computes it.
@@ -141,6 +144,6 @@ namespace Saxon.Hej.expr
             return binding == null ? variableName.GetHashCode() : System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(binding);
         }
 
-        public override string toShortString() => "$" + variableName.getDisplayName();
+        public override string toShortString() => "$" + getDisplayName();
     }
 }
