@@ -44,8 +44,6 @@ namespace Saxon.Hej.expr.instruct
 
         public IEnumerable<Operand> conditions() => conditionOps;
 
-        public IEnumerable<Operand> actions() => actionOps;
-
         /// <summary>The operands in the order condition 1, action 1, condition 2, action 2, ...</summary>
         public override IEnumerable<Operand> operands()
         {
