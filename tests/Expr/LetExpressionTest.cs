@@ -82,18 +82,24 @@ namespace Saxon.Tests.Expr
             Assert.False(let.isNeedsLazyEvaluation());
             Assert.Throws<XPathException>(() => Eval(let, c));
 
-            // for $x in (1,2) return let $y := $x (lazily) return ... : each $y keeps its own $x
-            ForExpression f = new ForExpression();
-            f.setVariableQName(Name("x"));
-            f.setSequence(Ints(1, 2));
+            // let $a := 1 return let $y := $a (lazily) return ((let $b := 2 return $b), $y), with $b
+            // reusing the slot of $a: $y still sees the 1 that $a held when $y was bound
+            LetExpression a = new LetExpression();
+            a.setVariableQName(Name("a"));
+            a.setSequence(Ints(1));
             LetExpression y = new LetExpression();
             y.setVariableQName(Name("y"));
-            y.setSequence(new LocalVariableReference(f));
+            y.setSequence(new LocalVariableReference(a));
             y.setNeedsLazyEvaluation(true);
-            y.setAction(new LocalVariableReference(y));
-            f.setAction(y);
-            c = ContextFor(f);
-            Assert.Equal("1,2", Eval(f, c));
+            LetExpression b = new LetExpression();
+            b.setVariableQName(Name("b"));
+            b.setSequence(Ints(2));
+            b.setAction(new LocalVariableReference(b));
+            y.setAction(new Block(new Expression[] { b, new LocalVariableReference(y) }));
+            a.setAction(y);
+            c = ContextFor(a);
+            b.setSlotNumber(a.getLocalSlotNumber());
+            Assert.Equal("2,1", Eval(a, c));
         }
     }
 }
