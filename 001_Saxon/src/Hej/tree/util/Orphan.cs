@@ -121,7 +121,9 @@ namespace Saxon.Hej.tree.util
 
         public NamespaceBinding[] getDeclaredNamespaces(NamespaceBinding[] buffer) => null;
 
-        public NamespaceMap getAllNamespaces() => null;
+        /// <summary>For an element, just the binding its own name needs; null for other kinds.</summary>
+        public NamespaceMap getAllNamespaces() =>
+            kind != Type.ELEMENT ? null : getNamespaceUri().isEmpty() ? NamespaceMap.emptyMap() : NamespaceMap.of(getPrefix(), getNamespaceUri());
 
         public SequenceIterator iterateAttributeAxis(NodePredicate predicate) => EmptyIterator.INSTANCE;
 
