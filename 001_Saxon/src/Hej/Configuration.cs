@@ -3,10 +3,14 @@ namespace Saxon.Hej
     using System.Collections.Generic;
     using Saxon.Ejava.lang;
     using Saxon.Callbacks;
+    using Saxon.Ejavax.xml.transform;
     using Saxon.Hej.@event;
+    using Saxon.Hej.expr.sort;
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
+    using Saxon.Hej.regex;
+    using Saxon.Hej.str;
     using Saxon.Hej.trans;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
@@ -55,6 +59,7 @@ namespace Saxon.Hej
                     booleanFeatures.add(f.code);
                 }
             }
+            Version.platform.initialize(this);
         }
 
         public NamePool getNamePool() => namePool;
@@ -166,6 +171,98 @@ namespace Saxon.Hej
         public void setResourceResolver(JJ_ResourceResolver resolver)
         {
             resourceResolver = resolver;
+        }
+
+        /// <summary>
+        /// An ActiveSource that delivers the document of a Source that is neither active nor a node
+        /// (a StreamSource, say), as the platform makes one; null if the platform does not recognize the Source.
+        /// </summary>
+        public virtual ActiveSource resolveSource(Source source, ParseOptions options, Configuration config) =>
+            Version.platform.resolveSource(source, options, config);
+
+        /// <summary>The regex engine used unless the flags choose one: "N" .NET, "J" the Java-style engine; else (null) the XPath engine.</summary>
+        public string getDefaultRegexEngine() => (string)getFeature(FeatureIndex.getData(Api.Feature.DEFAULT_REGEX_ENGINE.Code));
+
+        /// <summary>
+        /// Compile a regular expression of XPath/XSD syntax for the host language (for example "XP" or "XSD11").
+        /// Warnings, if a list is given, are added to it. Throws XPathException if the expression or flags are invalid.
+        /// </summary>
+        public virtual RegularExpression compileRegularExpression(UnicodeString regex, string flags, string hostLanguage, IList<string> warnings) =>
+            Version.platform.compileRegularExpression(this, regex, flags, hostLanguage, warnings);
+
+        private const string UCA_COLLATION_URI = "http://www.w3.org/2013/collation/UCA";
+        private const string SAXON_COLLATION_URI = "http://saxon.sf.net/collation";
+        private readonly Dictionary<string, StringCollator> collations = new Dictionary<string, StringCollator>();
+
+        /// <summary>
+        /// The collation a URI names: codepoint for null or the codepoint URI, a UCA collation, or a collation whose
+        /// query parameters (separated by ';' or '&amp;') the platform interprets. Null if the URI names no known collation;
+        /// throws XPathException if the parameters are in error.
+        /// </summary>
+        public StringCollator getCollation(string collationURI)
+        {
+            if (collationURI == null || collationURI == NamespaceConstant.CODEPOINT_COLLATION_URI)
+            {
+                return CodepointCollator.getInstance();
+            }
+            lock (collations)
+            {
+                if (collations.TryGetValue(collationURI, out StringCollator known))
+                {
+                    return known;
+                }
+            }
+            int q = collationURI.IndexOf('?');
+            string baseURI = q < 0 ? collationURI : collationURI.Substring(0, q);
+            StringCollator collator = null;
+            if (baseURI == UCA_COLLATION_URI)
+            {
+                collator = Version.platform.makeUcaCollator(collationURI, this);
+            }
+            else if (baseURI == SAXON_COLLATION_URI)
+            {
+                Properties props = new Properties();
+                if (q >= 0)
+                {
+                    foreach (string param in collationURI.Substring(q + 1).Split(';', '&'))
+                    {
+                        int eq = param.IndexOf('=');
+                        if (eq > 0)
+                        {
+                            props.setProperty(param.Substring(0, eq), global::System.Uri.UnescapeDataString(param.Substring(eq + 1)));
+                        }
+                    }
+                }
+                collator = Version.platform.makeCollation(this, props, collationURI);
+            }
+            if (collator != null)
+            {
+                lock (collations)
+                {
+                    collations[collationURI] = collator;
+                }
+            }
+            return collator;
+        }
+
+        private CollectionFinder collectionFinder;
+
+        /// <summary>Finds the collections that collection URIs name; the platform installs the standard one.</summary>
+        public CollectionFinder getCollectionFinder() => collectionFinder;
+
+        public void setCollectionFinder(CollectionFinder finder)
+        {
+            collectionFinder = finder;
+        }
+
+        private LocalizerFactory localizerFactory;
+
+        /// <summary>Supplies numberers for each language; the platform installs its own.</summary>
+        public LocalizerFactory getLocalizerFactory() => localizerFactory;
+
+        public void setLocalizerFactory(LocalizerFactory factory)
+        {
+            localizerFactory = factory;
         }
 
         /// <summary>The options for parsing source documents, as this configuration's features set them.</summary>

@@ -110,8 +110,6 @@ namespace Saxon.Hej
         /// </summary>
         bool canReturnCollationKeys(StringCollator collation);
 
-        AtomicMatchKey getCollationKey(SimpleCollation namedCollation, string value);
-
         bool hasICUCollator();
 
         bool hasICUNumberer();

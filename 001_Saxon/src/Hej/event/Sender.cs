@@ -11,11 +11,14 @@ namespace Saxon.Hej.@event
         /// <summary>
         /// Deliver the source to the receiver, which is opened and closed. The receiver takes the
         /// source's system ID when it has one; null options mean the configuration's parse options.
+        /// Other Sources (a StreamSource, say) are made active by the configuration's resolveSource.
         /// </summary>
         public static void send(Source source, Receiver receiver, ParseOptions options)
         {
-            options ??= receiver.getPipelineConfiguration().getConfiguration().getParseOptions();
-            ActiveSource active = source as ActiveSource ?? (source as NodeInfo)?.asActiveSource();
+            Saxon.Hej.Configuration config = receiver.getPipelineConfiguration().getConfiguration();
+            options ??= config.getParseOptions();
+            ActiveSource active = source as ActiveSource ?? (source as NodeInfo)?.asActiveSource()
+                ?? config.resolveSource(source, options, config);
             if (active == null)
             {
                 throw new XPathException("A Source of class " + source.GetType().Name + " is not supported here");

@@ -5,7 +5,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Xml;
-using System.Impl.Helpers;
+using Saxon.Impl.Helpers;
 using Saxon.Ejava.lang;
 using Saxon.Ejava.net;
 using Saxon.Ejava.util;
