@@ -121,5 +121,13 @@ namespace Saxon.Tests.Platform
                 Directory.Delete(dir, true);
             }
         }
+
+        [Fact]
+        public void DynamicLoaderMakesOnlyTheTypesItKnows()
+        {
+            IDynamicLoader loader = Saxon.Hej.Version.platform.getDefaultDynamicLoader();
+            Assert.IsType<Saxon.Hej.serialize.MessageEmitter>(loader.getInstance("Saxon.Hej.serialize.MessageEmitter", null, null));
+            Assert.Throws<NotImplementedException>(() => loader.getClass("Saxon.Hej.serialize.XMLEmitter", null, null));
+        }
     }
 }
