@@ -59,6 +59,17 @@ namespace Saxon.Tests.Platform
         }
 
         [Fact]
+        public void StrictDtdValidationDropsIgnorableSpaceAndRejectsInvalidDocuments()
+        {
+            const string dtd = "<!DOCTYPE a [<!ELEMENT a (b)><!ELEMENT b EMPTY>]>";
+            ParseOptions strict = config.getParseOptions().withDTDValidationMode(Validation.STRICT);
+            NodeInfo a = firstChild(parse(new StreamSource(new StringReader(dtd + "<a> <b/> </a>")), strict));
+            Assert.Equal("b", firstChild(a).getDisplayName());
+            XPathException e = Assert.Throws<XPathException>(() => parse(new StreamSource(new StringReader(dtd + "<a><c/></a>")), strict));
+            Assert.Equal("SXXP0003", e.getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
         public void UnreadableOrUnsupportedSourcesAreErrors()
         {
             string missing = new Uri(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml")).AbsoluteUri;
