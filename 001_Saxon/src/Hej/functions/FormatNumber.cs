@@ -33,8 +33,7 @@ namespace Saxon.Hej.functions
             {
                 return StringView.of(dfs.getNaN());
             }
-            double d = number.getDoubleValue();
-            bool negative = number.signum() < 0 || d == 0 && double.IsNegative(d) && (number is DoubleValue || number is FloatValue);
+            bool negative = number.signum() < 0 || double.IsNegative(number.getDoubleValue());
             SubPicture pic = negative && pics.Length > 1 ? pics[1] : pics[0];
             UnicodeBuilder result = new UnicodeBuilder();
             if (negative && pics.Length == 1)
@@ -167,7 +166,7 @@ namespace Saxon.Hej.functions
                     throw bad("a grouping separator at the end of the integer part");
                 }
                 int count = 0;
-                bool digitSeen = false;
+                bool optionalSeen = false;
                 for (int i = wholeEnd; i >= first; i--)
                 {
                     if (cp[i] == dfs.getGroupingSeparator())
@@ -176,18 +175,22 @@ namespace Saxon.Hej.functions
                         continue;
                     }
                     count++;
-                    if (isDigit(cp[i]))
+                    if (!isDigit(cp[i]))
                     {
-                        minWholePartSize++;
-                        digitSeen = true;
+                        optionalSeen = true;
                     }
-                    else if (digitSeen)
+                    else if (optionalSeen)
                     {
                         throw bad("an optional digit after a mandatory digit in the integer part");
                     }
+                    else
+                    {
+                        minWholePartSize++;
+                    }
                 }
+                int wholeDigits = count;
                 count = 0;
-                bool optionalSeen = false;
+                optionalSeen = false;
                 for (int i = point + 1; point >= 0 && i <= mantissaEnd; i++)
                 {
                     if (cp[i] == dfs.getGroupingSeparator())
@@ -209,6 +212,10 @@ namespace Saxon.Hej.functions
                     {
                         optionalSeen = true;
                     }
+                }
+                if (wholeDigits + maxFractionPartSize == 0)
+                {
+                    throw bad("no digit or optional digit in the mantissa");
                 }
                 scalingFactor = minWholePartSize;
                 if (minWholePartSize == 0 && point < 0 && minFractionPartSize == 0)
@@ -248,8 +255,7 @@ namespace Saxon.Hej.functions
                 {
                     result.append(c);
                 }
-                double d = number.getDoubleValue();
-                if (double.IsInfinity(d))
+                if ((number is DoubleValue || number is FloatValue) && double.IsInfinity(number.getDoubleValue()))
                 {
                     result.append(dfs.getInfinity());
                 }

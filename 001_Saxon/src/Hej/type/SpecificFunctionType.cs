@@ -39,8 +39,6 @@ namespace Saxon.Hej.type
 
         public bool isAcceptReducedArity() => acceptReducedArity;
 
-        public int getArity() => argTypes.Length;
-
         public SequenceType[] getArgumentTypes() => argTypes;
 
         public SequenceType getResultType() => resultType;
@@ -113,11 +111,13 @@ namespace Saxon.Hej.type
             return false;
         }
 
+        /// <summary>Arrays are instances too and atomize to their members, so any atomic type may result.</summary>
+        public PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
+
         public ItemType getPrimitiveItemType() => AnyFunctionType.INSTANCE;
 
         /// <summary>Function types are not derived from a named type, so there is no fingerprint: -1.</summary>
         public int getPrimitiveType() => -1;
-        public PlainType getAtomizedItemType() => BuiltInAtomicType.ANY_ATOMIC;
 
         public double getDefaultPriority() => 0.5;
 
