@@ -3,7 +3,7 @@ namespace Saxon.Hej.expr.sort
     using Saxon.Hej.om;
 
     /// <summary>Orders nodes that may be in different trees: by document number, then by document order within a tree.</summary>
-    public class GlobalOrderComparer
+    public class GlobalOrderComparer : ItemOrderComparer
     {
         private static readonly GlobalOrderComparer instance = new GlobalOrderComparer();
 

@@ -3,7 +3,7 @@ namespace Saxon.Hej.expr.sort
     using Saxon.Hej.om;
 
     /// <summary>Orders nodes known to be in the same tree by document order.</summary>
-    public class LocalOrderComparer
+    public class LocalOrderComparer : ItemOrderComparer
     {
         private static readonly LocalOrderComparer instance = new LocalOrderComparer();
 
