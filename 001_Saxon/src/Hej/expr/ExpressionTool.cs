@@ -20,6 +20,14 @@ namespace Saxon.Hej.expr
             }
         }
 
+        /// <summary>The path expression start/step.</summary>
+        public static Expression makePathExpression(Expression start, Expression step)
+        {
+            SlashExpression path = new SlashExpression(start, step);
+            copyLocationInfo(start, path);
+            return path;
+        }
+
         /// <summary>
         /// The effective boolean value of a sequence delivered by an iterator: false if empty, true
         /// if it starts with a node, the value's own EBV for a single atomic value, and FORG0006
