@@ -15,6 +15,7 @@ namespace Saxon.Hej.expr
     {
         private readonly int axis;
         private readonly NodeTest test;
+        private ItemType itemType;
 
         public AxisExpression(int axis, NodeTest nodeTest)
         {
@@ -58,8 +59,18 @@ namespace Saxon.Hej.expr
             return err;
         }
 
+        /// <summary>Narrows the static type of the selected nodes, as found from a schema.</summary>
+        public void setItemType(ItemType type)
+        {
+            itemType = type;
+        }
+
         public override ItemType getItemType()
         {
+            if (itemType != null)
+            {
+                return itemType;
+            }
             if (test != null)
             {
                 return test.getItemType();
@@ -150,6 +161,7 @@ namespace Saxon.Hej.expr
         public override Expression copy(RebindingMap rebindings)
         {
             AxisExpression a2 = new AxisExpression(axis, test);
+            a2.itemType = itemType;
             ExpressionTool.copyLocationInfo(this, a2);
             return a2;
         }

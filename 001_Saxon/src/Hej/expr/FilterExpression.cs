@@ -36,6 +36,8 @@ namespace Saxon.Hej.expr
 
         public Expression getBase() => @base.getChildExpression();
 
+        public Expression getLhsExpression() => @base.getChildExpression();
+
         public Expression getFilter() => filter.getChildExpression();
 
         public Expression getActionExpression() => filter.getChildExpression();
@@ -81,25 +83,7 @@ namespace Saxon.Hej.expr
                 return item == null ? EmptyIterator.INSTANCE : SingletonIterator.makeIterator(item);
             }
             XPathContext c = context.newMinorContext();
-            c.trackFocus(getSelectExpression().iterate(context));
-            Expression predicate = getFilter();
-            return new ContextMappingIterator(c1 => matches(predicate, c1) ? SingletonIterator.makeIterator(c1.getContextItem()) : null, c);
-        }
-
-        private static bool matches(Expression predicate, XPathContext context)
-        {
-            SequenceIterator it = predicate.iterate(context);
-            Item first = it.next();
-            if (first is NumericValue n)
-            {
-                if (it.next() != null)
-                {
-                    throw new XPathException("Effective boolean value is not defined for a sequence of two or more numbers", "FORG0006", context)
-                        .withLocation(predicate.getLocation());
-                }
-                return n.compareTo(context.getCurrentIterator().position()) == 0;
-            }
-            return first != null && ExpressionTool.effectiveBooleanValue(new PrependIterator(first, it));
+            return new FilterIterator(c.trackFocus(getSelectExpression().iterate(context)), getFilter(), c);
         }
 
         public override Expression copy(RebindingMap rebindings)
