@@ -28,6 +28,14 @@ namespace Saxon.Hej.expr
             ExpressionTool.copyLocationInfo(@base, this);
         }
 
+        /// <summary>Set (by saxon:unindexed) when the optimizer must not replace the expression by an index lookup.</summary>
+        internal bool doNotIndex;
+
+        public void disableIndexing()
+        {
+            doNotIndex = true;
+        }
+
         public override string getExpressionName() => "filter";
 
         public override IEnumerable<Operand> operands() => operandList(@base, filter);
@@ -89,6 +97,7 @@ namespace Saxon.Hej.expr
         public override Expression copy(RebindingMap rebindings)
         {
             FilterExpression fe = new FilterExpression(getSelectExpression().copy(rebindings), getFilter().copy(rebindings));
+            fe.doNotIndex = doNotIndex;
             ExpressionTool.copyLocationInfo(this, fe);
             return fe;
         }

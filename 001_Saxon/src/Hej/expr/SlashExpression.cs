@@ -26,6 +26,14 @@ namespace Saxon.Hej.expr
             ExpressionTool.copyLocationInfo(start, this);
         }
 
+        /// <summary>Set (by saxon:unindexed) when the optimizer must not replace the expression by an index lookup.</summary>
+        internal bool doNotIndex;
+
+        public void disableIndexing()
+        {
+            doNotIndex = true;
+        }
+
         public override string getExpressionName() => "pathExpression";
 
         public override IEnumerable<Operand> operands() => operandList(start, step);
@@ -194,6 +202,7 @@ namespace Saxon.Hej.expr
         {
             SlashExpression s2 = new SlashExpression(getSelectExpression().copy(rebindings), getActionExpression().copy(rebindings));
             s2.contextItemType = contextItemType;
+            s2.doNotIndex = doNotIndex;
             ExpressionTool.copyLocationInfo(this, s2);
             return s2;
         }
