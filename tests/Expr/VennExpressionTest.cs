@@ -26,6 +26,9 @@ namespace Saxon.Tests.Expr
             Assert.Equal("b1 b2 c3 b4 x5 b5", Show(new VennExpression(all, OperatorSymbol.EXCEPT, Step(AxisInfo.CHILD, "a")).iterate(c)));
             Expression abs = new SlashExpression(Step(AxisInfo.CHILD, "a"), Step(AxisInfo.CHILD, "b"));
             Assert.Equal("b1 b2 b4", Show(new VennExpression(bs, OperatorSymbol.INTERSECT, abs).iterate(c)));
+            Expression firstB = FirstItemExpression.makeFirstItemExpression(bs);
+            Assert.Equal("b1", Show(new SingletonIntersectExpression(firstB, OperatorSymbol.INTERSECT, abs).iterate(c)));
+            Assert.Equal("", Show(new SingletonIntersectExpression(new LastItemExpression(bs), OperatorSymbol.INTERSECT, abs).iterate(c)));
         }
 
         [Fact]
