@@ -1,4 +1,6 @@
 using Saxon.Hej.expr;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.type;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.type.gnode;
@@ -29,6 +31,25 @@ namespace Saxon.Tests.Expr
             AxisExpression step = Step(AxisInfo.CHILD, "a");
             Assert.Equal("XPTY0020", Assert.Throws<XPathException>(() => step.iterate(Context(new Int64Value(3)))).getErrorCodeQName().getLocalPart());
             Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => step.iterate(Context(null))).getErrorCodeQName().getLocalPart());
+        }
+    
+        [Fact]
+        public void TypeCheckUsesTheStaticContextItemType()
+        {
+            ExpressionVisitor visitor = new ExpressionVisitor(Config);
+            ContextItemStaticInfo atomic = new ContextItemStaticInfo(BuiltInAtomicType.STRING);
+            XPathException e = Assert.Throws<XPathException>(() => Step(AxisInfo.CHILD, "a").typeCheck(visitor, atomic));
+            Assert.True(e.isStaticError());
+            Assert.Equal("XPTY0020", e.getErrorCodeQName().getLocalPart());
+            Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => Step(AxisInfo.CHILD, "a")
+                .typeCheck(visitor, new ContextItemStaticInfo(ErrorType.getInstance()))).getErrorCodeQName().getLocalPart());
+            ContextItemStaticInfo doc = new ContextItemStaticInfo(NodeKindType.DOCUMENT);
+            Assert.True(new AxisExpression(AxisInfo.PARENT, null).typeCheck(visitor, doc).isVacuousExpression());
+            // a relative path from a document node can be made absolute
+            SlashExpression path = new SlashExpression(Step(AxisInfo.CHILD, "r"), Step(AxisInfo.CHILD, "a"));
+            Assert.Same(path, path.typeCheck(visitor, doc));
+            Assert.Equal("(/)", path.tryToMakeAbsolute().getFirstStep().toShortString());
+            Assert.Null(new SlashExpression(Step(AxisInfo.CHILD, "r"), Step(AxisInfo.CHILD, "a")).tryToMakeAbsolute());
         }
     }
 }

@@ -21,18 +21,16 @@ namespace Saxon.Hej.expr.sort
                 }
                 nodes.Add(node);
             }
-            List<NodeInfo> sorted = new List<NodeInfo>(nodes.Count);
-            NodeInfo[] all = nodes.ToArray();
-            global::System.Array.Sort(all, (a, b) => comparer.compare(a, b));
-            foreach (NodeInfo n in all)
+            nodes.Sort((a, b) => comparer.compare(a, b));
+            int kept = 0;
+            for (int i = 0; i < nodes.Count; i++)
             {
-                if (sorted.Count == 0 || comparer.compare(sorted[sorted.Count - 1], n) != 0)
+                if (kept == 0 || comparer.compare(nodes[kept - 1], nodes[i]) != 0)
                 {
-                    sorted.Add(n);
+                    nodes[kept++] = nodes[i];
                 }
             }
-            nodes.Clear();
-            nodes.AddRange(sorted);
+            nodes.RemoveRange(kept, nodes.Count - kept);
         }
 
         public Item next() => index < nodes.Count ? nodes[index++] : null;
