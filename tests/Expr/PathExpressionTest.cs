@@ -1,4 +1,5 @@
 using Saxon.Hej.expr;
+using Saxon.Hej.expr.sort;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.type.gnode;
@@ -31,6 +32,13 @@ namespace Saxon.Tests.Expr
             // a single start node with an axis step needs no sort
             SimpleStepExpression simple = new SimpleStepExpression(new ContextItemExpression(), Step(AxisInfo.CHILD, "a"));
             Assert.Equal("a12 a45", Show(simple.iterate(Context(r))));
+            // a sorter applied only under a condition
+            Expression reversed = new AxisExpression(AxisInfo.ANCESTOR_OR_SELF, NodeKindType.ELEMENT);
+            DocumentSorter sorter = new DocumentSorter(reversed);
+            Assert.Equal("r12345", Show(sorter.iterate(Context(r))));
+            NodeInfo a1 = (NodeInfo)Step(AxisInfo.CHILD, "a").iterate(Context(r)).next();
+            Assert.Equal("r12345 a12", Show(new ConditionalSorter(Literal.makeLiteral(BooleanValue.TRUE), sorter).iterate(Context(a1))));
+            Assert.Equal("a12 r12345", Show(new ConditionalSorter(Literal.makeLiteral(BooleanValue.FALSE), sorter).iterate(Context(a1))));
         }
 
         [Fact]
