@@ -32,6 +32,9 @@ namespace Saxon.Tests.Expr
             // a single start node with an axis step needs no sort
             SimpleStepExpression simple = new SimpleStepExpression(new ContextItemExpression(), Step(AxisInfo.CHILD, "a"));
             Assert.Equal("a12 a45", Show(simple.iterate(Context(r))));
+            NodeInfo b1 = (NodeInfo)Step(AxisInfo.DESCENDANT, "b").iterate(Context(r)).next();
+            SimpleStepExpression up = new SimpleStepExpression(new ContextItemExpression(), new AxisExpression(AxisInfo.ANCESTOR, NodeKindType.ELEMENT));
+            Assert.Equal("r12345 a12", Show(up.iterate(Context(b1))));
             // a sorter applied only under a condition
             Expression reversed = new AxisExpression(AxisInfo.ANCESTOR_OR_SELF, NodeKindType.ELEMENT);
             DocumentSorter sorter = new DocumentSorter(reversed);

@@ -4,7 +4,7 @@ namespace Saxon.Hej.expr
     using Saxon.Hej.trans;
     using Saxon.Hej.tree.iter;
 
-    /// <summary>A path E/axis::test where E selects at most one node: the axis step is evaluated once, with no sorting.</summary>
+    /// <summary>A path E/axis::test where E selects at most one node: the axis step is evaluated once, sorted only for a reverse axis.</summary>
     public class SimpleStepExpression : SlashExpression
     {
         public SimpleStepExpression(Expression start, Expression step) : base(start, step)
@@ -24,7 +24,7 @@ namespace Saxon.Hej.expr
             }
             XPathContext c = context.newMinorContext();
             c.setCurrentIterator(new ManualIterator(origin));
-            return getActionExpression().iterate(c);
+            return order(getActionExpression().iterate(c));
         }
 
         public override Expression copy(RebindingMap rebindings)
