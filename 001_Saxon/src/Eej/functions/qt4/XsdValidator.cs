@@ -6,6 +6,7 @@ using Saxon.Hej.functions;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
+using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.type.gnode;
 using Saxon.Hej.value;
