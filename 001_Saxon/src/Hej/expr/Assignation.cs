@@ -54,6 +54,19 @@ namespace Saxon.Hej.expr
 
         public StructuredQName getVariableQName() => variableName;
 
+        /// <summary>Export as an element naming the variable and its slot, holding the operands in order.</summary>
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("var", variableName);
+            @out.emitAttribute("slot", slotNumber.ToString());
+            foreach (Operand o in operands())
+            {
+                o.getChildExpression().export(@out);
+            }
+            @out.endElement();
+        }
+
         public void setVariableQName(StructuredQName name)
         {
             variableName = name;

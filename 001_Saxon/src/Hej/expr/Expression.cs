@@ -39,6 +39,17 @@ namespace Saxon.Hej.expr
         /// <summary>A name for the kind of expression, used in diagnostics and exported plans.</summary>
         public virtual string getExpressionName() => GetType().Name;
 
+        /// <summary>Write this expression to an export: by default an element named after the expression, holding its operands in order.</summary>
+        public virtual void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            foreach (Operand o in operands())
+            {
+                o.getChildExpression().export(@out);
+            }
+            @out.endElement();
+        }
+
         /// <summary>The direct subexpressions, each with its role. The default is none.</summary>
         public virtual IEnumerable<Operand> operands() => new List<Operand>();
 

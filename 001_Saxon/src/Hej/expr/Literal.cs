@@ -42,6 +42,44 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "literal";
 
+        /// <summary>Export the value: one atomic value as its own element, anything else as a sequence of them.</summary>
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            if (value is AtomicValue av)
+            {
+                exportAtomicValue(av, @out);
+                return;
+            }
+            @out.startElement("literal", this);
+            @out.emitAttribute("count", value.getLength().ToString());
+            foreach (Item item in value.asIterable())
+            {
+                if (!(item is AtomicValue a))
+                {
+                    throw new UncheckedXPathException(new XPathException("Cannot export a literal holding " + Err.depictSequence(value)));
+                }
+                exportAtomicValue(a, @out);
+            }
+            @out.endElement();
+        }
+
+        /// <summary>Export an atomic value as an element "atomic" with its value and type (string values as "str").</summary>
+        public static void exportAtomicValue(AtomicValue value, Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            if (value is StringValue && value.getItemType() == BuiltInAtomicType.STRING)
+            {
+                @out.startElement("str");
+                @out.emitAttribute("val", value.getStringValue());
+            }
+            else
+            {
+                @out.startElement("atomic");
+                @out.emitAttribute("val", value.getStringValue());
+                @out.emitAttribute("type", value.getItemType().getEQName());
+            }
+            @out.endElement();
+        }
+
         /// <summary>
         /// The most specific item type known for the value: the type of a single atomic value, or of
         /// several atomic values of one type; xs:anyAtomicType for mixed atomic values; item() otherwise.

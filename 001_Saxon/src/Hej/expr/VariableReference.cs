@@ -104,6 +104,14 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "varRef";
 
+        /// <summary>Export as an element naming the variable referenced.</summary>
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", variableName);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "VariableReference";
 
         /// <summary>The value of the variable in the given dynamic context.</summary>
