@@ -1,7 +1,6 @@
 namespace Saxon.Hej.trace
 {
     using Saxon.Ejava.util;
-    using Saxon.Ejavax.xml.transform;
     using Saxon.Ejavax.xml.transform.stream;
     using Saxon.Hej.@event;
     using Saxon.Hej.expr;
@@ -121,6 +120,12 @@ namespace Saxon.Hej.trace
                 nextRole = null;
             }
             return ++depth;
+        }
+
+        /// <summary>Declare a namespace on the element just started.</summary>
+        public void @namespace(string prefix, NamespaceUri uri)
+        {
+            cco.@namespace(prefix, uri, ReceiverOption.NONE);
         }
 
         public void emitAttribute(string name, string value)
