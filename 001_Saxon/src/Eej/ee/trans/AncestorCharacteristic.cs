@@ -30,7 +30,8 @@ namespace Saxon.Eej.ee.trans
                 // For a parentless node this passes null into matchesItem.
                 return BooleanValue.get(pattern.matchesItem(node.getParent(), context));
             } else {
-                // The walk starts at the node itself, not its parent, and stops after the root.
+                // The walk starts at the parent and stops after the root.
+                node = (NodeInfo)node.getParent();
                 while (node != null) {
                     if (pattern.matchesItem(node, context)) {
                         return BooleanValue.TRUE;

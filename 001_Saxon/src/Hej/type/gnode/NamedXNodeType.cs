@@ -56,6 +56,11 @@ namespace Saxon.Hej.type.gnode
 
         public override bool isNillable() => nillable;
 
+        public override bool Equals(object obj) => obj is NamedXNodeType t && t.nodeKind == nodeKind && t.qNameTest.Equals(qNameTest)
+            && ReferenceEquals(t.contentType, contentType) && t.nillable == nillable;
+
+        public override int GetHashCode() => nodeKind ^ qNameTest.GetHashCode();
+
         public int getRequiredFingerprint() => qNameTest is SpecificQNameTest s ? s.getFingerprint() : -1;
 
         public override int getRequiredFingerprint(int kind) => kind == nodeKind ? getRequiredFingerprint() : -1;
