@@ -50,6 +50,13 @@ namespace Saxon.Tests.Patterns
             // the anchor is the context item: children of r
             Assert.Equal("a12 c3 a45", Matching(new AncestorQualifiedPattern(new ItemTypePattern(NodeKindType.ELEMENT), AnchorPattern.getInstance(), AxisInfo.PARENT), c));
 
+            // a[current()/x], current() being bound to the item matched, in the slot allocated for it
+            LocalVariableBinding cur = new LocalVariableBinding(new StructuredQName("", NamespaceUri.NULL, "current"), SequenceType.SINGLE_ITEM);
+            Pattern pc = new PatternThatSetsCurrent(new BasePatternWithPredicate(a, new SlashExpression(new LocalVariableReference(cur), Step(AxisInfo.CHILD, "x"))), cur);
+            XPathContextMajor framed = (XPathContextMajor)Context(c.getContextItem());
+            framed.openStackFrame(ExpressionTool.allocateSlots(pc, 0, null));
+            Assert.Equal("a45", Matching(pc, framed));
+
             Assert.Equal(0.0, b.getDefaultPriority());
             Assert.Equal(-0.5, new ItemTypePattern(NodeKindType.ELEMENT).getDefaultPriority());
             Assert.Equal(0.5, new AncestorQualifiedPattern(b, a, AxisInfo.PARENT).getDefaultPriority());

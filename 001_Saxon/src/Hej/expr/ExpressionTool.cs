@@ -174,6 +174,15 @@ namespace Saxon.Hej.expr
                 }
                 nextFree++;
             }
+            else if (exp is pattern.PatternThatSetsCurrent p)
+            {
+                p.getCurrentBinding().setSlotNumber(nextFree);
+                if (frame != null && frame.getNumberOfVariables() == nextFree)
+                {
+                    frame.allocateSlotNumber(p.getCurrentBinding().getVariableQName(), p.getCurrentBinding());
+                }
+                nextFree++;
+            }
             foreach (Operand o in exp.operands())
             {
                 nextFree = allocateSlots(o.getChildExpression(), nextFree, frame);
