@@ -3,6 +3,7 @@ using Saxon.Eej.ee.trans;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern;
+using Saxon.Hej.pattern.nodetest;
 using Saxon.Hej.type;
 using Saxon.Hej.type.gnode;
 using Saxon.Hej.value;
@@ -44,6 +45,9 @@ namespace Saxon.Tests.Patterns
             Assert.Equal("a12 a45", Matching(new BasePatternWithPredicate(a, Literal.makeLiteral(new Int64Value(1))), c));
             Assert.Equal("", Matching(new BasePatternWithPredicate(a, Literal.makeLiteral(new Int64Value(2))), c));
             Assert.Equal("a12 c3 a45", Matching(new UnionPattern(a, Name("c")), c));
+            NodeTest bTest = NamedXNodeType.make(Type.ELEMENT, NamespaceUri.NULL, "b", Config);
+            Assert.Equal("b2", Matching(new SimplePositionalPattern(bTest, 2), c));
+            Assert.Equal("b1 b4 b5", Matching(new SimplePositionalPattern(bTest, 1), c));
             Assert.Equal("b1 b2 b4", Matching(new ExceptPattern(b, new AncestorQualifiedPattern(b, Name("x"), AxisInfo.PARENT)), c));
             Assert.Equal("b4 b5", Matching(new IntersectPattern(b, new AncestorQualifiedPattern(b, new BasePatternWithPredicate(a, Step(AxisInfo.CHILD, "x")), AxisInfo.ANCESTOR)), c));
             Assert.Equal("b1 b2 b4", Matching(new AncestorQualifiedPattern(b, a, AxisInfo.PARENT), c));
