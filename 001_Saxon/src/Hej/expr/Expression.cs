@@ -405,6 +405,12 @@ namespace Saxon.Hej.expr
             }
         }
 
+        /// <summary>The elaborator for this expression; the default evaluates through iterate, evaluateItem and process.</summary>
+        public virtual elab.Elaborator getElaborator() => new elab.FallbackElaborator();
+
+        /// <summary>A new elaborator for this expression, bound to it.</summary>
+        public elab.Elaborator makeElaborator() { elab.Elaborator e = getElaborator(); e.setExpression(this); return e; }
+
         /// <summary>Run a chain of tail calls to completion.</summary>
         public static void dispatchTailCall(TailCall tailCall)
         {

@@ -1,0 +1,12 @@
+namespace Saxon.Hej.expr
+{
+    /// <summary>
+    /// The list of update actions collected while an updating expression is evaluated; they are applied
+    /// together once evaluation has finished.
+    /// </summary>
+    public interface PendingUpdateList
+    {
+        /// <summary>Apply the pending updates, revalidating the changed trees according to the validation mode.</summary>
+        void apply(XPathContext context, int validationMode);
+    }
+}
