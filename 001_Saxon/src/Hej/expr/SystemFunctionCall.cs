@@ -28,6 +28,8 @@ namespace Saxon.Hej.expr
 
         public override string getStreamerName() => getTargetFunction().getStreamerName();
 
+        public override elab.Elaborator getElaborator() => getTargetFunction().getElaborator();
+
         /// <summary>
         /// Optimizes the arguments, then lets the function rewrite the call. A call whose arguments are all
         /// literals is evaluated now, unless the function is marked LATE; if that fails the call is kept, so

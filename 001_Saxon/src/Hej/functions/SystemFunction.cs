@@ -86,6 +86,9 @@ namespace Saxon.Hej.functions
         /// <summary>Name of the streaming implementation of this function, or null if it has none.</summary>
         public virtual string getStreamerName() => null;
 
+        /// <summary>The elaborator for a call on this function; the default evaluates the call through its own iterate and evaluateItem.</summary>
+        public virtual expr.elab.Elaborator getElaborator() => new expr.elab.FallbackElaborator();
+
         /// <summary>A static call on this function with the given arguments.</summary>
         public virtual Expression makeFunctionCall(params Expression[] arguments)
         {
