@@ -168,7 +168,7 @@ namespace Saxon.Eej.ee.update
                             // With construction mode STRIP, or an untyped parent, the new
                             // attributes become untypedAtomic and lose ID and IDREF flags;
                             // otherwise their type is kept.
-                            if (expr.constructionMode == Saxon.Hej.expr.parser.Validation.STRIP ||
+                            if (expr.constructionMode == Saxon.Hej.lib.Validation.STRIP ||
                                 Saxon.Hej.type.Untyped.INSTANCE.Equals(parent.getSchemaType())) {
                                 type = BuiltInAtomicType.UNTYPED_ATOMIC;
                             } else {
@@ -234,7 +234,7 @@ namespace Saxon.Eej.ee.update
 						Receiver outputter = builder;
                         // The same stripping rule as for attributes applies: SkipValidator drops
                         // type annotations from the copied content.
-                        if (expr.constructionMode == Saxon.Hej.expr.parser.Validation.STRIP ||
+                        if (expr.constructionMode == Saxon.Hej.lib.Validation.STRIP ||
                             Saxon.Hej.type.Untyped.INSTANCE.Equals(parent.getSchemaType())) {
                             outputter = new SkipValidator(builder);
                         }

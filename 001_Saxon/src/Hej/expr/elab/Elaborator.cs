@@ -20,8 +20,6 @@ namespace Saxon.Hej.expr.elab
 
         public Expression getExpression() => expression;
 
-        public Configuration getConfiguration() => expression.getConfiguration();
-
         public abstract PullEvaluator elaborateForPull();
 
         public abstract PushEvaluator elaborateForPush();
