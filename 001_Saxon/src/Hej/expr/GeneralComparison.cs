@@ -1,11 +1,14 @@
 namespace Saxon.Hej.expr
 {
     using System.Collections.Generic;
+    using Saxon.Hej.expr.elab;
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.expr.sort;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
     using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
 
@@ -102,41 +105,78 @@ namespace Saxon.Hej.expr
 
         public override Item evaluateItem(XPathContext context) => BooleanValue.get(effectiveBooleanValue(context));
 
-        public override bool effectiveBooleanValue(XPathContext context)
+        public override bool effectiveBooleanValue(XPathContext context) => makeElaborator().elaborateForBoolean()(context);
+
+        public override Elaborator getElaborator() => new GeneralComparisonElaborator();
+
+        /// <summary>
+        /// Elaborates a general comparison into an evaluator that atomizes both operands and tests
+        /// the pairs existentially; subclasses may substitute a faster many-to-many strategy.
+        /// </summary>
+        public class GeneralComparisonElaborator : BooleanElaborator
         {
-            AtomicComparer c = comparer ?? new GenericAtomicComparer(null, ValueComparison.LANGUAGE_VERSION, context);
-            List<AtomicValue> rhs = null;
-            SequenceIterator left = new Atomizer(getLhsExpression(), null).iterate(context);
-            Item a;
-            while ((a = left.next()) != null)
+            public override BooleanEvaluator elaborateForBoolean()
             {
-                if (rhs == null)
+                GeneralComparison gc = (GeneralComparison)getExpression();
+                PullEvaluator lhs = gc.getLhsExpression().makeElaborator().elaborateForPull();
+                PullEvaluator rhs = gc.getRhsExpression().makeElaborator().elaborateForPull();
+                OperatorSymbol op = gc.singletonOperator;
+                bool check = gc.runtimeCheckNeeded;
+                RetainedStaticContext rsc = gc.getRetainedStaticContext();
+                Location loc = gc.getLocation();
+                return context =>
                 {
-                    rhs = new List<AtomicValue>();
-                    SequenceIterator right = new Atomizer(getRhsExpression(), null).iterate(context);
-                    Item b;
-                    while ((b = right.next()) != null)
-                    {
-                        rhs.Add((AtomicValue)b);
-                    }
-                }
-                foreach (AtomicValue b in rhs)
-                {
+                    AtomicComparer c = gc.comparer ?? new GenericAtomicComparer(null, ValueComparison.LANGUAGE_VERSION, context);
                     try
                     {
-                        if (compare((AtomicValue)a, singletonOperator, b, c, runtimeCheckNeeded, context, getRetainedStaticContext()))
-                        {
-                            left.close();
-                            return true;
-                        }
+                        return evaluateManyToMany(new MappingIterator(lhs(context), ATOMIZE), new MappingIterator(rhs(context), ATOMIZE),
+                            op, c, check, rsc, loc, context);
                     }
                     catch (XPathException e)
                     {
-                        throw e.maybeWithLocation(getLocation());
+                        throw e.maybeWithLocation(loc);
+                    }
+                };
+            }
+
+            /// <summary>
+            /// True if some pair of atomic values, one from each sequence, satisfies the singleton
+            /// operator. The right sequence is read only once the left one proves non-empty.
+            /// </summary>
+            public virtual bool evaluateManyToMany(SequenceIterator lhsIter, SequenceIterator rhsIter, OperatorSymbol singletonOperator,
+                AtomicComparer comparer, bool runTimeCheckNeeded, RetainedStaticContext staticContext, Location loc, XPathContext context)
+            {
+                List<AtomicValue> rhsValues = null;
+                Item a;
+                while ((a = lhsIter.next()) != null)
+                {
+                    if (rhsValues == null)
+                    {
+                        rhsValues = new List<AtomicValue>();
+                        for (Item b; (b = rhsIter.next()) != null;)
+                        {
+                            rhsValues.Add((AtomicValue)b);
+                        }
+                    }
+                    foreach (AtomicValue b in rhsValues)
+                    {
+                        if (compare((AtomicValue)a, singletonOperator, b, comparer, runTimeCheckNeeded, context, staticContext))
+                        {
+                            lhsIter.close();
+                            return true;
+                        }
                     }
                 }
+                rhsIter.close();
+                return false;
             }
-            return false;
+
+            private static readonly MappingFunction ATOMIZE = new AtomizingFunction();
+
+            private sealed class AtomizingFunction : MappingFunction
+            {
+                public SequenceIterator map(Item item) => item is AtomicValue ? SingletonIterator.makeIterator(item) : item.atomize().iterate();
+            }
         }
 
         /// <summary>
