@@ -68,6 +68,8 @@ namespace Saxon.Hej.expr
             return r is DoubleValue d ? d : DoubleValue.NaN;
         }
 
+        public override elab.Elaborator getElaborator() => new elab.FallbackElaborator();
+
         protected internal override GeneralComparison getInverseComparison()
         {
             GeneralComparison10 gc = new GeneralComparison10(getRhsExpression(), OperatorInfo.inverse(@operator), getLhsExpression());

@@ -1,5 +1,8 @@
 namespace Saxon.Hej.expr
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+
     /// <summary>
     /// The list of update actions collected while an updating expression is evaluated; they are applied
     /// together once evaluation has finished.
@@ -8,5 +11,8 @@ namespace Saxon.Hej.expr
     {
         /// <summary>Apply the pending updates, revalidating the changed trees according to the validation mode.</summary>
         void apply(XPathContext context, int validationMode);
+
+        /// <summary>The roots of the trees that the pending updates change.</summary>
+        ISet<MutableNodeInfo> getAffectedTrees();
     }
 }

@@ -10,7 +10,7 @@ namespace Saxon.Hej.tree.linked
     /// The document node of a linked tree, and the tree's information as a whole. A tree built without
     /// a document node hangs from an imaginary one, which is not seen as its element's parent.
     /// </summary>
-    public sealed class DocumentImpl : ParentNodeImpl, TreeInfo
+    public sealed class DocumentImpl : ParentNodeImpl, TreeInfo, MutableDocumentInfo
     {
         private readonly Configuration config;
         private readonly long documentNumber = GenericTreeInfo.allocateDocumentNumber();
@@ -77,6 +77,12 @@ namespace Saxon.Hej.tree.linked
             }
             visit(this);
             idTable = null;
+        }
+
+        public void resetIndexes()
+        {
+            idTable = null;
+            contentIds = null;
         }
 
         public Durability getDurability() => durability;
