@@ -1,0 +1,56 @@
+namespace Saxon.Hej.functions
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.sort;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.value;
+
+    /// <summary>fn:distinct-values($values, $collation?): the first of each group of equal values, NaN counting as equal to NaN.</summary>
+    public class DistinctValues : SystemFunction
+    {
+        /// <summary>The collation fixed by the static context, or null when it is passed as an argument.</summary>
+        public StringCollator getStringCollator() => getArity() > 1 ? null : defaultCollator(this);
+
+        internal static StringCollator defaultCollator(SystemFunction f)
+        {
+            RetainedStaticContext rsc = f.getRetainedStaticContext();
+            return rsc == null ? CodepointCollator.getInstance() : rsc.getConfiguration().getCollation(rsc.getDefaultCollationName());
+        }
+
+        internal static StringCollator collatorArgument(XPathContext context, Sequence arg)
+        {
+            string name = arg.head().getStringValue();
+            StringCollator collator = context.getConfiguration().getCollation(name);
+            if (collator == null)
+            {
+                throw new XPathException("Unknown collation " + name, "FOCH0002");
+            }
+            return collator;
+        }
+
+        public override Sequence call(XPathContext context, Sequence[] arguments)
+        {
+            StringCollator collator = arguments.Length > 1 ? collatorArgument(context, arguments[1]) : getStringCollator();
+            int timezone = context.getImplicitTimezone();
+            HashSet<AtomicMatchKey> seen = new HashSet<AtomicMatchKey>();
+            List<Item> result = new List<Item>();
+            SequenceIterator iter = arguments[0].iterate();
+            Item item;
+            while ((item = iter.next()) != null)
+            {
+                AtomicValue av = (AtomicValue)item;
+                AtomicMatchKey key = av.isNaN() ? AtomicSortComparer.COLLATION_KEY_NaN : av.getXPathMatchKey(collator, timezone, ValueComparison.LANGUAGE_VERSION);
+                if (seen.Add(key))
+                {
+                    result.Add(item);
+                }
+            }
+            return SequenceExtent.makeSequenceExtent(result);
+        }
+
+        public override string getStreamerName() => "DistinctValues";
+    }
+}
