@@ -1,0 +1,28 @@
+namespace Saxon.Hej.functions
+{
+    using Saxon.Hej.expr;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.trans;
+
+    /// <summary>A system function whose collation is known statically: the default collation of its static context.</summary>
+    public abstract class CollatingFunctionFixed : SystemFunction
+    {
+        private StringCollator stringCollator;
+
+        public StringCollator getStringCollator()
+        {
+            if (stringCollator == null)
+            {
+                RetainedStaticContext rsc = getRetainedStaticContext();
+                string uri = rsc == null ? null : rsc.getDefaultCollationName();
+                StringCollator collator = rsc == null ? expr.sort.CodepointCollator.getInstance() : rsc.getConfiguration().getCollation(uri);
+                if (collator == null)
+                {
+                    throw new XPathException("Unknown collation " + uri, "FOCH0002");
+                }
+                stringCollator = collator;
+            }
+            return stringCollator;
+        }
+    }
+}
