@@ -1,4 +1,7 @@
+using Saxon.Hej;
+using Saxon.Hej.expr;
 using Saxon.Hej.functions;
+using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.value;
@@ -8,7 +11,9 @@ namespace Saxon.Tests.Functions
 {
     public class StringFunctionsTest
     {
-        private static Sequence call(SystemFunction f, params Sequence[] args) => f.call(null, args);
+        private static readonly XPathContext Context = new Controller(new Configuration()).newXPathContext();
+
+        private static Sequence call(SystemFunction f, params Sequence[] args) => f.call(Context, args);
 
         private static string str(SystemFunction f, params Sequence[] args) => call(f, args).head().getStringValue();
 
@@ -30,11 +35,14 @@ namespace Saxon.Tests.Functions
             Assert.Equal("true", str(new Contains(), EmptySequence.getInstance(), EmptySequence.getInstance()));
             Assert.Equal("false", str(new Contains(), EmptySequence.getInstance(), new StringValue("a")));
             Assert.Equal("A\U0001F600", str(new CodepointsToString(), seq(Int64Value.makeIntegerValue(65), Int64Value.makeIntegerValue(0x1F600))));
-            foreach (long bad in new long[] { 0, 0xD800, 0xFFFE, 0x110000 })
+            foreach (long bad in new long[] { 0, 1, 0xD800, 0xFFFE, 0x110000, (1L << 32) + 65 })
             {
                 XPathException e = Assert.Throws<XPathException>(() => call(new CodepointsToString(), seq(Int64Value.makeIntegerValue(bad))));
                 Assert.Equal("FOCH0001", e.getErrorCodeQName().getLocalPart());
             }
+            Configuration xml11 = new Configuration();
+            xml11.setConfigurationProperty(Feature<string>.XML_VERSION, "1.1");
+            Assert.Equal("\u0001", new CodepointsToString().call(new Controller(xml11).newXPathContext(), new Sequence[] { Int64Value.makeIntegerValue(1) }).head().getStringValue());
         }
 
         [Fact]
