@@ -58,7 +58,7 @@ namespace Saxon.Hej.functions
             int scale = (int)global::System.Math.Max(-10000, global::System.Math.Min(10000, precision));
             if (val is IntegerValue iv)
             {
-                return scale >= 0 ? iv : IntegerValue.makeIntegerValue((BigInteger)BigDecimalUtils.Round(new BigDecimal(iv.asBigInteger(), 0), scale, rule));
+                return scale >= 0 ? IntegerValue.makeIntegerValue(iv.asBigInteger()) : IntegerValue.makeIntegerValue((BigInteger)BigDecimalUtils.Round(new BigDecimal(iv.asBigInteger(), 0), scale, rule));
             }
             if (val is DecimalValue)
             {
