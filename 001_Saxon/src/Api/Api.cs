@@ -145,7 +145,7 @@ namespace Saxon.Api
         /// <summary>
         /// Supply an action to be performed when the Destination is closed
         /// </summary>
-        void OnClose(Action action);
+        void OnClose(System.Action action);
     }
 
     public interface IResource {

@@ -1,4 +1,3 @@
-using Saxon.Hej.s9api.streams;
 using Saxon.Hej.type;
 
 namespace Saxon.Api
