@@ -24,5 +24,11 @@ namespace Saxon.Hej.functions
             }
             return stringCollator;
         }
+
+        /// <summary>Fixes the collation, in place of the default collation of the static context.</summary>
+        public void setStringCollator(StringCollator collator)
+        {
+            stringCollator = collator;
+        }
     }
 }

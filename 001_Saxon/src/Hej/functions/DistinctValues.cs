@@ -9,17 +9,8 @@ namespace Saxon.Hej.functions
     using Saxon.Hej.value;
 
     /// <summary>fn:distinct-values($values, $collation?): the first of each group of equal values, NaN counting as equal to NaN.</summary>
-    public class DistinctValues : SystemFunction
+    public class DistinctValues : CollatingFunctionFixed
     {
-        /// <summary>The collation fixed by the static context, or null when it is passed as an argument.</summary>
-        public StringCollator getStringCollator() => getArity() > 1 ? null : defaultCollator(this);
-
-        internal static StringCollator defaultCollator(SystemFunction f)
-        {
-            RetainedStaticContext rsc = f.getRetainedStaticContext();
-            return rsc == null ? CodepointCollator.getInstance() : rsc.getConfiguration().getCollation(rsc.getDefaultCollationName());
-        }
-
         internal static StringCollator collatorArgument(XPathContext context, Sequence arg)
         {
             string name = arg.head().getStringValue();

@@ -9,12 +9,12 @@ namespace Saxon.Hej.functions
     using Saxon.Hej.value;
 
     /// <summary>fn:index-of($input, $search, $collation?): positions of the items equal (by eq) to the search value; incomparable items are skipped.</summary>
-    public class IndexOf : SystemFunction
+    public class IndexOf : CollatingFunctionFixed
     {
-        /// <summary>The comparer for the default collation of the static context (the collation when none is passed as an argument).</summary>
+        /// <summary>The comparer for the fixed collation (the collation when none is passed as an argument).</summary>
         public AtomicComparer getAtomicComparer(XPathContext context)
         {
-            return new GenericAtomicComparer(DistinctValues.defaultCollator(this), ValueComparison.LANGUAGE_VERSION, context);
+            return new GenericAtomicComparer(getStringCollator(), ValueComparison.LANGUAGE_VERSION, context);
         }
 
         public override Sequence call(XPathContext context, Sequence[] arguments)

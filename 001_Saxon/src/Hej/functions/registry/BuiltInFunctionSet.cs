@@ -71,6 +71,7 @@ namespace Saxon.Hej.functions.registry
             for (int arity = minArity; arity <= maxArity; arity++)
             {
                 Entry e = new Entry(new StructuredQName(getConventionalPrefix(), getNamespace(), name), arity);
+                e.functionSet = this;
                 builder(e);
                 functionTable[name + "#" + arity] = e;
             }
@@ -148,6 +149,8 @@ namespace Saxon.Hej.functions.registry
             public Sequence[] resultIfEmpty;
             /// <summary>Per argument: the expression to use when the argument is omitted, or null.</summary>
             public Supplier<Expression>[] defaultValues;
+            /// <summary>The set that registered this entry, which also holds the entries for the other arities of the name.</summary>
+            public BuiltInFunctionSet functionSet;
 
             public Entry(StructuredQName name, int arity)
             {
