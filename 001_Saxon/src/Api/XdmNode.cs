@@ -117,5 +117,37 @@ namespace Saxon.Api
                 }
             }
         }
+
+        /// <summary>The nodes reached from this node along an axis, each an <c>XdmNode</c>, in axis order.</summary>
+        public IEnumerator<XdmNode> EnumerateAxis(XdmAxis axis)
+        {
+            NodeInfo node = Implementation;
+            SequenceIterator iter;
+            switch (axis)
+            {
+                case XdmAxis.Ancestor: iter = node.iterateAncestorAxis(null); break;
+                case XdmAxis.AncestorOrSelf: iter = node.iterateAncestorOrSelfAxis(null); break;
+                case XdmAxis.Attribute: iter = node.iterateAttributeAxis(null); break;
+                case XdmAxis.Child: iter = node.iterateChildAxis(null); break;
+                case XdmAxis.Descendant: iter = node.iterateDescendantAxis(null); break;
+                case XdmAxis.DescendantOrSelf: iter = node.iterateDescendantOrSelfAxis(null); break;
+                case XdmAxis.Following: iter = node.iterateFollowingAxis(null); break;
+                case XdmAxis.FollowingSibling: iter = node.iterateFollowingSiblingAxis(null); break;
+                case XdmAxis.Parent: iter = node.iterateParentAxis(null); break;
+                case XdmAxis.Preceding: iter = node.iteratePrecedingAxis(null); break;
+                case XdmAxis.PrecedingSibling: iter = node.iteratePrecedingSiblingAxis(null); break;
+                case XdmAxis.Self: iter = node.iterateSelfAxis(null); break;
+                default: throw new ArgumentException("The " + axis + " axis is not supported");
+            }
+            return Nodes(iter);
+        }
+
+        private static IEnumerator<XdmNode> Nodes(SequenceIterator iter)
+        {
+            for (Item item; (item = iter.next()) != null;)
+            {
+                yield return new XdmNode((NodeInfo)item);
+            }
+        }
     }
 }

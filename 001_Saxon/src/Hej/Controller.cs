@@ -87,6 +87,9 @@ namespace Saxon.Hej
             return pipe;
         }
 
+        /// <summary>A builder of a new tiny tree, fed through this execution's pipeline configuration.</summary>
+        public Builder makeBuilder() => new Saxon.Hej.tree.tiny.TinyBuilder(makePipelineConfiguration());
+
         /// <summary>A new outermost dynamic context for evaluating expressions under this controller.</summary>
         public XPathContextMajor newXPathContext() => new XPathContextMajor(this);
     }

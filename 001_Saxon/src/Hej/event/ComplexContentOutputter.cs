@@ -33,6 +33,7 @@ namespace Saxon.Hej.@event
         private readonly Stack<NamespaceMap> inScope = new Stack<NamespaceMap>();
         private readonly Stack<bool> isElement = new Stack<bool>();
         private bool previousAtomic = false;
+        private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
 
         public ComplexContentOutputter(Receiver next)
         {
@@ -40,6 +41,14 @@ namespace Saxon.Hej.@event
         }
 
         public Receiver getReceiver() => nextReceiver;
+
+        /// <summary>The language whose error codes are used for construction errors: XSLT's, or else XQuery's.</summary>
+        public void setHostLanguage(Saxon.Api.HostLanguage language)
+        {
+            hostLanguage = language;
+        }
+
+        private string code(string xslt, string xquery) => hostLanguage == Saxon.Api.HostLanguage.XSLT ? xslt : xquery;
 
         public void setPipelineConfiguration(PipelineConfiguration pipe) => nextReceiver.setPipelineConfiguration(pipe);
         public PipelineConfiguration getPipelineConfiguration() => nextReceiver.getPipelineConfiguration();
@@ -127,7 +136,7 @@ namespace Saxon.Hej.@event
             if (declaredPrefixes.Contains(prefix) && existing != null && !existing.Equals(namespaceUri))
             {
                 throw new XPathException("Cannot create two namespace nodes with the same prefix mapped to different URIs (prefix=\"" +
-                    prefix + "\", URIs=(\"" + existing + "\", \"" + namespaceUri + "\"))", "XTDE0430");
+                    prefix + "\", URIs=(\"" + existing + "\", \"" + namespaceUri + "\"))", code("XTDE0430", "XQDY0102"));
             }
             declaredPrefixes.Add(prefix);
             pendingNamespaces = pendingNamespaces.bind(prefix, namespaceUri);
@@ -168,9 +177,9 @@ namespace Saxon.Hej.@event
         {
             if (isElement.Count == 0 || !isElement.Peek())
             {
-                return new XPathException("Cannot create " + what + " whose parent is a document node", "XPTY0004");
+                return new XPathException("Cannot create " + what + " whose parent is a document node", code("XTDE0420", "XPTY0004"));
             }
-            return new XPathException("Cannot create " + what + " after creating children of the containing element", "XTDE0410");
+            return new XPathException("Cannot create " + what + " after creating children of the containing element", code("XTDE0410", "XQTY0024"));
         }
 
         /// <summary>End of the start tag: the pending element is passed on, with its names fixed up against its namespaces.</summary>

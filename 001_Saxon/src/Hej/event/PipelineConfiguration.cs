@@ -15,6 +15,7 @@ namespace Saxon.Hej.@event
         private bool recoverFromValidationErrors;
         private ParseOptions parseOptions;
         private Dictionary<string, object> components;
+        private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
 
         public PipelineConfiguration(Configuration config)
         {
@@ -31,6 +32,7 @@ namespace Saxon.Hej.@event
             copyInformee = p.copyInformee;
             recoverFromValidationErrors = p.recoverFromValidationErrors;
             parseOptions = p.parseOptions;
+            hostLanguage = p.hostLanguage;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -45,6 +47,16 @@ namespace Saxon.Hej.@event
         {
             this.errorReporter = errorReporter;
         }
+
+        /// <summary>The language whose rules (notably error codes) apply to this pipeline.</summary>
+        public Saxon.Api.HostLanguage getHostLanguage() => hostLanguage;
+
+        public void setHostLanguage(Saxon.Api.HostLanguage language)
+        {
+            hostLanguage = language;
+        }
+
+        public bool isXSLT() => hostLanguage == Saxon.Api.HostLanguage.XSLT;
 
         public CopyInformee getCopyInformee() => copyInformee;
 

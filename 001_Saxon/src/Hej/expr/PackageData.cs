@@ -6,6 +6,8 @@ namespace Saxon.Hej.expr
         private readonly Configuration config;
         private bool schemaAware;
         private int localLicenseId = -1;
+        private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
+        private int hostLanguageVersion = 30;
 
         public PackageData(Configuration config)
         {
@@ -29,5 +31,16 @@ namespace Saxon.Hej.expr
         {
             localLicenseId = id;
         }
+
+        /// <summary>The language of the package and its version times ten (e.g. 30 for 3.0, 40 for 4.0).</summary>
+        public void setHostLanguage(Saxon.Api.HostLanguage language, int version)
+        {
+            hostLanguage = language;
+            hostLanguageVersion = version;
+        }
+
+        public Saxon.Api.HostLanguage getHostLanguage() => hostLanguage;
+
+        public int getHostLanguageVersion() => hostLanguageVersion;
     }
 }
