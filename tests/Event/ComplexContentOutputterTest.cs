@@ -16,6 +16,28 @@ namespace Saxon.Tests.Event
         private static readonly NamespaceUri B = NamespaceUri.of("http://b");
 
         [Fact]
+        public void ConstructionErrorsTakeTheHostLanguageCodes()
+        {
+            ComplexContentOutputter cco = new ComplexContentOutputter(new EventRecorder(new Configuration().makePipelineConfiguration()));
+            cco.setHostLanguage(Saxon.Api.HostLanguage.XQUERY);
+            cco.open();
+            cco.startDocument(0);
+            XPathException top = Assert.Throws<XPathException>(() =>
+                cco.attribute(new NoNamespaceName("z"), BuiltInAtomicType.UNTYPED_ATOMIC, "4", Loc.NONE, 0));
+            Assert.Equal("XPTY0004", top.getErrorCodeQName().getLocalPart());
+            cco.startElement(new NoNamespaceName("f"), Untyped.INSTANCE, Loc.NONE, 0);
+            cco.@namespace("q", A, 0);
+            XPathException clash = Assert.Throws<XPathException>(() => cco.@namespace("q", B, 0));
+            Assert.Equal("XQDY0102", clash.getErrorCodeQName().getLocalPart());
+            cco.append(StringValue.makeStringValue("a"));
+            XPathException late = Assert.Throws<XPathException>(() =>
+                cco.attribute(new NoNamespaceName("z"), BuiltInAtomicType.UNTYPED_ATOMIC, "4", Loc.NONE, 0));
+            Assert.Equal("XQTY0024", late.getErrorCodeQName().getLocalPart());
+            cco.setHostLanguage(Saxon.Api.HostLanguage.XSLT);
+            Assert.Equal("XTDE0410", Assert.Throws<XPathException>(() => cco.@namespace("r", A, 0)).getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
         public void ComposesElementsUnderTheRulesOfComplexContent()
         {
             EventRecorder rec = new EventRecorder(new Configuration().makePipelineConfiguration());
