@@ -145,22 +145,8 @@ namespace Saxon.Hej.lib
         /// <summary>True if the stream or reader of the source is to be closed once it has been read.</summary>
         public bool isPleaseCloseAfterUse() => pleaseClose;
 
-        public ParseOptions withPleaseCloseAfterUse(bool close)
-        {
-            ParseOptions p = copy();
-            p.pleaseClose = close;
-            return p;
-        }
-
         /// <summary>The number of validation errors after which validation stops; unlimited by default.</summary>
         public int getValidationErrorLimit() => validationErrorLimit;
-
-        public ParseOptions withValidationErrorLimit(int limit)
-        {
-            ParseOptions p = copy();
-            p.validationErrorLimit = limit;
-            return p;
-        }
 
         /// <summary>The rule for removing whitespace text when the document is built; null to use the configuration's rule.</summary>
         public SpaceStrippingRule getSpaceStrippingRule() => spaceStrippingRule;
@@ -194,13 +180,6 @@ namespace Saxon.Hej.lib
 
         /// <summary>The recipient of the counts of schema components used in validation; null if none are kept.</summary>
         public ValidationStatisticsRecipient getValidationStatisticsRecipient() => validationStatisticsRecipient;
-
-        public ParseOptions withValidationStatisticsRecipient(ValidationStatisticsRecipient recipient)
-        {
-            ParseOptions p = copy();
-            p.validationStatisticsRecipient = recipient;
-            return p;
-        }
 
         /// <summary>Close the input stream or reader of a StreamSource; other sources are left as they are.</summary>
         public static void close(Source source)
