@@ -114,6 +114,9 @@ namespace Saxon.Hej
         /// <summary>What is assumed of the context item when nothing is known: any item, possibly absent.</summary>
         public virtual ContextItemStaticInfo getDefaultContextItemStaticInfo() => makeContextItemStaticInfo(AnyItemType.INSTANCE, Optionality.IN_SCOPE);
 
+        /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
+        public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
+
         public virtual bool isLicensedFeature(int feature) => false;
 
         /// <summary>Throws a LicenseException: no licensed feature is available in this edition.</summary>
