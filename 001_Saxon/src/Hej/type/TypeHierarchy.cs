@@ -40,6 +40,10 @@ namespace Saxon.Hej.type
             {
                 return t2 is AnyItemType ? (t1 is AnyItemType ? Affinity.SAME_TYPE : Affinity.SUBSUMED_BY) : Affinity.SUBSUMES;
             }
+            if (t1 is NumericType || t2 is NumericType)
+            {
+                return Subsumption.uTypeRelationship(t1.getUType(), t2.getUType());
+            }
             if (t1 is AtomicType a1 && t2 is AtomicType a2)
             {
                 return Subsumption.schemaTypeRelationship(a1, a2);

@@ -24,12 +24,110 @@ namespace Saxon.Hej.functions.registry
             // == strings, regular expressions, QNames, URIs, booleans ==
 
             // == numbers, aggregates, dates, times, durations, formatting ==
+            {
+                ItemType xsNumeric = NumericType.getInstance();
+                BuiltInAtomicType xsAnyAtomic = BuiltInAtomicType.ANY_ATOMIC, xsString = BuiltInAtomicType.STRING, xsInteger = BuiltInAtomicType.INTEGER;
+                register("abs", 1, e => e.populate(() => new Abs(), xsNumeric, OPT, CARD0).arg(0, xsNumeric, OPT, EMPTY));
+                register("ceiling", 1, e => e.populate(() => new Ceiling(), xsNumeric, OPT, CARD0).arg(0, xsNumeric, OPT, EMPTY));
+                register("floor", 1, e => e.populate(() => new Floor(), xsNumeric, OPT, CARD0).arg(0, xsNumeric, OPT, EMPTY));
+                register("round", 1, 2, e => e.populate(() => new Round(), xsNumeric, OPT, CARD0)
+                    .arg(0, xsNumeric, OPT, EMPTY).arg(1, xsInteger, ONE, null));
+                register("round-half-to-even", 1, 2, e => e.populate(() => new RoundHalfToEven(), xsNumeric, OPT, CARD0)
+                    .arg(0, xsNumeric, OPT, EMPTY).arg(1, xsInteger, ONE, null));
+                register("number", 0, e => e.populate(() => new Number_1(), BuiltInAtomicType.DOUBLE, ONE, LATE));
+                register("number", 1, e => e.populate(() => new Number_1(), BuiltInAtomicType.DOUBLE, ONE, 0).arg(0, xsAnyAtomic, OPT, null));
+                register("format-integer", 2, 3, e => e.populate(() => new FormatInteger(), xsString, ONE, 0)
+                    .arg(0, xsInteger, OPT, null).arg(1, xsString, ONE, null).arg(2, xsString, OPT, null));
+                register("format-number", 2, 3, e => e.populate(() => new FormatNumber(), xsString, ONE, 0)
+                    .arg(0, xsNumeric, OPT, null).arg(1, xsString, ONE, null).arg(2, xsString, OPT, null));
+                register("sum", 1, e => e.populate(() => new Sum(), xsAnyAtomic, ONE, 0).arg(0, xsAnyAtomic, STAR, null));
+                register("sum", 2, e => e.populate(() => new Sum(), xsAnyAtomic, OPT, 0).arg(0, xsAnyAtomic, STAR, null).arg(1, xsAnyAtomic, OPT, null));
+                register("avg", 1, e => e.populate(() => new Average(), xsAnyAtomic, OPT, 0).arg(0, xsAnyAtomic, STAR, EMPTY));
+                register("min", 1, e => e.populate(() => new Minimax.Min(), xsAnyAtomic, OPT, LATE).arg(0, xsAnyAtomic, STAR, EMPTY));
+                register("max", 1, e => e.populate(() => new Minimax.Max(), xsAnyAtomic, OPT, LATE).arg(0, xsAnyAtomic, STAR, EMPTY));
+                register("min", 2, e => e.populate(() => new CollatingFunctionFree(), xsAnyAtomic, OPT, LATE).arg(0, xsAnyAtomic, STAR, EMPTY).arg(1, xsString, ONE, null));
+                register("max", 2, e => e.populate(() => new CollatingFunctionFree(), xsAnyAtomic, OPT, LATE).arg(0, xsAnyAtomic, STAR, EMPTY).arg(1, xsString, ONE, null));
+
+                registerAccessor("year-from-dateTime", BuiltInAtomicType.DATE_TIME, xsInteger, () => new AccessorFn.YearFromDateTime());
+                registerAccessor("month-from-dateTime", BuiltInAtomicType.DATE_TIME, xsInteger, () => new AccessorFn.MonthFromDateTime());
+                registerAccessor("day-from-dateTime", BuiltInAtomicType.DATE_TIME, xsInteger, () => new AccessorFn.DayFromDateTime());
+                registerAccessor("hours-from-dateTime", BuiltInAtomicType.DATE_TIME, xsInteger, () => new AccessorFn.HoursFromDateTime());
+                registerAccessor("minutes-from-dateTime", BuiltInAtomicType.DATE_TIME, xsInteger, () => new AccessorFn.MinutesFromDateTime());
+                registerAccessor("seconds-from-dateTime", BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.DECIMAL, () => new AccessorFn.SecondsFromDateTime());
+                registerAccessor("timezone-from-dateTime", BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.DAY_TIME_DURATION, () => new AccessorFn.TimezoneFromDateTime());
+                registerAccessor("year-from-date", BuiltInAtomicType.DATE, xsInteger, () => new AccessorFn.YearFromDateTime());
+                registerAccessor("month-from-date", BuiltInAtomicType.DATE, xsInteger, () => new AccessorFn.MonthFromDateTime());
+                registerAccessor("day-from-date", BuiltInAtomicType.DATE, xsInteger, () => new AccessorFn.DayFromDateTime());
+                registerAccessor("timezone-from-date", BuiltInAtomicType.DATE, BuiltInAtomicType.DAY_TIME_DURATION, () => new AccessorFn.TimezoneFromDateTime());
+                registerAccessor("hours-from-time", BuiltInAtomicType.TIME, xsInteger, () => new AccessorFn.HoursFromDateTime());
+                registerAccessor("minutes-from-time", BuiltInAtomicType.TIME, xsInteger, () => new AccessorFn.MinutesFromDateTime());
+                registerAccessor("seconds-from-time", BuiltInAtomicType.TIME, BuiltInAtomicType.DECIMAL, () => new AccessorFn.SecondsFromDateTime());
+                registerAccessor("timezone-from-time", BuiltInAtomicType.TIME, BuiltInAtomicType.DAY_TIME_DURATION, () => new AccessorFn.TimezoneFromDateTime());
+                registerAccessor("years-from-duration", BuiltInAtomicType.DURATION, xsInteger, () => new AccessorFn.YearsFromDuration());
+                registerAccessor("months-from-duration", BuiltInAtomicType.DURATION, xsInteger, () => new AccessorFn.MonthsFromDuration());
+                registerAccessor("days-from-duration", BuiltInAtomicType.DURATION, xsInteger, () => new AccessorFn.DaysFromDuration());
+                registerAccessor("hours-from-duration", BuiltInAtomicType.DURATION, xsInteger, () => new AccessorFn.HoursFromDuration());
+                registerAccessor("minutes-from-duration", BuiltInAtomicType.DURATION, xsInteger, () => new AccessorFn.MinutesFromDuration());
+                registerAccessor("seconds-from-duration", BuiltInAtomicType.DURATION, BuiltInAtomicType.DECIMAL, () => new AccessorFn.SecondsFromDuration());
+                foreach (BuiltInAtomicType t in new[] { BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.DATE, BuiltInAtomicType.TIME })
+                {
+                    string name = t == BuiltInAtomicType.DATE_TIME ? "dateTime" : t.getName();
+                    register("adjust-" + name + "-to-timezone", 1, e => e.populate(() => new AdjustToTimezone(), t, OPT, CARD0 | LATE).arg(0, t, OPT, EMPTY));
+                    register("adjust-" + name + "-to-timezone", 2, e => e.populate(() => new AdjustToTimezone(), t, OPT, CARD0)
+                        .arg(0, t, OPT, EMPTY).arg(1, BuiltInAtomicType.DAY_TIME_DURATION, OPT, null));
+                    foreach (int arity in new[] { 2, 5 })
+                    {
+                        register("format-" + name, arity, e => e.populate(() => new FormatDate(), xsString, OPT, CARD0)
+                            .arg(0, t, OPT, EMPTY).arg(1, xsString, ONE, null).arg(2, xsString, OPT, null).arg(3, xsString, OPT, null).arg(4, xsString, OPT, null));
+                    }
+                }
+                register("dateTime", 2, e => e.populate(() => new DateTimeConstructor(), BuiltInAtomicType.DATE_TIME, OPT, 0)
+                    .arg(0, BuiltInAtomicType.DATE, OPT, EMPTY).arg(1, BuiltInAtomicType.TIME, OPT, EMPTY));
+                register("current-dateTime", 0, e => e.populate(() => new DynamicContextAccessor.CurrentDateTime(), BuiltInAtomicType.DATE_TIME_STAMP, ONE, LATE));
+                register("current-date", 0, e => e.populate(() => new DynamicContextAccessor.CurrentDate(), BuiltInAtomicType.DATE, ONE, LATE));
+                register("current-time", 0, e => e.populate(() => new DynamicContextAccessor.CurrentTime(), BuiltInAtomicType.TIME, ONE, LATE));
+                register("implicit-timezone", 0, e => e.populate(() => new DynamicContextAccessor.ImplicitTimezone(), BuiltInAtomicType.DAY_TIME_DURATION, ONE, LATE));
+
+                void registerAccessor(string name, ItemType argType, ItemType resultType, Ejava.util.function.Supplier<SystemFunction> factory)
+                {
+                    register(name, 1, e => e.populate(factory, resultType, OPT, 0).arg(0, argType, OPT, EMPTY));
+                }
+            }
 
             // == nodes, documents, resources, context, diagnostics ==
 
             // == higher-order functions, maps, arrays, JSON ==
 
             // == sequences ==
+            {
+                ItemType anyItem = AnyItemType.INSTANCE;
+                register("empty", 1, e => e.populate(() => new Empty(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, anyItem, STAR | INS, null));
+                register("exists", 1, e => e.populate(() => new Exists(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, anyItem, STAR | INS, null));
+                register("count", 1, e => e.populate(() => new Count(), BuiltInAtomicType.INTEGER, ONE, 0).arg(0, anyItem, STAR | INS, null));
+                register("head", 1, e => e.populate(() => new HeadFn(), anyItem, OPT, 0).arg(0, anyItem, STAR | TRA, EMPTY));
+                register("tail", 1, e => e.populate(() => new TailFn(), anyItem, STAR, 0).arg(0, anyItem, STAR | TRA, EMPTY));
+                register("insert-before", 3, e => e.populate(() => new InsertBefore(), anyItem, STAR, 0)
+                    .arg(0, anyItem, STAR | TRA, null).arg(1, BuiltInAtomicType.INTEGER, ONE, null).arg(2, anyItem, STAR | TRA, null));
+                register("remove", 2, e => e.populate(() => new Remove(), anyItem, STAR, 0)
+                    .arg(0, anyItem, STAR | TRA, EMPTY).arg(1, BuiltInAtomicType.INTEGER, ONE, null));
+                register("reverse", 1, e => e.populate(() => new Reverse(), anyItem, STAR, 0).arg(0, anyItem, STAR | NAV, EMPTY));
+                register("subsequence", 2, e => e.populate(() => new Subsequence_2(), anyItem, STAR, 0)
+                    .arg(0, anyItem, STAR | TRA, EMPTY).arg(1, BuiltInAtomicType.DOUBLE, ONE, null));
+                register("subsequence", 3, e => e.populate(() => new Subsequence_3(), anyItem, STAR, 0)
+                    .arg(0, anyItem, STAR | TRA, EMPTY).arg(1, BuiltInAtomicType.DOUBLE, ONE, null).arg(2, BuiltInAtomicType.DOUBLE, ONE, null));
+                register("unordered", 1, e => e.populate(() => new Unordered(), anyItem, STAR, 0).arg(0, anyItem, STAR | TRA, EMPTY));
+                register("zero-or-one", 1, e => e.populate(() => new TreatFn.ZeroOrOne(), anyItem, OPT, 0).arg(0, anyItem, STAR | TRA, null));
+                register("one-or-more", 1, e => e.populate(() => new TreatFn.OneOrMore(), anyItem, PLUS, 0).arg(0, anyItem, STAR | TRA, null));
+                register("exactly-one", 1, e => e.populate(() => new TreatFn.ExactlyOne(), anyItem, ONE, 0).arg(0, anyItem, STAR | TRA, null));
+                register("index-of", 2, e => e.populate(() => new IndexOf(), BuiltInAtomicType.INTEGER, STAR, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY).arg(1, BuiltInAtomicType.ANY_ATOMIC, ONE, null));
+                register("index-of", 3, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.INTEGER, STAR, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY).arg(1, BuiltInAtomicType.ANY_ATOMIC, ONE, null).arg(2, BuiltInAtomicType.STRING, ONE, null));
+                register("distinct-values", 1, e => e.populate(() => new DistinctValues(), BuiltInAtomicType.ANY_ATOMIC, STAR, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY));
+                register("distinct-values", 2, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.ANY_ATOMIC, STAR, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY).arg(1, BuiltInAtomicType.STRING, ONE, null));
+            }
         }
     }
 }
