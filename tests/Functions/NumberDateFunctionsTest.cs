@@ -97,6 +97,98 @@ namespace Saxon.Tests.Functions
             Assert.Equal("FOCH0002", Error("max", Seq(S("a")), S("http://example.com/no-such-collation")));
         }
 
+        [Fact]
+        public void ComponentAccessorsAdjustmentAndCurrentDateTime()
+        {
+            AtomicValue dt = V("2002-03-07T10:09:05.5-05:00", BuiltInAtomicType.DATE_TIME);
+            Assert.Equal("2002,3,7,10,9,5.5,-PT5H", string.Join(",", Call("year-from-dateTime", dt), Call("month-from-dateTime", dt), Call("day-from-dateTime", dt),
+                Call("hours-from-dateTime", dt), Call("minutes-from-dateTime", dt), Call("seconds-from-dateTime", dt), Call("timezone-from-dateTime", dt)));
+            Assert.Equal("", Call("timezone-from-date", V("2002-03-07", BuiltInAtomicType.DATE)));
+            Assert.Equal("-1,-2,-3,-10,-30,-1.5", string.Join(",", Call("years-from-duration", V("-P1Y2M3DT10H30M1.5S", BuiltInAtomicType.DURATION)),
+                Call("months-from-duration", V("-P1Y2M", BuiltInAtomicType.DURATION)), Call("days-from-duration", V("-P3DT10H", BuiltInAtomicType.DURATION)),
+                Call("hours-from-duration", V("-PT10H30M", BuiltInAtomicType.DURATION)), Call("minutes-from-duration", V("-PT10H30M", BuiltInAtomicType.DURATION)),
+                Call("seconds-from-duration", V("-PT1.5S", BuiltInAtomicType.DURATION))));
+
+            Assert.Equal("2002-03-07T20:39:05.5+05:30", Call("adjust-dateTime-to-timezone", dt, V("PT5H30M", BuiltInAtomicType.DAY_TIME_DURATION)));
+            Assert.Equal("2002-03-07T10:09:05.5", Call("adjust-dateTime-to-timezone", dt, Empty));
+            Assert.Equal("2002-03-06-10:00", Call("adjust-date-to-timezone", V("2002-03-07-05:00", BuiltInAtomicType.DATE), V("-PT10H", BuiltInAtomicType.DAY_TIME_DURATION)));
+            Assert.Equal("10:00:00+01:00", Call("adjust-time-to-timezone", V("10:00:00", BuiltInAtomicType.TIME), V("PT1H", BuiltInAtomicType.DAY_TIME_DURATION)));
+            Assert.Equal("FODT0003", Error("adjust-time-to-timezone", V("10:00:00", BuiltInAtomicType.TIME), V("PT15H", BuiltInAtomicType.DAY_TIME_DURATION)));
+            Assert.Equal("FODT0003", Error("adjust-time-to-timezone", V("10:00:00", BuiltInAtomicType.TIME), V("PT1H0.5S", BuiltInAtomicType.DAY_TIME_DURATION)));
+
+            Assert.Equal("1999-12-31T12:00:00Z", Call("dateTime", V("1999-12-31", BuiltInAtomicType.DATE), V("12:00:00Z", BuiltInAtomicType.TIME)));
+            Assert.Equal("FORG0008", Error("dateTime", V("1999-12-31+01:00", BuiltInAtomicType.DATE), V("12:00:00Z", BuiltInAtomicType.TIME)));
+
+            string now = Call("current-dateTime");
+            Assert.Equal(now, Call("current-dateTime"));
+            Assert.StartsWith(Call("current-date").Substring(0, 10), now);
+            Assert.Equal(Call("implicit-timezone"), Call("timezone-from-dateTime", Context.getCurrentDateTime()));
+            Assert.Equal(Call("adjust-time-to-timezone", V("10:00:00", BuiltInAtomicType.TIME)),
+                Call("adjust-time-to-timezone", V("10:00:00", BuiltInAtomicType.TIME), Eval(XPath31FunctionSet.getInstance(), "implicit-timezone", new Sequence[0])));
+        }
+
+        [Fact]
+        public void FormatIntegerPictures()
+        {
+            string F(long n, string picture, string lang = null) =>
+                Call("format-integer", I(n), S(picture), lang == null ? Empty : S(lang));
+            Assert.Equal("0123|1,234,567|12,34,567|-5|1 000 000|٠٥", string.Join("|", F(123, "0000"), F(1234567, "#,##0"), F(1234567, "#,##,##0"), F(-5, "1"), F(1000000, "0 000"), F(5, "٠٠")));
+            Assert.Equal("fifteen|XIV|ab|21st|2nd|Twenty-First", string.Join("|", F(15, "w"), F(14, "I"), F(28, "a"), F(21, "1;o"), F(2, "0;o"), F(21, "Ww;o", "en")));
+            Assert.Equal("", Call("format-integer", Empty, S("1")));
+            foreach (string bad in new[] { "", "#0#", "1;x", "0,,0", ",0", "0a", "0١" })
+            {
+                Assert.Equal("FODF1310", Error("format-integer", I(1), S(bad)));
+            }
+        }
+
+        [Fact]
+        public void FormatDateTimePictures()
+        {
+            AtomicValue date = V("2002-12-31", BuiltInAtomicType.DATE);
+            AtomicValue time = V("14:05:09.5-05:00", BuiltInAtomicType.TIME);
+            string D(string picture) => Call("format-date", date, S(picture));
+            string T(string picture) => Call("format-time", time, S(picture));
+            Assert.Equal("31/12/2002|Tuesday, 31st December 2002|Dec TUE|02 02|365 1 1 tuesday|[2002]", string.Join("|",
+                D("[D01]/[M01]/[Y0001]"), D("[FNn], [D1o] [MNn] [Y]"), D("[MNn,*-3] [FN,*-3]"), D("[Y,2-2] [Y01]"), D("[d] [W] [w] [F]"), D("[[[Y]]]")));
+            Assert.Equal("2:05 PM -05:00|14:05:09.500|GMT-05:00|R|-0500|-5|pm|", string.Join("|",
+                T("[h]:[m01] [PN] [Z]"), T("[H01]:[m]:[s].[f001]"), T("[z]"), T("[ZZ]"), T("[Z0000]"), T("[Z0]"), T("[P]"), Call("format-time", V("10:00:00", BuiltInAtomicType.TIME), S("[Z]"))));
+            Assert.Equal("2002-12-31T14:05:09Z", Call("format-dateTime", V("2002-12-31T14:05:09Z", BuiltInAtomicType.DATE_TIME), S("[Y]-[M01]-[D01]T[H01]:[m]:[s][Z01:01t]")));
+            Assert.Equal("[Language: en]31|[Calendar: AD]31", Call("format-date", date, S("[D]"), S("xx-unknown"), Empty, Empty) + "|" + Call("format-date", date, S("[D]"), Empty, S("AH"), Empty));
+            Assert.Equal("", Call("format-date", Empty, S("[D]")));
+            Assert.Equal("FOFD1350", Error("format-date", date, S("[H]")));
+            Assert.Equal("FOFD1350", Error("format-time", time, S("[Y]")));
+            foreach (string bad in new[] { "[Q]", "[Y", "]", "[]", "[Y,0]", "[Y,3-2]" })
+            {
+                Assert.Equal("FOFD1340", Error("format-date", date, S(bad)));
+            }
+            Assert.Equal("FOFD1340", Error("format-date", date, S("[D]"), Empty, S("XX"), Empty));
+        }
+
+        [Fact]
+        public void MathFunctions()
+        {
+            string M(string name, params Sequence[] args) => Eval(MathFunctionSet.getInstance(31), name, args).head()?.getStringValue() ?? "()";
+            Assert.Equal("3.141592653589793|1024|1|1|-INF|100|0.7853981633974483|()", string.Join("|", M("pi"), M("pow", new DoubleValue(2), I(10)),
+                M("pow", DoubleValue.NaN, I(0)), M("sqrt", new DoubleValue(1)), M("log", new DoubleValue(0)), M("exp10", new DoubleValue(2)),
+                M("atan2", new DoubleValue(1), new DoubleValue(1)), M("sin", Empty)));
+            Assert.Null(MathFunctionSet.getInstance(31).getFunctionDetails("e", 0));
+            Assert.Equal("2.718281828459045", Eval(MathFunctionSet.getInstance(40), "e", new Sequence[0]).head().getStringValue());
+        }
+
+        [Fact]
+        public void SequenceCardinalityFunctions()
+        {
+            Sequence abc = Seq(S("a"), S("b"), S("c"));
+            Assert.Equal("a|b,c||a,b,c|a|a,b,c|3|2,3", string.Join("|", Call("head", abc), Call("tail", abc), Call("tail", Empty), Call("unordered", abc),
+                Call("exactly-one", S("a")), Call("one-or-more", abc), Call("count", abc), Call("index-of", Seq(S("a"), S("B"), S("b")), S("b"),
+                S("http://www.w3.org/2013/collation/UCA?strength=primary"))));
+            Assert.Equal("", Call("zero-or-one", Empty));
+            Assert.Equal("FORG0003", Error("zero-or-one", abc));
+            Assert.Equal("FORG0004", Error("one-or-more", Empty));
+            Assert.Equal("FORG0005", Error("exactly-one", Empty));
+            Assert.Equal("FORG0005", Error("exactly-one", abc));
+        }
+
         private const string NamespaceConstantCodepoint = "http://www.w3.org/2005/xpath-functions/collation/codepoint";
     }
 }
