@@ -61,6 +61,8 @@ namespace Saxon.Tests.Functions
             Assert.Equal("", Call("abs", Empty));
             Assert.Equal("xs:double 12", Typed("number", S("12")));
             Assert.Equal("NaN,NaN,1", Call("number", S("x")) + "," + Call("number", Empty) + "," + Call("number", BooleanValue.TRUE));
+            Assert.True(Config.getTypeHierarchy().isSubType(BuiltInAtomicType.SHORT, NumericType.getInstance()));
+            Assert.False(Config.getTypeHierarchy().isSubType(NumericType.getInstance(), BuiltInAtomicType.DECIMAL));
         }
 
         [Fact]
@@ -119,6 +121,7 @@ namespace Saxon.Tests.Functions
             Assert.Equal("1999-12-31T12:00:00Z", Call("dateTime", V("1999-12-31", BuiltInAtomicType.DATE), V("12:00:00Z", BuiltInAtomicType.TIME)));
             Assert.Equal("FORG0008", Error("dateTime", V("1999-12-31+01:00", BuiltInAtomicType.DATE), V("12:00:00Z", BuiltInAtomicType.TIME)));
 
+            Assert.StartsWith("xs:dateTimeStamp", Typed("current-dateTime"));
             string now = Call("current-dateTime");
             Assert.Equal(now, Call("current-dateTime"));
             Assert.StartsWith(Call("current-date").Substring(0, 10), now);

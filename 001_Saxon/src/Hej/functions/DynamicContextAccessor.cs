@@ -17,10 +17,10 @@ namespace Saxon.Hej.functions
 
         protected abstract AtomicValue evaluate(DateTimeValue now);
 
-        /// <summary>fn:current-dateTime.</summary>
+        /// <summary>fn:current-dateTime, an xs:dateTimeStamp.</summary>
         public class CurrentDateTime : DynamicContextAccessor
         {
-            protected override AtomicValue evaluate(DateTimeValue now) => now;
+            protected override AtomicValue evaluate(DateTimeValue now) => now.copyAsSubType(type.BuiltInAtomicType.DATE_TIME_STAMP);
         }
 
         /// <summary>fn:current-date.</summary>

@@ -32,6 +32,10 @@ namespace Saxon.Hej.type
         /// <summary>How the set of instances of <paramref name="t1"/> relates to that of <paramref name="t2"/>.</summary>
         public virtual Affinity relationship(ItemType t1, ItemType t2)
         {
+            if (t1 is NumericType || t2 is NumericType)
+            {
+                return Subsumption.uTypeRelationship(t1.getUType(), t2.getUType());
+            }
             if (t1 == t2)
             {
                 return Affinity.SAME_TYPE;
@@ -39,10 +43,6 @@ namespace Saxon.Hej.type
             if (t1 is AnyItemType || t2 is AnyItemType)
             {
                 return t2 is AnyItemType ? (t1 is AnyItemType ? Affinity.SAME_TYPE : Affinity.SUBSUMED_BY) : Affinity.SUBSUMES;
-            }
-            if (t1 is NumericType || t2 is NumericType)
-            {
-                return Subsumption.uTypeRelationship(t1.getUType(), t2.getUType());
             }
             if (t1 is AtomicType a1 && t2 is AtomicType a2)
             {

@@ -69,16 +69,16 @@ namespace Saxon.Hej.functions.registry
                 registerAccessor("hours-from-duration", BuiltInAtomicType.DURATION, xsInteger, () => new AccessorFn.HoursFromDuration());
                 registerAccessor("minutes-from-duration", BuiltInAtomicType.DURATION, xsInteger, () => new AccessorFn.MinutesFromDuration());
                 registerAccessor("seconds-from-duration", BuiltInAtomicType.DURATION, BuiltInAtomicType.DECIMAL, () => new AccessorFn.SecondsFromDuration());
-                foreach (BuiltInAtomicType t in new[] { BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.DATE, BuiltInAtomicType.TIME })
+                foreach (BuiltInAtomicType dtType in new[] { BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.DATE, BuiltInAtomicType.TIME })
                 {
-                    string name = t == BuiltInAtomicType.DATE_TIME ? "dateTime" : t.getName();
-                    register("adjust-" + name + "-to-timezone", 1, e => e.populate(() => new AdjustToTimezone(), t, OPT, CARD0 | LATE).arg(0, t, OPT, EMPTY));
-                    register("adjust-" + name + "-to-timezone", 2, e => e.populate(() => new AdjustToTimezone(), t, OPT, CARD0)
-                        .arg(0, t, OPT, EMPTY).arg(1, BuiltInAtomicType.DAY_TIME_DURATION, OPT, null));
-                    foreach (int arity in new[] { 2, 5 })
+                    string dtName = dtType == BuiltInAtomicType.DATE_TIME ? "dateTime" : dtType.getName();
+                    register("adjust-" + dtName + "-to-timezone", 1, e => e.populate(() => new AdjustToTimezone(), dtType, OPT, CARD0 | LATE).arg(0, dtType, OPT, EMPTY));
+                    register("adjust-" + dtName + "-to-timezone", 2, e => e.populate(() => new AdjustToTimezone(), dtType, OPT, CARD0)
+                        .arg(0, dtType, OPT, EMPTY).arg(1, BuiltInAtomicType.DAY_TIME_DURATION, OPT, null));
+                    foreach (int fmtArity in new[] { 2, 5 })
                     {
-                        register("format-" + name, arity, e => e.populate(() => new FormatDate(), xsString, OPT, CARD0)
-                            .arg(0, t, OPT, EMPTY).arg(1, xsString, ONE, null).arg(2, xsString, OPT, null).arg(3, xsString, OPT, null).arg(4, xsString, OPT, null));
+                        register("format-" + dtName, fmtArity, e => e.populate(() => new FormatDate(), xsString, OPT, CARD0)
+                            .arg(0, dtType, OPT, EMPTY).arg(1, xsString, ONE, null).arg(2, xsString, OPT, null).arg(3, xsString, OPT, null).arg(4, xsString, OPT, null));
                     }
                 }
                 register("dateTime", 2, e => e.populate(() => new DateTimeConstructor(), BuiltInAtomicType.DATE_TIME, OPT, 0)
