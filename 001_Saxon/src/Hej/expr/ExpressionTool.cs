@@ -183,6 +183,21 @@ namespace Saxon.Hej.expr
                 }
                 nextFree++;
             }
+            else if (exp is flwor.FLWORExpression fe)
+            {
+                foreach (flwor.Clause c in fe.getClauseList())
+                {
+                    foreach (LocalVariableBinding b in c.getRangeVariables())
+                    {
+                        b.setSlotNumber(nextFree);
+                        if (frame != null && frame.getNumberOfVariables() == nextFree)
+                        {
+                            frame.allocateSlotNumber(b.getVariableQName(), b);
+                        }
+                        nextFree++;
+                    }
+                }
+            }
             foreach (Operand o in exp.operands())
             {
                 nextFree = allocateSlots(o.getChildExpression(), nextFree, frame);

@@ -24,5 +24,8 @@ namespace Saxon.Hej.expr
         public bool comparesEqual(AtomicValue a, AtomicValue b) => toDouble(a) == toDouble(b);
 
         public string save() => "QUNC";
+
+        /// <summary>This comparer: it needs nothing from the context.</summary>
+        public AtomicComparer provideContext(XPathContext context) => this;
     }
 }

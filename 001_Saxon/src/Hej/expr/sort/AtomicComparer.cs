@@ -1,5 +1,6 @@
 namespace Saxon.Hej.expr.sort
 {
+    using Saxon.Hej.expr;
     using Saxon.Hej.lib;
     using Saxon.Hej.value;
 
@@ -16,5 +17,8 @@ namespace Saxon.Hej.expr.sort
 
         /// <summary>A string describing the comparer, for an exported package.</summary>
         string save();
+
+        /// <summary>A comparer like this one that takes what it needs (the implicit timezone) from the dynamic context.</summary>
+        AtomicComparer provideContext(XPathContext context);
     }
 }

@@ -2,7 +2,7 @@ namespace Saxon.Hej.expr.sort
 {
     using System.Collections.Generic;
 
-    /// <summary>The key of a composite grouping key: equal when the keys of all its parts are equal, in order.</summary>
+    /// <summary>The key of a composite grouping key: equal when the keys of all its parts are equal, in order (a null part, for an empty key, equals only null).</summary>
     public class CompositeAtomicKey
     {
         private readonly IList<AtomicMatchKey> keys;
@@ -20,7 +20,7 @@ namespace Saxon.Hej.expr.sort
             }
             for (int i = 0; i < keys.Count; i++)
             {
-                if (!keys[i].Equals(other.keys[i]))
+                if (!Equals(keys[i], other.keys[i]))
                 {
                     return false;
                 }
@@ -33,7 +33,7 @@ namespace Saxon.Hej.expr.sort
             int h = 0x3c7a1b;
             foreach (AtomicMatchKey k in keys)
             {
-                h = h * 31 + k.GetHashCode();
+                h = h * 31 + (k?.GetHashCode() ?? 0);
             }
             return h;
         }

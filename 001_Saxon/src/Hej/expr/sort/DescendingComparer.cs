@@ -32,5 +32,10 @@ namespace Saxon.Hej.expr.sort
         {
             return "DESC|" + baseComparer.save();
         }
+
+        public AtomicComparer provideContext(Saxon.Hej.expr.XPathContext context)
+        {
+            return new DescendingComparer(baseComparer.provideContext(context));
+        }
     }
 }

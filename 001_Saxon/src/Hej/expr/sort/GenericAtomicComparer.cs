@@ -102,6 +102,11 @@ namespace Saxon.Hej.expr.sort
             return "GAC|" + collator.getCollationURI();
         }
 
+        public AtomicComparer provideContext(XPathContext context)
+        {
+            return new GenericAtomicComparer(collator, languageVersion, context);
+        }
+
         private int compareNumbers(NumericValue a, NumericValue b)
         {
             if (languageVersion < 40 || !(isFloating(a) || isFloating(b)))

@@ -39,6 +39,9 @@ namespace Saxon.Hej.expr.sort
             return "NC11";
         }
 
+        /// <summary>This comparer: it needs nothing from the context.</summary>
+        public AtomicComparer provideContext(Saxon.Hej.expr.XPathContext context) => this;
+
         private static double asDouble(AtomicValue v)
         {
             if (v is NumericValue n)
