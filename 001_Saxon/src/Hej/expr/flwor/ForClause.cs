@@ -28,13 +28,7 @@ namespace Saxon.Hej.expr.flwor
             this.allowingEmpty = allowingEmpty;
         }
 
-        public bool isAllowingEmpty() => allowingEmpty;
-
         public Expression getSequence() => getChild(0);
-
-        public LocalVariableBinding getRangeVariable() => rangeVariable;
-
-        public LocalVariableBinding getPositionVariable() => positionVariable;
 
         public override LocalVariableBinding[] getRangeVariables() => present(rangeVariable, positionVariable);
 

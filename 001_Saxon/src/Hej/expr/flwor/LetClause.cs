@@ -17,8 +17,6 @@ namespace Saxon.Hej.expr.flwor
 
         public Expression getSequence() => getChild(0);
 
-        public LocalVariableBinding getRangeVariable() => rangeVariable;
-
         public override LocalVariableBinding[] getRangeVariables() => new[] { rangeVariable };
 
         public override string getClauseName() => "let";

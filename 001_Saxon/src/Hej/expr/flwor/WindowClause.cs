@@ -70,8 +70,6 @@ namespace Saxon.Hej.expr.flwor
             setChild(2, when);
         }
 
-        public bool isSliding() => sliding;
-
         public override LocalVariableBinding[] getRangeVariables()
         {
             List<LocalVariableBinding> all = new List<LocalVariableBinding> { windowVariable };

@@ -67,8 +67,6 @@ namespace Saxon.Hej.expr.sort
             this.emptyLeast = emptyLeast;
         }
 
-        public bool getEmptyLeast() => emptyLeast;
-
         /// <summary>Type-check the key with the focus it is given (that of the items sorted, or of the tuples), then the attributes.</summary>
         public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {

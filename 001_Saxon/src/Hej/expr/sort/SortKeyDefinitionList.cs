@@ -21,10 +21,6 @@ namespace Saxon.Hej.expr.sort
 
         public override IEnumerable<Operand> operands() => keys;
 
-        public int size() => keys.Length;
-
-        public SortKeyDefinition getSortKeyDefinition(int i) => (SortKeyDefinition)keys[i].getChildExpression();
-
         public IEnumerator<SortKeyDefinition> GetEnumerator()
         {
             foreach (Operand o in keys)
