@@ -90,6 +90,47 @@ namespace Saxon.Hej
         /// <summary>A builder of a new tiny tree, fed through this execution's pipeline configuration.</summary>
         public Builder makeBuilder() => new Saxon.Hej.tree.tiny.TinyBuilder(makePipelineConfiguration());
 
+        private readonly DocumentPool sourceDocumentPool = new DocumentPool();
+        private JJ_ResourceResolver resourceResolver;
+        private CollectionFinder collectionFinder;
+        private string defaultCollection;
+        private Logger traceFunctionDestination;
+
+        /// <summary>The documents loaded by URI in this execution, which fn:doc and its kin share.</summary>
+        public DocumentPool getDocumentPool() => sourceDocumentPool;
+
+        /// <summary>The resolver asked first (before the configuration's) for resources read in this execution; null if none.</summary>
+        public JJ_ResourceResolver getResourceResolver() => resourceResolver;
+
+        public void setResourceResolver(JJ_ResourceResolver resolver)
+        {
+            resourceResolver = resolver;
+        }
+
+        /// <summary>Finds collections for fn:collection and fn:uri-collection: this execution's finder, else the configuration's.</summary>
+        public CollectionFinder getCollectionFinder() => collectionFinder ?? config.getCollectionFinder();
+
+        public void setCollectionFinder(CollectionFinder finder)
+        {
+            collectionFinder = finder;
+        }
+
+        /// <summary>The URI of the collection that fn:collection() with no argument returns, or null if there is none.</summary>
+        public string getDefaultCollection() => defaultCollection;
+
+        public void setDefaultCollection(string uri)
+        {
+            defaultCollection = uri;
+        }
+
+        /// <summary>Where fn:trace writes: the logger set for this execution, else the configuration's.</summary>
+        public Logger getTraceFunctionDestination() => traceFunctionDestination ?? config.getLogger();
+
+        public void setTraceFunctionDestination(Logger destination)
+        {
+            traceFunctionDestination = destination;
+        }
+
         /// <summary>A new outermost dynamic context for evaluating expressions under this controller.</summary>
         public XPathContextMajor newXPathContext() => new XPathContextMajor(this);
     }

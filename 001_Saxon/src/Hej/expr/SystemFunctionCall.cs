@@ -26,6 +26,8 @@ namespace Saxon.Hej.expr
 
         protected internal override int computeSpecialProperties() => getTargetFunction().getSpecialProperties(getArguments());
 
+        public override int getIntrinsicDependencies() => getTargetFunction().getIntrinsicDependencies();
+
         public override string getStreamerName() => getTargetFunction().getStreamerName();
 
         public override elab.Elaborator getElaborator() => getTargetFunction().getElaborator();

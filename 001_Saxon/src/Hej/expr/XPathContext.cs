@@ -73,5 +73,8 @@ namespace Saxon.Hej.expr
 
         /// <summary>The implicit timezone, in minutes from UTC.</summary>
         int getImplicitTimezone();
+
+        /// <summary>The resolver asked first for resources read by functions such as fn:doc; null if there is none.</summary>
+        JJ_ResourceResolver getResourceResolver();
     }
 }

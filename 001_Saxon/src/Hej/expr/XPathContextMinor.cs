@@ -127,5 +127,7 @@ namespace Saxon.Hej.expr
         public DateTimeValue getCurrentDateTime() => controller.getCurrentDateTime();
 
         public int getImplicitTimezone() => controller.getImplicitTimezone();
+
+        public JJ_ResourceResolver getResourceResolver() => controller.getResourceResolver();
     }
 }

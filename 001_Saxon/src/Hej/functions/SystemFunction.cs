@@ -70,6 +70,15 @@ namespace Saxon.Hej.functions
             return card;
         }
 
+        /// <summary>The parts of the focus a call depends on beyond its arguments, as its CITEM, POSN and LAST properties say.</summary>
+        public virtual int getIntrinsicDependencies()
+        {
+            int p = details.properties;
+            return ((p & BuiltInFunctionSet.CITEM) != 0 ? StaticProperty.DEPENDS_ON_CONTEXT_ITEM : 0)
+                | ((p & BuiltInFunctionSet.POSN) != 0 ? StaticProperty.DEPENDS_ON_POSITION : 0)
+                | ((p & BuiltInFunctionSet.LAST) != 0 ? StaticProperty.DEPENDS_ON_LAST : 0);
+        }
+
         /// <summary>Special properties (StaticProperty) of a call with these arguments; by default none.</summary>
         public virtual int getSpecialProperties(Expression[] arguments) => 0;
 

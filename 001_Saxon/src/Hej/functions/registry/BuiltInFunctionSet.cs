@@ -28,6 +28,11 @@ namespace Saxon.Hej.functions.registry
         /// <summary>Property: calls must not be evaluated early (at compile time or out of a loop).</summary>
         public const int LATE = 512;
 
+        /// <summary>Properties: a call depends on the context item, the context position, the context size.</summary>
+        public const int CITEM = 4;
+        public const int POSN = 2048;
+        public const int LAST = 4096;
+
         /// <summary>Property: the result is empty only when argument 0 is empty.</summary>
         public const int CARD0 = 1 << 7;
 
