@@ -38,7 +38,7 @@ namespace Saxon.Hej.functions
             retainedStaticContext = rsc;
         }
 
-        public string getStaticBaseUriString() => retainedStaticContext.getStaticBaseUriString();
+        public string getStaticBaseUriString() => retainedStaticContext?.getStaticBaseUriString();
 
         public override StructuredQName getFunctionName() => details.name;
 

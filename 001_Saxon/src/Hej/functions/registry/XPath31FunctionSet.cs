@@ -67,6 +67,26 @@ namespace Saxon.Hej.functions.registry
                 .arg(1, node, ONE | NAV, null));
             register("position", 0, e => e.populate(() => new PositionAndLast.Position(), BuiltInAtomicType.INTEGER, ONE, POSN | LATE));
             register("last", 0, e => e.populate(() => new PositionAndLast.Last(), BuiltInAtomicType.INTEGER, ONE, LAST | LATE));
+            register("doc", 1, e => e.populate(() => new Doc(), type.gnode.NodeKindType.DOCUMENT, OPT, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY));
+            register("doc-available", 1, e => e.populate(() => new DocAvailable(), BuiltInAtomicType.BOOLEAN, ONE, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, BooleanValue.FALSE));
+            register("collection", 0, 1, e => e.populate(() => new CollectionFn(), Type.ITEM_TYPE, STAR, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, null));
+            register("uri-collection", 0, 1, e => e.populate(() => new UriCollection(), BuiltInAtomicType.ANY_URI, STAR, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, null));
+            register("unparsed-text", 1, 2, e => e.populate(() => new UnparsedText(), BuiltInAtomicType.STRING, OPT, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY)
+                .arg(1, BuiltInAtomicType.STRING, ONE, null));
+            register("unparsed-text-lines", 1, 2, e => e.populate(() => new UnparsedTextLines(), BuiltInAtomicType.STRING, STAR, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY)
+                .arg(1, BuiltInAtomicType.STRING, ONE, null));
+            register("unparsed-text-available", 1, 2, e => e.populate(() => new UnparsedTextAvailable(), BuiltInAtomicType.BOOLEAN, ONE, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, BooleanValue.FALSE)
+                .arg(1, BuiltInAtomicType.STRING, ONE, null));
+            register("environment-variable", 1, e => e.populate(() => new EnvironmentVariable(), BuiltInAtomicType.STRING, OPT, LATE)
+                .arg(0, BuiltInAtomicType.STRING, ONE, null));
+            register("available-environment-variables", 0, e => e.populate(() => new AvailableEnvironmentVariables(), BuiltInAtomicType.STRING, STAR, LATE));
 
             // == higher-order functions, maps, arrays, JSON ==
 
