@@ -130,6 +130,16 @@ namespace Saxon.Hej.trans
             return locator;
         }
 
+        private Sequence errorObject;
+
+        /// <summary>The value given as the third argument of fn:error, or null.</summary>
+        public Sequence getErrorObject() => errorObject;
+
+        public void setErrorObject(Sequence value)
+        {
+            errorObject = value;
+        }
+
         public void setLocator(Location locator)
         {
             this.locator = locator?.saveLocation();

@@ -87,6 +87,27 @@ namespace Saxon.Hej.functions.registry
             register("environment-variable", 1, e => e.populate(() => new EnvironmentVariable(), BuiltInAtomicType.STRING, OPT, LATE)
                 .arg(0, BuiltInAtomicType.STRING, ONE, null));
             register("available-environment-variables", 0, e => e.populate(() => new AvailableEnvironmentVariables(), BuiltInAtomicType.STRING, STAR, LATE));
+            register("parse-xml", 1, e => e.populate(() => new ParseXml(), new type.gnode.DocumentNodeType(type.gnode.NodeKindType.ELEMENT), OPT, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY));
+            register("parse-xml-fragment", 1, e => e.populate(() => new ParseXmlFragment(), type.gnode.NodeKindType.DOCUMENT, OPT, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY));
+            register("serialize", 1, 2, e => e.populate(() => new Serialize(), BuiltInAtomicType.STRING, ONE, 0)
+                .arg(0, Type.ITEM_TYPE, STAR, null)
+                .arg(1, Type.ITEM_TYPE, OPT, null));
+            register("deep-equal", 2, e => e.populate(() => new DeepEqual(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                .arg(0, Type.ITEM_TYPE, STAR | ABS, null)
+                .arg(1, Type.ITEM_TYPE, STAR | ABS, null));
+            register("deep-equal", 3, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                .arg(0, Type.ITEM_TYPE, STAR | ABS, null)
+                .arg(1, Type.ITEM_TYPE, STAR | ABS, null)
+                .arg(2, BuiltInAtomicType.STRING, ONE, null));
+            register("error", 0, 3, e => e.populate(() => new Error(), Type.ITEM_TYPE, STAR, LATE)
+                .arg(0, BuiltInAtomicType.QNAME, OPT, null)
+                .arg(1, BuiltInAtomicType.STRING, ONE, null)
+                .arg(2, Type.ITEM_TYPE, STAR, null));
+            register("trace", 1, 2, e => e.populate(() => new Trace(), Type.ITEM_TYPE, STAR, LATE)
+                .arg(0, Type.ITEM_TYPE, STAR | TRA, null)
+                .arg(1, BuiltInAtomicType.STRING, ONE, null));
 
             // == higher-order functions, maps, arrays, JSON ==
 
