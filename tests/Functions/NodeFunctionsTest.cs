@@ -116,7 +116,8 @@ namespace Saxon.Tests.Functions
             XPathContext c = Focus(b.getCurrentRoot());
             Assert.Equal("e=", Fn(c, "id", new StringValue("x")));
             Assert.Equal("refs=y x", Fn(c, "idref", new StringValue("x")));
-            Assert.Equal("refs=y x,refs=z", Fn(c, "idref", SequenceExtent.makeSequenceExtent(new List<Item> { new StringValue("z"), new StringValue("y") })));
+            Assert.Equal("refs=y x,refs=z", Fn(c, "idref", SequenceExtent.makeSequenceExtent(new List<Item> { new StringValue(" z "), new StringValue("y") })));
+            Assert.Equal("", Fn(c, "idref", new StringValue("y x")));
         }
 
         [Fact]

@@ -7,14 +7,23 @@ namespace Saxon.Hej.functions
 
     /// <summary>
     /// fn:idref($values, $node): the attributes and elements of type IDREF or IDREFS, in the document
-    /// containing the node (by default the context node), one of whose tokens equals one of the values.
+    /// containing the node (by default the context node), one of whose tokens equals one of the values (each taken
+    /// as one ID, whitespace trimmed; values that are not NCNames are ignored).
     /// </summary>
     public class Idref : SystemFunction
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             NodeInfo root = Id.getDocument(this, context, arguments);
-            HashSet<string> wanted = new HashSet<string>(Id.tokens(arguments[0]));
+            HashSet<string> wanted = new HashSet<string>();
+            foreach (Item v in arguments[0].materialize().asIterable())
+            {
+                string id = Whitespace.trim(v.getStringValue());
+                if (NameChecker.isValidNCName(id))
+                {
+                    wanted.Add(id);
+                }
+            }
             List<NodeInfo> result = new List<NodeInfo>();
             SequenceIterator elements = root.iterateDescendantAxis(type.gnode.NodeKindType.ELEMENT);
             for (NodeInfo e; (e = (NodeInfo)elements.next()) != null;)
