@@ -52,7 +52,7 @@ namespace Saxon.Tests.Static
 
             Expression mixed = Literal.makeLiteral(SequenceTool.fromItems(new Int64Value(1), new StringValue("x")));
             c = Check(mixed, BuiltInAtomicType.INTEGER.oneOrMore(), Arg);
-            SequenceIterator iter = ((ItemChecker)c).iterate(context);
+            SequenceIterator iter = c.iterate(context);
             Assert.Equal(1L, ((Int64Value)iter.next()).longValue());
             XPathException e2 = Assert.Throws<XPathException>(() => iter.next());
             Assert.True(e2.isTypeError());

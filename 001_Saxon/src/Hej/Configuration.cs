@@ -117,6 +117,22 @@ namespace Saxon.Hej
         /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
+        /// <summary>
+        /// A parser for expressions of a language: "XP" for XPath. Updating expressions need a licensed edition.
+        /// </summary>
+        public virtual XPathParser newExpressionParser(string language, bool updating, expr.StaticContext env)
+        {
+            if (updating)
+            {
+                throw new IllegalArgumentException("XQuery Update requires a licensed edition");
+            }
+            if (language == "XP")
+            {
+                return new XPathParser(env);
+            }
+            throw new IllegalArgumentException("Unknown expression language " + language);
+        }
+
         public virtual bool isLicensedFeature(int feature) => false;
 
         /// <summary>Throws a LicenseException: no licensed feature is available in this edition.</summary>

@@ -233,6 +233,9 @@ namespace Saxon.Hej.expr
             return null;
         }
 
+        /// <summary>The retained static context set on this expression itself, not inherited from an ancestor.</summary>
+        public RetainedStaticContext getLocalRetainedStaticContext() => retainedStaticContext;
+
         public virtual void setRetainedStaticContext(RetainedStaticContext rsc)
         {
             retainedStaticContext = rsc;

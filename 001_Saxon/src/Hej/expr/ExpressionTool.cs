@@ -20,6 +20,35 @@ namespace Saxon.Hej.expr
             }
         }
 
+        /// <summary>
+        /// Parse an XPath expression that starts at <paramref name="start"/> in the string and ends where
+        /// <paramref name="finished"/> says, with the parser the configuration supplies, and simplify it.
+        /// </summary>
+        public static Expression make(string expression, StaticContext env, int start, global::System.Predicate<parser.Tokenizer> finished, parser.CodeInjector codeInjector)
+        {
+            parser.XPathParser p = env.getConfiguration().newExpressionParser("XP", false, env);
+            if (codeInjector != null)
+            {
+                p.setCodeInjector(codeInjector);
+            }
+            Expression exp = p.parse(expression, start, finished, env);
+            setDeepRetainedStaticContext(exp, env.makeRetainedStaticContext());
+            return exp.simplify();
+        }
+
+        /// <summary>Give every expression in the tree that has no retained static context of its own the one supplied.</summary>
+        public static void setDeepRetainedStaticContext(Expression exp, RetainedStaticContext rsc)
+        {
+            if (exp.getLocalRetainedStaticContext() == null)
+            {
+                exp.setRetainedStaticContext(rsc);
+            }
+            foreach (Operand o in exp.operands())
+            {
+                setDeepRetainedStaticContext(o.getChildExpression(), rsc);
+            }
+        }
+
         /// <summary>The path expression start/step.</summary>
         public static Expression makePathExpression(Expression start, Expression step)
         {

@@ -32,6 +32,12 @@ namespace Saxon.Hej.expr
 
         public Expression getArg(int n) => operanda[n].getChildExpression();
 
+        /// <summary>Replace argument n.</summary>
+        public void setArg(int n, Expression child)
+        {
+            operanda[n].setChildExpression(child);
+        }
+
         public Expression[] getArguments()
         {
             Expression[] args = new Expression[operanda.Length];

@@ -34,6 +34,16 @@ namespace Saxon.Hej.expr
         /// <summary>True if XPath 1.0 compatibility mode is in force.</summary>
         bool isInBackwardsCompatibleMode();
 
+        /// <summary>The functions that static calls and named function references may bind to: by default the standard fn: functions.</summary>
+        functions.FunctionLibrary getFunctionLibrary() => getConfiguration().getXPathFunctionSet(getXPathVersion());
+
+        /// <summary>A reference to the variable declared with this name outside the expression (XPST0008 if none is).</summary>
+        Expression bindVariable(StructuredQName qName) =>
+            throw new trans.XPathException("Variable $" + qName.getDisplayName() + " has not been declared", "XPST0008").asStaticError();
+
+        /// <summary>How unprefixed element names in path steps are matched: by default, in the default element namespace.</summary>
+        parser.UnprefixedElementMatchingPolicy getUnprefixedElementMatchingPolicy() => parser.UnprefixedElementMatchingPolicy.DEFAULT_NAMESPACE;
+
         /// <summary>A dynamic context for evaluating constant subexpressions at compile time.</summary>
         XPathContext makeEarlyEvaluationContext() => new Controller(getConfiguration()).newXPathContext();
 

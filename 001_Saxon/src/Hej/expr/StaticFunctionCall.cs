@@ -1,5 +1,6 @@
 namespace Saxon.Hej.expr
 {
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.om;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
@@ -22,6 +23,23 @@ namespace Saxon.Hej.expr
         public override StructuredQName getFunctionName() => target.getFunctionName();
 
         protected override OperandRole getOperandRole(int i) => target.getOperandRoles()[i];
+
+        /// <summary>Type-check the arguments, then apply the coercion rules to each for its declared type.</summary>
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            typeCheckChildren(visitor, contextInfo);
+            SequenceType[] types = target.getFunctionItemType().getArgumentTypes();
+            for (int i = 0; types != null && i < getArity(); i++)
+            {
+                int n = i;
+                if (types[i] != null)
+                {
+                    setArg(i, new TypeChecker().staticTypeCheck(getArg(i), types[i],
+                        () => new RoleDiagnostic(RoleDiagnostic.FUNCTION, getFunctionName()?.getDisplayName() ?? target.getDescription(), n), visitor));
+                }
+            }
+            return this;
+        }
 
         public override ItemType getItemType() => target.getFunctionItemType().getResultType().getPrimaryType();
 

@@ -2,6 +2,7 @@ namespace Saxon.Hej.sxpath
 {
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.parser;
+    using Saxon.Hej.functions;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
     using Saxon.Hej.s9api;
@@ -26,6 +27,7 @@ namespace Saxon.Hej.sxpath
         private bool backwardsCompatible;
         private Location containingLocation = Loc.NONE;
         private WarningHandler warningHandler;
+        private FunctionLibrary functionLibrary;
 
         protected AbstractStaticContext(Configuration config)
         {
@@ -105,5 +107,17 @@ namespace Saxon.Hej.sxpath
         }
 
         public abstract NamespaceResolver getNamespaceResolver();
+
+        /// <summary>The library set by setFunctionLibrary, or else the standard fn: functions of the language level.</summary>
+        public virtual FunctionLibrary getFunctionLibrary() => functionLibrary ?? config.getXPathFunctionSet(xpathLanguageLevel);
+
+        /// <summary>A reference to a variable declared outside the expression; this context declares none (XPST0008).</summary>
+        public virtual Expression bindVariable(om.StructuredQName qName) =>
+            throw new trans.XPathException("Variable $" + qName.getDisplayName() + " has not been declared", "XPST0008").asStaticError();
+
+        public void setFunctionLibrary(FunctionLibrary library)
+        {
+            functionLibrary = library;
+        }
     }
 }

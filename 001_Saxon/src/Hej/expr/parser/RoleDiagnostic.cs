@@ -13,6 +13,9 @@ namespace Saxon.Hej.expr.parser
         public const int VARIABLE = 3;
         /// <summary>An attribute of an instruction; the operand is written "instruction/attribute".</summary>
         public const int INSTRUCTION = 4;
+        /// <summary>The operand of an expression such as "treat as"; the operation names the expression.</summary>
+        public const int TYPE_OP = 5;
+        public const int FUNCTION_RESULT = 6;
         public const int TEMPLATE_RESULT = 7;
         public const int PARAM = 8;
         public const int UPDATING_EXPR = 10;
@@ -56,6 +59,10 @@ namespace Saxon.Hej.expr.parser
                 case INSTRUCTION:
                     int slash = operation.IndexOf('/');
                     return slash < 0 ? operation : "@" + operation.Substring(slash + 1) + " attribute of " + operation.Substring(0, slash);
+                case TYPE_OP:
+                    return "operand of '" + operation + "'";
+                case FUNCTION_RESULT:
+                    return "result of " + operation;
                 case TEMPLATE_RESULT:
                     return "result of template rule " + operation;
                 case PARAM:

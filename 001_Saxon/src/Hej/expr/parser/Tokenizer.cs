@@ -79,6 +79,27 @@ namespace Saxon.Hej.expr.parser
             return ahead;
         }
 
+        /// <summary>The line number, from 1, of an offset in the input.</summary>
+        public int getLineNumber(int offset)
+        {
+            int line = 1;
+            for (int i = 0; i < offset && i < input.Length; i++)
+            {
+                if (input[i] == '\n')
+                {
+                    line++;
+                }
+            }
+            return line;
+        }
+
+        /// <summary>The column number, from 1, of an offset in the input.</summary>
+        public int getColumnNumber(int offset)
+        {
+            int lineStart = offset > 0 ? input.LastIndexOf('\n', Math.Min(offset, input.Length) - 1) + 1 : 0;
+            return offset - lineStart + 1;
+        }
+
         /// <summary>The text of the current token, such as a name or a keyword.</summary>
         public string currentName() => currentToken is Token.NameToken n ? n.getValue() : currentToken.ToString();
 

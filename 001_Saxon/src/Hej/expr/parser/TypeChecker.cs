@@ -8,7 +8,8 @@ namespace Saxon.Hej.expr.parser
     /// <summary>
     /// Static type checking of an expression against the sequence type its context requires: a type error at
     /// compile time when no value of the expression can fit, the expression unchanged when every value fits,
-    /// and otherwise the expression wrapped in run-time item and cardinality checks.
+    /// and otherwise the expression wrapped in run-time item and cardinality checks. For atomic and function
+    /// types the coercion rules apply: atomization, casting of untyped values, numeric and URI promotion.
     /// </summary>
     public class TypeChecker
     {
@@ -29,6 +30,20 @@ namespace Saxon.Hej.expr.parser
             {
                 throw staticError(Cardinality.allowsZero(suppliedCard) ? 0 : reqCard == StaticProperty.EMPTY ? 1 : 2, role(), supplied);
             }
+            if (!itemsFit && (reqItemType.isPlainType() || reqItemType is SpecificFunctionType))
+            {
+                if (rel == Affinity.DISJOINT && suppliedItemType is AtomicType from && !mayConvert(from, reqItemType, th)
+                    && (!Cardinality.allowsZero(suppliedCard) || !Cardinality.allowsZero(reqCard)))
+                {
+                    RoleDiagnostic r = role();
+                    XPathException err = new XPathException(r.composeErrorMessage(reqItemType, suppliedItemType), r.getErrorCode(), supplied.getLocation());
+                    err.setIsTypeError(true);
+                    err.setIsStaticError(true);
+                    throw err;
+                }
+                return CardinalityChecker.makeCardinalityChecker(
+                    new SequenceCoercer(supplied, req, type.coercion.CoercionPlan.forItemType(reqItemType), role), reqCard, role);
+            }
             if (rel == Affinity.DISJOINT)
             {
                 if (!Cardinality.allowsZero(suppliedCard) || !Cardinality.allowsZero(reqCard))
@@ -43,6 +58,15 @@ namespace Saxon.Hej.expr.parser
             }
             Expression result = itemsFit ? supplied : new ItemChecker(supplied, reqItemType, role);
             return CardinalityChecker.makeCardinalityChecker(result, reqCard, role);
+        }
+
+        /// <summary>True if an atomic value of the type may be coerced to the required type: it is untyped or of unknown type, or it may be promoted.</summary>
+        private static bool mayConvert(AtomicType from, ItemType to, TypeHierarchy th)
+        {
+            bool numeric = th.isSubType(from, BuiltInAtomicType.DECIMAL) || th.isSubType(from, BuiltInAtomicType.FLOAT);
+            return from == BuiltInAtomicType.UNTYPED_ATOMIC || from == BuiltInAtomicType.ANY_ATOMIC
+                || (numeric && (to == BuiltInAtomicType.DOUBLE || to == BuiltInAtomicType.FLOAT))
+                || (to == BuiltInAtomicType.STRING && th.isSubType(from, BuiltInAtomicType.ANY_URI));
         }
 
         /// <summary>The static error for a supplied cardinality that no allowed length meets: empty (0), non-empty (1), or more than one (2).</summary>

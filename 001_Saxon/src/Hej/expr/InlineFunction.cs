@@ -1,0 +1,126 @@
+namespace Saxon.Hej.expr
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.expr.parser;
+    using Saxon.Hej.functions.hof;
+    using Saxon.Hej.om;
+    using Saxon.Hej.type;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// An inline function expression: evaluates to a function item for its user function. Variables of the
+    /// enclosing expression used in the body are extra trailing parameters of the function; their values,
+    /// the operands of this expression, are bound when the item is created, giving a closure.
+    /// </summary>
+    public class InlineFunction : Expression
+    {
+        private readonly UserFunction function;
+        private readonly OperandArray captured;
+
+        public InlineFunction(UserFunction function, Expression[] capturedValues)
+        {
+            this.function = function;
+            captured = new OperandArray(this, capturedValues, OperandRole.NAVIGATE);
+        }
+
+        public UserFunction getFunction() => function;
+
+        public override IEnumerable<Operand> operands() => captured;
+
+        public override string getExpressionName() => "inlineFn";
+
+        private int getDeclaredArity() => function.getArity() - captured.getNumberOfOperands();
+
+        public override ItemType getItemType()
+        {
+            SequenceType[] args = new SequenceType[getDeclaredArity()];
+            for (int i = 0; i < args.Length; i++)
+            {
+                args[i] = function.getArgumentType(i);
+            }
+            return new SpecificFunctionType(args, function.getResultType());
+        }
+
+        protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
+
+        protected internal override int computeSpecialProperties() => StaticProperty.NO_NODES_NEWLY_CREATED;
+
+        /// <summary>The body keeps the retained static context of the expression that contains it.</summary>
+        public override void setRetainedStaticContext(RetainedStaticContext rsc)
+        {
+            base.setRetainedStaticContext(rsc);
+            ExpressionTool.setDeepRetainedStaticContext(function.getBody(), rsc);
+        }
+
+        public override Expression simplify()
+        {
+            function.setBody(function.getBody().simplify());
+            return base.simplify();
+        }
+
+        /// <summary>Type-check the body with no focus, against the declared result type, and give it its stack frame.</summary>
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            typeCheckChildren(visitor, contextInfo);
+            Expression body = function.getBody().typeCheck(visitor, noFocus());
+            function.setBody(new TypeChecker().staticTypeCheck(body, function.getResultType(),
+                () => new RoleDiagnostic(RoleDiagnostic.FUNCTION_RESULT, "inline function", 0), visitor));
+            allocateSlots();
+            return this;
+        }
+
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            function.setBody(function.getBody().optimize(visitor, noFocus()));
+            allocateSlots();
+            return this;
+        }
+
+        private static ContextItemStaticInfo noFocus() => new ContextItemStaticInfo(ErrorType.getInstance(), type.Optionality.ABSENT);
+
+        private void allocateSlots()
+        {
+            SlotManager map = new SlotManager(function.getArity());
+            ExpressionTool.allocateSlots(function.getBody(), function.getArity(), map);
+            function.setStackFrameMap(map);
+        }
+
+        /// <summary>The user function itself, or a closure binding the captured values.</summary>
+        public override Item evaluateItem(XPathContext context)
+        {
+            int n = captured.getNumberOfOperands();
+            if (n == 0)
+            {
+                return function;
+            }
+            int declared = getDeclaredArity();
+            Sequence[] bound = new Sequence[function.getArity()];
+            for (int i = 0; i < n; i++)
+            {
+                bound[declared + i] = ExpressionTool.eagerEvaluate(captured.getOperandExpression(i), context);
+            }
+            int[] slots = new int[declared];
+            for (int i = 0; i < declared; i++)
+            {
+                slots[i] = i;
+            }
+            return new CurriedFunction(function, bound, slots);
+        }
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            Expression[] values = captured.getExpressions();
+            for (int i = 0; i < values.Length; i++)
+            {
+                values[i] = values[i].copy(rebindings);
+            }
+            InlineFunction f = new InlineFunction(function, values);
+            ExpressionTool.copyLocationInfo(this, f);
+            return f;
+        }
+
+        public override string toShortString() => "function(...) {...}";
+    }
+}

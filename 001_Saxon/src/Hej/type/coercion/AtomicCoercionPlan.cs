@@ -1,0 +1,55 @@
+namespace Saxon.Hej.type.coercion
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.om;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// The coercion of items to an atomic (plain) type: the item is atomized; untypedAtomic values are cast to
+    /// the required type; integers and decimals are promoted to float or double, floats to double, and anyURI
+    /// values to string; any other value not of the required type is a type error.
+    /// </summary>
+    public sealed class AtomicCoercionPlan : CoercionPlan
+    {
+        private static readonly AtomicCoercionPlan INSTANCE = new AtomicCoercionPlan();
+
+        public static AtomicCoercionPlan getInstance() => INSTANCE;
+
+        public override Sequence coerceItem(Item item, ItemType requiredType, CoercionRequest request)
+        {
+            if (item is AtomicValue a)
+            {
+                return coerceAtomic(a, requiredType, request);
+            }
+            List<AtomicValue> result = new List<AtomicValue>();
+            SequenceIterator iter = item.atomize().iterate();
+            for (Item v; (v = iter.next()) != null;)
+            {
+                result.Add(coerceAtomic((AtomicValue)v, requiredType, request));
+            }
+            return SequenceExtent.makeSequenceExtent(result);
+        }
+
+        private static AtomicValue coerceAtomic(AtomicValue value, ItemType requiredType, CoercionRequest request)
+        {
+            if (requiredType.matches(value))
+            {
+                return value;
+            }
+            ConversionRules rules = request.getConfiguration().getConversionRules();
+            if (requiredType is AtomicType target)
+            {
+                TypeHierarchy th = request.getConfiguration().getTypeHierarchy();
+                AtomicType source = value.getItemType();
+                if (value.isUntypedAtomic()
+                    || (target == BuiltInAtomicType.DOUBLE && (th.isSubType(source, BuiltInAtomicType.DECIMAL) || th.isSubType(source, BuiltInAtomicType.FLOAT)))
+                    || (target == BuiltInAtomicType.FLOAT && th.isSubType(source, BuiltInAtomicType.DECIMAL))
+                    || (target == BuiltInAtomicType.STRING && th.isSubType(source, BuiltInAtomicType.ANY_URI)))
+                {
+                    return Converter.convert(value, target, rules);
+                }
+            }
+            throw request.typeError(requiredType, value);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+namespace Saxon.Hej.type.coercion
+{
+    using Saxon.Hej.om;
+
+    /// <summary>
+    /// How each item of a value is coerced to a required item type: atomic types atomize, cast untyped values
+    /// and promote numbers and URIs; other item types accept instances, and for function types any function
+    /// of the right arity.
+    /// </summary>
+    public abstract class CoercionPlan
+    {
+        /// <summary>The item coerced to the required item type: zero or more items (atomization may give several).</summary>
+        public abstract Sequence coerceItem(Item item, ItemType requiredType, CoercionRequest request);
+
+        /// <summary>The plan for a required item type.</summary>
+        public static CoercionPlan forItemType(ItemType requiredType) =>
+            requiredType.isPlainType() ? AtomicCoercionPlan.getInstance() : ItemCoercionPlan.INSTANCE;
+
+        private sealed class ItemCoercionPlan : CoercionPlan
+        {
+            internal static readonly ItemCoercionPlan INSTANCE = new ItemCoercionPlan();
+
+            public override Sequence coerceItem(Item item, ItemType requiredType, CoercionRequest request)
+            {
+                if (requiredType.matches(item)
+                    || (requiredType is SpecificFunctionType f && item is FunctionItem fi && fi.getArity() == f.getArgumentTypes().Length))
+                {
+                    return item;
+                }
+                throw request.typeError(requiredType, item);
+            }
+        }
+    }
+}

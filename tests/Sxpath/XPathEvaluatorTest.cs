@@ -1,0 +1,167 @@
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Saxon.Hej;
+using Saxon.Hej.@event;
+using Saxon.Hej.functions;
+using Saxon.Hej.functions.registry;
+using Saxon.Hej.om;
+using Saxon.Hej.pull;
+using Saxon.Hej.sxpath;
+using Saxon.Hej.trans;
+using Saxon.Hej.tree.tiny;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Saxon.Impl.Helpers;
+using Xunit;
+
+namespace Saxon.Tests.Sxpath
+{
+    public class XPathEvaluatorTest
+    {
+        private static readonly Configuration Config = new Configuration();
+
+        /// <summary>A few fn: functions, so that calls can be tested before the standard library is registered.</summary>
+        private class TestFunctions : BuiltInFunctionSet
+        {
+            public TestFunctions()
+            {
+                register("count", 1, e => e.populate(() => new Count(), BuiltInAtomicType.INTEGER, ONE, 0)
+                    .arg(0, AnyItemType.INSTANCE, STAR | INS, null));
+                register("round", 1, e => e.populate(() => new Round(), BuiltInAtomicType.DOUBLE, OPT, 0)
+                    .arg(0, BuiltInAtomicType.DOUBLE, OPT, EMPTY));
+            }
+        }
+
+        internal static NodeInfo Doc(string xml)
+        {
+            PullSource source = new PullSource(new DotNetPullProvider(XmlReader.Create(new StringReader(xml), new XmlReaderSettings(), "file:///in.xml")));
+            TinyBuilder builder = new TinyBuilder(Config.makePipelineConfiguration());
+            Sender.send(source, builder, null);
+            return builder.getCurrentRoot();
+        }
+
+        private static readonly NodeInfo Books =
+            Doc("<lib><book year='2001'><t>B</t></book><book year='1999'><t>A</t></book><book year='2010'><t>C</t></book></lib>");
+
+        private static XPathEvaluator Evaluator()
+        {
+            XPathEvaluator xpe = new XPathEvaluator(Config);
+            xpe.getStaticContext().setFunctionLibrary(new TestFunctions());
+            return xpe;
+        }
+
+        /// <summary>The string values of the result items, space-separated, with the test document as context item.</summary>
+        internal static string Eval(string xpath, XPathEvaluator xpe = null)
+        {
+            XPathExpression exp = (xpe ?? Evaluator()).createExpression(xpath);
+            return string.Join(" ", exp.evaluate(exp.createDynamicContext(Books)).Select(i => i.getStringValue()));
+        }
+
+        internal static XPathException Error(string xpath) => Assert.ThrowsAny<XPathException>(() => Eval(xpath));
+
+        internal static string Code(string xpath) => Error(xpath).getErrorCodeQName().getLocalPart();
+
+        [Fact]
+        public void PathsAxesAndPredicates()
+        {
+            Assert.Equal("B A C", Eval("/lib/book/t"));
+            Assert.Equal("C", Eval("lib/book[3]/t"));
+            Assert.Equal("A", Eval("//book[@year < 2000]/t"));
+            Assert.Equal("1999", Eval("//t[. eq 'A']/../@year"));
+            Assert.Equal("2010", Eval("(//book)[3]/attribute::year"));
+            // a predicate on a reverse axis counts back from the context node
+            Assert.Equal("BAC", Eval("(//t)[1]/ancestor::*[2]"));
+            Assert.Equal("A", Eval("(//t)[3]/preceding::t[1]"));
+            Assert.Equal("B C", Eval("//t except //book[2]/t"));
+            Assert.Equal("A", Eval("//book[2]/t | //book[2]/t"));
+            Assert.Equal("B", Eval("/*/*[1]/*:t"));
+        }
+
+        [Fact]
+        public void OperatorsHaveTheirPrecedence()
+        {
+            Assert.Equal("14 20 -2 1", Eval("2 + 3 * 4, (2 + 3) * 4, -5 idiv 2, 7 mod 3"));
+            Assert.Equal("true false", Eval("1 = (1, 2) and 2 != 3 or 1 = 2, 1 eq 2 or 2 lt 1"));
+            Assert.Equal("1 2 3 10 20", Eval("1 to 3, (1, 2) ! (. * 10)"));
+            Assert.Equal("true false 5 true false 2", Eval(
+                "3 instance of xs:integer, 3 instance of xs:string+, '5' cast as xs:integer, '5' castable as xs:integer, 'x' castable as xs:integer?, 2 treat as xs:decimal"));
+            Assert.Equal("XPDY0050", Code("'x' treat as xs:integer"));
+            Assert.Equal("XPST0003", Code("1 = 2 = 3"));
+        }
+
+        [Fact]
+        public void VariablesAndRangeExpressions()
+        {
+            XPathEvaluator xpe = Evaluator();
+            XPathVariable v = xpe.getStaticContext().declareVariable(NamespaceUri.NULL, "n");
+            XPathExpression exp = xpe.createExpression("for $i in 1 to $n, $j in ($i, 10) return $i * $j");
+            XPathDynamicContext dc = exp.createDynamicContext();
+            dc.setVariable(v, Int64Value.makeIntegerValue(2));
+            Assert.Equal("1 10 4 20", string.Join(" ", exp.evaluate(dc).Select(i => i.getStringValue())));
+            Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => exp.evaluate(exp.createDynamicContext())).getErrorCodeQName().getLocalPart());
+            Assert.Equal("3 true false", Eval("let $a := 1, $b := $a + 1 return $a + $b, some $x in //@year satisfies $x = 1999, every $x in //@year satisfies $x > 2000"));
+            Assert.Equal("yes", Eval("if (//book[t = 'C']) then 'yes' else 'no'"));
+            Assert.Equal("XPST0008", Code("$undeclared"));
+        }
+
+        [Fact]
+        public void FunctionCallsBindThroughTheLibraryAndCoerceArguments()
+        {
+            Assert.Equal("3", Eval("count(//book)"));
+            // the attribute is atomized and its untypedAtomic value cast to the declared xs:double
+            Assert.Equal("A", Eval("//book[round(@year) = 1999]/t"));
+            Assert.Equal("3", Eval("count#1(//t)"));
+            Assert.Equal("XPST0017", Code("count(1, 2)"));
+            Assert.Equal("XPST0017", Code("nothing#0"));
+            Assert.Equal("XPTY0004", Code("round('1.5')"));
+        }
+
+        [Fact]
+        public void MapsArraysAndLookups()
+        {
+            Assert.Equal("2 1 2", Eval("map { 'a' : 1, 'b' : 2 }?b, map { 'a' : 1, 'b' : 2 }?('a', 'b')"));
+            Assert.Equal("20 20 30 3", Eval("[10, 20, 30](2), [10, 20, 30]?(2 to 3), count(array { 1 to 3 }?*)"));
+            Assert.Equal("2 3", Eval("[[1, 2], [3]]?*?*[. > 1]"));
+            Assert.Equal("y", Eval("(map { 1 : 'x' }, map { 1 : 'y' })[?1 = 'y']?1"));
+            Assert.Equal("XQDY0137", Code("map { 1 : 'x', 1 : 'y' }"));
+            Assert.Equal("FOAY0001", Code("[1, 2]?3"));
+            Assert.Equal("XPTY0004", Code("(1, 2)?1"));
+        }
+
+        [Fact]
+        public void InlineAndHigherOrderFunctions()
+        {
+            Assert.Equal("7", Eval("let $f := function($x as xs:integer) as xs:integer { $x + 1 } return $f(6)"));
+            // a closure: the inline function captures $k and the for variable $i
+            Assert.Equal("11 12", Eval("let $k := 10 return for $i in 1 to 2 return (function($x) { $x + $k })($i)"));
+            Assert.Equal("11", Eval("let $add := function($a, $b) { $a + $b }, $inc := $add(?, 10) return $inc(1)"));
+            Assert.Equal("12 3", Eval("let $mul := function($a, $b) { $a * $b } return (3 => $mul(4), (1, 2, 3) => count())"));
+            Assert.Equal("3", Eval("map { 'f' : function($a, $b) { $a + $b } }?f(1, 2)"));
+            Assert.Equal("XPTY0004", Code("function($x) { $x }(1, 2)"));
+            Assert.Equal("XPTY0004", Code("function($x) as xs:string { $x }(1)"));
+            Assert.Equal("XPDY0002", Code("function() { . }()"));
+        }
+
+        [Fact]
+        public void ASyntaxErrorIsXPST0003AtItsPosition()
+        {
+            XPathException e = Error("1 +\n  (2 * )");
+            Assert.Equal("XPST0003", e.getErrorCodeQName().getLocalPart());
+            Assert.Contains("line 2, column 8", e.Message);
+            Assert.Equal(2, e.getLocator().getLineNumber());
+            Assert.Equal(8, e.getLocator().getColumnNumber());
+            Assert.Equal("XPST0003", Code("//book[1"));
+            Assert.Equal("XPST0003", Code("'unterminated"));
+        }
+
+        [Fact]
+        public void DynamicErrorsKeepTheirCodes()
+        {
+            Assert.Equal("FOAR0001", Code("1 idiv 0"));
+            Assert.Equal("XPTY0004", Code("'a' + 1"));
+            XPathExpression exp = Evaluator().createExpression("//book");
+            Assert.Equal("XPDY0002", Assert.ThrowsAny<XPathException>(() => exp.evaluate(exp.createDynamicContext())).getErrorCodeQName().getLocalPart());
+        }
+    }
+}
