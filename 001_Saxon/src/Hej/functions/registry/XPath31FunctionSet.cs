@@ -34,7 +34,7 @@ namespace Saxon.Hej.functions.registry
                     .arg(0, xsNumeric, OPT, EMPTY).arg(1, xsInteger, ONE, null));
                 register("round-half-to-even", 1, 2, e => e.populate(() => new RoundHalfToEven(), xsNumeric, OPT, CARD0)
                     .arg(0, xsNumeric, OPT, EMPTY).arg(1, xsInteger, ONE, null));
-                register("number", 0, e => e.populate(() => new Number_1(), BuiltInAtomicType.DOUBLE, ONE, LATE));
+                register("number", 0, e => e.populate(() => new Number_1(), BuiltInAtomicType.DOUBLE, ONE, CITEM | LATE));
                 register("number", 1, e => e.populate(() => new Number_1(), BuiltInAtomicType.DOUBLE, ONE, 0).arg(0, xsAnyAtomic, OPT, null));
                 register("format-integer", 2, 3, e => e.populate(() => new FormatInteger(), xsString, ONE, 0)
                     .arg(0, xsInteger, OPT, null).arg(1, xsString, ONE, null).arg(2, xsString, OPT, null));

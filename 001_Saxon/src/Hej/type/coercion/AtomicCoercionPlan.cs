@@ -2,6 +2,7 @@ namespace Saxon.Hej.type.coercion
 {
     using System.Collections.Generic;
     using Saxon.Hej.om;
+    using Saxon.Hej.trans;
     using Saxon.Hej.value;
 
     /// <summary>
@@ -48,6 +49,23 @@ namespace Saxon.Hej.type.coercion
                 {
                     return Converter.convert(value, target, rules);
                 }
+            }
+            else if (value.isUntypedAtomic() && requiredType is PlainType union)
+            {
+                // cast to a union type (such as xs:numeric): the first member type the value casts to
+                XPathException failure = null;
+                foreach (PlainType member in union.getPlainMemberTypes())
+                {
+                    try
+                    {
+                        return Converter.convert(value, (AtomicType)member, rules);
+                    }
+                    catch (XPathException e)
+                    {
+                        failure ??= e;
+                    }
+                }
+                throw failure ?? request.typeError(requiredType, value);
             }
             throw request.typeError(requiredType, value);
         }
