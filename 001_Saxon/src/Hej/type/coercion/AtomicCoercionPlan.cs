@@ -58,7 +58,10 @@ namespace Saxon.Hej.type.coercion
                 {
                     try
                     {
-                        return Converter.convert(value, (AtomicType)member, rules);
+                        if (member is AtomicType memberType)
+                        {
+                            return Converter.convert(value, memberType, rules);
+                        }
                     }
                     catch (XPathException e)
                     {
