@@ -19,11 +19,63 @@ namespace Saxon.Hej
         private ErrorReporter errorReporter;
         private readonly System.Collections.Generic.Dictionary<(object, string), object> userData =
             new System.Collections.Generic.Dictionary<(object, string), object>();
+        private readonly expr.instruct.Executable executable;
+        private readonly System.Collections.Generic.Dictionary<PackageData, expr.instruct.Bindery> binderies =
+            new System.Collections.Generic.Dictionary<PackageData, expr.instruct.Bindery>();
+        private expr.instruct.GlobalParameterSet globalParameters = new expr.instruct.GlobalParameterSet();
+        private Item globalContextItem;
+        private bool applyConversionRulesToExternalVariables;
 
         public Controller(Configuration config)
         {
             this.config = config;
             errorReporter = config.makeErrorReporter();
+        }
+
+        /// <summary>A controller for running the given compiled program.</summary>
+        public Controller(Configuration config, expr.instruct.Executable executable) : this(config)
+        {
+            this.executable = executable;
+        }
+
+        /// <summary>The compiled program this execution runs, or null.</summary>
+        public expr.instruct.Executable getExecutable() => executable;
+
+        /// <summary>The values of the global variables of a package in this execution.</summary>
+        public expr.instruct.Bindery getBindery(PackageData pack)
+        {
+            pack ??= new PackageData(config);
+            if (!binderies.TryGetValue(pack, out expr.instruct.Bindery b))
+            {
+                binderies[pack] = b = new expr.instruct.Bindery();
+            }
+            return b;
+        }
+
+        /// <summary>Supply the values of the global parameters, checking that the required ones are present, and discard any variable values computed before.</summary>
+        public virtual void initializeController(expr.instruct.GlobalParameterSet parameters)
+        {
+            executable?.checkSuppliedParameters(parameters);
+            globalParameters = parameters;
+            binderies.Clear();
+        }
+
+        public expr.instruct.GlobalParameterSet getGlobalParameters() => globalParameters;
+
+        /// <summary>The item that is the focus for evaluating global variables, or null.</summary>
+        public Item getGlobalContextItem() => globalContextItem;
+
+        public virtual void setGlobalContextItem(Item item)
+        {
+            globalContextItem = item;
+        }
+
+        /// <summary>True if supplied parameter values are converted to the declared type (untyped atomic values cast) before checking.</summary>
+        public bool isApplyFunctionConversionRulesToExternalVariables() => applyConversionRulesToExternalVariables;
+
+        public void setApplyFunctionConversionRulesToExternalVariables(bool apply)
+        {
+            applyConversionRulesToExternalVariables = apply;
         }
 
         public Configuration getConfiguration() => config;

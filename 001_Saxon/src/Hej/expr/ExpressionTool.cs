@@ -174,6 +174,15 @@ namespace Saxon.Hej.expr
                 }
                 nextFree++;
             }
+            else if (exp is instruct.LocalParam lp)
+            {
+                lp.setSlotNumber(nextFree);
+                if (frame != null && frame.getNumberOfVariables() == nextFree)
+                {
+                    frame.allocateSlotNumber(lp.getVariableQName(), lp);
+                }
+                nextFree++;
+            }
             else if (exp is pattern.PatternThatSetsCurrent p)
             {
                 p.getCurrentBinding().setSlotNumber(nextFree);

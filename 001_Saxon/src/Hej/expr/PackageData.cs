@@ -8,6 +8,7 @@ namespace Saxon.Hej.expr
         private int localLicenseId = -1;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
         private int hostLanguageVersion = 30;
+        private accum.AccumulatorRegistry accumulatorRegistry;
 
         public PackageData(Configuration config)
         {
@@ -42,5 +43,13 @@ namespace Saxon.Hej.expr
         public Saxon.Api.HostLanguage getHostLanguage() => hostLanguage;
 
         public int getHostLanguageVersion() => hostLanguageVersion;
+
+        /// <summary>The accumulators declared in the package.</summary>
+        public accum.AccumulatorRegistry getAccumulatorRegistry() => accumulatorRegistry ??= new accum.AccumulatorRegistry();
+
+        public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
+        {
+            accumulatorRegistry = registry;
+        }
     }
 }

@@ -1,5 +1,7 @@
 namespace Saxon.Hej.expr
 {
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.expr.sort;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
@@ -73,5 +75,32 @@ namespace Saxon.Hej.expr
 
         /// <summary>The implicit timezone, in minutes from UTC.</summary>
         int getImplicitTimezone();
+
+        /// <summary>The parameters passed to the current template, or null.</summary>
+        ParameterSet getLocalParameters();
+
+        /// <summary>The tunnel parameters in force, or null.</summary>
+        ParameterSet getTunnelParameters();
+
+        /// <summary>
+        /// Bind the local parameter in the given slot to the value the caller supplied for it, if
+        /// any: returns ParameterSet.NOT_SUPPLIED, SUPPLIED, or SUPPLIED_AND_CHECKED.
+        /// </summary>
+        int useLocalParameter(StructuredQName name, int slot, bool isTunnel);
+
+        /// <summary>The current mode (of xsl:apply-templates with mode="#current"), or null.</summary>
+        Component.M getCurrentMode();
+
+        /// <summary>The current template rule, or null if there is none (as inside xsl:for-each).</summary>
+        trans.rules.Rule getCurrentTemplateRule();
+
+        /// <summary>The iterator over the groups of the innermost xsl:for-each-group, or null.</summary>
+        GroupIterator getCurrentGroupIterator();
+
+        /// <summary>The component being evaluated, or null.</summary>
+        Component getCurrentComponent();
+
+        /// <summary>The component that a binding slot of the current component refers to.</summary>
+        Component getTargetComponent(int bindingSlot);
     }
 }

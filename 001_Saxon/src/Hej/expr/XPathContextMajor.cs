@@ -9,6 +9,18 @@ namespace Saxon.Hej.expr
     public class XPathContextMajor : XPathContextMinor
     {
         private XPathException currentException;
+        private instruct.ParameterSet localParameters;
+        private instruct.ParameterSet tunnelParameters;
+        private Component.M currentMode;
+        private trans.rules.Rule currentTemplate;
+        private sort.GroupIterator currentGroupIterator;
+        private Component currentComponent;
+        private TailCallInfo tailCallInfo;
+
+        /// <summary>What an instruction in tail position of an xsl:iterate body asks of the loop (xsl:break or xsl:next-iteration).</summary>
+        public interface TailCallInfo
+        {
+        }
 
         /// <summary>Keeps track of threads started by an execution (for asynchronous result documents) so it can wait for them to finish.</summary>
         public abstract class ThreadManager
@@ -32,6 +44,12 @@ namespace Saxon.Hej.expr
             c.stackFrame = prev.getStackFrame();
             c.temporaryOutputState = prev.temporaryOutputState;
             c.caller = prev;
+            c.localParameters = prev.getLocalParameters();
+            c.tunnelParameters = prev.getTunnelParameters();
+            c.currentMode = prev.getCurrentMode();
+            c.currentTemplate = prev.getCurrentTemplateRule();
+            c.currentGroupIterator = prev.getCurrentGroupIterator();
+            c.currentComponent = prev.getCurrentComponent();
             return c;
         }
 
@@ -82,5 +100,67 @@ namespace Saxon.Hej.expr
         }
 
         public override XPathException getCurrentException() => currentException ?? base.getCurrentException();
+
+        public override instruct.ParameterSet getLocalParameters() => localParameters;
+
+        public void setLocalParameters(instruct.ParameterSet parameters)
+        {
+            localParameters = parameters;
+        }
+
+        public override instruct.ParameterSet getTunnelParameters() => tunnelParameters;
+
+        public void setTunnelParameters(instruct.ParameterSet parameters)
+        {
+            tunnelParameters = parameters;
+        }
+
+        public override int useLocalParameter(om.StructuredQName name, int slot, bool isTunnel)
+        {
+            instruct.ParameterSet ps = isTunnel ? tunnelParameters : localParameters;
+            int i = ps == null ? -1 : ps.getIndex(name);
+            if (i < 0)
+            {
+                return instruct.ParameterSet.NOT_SUPPLIED;
+            }
+            setLocalVariable(slot, ps.getValue(i));
+            return ps.isTypeChecked(i) ? instruct.ParameterSet.SUPPLIED_AND_CHECKED : instruct.ParameterSet.SUPPLIED;
+        }
+
+        public override Component.M getCurrentMode() => currentMode;
+
+        public void setCurrentMode(Component.M mode)
+        {
+            currentMode = mode;
+        }
+
+        public override trans.rules.Rule getCurrentTemplateRule() => currentTemplate;
+
+        public void setCurrentTemplateRule(trans.rules.Rule rule)
+        {
+            currentTemplate = rule;
+        }
+
+        public override sort.GroupIterator getCurrentGroupIterator() => currentGroupIterator;
+
+        public void setCurrentGroupIterator(sort.GroupIterator iterator)
+        {
+            currentGroupIterator = iterator;
+        }
+
+        public override Component getCurrentComponent() => currentComponent;
+
+        public void setCurrentComponent(Component component)
+        {
+            currentComponent = component;
+        }
+
+        /// <summary>The request made by an xsl:break or xsl:next-iteration evaluated in this context, or null.</summary>
+        public TailCallInfo getTailCallInfo() => tailCallInfo;
+
+        public void requestTailCall(TailCallInfo info)
+        {
+            tailCallInfo = info;
+        }
     }
 }

@@ -127,5 +127,22 @@ namespace Saxon.Hej.expr
         public DateTimeValue getCurrentDateTime() => controller.getCurrentDateTime();
 
         public int getImplicitTimezone() => controller.getImplicitTimezone();
+
+        public virtual instruct.ParameterSet getLocalParameters() => getMajorContext().getLocalParameters();
+
+        public virtual instruct.ParameterSet getTunnelParameters() => getMajorContext().getTunnelParameters();
+
+        public virtual int useLocalParameter(StructuredQName name, int slot, bool isTunnel) =>
+            getMajorContext().useLocalParameter(name, slot, isTunnel);
+
+        public virtual Component.M getCurrentMode() => getMajorContext().getCurrentMode();
+
+        public virtual trans.rules.Rule getCurrentTemplateRule() => getMajorContext().getCurrentTemplateRule();
+
+        public virtual sort.GroupIterator getCurrentGroupIterator() => getMajorContext().getCurrentGroupIterator();
+
+        public virtual Component getCurrentComponent() => getMajorContext().getCurrentComponent();
+
+        public Component getTargetComponent(int bindingSlot) => getCurrentComponent().getComponentBindings()[bindingSlot].getTarget();
     }
 }

@@ -132,6 +132,16 @@ namespace Saxon.Hej.om
         public const int XSD_SIMPLE_TYPE = XS_SIMPLE_TYPE;
         public const int XSD_UNIQUE = XS_UNIQUE;
 
+        // Names of XSLT declarations, used as the kinds of symbolic names of components.
+        public const int XSL_ACCUMULATOR = 131;
+        public const int XSL_ATTRIBUTE_SET = 138;
+        public const int XSL_FUNCTION = 158;
+        public const int XSL_KEY = 169;
+        public const int XSL_MODE = 185;
+        public const int XSL_PARAM = 199;
+        public const int XSL_TEMPLATE = 211;
+        public const int XSL_VARIABLE = 218;
+
         public const int XML_BASE = 385;
         public const int XML_SPACE = 386;
         public const int XML_LANG = 387;

@@ -20,6 +20,55 @@ namespace Saxon.Hej.expr.instruct
 
         public override ItemType getItemType() => AnyItemType.INSTANCE;
 
+        /// <summary>Push the result to the output, returning any tail call still to be run; the default leaves none.</summary>
+        public virtual TailCall processLeavingTail(@event.Outputter output, XPathContext context)
+        {
+            process(output, context);
+            return null;
+        }
+
+        /// <summary>The values of the (non-tunnel) parameters of a call, evaluated in the caller's context.</summary>
+        public static ParameterSet assembleParams(XPathContext context, WithParam[] actualParams)
+        {
+            if (actualParams == null || actualParams.Length == 0)
+            {
+                return null;
+            }
+            ParameterSet ps = new ParameterSet(actualParams.Length);
+            foreach (WithParam w in actualParams)
+            {
+                ps.put(w.getVariableQName(), w.getSelectValue(context), w.isTypeChecked());
+            }
+            return ps;
+        }
+
+        /// <summary>The tunnel parameters for a call: those in force in the caller, with those of the call added or replacing them.</summary>
+        public static ParameterSet assembleTunnelParams(XPathContext context, WithParam[] actualParams)
+        {
+            ParameterSet existing = context.getTunnelParameters();
+            if (actualParams == null || actualParams.Length == 0)
+            {
+                return existing;
+            }
+            ParameterSet ps = existing == null ? new ParameterSet(actualParams.Length) : new ParameterSet(existing, actualParams.Length);
+            foreach (WithParam w in actualParams)
+            {
+                ps.put(w.getVariableQName(), w.getSelectValue(context), false);
+            }
+            return ps;
+        }
+
+        /// <summary>Push the result of any expression, leaving a tail call if it is an instruction that makes one.</summary>
+        public static TailCall processLeavingTail(Expression exp, @event.Outputter output, XPathContext context)
+        {
+            if (exp is Instruction inst)
+            {
+                return inst.processLeavingTail(output, context);
+            }
+            exp.process(output, context);
+            return null;
+        }
+
         protected internal override int computeCardinality() => StaticProperty.ALLOWS_ZERO_OR_MORE;
 
         protected internal override int computeSpecialProperties()

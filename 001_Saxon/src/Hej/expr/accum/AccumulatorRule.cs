@@ -1,0 +1,48 @@
+namespace Saxon.Hej.expr.accum
+{
+    using Saxon.Hej.trace;
+    using Saxon.Hej.trans.rules;
+
+    /// <summary>
+    /// An xsl:accumulator-rule as the action of a rule: the expression computing the new value of
+    /// the accumulator, in which the current value is the supplied parameter in slot 0.
+    /// </summary>
+    public class AccumulatorRule : RuleTarget
+    {
+        private readonly Expression newValueExpression;
+        private readonly SlotManager stackFrameMap;
+        private readonly bool postDescent;
+        private bool capturing;
+
+        public AccumulatorRule(Expression newValueExpression, SlotManager stackFrameMap, bool postDescent)
+        {
+            this.newValueExpression = newValueExpression;
+            this.stackFrameMap = stackFrameMap;
+            this.postDescent = postDescent;
+        }
+
+        public Expression getNewValueExpression() => newValueExpression;
+
+        public SlotManager getStackFrameMap() => stackFrameMap;
+
+        /// <summary>True for a rule with phase="end".</summary>
+        public bool isPostDescent() => postDescent;
+
+        /// <summary>True if the rule has saxon:capture="yes": in streaming, it sees a copy of the whole node.</summary>
+        public bool isCapturing() => capturing;
+
+        public void setCapturing(bool capturing)
+        {
+            this.capturing = capturing;
+        }
+
+        public void export(ExpressionPresenter @out)
+        {
+            newValueExpression.export(@out);
+        }
+
+        public void registerRule(Rule rule)
+        {
+        }
+    }
+}

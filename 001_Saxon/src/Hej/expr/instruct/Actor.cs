@@ -1,0 +1,88 @@
+namespace Saxon.Hej.expr.instruct
+{
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.trans;
+
+    /// <summary>
+    /// The run-time object that implements a component of a package (a named template, function,
+    /// global variable, attribute set, mode, ...): its body, the slots of its stack frame, its
+    /// package and declaring component, and where it was declared.
+    /// </summary>
+    public abstract class Actor : Location
+    {
+        protected Expression body;
+        private PackageData packageData;
+        private Component declaringComponent;
+        private SlotManager slotManager = new SlotManager();
+        private string systemId;
+        private int lineNumber = -1;
+        private int columnNumber = -1;
+
+        /// <summary>The name that identifies the component within its package.</summary>
+        public abstract SymbolicName getSymbolicName();
+
+        public virtual Expression getBody() => body;
+
+        public virtual void setBody(Expression body)
+        {
+            this.body = body;
+        }
+
+        public PackageData getPackageData() => packageData;
+
+        public void setPackageData(PackageData data)
+        {
+            packageData = data;
+        }
+
+        public Component getDeclaringComponent() => declaringComponent;
+
+        public void setDeclaringComponent(Component component)
+        {
+            declaringComponent = component;
+        }
+
+        /// <summary>Make the declaring component of this actor, in the given package.</summary>
+        public Component makeDeclaringComponent(Visibility visibility, PackageData pack)
+        {
+            declaringComponent ??= Component.makeComponent(this, visibility, VisibilityProvenance.DEFAULTED, pack, pack);
+            return declaringComponent;
+        }
+
+        /// <summary>The slots of the stack frame that evaluating the body needs.</summary>
+        public SlotManager getStackFrameMap() => slotManager;
+
+        public void setStackFrameMap(SlotManager map)
+        {
+            slotManager = map;
+        }
+
+        /// <summary>True if the component can be written to an exported package.</summary>
+        public virtual bool isExportable() => true;
+
+        public string getSystemId() => systemId;
+
+        public void setSystemId(string systemId)
+        {
+            this.systemId = systemId;
+        }
+
+        public int getLineNumber() => lineNumber;
+
+        public void setLineNumber(int line)
+        {
+            lineNumber = line;
+        }
+
+        public int getColumnNumber() => columnNumber;
+
+        public void setColumnNumber(int column)
+        {
+            columnNumber = column;
+        }
+
+        public string getPublicId() => null;
+
+        public Location saveLocation() => this;
+    }
+}

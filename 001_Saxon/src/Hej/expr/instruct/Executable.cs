@@ -1,0 +1,82 @@
+namespace Saxon.Hej.expr.instruct
+{
+    using System.Collections.Generic;
+    using Saxon.Ejava.util;
+    using Saxon.Hej.functions;
+    using Saxon.Hej.om;
+
+    /// <summary>
+    /// A compiled stylesheet, query or schema-processing program, ready to be run any number of
+    /// times: its global parameters, function library, default serialization properties, and
+    /// whether it is schema-aware.
+    /// </summary>
+    public class Executable
+    {
+        private readonly Configuration config;
+        private readonly Dictionary<StructuredQName, GlobalParam> globalParams = new Dictionary<StructuredQName, GlobalParam>();
+        private Properties primarySerializationProperties = new Properties();
+        private FunctionLibraryList functionLibrary;
+        private bool schemaAware;
+        private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
+
+        public Executable(Configuration config)
+        {
+            this.config = config;
+        }
+
+        public Configuration getConfiguration() => config;
+
+        public Saxon.Api.HostLanguage getHostLanguage() => hostLanguage;
+
+        public void setHostLanguage(Saxon.Api.HostLanguage language)
+        {
+            hostLanguage = language;
+        }
+
+        public bool isSchemaAware() => schemaAware;
+
+        public void setSchemaAware(bool aware)
+        {
+            schemaAware = aware;
+        }
+
+        /// <summary>The serialization properties of the principal output (the unnamed xsl:output).</summary>
+        public Properties getPrimarySerializationProperties() => primarySerializationProperties;
+
+        public void setPrimarySerializationProperties(Properties properties)
+        {
+            primarySerializationProperties = properties;
+        }
+
+        public FunctionLibraryList getFunctionLibrary() => functionLibrary;
+
+        public void setFunctionLibrary(FunctionLibraryList library)
+        {
+            functionLibrary = library;
+        }
+
+        /// <summary>Register a global parameter (xsl:param, or an external variable of a query).</summary>
+        public void registerGlobalParameter(GlobalParam param)
+        {
+            globalParams[param.getVariableQName()] = param;
+        }
+
+        public IDictionary<StructuredQName, GlobalParam> getGlobalParameters() => globalParams;
+
+        /// <summary>The global parameter with the given name, or null.</summary>
+        public GlobalParam getGlobalParameter(StructuredQName name) => globalParams.TryGetValue(name, out GlobalParam p) ? p : null;
+
+        /// <summary>Check that every required global parameter has been given a value (XTDE0050 otherwise).</summary>
+        public void checkSuppliedParameters(GlobalParameterSet parameters)
+        {
+            foreach (GlobalParam p in globalParams.Values)
+            {
+                if (p.isRequiredParam() && parameters.get(p.getVariableQName()) == null)
+                {
+                    throw new trans.XPathException("No value supplied for required parameter $" + p.getVariableQName().getDisplayName(),
+                        hostLanguage == Saxon.Api.HostLanguage.XSLT ? "XTDE0050" : "XPDY0002");
+                }
+            }
+        }
+    }
+}

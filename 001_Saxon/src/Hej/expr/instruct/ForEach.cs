@@ -1,0 +1,94 @@
+namespace Saxon.Hej.expr.instruct
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.om;
+    using Saxon.Hej.type;
+    using Saxon.Hej.value;
+
+    /// <summary>xsl:for-each: the action is evaluated once for each item selected, with that item as the focus.</summary>
+    public class ForEach : Instruction, ContextSwitchingExpression
+    {
+        protected readonly Operand selectOp;
+        protected readonly Operand actionOp;
+        protected readonly Operand threadsOp;
+        protected bool containsTailCall;
+
+        public ForEach(Expression select, Expression action) : this(select, action, false, null)
+        {
+        }
+
+        public ForEach(Expression select, Expression action, bool containsTailCall, Expression threads)
+        {
+            selectOp = new Operand(this, select, OperandRole.FOCUS_CONTROLLING_SELECT);
+            actionOp = new Operand(this, action, OperandRole.FOCUS_CONTROLLED_ACTION);
+            threadsOp = threads == null ? null : new Operand(this, threads, OperandRole.SINGLE_ATOMIC);
+            this.containsTailCall = containsTailCall;
+        }
+
+        public override string getExpressionName() => "forEach";
+
+        public override string getStreamerName() => "ForEach";
+
+        public Expression getSelect() => selectOp.getChildExpression();
+
+        public Expression getAction() => actionOp.getChildExpression();
+
+        public Expression getSelectExpression() => getSelect();
+
+        public Expression getActionExpression() => getAction();
+
+        /// <summary>The expression giving the number of threads (saxon:threads), or null.</summary>
+        public Expression getThreads() => threadsOp?.getChildExpression();
+
+        public override IEnumerable<Operand> operands() => threadsOp == null ? operandList(selectOp, actionOp) : operandList(selectOp, actionOp, threadsOp);
+
+        public override ItemType getItemType() => getAction().getItemType();
+
+        public override bool mayCreateNewNodes() =>
+            (getAction().getSpecialProperties() & StaticProperty.NO_NODES_NEWLY_CREATED) == 0;
+
+        protected internal override int computeCardinality()
+        {
+            int c1 = getSelect().getCardinality();
+            int c2 = getAction().getCardinality();
+            return Cardinality.multiply(c1, c2);
+        }
+
+        public override int getImplementationMethod() => ITERATE_METHOD | PROCESS_METHOD;
+
+        /// <summary>A context for the action: the focus is the items selected, and there is no current template rule.</summary>
+        private XPathContextMajor makeContext(XPathContext context)
+        {
+            XPathContextMajor c2 = context.newContext();
+            c2.trackFocus(getSelect().iterate(context));
+            c2.setCurrentTemplateRule(null);
+            return c2;
+        }
+
+        public override void process(Outputter output, XPathContext context)
+        {
+            XPathContextMajor c2 = makeContext(context);
+            FocusIterator iter = c2.getCurrentIterator();
+            Expression action = getAction();
+            while (iter.next() != null)
+            {
+                action.process(output, c2);
+            }
+        }
+
+        public override SequenceIterator iterate(XPathContext context)
+        {
+            XPathContextMajor c2 = makeContext(context);
+            Expression action = getAction();
+            return new MappingIterator(c2.getCurrentIterator(), new SequenceMapper.Lambda(item => action.iterate(c2)));
+        }
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            ForEach f = new ForEach(getSelect().copy(rebindings), getAction().copy(rebindings), containsTailCall, getThreads()?.copy(rebindings));
+            ExpressionTool.copyLocationInfo(this, f);
+            return f;
+        }
+    }
+}

@@ -1,0 +1,117 @@
+namespace Saxon.Hej.expr.instruct
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.pattern;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.trace;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.trans.rules;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// A template rule (an xsl:template with a match attribute) as the action of the rules of a
+    /// mode: its match pattern, its body, the stack frame the body needs, and its declared
+    /// result type.
+    /// </summary>
+    public class TemplateRule : RuleTarget, Location
+    {
+        protected Pattern matchPattern;
+        protected Expression body;
+        private Mode mode;
+        private SlotManager stackFrameMap = new SlotManager();
+        private SequenceType requiredType = SequenceType.ANY_SEQUENCE;
+        private bool declaredStreamable;
+        private Location location = parser.Loc.NONE;
+        private readonly List<Rule> rules = new List<Rule>();
+
+        public Pattern getMatchPattern() => matchPattern;
+
+        public void setMatchPattern(Pattern pattern)
+        {
+            matchPattern = pattern;
+        }
+
+        public virtual Expression getBody() => body;
+
+        public virtual void setBody(Expression body)
+        {
+            this.body = body;
+        }
+
+        /// <summary>The mode the template rule belongs to (one of them, if it has several).</summary>
+        public Mode getMode() => mode;
+
+        public void setMode(Mode mode)
+        {
+            this.mode = mode;
+        }
+
+        public SlotManager getStackFrameMap() => stackFrameMap;
+
+        public void setStackFrameMap(SlotManager map)
+        {
+            stackFrameMap = map;
+        }
+
+        /// <summary>The type declared by the as attribute.</summary>
+        public SequenceType getRequiredType() => requiredType;
+
+        public void setRequiredType(SequenceType type)
+        {
+            requiredType = type;
+        }
+
+        public virtual bool isDeclaredStreamable() => declaredStreamable;
+
+        public virtual void setDeclaredStreamable(bool streamable)
+        {
+            declaredStreamable = streamable;
+        }
+
+        /// <summary>Finish any compilation left until first use; the body of this class is complete when it is set.</summary>
+        public virtual void initialize()
+        {
+        }
+
+        public void registerRule(Rule rule)
+        {
+            rules.Add(rule);
+        }
+
+        /// <summary>The rules of modes that have this template as their action.</summary>
+        public List<Rule> getRules() => rules;
+
+        public void setLocation(Location location)
+        {
+            this.location = location;
+        }
+
+        /// <summary>Evaluate the body in a context the caller has prepared (stack frame, parameters, current rule).</summary>
+        public void apply(Outputter output, XPathContextMajor context)
+        {
+            Expression.dispatchTailCall(applyLeavingTail(output, context));
+        }
+
+        /// <summary>Evaluate the body, returning any tail call left by its last instruction.</summary>
+        public TailCall applyLeavingTail(Outputter output, XPathContext context) => Instruction.processLeavingTail(body, output, context);
+
+        public void export(ExpressionPresenter presenter)
+        {
+            presenter.startElement("template");
+            presenter.emitAttribute("slots", stackFrameMap.getNumberOfVariables().ToString());
+            body.export(presenter);
+            presenter.endElement();
+        }
+
+        public string getSystemId() => location.getSystemId();
+
+        public string getPublicId() => location.getPublicId();
+
+        public int getLineNumber() => location.getLineNumber();
+
+        public int getColumnNumber() => location.getColumnNumber();
+
+        public Location saveLocation() => this;
+    }
+}

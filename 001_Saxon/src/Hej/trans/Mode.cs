@@ -1,0 +1,149 @@
+namespace Saxon.Hej.trans
+{
+    using System;
+    using System.Collections.Generic;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.accum;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.trace;
+    using Saxon.Hej.trans.rules;
+
+    /// <summary>
+    /// A mode: a set of template rules, with the built-in rule set that applies to items no rule
+    /// matches. It chooses the rule for an item and applies templates to a sequence of items.
+    /// </summary>
+    public abstract class Mode : Actor
+    {
+        /// <summary>The name standing for the unnamed mode.</summary>
+        public static readonly StructuredQName UNNAMED_MODE_NAME = new StructuredQName("xsl", NamespaceUri.XSLT, "unnamed");
+
+        protected StructuredQName modeName;
+        private bool streamable;
+        private BuiltInRuleSet builtInRuleSet = TextOnlyCopyRuleSet.getInstance();
+        private ISet<Accumulator> accumulators;
+
+        protected Mode(StructuredQName modeName)
+        {
+            this.modeName = modeName;
+        }
+
+        public StructuredQName getModeName() => modeName;
+
+        public bool isUnnamedMode() => modeName.Equals(UNNAMED_MODE_NAME);
+
+        public override SymbolicName getSymbolicName() => new SymbolicName(StandardNames.XSL_MODE, modeName);
+
+        /// <summary>The rules applied to items that no template rule of the mode matches (on-no-match).</summary>
+        public BuiltInRuleSet getBuiltInRuleSet() => builtInRuleSet;
+
+        public void setBuiltInRuleSet(BuiltInRuleSet rules)
+        {
+            builtInRuleSet = rules;
+        }
+
+        public bool isDeclaredStreamable() => streamable;
+
+        public void setStreamable(bool streamable)
+        {
+            this.streamable = streamable;
+        }
+
+        /// <summary>The accumulators named in use-accumulators, or null.</summary>
+        public ISet<Accumulator> getAccumulators() => accumulators;
+
+        public void setAccumulators(ISet<Accumulator> accumulators)
+        {
+            this.accumulators = accumulators;
+        }
+
+        /// <summary>The best rule matching the item, or null if none does.</summary>
+        public abstract Rule getRule(Item item, XPathContext context);
+
+        /// <summary>The best matching rule whose import precedence lies between min and max inclusive (for xsl:apply-imports), or null.</summary>
+        public abstract Rule getRule(Item item, int min, int max, XPathContext context);
+
+        /// <summary>The best matching rule that ranks after the current one (for xsl:next-match), or null.</summary>
+        public abstract Rule getNextMatchRule(Item item, Rule currentRule, XPathContext context);
+
+        /// <summary>Perform an action on every rule of the mode.</summary>
+        public abstract void processRules(Action<Rule> action);
+
+        /// <summary>
+        /// Apply the rules of this mode to each item of the context's current iterator, writing
+        /// the results (separated by copies of the separator, if any) to the output. The context is
+        /// the new one the caller made for the apply-templates, with this mode current. Returns the
+        /// tail call of the last template applied, still to be run.
+        /// </summary>
+        public TailCall applyTemplates(ParameterSet parameters, ParameterSet tunnelParameters, NodeInfo separator,
+            Outputter output, XPathContextMajor context, Location locationId)
+        {
+            FocusIterator iterator = context.getCurrentIterator();
+            TailCall tc = null;
+            bool first = true;
+            Item item;
+            while ((item = iterator.next()) != null)
+            {
+                Expression.dispatchTailCall(tc);
+                tc = null;
+                if (separator != null && !first)
+                {
+                    output.append(separator, locationId, ReceiverOption.ALL_NAMESPACES);
+                }
+                first = false;
+                Rule rule = getRule(item, context);
+                if (rule == null)
+                {
+                    builtInRuleSet.process(item, parameters, tunnelParameters, output, context, locationId);
+                }
+                else
+                {
+                    TemplateRule template = (TemplateRule)rule.getAction();
+                    template.initialize();
+                    XPathContextMajor c2 = context.newContext();
+                    c2.openStackFrame(template.getStackFrameMap());
+                    c2.setLocalParameters(parameters);
+                    c2.setTunnelParameters(tunnelParameters);
+                    c2.setCurrentTemplateRule(rule);
+                    tc = template.applyLeavingTail(output, c2);
+                }
+            }
+            return tc;
+        }
+
+        /// <summary>Write the rules of the mode, for diagnostics.</summary>
+        public virtual void explainTemplateRules(ExpressionPresenter @out)
+        {
+            processRules(r => r.export(@out));
+        }
+
+        /// <summary>Write the names of the accumulators the mode uses, space-separated, as the attribute useAcc.</summary>
+        protected internal virtual void exportUseAccumulators(ExpressionPresenter presenter)
+        {
+            if (accumulators != null && accumulators.Count != 0)
+            {
+                List<string> names = new List<string>();
+                foreach (Accumulator acc in accumulators)
+                {
+                    names.Add(acc.getAccumulatorName().getEQName());
+                }
+                presenter.emitAttribute("useAcc", string.Join(" ", names));
+            }
+        }
+
+        public void export(ExpressionPresenter presenter)
+        {
+            presenter.startElement("mode");
+            if (!isUnnamedMode())
+            {
+                presenter.emitAttribute("name", modeName);
+            }
+            presenter.emitAttribute("onNo", builtInRuleSet.getName());
+            exportUseAccumulators(presenter);
+            explainTemplateRules(presenter);
+            presenter.endElement();
+        }
+    }
+}
