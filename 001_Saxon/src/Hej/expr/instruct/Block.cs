@@ -99,6 +99,16 @@ namespace Saxon.Hej.expr.instruct
             }
         }
 
+        /// <summary>Push the results of the children in turn, leaving the tail call of the last one, if any.</summary>
+        public override TailCall processLeavingTail(Outputter output, XPathContext context)
+        {
+            for (int i = 0; i < operanda.Length - 1; i++)
+            {
+                getChildExpression(i).process(output, context);
+            }
+            return operanda.Length == 0 ? null : processLeavingTail(getChildExpression(operanda.Length - 1), output, context);
+        }
+
         public override Expression copy(RebindingMap rebindings)
         {
             Expression[] c = new Expression[operanda.Length];

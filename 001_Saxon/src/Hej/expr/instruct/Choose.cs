@@ -128,6 +128,12 @@ namespace Saxon.Hej.expr.instruct
             choose(context)?.process(output, context);
         }
 
+        public override TailCall processLeavingTail(Outputter output, XPathContext context)
+        {
+            Expression action = choose(context);
+            return action == null ? null : processLeavingTail(action, output, context);
+        }
+
         public override Expression copy(RebindingMap rebindings)
         {
             Expression[] c = new Expression[conditionOps.Length];

@@ -1,0 +1,102 @@
+namespace Saxon.Hej.expr.instruct
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.om;
+    using Saxon.Hej.type;
+    using Type = Saxon.Hej.type.Type;
+
+    /// <summary>xsl:copy-of: a deep copy of each item selected (nodes with all their descendants; other items as they are).</summary>
+    public class CopyOf : Instruction
+    {
+        private readonly Operand selectOp;
+        private readonly bool copyNamespaces;
+        private readonly int validation;
+        private readonly SchemaType schemaType;
+        private readonly bool rejectDuplicateAttributes;
+        private bool copyForUpdate;
+
+        public CopyOf(Expression select, bool copyNamespaces, int validation, SchemaType schemaType, bool rejectDuplicateAttributes)
+        {
+            selectOp = new Operand(this, select, OperandRole.NAVIGATE);
+            this.copyNamespaces = copyNamespaces;
+            this.validation = validation;
+            this.schemaType = schemaType;
+            this.rejectDuplicateAttributes = rejectDuplicateAttributes;
+        }
+
+        public override string getExpressionName() => "copyOf";
+
+        public override string getStreamerName() => "CopyOf";
+
+        public Expression getSelect() => selectOp.getChildExpression();
+
+        public bool isCopyNamespaces() => copyNamespaces;
+
+        public int getValidationAction() => validation;
+
+        public SchemaType getSchemaType() => schemaType;
+
+        /// <summary>Note that the copy is made for an update (the copies must be mutable).</summary>
+        public void setCopyForUpdate(bool forUpdate)
+        {
+            copyForUpdate = forUpdate;
+        }
+
+        public bool isCopyForUpdate() => copyForUpdate;
+
+        public override IEnumerable<Operand> operands() => operandList(selectOp);
+
+        public override bool mayCreateNewNodes() => !getSelect().getItemType().getUType().intersection(UType.XNODE).Equals(UType.VOID);
+
+        public override ItemType getItemType() => getSelect().getItemType();
+
+        protected internal override int computeCardinality() => getSelect().getCardinality();
+
+        public override void process(Outputter output, XPathContext context)
+        {
+            int props = (copyNamespaces ? ReceiverOption.ALL_NAMESPACES : ReceiverOption.NONE)
+                | (rejectDuplicateAttributes ? ReceiverOption.REJECT_DUPLICATES : ReceiverOption.NONE);
+            SequenceIterator iter = getSelect().iterate(context);
+            for (Item item; (item = iter.next()) != null;)
+            {
+                output.append(item, getLocation(), props);
+            }
+        }
+
+        /// <summary>Pulled, each node selected is copied to a new tree of its own (attributes and namespaces become parentless nodes).</summary>
+        public override SequenceIterator iterate(XPathContext context)
+        {
+            int options = (copyNamespaces ? CopyOptions.ALL_NAMESPACES : 0) | (validation == Validation.PRESERVE ? CopyOptions.TYPE_ANNOTATIONS : 0);
+            return new ItemMappingIterator(getSelect().iterate(context), ItemMapper.of(item =>
+            {
+                if (!(item is NodeInfo node))
+                {
+                    return item;
+                }
+                if (node.getNodeKind() == Type.ATTRIBUTE || node.getNodeKind() == Type.NAMESPACE)
+                {
+                    tree.util.Orphan o = new tree.util.Orphan(context.getConfiguration());
+                    o.setNodeKind((short)node.getNodeKind());
+                    o.setNodeName(NameOfNode.makeName(node));
+                    o.setStringValue(node.getUnicodeStringValue());
+                    return o;
+                }
+                Builder builder = context.getController().makeBuilder();
+                builder.open();
+                node.copy(builder, options, getLocation());
+                builder.close();
+                return builder.getCurrentRoot();
+            }));
+        }
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            CopyOf c = new CopyOf(getSelect().copy(rebindings), copyNamespaces, validation, schemaType, rejectDuplicateAttributes);
+            c.copyForUpdate = copyForUpdate;
+            ExpressionTool.copyLocationInfo(this, c);
+            return c;
+        }
+    }
+}

@@ -1,0 +1,66 @@
+namespace Saxon.Hej.expr.instruct
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.type;
+
+    /// <summary>The base of the instructions that construct a document or element node from the result of a content expression.</summary>
+    public abstract class ParentNodeConstructor : Instruction
+    {
+        protected Operand contentOp;
+        private int validation = Validation.STRIP;
+        private SchemaType schemaType;
+        private string baseURI;
+
+        protected ParentNodeConstructor(Expression content)
+        {
+            contentOp = new Operand(this, content, OperandRole.SAME_FOCUS_ACTION);
+        }
+
+        public Expression getContentExpression() => contentOp.getChildExpression();
+
+        public void setContentExpression(Expression content)
+        {
+            contentOp.setChildExpression(content);
+        }
+
+        public override IEnumerable<Operand> operands() => operandList(contentOp);
+
+        public override bool mayCreateNewNodes() => true;
+
+        protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
+
+        /// <summary>The validation mode (Validation.STRIP, PRESERVE, STRICT, LAX), and the type to validate against, if any.</summary>
+        public void setValidationAction(int action, SchemaType type)
+        {
+            validation = action;
+            schemaType = type;
+        }
+
+        public int getValidationAction() => validation;
+
+        public SchemaType getSchemaType() => schemaType;
+
+        /// <summary>True if the type annotations of copied nodes are kept (validation="preserve").</summary>
+        public bool isPreservingTypes() => validation == Validation.PRESERVE;
+
+        public void setBaseURI(string uri)
+        {
+            baseURI = uri;
+        }
+
+        /// <summary>The static base URI of the instruction, which becomes the base URI of the node constructed.</summary>
+        public string getStaticBaseURIString() => baseURI ?? getRetainedStaticContext()?.getStaticBaseUriString();
+
+        /// <summary>The type annotation of the node built: untyped unless types are preserved.</summary>
+        protected SchemaType getTypeAnnotation() => schemaType ?? (validation == Validation.PRESERVE ? AnyType.INSTANCE : (SchemaType)Untyped.getInstance());
+
+        protected void copyPropertiesTo(ParentNodeConstructor copy)
+        {
+            copy.validation = validation;
+            copy.schemaType = schemaType;
+            copy.baseURI = baseURI;
+            ExpressionTool.copyLocationInfo(this, copy);
+        }
+    }
+}
