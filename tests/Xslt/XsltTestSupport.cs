@@ -44,6 +44,23 @@ namespace Saxon.Tests.Xslt
         internal static Expression Element(string name, params Expression[] content) =>
             new FixedElement(new NoNamespaceName(name), null, true, Block.makeBlock(content));
 
+        internal static Expression Attr(string name) => new AxisExpression(AxisInfo.ATTRIBUTE, NamedXNodeType.make(Type.ATTRIBUTE, NamespaceUri.NULL, name, Config));
+
+        internal static Expression ChildElements() => new AxisExpression(AxisInfo.CHILD, NodeKindType.ELEMENT);
+
+        /// <summary>Evaluate a sequence constructor with the given context item (through an initial named template) and serialize the result.</summary>
+        internal static string RunBody(Expression body, Item contextItem, int slots = 0, XsltController controller = null)
+        {
+            NamedTemplate t = new NamedTemplate(QN("main"));
+            t.setBody(body);
+            t.setStackFrameMap(new SlotManager(slots));
+            return Transform((c, r) =>
+            {
+                c.setGlobalContextItem(contextItem);
+                c.callTemplate(t, r);
+            }, controller);
+        }
+
         /// <summary>Run the transformation and serialize its principal result (without an XML declaration).</summary>
         internal static string Transform(System.Action<XsltController, Receiver> run, XsltController controller = null)
         {

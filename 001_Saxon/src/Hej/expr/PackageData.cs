@@ -9,6 +9,7 @@ namespace Saxon.Hej.expr
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
         private int hostLanguageVersion = 30;
         private accum.AccumulatorRegistry accumulatorRegistry;
+        private trans.KeyManager keyManager;
 
         public PackageData(Configuration config)
         {
@@ -46,6 +47,9 @@ namespace Saxon.Hej.expr
 
         /// <summary>The accumulators declared in the package.</summary>
         public accum.AccumulatorRegistry getAccumulatorRegistry() => accumulatorRegistry ??= new accum.AccumulatorRegistry();
+
+        /// <summary>The keys declared in the package.</summary>
+        public trans.KeyManager getKeyManager() => keyManager ??= new trans.KeyManager(config, this);
 
         public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
         {

@@ -1,0 +1,70 @@
+namespace Saxon.Hej.functions
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.util;
+    using Saxon.Hej.value;
+    using Type = Saxon.Hej.type.Type;
+
+    /// <summary>
+    /// fn:key: the nodes, within the tree rooted at the third argument (by default, the root of the
+    /// context node), that have one of the given values for the named key.
+    /// </summary>
+    public class KeyFn : SystemFunction
+    {
+        public override Sequence call(XPathContext context, Sequence[] arguments)
+        {
+            string name = arguments[0].head().getStringValue();
+            StructuredQName qName;
+            try
+            {
+                qName = StructuredQName.fromLexicalQName(name, false, 1, getRetainedStaticContext());
+            }
+            catch (XPathException)
+            {
+                throw new XPathException("Invalid key name " + Err.wrap(name), "XTDE1260", context);
+            }
+            KeyManager manager = getRetainedStaticContext().getPackageData().getKeyManager();
+            KeyDefinitionSet keySet = manager.getKeyDefinitionSet(qName)
+                ?? throw new XPathException("No key named " + name + " has been declared", "XTDE1260", context);
+            NodeInfo origin;
+            if (arguments.Length > 2)
+            {
+                origin = (NodeInfo)arguments[2].head();
+            }
+            else
+            {
+                origin = context.getContextItem() as NodeInfo
+                    ?? throw new XPathException("The context item for key() must be a node",
+                        context.getContextItem() == null ? "XTDE1270" : "XPTY0004", context);
+            }
+            NodeInfo root = origin.getRoot();
+            if (root.getNodeKind() != Type.DOCUMENT)
+            {
+                throw new XPathException("The root of the tree searched by key() must be a document node", "XTDE1270", context);
+            }
+            List<AtomicValue> sought = new List<AtomicValue>();
+            SequenceIterator iter = arguments[1].iterate();
+            for (Item item; (item = iter.next()) != null;)
+            {
+                sought.AddRange(item.atomize());
+            }
+            SequenceIterator result = manager.selectByKey(keySet, root.getTreeInfo(), sought, context);
+            if (origin.Equals(root))
+            {
+                return new LazySequence(result);
+            }
+            List<Item> within = new List<Item>();
+            for (NodeInfo n; (n = (NodeInfo)result.next()) != null;)
+            {
+                if (Navigator.isAncestorOrSelf(origin, n))
+                {
+                    within.Add(n);
+                }
+            }
+            return SequenceExtent.makeSequenceExtent(within);
+        }
+    }
+}

@@ -1,0 +1,129 @@
+namespace Saxon.Hej.trans
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.sort;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.om;
+    using Saxon.Hej.tree.iter;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// The index of one key over one tree: for each key value, the nodes (in document order) that
+    /// have it. It is built in one pass over the tree.
+    /// </summary>
+    public class KeyIndex
+    {
+        private readonly IDictionary<AtomicMatchKey, object> index;
+        private readonly StringCollator collation;
+        private readonly int implicitTimezone;
+        private readonly bool composite;
+
+        public KeyIndex(KeyDefinitionSet keySet, TreeInfo tree, XPathContext context)
+        {
+            KeyDefinition first = keySet.getKeyDefinitions()[0];
+            collation = first.getCollation() ?? CodepointCollator.getInstance();
+            implicitTimezone = context.getImplicitTimezone();
+            composite = keySet.isComposite();
+            index = keySet.isRangeKey()
+                ? new SortedDictionary<AtomicMatchKey, object>(Comparer<AtomicMatchKey>.Create((a, b) =>
+                    CodepointCollator.getInstance().compareStrings(a.asAtomic().getUnicodeStringValue(), b.asAtomic().getUnicodeStringValue())))
+                : (IDictionary<AtomicMatchKey, object>)new Dictionary<AtomicMatchKey, object>();
+            SequenceIterator nodes = tree.getRootNode().iterateDescendantOrSelfAxis(null);
+            for (NodeInfo node; (node = (NodeInfo)nodes.next()) != null;)
+            {
+                foreach (KeyDefinition kd in keySet.getKeyDefinitions())
+                {
+                    if (kd.getMatch().matches(node, context))
+                    {
+                        addEntries(kd, node, context);
+                    }
+                    if (node.getNodeKind() == type.Type.ELEMENT)
+                    {
+                        SequenceIterator atts = node.iterateAttributeAxis(null);
+                        for (NodeInfo att; (att = (NodeInfo)atts.next()) != null;)
+                        {
+                            if (kd.getMatch().matches(att, context))
+                            {
+                                addEntries(kd, att, context);
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        private void addEntries(KeyDefinition kd, NodeInfo node, XPathContext context)
+        {
+            XPathContextMajor c = context.newCleanContext();
+            c.openStackFrame(kd.getStackFrameMap());
+            c.setCurrentIterator(new ManualIterator(node));
+            List<AtomicValue> values = new List<AtomicValue>();
+            SequenceIterator iter = kd.getUse().iterate(c);
+            for (Item item; (item = iter.next()) != null;)
+            {
+                values.AddRange(item.atomize());
+            }
+            if (composite)
+            {
+                add(new CompositeKey(values.ConvertAll(getMatchKey)), node);
+            }
+            else
+            {
+                foreach (AtomicValue v in values)
+                {
+                    add(getMatchKey(v), node);
+                }
+            }
+        }
+
+        private void add(AtomicMatchKey key, NodeInfo node)
+        {
+            if (!index.TryGetValue(key, out object list))
+            {
+                index[key] = list = new List<NodeInfo>();
+            }
+            List<NodeInfo> nodes = (List<NodeInfo>)list;
+            if (nodes.Count == 0 || !nodes[nodes.Count - 1].Equals(node))
+            {
+                nodes.Add(node);
+            }
+        }
+
+        private AtomicMatchKey getMatchKey(AtomicValue v) => v.getXPathMatchKey(collation, implicitTimezone, 31);
+
+        /// <summary>The map from key values to lists of nodes.</summary>
+        public IDictionary<AtomicMatchKey, object> getUnderlyingMap() => index;
+
+        /// <summary>The nodes having the given key value (all of the given values, for a composite key), in document order.</summary>
+        public List<NodeInfo> get(IList<AtomicValue> soughtValues)
+        {
+            if (composite)
+            {
+                return index.TryGetValue(new CompositeKey(new List<AtomicValue>(soughtValues).ConvertAll(getMatchKey)), out object l) ? (List<NodeInfo>)l : new List<NodeInfo>();
+            }
+            List<NodeInfo> result = new List<NodeInfo>();
+            foreach (AtomicValue v in soughtValues)
+            {
+                if (index.TryGetValue(getMatchKey(v), out object list))
+                {
+                    result.AddRange((List<NodeInfo>)list);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>The key of a composite key value: a CompositeAtomicKey that is also a match key.</summary>
+        private sealed class CompositeKey : CompositeAtomicKey, AtomicMatchKey
+        {
+            private readonly List<AtomicMatchKey> parts;
+
+            internal CompositeKey(List<AtomicMatchKey> parts) : base(parts)
+            {
+                this.parts = parts;
+            }
+
+            public AtomicValue asAtomic() => parts.Count == 0 ? StringValue.EMPTY_STRING : parts[0].asAtomic();
+        }
+    }
+}

@@ -1,0 +1,152 @@
+using Saxon.Hej;
+using Saxon.Hej.expr;
+using Saxon.Hej.expr.accum;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.functions;
+using Saxon.Hej.om;
+using Saxon.Hej.pattern.qname;
+using Saxon.Hej.sxpath;
+using Saxon.Hej.trans;
+using Saxon.Hej.value;
+using Xunit;
+using static Saxon.Tests.Xslt.XsltTestSupport;
+
+namespace Saxon.Tests.Xslt
+{
+    public class XsltInstructionsTest
+    {
+        private class Env : AbstractStaticContext
+        {
+            public Env() : base(Config) { }
+
+            public override NamespaceResolver getNamespaceResolver() => NamespaceMap.emptyMap();
+        }
+
+        private static readonly NodeInfo Data = Doc("<r><h c='x'/><p c='x'>1</p><h c='y'/><p c='x'>2</p><p c='y'>3</p></r>");
+
+        private static NodeInfo R => (NodeInfo)Data.iterateChildAxis(null).next();
+
+        private static Literal Int(long n) => Literal.makeLiteral(new Int64Value(n));
+
+        [Fact]
+        public void ForEachGroupFormsGroupsByKeyAndByStartingPattern()
+        {
+            Expression eachItem() => new ForEach(new CurrentGroupCall(), ValueOfDot());
+            Expression byKey = new ForEachGroup(ChildElements(), Element("g", new ComputedAttribute(new StringLiteral("k"), null, new CurrentGroupingKeyCall()), eachItem()),
+                ForEachGroup.GROUP_BY, Attr("c"), null, null);
+            Assert.Equal("<g k=\"x\">12</g><g k=\"y\">3</g>", RunBody(byKey, R));
+            Expression starting = new ForEachGroup(ChildElements(), Element("g", eachItem()), ForEachGroup.GROUP_STARTING, Elem("h"), null, null);
+            Assert.Equal("<g>1</g><g>23</g>", RunBody(starting, R));
+            Expression adjacent = new ForEachGroup(ChildElements(), Element("g", eachItem()), ForEachGroup.GROUP_ADJACENT, Attr("c"), null, null);
+            Assert.Equal("<g>1</g><g/><g>2</g><g>3</g>", RunBody(adjacent, R));
+        }
+
+        [Fact]
+        public void KeyFindsTheNodesWithTheValuesSought()
+        {
+            Env env = new Env();
+            env.getPackageData().getKeyManager().addKeyDefinition(QN("k"),
+                new KeyDefinition(new SymbolicName(StandardNames.XSL_KEY, QN("k")), Elem("p"), Attr("c"), null, null), false, Config);
+            KeyFn key = new KeyFn();
+            key.setRetainedStaticContext(((StaticContext)env).makeRetainedStaticContext());
+            XPathContextMajor c = new XsltController(Config, new Executable(Config)).newXPathContext();
+            c.setCurrentIterator(new Saxon.Hej.tree.iter.ManualIterator(R));
+            Sequence found = key.call(c, new Sequence[] { new StringValue("k"), SequenceExtent.makeSequenceExtent(new[] { new StringValue("y"), new StringValue("x") }) });
+            Assert.Equal("123", string.Concat(System.Linq.Enumerable.Select(found.materialize().asIterable(), i => i.getStringValue())));
+            XPathException e = Assert.Throws<XPathException>(() => key.call(c, new Sequence[] { new StringValue("nokey"), new StringValue("x") }));
+            Assert.Equal("XTDE1260", e.getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
+        public void IterateCarriesParametersToTheNextItemAndStopsAtBreak()
+        {
+            string Run(long limit)
+            {
+                LocalParam acc = new LocalParam();
+                acc.setVariableQName(QN("acc"));
+                acc.setSelectExpression(Int(0));
+                acc.setSlotNumber(0);
+                NextIteration next = new NextIteration();
+                WithParam w = new WithParam(QN("acc"), new ArithmeticExpression(new LocalVariableReference(acc), OperatorSymbol.PLUS, new ContextItemExpression()), false);
+                w.setSlotNumber(0);
+                next.setParameters(new[] { w });
+                Expression body = new Choose(new Expression[] { new CompareToIntegerConstant(new LocalVariableReference(acc), OperatorSymbol.FGT, limit), Literal.makeLiteral(BooleanValue.TRUE) },
+                    new Expression[] { new BreakInstr(new ValueOf(new LocalVariableReference(acc), false, false)), next });
+                IterateInstr iterate = new IterateInstr(new RangeExpression(Int(1), Int(5)), acc, body,
+                    new Block(new Expression[] { Text("done:"), new ValueOf(new LocalVariableReference(acc), false, false) }));
+                return RunBody(iterate, null, 1);
+            }
+            Assert.Equal("6", Run(5));
+            Assert.Equal("done:15", Run(100));
+        }
+
+        [Fact]
+        public void TryDiscardsTheOutputOfTheFailedTryAndCatchesMatchingErrorsOnly()
+        {
+            Expression failing() => new Block(new Expression[] { Text("partial"),
+                new ValueOf(new ArithmeticExpression(Int(1), OperatorSymbol.IDIV, Int(0)), false, false) });
+            TryCatch t = new TryCatch(failing());
+            t.addCatchExpression(new LocalQNameTest("XTDE0000"), Text("wrong"));
+            t.addCatchExpression(new LocalQNameTest("FOAR0001"), Text("caught"));
+            Assert.Equal("caught", RunBody(t, null));
+            TryCatch other = new TryCatch(failing());
+            other.addCatchExpression(new LocalQNameTest("XTDE0000"), Text("wrong"));
+            Assert.Equal("FOAR0001", Assert.Throws<XPathException>(() => RunBody(other, null)).getErrorCodeQName().getLocalPart());
+            TryCatch fine = new TryCatch(Text("ok"));
+            fine.addCatchExpression(AnyQNameTest.getInstance(), Text("caught"));
+            Assert.Equal("ok", RunBody(fine, null));
+        }
+
+        [Fact]
+        public void AccumulatorValuesAreComputedBeforeAndAfterEachNode()
+        {
+            Env env = new Env();
+            Accumulator acc = new Accumulator();
+            acc.setAccumulatorName(QN("count"));
+            acc.setInitialValueExpression(Int(0));
+            acc.getPreDescentRules().addRule(Elem("p"), new AccumulatorRule(
+                new ArithmeticExpression(new SuppliedParameterReference(0), OperatorSymbol.PLUS, Int(1)), new SlotManager(1), false), 0, 0, 0, 0, 0);
+            env.getPackageData().getAccumulatorRegistry().addAccumulator(acc);
+            AccumulatorFn Fn(AccumulatorFn f)
+            {
+                f.setRetainedStaticContext(((StaticContext)env).makeRetainedStaticContext());
+                return f;
+            }
+            XPathContextMajor c = new XsltController(Config, new Executable(Config)).newXPathContext();
+            string At(AccumulatorFn f, NodeInfo node)
+            {
+                c.setCurrentIterator(new Saxon.Hej.tree.iter.ManualIterator(node));
+                return f.call(c, new Sequence[] { new StringValue("count") }).head().getStringValue();
+            }
+            SequenceIterator children = R.iterateChildAxis(null);
+            children.next();
+            NodeInfo p1 = (NodeInfo)children.next();
+            Assert.Equal("1", At(Fn(new AccumulatorFn.AccumulatorBefore()), p1));
+            Assert.Equal("0", At(Fn(new AccumulatorFn.AccumulatorBefore()), R));
+            Assert.Equal("3", At(Fn(new AccumulatorFn.AccumulatorAfter()), R));
+            Assert.Equal("XTDE3340", Assert.Throws<XPathException>(() =>
+                Fn(new AccumulatorFn.AccumulatorAfter()).call(c, new Sequence[] { new StringValue("none") })).getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
+        public void NumberComputesPlaceNumbersAndFormatsThem()
+        {
+            NodeInfo doc = Doc("<r><p/><p><q/><q/></p></r>");
+            SequenceIterator ps = ((NodeInfo)doc.iterateChildAxis(null).next()).iterateChildAxis(null);
+            ps.next();
+            NodeInfo p2 = (NodeInfo)ps.next();
+            SequenceIterator qs = p2.iterateChildAxis(null);
+            qs.next();
+            NodeInfo q2 = (NodeInfo)qs.next();
+            string Num(Expression numbers, string format, NodeInfo node) =>
+                RunBody(new ValueOf(new NumberSequenceFormatter(numbers, new StringLiteral(format), null, null, null, null), false, false), node);
+            Assert.Equal("2", Num(new NumberInstruction(null, NumberInstruction.SINGLE, null, null, null), "1", p2));
+            Assert.Equal("[B.2]", Num(new NumberInstruction(null, NumberInstruction.MULTI, new Saxon.Hej.pattern.UnionPattern(Elem("p"), Elem("q")), null, null), "[A.1]", q2));
+            Assert.Equal("4", Num(new NumberInstruction(null, NumberInstruction.ANY, new Saxon.Hej.pattern.UnionPattern(Elem("p"), Elem("q")), null, null), "1", q2));
+            Expression values = Literal.makeLiteral(SequenceExtent.makeSequenceExtent(new[] { new Int64Value(4), new Int64Value(1234) }));
+            Assert.Equal("(iv|1,234)", RunBody(new ValueOf(new NumberSequenceFormatter(values, new StringLiteral("(i|1)"), Int(3), new StringLiteral(","), null, null), false, false), null));
+            Assert.Equal("XTDE0980", Assert.Throws<XPathException>(() => Num(Int(-1), "1", null)).getErrorCodeQName().getLocalPart());
+        }
+    }
+}
