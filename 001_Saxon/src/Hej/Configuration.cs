@@ -118,7 +118,7 @@ namespace Saxon.Hej
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
         /// <summary>
-        /// A parser for expressions of a language: "XP" for XPath. Updating expressions need a licensed edition.
+        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns. Updating expressions need a licensed edition.
         /// </summary>
         public virtual XPathParser newExpressionParser(string language, bool updating, expr.StaticContext env)
         {
@@ -129,6 +129,10 @@ namespace Saxon.Hej
             if (language == "XP")
             {
                 return new XPathParser(env);
+            }
+            if (language == "PATTERN")
+            {
+                return new pattern.PatternParser(env);
             }
             throw new IllegalArgumentException("Unknown expression language " + language);
         }

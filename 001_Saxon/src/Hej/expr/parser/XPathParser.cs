@@ -99,10 +99,7 @@ namespace Saxon.Hej.expr.parser
         /// </summary>
         public virtual Expression parse(string expression, int start, Predicate finished, StaticContext env)
         {
-            this.env = env;
-            charChecker = env.getConfiguration().getValidCharacterChecker();
-            languageVersion = env.getXPathVersion();
-            qNameParser ??= new QNameParser(env.getNamespaceResolver());
+            prepare(env);
             if (accelerator != null && codeInjector == null)
             {
                 Expression quick = accelerator.parse(new Tokenizer(), env, expression, start, finished);
@@ -124,9 +121,7 @@ namespace Saxon.Hej.expr.parser
         /// <summary>Parse a sequence type, such as <c>xs:integer*</c>, taking up the whole string.</summary>
         public SequenceType parseSequenceType(string input, StaticContext env)
         {
-            this.env = env;
-            languageVersion = env.getXPathVersion();
-            qNameParser ??= new QNameParser(env.getNamespaceResolver());
+            prepare(env);
             startTokenizer(input, 0, Tokenizer.END_OF_INPUT);
             SequenceType type = parseSequenceType();
             if (t.currentToken != Token.EOF)
@@ -136,7 +131,17 @@ namespace Saxon.Hej.expr.parser
             return type;
         }
 
-        private void startTokenizer(string input, int start, Predicate finished)
+        /// <summary>Take the settings of the static context for the text about to be parsed.</summary>
+        protected void prepare(StaticContext env)
+        {
+            this.env = env;
+            charChecker = env.getConfiguration().getValidCharacterChecker();
+            languageVersion = env.getXPathVersion();
+            qNameParser ??= new QNameParser(env.getNamespaceResolver());
+        }
+
+        /// <summary>Start a new tokenizer on the text, reading its first token.</summary>
+        protected void startTokenizer(string input, int start, Predicate finished)
         {
             t = new Tokenizer();
             t.languageLevel = languageVersion;
