@@ -144,6 +144,20 @@ namespace Saxon.Tests.Sxpath
         }
 
         [Fact]
+        public void FLWORExpressionsAtLanguageLevel40()
+        {
+            XPathEvaluator xpe = Evaluator();
+            xpe.getStaticContext().setXPathLanguageLevel(40);
+            Assert.Equal("A B C", Eval("for $b in //book order by $b/t return $b/t", xpe));
+            Assert.Equal("3 2010 1 2001", Eval("for $b at $i in //book let $y := $b/@year where $y > 2000 order by $y descending return ($i, $y)", xpe));
+            Assert.Equal("C B A", Eval("for $b in //book order by $b/@none empty greatest, $b/t descending return $b/t", xpe));
+            Assert.Equal("13 22 31", Eval("for $x in (3, 1, 2) order by $x descending count $n return $n * 10 + $x", xpe));
+            Assert.Equal("0 1 1 3", Eval("for $x in (1, 2, 3, 5) group by $k := $x mod 2 order by $k return ($k, count($x))", xpe));
+            Assert.Equal("2 2 1", Eval("for tumbling window $w in 1 to 5 start when 1 = 1 end at $e when $e mod 2 = 0 return count($w)", xpe));
+            Assert.Equal("XPST0003", Code("for $x in 1 order by $x return $x"));
+        }
+
+        [Fact]
         public void ASyntaxErrorIsXPST0003AtItsPosition()
         {
             XPathException e = Error("1 +\n  (2 * )");

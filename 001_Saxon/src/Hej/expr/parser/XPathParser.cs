@@ -4,7 +4,9 @@ namespace Saxon.Hej.expr.parser
     using System.Collections.Generic;
     using Saxon.Ejava.util.function;
     using Predicate = System.Predicate<Tokenizer>;
+    using Saxon.Hej.expr.flwor;
     using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.expr.sort;
     using Saxon.Hej.functions;
     using Saxon.Hej.functions.hof;
     using Saxon.Hej.ma.arrays;
@@ -410,9 +412,13 @@ namespace Saxon.Hej.expr.parser
                 {
                     case "for":
                     case "let":
+                        if (isAllowXPath40Syntax() && (ahead == Token.DOLLAR || isKeywordPair("for", "tumbling") || isKeywordPair("for", "sliding")))
+                        {
+                            return parseFLWORExpression();
+                        }
                         if (ahead == Token.DOLLAR)
                         {
-                            return isAllowXPath40Syntax() ? parseFLWORExpression() : parseForOrLetExpression();
+                            return parseForOrLetExpression();
                         }
                         break;
                     case "some":
@@ -475,8 +481,269 @@ namespace Saxon.Hej.expr.parser
             return makeTracer(action, null);
         }
 
-        /// <summary>The FLWOR expression of XPath 4.0; here, the clauses for and let of XPath 3.1.</summary>
-        protected virtual Expression parseFLWORExpression() => parseForOrLetExpression();
+        /// <summary>
+        /// A FLWOR expression (XPath 4.0): for, let, window, where, count, order by and group by clauses,
+        /// then return. Each variable is in scope from the clause after the one binding it (a window's
+        /// condition variables from their condition); after group by, each variable of the expression is
+        /// bound anew, to its grouping key or to the concatenated values of the group.
+        /// </summary>
+        protected virtual Expression parseFLWORExpression()
+        {
+            int offset = t.currentTokenStartOffset;
+            List<Clause> clauses = new List<Clause>();
+            List<LocalVariableBinding> vars = new List<LocalVariableBinding>();
+            int declared = 0;
+            void declare(LocalVariableBinding b)
+            {
+                if (b != null)
+                {
+                    declareRangeVariable(b);
+                    vars.Add(b);
+                    declared++;
+                }
+            }
+            while (true)
+            {
+                if (isKeywordPair("for", "tumbling") || isKeywordPair("for", "sliding"))
+                {
+                    clauses.Add(parseWindowClause(declare));
+                }
+                else if (isKeywordPair("for", "$"))
+                {
+                    do
+                    {
+                        nextToken();
+                        LocalVariableBinding v = readVariableBinding(SequenceType.SINGLE_ITEM);
+                        bool allowingEmpty = isKeywordPair("allowing", "empty");
+                        if (allowingEmpty)
+                        {
+                            nextToken();
+                            nextToken();
+                            v = new LocalVariableBinding(v.getVariableQName(), SequenceType.optional(v.getRequiredType().getPrimaryType()));
+                        }
+                        LocalVariableBinding position = tryKeyword("at") ? readVariableBinding(SequenceType.SINGLE_INTEGER, false) : null;
+                        readKeyword("in");
+                        ForClause f = new ForClause(v, position, parseExprSingle());
+                        f.setAllowingEmpty(allowingEmpty);
+                        clauses.Add(f);
+                        declare(v);
+                        declare(position);
+                    } while (t.currentToken == Token.COMMA);
+                }
+                else if (isKeywordPair("let", "$"))
+                {
+                    do
+                    {
+                        nextToken();
+                        LocalVariableBinding v = readVariableBinding(SequenceType.ANY_SEQUENCE);
+                        readToken(Token.COLON_EQUALS);
+                        clauses.Add(new LetClause(v, parseExprSingle()));
+                        declare(v);
+                    } while (t.currentToken == Token.COMMA);
+                }
+                else if (clauses.Count > 0 && isKeyword("where"))
+                {
+                    nextToken();
+                    clauses.Add(new WhereClause(parseExprSingle()));
+                }
+                else if (clauses.Count > 0 && isKeywordPair("count", "$"))
+                {
+                    nextToken();
+                    LocalVariableBinding v = readVariableBinding(SequenceType.SINGLE_INTEGER, false);
+                    clauses.Add(new CountClause(v));
+                    declare(v);
+                }
+                else if (clauses.Count > 0 && (isKeywordPair("order", "by") || isKeywordPair("stable", "order")))
+                {
+                    clauses.Add(parseOrderByClause());
+                }
+                else if (clauses.Count > 0 && isKeywordPair("group", "by"))
+                {
+                    GroupByClause g = parseGroupByClause(clauses, vars, declare);
+                    vars.Clear();
+                    foreach (LocalVariableBinding b in g.getRangeVariables())
+                    {
+                        declare(b);
+                    }
+                    clauses.Add(g);
+                }
+                else
+                {
+                    break;
+                }
+            }
+            readKeyword("return");
+            Expression action = parseExprSingle();
+            for (int i = 0; i < declared; i++)
+            {
+                undeclareRangeVariable();
+            }
+            Expression flwor = new FLWORExpression(clauses, action);
+            setLocation(flwor, offset);
+            return makeTracer(flwor, null);
+        }
+
+        /// <summary>"$name", with an optional "as" type when <paramref name="typed"/>: a new variable, of the default type if none is declared.</summary>
+        private LocalVariableBinding readVariableBinding(SequenceType defaultType, bool typed = true)
+        {
+            readToken(Token.DOLLAR);
+            StructuredQName name = makeStructuredQName(readName(), NamespaceUri.NULL);
+            SequenceType type = defaultType;
+            if (typed && tryKeyword("as"))
+            {
+                type = parseSequenceType();
+                if (defaultType == SequenceType.SINGLE_ITEM)
+                {
+                    type = SequenceType.one(type.getPrimaryType());
+                }
+            }
+            return new LocalVariableBinding(name, type);
+        }
+
+        /// <summary>(stable)? order by: keys, each with an optional direction, empty order and collation.</summary>
+        private OrderByClause parseOrderByClause()
+        {
+            tryKeyword("stable");
+            readKeyword("order");
+            readKeyword("by");
+            List<SortKeyDefinition> keys = new List<SortKeyDefinition>();
+            while (true)
+            {
+                SortKeyDefinition key = new SortKeyDefinition(parseExprSingle());
+                if (tryKeyword("descending"))
+                {
+                    key.setOrder(new StringLiteral("descending"));
+                }
+                else
+                {
+                    tryKeyword("ascending");
+                }
+                if (tryKeyword("empty"))
+                {
+                    bool greatest = tryKeyword("greatest");
+                    if (!greatest)
+                    {
+                        readKeyword("least");
+                    }
+                    key.setEmptyLeast(!greatest);
+                }
+                if (tryKeyword("collation"))
+                {
+                    key.setCollationNameExpression(new StringLiteral(readCollationName()));
+                }
+                keys.Add(key);
+                if (t.currentToken != Token.COMMA)
+                {
+                    return new OrderByClause(keys.ToArray());
+                }
+                nextToken();
+            }
+        }
+
+        /// <summary>A collation URI given as a string literal; it must be one the configuration knows (XQST0076).</summary>
+        private string readCollationName()
+        {
+            if (!(t.currentToken is Token.StringLiteral s))
+            {
+                grumble("expected a collation URI, found " + currentTokenDisplay());
+                return null;
+            }
+            if (env.getConfiguration().getCollation(s.getValue()) == null)
+            {
+                grumble("Unknown collation " + s.getValue(), "XQST0076");
+            }
+            nextToken();
+            return s.getValue();
+        }
+
+        /// <summary>
+        /// group by $k (:= E)? (collation C)?, ...: a binding with ":=" adds a let clause before the grouping. Each
+        /// variable of the FLWOR expression in scope (the last bound with each name) gets a new binding after it.
+        /// </summary>
+        private GroupByClause parseGroupByClause(List<Clause> clauses, List<LocalVariableBinding> vars, Action<LocalVariableBinding> declare)
+        {
+            nextToken();
+            nextToken();
+            GroupByClause g = new GroupByClause();
+            List<LocalVariableBinding> keys = new List<LocalVariableBinding>();
+            do
+            {
+                if (keys.Count > 0)
+                {
+                    nextToken();
+                }
+                int offset = t.currentTokenStartOffset;
+                LocalVariableBinding v = readVariableBinding(SequenceType.ANY_SEQUENCE);
+                if (t.currentToken == Token.COLON_EQUALS)
+                {
+                    nextToken();
+                    clauses.Add(new LetClause(v, parseExprSingle()));
+                    declare(v);
+                }
+                LocalVariableBinding before = vars.FindLast(b => b.getVariableQName().Equals(v.getVariableQName()));
+                if (before == null)
+                {
+                    grumble("The grouping variable $" + v.getVariableQName().getDisplayName() + " is not bound by this FLWOR expression", "XQST0094", offset);
+                }
+                Saxon.Hej.lib.StringCollator collator = tryKeyword("collation")
+                    ? env.getConfiguration().getCollation(readCollationName()) : env.getConfiguration().getCollation(env.getDefaultCollationName());
+                g.addGroupingVariable(before, new LocalVariableBinding(before.getVariableQName(), SequenceType.makeSequenceType(BuiltInAtomicType.ANY_ATOMIC, StaticProperty.ALLOWS_ZERO_OR_ONE)), collator);
+                keys.Add(before);
+            } while (t.currentToken == Token.COMMA);
+            HashSet<StructuredQName> seen = new HashSet<StructuredQName>();
+            for (int i = vars.Count - 1; i >= 0; i--)
+            {
+                LocalVariableBinding b = vars[i];
+                if (seen.Add(b.getVariableQName()) && !keys.Contains(b))
+                {
+                    g.addRetainedVariable(b, new LocalVariableBinding(b.getVariableQName(), SequenceType.zeroOrMore(b.getRequiredType().getPrimaryType())));
+                }
+            }
+            return g;
+        }
+
+        /// <summary>for tumbling|sliding window $w in E start ... (only? end ...)?, declaring the condition variables as it goes.</summary>
+        private WindowClause parseWindowClause(Action<LocalVariableBinding> declare)
+        {
+            nextToken();
+            bool sliding = isKeyword("sliding");
+            nextToken();
+            readKeyword("window");
+            LocalVariableBinding w = readVariableBinding(SequenceType.ANY_SEQUENCE);
+            readKeyword("in");
+            WindowClause clause = new WindowClause(sliding, w, parseExprSingle());
+            readKeyword("start");
+            WindowClause.Condition start = parseWindowVars(declare);
+            clause.setStartCondition(start, tryKeyword("when") ? parseExprSingle() : Literal.makeLiteral(BooleanValue.TRUE));
+            if (isKeyword("only") || isKeyword("end"))
+            {
+                bool only = tryKeyword("only");
+                readKeyword("end");
+                WindowClause.Condition end = parseWindowVars(declare);
+                readKeyword("when");
+                clause.setEndCondition(end, parseExprSingle(), only);
+            }
+            else if (sliding)
+            {
+                grumble("A sliding window must have an end condition");
+            }
+            declare(w);
+            return clause;
+        }
+
+        /// <summary>The variables of a window condition: $current? (at $pos)? (previous $prev)? (next $next)?</summary>
+        private WindowClause.Condition parseWindowVars(Action<LocalVariableBinding> declare)
+        {
+            LocalVariableBinding current = t.currentToken == Token.DOLLAR ? readVariableBinding(SequenceType.SINGLE_ITEM, false) : null;
+            LocalVariableBinding position = tryKeyword("at") ? readVariableBinding(SequenceType.SINGLE_INTEGER, false) : null;
+            LocalVariableBinding previous = tryKeyword("previous") ? readVariableBinding(SequenceType.OPTIONAL_ITEM, false) : null;
+            LocalVariableBinding next = tryKeyword("next") ? readVariableBinding(SequenceType.OPTIONAL_ITEM, false) : null;
+            foreach (LocalVariableBinding b in new[] { current, position, previous, next })
+            {
+                declare(b);
+            }
+            return new WindowClause.Condition(current, position, previous, next);
+        }
 
         /// <summary>some/every $x in E (, $y in E)* satisfies P: nested quantified expressions.</summary>
         protected Expression parseQuantifiedExpression()
