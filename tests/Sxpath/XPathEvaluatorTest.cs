@@ -111,7 +111,7 @@ namespace Saxon.Tests.Sxpath
             Assert.Equal("3", Eval("count(//book)"));
             // the attribute is atomized and its untypedAtomic value cast to the declared xs:double
             Assert.Equal("A", Eval("//book[round(@year) = 1999]/t"));
-            Assert.Equal("3", Eval("count#1(//t)"));
+            Assert.Equal("3 1999", Eval("count#1(//t), round#1(//book[2]/@year)"));
             Assert.Equal("XPST0017", Code("count(1, 2)"));
             Assert.Equal("XPST0017", Code("nothing#0"));
             Assert.Equal("XPTY0004", Code("round('1.5')"));

@@ -137,6 +137,42 @@ namespace Saxon.Hej
             throw new IllegalArgumentException("Unknown expression language " + language);
         }
 
+        /// <summary>The optimizer options requested.</summary>
+        protected OptimizerOptions optimizerOptions = OptimizerOptions.FULL_EE_OPTIMIZATION;
+
+        /// <summary>The shared optimizer, made on first request.</summary>
+        protected Optimizer optimizer;
+
+        /// <summary>The optimizer options in force: those requested that the edition permits.</summary>
+        public virtual OptimizerOptions getOptimizerOptions() => optimizerOptions.intersect(getPermittedOptimizerOptions());
+
+        /// <summary>The options that this edition's optimizer may act on: in this edition, none.</summary>
+        public virtual OptimizerOptions getPermittedOptimizerOptions() => new OptimizerOptions(0);
+
+        public void setOptimizerOptions(OptimizerOptions options)
+        {
+            optimizerOptions = options;
+        }
+
+        /// <summary>The shared optimizer, with the options in force.</summary>
+        public virtual Optimizer obtainOptimizer()
+        {
+            if (optimizer == null)
+            {
+                optimizer = new Optimizer(this);
+                optimizer.setOptimizerOptions(getOptimizerOptions());
+            }
+            return optimizer;
+        }
+
+        /// <summary>A new optimizer using the given options, as far as the edition permits them.</summary>
+        public virtual Optimizer obtainOptimizer(OptimizerOptions options)
+        {
+            Optimizer opt = new Optimizer(this);
+            opt.setOptimizerOptions(options.intersect(getPermittedOptimizerOptions()));
+            return opt;
+        }
+
         public virtual bool isLicensedFeature(int feature) => false;
 
         /// <summary>Throws a LicenseException: no licensed feature is available in this edition.</summary>

@@ -11,7 +11,7 @@ namespace Saxon.Hej.expr
 
     /// <summary>
     /// F(args) where F is an expression: F must be a single function item (a map or array included) of the
-    /// arity given; each argument is coerced to the function's declared parameter type before the call.
+    /// arity given; each argument is coerced to the function's declared parameter type by the call.
     /// </summary>
     public class DynamicFunctionCall : Expression
     {
@@ -81,9 +81,16 @@ namespace Saxon.Hej.expr
             Sequence[] values = new Sequence[arity];
             for (int i = 0; i < arity; i++)
             {
-                values[i] = coerceArgument(f, i, ExpressionTool.eagerEvaluate(arguments.getOperandExpression(i), context), context, this);
+                values[i] = ExpressionTool.eagerEvaluate(arguments.getOperandExpression(i), context);
             }
-            return SystemFunction.dynamicCall(f, context, values).iterate();
+            try
+            {
+                return SystemFunction.dynamicCall(f, context, values).iterate();
+            }
+            catch (XPathException e)
+            {
+                throw e.maybeWithLocation(getLocation());
+            }
         }
 
         public override Expression copy(RebindingMap rebindings)

@@ -118,9 +118,19 @@ namespace Saxon.Hej.functions
             return null;
         }
 
-        /// <summary>Calls a function item dynamically, in the context the function asks for.</summary>
+        /// <summary>Calls a function item dynamically, in the context the function asks for, coercing each argument to its parameter type.</summary>
         public static Sequence dynamicCall(FunctionItem f, XPathContext context, Sequence[] args)
         {
+            SequenceType[] types = f.getFunctionItemType().getArgumentTypes();
+            for (int i = 0; types != null && i < args.Length; i++)
+            {
+                int n = i;
+                if (types[i] != null)
+                {
+                    args[i] = type.coercion.CoercionRules.forVersion(context.getConfiguration(), 31).coerce(args[i], types[i], SequenceType.ANY_SEQUENCE,
+                        context.getConfiguration(), () => new RoleDiagnostic(RoleDiagnostic.FUNCTION, f.getDescription(), n), Loc.NONE);
+                }
+            }
             return f.call(f.makeNewContext(context, null), args);
         }
 

@@ -1,0 +1,80 @@
+namespace Saxon.Hej.expr
+{
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.expr.parser;
+    using Saxon.Hej.om;
+    using Saxon.Hej.type;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// A static call on a user-defined function. The call may be made before the function is known (it is
+    /// then bound by name later, with setFunction); the arguments are coerced to the parameter types.
+    /// </summary>
+    public class UserFunctionCall : FunctionCall
+    {
+        private StructuredQName name;
+        private UserFunction function;
+        private bool beingInlined;
+
+        public void setFunctionName(StructuredQName name)
+        {
+            this.name = name;
+        }
+
+        public override StructuredQName getFunctionName() => name ?? function?.getFunctionName();
+
+        /// <summary>Bind the call to the function it calls.</summary>
+        public void setFunction(UserFunction function)
+        {
+            this.function = function;
+        }
+
+        public UserFunction getFunction() => function;
+
+        public override FunctionItem getTargetFunction(XPathContext context) => function;
+
+        /// <summary>True while the call is being replaced by the function body, so that it is not inlined again meanwhile.</summary>
+        public bool isBeingInlined() => beingInlined;
+
+        public void setBeingInlined(bool inlined)
+        {
+            beingInlined = inlined;
+        }
+
+        public override string getExpressionName() => "ufCall";
+
+        public override ItemType getItemType() => function?.getResultType().getPrimaryType() ?? AnyItemType.INSTANCE;
+
+        protected internal override int computeCardinality() => function?.getResultType().getCardinality() ?? StaticProperty.ALLOWS_ZERO_OR_MORE;
+
+        public override int getIntrinsicDependencies() => StaticProperty.DEPENDS_ON_USER_FUNCTIONS;
+
+        /// <summary>Type-check the arguments, then coerce each to the declared type of its parameter.</summary>
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            typeCheckChildren(visitor, contextInfo);
+            for (int i = 0; function != null && i < getArity(); i++)
+            {
+                int n = i;
+                setArg(i, new TypeChecker().staticTypeCheck(getArg(i), function.getArgumentType(i),
+                    () => new RoleDiagnostic(RoleDiagnostic.FUNCTION, getFunctionName().getDisplayName(), n), visitor));
+            }
+            return this;
+        }
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            Expression[] args = getArguments();
+            for (int i = 0; i < args.Length; i++)
+            {
+                args[i] = args[i].copy(rebindings);
+            }
+            UserFunctionCall c = new UserFunctionCall();
+            c.name = name;
+            c.function = function;
+            c.setArguments(args);
+            ExpressionTool.copyLocationInfo(this, c);
+            return c;
+        }
+    }
+}
