@@ -1,0 +1,79 @@
+namespace Saxon.Hej.expr.instruct
+{
+    using System.Collections.Generic;
+    using Saxon.Ejavax.xml.transform.stream;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.serialize;
+    using Saxon.Hej.trans;
+
+    /// <summary>
+    /// xsl:result-document: the content is built as a document and written to a secondary result,
+    /// identified by the href resolved against the base output URI, through the controller's
+    /// result document resolver or else a serializer writing the file.
+    /// </summary>
+    public class ResultDocument : Instruction
+    {
+        private readonly Operand hrefOp;
+        private readonly Operand contentOp;
+        private readonly SerializationProperties serializationProperties;
+
+        /// <summary>A secondary result; href null or "" means the base output URI itself.</summary>
+        public ResultDocument(Expression href, Expression content, SerializationProperties serializationProperties)
+        {
+            hrefOp = new Operand(this, href ?? new StringLiteral(""), OperandRole.SINGLE_ATOMIC);
+            contentOp = new Operand(this, content, OperandRole.SAME_FOCUS_ACTION);
+            this.serializationProperties = serializationProperties ?? new SerializationProperties();
+        }
+
+        public override string getExpressionName() => "resultDoc";
+
+        public override string getStreamerName() => "ResultDocument";
+
+        public Expression getHref() => hrefOp.getChildExpression();
+
+        public Expression getContentExpression() => contentOp.getChildExpression();
+
+        public SerializationProperties getSerializationProperties() => serializationProperties;
+
+        public override IEnumerable<Operand> operands() => operandList(hrefOp, contentOp);
+
+        protected internal override int computeCardinality() => StaticProperty.EMPTY;
+
+        public override void process(Outputter output, XPathContext context)
+        {
+            if (context.getTemporaryOutputState() != 0)
+            {
+                throw new XPathException("Cannot execute xsl:result-document while evaluating a variable or function", "XTDE1480", getLocation());
+            }
+            XsltController controller = context.getController() as XsltController
+                ?? throw new XPathException("xsl:result-document is available only in XSLT", "XTDE1480", getLocation());
+            string href = getHref().evaluateAsString(context).ToString();
+            string baseUri = controller.getBaseOutputURI() ?? getRetainedStaticContext()?.getStaticBaseUriString();
+            string uri = href;
+            if (baseUri != null && System.Uri.TryCreate(baseUri, System.UriKind.Absolute, out System.Uri b))
+            {
+                if (!System.Uri.TryCreate(b, href, out System.Uri resolved))
+                {
+                    throw new XPathException("Invalid href for xsl:result-document: " + href, "XTDE1460", getLocation());
+                }
+                uri = resolved.ToString();
+            }
+            controller.checkUniqueOutputDestination(uri);
+            Receiver r = controller.getResultDocumentResolver()?.resolve(context, href, baseUri, serializationProperties)
+                ?? context.getConfiguration().getSerializerFactory().getReceiver(new StreamResult(uri), serializationProperties, controller.makePipelineConfiguration());
+            ComplexContentOutputter cco = new ComplexContentOutputter(r);
+            cco.open();
+            cco.startDocument(ReceiverOption.NONE);
+            getContentExpression().process(cco, context);
+            cco.endDocument();
+            cco.close();
+        }
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            ResultDocument d = new ResultDocument(getHref().copy(rebindings), getContentExpression().copy(rebindings), serializationProperties);
+            ExpressionTool.copyLocationInfo(this, d);
+            return d;
+        }
+    }
+}

@@ -1,0 +1,111 @@
+namespace Saxon.Hej.expr.instruct
+{
+    using System.Collections.Generic;
+    using Saxon.Ejavax.xml.transform.stream;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr.accum;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.iter;
+
+    /// <summary>
+    /// xsl:source-document: the document at the href is read (here into a tree; streaming is the
+    /// extended engine's) and the body is evaluated with its document node as context item.
+    /// </summary>
+    public class SourceDocument : Instruction
+    {
+        protected Operand hrefOp;
+        protected Operand bodyOp;
+        protected ParseOptions parseOptions;
+        protected ISet<Accumulator> accumulators;
+
+        public SourceDocument(Expression href, Expression body, ParseOptions options)
+        {
+            hrefOp = new Operand(this, href, OperandRole.SINGLE_ATOMIC);
+            bodyOp = new Operand(this, body, OperandRole.FOCUS_CONTROLLED_ACTION);
+            parseOptions = options ?? new ParseOptions();
+        }
+
+        public override string getExpressionName() => "sourceDoc";
+
+        /// <summary>The name of the element under which the instruction is exported.</summary>
+        public virtual string getExportTag() => "sourceDoc";
+
+        public Expression getHref() => hrefOp.getChildExpression();
+
+        public Expression getBody() => bodyOp.getChildExpression();
+
+        public override IEnumerable<Operand> operands() => operandList(hrefOp, bodyOp);
+
+        public override type.ItemType getItemType() => getBody().getItemType();
+
+        public override bool mayCreateNewNodes() => (getBody().getSpecialProperties() & StaticProperty.NO_NODES_NEWLY_CREATED) == 0;
+
+        public virtual void setSpaceStrippingRule(SpaceStrippingRule rule)
+        {
+            parseOptions = parseOptions.withSpaceStrippingRule(rule);
+        }
+
+        /// <summary>The accumulators applicable to the document read (use-accumulators).</summary>
+        public void setUsedAccumulators(ISet<Accumulator> accumulators)
+        {
+            this.accumulators = accumulators;
+        }
+
+        public string getStaticBaseURIString() => getRetainedStaticContext()?.getStaticBaseUriString();
+
+        /// <summary>Read the document named by the href, resolved against the static base URI.</summary>
+        private NodeInfo readDocument(XPathContext context)
+        {
+            string href = getHref().evaluateAsString(context).ToString();
+            string uri = href;
+            string baseUri = getStaticBaseURIString();
+            if (baseUri != null && System.Uri.TryCreate(new System.Uri(baseUri), href, out System.Uri resolved))
+            {
+                uri = resolved.ToString();
+            }
+            ActiveSource source = context.getConfiguration().resolveSource(new StreamSource(uri), parseOptions, context.getConfiguration())
+                ?? throw new XPathException("Cannot read the document at " + uri, "FODC0002", getLocation());
+            Builder builder = context.getController().makeBuilder();
+            builder.setSystemId(uri);
+            builder.open();
+            source.deliver(builder, parseOptions);
+            builder.close();
+            NodeInfo doc = builder.getCurrentRoot();
+            if (context.getController() is XsltController xc)
+            {
+                xc.getAccumulatorManager().setApplicableAccumulators(doc.getTreeInfo(), accumulators ?? new HashSet<Accumulator>());
+            }
+            return doc;
+        }
+
+        private XPathContext bodyContext(XPathContext context)
+        {
+            XPathContextMinor c2 = context.newMinorContext();
+            c2.setCurrentIterator(new ManualIterator(readDocument(context)));
+            return c2;
+        }
+
+        /// <summary>Evaluate the body in push mode against the document read.</summary>
+        public virtual void push(Outputter output, XPathContext context)
+        {
+            getBody().process(output, bodyContext(context));
+        }
+
+        public override void process(Outputter output, XPathContext context)
+        {
+            push(output, context);
+        }
+
+        public override SequenceIterator iterate(XPathContext context) => getBody().iterate(bodyContext(context));
+
+        public override Expression copy(RebindingMap rebindings)
+        {
+            SourceDocument s = new SourceDocument(getHref().copy(rebindings), getBody().copy(rebindings), parseOptions);
+            s.accumulators = accumulators;
+            ExpressionTool.copyLocationInfo(this, s);
+            return s;
+        }
+    }
+}
