@@ -30,6 +30,33 @@ namespace Saxon.Tests.Xslt
         private static Literal Int(long n) => Literal.makeLiteral(new Int64Value(n));
 
         [Fact]
+        public void NodeConstructorsBuildCopiesElementsCommentsAndProcessingInstructions()
+        {
+            NodeInfo x = Doc("<x xmlns:n='urn:n' a='1'><y>t</y></x>");
+            NodeInfo xe = (NodeInfo)x.iterateChildAxis(null).next();
+            Expression body = new Block(new Expression[] {
+                new Copy(null, false, true, new Block(new Expression[] { Text("c") })),
+                new CopyOf(Children(), true, 0, null, false),
+                new ComputedElement(new StringLiteral("p:e"), new StringLiteral("urn:e"), true, new Comment(new StringLiteral("a--b-"))),
+                new ProcessingInstruction(new StringLiteral("pi"), new StringLiteral("  d?>"))
+            });
+            Assert.Equal("<x>c</x><y xmlns:n=\"urn:n\">t</y><p:e xmlns:p=\"urn:e\"><!--a- -b- --></p:e><?pi d? >?>", RunBody(body, xe));
+            Assert.Equal("XTDE0890", Assert.Throws<XPathException>(() =>
+                RunBody(new ProcessingInstruction(new StringLiteral("xml"), new StringLiteral("")), null)).getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTDE0820", Assert.Throws<XPathException>(() =>
+                RunBody(new ComputedElement(new StringLiteral("1x"), null, true, Text("")), null)).getErrorCodeQName().getLocalPart());
+
+            System.Collections.Generic.List<string> messages = new System.Collections.Generic.List<string>();
+            XsltController mc = new XsltController(Config, new Executable(Config));
+            mc.setMessageHandler(m => messages.Add(m.getStringValue() + (m.isTerminate() ? "!" : "")));
+            Expression msg = new Block(new Expression[] { new MessageInstr(Text("hello"), null, null), Text("out"),
+                new MessageInstr(Text("stop"), new StringLiteral("yes"), new StringLiteral("Q{urn:e}E1")) });
+            Assert.Equal("E1", Assert.Throws<XPathException>(() => RunBody(msg, null, 0, mc)).getErrorCodeQName().getLocalPart());
+            Assert.Equal(new[] { "hello", "stop!" }, messages);
+            Assert.Equal(2, System.Linq.Enumerable.Sum(mc.getMessageCounters().Values));
+        }
+
+        [Fact]
         public void ForEachGroupFormsGroupsByKeyAndByStartingPattern()
         {
             Expression eachItem() => new ForEach(new CurrentGroupCall(), ValueOfDot());
