@@ -25,6 +25,17 @@ namespace Saxon.Hej.functions
             return stringCollator;
         }
 
+        /// <summary>The collation as a substring matcher, for the functions that look for one string in another.</summary>
+        /// <exception cref="XPathException">FOCH0004 if the collation cannot match substrings</exception>
+        public SubstringMatcher getSubstringMatcher(XPathContext context)
+        {
+            if (!(getStringCollator() is SubstringMatcher matcher))
+            {
+                throw new XPathException("The collation requested for " + getFunctionName().getDisplayName() + "() does not support substring matching", "FOCH0004", context);
+            }
+            return matcher;
+        }
+
         /// <summary>Fixes the collation, in place of the default collation of the static context.</summary>
         public void setStringCollator(StringCollator collator)
         {

@@ -22,17 +22,7 @@ namespace Saxon.Hej.functions
             {
                 return BooleanValue.FALSE;
             }
-            if (!(getStringCollator() is SubstringMatcher matcher))
-            {
-                throw new XPathException("The collation requested for contains() does not support substring matching", "FOCH0004", context);
-            }
-            return BooleanValue.get(matcher.contains(s1, s2));
-        }
-
-        private static UnicodeString stringArg(Sequence arg)
-        {
-            Item item = arg.head();
-            return item == null ? EmptyUnicodeString.getInstance() : item.getUnicodeStringValue();
+            return BooleanValue.get(getSubstringMatcher(context).contains(s1, s2));
         }
     }
 }

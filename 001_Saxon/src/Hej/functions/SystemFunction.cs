@@ -4,6 +4,7 @@ namespace Saxon.Hej.functions
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.functions.registry;
     using Saxon.Hej.om;
+    using Saxon.Hej.str;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
 
@@ -107,6 +108,13 @@ namespace Saxon.Hej.functions
         public virtual Expression makeOptimizedFunctionCall(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo, params Expression[] arguments)
         {
             return null;
+        }
+
+        /// <summary>The string value of an optional argument: a zero-length string if the argument is empty.</summary>
+        protected static UnicodeString stringArg(Sequence arg)
+        {
+            Item item = arg.head();
+            return item == null ? EmptyUnicodeString.getInstance() : item.getUnicodeStringValue();
         }
 
         /// <summary>Calls a function item dynamically, in the context the function asks for.</summary>

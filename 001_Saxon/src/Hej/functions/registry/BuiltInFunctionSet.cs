@@ -78,7 +78,7 @@ namespace Saxon.Hej.functions.registry
         }
 
         /// <summary>The entry for a local name and arity, or null if there is none.</summary>
-        public Entry getFunctionDetails(string name, int arity)
+        public virtual Entry getFunctionDetails(string name, int arity)
         {
             return functionTable.TryGetValue(name + "#" + arity, out Entry e) ? e : null;
         }

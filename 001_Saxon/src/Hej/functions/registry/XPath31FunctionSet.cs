@@ -1,7 +1,10 @@
 namespace Saxon.Hej.functions.registry
 {
+    using Saxon.Ejava.util.function;
     using Saxon.Hej.functions;
+    using Saxon.Hej.om;
     using Saxon.Hej.type;
+    using Saxon.Hej.type.gnode;
     using Saxon.Hej.value;
 
     /// <summary>
@@ -22,6 +25,7 @@ namespace Saxon.Hej.functions.registry
         private void init()
         {
             // == strings, regular expressions, QNames, URIs, booleans ==
+            registerStringFunctions();
 
             // == numbers, aggregates, dates, times, durations, formatting ==
 
@@ -30,6 +34,123 @@ namespace Saxon.Hej.functions.registry
             // == higher-order functions, maps, arrays, JSON ==
 
             // == sequences ==
+        }
+
+        /// <summary>fn: functions on strings, regular expressions, QNames and URIs, and the boolean functions.</summary>
+        private void registerStringFunctions()
+        {
+            BuiltInAtomicType str = BuiltInAtomicType.STRING;
+            Sequence emptyString = StringValue.EMPTY_STRING;
+            register("string-length", 1, e => e.populate(() => new StringLength_1(), BuiltInAtomicType.INTEGER, ONE, 0)
+                .arg(0, str, OPT, null));
+            register("substring", 2, 3, e => e.populate(() => new Substring(), str, ONE, 0)
+                .arg(0, str, OPT, emptyString).arg(1, BuiltInAtomicType.DOUBLE, ONE, null).arg(2, BuiltInAtomicType.DOUBLE, ONE, null));
+            registerCollating("contains", () => new Contains(), BuiltInAtomicType.BOOLEAN, BooleanValue.TRUE);
+            registerCollating("starts-with", () => new StartsWith(), BuiltInAtomicType.BOOLEAN, BooleanValue.TRUE);
+            registerCollating("ends-with", () => new EndsWith(), BuiltInAtomicType.BOOLEAN, BooleanValue.TRUE);
+            registerCollating("substring-before", () => new SubstringBefore(), str, null);
+            registerCollating("substring-after", () => new SubstringAfter(), str, null);
+            register("compare", 2, e => e.populate(() => new Compare(), BuiltInAtomicType.INTEGER, OPT, 0)
+                .arg(0, str, OPT, EMPTY).arg(1, str, OPT, EMPTY));
+            register("compare", 3, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.INTEGER, OPT, 0)
+                .arg(0, str, OPT, EMPTY).arg(1, str, OPT, EMPTY).arg(2, str, ONE, null));
+            register("collation-key", 1, e => e.populate(() => new CollationKeyFn(), BuiltInAtomicType.BASE64_BINARY, ONE, 0)
+                .arg(0, str, ONE, null));
+            register("collation-key", 2, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.BASE64_BINARY, ONE, 0)
+                .arg(0, str, ONE, null).arg(1, str, ONE, null));
+            register("contains-token", 2, e => e.populate(() => new ContainsToken(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                .arg(0, str, STAR, BooleanValue.FALSE).arg(1, str, ONE, null));
+            register("contains-token", 3, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                .arg(0, str, STAR, BooleanValue.FALSE).arg(1, str, ONE, null).arg(2, str, ONE, null));
+            registerStringToString("upper-case", () => new UpperCase());
+            registerStringToString("lower-case", () => new LowerCase());
+            registerStringToString("normalize-space", () => new NormalizeSpace_1());
+            registerStringToString("encode-for-uri", () => new EncodeForUri());
+            registerStringToString("iri-to-uri", () => new IriToUri());
+            registerStringToString("escape-html-uri", () => new EscapeHtmlUri());
+            register("normalize-unicode", 1, 2, e => e.populate(() => new NormalizeUnicode(), str, ONE, 0)
+                .arg(0, str, OPT, emptyString).arg(1, str, ONE, null));
+            register("translate", 3, e => e.populate(() => new Translate(), str, ONE, 0)
+                .arg(0, str, OPT, emptyString).arg(1, str, ONE, null).arg(2, str, ONE, null));
+            register("string-to-codepoints", 1, e => e.populate(() => new StringToCodepoints(), BuiltInAtomicType.INTEGER, STAR, 0)
+                .arg(0, str, OPT, EMPTY));
+            register("codepoints-to-string", 1, e => e.populate(() => new CodepointsToString(), str, ONE, 0)
+                .arg(0, BuiltInAtomicType.INTEGER, STAR, null));
+            register("codepoint-equal", 2, e => e.populate(() => new CodepointEqual(), BuiltInAtomicType.BOOLEAN, OPT, 0)
+                .arg(0, str, OPT, EMPTY).arg(1, str, OPT, EMPTY));
+            register("string-join", 1, 2, e => e.populate(() => new StringJoin(), str, ONE, 0)
+                .arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, emptyString).arg(1, str, ONE, null));
+            register("matches", 2, 3, e => e.populate(() => new Matches(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                .arg(0, str, OPT, null).arg(1, str, ONE, null).arg(2, str, ONE, null));
+            register("replace", 3, 4, e => e.populate(() => new Replace(), str, ONE, 0)
+                .arg(0, str, OPT, emptyString).arg(1, str, ONE, null).arg(2, str, ONE, null).arg(3, str, ONE, null));
+            register("tokenize", 1, e => e.populate(() => new Tokenize_1(), str, STAR, 0)
+                .arg(0, str, OPT, EMPTY));
+            register("tokenize", 2, e => e.populate(() => new RegexFunctionSansFlags(), str, STAR, 0)
+                .arg(0, str, OPT, EMPTY).arg(1, str, ONE, null));
+            register("tokenize", 3, e => e.populate(() => new Tokenize_3(), str, STAR, 0)
+                .arg(0, str, OPT, EMPTY).arg(1, str, ONE, null).arg(2, str, ONE, null));
+            register("analyze-string", 2, 3, e => e.populate(() => new AnalyzeString(), NodeKindType.ELEMENT, ONE, LATE)
+                .arg(0, str, OPT, null).arg(1, str, ONE, null).arg(2, str, ONE, null));
+            register("QName", 2, e => e.populate(() => new QNameFn(), BuiltInAtomicType.QNAME, ONE, 0)
+                .arg(0, str, OPT, null).arg(1, str, ONE, null));
+            register("resolve-QName", 2, e => e.populate(() => new ResolveQName(), BuiltInAtomicType.QNAME, OPT, CARD0)
+                .arg(0, str, OPT, EMPTY).arg(1, NodeKindType.ELEMENT, ONE | INS, null));
+            register("prefix-from-QName", 1, e => e.populate(() => new PrefixFromQName(), BuiltInAtomicType.NCNAME, OPT, 0)
+                .arg(0, BuiltInAtomicType.QNAME, OPT, EMPTY));
+            register("local-name-from-QName", 1, e => e.populate(() => new LocalNameFromQName(), BuiltInAtomicType.NCNAME, OPT, CARD0)
+                .arg(0, BuiltInAtomicType.QNAME, OPT, EMPTY));
+            register("namespace-uri-from-QName", 1, e => e.populate(() => new NamespaceUriFromQName(), BuiltInAtomicType.ANY_URI, OPT, CARD0)
+                .arg(0, BuiltInAtomicType.QNAME, OPT, EMPTY));
+            register("namespace-uri-for-prefix", 2, e => e.populate(() => new NamespaceForPrefix(), BuiltInAtomicType.ANY_URI, OPT, 0)
+                .arg(0, str, OPT, null).arg(1, NodeKindType.ELEMENT, ONE | INS, null));
+            register("in-scope-prefixes", 1, e => e.populate(() => new InScopePrefixes(), str, STAR, 0)
+                .arg(0, NodeKindType.ELEMENT, ONE | INS, null));
+            register("resolve-uri", 1, 2, e => e.populate(() => new ResolveURI(), BuiltInAtomicType.ANY_URI, OPT, CARD0)
+                .arg(0, str, OPT, EMPTY).arg(1, str, ONE, null));
+            register("static-base-uri", 0, e => e.populate(() => new StaticBaseUri(), BuiltInAtomicType.ANY_URI, OPT, 0));
+            register("default-collation", 0, e => e.populate(() => new DefaultCollation(), str, ONE, 0));
+            register("default-language", 0, e => e.populate(() => new DefaultLanguage(), BuiltInAtomicType.LANGUAGE, ONE, 0));
+            register("true", 0, e => e.populate(() => new TrueFn(), BuiltInAtomicType.BOOLEAN, ONE, 0));
+            register("false", 0, e => e.populate(() => new FalseFn(), BuiltInAtomicType.BOOLEAN, ONE, 0));
+            register("boolean", 1, e => e.populate(() => new BooleanFn(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                .arg(0, AnyItemType.INSTANCE, STAR | INS, BooleanValue.FALSE));
+            register("not", 1, e => e.populate(() => new NotFn(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                .arg(0, AnyItemType.INSTANCE, STAR | INS, BooleanValue.TRUE));
+        }
+
+        /// <summary>Registers a function of two optional strings at arity 2, and at arity 3 with a collation argument.</summary>
+        private void registerCollating(string name, Supplier<SystemFunction> factory, ItemType resultType, Sequence resultIfSecondEmpty)
+        {
+            register(name, 2, e => e.populate(factory, resultType, ONE, 0)
+                .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, BuiltInAtomicType.STRING, OPT, resultIfSecondEmpty));
+            register(name, 3, e => e.populate(() => new CollatingFunctionFree(), resultType, ONE, 0)
+                .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, BuiltInAtomicType.STRING, OPT, resultIfSecondEmpty)
+                .arg(2, BuiltInAtomicType.STRING, ONE, null));
+        }
+
+        /// <summary>Registers a function from an optional string to a string, the zero-length string for an empty argument.</summary>
+        private void registerStringToString(string name, Supplier<SystemFunction> factory)
+        {
+            register(name, 1, e => e.populate(factory, BuiltInAtomicType.STRING, ONE, 0)
+                .arg(0, BuiltInAtomicType.STRING, OPT, StringValue.EMPTY_STRING));
+        }
+
+        /// <summary>The entry for a name and arity; fn:concat has one for every arity from two up.</summary>
+        public override Entry getFunctionDetails(string name, int arity)
+        {
+            Entry e = base.getFunctionDetails(name, arity);
+            if (e != null || name != "concat" || arity < 2)
+            {
+                return e;
+            }
+            e = new Entry(new StructuredQName(getConventionalPrefix(), getNamespace(), name), arity) { functionSet = this };
+            e.populate(() => new Concat(), BuiltInAtomicType.STRING, ONE, 0);
+            for (int i = 0; i < arity; i++)
+            {
+                e.arg(i, BuiltInAtomicType.ANY_ATOMIC, OPT, null);
+            }
+            return e;
         }
     }
 }
