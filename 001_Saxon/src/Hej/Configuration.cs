@@ -117,6 +117,38 @@ namespace Saxon.Hej
         /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
+        /// <summary>A new instance of the fn: function with this local name and arity, or null if there is none.</summary>
+        public functions.SystemFunction makeSystemFunction(string localName, int arity)
+        {
+            try
+            {
+                return getXPathFunctionSet(31).makeFunction(localName, arity);
+            }
+            catch (XPathException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>Adds the libraries that bind calls on external (host-language) functions; this edition has none.</summary>
+        public virtual void addExtensionBinders(functions.FunctionLibraryList list)
+        {
+        }
+
+        /// <summary>
+        /// The functions known to a static context at an XPath language level (31, 40, ...): the fn: set of
+        /// that level, the xs: constructor functions, and the extension binders. A new list each time, so the
+        /// caller may add its own libraries.
+        /// </summary>
+        public functions.FunctionLibraryList makeStandardFunctionLibrary(int version)
+        {
+            functions.FunctionLibraryList list = new functions.FunctionLibraryList();
+            list.addFunctionLibrary(getXPathFunctionSet(version));
+            list.addFunctionLibrary(new functions.ConstructorFunctionLibrary(this));
+            addExtensionBinders(list);
+            return list;
+        }
+
         public virtual bool isLicensedFeature(int feature) => false;
 
         /// <summary>Throws a LicenseException: no licensed feature is available in this edition.</summary>

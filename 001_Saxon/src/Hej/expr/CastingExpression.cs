@@ -55,7 +55,8 @@ namespace Saxon.Hej.expr
                 throw new XPathException("Casting from " + value.getItemType().getDisplayName() + " to " + targetType.getDisplayName() + " is not allowed",
                     "XPTY0004", getLocation()).asTypeError();
             }
-            return c;
+            // a string cast to xs:QName or xs:NOTATION resolves its prefix with the static namespaces
+            return c is StringConverter sc && getRetainedStaticContext() != null ? sc.setNamespaceResolver(getRetainedStaticContext()) : c;
         }
 
         public override bool Equals(object other) => base.Equals(other) && ((CastingExpression)other).targetType.Equals(targetType)

@@ -117,6 +117,20 @@ namespace Saxon.Hej.functions
             return item == null ? EmptyUnicodeString.getInstance() : item.getUnicodeStringValue();
         }
 
+        /// <summary>The built-in function of this name and arity, bound to the static context; null if there is none.</summary>
+        public static SystemFunction makeFunction(string name, RetainedStaticContext rsc, int arity)
+        {
+            SystemFunction f = rsc.getConfiguration().makeSystemFunction(name, arity);
+            f?.setRetainedStaticContext(rsc);
+            return f;
+        }
+
+        /// <summary>A static call on the built-in function of this name with these arguments; null if there is no such function.</summary>
+        public static Expression makeCall(string name, RetainedStaticContext rsc, params Expression[] arguments)
+        {
+            return makeFunction(name, rsc, arguments.Length)?.makeFunctionCall(arguments);
+        }
+
         /// <summary>Calls a function item dynamically, in the context the function asks for.</summary>
         public static Sequence dynamicCall(FunctionItem f, XPathContext context, Sequence[] args)
         {
