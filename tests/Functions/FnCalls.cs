@@ -27,7 +27,9 @@ namespace Saxon.Tests.Functions
         internal static readonly XPathContext Context = new Controller(Config).newXPathContext();
 
         /// <summary>Calls the function; arguments are strings, longs, doubles, bools, items, sequences, or null for the empty sequence.</summary>
-        internal static Sequence Call(string name, params object[] args)
+        internal static Sequence Call(string name, params object[] args) => CallIn(Context, name, args);
+
+        internal static Sequence CallIn(XPathContext context, string name, params object[] args)
         {
             args ??= new object[] { null };
             Sequence[] values = new Sequence[args.Length];
@@ -45,7 +47,7 @@ namespace Saxon.Tests.Functions
                 };
             }
             FunctionItem f = XPath31FunctionSet.getInstance().getFunctionItem(new SymbolicName.F(new StructuredQName("fn", NamespaceUri.FN, name), args.Length), StaticEnv);
-            return f.call(Context, values);
+            return f.call(context, values);
         }
 
         /// <summary>The string values of the result, joined by "|"; "()" for an empty result.</summary>

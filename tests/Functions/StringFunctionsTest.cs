@@ -4,6 +4,7 @@ using Saxon.Hej.functions;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
+using Saxon.Hej.tree.iter;
 using Saxon.Hej.value;
 using Xunit;
 using static Saxon.Tests.Functions.FnCalls;
@@ -79,6 +80,12 @@ namespace Saxon.Tests.Functions
             Assert.Equal("ungrateful1", Fn("concat", "un", "grateful", 1L, null));
             Assert.Equal("ab", Fn("string-join", SequenceExtent.makeSequenceExtent(new Item[] { new StringValue("a"), new StringValue("b") })));
             Assert.Equal("2", Fn("string-length", "a\U0001F600"));
+            XPathContextMinor focus = Context.newMinorContext();
+            focus.setCurrentIterator(new ManualIterator(Int64Value.makeIntegerValue(-12)));
+            Assert.Equal("3", CallIn(focus, "string-length").head().getStringValue());
+            focus.setCurrentIterator(new ManualIterator(new StringValue(" a\n b ")));
+            Assert.Equal("a b", CallIn(focus, "normalize-space").head().getStringValue());
+            Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => CallIn(Context, "string-length")).getErrorCodeQName().getLocalPart());
         }
 
         [Fact]

@@ -117,6 +117,18 @@ namespace Saxon.Hej.functions
             return item == null ? EmptyUnicodeString.getInstance() : item.getUnicodeStringValue();
         }
 
+        /// <summary>The string value of the context item, for a function whose omitted argument is string(.).</summary>
+        /// <exception cref="trans.XPathException">XPDY0002 if there is no context item</exception>
+        protected UnicodeString contextString(XPathContext context)
+        {
+            Item item = context.getContextItem();
+            if (item == null)
+            {
+                throw new trans.XPathException("The context item for " + getDescription() + " is absent", "XPDY0002", context);
+            }
+            return item.getUnicodeStringValue();
+        }
+
         /// <summary>The built-in function of this name and arity, bound to the static context; null if there is none.</summary>
         public static SystemFunction makeFunction(string name, RetainedStaticContext rsc, int arity)
         {

@@ -41,6 +41,8 @@ namespace Saxon.Hej.functions.registry
         {
             BuiltInAtomicType str = BuiltInAtomicType.STRING;
             Sequence emptyString = StringValue.EMPTY_STRING;
+            register("string-length", 0, e => e.populate(() => new StringLength_0(), BuiltInAtomicType.INTEGER, ONE, LATE));
+            register("normalize-space", 0, e => e.populate(() => new NormalizeSpace_0(), str, ONE, LATE));
             register("string-length", 1, e => e.populate(() => new StringLength_1(), BuiltInAtomicType.INTEGER, ONE, 0)
                 .arg(0, str, OPT, null));
             register("substring", 2, 3, e => e.populate(() => new Substring(), str, ONE, 0)
