@@ -1,7 +1,5 @@
-using System.Text;
-using Saxon.Hej.om;
 using Xunit;
-using static Saxon.Tests.Functions.FnCalls;
+using static Saxon.Tests.Functions.XPathFn;
 
 namespace Saxon.Tests.Functions
 {
@@ -10,62 +8,34 @@ namespace Saxon.Tests.Functions
         [Fact]
         public void MatchesReplaceAndTokenizeFollowFlagsAndGroups()
         {
-            Assert.Equal("true|true|false|false", string.Join("|", Fn("matches", "abracadabra", "bra"), Fn("matches", "abracadabra", "^a.*a$"), Fn("matches", "abracadabra", "^bra"), Fn("matches", null, "x")));
-            Assert.Equal("true", Fn("matches", "A\nb", "^B$", "mi"));
-            Assert.Equal("false", Fn("matches", "abc", ".", "q"));
-            Assert.Equal("a*cada*", Fn("replace", "abracadabra", "bra", "*"));
-            Assert.Equal("abbraccaddabbra", Fn("replace", "abracadabra", "a(.)", "a$1$1"));
-            Assert.Equal("b|bbbb", Fn("replace", "AAAA", "A+", "b") + "|" + Fn("replace", "AAAA", "A+?", "b"));
-            Assert.Equal("carted", Fn("replace", "darted", "^(.*?)d(.*)$", "$1c$2"));
-            Assert.Equal("a$1b", Fn("replace", "a.b", ".", "$1", "q"));
-            Assert.Equal("red|green|blue", Fn("tokenize", " red green\n blue "));
-            Assert.Equal("1|15||24|50|", Fn("tokenize", "1,15,,24,50,", ","));
-            Assert.Equal("()", Fn("tokenize", "", ","));
-            Assert.Equal("Some unparsed|HTML|text", Fn("tokenize", "Some unparsed <br> HTML <BR> text", "\\s*<br>\\s*", "i"));
+            Assert.Equal("true|true|false|false", X("matches('abracadabra', 'bra'), matches('abracadabra', '^a.*a$'), matches('abracadabra', '^bra'), matches((), 'x')"));
+            Assert.Equal("true|false", X("matches('A\nb', '^B$', 'mi'), matches('abc', '.', 'q')"));
+            Assert.Equal("a*cada*|abbraccaddabbra|b|bbbb|carted|a$1b", X(
+                "replace('abracadabra', 'bra', '*'), replace('abracadabra', 'a(.)', 'a$1$1'), replace('AAAA', 'A+', 'b'), replace('AAAA', 'A+?', 'b'), replace('darted', '^(.*?)d(.*)$', '$1c$2'), replace('a.b', '.', '$1', 'q')"));
+            Assert.Equal("red|green|blue|1|15||24|50||true", X("tokenize(' red green\n blue '), tokenize('1,15,,24,50,', ','), tokenize('', ',') instance of empty-sequence()"));
+            Assert.Equal("Some unparsed|HTML|text", X("tokenize('Some unparsed <br> HTML <BR> text', '\\s*<br>\\s*', 'i')"));
         }
 
         [Fact]
         public void RegexErrors()
         {
-            Assert.Equal("FORX0002", Error("matches", "abc", "("));
-            Assert.Equal("FORX0001", Error("matches", "abc", "a", "z"));
-            Assert.Equal("FORX0003", Error("replace", "abcd", ".*?", "x"));
-            Assert.Equal("FORX0003", Error("tokenize", "abba", ".?"));
-            Assert.Equal("FORX0003", Error("analyze-string", "abba", "x*"));
-            Assert.Equal("FORX0004", Error("replace", "abc", "b", "$"));
+            Assert.Equal("FORX0002", Err("matches('abc', '(')"));
+            Assert.Equal("FORX0001", Err("matches('abc', 'a', 'z')"));
+            Assert.Equal("FORX0003", Err("replace('abcd', '.*?', 'x')"));
+            Assert.Equal("FORX0003", Err("tokenize('abba', '.?')"));
+            Assert.Equal("FORX0003", Err("analyze-string('abba', 'x*')"));
+            Assert.Equal("FORX0004", Err("replace('abc', 'b', '$')"));
         }
 
         [Fact]
         public void AnalyzeStringBuildsMatchAndGroupElements()
         {
-            NodeInfo result = (NodeInfo)Call("analyze-string", "ab 2008-12-03.", "(\\d+)-((\\d+)-\\d+)").head();
-            Assert.Null(result.getParent());
-            Assert.Equal(NamespaceUri.FN, result.getNamespaceUri());
-            Assert.Equal("<analyze-string-result><non-match>ab </non-match><match><group nr=\"1\">2008</group>-<group nr=\"2\"><group nr=\"3\">12</group>-03</group></match><non-match>.</non-match></analyze-string-result>",
-                Render(result));
-            Assert.Equal("<analyze-string-result></analyze-string-result>", Render((NodeInfo)Call("analyze-string", null, "a").head()));
-            Assert.Equal("<analyze-string-result><match>A</match><match>a</match></analyze-string-result>", Render((NodeInfo)Call("analyze-string", "Aa", "a", "i").head()));
-        }
-
-        private static string Render(NodeInfo node)
-        {
-            if (node.getNodeKind() == Saxon.Hej.type.Type.TEXT)
-            {
-                return node.getStringValue();
-            }
-            StringBuilder sb = new StringBuilder("<").Append(node.getLocalPart());
-            SequenceIterator atts = node.iterateAttributeAxis(null);
-            for (Item a; (a = atts.next()) != null;)
-            {
-                sb.Append(' ').Append(((NodeInfo)a).getLocalPart()).Append("=\"").Append(a.getStringValue()).Append('"');
-            }
-            sb.Append('>');
-            SequenceIterator children = node.iterateChildAxis(null);
-            for (Item c; (c = children.next()) != null;)
-            {
-                sb.Append(Render((NodeInfo)c));
-            }
-            return sb.Append("</").Append(node.getLocalPart()).Append('>').ToString();
+            const string Render = "/descendant-or-self::*!((if (self::*:group) then '[' || @nr || ']' else local-name(.)) || ':' || string-join(text(), '+'))";
+            Assert.Equal("analyze-string-result:|non-match:ab |match:-|[1]:2008|[2]:-03|[3]:12|non-match:.",
+                X("analyze-string('ab 2008-12-03.', '(\\d+)-((\\d+)-\\d+)')" + Render));
+            Assert.Equal("true|http://www.w3.org/2005/xpath-functions|ab 2008-12-03.",
+                X("let $r := analyze-string('ab 2008-12-03.', '\\d+') return (not($r/..), namespace-uri($r), string($r))"));
+            Assert.Equal("true|A|a", X("not(analyze-string((), 'a')/*), analyze-string('Aa', 'a', 'i')/*!string()"));
         }
     }
 }

@@ -7,7 +7,7 @@ using Saxon.Hej.trans;
 using Saxon.Hej.tree.iter;
 using Saxon.Hej.value;
 using Xunit;
-using static Saxon.Tests.Functions.FnCalls;
+using static Saxon.Tests.Functions.XPathFn;
 
 namespace Saxon.Tests.Functions
 {
@@ -47,78 +47,44 @@ namespace Saxon.Tests.Functions
             Assert.Equal("\u0001", new CodepointsToString().call(new Controller(xml11).newXPathContext(), new Sequence[] { Int64Value.makeIntegerValue(1) }).head().getStringValue());
         }
 
-        private const string CaseBlind = "http://saxon.sf.net/collation?lang=en;ignore-case=yes";
-
         [Fact]
         public void SubstringCaseTranslateAndNormalization()
         {
-            Assert.Equal(" car", Fn("substring", "motor car", 6.0));
-            Assert.Equal("ada", Fn("substring", "metadata", 4.0, 3.0));
-            Assert.Equal("234", Fn("substring", "12345", 1.5, 2.6));
-            Assert.Equal("12", Fn("substring", "12345", 0.0, 3.0));
-            Assert.Equal("", Fn("substring", "12345", 5.0, -3.0));
-            Assert.Equal("", Fn("substring", "12345", double.NaN, 3.0));
-            Assert.Equal("12345", Fn("substring", "12345", -42.0, double.PositiveInfinity));
-            Assert.Equal("", Fn("substring", "12345", double.NegativeInfinity, double.PositiveInfinity));
-            Assert.Equal("\U0001F600", Fn("substring", "a\U0001F600b", 2.0, 1.0));
-            Assert.Equal("", Fn("substring", null, 1.0));
-            Assert.Equal("ABCD0SS", Fn("upper-case", "abCd0\u00DF"));
-            Assert.Equal("abc!d", Fn("lower-case", "ABc!D"));
-            Assert.Equal("BAr", Fn("translate", "bar", "abc", "ABC"));
-            Assert.Equal("AAA", Fn("translate", "--aaa--", "abc-", "ABC"));
-            Assert.Equal("x", Fn("translate", "a", "aa", "xy"));
-            Assert.Equal(2, Fn("normalize-unicode", "\u00E9", "NFD").Length);
-            Assert.Equal("\u00E9", Fn("normalize-unicode", "e\u0301"));
-            Assert.Equal("fi", Fn("normalize-unicode", "\uFB01", " nfkc "));
-            Assert.Equal("e\u0301", Fn("normalize-unicode", "e\u0301", ""));
-            Assert.Equal("FOCH0003", Error("normalize-unicode", "a", "NFX"));
-            Assert.Equal("84|104|233|114", Fn("string-to-codepoints", "Th\u00E9r"));
-            Assert.Equal("()", Fn("string-to-codepoints", ""));
-            Assert.Equal("true", Fn("codepoint-equal", "abcd", "abcd"));
-            Assert.Equal("false", Fn("codepoint-equal", "abcd", "abcd "));
-            Assert.Equal("()", Fn("codepoint-equal", null, "a"));
-            Assert.Equal("ungrateful1", Fn("concat", "un", "grateful", 1L, null));
-            Assert.Equal("ab", Fn("string-join", SequenceExtent.makeSequenceExtent(new Item[] { new StringValue("a"), new StringValue("b") })));
-            Assert.Equal("2", Fn("string-length", "a\U0001F600"));
-            XPathContextMinor focus = Context.newMinorContext();
-            focus.setCurrentIterator(new ManualIterator(Int64Value.makeIntegerValue(-12)));
-            Assert.Equal("3", CallIn(focus, "string-length").head().getStringValue());
-            focus.setCurrentIterator(new ManualIterator(new StringValue(" a\n b ")));
-            Assert.Equal("a b", CallIn(focus, "normalize-space").head().getStringValue());
-            Assert.Equal("XPDY0002", Assert.Throws<XPathException>(() => CallIn(Context, "string-length")).getErrorCodeQName().getLocalPart());
+            Assert.Equal(" car|ada|234|12||", X("substring('motor car', 6), substring('metadata', 4, 3), substring('12345', 1.5, 2.6), substring('12345', 0, 3), substring('12345', 5, -3), substring((), 1)"));
+            Assert.Equal("|12345|", X("substring('12345', 0 div 0e0, 3), substring('12345', -42, 1 div 0e0), substring('12345', -1 div 0e0, 1 div 0e0)"));
+            Assert.Equal("\U0001F600|2", X("substring('a\U0001F600b', 2, 1), string-length('a\U0001F600')"));
+            Assert.Equal("ABCD0SS|abc!d", X("upper-case('abCd0\u00DF'), lower-case('ABc!D')"));
+            Assert.Equal("BAr|AAA|x", X("translate('bar', 'abc', 'ABC'), translate('--aaa--', 'abc-', 'ABC'), translate('a', 'aa', 'xy')"));
+            Assert.Equal("2|\u00E9|fi|2", X("string-length(normalize-unicode('\u00E9', 'NFD')), normalize-unicode('e\u0301'), normalize-unicode('\uFB01', ' nfkc '), string-length(normalize-unicode('e\u0301', ''))"));
+            Assert.Equal("FOCH0003", Err("normalize-unicode('a', 'NFX')"));
+            Assert.Equal("84|104|233|114|true", X("string-to-codepoints('Th\u00E9r'), string-to-codepoints('') instance of empty-sequence()"));
+            Assert.Equal("true|false|true", X("codepoint-equal('abcd', 'abcd'), codepoint-equal('abcd', 'abcd '), codepoint-equal((), 'a') instance of empty-sequence()"));
+            Assert.Equal("ungrateful1|a-b|ab|a b", X("concat('un', 'grateful', 1, ()), string-join(('a', 'b'), '-'), string-join(('a', 'b')), normalize-space('  a \n b ')"));
+            Assert.Equal("1|x|x", X("string-length(), normalize-space(), /*/*/string()"));
+            Assert.Equal("XPDY0002", Err("(function() { string-length() })()"));
         }
 
         [Fact]
         public void CollationsDecideComparisonAndSubstringMatching()
         {
-            Assert.Equal("true|true|true|true", string.Join("|", Fn("contains", "tattoo", "t"), Fn("starts-with", "tattoo", "tat"), Fn("ends-with", "tattoo", "too"), Fn("ends-with", "tattoo", null)));
-            Assert.Equal("false", Fn("starts-with", "", "a"));
-            Assert.Equal("t||too|", string.Join("|", Fn("substring-before", "tattoo", "attoo"), Fn("substring-before", "tattoo", "tatto"), Fn("substring-after", "tattoo", "tat"), Fn("substring-after", "tattoo", "x")));
-            Assert.Equal("abc", Fn("substring-after", "abc", ""));
-            Assert.Equal("1", Fn("compare", "a", "B"));
-            Assert.Equal("-1", Fn("compare", "a", "B", CaseBlind));
-            Assert.Equal("0", Fn("compare", "a", "A", CaseBlind));
-            Assert.Equal("()", Fn("compare", null, "A"));
-            Assert.Equal("true", Fn("starts-with", "Tattoo", "tat", CaseBlind));
-            Assert.Equal("FOCH0002", Error("compare", "a", "b", "http://example.com/no-such-collation"));
-            Assert.Equal(Fn("collation-key", "a", CaseBlind), Fn("collation-key", "A", CaseBlind));
-            Assert.NotEqual(Fn("collation-key", "a"), Fn("collation-key", "A"));
-            Assert.IsType<Base64BinaryValue>(Call("collation-key", "a").head());
-            Assert.Equal("true", Fn("contains-token", "red green blue ", " green"));
-            Assert.Equal("true", Fn("contains-token", SequenceExtent.makeSequenceExtent(new Item[] { new StringValue("a b"), new StringValue("c") }), "c"));
-            Assert.Equal("false", Fn("contains-token", "red", "RED"));
-            Assert.Equal("true", Fn("contains-token", "red", "RED", CaseBlind));
-            Assert.Equal("false", Fn("contains-token", "abc", " "));
-            Assert.Equal(NamespaceConstant.CODEPOINT_COLLATION_URI, Fn("default-collation"));
+            const string CaseBlind = "'http://saxon.sf.net/collation?lang=en;ignore-case=yes'";
+            Assert.Equal("true|true|true|true|false", X("contains('tattoo', 't'), starts-with('tattoo', 'tat'), ends-with('tattoo', 'too'), ends-with('tattoo', ()), starts-with('', 'a')"));
+            Assert.Equal("t||too||abc", X("substring-before('tattoo', 'attoo'), substring-before('tattoo', 'tatto'), substring-after('tattoo', 'tat'), substring-after('tattoo', 'x'), substring-after('abc', '')"));
+            Assert.Equal("1|-1|0|true", X($"compare('a', 'B'), compare('a', 'B', {CaseBlind}), compare('a', 'A', {CaseBlind}), compare((), 'A') instance of empty-sequence()"));
+            Assert.Equal("true|Ta", X($"starts-with('Tattoo', 'tat', {CaseBlind}), substring-before('TaTtoo', 'tto', {CaseBlind})"));
+            Assert.Equal("FOCH0002", Err("compare('a', 'b', 'http://example.com/no-such-collation')"));
+            Assert.Equal("true|false|xs:base64Binary", X($"collation-key('a', {CaseBlind}) = collation-key('A', {CaseBlind}), collation-key('a') = collation-key('A'), if (collation-key('a') instance of xs:base64Binary) then 'xs:base64Binary' else 'no'"));
+            Assert.Equal("true|true|false|true|false", X($"contains-token('red green blue ', ' green'), contains-token(('a b', 'c'), 'c'), contains-token('red', 'RED'), contains-token('red', 'RED', {CaseBlind}), contains-token('abc', ' ')"));
+            Assert.Equal(NamespaceConstant.CODEPOINT_COLLATION_URI, X("default-collation()"));
         }
 
         [Fact]
         public void UriEscapingFunctionsEscapeTheirOwnCharacterSets()
         {
-            Assert.Equal("http%3A%2F%2Fwww.example.com%2F00%2FLos%2520Angeles%23ocean", Fn("encode-for-uri", "http://www.example.com/00/Los%20Angeles#ocean"));
-            Assert.Equal("~b%C3%A9b%C3%A9%F0%9F%98%80", Fn("encode-for-uri", "~b\u00E9b\u00E9\U0001F600"));
-            Assert.Equal("http://www.example.com/~b%C3%A9b%C3%A9/a%20b%7B%7D%", Fn("iri-to-uri", "http://www.example.com/~b\u00E9b\u00E9/a b{}%"));
-            Assert.Equal("window.open('http://www.example.com/~b%C3%A9b%C3%A9 x');", Fn("escape-html-uri", "window.open('http://www.example.com/~b\u00E9b\u00E9 x');"));
+            Assert.Equal("http%3A%2F%2Fwww.example.com%2F00%2FLos%2520Angeles%23ocean", X("encode-for-uri('http://www.example.com/00/Los%20Angeles#ocean')"));
+            Assert.Equal("~b%C3%A9b%C3%A9%F0%9F%98%80", X("encode-for-uri('~b\u00E9b\u00E9\U0001F600')"));
+            Assert.Equal("http://www.example.com/~b%C3%A9b%C3%A9/a%20b%7B%7D%", X("iri-to-uri('http://www.example.com/~b\u00E9b\u00E9/a b{}%')"));
+            Assert.Equal("window.open(\"http://www.example.com/~b%C3%A9b%C3%A9 x\");", X("escape-html-uri('window.open(\"http://www.example.com/~b\u00E9b\u00E9 x\");')"));
         }
 
         [Fact]

@@ -1,0 +1,42 @@
+using System.IO;
+using System.Linq;
+using Saxon.Ejavax.xml.transform.stream;
+using Saxon.Hej;
+using Saxon.Hej.@event;
+using Saxon.Hej.om;
+using Saxon.Hej.sxpath;
+using Saxon.Hej.trans;
+using Saxon.Hej.tree.tiny;
+using Xunit;
+
+namespace Saxon.Tests.Functions
+{
+    /// <summary>Evaluates XPath expressions with a small document as context item, in a static context with a base URI and the prefix p.</summary>
+    internal static class XPathFn
+    {
+        private static readonly Configuration Config = new Configuration();
+
+        internal static readonly NodeInfo Doc = Parse("<a xmlns:p='urn:p' xmlns='urn:d'><b>x</b></a>");
+
+        private static NodeInfo Parse(string xml)
+        {
+            TinyBuilder builder = new TinyBuilder(Config.makePipelineConfiguration());
+            Sender.send(new StreamSource(new StringReader(xml), "file:///doc.xml"), builder, null);
+            return builder.getCurrentRoot();
+        }
+
+        /// <summary>The string values of the result items joined by "|"; "()" for an empty result.</summary>
+        internal static string X(string xpath)
+        {
+            XPathEvaluator xpe = new XPathEvaluator(Config);
+            xpe.getStaticContext().setBaseURI("http://example.com/dir/doc.xml");
+            xpe.getStaticContext().declareNamespace("p", NamespaceUri.of("urn:p"));
+            XPathExpression exp = xpe.createExpression(xpath);
+            string[] items = exp.evaluate(exp.createDynamicContext(Doc)).Select(i => i.getStringValue()).ToArray();
+            return items.Length == 0 ? "()" : string.Join("|", items);
+        }
+
+        /// <summary>The error code of the XPathException that evaluating the expression throws.</summary>
+        internal static string Err(string xpath) => Assert.ThrowsAny<XPathException>(() => X(xpath)).getErrorCodeQName().getLocalPart();
+    }
+}
