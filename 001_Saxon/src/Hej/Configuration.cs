@@ -130,20 +130,57 @@ namespace Saxon.Hej
             }
         }
 
+        /// <summary>A static context for the function items that getSystemFunction makes; created on first use.</summary>
+        protected internal sxpath.IndependentContext staticContextForSystemFunctions;
+
+        /// <summary>The built-in function (fn:, math:, ..., or an xs: constructor) of this name and arity as a function item, or null if there is none.</summary>
+        public virtual FunctionItem getSystemFunction(StructuredQName name, int arity)
+        {
+            lock (builtInExtensionLibraries)
+            {
+                staticContextForSystemFunctions ??= new sxpath.IndependentContext(this);
+            }
+            return makeStandardFunctionLibrary(31).getFunctionItem(new SymbolicName.F(name, arity), staticContextForSystemFunctions);
+        }
+
         /// <summary>Adds the libraries that bind calls on external (host-language) functions; this edition has none.</summary>
         public virtual void addExtensionBinders(functions.FunctionLibraryList list)
         {
         }
 
+        private readonly Dictionary<int, functions.FunctionLibraryList> builtInExtensionLibraries = new Dictionary<int, functions.FunctionLibraryList>();
+
+        /// <summary>The libraries of the built-in function namespaces other than fn: (math:, ...) at a language level; made once per level.</summary>
+        public functions.FunctionLibraryList getBuiltInExtensionLibraryList(int version)
+        {
+            lock (builtInExtensionLibraries)
+            {
+                if (!builtInExtensionLibraries.TryGetValue(version, out functions.FunctionLibraryList list))
+                {
+                    list = makeBuiltInExtensionLibraryList(version);
+                    builtInExtensionLibraries[version] = list;
+                }
+                return list;
+            }
+        }
+
+        protected internal virtual functions.FunctionLibraryList makeBuiltInExtensionLibraryList(int version)
+        {
+            functions.FunctionLibraryList list = new functions.FunctionLibraryList();
+            list.addFunctionLibrary(functions.MathFunctionSet.getInstance(version));
+            return list;
+        }
+
         /// <summary>
         /// The functions known to a static context at an XPath language level (31, 40, ...): the fn: set of
-        /// that level, the xs: constructor functions, and the extension binders. A new list each time, so the
-        /// caller may add its own libraries.
+        /// that level, the other built-in namespaces, the xs: constructor functions, and the extension binders.
+        /// A new list each time, so the caller may add its own libraries.
         /// </summary>
         public functions.FunctionLibraryList makeStandardFunctionLibrary(int version)
         {
             functions.FunctionLibraryList list = new functions.FunctionLibraryList();
             list.addFunctionLibrary(getXPathFunctionSet(version));
+            list.addFunctionLibrary(getBuiltInExtensionLibraryList(version));
             list.addFunctionLibrary(new functions.ConstructorFunctionLibrary(this));
             addExtensionBinders(list);
             return list;
