@@ -15,16 +15,21 @@ namespace Saxon.Hej.functions
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            UnicodeString input = stringArg(arguments[0]);
-            UnicodeString map = stringArg(arguments[1]);
-            UnicodeString trans = stringArg(arguments[2]);
+            return translate(StringValue.makeStringValue(stringArg(arguments[0])), (StringValue)arguments[1].head(), (StringValue)arguments[2].head());
+        }
+
+        /// <summary>The input with the characters of map replaced by those of trans, as fn:translate does.</summary>
+        public static StringValue translate(StringValue input, StringValue map, StringValue trans)
+        {
+            UnicodeString m = map.getUnicodeStringValue();
+            UnicodeString t = trans.getUnicodeStringValue();
             Dictionary<int, int> table = new Dictionary<int, int>();
-            for (long i = 0; i < map.length(); i++)
+            for (long i = 0; i < m.length(); i++)
             {
-                table.TryAdd(map.codePointAt(i), i < trans.length() ? trans.codePointAt(i) : -1);
+                table.TryAdd(m.codePointAt(i), i < t.length() ? t.codePointAt(i) : -1);
             }
             UnicodeBuilder sb = new UnicodeBuilder();
-            for (IntIterator it = input.codePoints(); it.hasNext();)
+            for (IntIterator it = input.getUnicodeStringValue().codePoints(); it.hasNext();)
             {
                 int c = it.next();
                 if (!table.TryGetValue(c, out int r))
