@@ -28,7 +28,7 @@ namespace Saxon.Tests.Functions
                 new[] { "g", "http://a/b/c/g" }, new[] { "../g", "http://a/b/g" }, new[] { "../../../g", "http://a/g" },
                 new[] { "//g", "http://g" }, new[] { "?y", "http://a/b/c/d;p?y" }, new[] { "#s", "http://a/b/c/d;p?q#s" },
                 new[] { "", "http://a/b/c/d;p?q" }, new[] { "./g/.", "http://a/b/c/g/" }, new[] { "g;x=1/../y", "http://a/b/c/y" },
-                new[] { "urn:x:y", "urn:x:y" }, new[] { "/./g", "http://a/g" },
+                new[] { "urn:x:y", "urn:x:y" }, new[] { "http://x/a/../b", "http://x/a/../b" }, new[] { "/./g", "http://a/g" },
             };
             foreach (string[] c in cases)
             {

@@ -41,13 +41,13 @@ namespace Saxon.Hej.functions
             return new AnyURIValue(result);
         }
 
-        /// <summary>The reference resolved against the base; null if the reference is relative and the base is not absolute.</summary>
+        /// <summary>The reference resolved against the base (an absolute reference unchanged); null if the reference is relative and the base is not absolute.</summary>
         public static string resolve(string relative, string baseUri)
         {
             Match r = PARTS.Match(relative);
             if (r.Groups[1].Success)
             {
-                return compose(r.Groups[1].Value, r.Groups[2], removeDotSegments(r.Groups[3].Value), r.Groups[4], r.Groups[5]);
+                return relative;
             }
             Match b = baseUri == null ? null : PARTS.Match(baseUri);
             if (b == null || !b.Groups[1].Success)
