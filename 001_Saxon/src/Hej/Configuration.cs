@@ -186,8 +186,29 @@ namespace Saxon.Hej
             return list;
         }
 
+        protected query.StaticQueryContext defaultStaticQueryContext;
+        private query.StaticQueryContextFactory staticQueryContextFactory = new query.StaticQueryContextFactory();
+
+        /// <summary>A new static context for compiling queries, starting with this configuration's default settings.</summary>
+        public query.StaticQueryContext newStaticQueryContext() => makeStaticQueryContext(true);
+
+        protected internal virtual query.StaticQueryContext makeStaticQueryContext(bool copyFromDefault) =>
+            staticQueryContextFactory.newStaticQueryContext(this, copyFromDefault);
+
+        public void setStaticQueryContextFactory(query.StaticQueryContextFactory factory)
+        {
+            staticQueryContextFactory = factory;
+        }
+
+        /// <summary>The static query context whose settings new ones start with.</summary>
+        public query.StaticQueryContext getDefaultStaticQueryContext() => defaultStaticQueryContext ??= makeStaticQueryContext(false);
+
+        /// <summary>The compiled form of a query whose body (already optimized) is exp.</summary>
+        public virtual query.XQueryExpression makeXQueryExpression(expr.Expression exp, query.QueryModule mainModule, bool streaming) =>
+            new query.XQueryExpression(exp, mainModule, streaming);
+
         /// <summary>
-        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns. Updating expressions need a licensed edition.
+        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns, "XQ" for XQuery. Updating expressions need a licensed edition.
         /// </summary>
         public virtual XPathParser newExpressionParser(string language, bool updating, expr.StaticContext env)
         {
@@ -202,6 +223,10 @@ namespace Saxon.Hej
             if (language == "PATTERN")
             {
                 return new pattern.PatternParser(env);
+            }
+            if (language == "XQ")
+            {
+                return new query.XQueryParser(env);
             }
             throw new IllegalArgumentException("Unknown expression language " + language);
         }

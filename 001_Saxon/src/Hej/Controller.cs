@@ -62,6 +62,16 @@ namespace Saxon.Hej
 
         public expr.instruct.GlobalParameterSet getGlobalParameters() => globalParameters;
 
+        private TreeModel treeModel = TreeModel.TINY_TREE;
+
+        /// <summary>The kind of tree built for nodes constructed during the execution.</summary>
+        public TreeModel getModel() => treeModel;
+
+        public void setModel(TreeModel model)
+        {
+            treeModel = model;
+        }
+
         /// <summary>The item that is the focus for evaluating global variables, or null.</summary>
         public Item getGlobalContextItem() => globalContextItem;
 

@@ -386,6 +386,7 @@ namespace Saxon.Hej.expr
             if ((getImplementationMethod() & PROCESS_METHOD) != 0)
             {
                 SequenceCollector seq = new SequenceCollector(context.getController().makePipelineConfiguration());
+                seq.setTreeModel(context.getController().getModel());
                 ComplexContentOutputter output = new ComplexContentOutputter(seq);
                 output.open();
                 process(output, context);

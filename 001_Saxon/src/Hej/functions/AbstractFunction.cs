@@ -43,6 +43,8 @@ namespace Saxon.Hej.functions
 
         public virtual bool isTrustedResultType() => false;
 
+        public virtual query.AnnotationList getAnnotations() => query.AnnotationList.EMPTY;
+
         public virtual AtomicSequence atomize()
         {
             throw new XPathException("Cannot atomize a function item (" + getDescription() + ")", "FOTY0013");

@@ -27,5 +27,8 @@ namespace Saxon.Hej.om
 
         /// <summary>True if the result is known to conform to the declared result type, so it need not be checked.</summary>
         bool isTrustedResultType();
+
+        /// <summary>The annotations of the function (such as %private); none unless the function was declared with some.</summary>
+        query.AnnotationList getAnnotations() => query.AnnotationList.EMPTY;
     }
 }

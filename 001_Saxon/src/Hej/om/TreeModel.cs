@@ -8,5 +8,24 @@ namespace Saxon.Hej.om
         public abstract Builder makeBuilder(PipelineConfiguration pipe);
 
         public abstract string getName();
+
+        /// <summary>The tiny tree: compact, immutable; the default.</summary>
+        public static readonly TreeModel TINY_TREE = new Model("TinyTree", pipe => new tree.tiny.TinyBuilder(pipe));
+
+        private sealed class Model : TreeModel
+        {
+            private readonly string name;
+            private readonly global::System.Func<PipelineConfiguration, Builder> factory;
+
+            public Model(string name, global::System.Func<PipelineConfiguration, Builder> factory)
+            {
+                this.name = name;
+                this.factory = factory;
+            }
+
+            public override Builder makeBuilder(PipelineConfiguration pipe) => factory(pipe);
+
+            public override string getName() => name;
+        }
     }
 }

@@ -21,6 +21,7 @@ namespace Saxon.Hej.expr.elab
         private static SequenceCollector collect(PushEvaluator push, XPathContext context)
         {
             SequenceCollector seq = new SequenceCollector(context.getController().makePipelineConfiguration());
+            seq.setTreeModel(context.getController().getModel());
             ComplexContentOutputter output = new ComplexContentOutputter(seq);
             output.open();
             Expression.dispatchTailCall(push(output, context));

@@ -66,6 +66,57 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>The global parameter with the given name, or null.</summary>
         public GlobalParam getGlobalParameter(StructuredQName name) => globalParams.TryGetValue(name, out GlobalParam p) ? p : null;
 
+        private GlobalContextRequirement globalContextRequirement;
+        private PackageData topLevelPackage;
+        private readonly Dictionary<NamespaceUri, List<query.QueryModule>> queryLibraryModules = new Dictionary<NamespaceUri, List<query.QueryModule>>();
+
+        /// <summary>What is required of the global context item, or null if nothing is.</summary>
+        public GlobalContextRequirement getGlobalContextRequirement() => globalContextRequirement;
+
+        public void setGlobalContextRequirement(GlobalContextRequirement requirement)
+        {
+            globalContextRequirement = requirement;
+        }
+
+        /// <summary>The package of the program's top-level module.</summary>
+        public PackageData getTopLevelPackage() => topLevelPackage;
+
+        public void setTopLevelPackage(PackageData package)
+        {
+            topLevelPackage = package;
+        }
+
+        /// <summary>Register a library module of a query, under its module namespace.</summary>
+        public void addQueryLibraryModule(query.QueryModule module)
+        {
+            if (!queryLibraryModules.TryGetValue(module.getModuleNamespace(), out List<query.QueryModule> list))
+            {
+                queryLibraryModules[module.getModuleNamespace()] = list = new List<query.QueryModule>();
+            }
+            list.Add(module);
+        }
+
+        /// <summary>The library modules registered with the given module namespace (possibly none).</summary>
+        public List<query.QueryModule> getQueryLibraryModules(NamespaceUri moduleNamespace) =>
+            queryLibraryModules.TryGetValue(moduleNamespace, out List<query.QueryModule> list) ? list : new List<query.QueryModule>();
+
+        /// <summary>
+        /// Once all modules of a query have been read: bind the references made before the declarations they refer
+        /// to, then type-check and optimize the global variables and functions of every module.
+        /// </summary>
+        public void fixupQueryModules(query.QueryModule main)
+        {
+            List<query.QueryModule> modules = new List<query.QueryModule> { main };
+            foreach (List<query.QueryModule> list in queryLibraryModules.Values)
+            {
+                modules.AddRange(list.FindAll(m => m != main));
+            }
+            modules.ForEach(m => m.bindUnboundVariables());
+            main.bindUnboundFunctionCalls();
+            modules.ForEach(m => m.typeCheckGlobalVariables());
+            main.getGlobalFunctionLibrary().fixupGlobalFunctions();
+        }
+
         /// <summary>Check that every required global parameter has been given a value (XTDE0050 otherwise).</summary>
         public void checkSuppliedParameters(GlobalParameterSet parameters)
         {

@@ -17,6 +17,7 @@ namespace Saxon.Hej.expr.instruct
         private UserFunctionParameter[] parameterDefinitions = new UserFunctionParameter[0];
         private SequenceType resultType = SequenceType.ANY_SEQUENCE;
         private SlotManager stackFrameMap;
+        private query.AnnotationList annotations = query.AnnotationList.EMPTY;
 
         /// <summary>The function name, or null for an inline function.</summary>
         public override StructuredQName getFunctionName() => functionName;
@@ -59,6 +60,13 @@ namespace Saxon.Hej.expr.instruct
         public void setStackFrameMap(SlotManager map)
         {
             stackFrameMap = map;
+        }
+
+        public override query.AnnotationList getAnnotations() => annotations;
+
+        public void setAnnotations(query.AnnotationList list)
+        {
+            annotations = list;
         }
 
         /// <summary>The retained static context of the body.</summary>

@@ -1,5 +1,8 @@
 namespace Saxon.Hej.expr.parser
 {
+    using System.Collections.Generic;
+    using Saxon.Hej.query;
+    using Saxon.Hej.trans;
     using Saxon.Hej.value;
 
     /// <summary>
@@ -19,6 +22,50 @@ namespace Saxon.Hej.expr.parser
         {
             p.grumble("Type patterns are not available in this edition", "XTSE0340");
             return null;
+        }
+
+        /// <summary>Bind a function declared "external" in a query to its implementation; this edition has none to offer (XPST0017).</summary>
+        public virtual void handleExternalFunctionDeclaration(XQueryParser p, XQueryFunction func)
+        {
+            p.grumble("External function " + func.getFunctionName().getDisplayName() + "#" + func.getNumberOfParameters() + " is not available", "XPST0017");
+        }
+
+        /// <summary>"declare revalidation ...", which is XQuery Update syntax.</summary>
+        public virtual void parseRevalidationDeclaration(XQueryParser p)
+        {
+            p.grumble("declare revalidation requires XQuery Update, which is not available in this edition");
+        }
+
+        /// <summary>"declare updating function ...", which is XQuery Update syntax.</summary>
+        public virtual void parseUpdatingFunctionDeclaration(XQueryParser p)
+        {
+            p.grumble("Updating functions require XQuery Update, which is not available in this edition");
+        }
+
+        /// <summary>"declare type N as T", an extension needing a licensed edition.</summary>
+        public virtual void parseItemTypeDeclaration(XQueryParser p)
+        {
+            p.grumble("declare type is not available in this edition");
+        }
+
+        /// <summary>"update map|array ...", an extension needing a licensed edition.</summary>
+        public virtual Expression parseDeepUpdateExpression(XQueryParser p)
+        {
+            p.grumble("update map/array expressions are not available in this edition");
+            return null;
+        }
+
+        /// <summary>Load the schemas that the "import schema" declarations of a module name; importing schemas is a licensed feature (XQST0009).</summary>
+        public virtual void processSchemaImports(QueryModule module, IList<XQueryParser.Import> schemaImports)
+        {
+            try
+            {
+                module.getConfiguration().checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XQUERY, "import schema", module.getPackageData().getLocalLicenseId());
+            }
+            catch (LicenseException e)
+            {
+                throw new XPathException(e.Message, "XQST0009", parser.Loc.NONE).asStaticError();
+            }
         }
     }
 }

@@ -55,6 +55,10 @@ namespace Saxon.Hej.expr.parser
         public static readonly Token QMARK = new Token("?");
         public static readonly Token HASH = new Token("#");
         public static readonly Token COMMA = new Token(",");
+        public static readonly Token SEMICOLON = new Token(";");
+        public static readonly Token PERCENT = new Token("%");
+        /// <summary>"``[", which opens an XQuery string constructor.</summary>
+        public static readonly Token STRING_CONSTRUCTOR_INITIAL = new Token("``[");
 
         public static readonly Token AND = new Token("and");
         public static readonly Token OR = new Token("or");

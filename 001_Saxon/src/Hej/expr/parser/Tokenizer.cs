@@ -65,18 +65,38 @@ namespace Saxon.Hej.expr.parser
         }
 
         /// <summary>The token after the current one, without consuming it.</summary>
-        public Token peekAhead()
+        public Token peekAhead() => peekAhead(1);
+
+        /// <summary>The token n places after the current one (1: the next), without consuming any.</summary>
+        public Token peekAhead(int n)
         {
             Token saved = currentToken;
             int savedStart = currentTokenStartOffset, savedOffset = inputOffset;
             bool savedAfter = afterOperand;
-            next();
+            for (int i = 0; i < n; i++)
+            {
+                next();
+            }
             Token ahead = currentToken;
             currentToken = saved;
             currentTokenStartOffset = savedStart;
             inputOffset = savedOffset;
             afterOperand = savedAfter;
             return ahead;
+        }
+
+        /// <summary>The text being tokenized.</summary>
+        public string getInput() => input;
+
+        /// <summary>
+        /// Continue at an offset, reading the next token, after the parser has read text itself (such as an XQuery
+        /// direct constructor): afterOperand tells whether an operand (so an operator) or an operand may come next.
+        /// </summary>
+        public void resumeAt(int offset, bool afterOperand)
+        {
+            inputOffset = offset;
+            this.afterOperand = afterOperand;
+            next();
         }
 
         /// <summary>The line number, from 1, of an offset in the input.</summary>
@@ -137,6 +157,11 @@ namespace Saxon.Hej.expr.parser
                 case '@': return punct(1, Token.AT);
                 case '$': return punct(1, Token.DOLLAR);
                 case ',': return punct(1, Token.COMMA);
+                case ';': return punct(1, Token.SEMICOLON);
+                case '%': return punct(1, Token.PERCENT);
+                case '`':
+                    if (d == '`' && at(inputOffset + 2) == '[') return punct(3, Token.STRING_CONSTRUCTOR_INITIAL);
+                    break;
                 case '+': return punct(1, Token.PLUS);
                 case '-': return punct(1, Token.MINUS);
                 case '?': return punct(1, Token.QMARK);

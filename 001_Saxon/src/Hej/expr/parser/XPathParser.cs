@@ -627,6 +627,10 @@ namespace Saxon.Hej.expr.parser
                     }
                     key.setEmptyLeast(!greatest);
                 }
+                else
+                {
+                    key.setEmptyLeast(isEmptyLeastByDefault());
+                }
                 if (tryKeyword("collation"))
                 {
                     key.setCollationNameExpression(new StringLiteral(readCollationName()));
@@ -639,6 +643,9 @@ namespace Saxon.Hej.expr.parser
                 nextToken();
             }
         }
+
+        /// <summary>Whether empty sort keys come first where an order by clause does not say (an XQuery prolog may declare otherwise).</summary>
+        protected virtual bool isEmptyLeastByDefault() => true;
 
         /// <summary>A collation URI given as a string literal; it must be one the configuration knows (XQST0076).</summary>
         private string readCollationName()
