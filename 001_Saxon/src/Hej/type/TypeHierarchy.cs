@@ -1,5 +1,6 @@
 namespace Saxon.Hej.type
 {
+    using System.Collections.Generic;
     using Saxon.Hej.type.gnode;
 
     /// <summary>Reasoning about the relationships between types.</summary>
@@ -40,6 +41,18 @@ namespace Saxon.Hej.type
             {
                 return t2 is AnyItemType ? (t1 is AnyItemType ? Affinity.SAME_TYPE : Affinity.SUBSUMED_BY) : Affinity.SUBSUMES;
             }
+            if (alternatives(t2) is IEnumerable<ItemType> alts)
+            {
+                return alternativesRelationship(t1, alts);
+            }
+            if (alternatives(t1) != null)
+            {
+                return Subsumption.inverseRelationship(relationship(t2, t1));
+            }
+            if (t1 is SingletonEnumType || t2 is SingletonEnumType)
+            {
+                return enumRelationship(t1, t2);
+            }
             if (t1 is AtomicType a1 && t2 is AtomicType a2)
             {
                 return Subsumption.schemaTypeRelationship(a1, a2);
@@ -68,6 +81,38 @@ namespace Saxon.Hej.type
                 return t2 is AnyGNodeType ? (u2.subsumes(u1) ? Affinity.SUBSUMED_BY : Affinity.OVERLAPS) : u1.subsumes(u2) ? Affinity.SUBSUMES : Affinity.OVERLAPS;
             }
             return Affinity.OVERLAPS;
+        }
+
+        private static IEnumerable<ItemType> alternatives(ItemType t) =>
+            t is ChoiceItemType c ? c.getTypes() : t is LocalUnionType u ? u.getPlainMemberTypes() : null;
+
+        /// <summary>A type relates to a set of alternatives as the union of its relationships to each.</summary>
+        private Affinity alternativesRelationship(ItemType t1, IEnumerable<ItemType> alts)
+        {
+            bool sub = false, sup = true, disjoint = true;
+            foreach (ItemType m in alts)
+            {
+                Affinity a = relationship(t1, m);
+                sub |= a == Affinity.SAME_TYPE || a == Affinity.SUBSUMED_BY;
+                sup &= a == Affinity.SAME_TYPE || a == Affinity.SUBSUMES;
+                disjoint &= a == Affinity.DISJOINT;
+            }
+            return sub && sup ? Affinity.SAME_TYPE : sub ? Affinity.SUBSUMED_BY : sup ? Affinity.SUBSUMES : disjoint ? Affinity.DISJOINT : Affinity.OVERLAPS;
+        }
+
+        /// <summary>A singleton enumeration type holds one xs:string value.</summary>
+        private Affinity enumRelationship(ItemType t1, ItemType t2)
+        {
+            if (t1 is SingletonEnumType && t2 is SingletonEnumType)
+            {
+                return t1.Equals(t2) ? Affinity.SAME_TYPE : Affinity.DISJOINT;
+            }
+            if (t2 is SingletonEnumType)
+            {
+                return Subsumption.inverseRelationship(enumRelationship(t2, t1));
+            }
+            Affinity a = relationship(BuiltInAtomicType.STRING, t2);
+            return a == Affinity.SAME_TYPE || a == Affinity.SUBSUMED_BY ? Affinity.SUBSUMED_BY : a == Affinity.DISJOINT ? a : Affinity.OVERLAPS;
         }
     }
 }
