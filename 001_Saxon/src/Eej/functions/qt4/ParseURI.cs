@@ -1,7 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
 using Saxon.Hej.expr;
-using Saxon.Eej.functions.extfn.xs;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
