@@ -2,6 +2,7 @@ namespace Saxon.Hej.ma.map
 {
     using System.Collections.Generic;
     using System.Text;
+    using Saxon.Hej.expr;
     using Saxon.Hej.om;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
@@ -26,6 +27,25 @@ namespace Saxon.Hej.ma.map
                 this.optional = optional;
             }
         }
+
+        /// <summary>
+        /// The schema-type-record of XPath 4.0, describing a schema type: its name, whether it is simple, and
+        /// functions giving its base type and, where they apply, its primitive type, simple content type, an
+        /// instance test and a constructor.
+        /// </summary>
+        public static readonly RecordType SCHEMA_TYPE_RECORD = new RecordType(
+            new[] { "name", "is-simple", "base-type", "primitive-type", "variety", "members", "simple-content-type", "matches", "constructor" },
+            new[] {
+                SequenceType.optional(BuiltInAtomicType.QNAME), SequenceType.SINGLE_BOOLEAN, typeSupplier(StaticProperty.ALLOWS_ZERO_OR_ONE),
+                typeSupplier(StaticProperty.EXACTLY_ONE), SequenceType.SINGLE_STRING, typeSupplier(StaticProperty.ALLOWS_ZERO_OR_MORE),
+                typeSupplier(StaticProperty.EXACTLY_ONE),
+                SequenceType.one(new SpecificFunctionType(new[] { SequenceType.SINGLE_ATOMIC }, SequenceType.SINGLE_BOOLEAN)),
+                SequenceType.one(new SpecificFunctionType(new[] { SequenceType.SINGLE_ATOMIC }, SequenceType.ATOMIC_SEQUENCE)) },
+            new[] { "primitive-type", "variety", "members", "simple-content-type", "matches", "constructor" },
+            true);
+
+        private static SequenceType typeSupplier(int cardinality) =>
+            SequenceType.one(new SpecificFunctionType(new SequenceType[0], SequenceType.makeSequenceType(MapType.ANY_MAP_TYPE, cardinality)));
 
         private readonly List<Field> fields = new List<Field>();
         private readonly bool extensible;
