@@ -15,7 +15,7 @@ namespace Saxon.Hej.ma.arrays
     /// count from zero. An array is also a function of arity one from a position (counting from one)
     /// to the member there. Updates return a new array and leave this one unchanged.
     /// </summary>
-    public abstract class ArrayItem : FunctionItem
+    public abstract class ArrayItem : FunctionItem, MapOrArray
     {
         /// <summary>The member at the position (from zero).</summary>
         public abstract GroundedValue get(int index);

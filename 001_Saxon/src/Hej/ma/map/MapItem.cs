@@ -14,7 +14,7 @@ namespace Saxon.Hej.ma.map
     /// (compared through AtomicValue.asMapKey). A map is also a function of arity one from key to value.
     /// Updates return a new map and leave this one unchanged.
     /// </summary>
-    public abstract class MapItem : FunctionItem
+    public abstract class MapItem : FunctionItem, MapOrArray
     {
         /// <summary>The value bound to the key, or null if the map has no such entry.</summary>
         public abstract GroundedValue get(AtomicValue key);
