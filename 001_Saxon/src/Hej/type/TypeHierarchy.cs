@@ -1,6 +1,7 @@
 namespace Saxon.Hej.type
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.type.gnode;
 
     /// <summary>Reasoning about the relationships between types.</summary>
@@ -41,13 +42,16 @@ namespace Saxon.Hej.type
             {
                 return t2 is AnyItemType ? (t1 is AnyItemType ? Affinity.SAME_TYPE : Affinity.SUBSUMED_BY) : Affinity.SUBSUMES;
             }
-            if (alternatives(t2) is IEnumerable<ItemType> alts)
+            if (alternatives(t1) is IEnumerable<ItemType> alts1)
             {
-                return alternativesRelationship(t1, alts);
+                bool sub = alts1.All(m => isSubType(m, t2));
+                bool sup = (alternatives(t2) ?? new[] { t2 }).All(n => isSubType(n, t1));
+                return sub && sup ? Affinity.SAME_TYPE : sub ? Affinity.SUBSUMED_BY : sup ? Affinity.SUBSUMES
+                    : alts1.All(m => relationship(m, t2) == Affinity.DISJOINT) ? Affinity.DISJOINT : Affinity.OVERLAPS;
             }
-            if (alternatives(t1) != null)
+            if (alternatives(t2) is IEnumerable<ItemType> alts2)
             {
-                return Subsumption.inverseRelationship(relationship(t2, t1));
+                return alternativesRelationship(t1, alts2);
             }
             if (t1 is SingletonEnumType || t2 is SingletonEnumType)
             {

@@ -57,7 +57,7 @@ public class SchemaTypeFn : SystemFunction {
     /// <summary>A function of no arguments returning the record of a type, or empty for a null type.</summary>
     private static FunctionItem supplier(SchemaType type) =>
         new CallableFunction((c, args) => type == null ? EmptySequence.INSTANCE : makeSchemaRecord(type),
-            new SpecificFunctionType(Array.Empty<SequenceType>(), SequenceType.optional(MapType.ANY_MAP_TYPE)));
+            new SpecificFunctionType(Array.Empty<SequenceType>(), type == null ? SequenceType.optional(MapType.ANY_MAP_TYPE) : SequenceType.one(MapType.ANY_MAP_TYPE)));
 
     private static FunctionItem function(SequenceType result, CallableDelegate.Lambda body) =>
         new CallableFunction(body, new SpecificFunctionType(new[]{SequenceType.SINGLE_ATOMIC}, result));

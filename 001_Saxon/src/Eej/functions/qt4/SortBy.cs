@@ -47,7 +47,7 @@ public class SortBy : SystemFunction {
         }
         var input = arguments[0].materialize().asIterable().ToList();
         var keyValues = input.Select(item => keys.Select(k => keyValue(k.function, item, context)).ToArray()).ToList();
-        var sorted = Enumerable.Range(0, input.Count).OrderBy(i => i, Comparer<int>.Create((x, y) => {
+        var sorted = SortWith.stableSort(Enumerable.Range(0, input.Count), Comparer<int>.Create((x, y) => {
             for (int k = 0; k < keys.Count; k++) {
                 int c = compareSequences(keyValues[x][k], keyValues[y][k], keys[k].comparer);
                 if (c != 0) {

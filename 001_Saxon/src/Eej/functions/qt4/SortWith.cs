@@ -24,6 +24,16 @@ public class SortWith : SystemFunction {
             }
             return 0;
         });
-        return SequenceExtent.makeSequenceExtent(arguments[0].materialize().asIterable().OrderBy(i => i, comparer).ToList());
+        return SequenceExtent.makeSequenceExtent(stableSort(arguments[0].materialize().asIterable(), comparer));
+    }
+
+    /// <summary>A stable sort; an error raised while comparing is rethrown as it was raised.</summary>
+    internal static List<T> stableSort<T>(IEnumerable<T> items, IComparer<T> comparer) {
+        try {
+            return items.OrderBy(i => i, comparer).ToList();
+        } catch (System.InvalidOperationException e) when (e.InnerException != null) {
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            throw;
+        }
     }
 }
