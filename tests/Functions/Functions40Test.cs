@@ -72,6 +72,9 @@ namespace Tests.Functions
             Assert.Equal("a,b,c", Call(new SubsequenceWhere(), abcde, Seq(Fn(0, (c, a) => BooleanValue.TRUE)), Seq(isC)));
             Assert.Equal("true", Call(new SomeFn(), abcde, Seq(isC)));
             Assert.Equal("false", Call(new SomeFn(), Seq(0L, "")));
+            Assert.Equal("a,b,c,d", Call(new Trunk(), abcde));
+            Assert.Equal("", Call(new Trunk(), Seq("a")));
+            Assert.Equal("a,-,+,b", Call(new InsertSeparator(), Seq("a", "b"), Seq("-", "+")));
             Assert.Equal("16", Call(new DoUntilFn(), Seq(1L), Seq(Fn(1, (c, a) => Int64Value.makeIntegerValue(Int(a[0]) * 2))),
                 Seq(Fn(1, (c, a) => BooleanValue.get(Int(a[0]) > 10)))));
         }
@@ -211,6 +214,10 @@ namespace Tests.Functions
             Assert.Equal(Affinity.SUBSUMED_BY, th.relationship(modes, BuiltInAtomicType.STRING));
             Assert.Equal(Affinity.DISJOINT, th.relationship(modes, BuiltInAtomicType.INTEGER));
             Assert.Equal("enum(\"floor\", \"ceiling\")", modes.toExportString());
+
+            Assert.Same(BuiltInAtomicType.INTEGER, Type.getCommonSuperType(BuiltInAtomicType.POSITIVE_INTEGER, BuiltInAtomicType.NEGATIVE_INTEGER));
+            Assert.Same(BuiltInAtomicType.ANY_ATOMIC, Type.getCommonSuperType(BuiltInAtomicType.STRING, BuiltInAtomicType.DOUBLE));
+            Assert.Same(AnyItemType.getInstance(), Type.getCommonSuperType(BuiltInAtomicType.STRING, MapType.ANY_MAP_TYPE));
 
             var mapOrString = ChoiceItemType.of(BuiltInAtomicType.STRING, MapType.ANY_MAP_TYPE);
             Assert.True(mapOrString.matches(Map()));

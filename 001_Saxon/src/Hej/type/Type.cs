@@ -40,6 +40,40 @@ namespace Saxon.Hej.type
             return false;
         }
 
+        /// <summary>
+        /// The most specific type known to include both types: either type if it includes the other, the
+        /// nearest common base of two atomic types, else the type covering the union of their item kinds.
+        /// </summary>
+        public static ItemType getCommonSuperType(ItemType t1, ItemType t2)
+        {
+            if (t1.Equals(t2) || t2 is ErrorType)
+            {
+                return t1;
+            }
+            if (t1 is ErrorType)
+            {
+                return t2;
+            }
+            if (t1 is AtomicType a1 && t2 is AtomicType a2)
+            {
+                for (SchemaType t = a1; t is AtomicType at; t = t.getBaseType())
+                {
+                    if (isSubType(a2, at))
+                    {
+                        return at;
+                    }
+                }
+            }
+            return t1.getUType().union(t2.getUType()).toItemType();
+        }
+
+        /// <summary>As getCommonSuperType(t1, t2), using the type hierarchy to recognise when one type includes the other.</summary>
+        public static ItemType getCommonSuperType(ItemType t1, ItemType t2, TypeHierarchy th)
+        {
+            Affinity r = th.relationship(t1, t2);
+            return r == Affinity.SAME_TYPE || r == Affinity.SUBSUMES ? t1 : r == Affinity.SUBSUMED_BY ? t2 : getCommonSuperType(t1, t2);
+        }
+
         /// <summary>The type of an item as named in error messages: a node kind test, an atomic type name, or a kind of function item.</summary>
         public static string displayTypeName(Item item)
         {
