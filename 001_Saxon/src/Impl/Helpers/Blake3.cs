@@ -1,0 +1,23 @@
+namespace Saxon.Impl.Helpers;
+
+/// <summary>An incremental BLAKE3 hash, in the manner of a message digest: initialize, update, finalize.</summary>
+public sealed class Blake3
+{
+    private global::Blake3.Hasher hasher;
+
+    private Blake3(global::Blake3.Hasher hasher) {
+        this.hasher = hasher;
+    }
+
+    public static Blake3 initHash() => new Blake3(global::Blake3.Hasher.New());
+
+    public void update(byte[] input) {
+        hasher.Update(input);
+    }
+
+    /// <summary>Fills the output with the hash (32 bytes give the standard digest) and releases the hasher.</summary>
+    public void doFinalize(byte[] output) {
+        hasher.Finalize(output);
+        hasher.Dispose();
+    }
+}
