@@ -10,6 +10,8 @@ using Saxon.Hej.ma.jnode;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
+using Saxon.Hej.functions.registry;
+using Saxon.Hej.sxpath;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
@@ -22,16 +24,81 @@ namespace Tests.Functions
         private static readonly Configuration Config = new Configuration();
         private static readonly XPathContext Context = new Controller(Config).newXPathContext();
 
+        /// <summary>The 4.0 functions under test, registered as XPath40FunctionSet registers them, over the 3.1 set.</summary>
+        private class TestSet : BuiltInFunctionSet
+        {
+            public TestSet()
+            {
+                importFunctionSet(XPath31FunctionSet.getInstance());
+                var predicate2 = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_INTEGER, SequenceType.OPTIONAL_BOOLEAN }).withAcceptReducedArity();
+                var valueAction = new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.SINGLE_INTEGER, SequenceType.ANY_SEQUENCE }).withAcceptReducedArity();
+                var valuePredicate = new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.SINGLE_INTEGER, SequenceType.OPTIONAL_BOOLEAN }).withAcceptReducedArity();
+                var compare = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_ITEM, SequenceType.OPTIONAL_BOOLEAN });
+                var comparator = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_ITEM, SequenceType.SINGLE_INTEGER });
+                var chrono = ChoiceItemType.of(BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.DATE, BuiltInAtomicType.TIME, BuiltInAtomicType.G_YEAR,
+                    BuiltInAtomicType.G_YEAR_MONTH, BuiltInAtomicType.G_MONTH, BuiltInAtomicType.G_MONTH_DAY, BuiltInAtomicType.G_DAY);
+                var any = AnyItemType.INSTANCE;
+                register("slice", 1, 4, e => e.populate(() => new Slice(), any, STAR, 0).arg(0, any, STAR, null)
+                    .arg(1, BuiltInAtomicType.INTEGER, OPT, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null).arg(3, BuiltInAtomicType.INTEGER, OPT, null));
+                register("replicate", 2, e => e.populate(() => new Replicate(), any, STAR, 0).arg(0, any, STAR, null).arg(1, BuiltInAtomicType.NON_NEGATIVE_INTEGER, ONE, null));
+                register("take-while", 1, 2, e => e.populate(() => new TakeWhile(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, predicate2, ONE, null));
+                register("subsequence-where", 1, 3, e => e.populate(() => new SubsequenceWhere(), any, STAR, LATE).arg(0, any, STAR, null)
+                    .arg(1, predicate2, OPT, null).arg(2, predicate2, OPT, null));
+                register("some", 1, 2, e => e.populate(() => new SomeFn(), BuiltInAtomicType.BOOLEAN, ONE, LATE).arg(0, any, STAR, BooleanValue.FALSE).arg(1, predicate2, OPT, null));
+                register("do-until", 3, e => e.populate(() => new DoUntilFn(), any, STAR, 0).arg(0, any, STAR, null).arg(1, valueAction, ONE, null).arg(2, valuePredicate, ONE, null));
+                register("trunk", 1, e => e.populate(() => new Trunk(), any, STAR, 0).arg(0, any, STAR, EmptySequence.INSTANCE));
+                register("insert-separator", 2, e => e.populate(() => new InsertSeparator(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, any, STAR, null));
+                register("sort-with", 2, e => e.populate(() => new SortWith(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, comparator, PLUS, null));
+                register("sort-by", 2, e => e.populate(() => new SortBy(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, SortBy.sortKeyRecord, STAR, null));
+                register("contains-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.ContainsSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
+                register("starts-with-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.StartsWithSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
+                register("ends-with-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.EndsWithSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
+                register("all-equal", 1, e => e.populate(() => new AllEqual(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY));
+                register("all-equal", 2, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY).arg(1, BuiltInAtomicType.STRING, OPT, null));
+                register("atomic-equal", 2, e => e.populate(() => new AtomicEqual(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, ONE, null).arg(1, BuiltInAtomicType.ANY_ATOMIC, ONE, null));
+                register("char", 1, e => e.populate(() => new CharFn(), BuiltInAtomicType.STRING, ONE, 0)
+                    .arg(0, LocalUnionType.of(BuiltInAtomicType.STRING, BuiltInAtomicType.POSITIVE_INTEGER), ONE, null));
+                register("decode-from-uri", 1, e => e.populate(() => new DecodeFromURI(), BuiltInAtomicType.STRING, ONE, 0).arg(0, BuiltInAtomicType.STRING, OPT, null));
+                register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
+                register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
+                register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
+                    .arg(0, BuiltInAtomicType.DECIMAL, ONE, null).arg(1, BuiltInAtomicType.DECIMAL, ONE, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null));
+                register("seconds", 1, e => e.populate(() => new SecondsFn(), BuiltInAtomicType.DAY_TIME_DURATION, OPT, 0).arg(0, BuiltInAtomicType.DECIMAL, OPT, null));
+                register("parts-of-dateTime", 1, e => e.populate(() => new PartsOfDateTimeFn(), DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, 0).arg(0, chrono, OPT, EMPTY));
+                register("build-dateTime", 1, e => e.populate(() => new BuildDateTimeFn(), chrono, OPT, 0).arg(0, DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, EMPTY));
+                register("dateTime-record", 0, 7, e => e.populate(() => new DateTimeRecordFn(), DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, 0)
+                    .arg(0, BuiltInAtomicType.INTEGER, OPT, null).arg(1, BuiltInAtomicType.INTEGER, OPT, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null)
+                    .arg(3, BuiltInAtomicType.INTEGER, OPT, null).arg(4, BuiltInAtomicType.INTEGER, OPT, null).arg(5, BuiltInAtomicType.DECIMAL, OPT, null)
+                    .arg(6, BuiltInAtomicType.DAY_TIME_DURATION, OPT, null));
+                register("civil-timezone", 1, 2, e => e.populate(() => new CivilTimezoneFn(), BuiltInAtomicType.DAY_TIME_DURATION, ONE, 0)
+                    .arg(0, BuiltInAtomicType.DATE_TIME, ONE, null).arg(1, BuiltInAtomicType.STRING, OPT, null));
+            }
+        }
+
+        private static readonly BuiltInFunctionSet Functions = new TestSet();
+
+        /// <summary>The string values of the result, comma-separated, of an expression evaluated at language level 4.0.</summary>
+        private static string X(string xpath)
+        {
+            var env = new IndependentContext(Config);
+            env.setXPathLanguageLevel(40);
+            env.setFunctionLibrary(Functions);
+            var evaluator = new XPathEvaluator(Config);
+            evaluator.setStaticContext(env);
+            XPathExpression exp = evaluator.createExpression(xpath);
+            return string.Join(",", exp.evaluate(exp.createDynamicContext(null)).Select(i => i.getStringValue()));
+        }
+
+        private static string XError(string xpath) => Error(() => X(xpath));
+
         private static GroundedValue Seq(params object[] values) =>
             SequenceExtent.makeSequenceExtent(values.Select(v => v is Item i ? i : v is long l ? Int64Value.makeIntegerValue(l)
                 : v is double d ? new DoubleValue(d) : v is bool b ? BooleanValue.get(b) : (Item)new StringValue((string)v)).ToList());
-
-        private static Sequence Dec(string s) => BigDecimalValue.makeDecimalValue(s, true).asAtomic();
-
-        private static FunctionItem Fn(int arity, CallableDelegate.Lambda body) =>
-            new CallableFunction(body, new SpecificFunctionType(Enumerable.Repeat(SequenceType.ANY_SEQUENCE, arity).ToArray(), SequenceType.ANY_SEQUENCE));
-
-        private static long Int(Sequence s) => ((IntegerValue)s.head()).longValue();
 
         private static Sequence Eval(SystemFunction f, params Sequence[] args)
         {
@@ -57,117 +124,100 @@ namespace Tests.Functions
         [Fact]
         public void SlicesRepeatsAndSelectsSubsequences()
         {
-            GroundedValue abcde = Seq("a", "b", "c", "d", "e");
-            Assert.Equal("b,c,d", Call(new Slice(), abcde, Seq(2L), Seq(4L)));
-            Assert.Equal("d,e", Call(new Slice(), abcde, Seq(-2L)));
-            Assert.Equal("e,c,a", Call(new Slice(), abcde, Seq(-1L), Seq(1L), Seq(-2L)));
-            Assert.Equal("a,c,e", Call(new Slice(), abcde, Seq(), Seq(), Seq(2L)));
-            Assert.Equal("", Call(new Slice(), abcde, Seq(4L), Seq(2L), Seq(1L)));
-            Assert.Equal("a,b,a,b,a,b", Call(new Replicate(), Seq("a", "b"), Seq(3L)));
+            Assert.Equal("b,c,d", X("slice(('a','b','c','d','e'), 2, 4)"));
+            Assert.Equal("d,e", X("slice(('a','b','c','d','e'), -2)"));
+            Assert.Equal("e,c,a", X("slice(('a','b','c','d','e'), -1, 1, -2)"));
+            Assert.Equal("a,c,e", X("slice(('a','b','c','d','e'), (), (), 2)"));
+            Assert.Equal("", X("slice(('a','b','c','d','e'), 4, 2, 1)"));
+            Assert.Equal("a,b,a,b,a,b", X("replicate(('a','b'), 3 cast as xs:nonNegativeInteger)"));
 
-            FunctionItem isC = Fn(1, (c, a) => BooleanValue.get(a[0].head().getStringValue() == "c"));
-            FunctionItem beforeD = Fn(2, (c, a) => BooleanValue.get(a[0].head().getStringValue().CompareTo("d") < 0));
-            Assert.Equal("a,b,c", Call(new TakeWhile(), abcde, Seq(beforeD)));
-            Assert.Equal("c,d,e", Call(new SubsequenceWhere(), abcde, Seq(isC)));
-            Assert.Equal("a,b,c", Call(new SubsequenceWhere(), abcde, Seq(Fn(0, (c, a) => BooleanValue.TRUE)), Seq(isC)));
-            Assert.Equal("true", Call(new SomeFn(), abcde, Seq(isC)));
-            Assert.Equal("false", Call(new SomeFn(), Seq(0L, "")));
-            Assert.Equal("a,b,c,d", Call(new Trunk(), abcde));
-            Assert.Equal("", Call(new Trunk(), Seq("a")));
-            Assert.Equal("a,-,+,b", Call(new InsertSeparator(), Seq("a", "b"), Seq("-", "+")));
-            Assert.Equal("16", Call(new DoUntilFn(), Seq(1L), Seq(Fn(1, (c, a) => Int64Value.makeIntegerValue(Int(a[0]) * 2))),
-                Seq(Fn(1, (c, a) => BooleanValue.get(Int(a[0]) > 10)))));
+            Assert.Equal("a,b,c", X("take-while(('a','b','c','d','e'), function($x, $p) { $x lt 'd' })"));
+            Assert.Equal("c,d,e", X("subsequence-where(('a','b','c','d','e'), function($x, $p) { $x eq 'c' })"));
+            Assert.Equal("b,c", X("subsequence-where(('a','b','c','d','e'), function($x, $p) { $p eq 2 }, function($x, $p) { $x eq 'c' })"));
+            Assert.Equal("true", X("some((1, 2, 3), function($x, $p) { $x gt 2 })"));
+            Assert.Equal("false", X("some((0, ''))"));
+            Assert.Equal("a,b,c,d", X("trunk(('a','b','c','d','e'))"));
+            Assert.Equal("", X("trunk('a')"));
+            Assert.Equal("a,-,+,b", X("insert-separator(('a','b'), ('-','+'))"));
+            Assert.Equal("16", X("do-until(1, function($v, $i) { $v * 2 }, function($v, $i) { $v gt 10 })"));
+            Assert.Equal("3", X("do-until(0, function($v, $i) { $i }, function($v, $i) { $i eq 3 })"));
         }
 
         [Fact]
         public void SortsStablyByKeysAndComparators()
         {
-            GroundedValue words = Seq("pear", "Fig", "apple", "kiwi", "fig");
-            FunctionItem byLength = Fn(2, (c, a) => Int64Value.makeIntegerValue(a[0].head().getStringValue().Length - a[1].head().getStringValue().Length));
-            Assert.Equal("Fig,fig,pear,kiwi,apple", Call(new SortWith(), words, Seq(byLength)));
-            FunctionItem length = Fn(1, (c, a) => Int64Value.makeIntegerValue(a[0].head().getStringValue().Length));
-            MapItem descendingLength = Map(("key", length), ("order", new StringValue("descending")));
-            MapItem caseBlind = Map(("collation", new StringValue("http://saxon.sf.net/collation?ignore-case=yes")));
-            Assert.Equal("apple,pear,kiwi,Fig,fig", Call(new SortBy(), words, Seq(descendingLength)));
-            Assert.Equal("apple,Fig,fig,kiwi,pear", Call(new SortBy(), words, Seq(caseBlind)));
-            Assert.Equal("Fig,apple,fig,kiwi,pear", Call(new SortBy(), words, Seq()));
-            Assert.Equal("XPTY0004", Error(() => Call(new SortBy(), Seq("a", 1L), Seq())));
+            const string words = "('pear', 'Fig', 'apple', 'kiwi', 'fig')";
+            Assert.Equal("12,3,15,5,9", X("sort-with((15, 3, 12, 5, 9), function($a, $b) { $a mod 10 - $b mod 10 })"));
+            Assert.Equal("9,15,5,3,12", X("sort-by((15, 3, 12, 5, 9), map { 'key': function($n as item()) as xs:anyAtomicType* { $n mod 10 }, 'order': 'descending' })"));
+            Assert.Equal("apple,Fig,fig,kiwi,pear", X("sort-by(" + words + ", map { 'collation': 'http://saxon.sf.net/collation?ignore-case=yes' })"));
+            Assert.Equal("Fig,apple,fig,kiwi,pear", X("sort-by(" + words + ", ())"));
+            Assert.Equal("XPTY0004", XError("sort-by(('a', 1), ())"));
         }
 
         [Fact]
         public void MatchesSubsequencesAndComparesValues()
         {
-            FunctionItem sameText = Fn(2, (c, a) => BooleanValue.get(a[0].head().getStringValue() == a[1].head().getStringValue()));
-            GroundedValue input = Seq(1L, 2L, 3L, 4L);
-            Assert.Equal("true", Call(new SequenceMatching.ContainsSequence(), input, Seq("2", "3"), Seq(sameText)));
-            Assert.Equal("false", Call(new SequenceMatching.ContainsSequence(), input, Seq("2", "4"), Seq(sameText)));
-            Assert.Equal("true", Call(new SequenceMatching.StartsWithSequence(), input, Seq(), Seq(sameText)));
-            Assert.Equal("false", Call(new SequenceMatching.StartsWithSequence(), input, Seq("2"), Seq(sameText)));
-            Assert.Equal("true", Call(new SequenceMatching.EndsWithSequence(), input, Seq("3", "4"), Seq(sameText)));
-            Assert.Equal("false", Call(new SequenceMatching.EndsWithSequence(), Seq(4L), Seq("3", "4"), Seq(sameText)));
+            Assert.Equal("true", X("contains-subsequence((1, 2, 3, 4), (2, 3))"));
+            Assert.Equal("false", X("contains-subsequence((1, 2, 3, 4), (2, 4))"));
+            Assert.Equal("true", X("contains-subsequence((1, 2, 3, 4), ('2', '3'), function($a, $b) { string($a) eq $b })"));
+            Assert.Equal("true", X("starts-with-subsequence((1, 2), ())"));
+            Assert.Equal("false", X("starts-with-subsequence((1, 2), 2)"));
+            Assert.Equal("true", X("ends-with-subsequence((1, 2, 3), (2, 3.0))"));
+            Assert.Equal("false", X("ends-with-subsequence(4, (3, 4))"));
 
-            Assert.Equal("true", Call(new AllEqual(), Seq(1L, 1.0, Dec("1.0").head())));
-            Assert.Equal("true", Call(new AllEqual(), Seq(double.NaN, double.NaN)));
-            Assert.Equal("false", Call(new AllEqual(), Seq("1", 1L)));
-            Assert.Equal("true", Call(new AtomicEqual(), Seq(1L), Seq(1.0)));
-            Assert.Equal("false", Call(new AtomicEqual(), Seq("1"), Seq(1L)));
-            Assert.Equal("true", Call(new AtomicEqual(), Seq(double.NaN), Seq(double.NaN)));
+            Assert.Equal("true", X("all-equal((1, 1.0, 1e0))"));
+            Assert.Equal("true", X("all-equal(('NaN' cast as xs:double, 'NaN' cast as xs:double))"));
+            Assert.Equal("false", X("all-equal(('1', 1))"));
+            Assert.Equal("true", X("all-equal(('a', 'A'), 'http://saxon.sf.net/collation?ignore-case=yes')"));
+            Assert.Equal("true", X("atomic-equal(1, 1e0)"));
+            Assert.Equal("false", X("atomic-equal('1', 1)"));
+            Assert.Equal("true", X("atomic-equal('NaN' cast as xs:double, 'NaN' cast as xs:double)"));
         }
 
         [Fact]
         public void MakesCharactersCollationsAndDecodedUris()
         {
+            Assert.Equal("\u00A0,\u00E9,\n", X("char('nbsp'), char('eacute'), char('\\n')"));
+            Assert.Equal("FOCH0005", XError("char('no-such-name')"));
             Assert.Equal("A", Call(new CharFn(), Seq(65L)));
-            Assert.Equal("\u00A0\u00E9\n", Call(new CharFn(), Seq("nbsp")) + Call(new CharFn(), Seq("eacute")) + Call(new CharFn(), Seq("\\n")));
-            Assert.Equal("FOCH0005", Error(() => Call(new CharFn(), Seq("no-such-name"))));
             Assert.Equal("FOCH0005", Error(() => Call(new CharFn(), Seq(0xD800L))));
 
-            Assert.Equal("a b/\u00E9\uFFFDzx", Call(new DecodeFromURI(), Seq("a+b%2F%C3%A9%zx")));
-            Assert.Equal("\uFFFD!", Call(new DecodeFromURI(), Seq("%FF%21")));
+            Assert.Equal("a b/\u00E9\uFFFDzx", X("decode-from-uri('a+b%2F%C3%A9%zx')"));
+            Assert.Equal("\uFFFD!", X("decode-from-uri('%FF%21')"));
 
-            Assert.Equal("http://www.w3.org/2013/collation/UCA?lang=de;numeric=yes",
-                Call(new CollationFn(), Map(("lang", new StringValue("de")), ("numeric", BooleanValue.TRUE))));
-            Assert.Equal("true", Call(new CollationAvailable(), Seq("http://www.w3.org/2005/xpath-functions/collation/codepoint")));
-            Assert.Equal("false", Call(new CollationAvailable(), Seq("http://example.com/no-such-collation")));
+            Assert.Equal("http://www.w3.org/2013/collation/UCA?lang=de;numeric=yes", X("collation(map { 'lang': 'de', 'numeric': 1 eq 1 })"));
+            Assert.Equal("true", X("collation-available('http://www.w3.org/2005/xpath-functions/collation/codepoint')"));
+            Assert.Equal("false", X("collation-available('http://example.com/no-such-collation')"));
         }
 
         [Fact]
         public void DividesDecimalsAndMakesDurations()
         {
-            var qr = (MapItem)Eval(new DivideDecimals(), Dec("10"), Dec("3"), Seq(2L)).head();
-            Assert.Equal("3.33 0.01", qr.get(new StringValue("quotient")).getStringValue() + " " + qr.get(new StringValue("remainder")).getStringValue());
-            qr = (MapItem)Eval(new DivideDecimals(), Dec("-7"), Dec("2")).head();
-            Assert.Equal("-3 -1", qr.get(new StringValue("quotient")).getStringValue() + " " + qr.get(new StringValue("remainder")).getStringValue());
-            qr = (MapItem)Eval(new DivideDecimals(), Dec("1234"), Dec("1"), Seq(-2L)).head();
-            Assert.Equal("1200 34", qr.get(new StringValue("quotient")).getStringValue() + " " + qr.get(new StringValue("remainder")).getStringValue());
-            Assert.Equal("FOAR0001", Error(() => Eval(new DivideDecimals(), Dec("1"), Dec("0"))));
+            Assert.Equal("3.33,0.01", X("divide-decimals(10, 3, 2) ! (?quotient, ?remainder)"));
+            Assert.Equal("-3,-1", X("divide-decimals(-7, 2) ! (?quotient, ?remainder)"));
+            Assert.Equal("1200,34", X("divide-decimals(1234, 1, -2) ! (?quotient, ?remainder)"));
+            Assert.Equal("FOAR0001", XError("divide-decimals(1, 0)"));
 
-            Assert.Equal("PT1M30.5S", Call(new SecondsFn(), Dec("90.5")));
-            Assert.Equal("-P1D", Call(new SecondsFn(), Dec("-86400")));
+            Assert.Equal("PT1M30.5S", X("seconds(90.5)"));
+            Assert.Equal("-P1D", X("seconds(-86400)"));
         }
 
         [Fact]
         public void SplitsAndBuildsDateTimes()
         {
-            var dt = DateTimeValue.parseDateTime("2024-02-29T13:05:07.25-05:00");
-            var parts = (MapItem)Eval(new PartsOfDateTimeFn(), dt).head();
-            Assert.Equal("2024 2 29 13 5 7.25 -PT5H", string.Join(" ", DateTimeRecordFnFields.Select(f => parts.get(new StringValue(f)).getStringValue())));
-            Assert.Equal("2024-02-29T13:05:07.25-05:00", Call(new BuildDateTimeFn(), parts));
-            var gmd = (MapItem)Eval(new PartsOfDateTimeFn(), new GMonthDayValue(12, 25, CalendarValue.NO_TIMEZONE)).head();
-            Assert.Equal(2, gmd.size());
-            Assert.Equal("--12-25", Call(new BuildDateTimeFn(), gmd));
+            const string dt = "('2024-02-29T13:05:07.25-05:00' cast as xs:dateTime)";
+            Assert.Equal("2024,2,29,13,5,7.25,-PT5H", X("parts-of-dateTime(" + dt + ") ! (?year, ?month, ?day, ?hours, ?minutes, ?seconds, ?timezone)"));
+            Assert.Equal("2024-02-29T13:05:07.25-05:00", X("build-dateTime(parts-of-dateTime(" + dt + "))"));
+            Assert.Equal("12,25,--12-25", X("parts-of-dateTime('--12-25' cast as xs:gMonthDay) ! (?year, ?month, ?day, ?hours, build-dateTime(.))"));
+            Assert.Equal("2023-07", X("build-dateTime(dateTime-record(2023, 7))"));
+            Assert.Equal("09:30:00Z", X("build-dateTime(dateTime-record((), (), (), 9, 30, (), 'PT0S' cast as xs:dayTimeDuration))"));
+            Assert.Equal("FORG0001", XError("build-dateTime(dateTime-record(2023, (), 1))"));
+            Assert.Equal("FORG0001", XError("build-dateTime(dateTime-record(2023, 2, 30))"));
 
-            Assert.Equal("2023-07", Call(new BuildDateTimeFn(), Eval(new DateTimeRecordFn(), Seq(2023L), Seq(7L))));
-            Assert.Equal("09:30:00Z", Call(new BuildDateTimeFn(), Eval(new DateTimeRecordFn(), Seq(), Seq(), Seq(), Seq(9L), Seq(30L), Seq(), Seq(new DayTimeDurationValue(false, 0, 0)))));
-            Assert.Equal("FORG0001", Error(() => Call(new BuildDateTimeFn(), Eval(new DateTimeRecordFn(), Seq(2023L), Seq(), Seq(1L)))));
-            Assert.Equal("FORG0001", Error(() => Call(new BuildDateTimeFn(), Eval(new DateTimeRecordFn(), Seq(2023L), Seq(2L), Seq(30L)))));
-
-            Assert.Equal("-PT5H", Call(new CivilTimezoneFn(), DateTimeValue.parseDateTime("2024-01-15T12:00:00Z"), Seq("America/New_York")));
-            Assert.Equal("-PT4H", Call(new CivilTimezoneFn(), DateTimeValue.parseDateTime("2024-07-15T12:00:00"), Seq("America/New_York")));
-            Assert.Equal("FODT0004", Error(() => Call(new CivilTimezoneFn(), DateTimeValue.parseDateTime("2024-07-15T12:00:00"), Seq("Nowhere/Atlantis"))));
+            Assert.Equal("-PT5H", X("civil-timezone('2024-01-15T12:00:00Z' cast as xs:dateTime, 'America/New_York')"));
+            Assert.Equal("-PT4H", X("civil-timezone('2024-07-15T12:00:00' cast as xs:dateTime, 'America/New_York')"));
+            Assert.Equal("FODT0004", XError("civil-timezone('2024-07-15T12:00:00' cast as xs:dateTime, 'Nowhere/Atlantis')"));
         }
-
-        private static readonly string[] DateTimeRecordFnFields = { "year", "month", "day", "hours", "minutes", "seconds", "timezone" };
 
         [Fact]
         public void NavigatesJsonTrees()

@@ -14,17 +14,10 @@ public class SomeFn : SystemFunction {
     public override Sequence call(XPathContext context, Sequence[] arguments) {
         FunctionItem predicate = arguments.Length > 1 ? (FunctionItem)arguments[1].head() : null;
         var iter = arguments[0].iterate();
-        int index = 0;
+        int position = 0;
         Item i;
         while ((i = iter.next()) != null) {
-            bool found;
-            if (predicate == null) {
-                found = i.effectiveBooleanValue();
-            } else {
-                var result = (BooleanValue)dynamicCall(predicate, context, new Sequence[]{i, Int64Value.makeIntegerValue(++index)}).head();
-                found = result != null && result.getBooleanValue();
-            }
-            if (found) {
+            if (SubsequenceWhere.test(predicate, i, ++position, context)) {
                 iter.close();
                 return BooleanValue.TRUE;
             }
