@@ -64,6 +64,8 @@ namespace Tests.Functions
                 register("char", 1, e => e.populate(() => new CharFn(), BuiltInAtomicType.STRING, ONE, 0)
                     .arg(0, LocalUnionType.of(BuiltInAtomicType.STRING, BuiltInAtomicType.POSITIVE_INTEGER), ONE, null));
                 register("decode-from-uri", 1, e => e.populate(() => new DecodeFromURI(), BuiltInAtomicType.STRING, ONE, 0).arg(0, BuiltInAtomicType.STRING, OPT, null));
+                register("build-uri", 1, 2, e => e.populate(() => new BuildURI(), BuiltInAtomicType.STRING, ONE, 0)
+                    .arg(0, BuildURI.uriStructureRecord, ONE, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null));
                 register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
                 register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
                 register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
@@ -184,6 +186,11 @@ namespace Tests.Functions
 
             Assert.Equal("a b/\u00E9\uFFFDzx", X("decode-from-uri('a+b%2F%C3%A9%zx')"));
             Assert.Equal("\uFFFD!", X("decode-from-uri('%FF%21')"));
+
+            Assert.Equal("http://example.com:8080/a%20b/c?q=x%20y&q=z#f%23g", X("build-uri(map { 'scheme': 'http', 'host': 'example.com', "
+                + "'port': 8080, 'path-segments': ('', 'a b', 'c'), 'query-parameters': map { 'q': ('x y', 'z') }, 'fragment': 'f#g' })"));
+            Assert.Equal("https://u@h", X("build-uri(map { 'scheme': 'https', 'userinfo': 'u', 'host': 'h', 'port': '443' }, map { 'omit-default-ports': 1 eq 1 })"));
+            Assert.Equal("mailto:a@b.org,file:///C:/x?a=1", X("build-uri(map { 'scheme': 'mailto', 'path': 'a@b.org' }), build-uri(map { 'scheme': 'file', 'path': '/C:/x', 'query': 'a=1' })"));
 
             Assert.Equal("http://www.w3.org/2013/collation/UCA?lang=de;numeric=yes", X("collation(map { 'lang': 'de', 'numeric': 1 eq 1 })"));
             Assert.Equal("true", X("collation-available('http://www.w3.org/2005/xpath-functions/collation/codepoint')"));

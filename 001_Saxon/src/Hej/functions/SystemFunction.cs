@@ -19,9 +19,14 @@ namespace Saxon.Hej.functions
 
         public override int getArity() => arity;
 
+        /// <summary>Sets the arity; the details become those the function's set registers at that arity, if it has them.</summary>
         public void setArity(int arity)
         {
             this.arity = arity;
+            if (details != null && details.arity != arity)
+            {
+                details = details.functionSet?.getFunctionDetails(details.name.getLocalPart(), arity) ?? details;
+            }
         }
 
         public BuiltInFunctionSet.Entry getDetails() => details;
