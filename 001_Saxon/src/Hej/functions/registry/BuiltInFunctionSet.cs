@@ -36,6 +36,12 @@ namespace Saxon.Hej.functions.registry
         /// <summary>Property: the result is empty only when argument 0 is empty.</summary>
         public const int CARD0 = 1 << 7;
 
+        /// <summary>
+        /// Property of an arity-1 entry: the function is sequence-variadic, so a call with any other number of
+        /// arguments is a call with the sequence of all of them as its one argument.
+        /// </summary>
+        public const int SEQV = 1 << 14;
+
         /// <summary>Argument usage flags, combined with the argument cardinality.</summary>
         public const int INS = 1 << 24;
         public const int ABS = 1 << 25;
@@ -113,7 +119,15 @@ namespace Saxon.Hej.functions.registry
             SystemFunction f = getFunctionItem(functionName, env) as SystemFunction;
             if (f == null)
             {
-                return null;
+                StructuredQName name = functionName.getComponentName();
+                Entry variadic = name.getNamespaceUri().Equals(getNamespace()) ? getFunctionDetails(name.getLocalPart(), 1) : null;
+                if (variadic == null || (variadic.properties & SEQV) == 0)
+                {
+                    return null;
+                }
+                f = makeFunction(name.getLocalPart(), 1);
+                f.setRetainedStaticContext(env.makeRetainedStaticContext());
+                staticArgs = new[] { Saxon.Hej.expr.instruct.Block.makeBlock(staticArgs) };
             }
             if (keywords != null && keywords.Count > 0)
             {
