@@ -23,6 +23,8 @@ using EndsWithSequence = Saxon.Eej.functions.qt4.SequenceMatching.EndsWithSequen
 using StartsWithSequence = Saxon.Eej.functions.qt4.SequenceMatching.StartsWithSequence;
 using ContainsSequence = Saxon.Eej.functions.qt4.SequenceMatching.ContainsSequence;
 using AccessorFn = Saxon.Hej.functions.AccessorFn;
+using CharactersFn = Saxon.Eej.functions.extfn.CharactersFn;
+using FunctionAnnotations = Saxon.Eej.functions.extfn.FunctionAnnotations;
 
 namespace Saxon.Eej.functions.registry;
 
