@@ -67,6 +67,10 @@ namespace Tests.Functions
                 register("build-uri", 1, 2, e => e.populate(() => new BuildURI(), BuiltInAtomicType.STRING, ONE, 0)
                     .arg(0, BuildURI.uriStructureRecord, ONE, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null));
                 register("concat", 1, e => e.populate(() => new Concat(), BuiltInAtomicType.STRING, ONE, SEQV).arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, null));
+                register("op", 1, e => e.populate(() => new OpFn(), new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.ANY_SEQUENCE, SequenceType.ANY_SEQUENCE }), ONE, LATE)
+                    .arg(0, BuiltInAtomicType.STRING, ONE, null));
+                register("partial-apply", 2, e => e.populate(() => new PartialApplyFn(), AnyFunctionType.INSTANCE, ONE, LATE).arg(0, AnyFunctionType.INSTANCE, ONE, null)
+                    .arg(1, new MapType(BuiltInAtomicType.POSITIVE_INTEGER, SequenceType.ANY_SEQUENCE), ONE, null));
                 register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
                 register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
                 register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
@@ -132,6 +136,9 @@ namespace Tests.Functions
             Assert.Equal("e,c,a", X("slice(('a','b','c','d','e'), -1, 1, -2)"));
             Assert.Equal("a,c,e", X("slice(('a','b','c','d','e'), (), (), 2)"));
             Assert.Equal("", X("slice(('a','b','c','d','e'), 4, 2, 1)"));
+            Assert.Equal("5,1,2,3", X("op('+')(2, 3), op(',')(1, (2, 3))"));
+            Assert.Equal("XPTY0004", XError("op('nope')"));
+            Assert.Equal("9", X("partial-apply(function($a, $b) { $a - $b }, map { 2 cast as xs:positiveInteger: 1 })(10)"));
             Assert.Equal("a1bc,,x", X("concat('a', 1, ('b', 'c')), concat(), concat('x')"));
             Assert.Equal("a,b,a,b,a,b", X("replicate(('a','b'), 3 cast as xs:nonNegativeInteger)"));
 
