@@ -85,6 +85,6 @@ public class HtmlDoc : SystemFunction {
     private Item parseHtml(StreamSource resolved, string encoding, bool fail, XPathContext context, string baseUri)
     {
         var inputStream = resolved.getInputStream();
-        return ParseHtml.ParseStream(context, inputStream, baseUri);
+        return Saxon.Impl.Helpers.ParseHtml.ParseStream(context, inputStream, baseUri);
     }
 }
