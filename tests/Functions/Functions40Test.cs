@@ -71,6 +71,15 @@ namespace Tests.Functions
                     .arg(0, BuiltInAtomicType.STRING, ONE, null));
                 register("partial-apply", 2, e => e.populate(() => new PartialApplyFn(), AnyFunctionType.INSTANCE, ONE, LATE).arg(0, AnyFunctionType.INSTANCE, ONE, null)
                     .arg(1, new MapType(BuiltInAtomicType.POSITIVE_INTEGER, SequenceType.ANY_SEQUENCE), ONE, null));
+                var key = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.ATOMIC_SEQUENCE });
+                foreach (string name in new[] { "highest", "lowest" })
+                {
+                    register(name, 1, 3, e => e.populate(() => new HighestOrLowest(), any, STAR, LATE).arg(0, any, STAR, null)
+                        .arg(1, BuiltInAtomicType.STRING, OPT, null).arg(2, key, OPT, null));
+                }
+                register("parse-integer", 1, 2, e => e.populate(() => new ParseInteger(), BuiltInAtomicType.INTEGER, OPT, 0)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, BuiltInAtomicType.INTEGER, OPT, null));
+                register("unparsed-binary", 1, e => e.populate(() => new UnparsedBinary(), BuiltInAtomicType.BASE64_BINARY, OPT, 520).arg(0, BuiltInAtomicType.STRING, OPT, null));
                 register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
                 register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
                 register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
@@ -139,6 +148,11 @@ namespace Tests.Functions
             Assert.Equal("5,1,2,3", X("op('+')(2, 3), op(',')(1, (2, 3))"));
             Assert.Equal("XPTY0004", XError("op('nope')"));
             Assert.Equal("9", X("partial-apply(function($a, $b) { $a - $b }, map { 2 cast as xs:positiveInteger: 1 })(10)"));
+            Assert.Equal("5,5", X("highest((3, 5, 1, 5))"));
+            Assert.Equal("b,B", X("lowest(('b', 'c', 'B'), 'http://saxon.sf.net/collation?ignore-case=yes')"));
+            Assert.Equal("apple", X("highest(('pear', 'apple', 'fig'), (), function($w) { $w = 'apple' })"));
+            Assert.Equal("255,-12", X("parse-integer('ff', 16), parse-integer(' -12 ')"));
+            Assert.Equal("FORG0012", XError("parse-integer('12x')"));
             Assert.Equal("a1bc,,x", X("concat('a', 1, ('b', 'c')), concat(), concat('x')"));
             Assert.Equal("a,b,a,b,a,b", X("replicate(('a','b'), 3 cast as xs:nonNegativeInteger)"));
 
@@ -200,6 +214,11 @@ namespace Tests.Functions
                 + "'port': 8080, 'path-segments': ('', 'a b', 'c'), 'query-parameters': map { 'q': ('x y', 'z') }, 'fragment': 'f#g' })"));
             Assert.Equal("https://u@h", X("build-uri(map { 'scheme': 'https', 'userinfo': 'u', 'host': 'h', 'port': '443' }, map { 'omit-default-ports': 1 eq 1 })"));
             Assert.Equal("mailto:a@b.org,file:///C:/x?a=1", X("build-uri(map { 'scheme': 'mailto', 'path': 'a@b.org' }), build-uri(map { 'scheme': 'file', 'path': '/C:/x', 'query': 'a=1' })"));
+
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(file, new byte[] { 1, 2, 255 });
+            Assert.Equal("AQL/", X("unparsed-binary('" + new System.Uri(file) + "')"));
+            Assert.Equal("FOUT1170", XError("unparsed-binary('file:///no/such/file.bin')"));
 
             Assert.Equal("http://www.w3.org/2013/collation/UCA?lang=de;numeric=yes", X("collation(map { 'lang': 'de', 'numeric': 1 eq 1 })"));
             Assert.Equal("true", X("collation-available('http://www.w3.org/2005/xpath-functions/collation/codepoint')"));
