@@ -151,6 +151,8 @@ namespace Saxon.Hej.functions.registry
             public Supplier<Expression>[] defaultValues;
             /// <summary>The set that registered this entry, which also holds the entries for the other arities of the name.</summary>
             public BuiltInFunctionSet functionSet;
+            /// <summary>The options accepted in an options-map argument, or null if the function has none.</summary>
+            public OptionsParameter optionDetails;
 
             public Entry(StructuredQName name, int arity)
             {
@@ -189,6 +191,12 @@ namespace Saxon.Hej.functions.registry
                     : (options & NAV) != 0 ? OperandUsage.NAVIGATION
                     : Operand.typeDeterminedUsage(type);
                 this.resultIfEmpty[a] = resultIfEmpty;
+                return this;
+            }
+
+            public Entry setOptionDetails(OptionsParameter details)
+            {
+                optionDetails = details;
                 return this;
             }
 

@@ -1,0 +1,24 @@
+namespace Saxon.Hej.functions.hof
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.om;
+    using Saxon.Hej.value;
+
+    /// <summary>fn:for-each($seq, $action): the concatenated results of applying $action to each item of $seq.</summary>
+    public class ForEachFn : SystemFunction
+    {
+        public override Sequence call(XPathContext context, Sequence[] arguments)
+        {
+            FunctionItem f = functionArgument(arguments[1], 1);
+            XPathContext c = f.makeNewContext(context, null);
+            List<Item> result = new List<Item>();
+            SequenceIterator iter = arguments[0].iterate();
+            for (Item item; (item = iter.next()) != null;)
+            {
+                result.AddRange(f.call(c, new Sequence[] { item }).materialize().asIterable());
+            }
+            return SequenceExtent.makeSequenceExtent(result);
+        }
+    }
+}

@@ -1,0 +1,25 @@
+namespace Saxon.Hej.functions.hof
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.om;
+    using Saxon.Hej.value;
+
+    /// <summary>fn:for-each-pair($seq1, $seq2, $action): $action applied to the items at the same positions, up to the end of the shorter sequence.</summary>
+    public class ForEachPairFn : SystemFunction
+    {
+        public override Sequence call(XPathContext context, Sequence[] arguments)
+        {
+            FunctionItem f = functionArgument(arguments[2], 2);
+            XPathContext c = f.makeNewContext(context, null);
+            List<Item> result = new List<Item>();
+            SequenceIterator i1 = arguments[0].iterate();
+            SequenceIterator i2 = arguments[1].iterate();
+            for (Item a, b; (a = i1.next()) != null && (b = i2.next()) != null;)
+            {
+                result.AddRange(f.call(c, new Sequence[] { a, b }).materialize().asIterable());
+            }
+            return SequenceExtent.makeSequenceExtent(result);
+        }
+    }
+}
