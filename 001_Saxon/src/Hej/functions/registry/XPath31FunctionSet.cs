@@ -3,6 +3,9 @@ namespace Saxon.Hej.functions.registry
     using Saxon.Hej.functions;
     using Saxon.Hej.functions.hof;
     using Saxon.Hej.ma.arrays;
+    using Saxon.Hej.ma.json;
+    using Saxon.Hej.ma.map;
+    using Saxon.Hej.type.gnode;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
 
@@ -52,6 +55,14 @@ namespace Saxon.Hej.functions.registry
                 .arg(0, function, ONE, null).arg(1, ArrayItemType.ANY_ARRAY_TYPE, ONE, null));
             register("random-number-generator", 0, 1, e => e.populate(() => new RandomNumberGenerator(), RandomNumberGenerator.RETURN_TYPE, ONE, LATE)
                 .arg(0, BuiltInAtomicType.ANY_ATOMIC, OPT, null));
+            register("parse-json", 1, 2, e => e.populate(() => new ParseJsonFn(), anyItem, OPT, 0)
+                .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY).arg(1, MapType.ANY_MAP_TYPE, ONE, null).setOptionDetails(ParseJsonFn.makeOptionsParameter(31)));
+            register("json-doc", 1, 2, e => e.populate(() => new JsonDoc(), anyItem, OPT, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY).arg(1, MapType.ANY_MAP_TYPE, ONE, null).setOptionDetails(ParseJsonFn.makeOptionsParameter(31)));
+            register("json-to-xml", 1, 2, e => e.populate(() => new JsonToXMLFn(), JsonToXMLFn.RESULT_TYPE, OPT, LATE)
+                .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY).arg(1, MapType.ANY_MAP_TYPE, ONE, null).setOptionDetails(JsonToXMLFn.makeOptionsParameter(31)));
+            register("xml-to-json", 1, 2, e => e.populate(() => new XMLToJsonFn(), BuiltInAtomicType.STRING, OPT, LATE)
+                .arg(0, AnyXNodeType.getInstance(), OPT | ABS, EMPTY).arg(1, MapType.ANY_MAP_TYPE, ONE, null).setOptionDetails(XMLToJsonFn.makeOptionsParameter(31)));
 
             // == sequences ==
         }
