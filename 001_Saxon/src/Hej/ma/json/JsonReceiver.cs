@@ -79,10 +79,11 @@ namespace Saxon.Hej.ma.json
             foreach (AttributeInfo att in attributes)
             {
                 string local = att.getNodeName().getLocalPart();
-                if (att.getNodeName().hasURI(NamespaceUri.NULL) || att.getNodeName().hasURI(NamespaceUri.FN))
+                bool noNamespace = att.getNodeName().hasURI(NamespaceUri.NULL);
+                if (noNamespace || att.getNodeName().hasURI(NamespaceUri.FN))
                 {
-                    bool? flag = parseBoolean(att.getValue());
-                    if (local == "key" && att.getNodeName().hasURI(NamespaceUri.NULL) && parent?.name == "map")
+                    bool? flag = noNamespace ? parseBoolean(att.getValue()) : null;
+                    if (local == "key" && noNamespace && parent?.name == "map")
                     {
                         key = att.getValue();
                     }
