@@ -2,14 +2,16 @@ namespace Saxon.Hej.functions
 {
     using Saxon.Hej.om;
 
-    /// <summary>The state of a fold over a sequence, fed one item at a time.</summary>
+    /// <summary>The state of a <see cref="FoldingFunction"/> as it reads its input one item at a time.</summary>
     public interface Fold
     {
+        /// <summary>Takes the next item of the input.</summary>
         void processItem(Item item);
 
-        /// <summary>True when no further item can change the result, so the input need not be read to its end.</summary>
+        /// <summary>True if no further input can change the result.</summary>
         bool isFinished();
 
+        /// <summary>The result, once the input has been read.</summary>
         Sequence result();
     }
 }

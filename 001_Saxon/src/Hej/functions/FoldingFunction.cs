@@ -4,7 +4,7 @@ namespace Saxon.Hej.functions
     using Saxon.Hej.expr;
     using Saxon.Hej.om;
 
-    /// <summary>A system function that reduces its first argument item by item through a <see cref="Fold"/>; the other arguments set the fold up.</summary>
+    /// <summary>A function that reads its first argument once, item by item, through a <see cref="Fold"/>.</summary>
     public abstract class FoldingFunction : SystemFunction
     {
         /// <summary>A new fold, given the values of the arguments after the first.</summary>
