@@ -1,6 +1,5 @@
 namespace Saxon.Hej.functions.hof
 {
-    using System.Collections.Generic;
     using Saxon.Hej.expr;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
