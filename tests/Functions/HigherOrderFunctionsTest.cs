@@ -68,7 +68,9 @@ namespace Saxon.Tests.Functions
             Sequence words = Seq("bb", "a", "ab", "b", "ba");
             Assert.Equal("a,ab,b,ba,bb", Text(Fn("sort", words, Seq(), Fn(1, a => Seq(Text(a[0]).Select(ch => (object)ch.ToString()).ToArray())))));
             Assert.Equal("a,b,bb,ab,ba", Text(Fn("sort", words, Seq(), Fn(1, a => Seq((long)Text(a[0]).Length)))));
+            Assert.Equal("x,y", Text(Fn("sort", Seq("y", "x"), Seq(), Fn(1, a => Seq(new QNameValue("", NamespaceUri.NULL, "q"), a[0].head())))));
             Assert.Equal("XPTY0004", Code(() => Fn("sort", Seq(1L, "a"))));
+            Assert.Equal("XPTY0004", Code(() => Fn("sort", Seq(new QNameValue("", NamespaceUri.NULL, "q"), new QNameValue("", NamespaceUri.NULL, "r")))));
             Assert.Equal("FOCH0002", Code(() => Fn("sort", words, Seq("http://example.com/no-such-collation"))));
         }
 

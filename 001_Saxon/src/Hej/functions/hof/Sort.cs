@@ -38,7 +38,7 @@ namespace Saxon.Hej.functions.hof
         /// <summary>
         /// The values (items or array members) ordered by their keys: the atomized value, or the atomized result
         /// of the key function. Keys compare as sequences, item by item, a prefix first; untyped values
-        /// compare as strings under the collation, NaN before other numbers; incomparable keys raise XPTY0004.
+        /// compare as strings under the collation, NaN before other numbers, equal unordered values (QNames) as equal; incomparable keys raise XPTY0004.
         /// </summary>
         public static List<T> sort<T>(List<T> values, FunctionItem key, StringCollator collator, XPathContext context) where T : GroundedValue
         {
@@ -83,7 +83,7 @@ namespace Saxon.Hej.functions.hof
                 {
                     return a.Length.CompareTo(b.Length);
                 }
-                int c = comparer.compareAtomicValues(a[i], b[i]);
+                int c = a[i] is QualifiedNameValue && comparer.comparesEqual(a[i], b[i]) ? 0 : comparer.compareAtomicValues(a[i], b[i]);
                 if (c != 0)
                 {
                     return c;
