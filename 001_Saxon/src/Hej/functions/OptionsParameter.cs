@@ -2,10 +2,11 @@ namespace Saxon.Hej.functions
 {
     using System.Collections.Generic;
     using Saxon.Hej.expr;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.ma.map;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
-    using Saxon.Hej.type;
+    using Saxon.Hej.type.coercion;
     using Saxon.Hej.value;
 
     /// <summary>
@@ -17,9 +18,12 @@ namespace Saxon.Hej.functions
         private readonly Dictionary<string, SequenceType> allowed = new Dictionary<string, SequenceType>();
         private readonly Dictionary<string, Sequence> defaults = new Dictionary<string, Sequence>();
 
-        /// <param name="version">the language version (31, 40...) of the functions using these options</param>
+        private readonly int version;
+
+        /// <param name="version">the language version (31, 40...) whose coercion rules apply to supplied values</param>
         public OptionsParameter(int version)
         {
+            this.version = version;
         }
 
         public void addAllowedOption(string name, SequenceType type, Sequence defaultValue = null)
@@ -32,8 +36,8 @@ namespace Saxon.Hej.functions
         }
 
         /// <summary>
-        /// The value of each known option: the supplied value, converted by the function conversion rules
-        /// to the option's type (XPTY0004 if it cannot be), else the default. Other keys are ignored.
+        /// The value of each known option: the supplied value, coerced to the option's type (XPTY0004 if it
+        /// cannot be), else the default. Other keys are ignored.
         /// </summary>
         public IDictionary<string, GroundedValue> processSuppliedOptions(MapItem supplied, XPathContext context, int version)
         {
@@ -57,23 +61,11 @@ namespace Saxon.Hej.functions
             return result;
         }
 
-        private static GroundedValue convert(string name, GroundedValue value, SequenceType type, XPathContext context)
+        private GroundedValue convert(string name, GroundedValue value, SequenceType type, XPathContext context)
         {
-            if (type.getPrimaryType() is AtomicType target && value.getLength() == 1 && value.head() is AtomicValue av)
-            {
-                bool promote = av is UntypedAtomicValue
-                    || target == BuiltInAtomicType.DOUBLE && av is NumericValue
-                    || target == BuiltInAtomicType.STRING && av is AnyURIValue;
-                if (promote)
-                {
-                    value = Converter.convert(av, target, context.getConfiguration().getConversionRules());
-                }
-            }
-            if (!type.matches(value, null))
-            {
-                throw new XPathException("Value of option '" + name + "' is " + Err.depictSequence(value) + ", which does not match the required type " + type, "XPTY0004");
-            }
-            return value;
+            Configuration config = context.getConfiguration();
+            return CoercionRules.forVersion(config, version).coerce(value, type, SequenceType.ANY_SEQUENCE, config,
+                () => new RoleDiagnostic(-1, "value of the " + name + " option", 0), Loc.NONE).materialize();
         }
     }
 }
