@@ -83,7 +83,7 @@ namespace Saxon.Tests.Sxpath
         {
             Assert.Equal("14 20 -2 1", Eval("2 + 3 * 4, (2 + 3) * 4, -5 idiv 2, 7 mod 3"));
             Assert.Equal("true false", Eval("1 = (1, 2) and 2 != 3 or 1 = 2, 1 eq 2 or 2 lt 1"));
-            Assert.Equal("1 2 3 10 20", Eval("1 to 3, (1, 2) ! (. * 10)"));
+            Assert.Equal("1 2 3 10 20 B-2001", Eval("1 to 3, (1, 2) ! (. * 10), (//t)[1] || '-' || (//@year)[1]", new XPathEvaluator(Config)));
             Assert.Equal("true false 5 true false 2", Eval(
                 "3 instance of xs:integer, 3 instance of xs:string+, '5' cast as xs:integer, '5' castable as xs:integer, 'x' castable as xs:integer?, 2 treat as xs:decimal"));
             Assert.Equal("XPDY0050", Code("'x' treat as xs:integer"));

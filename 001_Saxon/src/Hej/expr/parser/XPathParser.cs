@@ -917,9 +917,12 @@ namespace Saxon.Hej.expr.parser
         /// <summary>A call on a built-in fn: function, used for operators defined by one (|| is concat).</summary>
         protected Expression systemCall(string localName, params Expression[] args)
         {
-            SystemFunction f = env.getConfiguration().getXPathFunctionSet(languageVersion).makeFunction(localName, args.Length);
-            f.setRetainedStaticContext(env.makeRetainedStaticContext());
-            return f.makeFunctionCall(args);
+            Expression call = SystemFunction.makeCall(localName, env.makeRetainedStaticContext(), args);
+            if (call == null)
+            {
+                grumble("No function fn:" + localName + "#" + args.Length, "XPST0017");
+            }
+            return call;
         }
 
         // ---- instance of, treat as, castable as, cast as, arrows, unary operators ----
