@@ -3,14 +3,11 @@ using System.Linq;
 using System.Xml;
 using Saxon.Hej;
 using Saxon.Hej.@event;
-using Saxon.Hej.functions;
-using Saxon.Hej.functions.registry;
 using Saxon.Hej.om;
 using Saxon.Hej.pull;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.trans;
 using Saxon.Hej.tree.tiny;
-using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
 using Xunit;
@@ -20,18 +17,6 @@ namespace Saxon.Tests.Sxpath
     public class XPathEvaluatorTest
     {
         private static readonly Configuration Config = new Configuration();
-
-        /// <summary>A few fn: functions, so that calls can be tested before the standard library is registered.</summary>
-        private class TestFunctions : BuiltInFunctionSet
-        {
-            public TestFunctions()
-            {
-                register("count", 1, e => e.populate(() => new Count(), BuiltInAtomicType.INTEGER, ONE, 0)
-                    .arg(0, AnyItemType.INSTANCE, STAR | INS, null));
-                register("round", 1, e => e.populate(() => new Round(), BuiltInAtomicType.DOUBLE, OPT, 0)
-                    .arg(0, BuiltInAtomicType.DOUBLE, OPT, EMPTY));
-            }
-        }
 
         internal static NodeInfo Doc(string xml)
         {
@@ -44,12 +29,7 @@ namespace Saxon.Tests.Sxpath
         private static readonly NodeInfo Books =
             Doc("<lib><book year='2001'><t>B</t></book><book year='1999'><t>A</t></book><book year='2010'><t>C</t></book></lib>");
 
-        private static XPathEvaluator Evaluator()
-        {
-            XPathEvaluator xpe = new XPathEvaluator(Config);
-            xpe.getStaticContext().setFunctionLibrary(new TestFunctions());
-            return xpe;
-        }
+        private static XPathEvaluator Evaluator() => new XPathEvaluator(Config);
 
         /// <summary>The string values of the result items, space-separated, with the test document as context item.</summary>
         internal static string Eval(string xpath, XPathEvaluator xpe = null)
@@ -83,7 +63,7 @@ namespace Saxon.Tests.Sxpath
         {
             Assert.Equal("14 20 -2 1", Eval("2 + 3 * 4, (2 + 3) * 4, -5 idiv 2, 7 mod 3"));
             Assert.Equal("true false", Eval("1 = (1, 2) and 2 != 3 or 1 = 2, 1 eq 2 or 2 lt 1"));
-            Assert.Equal("1 2 3 10 20 B-2001", Eval("1 to 3, (1, 2) ! (. * 10), (//t)[1] || '-' || (//@year)[1]", new XPathEvaluator(Config)));
+            Assert.Equal("1 2 3 10 20 B-2001", Eval("1 to 3, (1, 2) ! (. * 10), (//t)[1] || '-' || (//@year)[1]"));
             Assert.Equal("true false 5 true false 2", Eval(
                 "3 instance of xs:integer, 3 instance of xs:string+, '5' cast as xs:integer, '5' castable as xs:integer, 'x' castable as xs:integer?, 2 treat as xs:decimal"));
             Assert.Equal("XPDY0050", Code("'x' treat as xs:integer"));
