@@ -34,8 +34,8 @@ namespace Saxon.Hej.expr
         /// <summary>True if XPath 1.0 compatibility mode is in force.</summary>
         bool isInBackwardsCompatibleMode();
 
-        /// <summary>The functions that static calls and named function references may bind to: by default the standard fn: functions.</summary>
-        functions.FunctionLibrary getFunctionLibrary() => getConfiguration().getXPathFunctionSet(getXPathVersion());
+        /// <summary>The functions that static calls and named function references may bind to: by default the standard functions (fn:, xs: constructors, ...).</summary>
+        functions.FunctionLibrary getFunctionLibrary() => getConfiguration().makeStandardFunctionLibrary(getXPathVersion());
 
         /// <summary>A reference to the variable declared with this name outside the expression (XPST0008 if none is).</summary>
         Expression bindVariable(StructuredQName qName) =>
