@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Saxon.Hej;
 using Saxon.Hej.functions;
-using Saxon.Hej.functions.registry;
 using Saxon.Hej.ma.arrays;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
@@ -17,20 +16,14 @@ namespace Saxon.Tests.Functions
         private static readonly Configuration Config = new Configuration();
 
         /// <summary>
-        /// The result of an expression compiled with the fn:, map: and array: functions, items joined by commas:
+        /// The result of an expression, items joined by commas:
         /// an array as [members], a member of other than one item in parentheses, a map as map{key:value,...}.
         /// </summary>
         internal static string Eval(string xpath) => string.Join(",", Items(xpath).Select(Render));
 
         internal static IList<Item> Items(string xpath)
         {
-            XPathEvaluator xpe = new XPathEvaluator(Config);
-            FunctionLibraryList libraries = new FunctionLibraryList();
-            libraries.addFunctionLibrary(XPath31FunctionSet.getInstance());
-            libraries.addFunctionLibrary(MapFunctionSet.getInstance(31));
-            libraries.addFunctionLibrary(ArrayFunctionSet.getInstance(31));
-            xpe.getStaticContext().setFunctionLibrary(libraries);
-            XPathExpression exp = xpe.createExpression(xpath);
+            XPathExpression exp = new XPathEvaluator(Config).createExpression(xpath);
             return exp.evaluate(exp.createDynamicContext(null));
         }
 
@@ -52,8 +45,8 @@ namespace Saxon.Tests.Functions
             Assert.Equal("3", Eval("apply(function($a, $b) { $a - $b }, [5, 2])"));
             Assert.Equal("FOAP0001", Code("apply(function($a, $b) { $a - $b }, [5])"));
             // Callbacks of the wrong arity, and predicates that do not return one boolean, are type errors.
-            Assert.Equal("XPTY0004", Code("filter(1 to 3, function($a, $b) { 1 = 1 })"));
-            Assert.Equal("XPTY0004", Code("filter(1 to 3, function($a) { (1 = 1, 1 = 1) })"));
+            Assert.Equal("XPTY0004", Code("filter(1 to 3, function($a, $b) { true() })"));
+            Assert.Equal("XPTY0004", Code("filter(1 to 3, function($a) { (true(), true()) })"));
             Assert.Equal("XPTY0004", Code("fold-left(1 to 3, 0, function($a) { $a })"));
         }
 
@@ -77,7 +70,7 @@ namespace Saxon.Tests.Functions
             Assert.Equal("fn:filter,2,0", Eval("function-name(filter#2), function-arity(map:get#2), count(function-name(function($x) { $x }))"));
             Assert.Equal("3,4", Eval("function-lookup(function-name(filter#2), 2)(1 to 4, function($x) { $x > 2 })"));
             Assert.Equal("0", Eval("count(function-lookup(function-name(filter#2), 3))"));
-            Assert.Equal("1", Eval("function-lookup(function-name(map:get#2), 2)(map{'a': 1}, 'a')"));
+            Assert.Equal("1,5", Eval("function-lookup(xs:QName('map:get'), 2)(map{'a': 1}, 'a'), function-lookup(xs:QName('xs:integer'), 1)('5') + 0"));
             // A dynamic call on function-lookup has no static context of its own: it finds the built-in functions.
             Assert.Equal("2", Eval("function-lookup#2(function-name(map:size#1), 1)(map{1: 1, 2: 2})"));
         }

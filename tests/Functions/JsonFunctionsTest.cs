@@ -34,7 +34,7 @@ namespace Saxon.Tests.Functions
             Assert.Equal("1", Eval(@"parse-json('{""a"":1,""a"":2}')?a"));
             Assert.Equal("2", Eval(@"parse-json('{""a"":1,""a"":2}', map{'duplicates': 'use-last'})?a"));
             Assert.Equal("FOJS0003", Code(@"parse-json('{""a"":1,""\u0061"":2}', map{'duplicates': 'reject'})"));
-            Assert.Equal("1", Eval("parse-json('01', map{'liberal': (1 = 1)})"));
+            Assert.Equal("1", Eval("parse-json('01', map{'liberal': true()})"));
             foreach (string bad in new[] { "", @"{""a"":1,}", "[1 2]", "01", @"""\x""", "tru", @"{""a""}", @"""abc", "1 2", "{a:1}", "\"a\tb\"" })
             {
                 Assert.Equal("FOJS0001", Code("parse-json('" + bad + "')"));
@@ -43,9 +43,9 @@ namespace Saxon.Tests.Functions
             // with escape, special characters stay (or become) escapes and others are decoded.
             const string text = @"'""a\\b\n\u0000\/\uD83D\uDE00""'";
             Assert.Equal("a\\b\n\uFFFD/\U0001F600", Eval("parse-json(" + text + ")"));
-            Assert.Equal(@"a\\b\n\u0000/" + "\U0001F600", Eval("parse-json(" + text + ", map{'escape': (1 = 1)})"));
-            Assert.Equal("a\\b\n\\u0000/\U0001F600", Eval("parse-json(" + text + ", map{'fallback': function($s) { $s }})"));
-            Assert.Equal("FOJS0005", Code("parse-json(" + text + ", map{'fallback': function($s) { $s }, 'escape': (1 = 1)})"));
+            Assert.Equal(@"a\\b\n\u0000/" + "\U0001F600", Eval("parse-json(" + text + ", map{'escape': true()})"));
+            Assert.Equal("a\\b\n<\\u0000>/\U0001F600", Eval("parse-json(" + text + ", map{'fallback': function($s) { '<' || $s || '>' }})"));
+            Assert.Equal("FOJS0005", Code("parse-json(" + text + ", map{'fallback': function($s) { $s }, 'escape': true()})"));
             Assert.Equal("FOJS0005", Code("parse-json(" + text + ", map{'duplicates': 'retain'})"));
             Assert.Equal("XPTY0004", Code("parse-json(" + text + ", map{'escape': 'yes'})"));
         }
@@ -67,8 +67,8 @@ namespace Saxon.Tests.Functions
             string Show(string options) => Xml((NodeInfo)Items("json-to-xml(" + json + options + ")")[0]);
             Assert.Equal(@"(map(array{key=a}(number(1.50)string(x\y))null{key=a}()boolean{key=k/}(false)))", Show(""));
             Assert.Equal(@"(map(array{key=a}(number(1.50)string{escaped=true}(x\\y))boolean{key=k/}(false)))",
-                Show(", map{'escape': (1 = 1), 'duplicates': 'use-first'}"));
-            Assert.Equal("FOJS0004", Code("json-to-xml(" + json + ", map{'validate': (1 = 1)})"));
+                Show(", map{'escape': true(), 'duplicates': 'use-first'}"));
+            Assert.Equal("FOJS0004", Code("json-to-xml(" + json + ", map{'validate': true()})"));
             Assert.Equal("FOJS0005", Code("json-to-xml(" + json + ", map{'duplicates': 'use-last'})"));
             Assert.Equal("FOJS0001", Code("json-to-xml('[1,]')"));
         }
@@ -76,7 +76,7 @@ namespace Saxon.Tests.Functions
         [Fact]
         public void XmlToJsonWritesJsonTextAndRejectsOtherMarkup()
         {
-            string Json(string xml, bool indent = false) => Eval("xml-to-json(parse-xml('" + xml + "'), map{'indent': " + (indent ? "(1 = 1)" : "(1 = 0)") + "})");
+            string Json(string xml, bool indent = false) => Eval("xml-to-json(parse-xml('" + xml + "'), map{'indent': " + (indent ? "true()" : "false()") + "})");
             Assert.Equal(@"{""a"":[1.5,""x\\y"",true,null],""k\/"":{}}", Eval(@"xml-to-json(json-to-xml('{""a"":[1.50,""x\\y"",true,null],""k/"":{}}'))"));
             Assert.Equal(@"[""a\nb\""c\/"",""\u007F\t"",1.0E20,false]",
                 Json("<array" + NS + @"><string escaped=""1"">a\nb""c/</string><string>&#127;&#9;</string><number> 1e20 </number><boolean>0</boolean></array>"));

@@ -168,6 +168,8 @@ namespace Saxon.Hej
         {
             functions.FunctionLibraryList list = new functions.FunctionLibraryList();
             list.addFunctionLibrary(functions.MathFunctionSet.getInstance(version));
+            list.addFunctionLibrary(ma.map.MapFunctionSet.getInstance(version));
+            list.addFunctionLibrary(ma.arrays.ArrayFunctionSet.getInstance(version));
             return list;
         }
 

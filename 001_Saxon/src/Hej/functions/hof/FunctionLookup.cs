@@ -2,9 +2,6 @@ namespace Saxon.Hej.functions.hof
 {
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.parser;
-    using Saxon.Hej.functions.registry;
-    using Saxon.Hej.ma.arrays;
-    using Saxon.Hej.ma.map;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
     using Saxon.Hej.value;
@@ -12,7 +9,7 @@ namespace Saxon.Hej.functions.hof
     /// <summary>
     /// fn:function-lookup($name, $arity): the function with that name and arity in the function library of
     /// the static context of the call, or the empty sequence if there is none. A call that was not compiled
-    /// in a static context (a dynamic call on function-lookup#2) searches the built-in fn:, map: and array: functions.
+    /// in a static context (a dynamic call on function-lookup#2) searches the built-in functions of the configuration.
     /// </summary>
     public class FunctionLookup : SystemFunction
     {
@@ -37,17 +34,7 @@ namespace Saxon.Hej.functions.hof
             {
                 return staticContext.getFunctionLibrary().getFunctionItem(new SymbolicName.F(name, (int)arity), staticContext) ?? (Sequence)EmptySequence.INSTANCE;
             }
-            BuiltInFunctionSet[] sets = { context.getConfiguration().getXPathFunctionSet(31), MapFunctionSet.getInstance(31), ArrayFunctionSet.getInstance(31) };
-            foreach (BuiltInFunctionSet set in sets)
-            {
-                if (name.getNamespaceUri().Equals(set.getNamespace()) && set.getFunctionDetails(name.getLocalPart(), (int)arity) != null)
-                {
-                    SystemFunction f = set.makeFunction(name.getLocalPart(), (int)arity);
-                    f.setRetainedStaticContext(getRetainedStaticContext());
-                    return f;
-                }
-            }
-            return EmptySequence.INSTANCE;
+            return context.getConfiguration().getSystemFunction(name, (int)arity) ?? (Sequence)EmptySequence.INSTANCE;
         }
     }
 }
