@@ -48,6 +48,9 @@ namespace Saxon.Tests.Functions
             Assert.Equal("XPTY0004", Code("filter(1 to 3, function($a, $b) { true() })"));
             Assert.Equal("XPTY0004", Code("filter(1 to 3, function($a) { (true(), true()) })"));
             Assert.Equal("XPTY0004", Code("fold-left(1 to 3, 0, function($a) { $a })"));
+            // Arguments are coerced to the callback's parameter types: untyped values cast, others must match.
+            Assert.Equal("2", Eval("for-each(parse-xml('<a>1</a>')/a, function($x as xs:integer) { $x + 1 })"));
+            Assert.Equal("XPTY0004", Code("filter((1, 2), function($x as xs:string) { true() })"));
         }
 
         [Fact]

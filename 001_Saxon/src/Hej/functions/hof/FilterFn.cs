@@ -11,12 +11,11 @@ namespace Saxon.Hej.functions.hof
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             FunctionItem f = functionArgument(arguments[1], 1);
-            XPathContext c = f.makeNewContext(context, null);
             Sequence[] args = new Sequence[1];
             SequenceIterator iter = new PositionalFilterIterator(arguments[0].iterate(), (item, pos) =>
             {
                 args[0] = item;
-                return test(f, c, args);
+                return test(f, context, args);
             });
             return SequenceTool.toGroundedValue(iter);
         }
@@ -24,7 +23,7 @@ namespace Saxon.Hej.functions.hof
         /// <summary>Calls a predicate: its result must be a single xs:boolean (XPTY0004 otherwise).</summary>
         public static bool test(FunctionItem f, XPathContext context, Sequence[] args)
         {
-            GroundedValue r = f.call(context, args).materialize();
+            GroundedValue r = dynamicCall(f, context, args).materialize();
             if (r.getLength() != 1 || !(r.head() is BooleanValue b))
             {
                 throw new XPathException("The result of the predicate " + f.getDescription() + " must be a single xs:boolean, not " + Err.depictSequence(r), "XPTY0004");

@@ -9,7 +9,7 @@ namespace Saxon.Hej.functions.hof
         public override Fold getFold(XPathContext context, params Sequence[] additionalArguments)
         {
             FunctionItem f = functionArgument(additionalArguments[1], 2);
-            return new FoldLeftFold(f, f.makeNewContext(context, null), additionalArguments[0].materialize());
+            return new FoldLeftFold(f, context, additionalArguments[0].materialize());
         }
 
         private sealed class FoldLeftFold : Fold
@@ -27,7 +27,7 @@ namespace Saxon.Hej.functions.hof
 
             public void processItem(Item item)
             {
-                data = function.call(context, new Sequence[] { data, item }).materialize();
+                data = SystemFunction.dynamicCall(function, context, new Sequence[] { data, item }).materialize();
             }
 
             public bool isFinished() => false;

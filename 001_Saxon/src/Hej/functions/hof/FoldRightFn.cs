@@ -9,12 +9,11 @@ namespace Saxon.Hej.functions.hof
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             FunctionItem f = functionArgument(arguments[2], 2);
-            XPathContext c = f.makeNewContext(context, null);
             GroundedValue input = arguments[0].materialize();
             GroundedValue data = arguments[1].materialize();
             for (int i = input.getLength() - 1; i >= 0; i--)
             {
-                data = f.call(c, new Sequence[] { input.itemAt(i), data }).materialize();
+                data = dynamicCall(f, context, new Sequence[] { input.itemAt(i), data }).materialize();
             }
             return data;
         }

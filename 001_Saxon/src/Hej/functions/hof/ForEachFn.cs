@@ -11,12 +11,11 @@ namespace Saxon.Hej.functions.hof
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             FunctionItem f = functionArgument(arguments[1], 1);
-            XPathContext c = f.makeNewContext(context, null);
             List<Item> result = new List<Item>();
             SequenceIterator iter = arguments[0].iterate();
             for (Item item; (item = iter.next()) != null;)
             {
-                result.AddRange(f.call(c, new Sequence[] { item }).materialize().asIterable());
+                result.AddRange(dynamicCall(f, context, new Sequence[] { item }).materialize().asIterable());
             }
             return SequenceExtent.makeSequenceExtent(result);
         }

@@ -11,13 +11,12 @@ namespace Saxon.Hej.functions.hof
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             FunctionItem f = functionArgument(arguments[2], 2);
-            XPathContext c = f.makeNewContext(context, null);
             List<Item> result = new List<Item>();
             SequenceIterator i1 = arguments[0].iterate();
             SequenceIterator i2 = arguments[1].iterate();
             for (Item a, b; (a = i1.next()) != null && (b = i2.next()) != null;)
             {
-                result.AddRange(f.call(c, new Sequence[] { a, b }).materialize().asIterable());
+                result.AddRange(dynamicCall(f, context, new Sequence[] { a, b }).materialize().asIterable());
             }
             return SequenceExtent.makeSequenceExtent(result);
         }

@@ -43,10 +43,9 @@ namespace Saxon.Hej.functions.hof
         public static List<T> sort<T>(List<T> values, FunctionItem key, StringCollator collator, XPathContext context) where T : GroundedValue
         {
             List<AtomicValue[]> keys = new List<AtomicValue[]>(values.Count);
-            XPathContext c = key?.makeNewContext(context, null);
             foreach (T v in values)
             {
-                GroundedValue k = key == null ? v : key.call(c, new Sequence[] { v }).materialize();
+                GroundedValue k = key == null ? v : dynamicCall(key, context, new Sequence[] { v }).materialize();
                 List<AtomicValue> atoms = new List<AtomicValue>();
                 foreach (Item item in k.asIterable())
                 {

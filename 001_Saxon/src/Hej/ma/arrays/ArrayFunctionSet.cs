@@ -85,7 +85,7 @@ namespace Saxon.Hej.ma.arrays
             protected static List<GroundedValue> list(ArrayItem array) => new List<GroundedValue>(array.members());
 
             /// <summary>Calls a callback with the given arguments and grounds the result.</summary>
-            protected static GroundedValue apply(FunctionItem f, XPathContext context, params Sequence[] args) => f.call(context, args).materialize();
+            protected static GroundedValue apply(FunctionItem f, XPathContext context, params Sequence[] args) => dynamicCall(f, context, args).materialize();
         }
 
         public class ArraySize : ArrayFunction
@@ -209,8 +209,7 @@ namespace Saxon.Hej.ma.arrays
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
                 FunctionItem f = functionArgument(arguments[1], 1);
-                XPathContext c = f.makeNewContext(context, null);
-                return new SimpleArrayItem(list(array(arguments[0])).ConvertAll(m => apply(f, c, m)));
+                return new SimpleArrayItem(list(array(arguments[0])).ConvertAll(m => apply(f, context, m)));
             }
         }
 
@@ -219,8 +218,7 @@ namespace Saxon.Hej.ma.arrays
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
                 FunctionItem f = functionArgument(arguments[1], 1);
-                XPathContext c = f.makeNewContext(context, null);
-                return new SimpleArrayItem(list(array(arguments[0])).FindAll(m => FilterFn.test(f, c, new Sequence[] { m })));
+                return new SimpleArrayItem(list(array(arguments[0])).FindAll(m => FilterFn.test(f, context, new Sequence[] { m })));
             }
         }
 
@@ -229,11 +227,10 @@ namespace Saxon.Hej.ma.arrays
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
                 FunctionItem f = functionArgument(arguments[2], 2);
-                XPathContext c = f.makeNewContext(context, null);
                 GroundedValue data = arguments[1].materialize();
                 foreach (GroundedValue m in array(arguments[0]).members())
                 {
-                    data = apply(f, c, data, m);
+                    data = apply(f, context, data, m);
                 }
                 return data;
             }
@@ -244,12 +241,11 @@ namespace Saxon.Hej.ma.arrays
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
                 FunctionItem f = functionArgument(arguments[2], 2);
-                XPathContext c = f.makeNewContext(context, null);
                 GroundedValue data = arguments[1].materialize();
                 List<GroundedValue> members = list(array(arguments[0]));
                 for (int i = members.Count - 1; i >= 0; i--)
                 {
-                    data = apply(f, c, members[i], data);
+                    data = apply(f, context, members[i], data);
                 }
                 return data;
             }
@@ -260,11 +256,10 @@ namespace Saxon.Hej.ma.arrays
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
                 FunctionItem f = functionArgument(arguments[2], 2);
-                XPathContext c = f.makeNewContext(context, null);
                 List<GroundedValue> a1 = list(array(arguments[0])), a2 = list(array(arguments[1])), result = new List<GroundedValue>();
                 for (int i = 0; i < a1.Count && i < a2.Count; i++)
                 {
-                    result.Add(apply(f, c, a1[i], a2[i]));
+                    result.Add(apply(f, context, a1[i], a2[i]));
                 }
                 return new SimpleArrayItem(result);
             }

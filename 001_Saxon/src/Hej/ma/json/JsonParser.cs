@@ -6,6 +6,7 @@ namespace Saxon.Hej.ma.json
     using System.Text;
     using System.Text.RegularExpressions;
     using Saxon.Hej.expr;
+    using Saxon.Hej.functions;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
     using Saxon.Hej.value;
@@ -338,7 +339,7 @@ namespace Saxon.Hej.ma.json
                 else if (!valid)
                 {
                     sb.Append(fallback == null ? "\uFFFD"
-                        : fallback.call(fallback.makeNewContext(context, null), new Sequence[] { new StringValue(raw.Substring(start, i - start)) }).head().getStringValue());
+                        : SystemFunction.dynamicCall(fallback, context, new Sequence[] { new StringValue(raw.Substring(start, i - start)) }).head().getStringValue());
                 }
                 else
                 {

@@ -217,11 +217,10 @@ namespace Saxon.Hej.ma.map
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
                 FunctionItem f = functionArgument(arguments[1], 1);
-                XPathContext c = f.makeNewContext(context, null);
                 List<Item> result = new List<Item>();
                 foreach (KeyValuePair pair in map(arguments[0]).keyValuePairs())
                 {
-                    result.AddRange(f.call(c, new Sequence[] { pair.key, pair.value }).materialize().asIterable());
+                    result.AddRange(dynamicCall(f, context, new Sequence[] { pair.key, pair.value }).materialize().asIterable());
                 }
                 return SequenceExtent.makeSequenceExtent(result);
             }
