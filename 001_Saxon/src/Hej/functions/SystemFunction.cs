@@ -119,20 +119,6 @@ namespace Saxon.Hej.functions
             return null;
         }
 
-        /// <summary>The value of argument n as a function item with the arity of the function type declared for it; error XPTY0004 if it differs.</summary>
-        protected FunctionItem functionArgument(Sequence value, int n)
-        {
-            FunctionItem f = (FunctionItem)value.head();
-            SequenceType[] required = (details.argumentTypes[n].getPrimaryType() as FunctionItemType)?.getArgumentTypes();
-            if (required != null && f.getArity() != required.Length)
-            {
-                throw new trans.XPathException("Argument " + (n + 1) + " of " + getDescription() + " must be a function of arity " + required.Length +
-                    "; the supplied " + f.getDescription() + " has arity " + f.getArity(), "XPTY0004");
-            }
-            return f;
-        }
-
-        /// <summary>Calls a function item dynamically, in the context the function asks for.</summary>
         /// <summary>The string value of an optional argument: a zero-length string if the argument is empty.</summary>
         protected static UnicodeString stringArg(Sequence arg)
         {

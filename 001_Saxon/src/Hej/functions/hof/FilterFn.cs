@@ -10,7 +10,7 @@ namespace Saxon.Hej.functions.hof
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            FunctionItem f = functionArgument(arguments[1], 1);
+            FunctionItem f = (FunctionItem)arguments[1].head();
             Sequence[] args = new Sequence[1];
             SequenceIterator iter = new PositionalFilterIterator(arguments[0].iterate(), (item, pos) =>
             {

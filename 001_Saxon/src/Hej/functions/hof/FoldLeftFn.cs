@@ -8,7 +8,7 @@ namespace Saxon.Hej.functions.hof
     {
         public override Fold getFold(XPathContext context, params Sequence[] additionalArguments)
         {
-            FunctionItem f = functionArgument(additionalArguments[1], 2);
+            FunctionItem f = (FunctionItem)additionalArguments[1].head();
             return new FoldLeftFold(f, context, additionalArguments[0].materialize());
         }
 

@@ -8,7 +8,7 @@ namespace Saxon.Hej.functions.hof
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            FunctionItem f = functionArgument(arguments[2], 2);
+            FunctionItem f = (FunctionItem)arguments[2].head();
             GroundedValue input = arguments[0].materialize();
             GroundedValue data = arguments[1].materialize();
             for (int i = input.getLength() - 1; i >= 0; i--)

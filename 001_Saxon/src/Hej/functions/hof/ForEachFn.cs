@@ -10,7 +10,7 @@ namespace Saxon.Hej.functions.hof
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            FunctionItem f = functionArgument(arguments[1], 1);
+            FunctionItem f = (FunctionItem)arguments[1].head();
             List<Item> result = new List<Item>();
             SequenceIterator iter = arguments[0].iterate();
             for (Item item; (item = iter.next()) != null;)

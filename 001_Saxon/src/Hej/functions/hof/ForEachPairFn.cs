@@ -10,7 +10,7 @@ namespace Saxon.Hej.functions.hof
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            FunctionItem f = functionArgument(arguments[2], 2);
+            FunctionItem f = (FunctionItem)arguments[2].head();
             List<Item> result = new List<Item>();
             SequenceIterator i1 = arguments[0].iterate();
             SequenceIterator i2 = arguments[1].iterate();

@@ -18,7 +18,7 @@ namespace Saxon.Hej.functions.hof
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            FunctionItem key = arguments.Length > 2 ? functionArgument(arguments[2], 2) : null;
+            FunctionItem key = arguments.Length > 2 ? (FunctionItem)arguments[2].head() : null;
             List<Item> items = new List<Item>(arguments[0].materialize().asIterable());
             return SequenceExtent.makeSequenceExtent(sort(items, key, collator(arguments, context), context));
         }

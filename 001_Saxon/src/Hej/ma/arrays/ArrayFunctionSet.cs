@@ -208,7 +208,7 @@ namespace Saxon.Hej.ma.arrays
         {
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                FunctionItem f = functionArgument(arguments[1], 1);
+                FunctionItem f = (FunctionItem)arguments[1].head();
                 return new SimpleArrayItem(list(array(arguments[0])).ConvertAll(m => apply(f, context, m)));
             }
         }
@@ -217,7 +217,7 @@ namespace Saxon.Hej.ma.arrays
         {
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                FunctionItem f = functionArgument(arguments[1], 1);
+                FunctionItem f = (FunctionItem)arguments[1].head();
                 return new SimpleArrayItem(list(array(arguments[0])).FindAll(m => FilterFn.test(f, context, new Sequence[] { m })));
             }
         }
@@ -226,7 +226,7 @@ namespace Saxon.Hej.ma.arrays
         {
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                FunctionItem f = functionArgument(arguments[2], 2);
+                FunctionItem f = (FunctionItem)arguments[2].head();
                 GroundedValue data = arguments[1].materialize();
                 foreach (GroundedValue m in array(arguments[0]).members())
                 {
@@ -240,7 +240,7 @@ namespace Saxon.Hej.ma.arrays
         {
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                FunctionItem f = functionArgument(arguments[2], 2);
+                FunctionItem f = (FunctionItem)arguments[2].head();
                 GroundedValue data = arguments[1].materialize();
                 List<GroundedValue> members = list(array(arguments[0]));
                 for (int i = members.Count - 1; i >= 0; i--)
@@ -255,7 +255,7 @@ namespace Saxon.Hej.ma.arrays
         {
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                FunctionItem f = functionArgument(arguments[2], 2);
+                FunctionItem f = (FunctionItem)arguments[2].head();
                 List<GroundedValue> a1 = list(array(arguments[0])), a2 = list(array(arguments[1])), result = new List<GroundedValue>();
                 for (int i = 0; i < a1.Count && i < a2.Count; i++)
                 {
@@ -270,7 +270,7 @@ namespace Saxon.Hej.ma.arrays
         {
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                FunctionItem key = arguments.Length > 2 ? functionArgument(arguments[2], 2) : null;
+                FunctionItem key = arguments.Length > 2 ? (FunctionItem)arguments[2].head() : null;
                 List<GroundedValue> members = new List<GroundedValue>(((ArrayItem)arguments[0].head()).members());
                 return new SimpleArrayItem(sort(members, key, collator(arguments, context), context));
             }

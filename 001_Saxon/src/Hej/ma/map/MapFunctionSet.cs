@@ -216,7 +216,7 @@ namespace Saxon.Hej.ma.map
         {
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                FunctionItem f = functionArgument(arguments[1], 1);
+                FunctionItem f = (FunctionItem)arguments[1].head();
                 List<Item> result = new List<Item>();
                 foreach (KeyValuePair pair in map(arguments[0]).keyValuePairs())
                 {
