@@ -168,6 +168,8 @@ namespace Saxon.Hej
         {
             functions.FunctionLibraryList list = new functions.FunctionLibraryList();
             list.addFunctionLibrary(functions.MathFunctionSet.getInstance(version));
+            list.addFunctionLibrary(ma.map.MapFunctionSet.getInstance(version));
+            list.addFunctionLibrary(ma.arrays.ArrayFunctionSet.getInstance(version));
             return list;
         }
 
@@ -187,7 +189,7 @@ namespace Saxon.Hej
         }
 
         /// <summary>
-        /// A parser for expressions of a language: "XP" for XPath. Updating expressions need a licensed edition.
+        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns. Updating expressions need a licensed edition.
         /// </summary>
         public virtual XPathParser newExpressionParser(string language, bool updating, expr.StaticContext env)
         {
@@ -199,7 +201,47 @@ namespace Saxon.Hej
             {
                 return new XPathParser(env);
             }
+            if (language == "PATTERN")
+            {
+                return new pattern.PatternParser(env);
+            }
             throw new IllegalArgumentException("Unknown expression language " + language);
+        }
+
+        /// <summary>The optimizer options requested.</summary>
+        protected OptimizerOptions optimizerOptions = OptimizerOptions.FULL_EE_OPTIMIZATION;
+
+        /// <summary>The shared optimizer, made on first request.</summary>
+        protected Optimizer optimizer;
+
+        /// <summary>The optimizer options in force: those requested that the edition permits.</summary>
+        public virtual OptimizerOptions getOptimizerOptions() => optimizerOptions.intersect(getPermittedOptimizerOptions());
+
+        /// <summary>The options that this edition's optimizer may act on: in this edition, none.</summary>
+        public virtual OptimizerOptions getPermittedOptimizerOptions() => new OptimizerOptions(0);
+
+        public void setOptimizerOptions(OptimizerOptions options)
+        {
+            optimizerOptions = options;
+        }
+
+        /// <summary>The shared optimizer, with the options in force.</summary>
+        public virtual Optimizer obtainOptimizer()
+        {
+            if (optimizer == null)
+            {
+                optimizer = new Optimizer(this);
+                optimizer.setOptimizerOptions(getOptimizerOptions());
+            }
+            return optimizer;
+        }
+
+        /// <summary>A new optimizer using the given options, as far as the edition permits them.</summary>
+        public virtual Optimizer obtainOptimizer(OptimizerOptions options)
+        {
+            Optimizer opt = new Optimizer(this);
+            opt.setOptimizerOptions(options.intersect(getPermittedOptimizerOptions()));
+            return opt;
         }
 
         public virtual bool isLicensedFeature(int feature) => false;
