@@ -2,7 +2,6 @@ namespace Saxon.Hej.expr.instruct
 {
     using System.Collections.Generic;
     using Saxon.Hej.@event;
-    using Saxon.Hej.pattern;
     using Saxon.Hej.s9api;
     using Saxon.Hej.trace;
     using Saxon.Hej.trans;
@@ -16,7 +15,7 @@ namespace Saxon.Hej.expr.instruct
     /// </summary>
     public class TemplateRule : RuleTarget, Location
     {
-        protected Pattern matchPattern;
+        protected pattern.Pattern matchPattern;
         protected Expression body;
         private Mode mode;
         private SlotManager stackFrameMap = new SlotManager();
@@ -25,9 +24,9 @@ namespace Saxon.Hej.expr.instruct
         private Location location = parser.Loc.NONE;
         private readonly List<Rule> rules = new List<Rule>();
 
-        public Pattern getMatchPattern() => matchPattern;
+        public pattern.Pattern getMatchPattern() => matchPattern;
 
-        public void setMatchPattern(Pattern pattern)
+        public void setMatchPattern(pattern.Pattern pattern)
         {
             matchPattern = pattern;
         }
