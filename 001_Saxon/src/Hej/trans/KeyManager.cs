@@ -15,6 +15,8 @@ namespace Saxon.Hej.trans
     {
         private readonly Dictionary<StructuredQName, KeyDefinitionSet> keySets = new Dictionary<StructuredQName, KeyDefinitionSet>();
         private readonly PackageData packageData;
+        private readonly System.Runtime.CompilerServices.ConditionalWeakTable<TreeInfo, Dictionary<(Controller, KeyDefinitionSet), KeyIndex>> docIndexes =
+            new System.Runtime.CompilerServices.ConditionalWeakTable<TreeInfo, Dictionary<(Controller, KeyDefinitionSet), KeyIndex>>();
 
         public KeyManager(Configuration config, PackageData pack)
         {
@@ -57,18 +59,18 @@ namespace Saxon.Hej.trans
         /// <summary>The index of the key for the tree, built in this execution if it has not been already.</summary>
         public KeyIndex obtainIndex(KeyDefinitionSet keySet, TreeInfo tree, XPathContext context)
         {
-            Controller controller = context.getController();
-            Dictionary<(KeyDefinitionSet, TreeInfo), KeyIndex> indexes =
-                (Dictionary<(KeyDefinitionSet, TreeInfo), KeyIndex>)controller.getUserData(this, "key-indexes");
-            if (indexes == null)
+            Dictionary<(Controller, KeyDefinitionSet), KeyIndex> indexes = docIndexes.GetOrCreateValue(tree);
+            if (!indexes.TryGetValue((context.getController(), keySet), out KeyIndex index))
             {
-                controller.setUserData(this, "key-indexes", indexes = new Dictionary<(KeyDefinitionSet, TreeInfo), KeyIndex>());
-            }
-            if (!indexes.TryGetValue((keySet, tree), out KeyIndex index))
-            {
-                indexes[(keySet, tree)] = index = new KeyIndex(keySet, tree, context);
+                indexes[(context.getController(), keySet)] = index = new KeyIndex(keySet, tree, context);
             }
             return index;
+        }
+
+        /// <summary>Discard the indexes built for a tree (after it has been updated).</summary>
+        public void clearDocumentIndexes(TreeInfo tree)
+        {
+            docIndexes.Remove(tree);
         }
 
         /// <summary>The nodes of the tree that have one of the values sought (or, for a composite key, all of them), in document order without duplicates.</summary>

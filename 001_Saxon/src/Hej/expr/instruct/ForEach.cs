@@ -41,6 +41,11 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>The expression giving the number of threads (saxon:threads), or null.</summary>
         public Expression getThreads() => threadsOp?.getChildExpression();
 
+        public Expression getNumberOfThreadsExpression() => getThreads();
+
+        /// <summary>True if the action contains a call in tail position.</summary>
+        public bool isContainsTailCall() => containsTailCall;
+
         public override IEnumerable<Operand> operands() => threadsOp == null ? operandList(selectOp, actionOp) : operandList(selectOp, actionOp, threadsOp);
 
         public override ItemType getItemType() => getAction().getItemType();
