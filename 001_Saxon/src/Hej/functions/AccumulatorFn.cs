@@ -35,7 +35,7 @@ namespace Saxon.Hej.functions
             }
             if (!(context.getContextItem() is NodeInfo node))
             {
-                throw new XPathException("The context item for " + getFunctionName().getDisplayName() + "() must be a node",
+                throw new XPathException("The context item for accumulator-" + (getPhase() == Phase.AFTER ? "after" : "before") + "() must be a node",
                     context.getContextItem() == null ? "XTDE3350" : "XTTE3360", context);
             }
             Sequence value = getRetainedStaticContext().getPackageData().getAccumulatorRegistry()

@@ -35,7 +35,10 @@ namespace Saxon.Hej.expr.instruct
 
         public override void outputNamespaceNodes(Outputter output, NodeName nameCode, NodeInfo copiedNode)
         {
-            output.@namespace(nameCode.getPrefix(), nameCode.getNamespaceUri(), ReceiverOption.NONE);
+            if (!nameCode.getNamespaceUri().isEmpty())
+            {
+                output.@namespace(nameCode.getPrefix(), nameCode.getNamespaceUri(), ReceiverOption.NONE);
+            }
         }
 
         /// <summary>
