@@ -117,6 +117,131 @@ namespace Saxon.Hej
         /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
+        /// <summary>A new instance of the fn: function with this local name and arity, or null if there is none.</summary>
+        public functions.SystemFunction makeSystemFunction(string localName, int arity)
+        {
+            try
+            {
+                return getXPathFunctionSet(31).makeFunction(localName, arity);
+            }
+            catch (XPathException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>A static context for the function items that getSystemFunction makes; created on first use.</summary>
+        protected internal sxpath.IndependentContext staticContextForSystemFunctions;
+
+        /// <summary>The built-in function (fn:, math:, ..., or an xs: constructor) of this name and arity as a function item, or null if there is none.</summary>
+        public virtual FunctionItem getSystemFunction(StructuredQName name, int arity)
+        {
+            lock (builtInExtensionLibraries)
+            {
+                staticContextForSystemFunctions ??= new sxpath.IndependentContext(this);
+            }
+            return makeStandardFunctionLibrary(31).getFunctionItem(new SymbolicName.F(name, arity), staticContextForSystemFunctions);
+        }
+
+        /// <summary>Adds the libraries that bind calls on external (host-language) functions; this edition has none.</summary>
+        public virtual void addExtensionBinders(functions.FunctionLibraryList list)
+        {
+        }
+
+        private readonly Dictionary<int, functions.FunctionLibraryList> builtInExtensionLibraries = new Dictionary<int, functions.FunctionLibraryList>();
+
+        /// <summary>The libraries of the built-in function namespaces other than fn: (math:, ...) at a language level; made once per level.</summary>
+        public functions.FunctionLibraryList getBuiltInExtensionLibraryList(int version)
+        {
+            lock (builtInExtensionLibraries)
+            {
+                if (!builtInExtensionLibraries.TryGetValue(version, out functions.FunctionLibraryList list))
+                {
+                    list = makeBuiltInExtensionLibraryList(version);
+                    builtInExtensionLibraries[version] = list;
+                }
+                return list;
+            }
+        }
+
+        protected internal virtual functions.FunctionLibraryList makeBuiltInExtensionLibraryList(int version)
+        {
+            functions.FunctionLibraryList list = new functions.FunctionLibraryList();
+            list.addFunctionLibrary(functions.MathFunctionSet.getInstance(version));
+            return list;
+        }
+
+        /// <summary>
+        /// The functions known to a static context at an XPath language level (31, 40, ...): the fn: set of
+        /// that level, the other built-in namespaces, the xs: constructor functions, and the extension binders.
+        /// A new list each time, so the caller may add its own libraries.
+        /// </summary>
+        public functions.FunctionLibraryList makeStandardFunctionLibrary(int version)
+        {
+            functions.FunctionLibraryList list = new functions.FunctionLibraryList();
+            list.addFunctionLibrary(getXPathFunctionSet(version));
+            list.addFunctionLibrary(getBuiltInExtensionLibraryList(version));
+            list.addFunctionLibrary(new functions.ConstructorFunctionLibrary(this));
+            addExtensionBinders(list);
+            return list;
+        }
+
+        /// <summary>
+        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns. Updating expressions need a licensed edition.
+        /// </summary>
+        public virtual XPathParser newExpressionParser(string language, bool updating, expr.StaticContext env)
+        {
+            if (updating)
+            {
+                throw new IllegalArgumentException("XQuery Update requires a licensed edition");
+            }
+            if (language == "XP")
+            {
+                return new XPathParser(env);
+            }
+            if (language == "PATTERN")
+            {
+                return new pattern.PatternParser(env);
+            }
+            throw new IllegalArgumentException("Unknown expression language " + language);
+        }
+
+        /// <summary>The optimizer options requested.</summary>
+        protected OptimizerOptions optimizerOptions = OptimizerOptions.FULL_EE_OPTIMIZATION;
+
+        /// <summary>The shared optimizer, made on first request.</summary>
+        protected Optimizer optimizer;
+
+        /// <summary>The optimizer options in force: those requested that the edition permits.</summary>
+        public virtual OptimizerOptions getOptimizerOptions() => optimizerOptions.intersect(getPermittedOptimizerOptions());
+
+        /// <summary>The options that this edition's optimizer may act on: in this edition, none.</summary>
+        public virtual OptimizerOptions getPermittedOptimizerOptions() => new OptimizerOptions(0);
+
+        public void setOptimizerOptions(OptimizerOptions options)
+        {
+            optimizerOptions = options;
+        }
+
+        /// <summary>The shared optimizer, with the options in force.</summary>
+        public virtual Optimizer obtainOptimizer()
+        {
+            if (optimizer == null)
+            {
+                optimizer = new Optimizer(this);
+                optimizer.setOptimizerOptions(getOptimizerOptions());
+            }
+            return optimizer;
+        }
+
+        /// <summary>A new optimizer using the given options, as far as the edition permits them.</summary>
+        public virtual Optimizer obtainOptimizer(OptimizerOptions options)
+        {
+            Optimizer opt = new Optimizer(this);
+            opt.setOptimizerOptions(options.intersect(getPermittedOptimizerOptions()));
+            return opt;
+        }
+
         public virtual bool isLicensedFeature(int feature) => false;
 
         /// <summary>Throws a LicenseException: no licensed feature is available in this edition.</summary>

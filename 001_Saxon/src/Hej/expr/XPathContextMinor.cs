@@ -144,5 +144,7 @@ namespace Saxon.Hej.expr
         public virtual Component getCurrentComponent() => getMajorContext().getCurrentComponent();
 
         public Component getTargetComponent(int bindingSlot) => getCurrentComponent().getComponentBindings()[bindingSlot].getTarget();
+
+        public JJ_ResourceResolver getResourceResolver() => controller.getResourceResolver();
     }
 }

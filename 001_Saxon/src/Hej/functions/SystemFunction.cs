@@ -4,6 +4,7 @@ namespace Saxon.Hej.functions
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.functions.registry;
     using Saxon.Hej.om;
+    using Saxon.Hej.str;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
 
@@ -38,7 +39,7 @@ namespace Saxon.Hej.functions
             retainedStaticContext = rsc;
         }
 
-        public string getStaticBaseUriString() => retainedStaticContext.getStaticBaseUriString();
+        public string getStaticBaseUriString() => retainedStaticContext?.getStaticBaseUriString();
 
         public override StructuredQName getFunctionName() => details.name;
 
@@ -68,6 +69,15 @@ namespace Saxon.Hej.functions
                 card &= ~StaticProperty.ALLOWS_ZERO;
             }
             return card;
+        }
+
+        /// <summary>The parts of the focus a call depends on beyond its arguments, as its CITEM, POSN and LAST properties say.</summary>
+        public virtual int getIntrinsicDependencies()
+        {
+            int p = details.properties;
+            return ((p & BuiltInFunctionSet.CITEM) != 0 ? StaticProperty.DEPENDS_ON_CONTEXT_ITEM : 0)
+                | ((p & BuiltInFunctionSet.POSN) != 0 ? StaticProperty.DEPENDS_ON_POSITION : 0)
+                | ((p & BuiltInFunctionSet.LAST) != 0 ? StaticProperty.DEPENDS_ON_LAST : 0);
         }
 
         /// <summary>Special properties (StaticProperty) of a call with these arguments; by default none.</summary>
@@ -109,9 +119,52 @@ namespace Saxon.Hej.functions
             return null;
         }
 
-        /// <summary>Calls a function item dynamically, in the context the function asks for.</summary>
+        /// <summary>The string value of an optional argument: a zero-length string if the argument is empty.</summary>
+        protected static UnicodeString stringArg(Sequence arg)
+        {
+            Item item = arg.head();
+            return item == null ? EmptyUnicodeString.getInstance() : item.getUnicodeStringValue();
+        }
+
+        /// <summary>The string value of the context item, for a function whose omitted argument is string(.).</summary>
+        /// <exception cref="trans.XPathException">XPDY0002 if there is no context item</exception>
+        protected UnicodeString contextString(XPathContext context)
+        {
+            Item item = context.getContextItem();
+            if (item == null)
+            {
+                throw new trans.XPathException("The context item for " + getDescription() + " is absent", "XPDY0002", context);
+            }
+            return item.getUnicodeStringValue();
+        }
+
+        /// <summary>The built-in function of this name and arity, bound to the static context; null if there is none.</summary>
+        public static SystemFunction makeFunction(string name, RetainedStaticContext rsc, int arity)
+        {
+            SystemFunction f = rsc.getConfiguration().makeSystemFunction(name, arity);
+            f?.setRetainedStaticContext(rsc);
+            return f;
+        }
+
+        /// <summary>A static call on the built-in function of this name with these arguments; null if there is no such function.</summary>
+        public static Expression makeCall(string name, RetainedStaticContext rsc, params Expression[] arguments)
+        {
+            return makeFunction(name, rsc, arguments.Length)?.makeFunctionCall(arguments);
+        }
+
+        /// <summary>Calls a function item dynamically, in the context the function asks for, coercing each argument to its parameter type.</summary>
         public static Sequence dynamicCall(FunctionItem f, XPathContext context, Sequence[] args)
         {
+            SequenceType[] types = f.getFunctionItemType().getArgumentTypes();
+            for (int i = 0; types != null && i < args.Length; i++)
+            {
+                int n = i;
+                if (types[i] != null)
+                {
+                    args[i] = type.coercion.CoercionRules.forVersion(context.getConfiguration(), 31).coerce(args[i], types[i], SequenceType.ANY_SEQUENCE,
+                        context.getConfiguration(), () => new RoleDiagnostic(RoleDiagnostic.FUNCTION, f.getDescription(), n), Loc.NONE);
+                }
+            }
             return f.call(f.makeNewContext(context, null), args);
         }
 
