@@ -3,6 +3,7 @@ using Saxon.Hej.expr;
 using Saxon.Hej.expr.accum;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
 using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern.qname;
@@ -63,6 +64,11 @@ namespace Saxon.Tests.Xslt
             Expression byKey = new ForEachGroup(ChildElements(), Element("g", new ComputedAttribute(new StringLiteral("k"), null, new CurrentGroupingKeyCall()), eachItem()),
                 ForEachGroup.GROUP_BY, Attr("c"), null, null);
             Assert.Equal("<g k=\"x\">12</g><g k=\"y\">3</g>", RunBody(byKey, R));
+            ForEachGroup sorted = (ForEachGroup)byKey.copy(new RebindingMap());
+            SortKeyDefinition descending = new SortKeyDefinition(new CurrentGroupingKeyCall());
+            descending.setOrder(new StringLiteral("descending"));
+            sorted.setSortKeyDefinitions(new SortKeyDefinitionList(new[] { descending }));
+            Assert.Equal("<g k=\"y\">3</g><g k=\"x\">12</g>", RunBody(sorted, R));
             Expression starting = new ForEachGroup(ChildElements(), Element("g", eachItem()), ForEachGroup.GROUP_STARTING, Elem("h"), null, null);
             Assert.Equal("<g>1</g><g>23</g>", RunBody(starting, R));
             Expression adjacent = new ForEachGroup(ChildElements(), Element("g", eachItem()), ForEachGroup.GROUP_ADJACENT, Attr("c"), null, null);

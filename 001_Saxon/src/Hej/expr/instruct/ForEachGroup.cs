@@ -29,6 +29,7 @@ namespace Saxon.Hej.expr.instruct
         private readonly int algorithm;
         private readonly StringCollator collator;
         private bool composite;
+        private Operand sortKeysOp;
 
         /// <summary>
         /// A grouping of the items selected; key is the grouping key expression (group-by,
@@ -68,8 +69,15 @@ namespace Saxon.Hej.expr.instruct
             this.composite = composite;
         }
 
-        public override IEnumerable<Operand> operands() =>
-            collationOp == null ? operandList(selectOp, actionOp, keyOp) : operandList(selectOp, actionOp, keyOp, collationOp);
+        /// <summary>The xsl:sort keys by which the groups are processed, or null for the order of first appearance.</summary>
+        public SortKeyDefinitionList getSortKeyDefinitions() => (SortKeyDefinitionList)sortKeysOp?.getChildExpression();
+
+        public void setSortKeyDefinitions(SortKeyDefinitionList sortKeys)
+        {
+            sortKeysOp = sortKeys == null ? null : new Operand(this, sortKeys, OperandRole.FOCUS_CONTROLLED_ACTION);
+        }
+
+        public override IEnumerable<Operand> operands() => operandSparseList(selectOp, actionOp, keyOp, collationOp, sortKeysOp);
 
         public override ItemType getItemType() => getActionExpression().getItemType();
 
@@ -107,6 +115,10 @@ namespace Saxon.Hej.expr.instruct
         private XPathContextMajor makeContext(XPathContext context)
         {
             GroupIterator groups = getGroupIterator(context);
+            if (sortKeysOp != null)
+            {
+                groups = new SortedGroupIterator(context, groups, getSortKeyDefinitions());
+            }
             XPathContextMajor c2 = context.newContext();
             c2.trackFocus(groups);
             c2.setCurrentGroupIterator(groups);
@@ -136,6 +148,7 @@ namespace Saxon.Hej.expr.instruct
             ForEachGroup f = new ForEachGroup(getSelectExpression().copy(rebindings), getActionExpression().copy(rebindings), algorithm,
                 getGroupingKey().copy(rebindings), collator, collationOp?.getChildExpression().copy(rebindings));
             f.composite = composite;
+            f.setSortKeyDefinitions((SortKeyDefinitionList)getSortKeyDefinitions()?.copy(rebindings));
             ExpressionTool.copyLocationInfo(this, f);
             return f;
         }
