@@ -76,6 +76,26 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void MergeCombinesSourcesInKeyOrderAndGroupsEqualKeys()
+        {
+            Literal Ints(params long[] v) => Literal.makeLiteral(SequenceExtent.makeSequenceExtent(System.Array.ConvertAll(v, n => new Int64Value(n))));
+            MergeInstr.MergeSource Source(string name, Literal rows) => new MergeInstr.MergeSource(name, null, null, rows,
+                new SortKeyDefinitionList(new[] { new SortKeyDefinition(new ContextItemExpression()) }), null);
+            MergeInstr merge = new MergeInstr(new[] { Source("a", Ints(1, 3, 5)), Source("b", Ints(2, 3)) },
+                new Block(new Expression[] { ValueOfDot(), Text(";") }));
+            Assert.Equal("1;2;3;5;", RunBody(merge, null));
+            XPathContextMajor c = new XsltController(Config, new Executable(Config)).newXPathContext();
+            Saxon.Hej.expr.sort.MergeGroupingIterator groups = merge.getGroupIterator(c);
+            groups.next();
+            groups.next();
+            groups.next();
+            Assert.Equal(2, groups.currentGroup().getLength());
+            Assert.Equal(1, groups.currentGroup("b").getLength());
+            Assert.Equal("XTDE2220", Assert.Throws<XPathException>(() =>
+                RunBody(new MergeInstr(new[] { Source("a", Ints(2, 1)) }, ValueOfDot()), null)).getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
         public void KeyFindsTheNodesWithTheValuesSought()
         {
             Env env = new Env();

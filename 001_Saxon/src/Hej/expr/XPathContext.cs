@@ -97,6 +97,9 @@ namespace Saxon.Hej.expr
         /// <summary>The iterator over the groups of the innermost xsl:for-each-group, or null.</summary>
         GroupIterator getCurrentGroupIterator();
 
+        /// <summary>The iterator over the groups of the innermost xsl:merge, or null.</summary>
+        MergeGroupingIterator getCurrentMergeGroupIterator();
+
         /// <summary>The component being evaluated, or null.</summary>
         Component getCurrentComponent();
 

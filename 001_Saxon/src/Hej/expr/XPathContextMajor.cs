@@ -14,6 +14,7 @@ namespace Saxon.Hej.expr
         private Component.M currentMode;
         private trans.rules.Rule currentTemplate;
         private sort.GroupIterator currentGroupIterator;
+        private sort.MergeGroupingIterator currentMergeGroupIterator;
         private Component currentComponent;
         private TailCallInfo tailCallInfo;
 
@@ -49,6 +50,7 @@ namespace Saxon.Hej.expr
             c.currentMode = prev.getCurrentMode();
             c.currentTemplate = prev.getCurrentTemplateRule();
             c.currentGroupIterator = prev.getCurrentGroupIterator();
+            c.currentMergeGroupIterator = prev.getCurrentMergeGroupIterator();
             c.currentComponent = prev.getCurrentComponent();
             return c;
         }
@@ -146,6 +148,13 @@ namespace Saxon.Hej.expr
         public void setCurrentGroupIterator(sort.GroupIterator iterator)
         {
             currentGroupIterator = iterator;
+        }
+
+        public override sort.MergeGroupingIterator getCurrentMergeGroupIterator() => currentMergeGroupIterator;
+
+        public void setCurrentMergeGroupIterator(sort.MergeGroupingIterator iterator)
+        {
+            currentMergeGroupIterator = iterator;
         }
 
         public override Component getCurrentComponent() => currentComponent;

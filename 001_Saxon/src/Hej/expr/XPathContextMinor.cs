@@ -141,6 +141,8 @@ namespace Saxon.Hej.expr
 
         public virtual sort.GroupIterator getCurrentGroupIterator() => getMajorContext().getCurrentGroupIterator();
 
+        public virtual sort.MergeGroupingIterator getCurrentMergeGroupIterator() => getMajorContext().getCurrentMergeGroupIterator();
+
         public virtual Component getCurrentComponent() => getMajorContext().getCurrentComponent();
 
         public Component getTargetComponent(int bindingSlot) => getCurrentComponent().getComponentBindings()[bindingSlot].getTarget();

@@ -58,26 +58,30 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>Read the document named by the href, resolved against the static base URI.</summary>
         private NodeInfo readDocument(XPathContext context)
         {
-            string href = getHref().evaluateAsString(context).ToString();
-            string uri = href;
-            string baseUri = getStaticBaseURIString();
-            if (baseUri != null && System.Uri.TryCreate(new System.Uri(baseUri), href, out System.Uri resolved))
-            {
-                uri = resolved.ToString();
-            }
-            ActiveSource source = context.getConfiguration().resolveSource(new StreamSource(uri), parseOptions, context.getConfiguration())
-                ?? throw new XPathException("Cannot read the document at " + uri, "FODC0002", getLocation());
-            Builder builder = context.getController().makeBuilder();
-            builder.setSystemId(uri);
-            builder.open();
-            source.deliver(builder, parseOptions);
-            builder.close();
-            NodeInfo doc = builder.getCurrentRoot();
+            NodeInfo doc = readDocument(getHref().evaluateAsString(context).ToString(), getStaticBaseURIString(), parseOptions, context, getLocation());
             if (context.getController() is XsltController xc)
             {
                 xc.getAccumulatorManager().setApplicableAccumulators(doc.getTreeInfo(), accumulators ?? new HashSet<Accumulator>());
             }
             return doc;
+        }
+
+        /// <summary>Read the document at href (resolved against the base URI) into a new tree.</summary>
+        public static NodeInfo readDocument(string href, string baseUri, ParseOptions options, XPathContext context, s9api.Location location)
+        {
+            string uri = href;
+            if (baseUri != null && System.Uri.TryCreate(new System.Uri(baseUri), href, out System.Uri resolved))
+            {
+                uri = resolved.ToString();
+            }
+            ActiveSource source = context.getConfiguration().resolveSource(new StreamSource(uri), options, context.getConfiguration())
+                ?? throw new XPathException("Cannot read the document at " + uri, "FODC0002", location);
+            Builder builder = context.getController().makeBuilder();
+            builder.setSystemId(uri);
+            builder.open();
+            source.deliver(builder, options);
+            builder.close();
+            return builder.getCurrentRoot();
         }
 
         private XPathContext bodyContext(XPathContext context)

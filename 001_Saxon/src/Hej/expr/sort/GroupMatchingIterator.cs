@@ -12,7 +12,7 @@ namespace Saxon.Hej.expr.sort
     {
         protected readonly List<List<Item>> groups = new List<List<Item>>();
         protected readonly List<AtomicSequence> keys = new List<AtomicSequence>();
-        private int position = -1;
+        protected int position = -1;
 
         public Item next()
         {
