@@ -41,6 +41,13 @@ namespace Saxon.Hej.expr.instruct
 
         public SchemaType getSchemaType() => schemaType;
 
+        /// <summary>The options for validating the node constructed: the validation mode and the type, if any.</summary>
+        public ParseOptions getValidationOptions()
+        {
+            ParseOptions options = new ParseOptions().withSchemaValidationMode(validation);
+            return schemaType == null ? options : options.withTopLevelType(schemaType);
+        }
+
         /// <summary>True if the type annotations of copied nodes are kept (validation="preserve").</summary>
         public bool isPreservingTypes() => validation == Validation.PRESERVE;
 
