@@ -102,5 +102,8 @@ namespace Saxon.Hej.expr
 
         /// <summary>The component that a binding slot of the current component refers to.</summary>
         Component getTargetComponent(int bindingSlot);
+
+        /// <summary>The resolver asked first for resources read by functions such as fn:doc; null if there is none.</summary>
+        JJ_ResourceResolver getResourceResolver();
     }
 }
