@@ -32,6 +32,10 @@ namespace Saxon.Hej.type
         /// <summary>How the set of instances of <paramref name="t1"/> relates to that of <paramref name="t2"/>.</summary>
         public virtual Affinity relationship(ItemType t1, ItemType t2)
         {
+            if (t1 is NumericType || t2 is NumericType)
+            {
+                return Subsumption.uTypeRelationship(t1.getUType(), t2.getUType());
+            }
             if (t1 == t2)
             {
                 return Affinity.SAME_TYPE;
