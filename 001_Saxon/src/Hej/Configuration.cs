@@ -186,6 +186,26 @@ namespace Saxon.Hej
             return list;
         }
 
+        /// <summary>The functions XSLT adds to XPath (current, key, document, ...); this edition has the XSLT 3.0 set.</summary>
+        public virtual functions.registry.BuiltInFunctionSet getXSLTFunctionSet(int version) => functions.registry.XSLT30FunctionSet.getInstance();
+
+        /// <summary>The functions available in use-when expressions and static variables.</summary>
+        public virtual functions.registry.UseWhen30FunctionSet getUseWhenFunctionLibrary(int version) => functions.registry.UseWhen30FunctionSet.getInstance();
+
+        /// <summary>The factory making the elements of stylesheet trees for a compilation.</summary>
+        public virtual style.StyleNodeFactory makeStyleNodeFactory(style.Compilation compilation) => new style.StyleNodeFactory(this, compilation);
+
+        /// <summary>A new, empty stylesheet package.</summary>
+        public virtual style.StylesheetPackage makeStylesheetPackage() => new style.StylesheetPackage(this);
+
+        /// <summary>A new mode of a stylesheet, of the kind this edition uses.</summary>
+        public virtual trans.SimpleMode makeMode(om.StructuredQName modeName, trans.CompilerInfo compilerInfo) => new trans.SimpleMode(modeName);
+
+        /// <summary>The options stylesheet compilations start from.</summary>
+        public trans.CompilerInfo getDefaultXsltCompilerInfo() => defaultXsltCompilerInfo ??= new trans.CompilerInfo(this);
+
+        protected trans.CompilerInfo defaultXsltCompilerInfo;
+
         /// <summary>
         /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns. Updating expressions need a licensed edition.
         /// </summary>

@@ -132,14 +132,15 @@ namespace Saxon.Hej.om
         public const int XSD_SIMPLE_TYPE = XS_SIMPLE_TYPE;
         public const int XSD_UNIQUE = XS_UNIQUE;
 
-        // Names of XSLT declarations, used as the kinds of symbolic names of components.
+        // Names of XSLT declarations, used as the kinds of symbolic names of components (and, with
+        // the fingerprints the factories switch on, fixed among the XSLT element names below).
         public const int XSL_ACCUMULATOR = 131;
         public const int XSL_ATTRIBUTE_SET = 138;
         public const int XSL_FUNCTION = 158;
         public const int XSL_KEY = 169;
         public const int XSL_MODE = 185;
         public const int XSL_PARAM = 199;
-        public const int XSL_TEMPLATE = 211;
+        public const int XSL_TEMPLATE = 212;
         public const int XSL_VARIABLE = 218;
 
         public const int XML_BASE = 385;
@@ -225,6 +226,31 @@ namespace Saxon.Hej.om
             add(SAXON_DISTINCT, "saxon", NamespaceUri.SAXON, "distinct");
             add(SAXON_ORDER, "saxon", NamespaceUri.SAXON, "order");
             xs(XS_DAY_TIME_DURATION, "dayTimeDuration"); xs(XS_YEAR_MONTH_DURATION, "yearMonthDuration"); xs(XS_NUMERIC, "numeric");
+            foreach ((int fp, string local) in new[] {
+                (XSL_ACCUMULATOR, "accumulator"), (134, "array"), (135, "array-member"), (XSL_ATTRIBUTE_SET, "attribute-set"),
+                (XSL_FUNCTION, "function"), (164, "import-schema"), (XSL_KEY, "key"), (XSL_MODE, "mode"), (XSL_PARAM, "param"),
+                (200, "record"), (202, "select"), (209, "switch"), (211, "value-of"), (XSL_TEMPLATE, "template"), (XSL_VARIABLE, "variable")
+            })
+            {
+                add(fp, "xsl", NamespaceUri.XSLT, local);
+            }
+            // The other XSLT element names take the free fingerprints from 128 upwards.
+            int next = 128;
+            foreach (string local in ("accept accumulator-rule analyze-string apply-imports apply-templates assert attribute break "
+                + "call-template catch character-map choose comment context-item copy copy-of decimal-format document element "
+                + "evaluate expose fallback for-each for-each-group fork global-context-item if import include iterate map "
+                + "map-entry matching-substring merge merge-action merge-key merge-source message namespace namespace-alias "
+                + "next-iteration next-match non-matching-substring number on-completion on-empty on-non-empty otherwise output "
+                + "output-character override package perform-sort preserve-space processing-instruction result-document "
+                + "sequence sort source-document strip-space stylesheet text transform try use-package when where-populated "
+                + "with-param").Split(' '))
+            {
+                while (names.ContainsKey(next))
+                {
+                    next++;
+                }
+                add(next, "xsl", NamespaceUri.XSLT, local);
+            }
         }
 
         private static StructuredQName[] makeErrorVariables()

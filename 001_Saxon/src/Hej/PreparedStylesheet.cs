@@ -1,0 +1,51 @@
+namespace Saxon.Hej
+{
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.om;
+    using Saxon.Hej.style;
+    using Saxon.Hej.trans;
+
+    /// <summary>
+    /// A compiled stylesheet, ready to be run any number of times: each run has its own
+    /// XsltController, made by newController.
+    /// </summary>
+    public class PreparedStylesheet : Executable
+    {
+        private StylesheetPackage topLevelPackage;
+        private readonly CompilerInfo compilerInfo;
+
+        public PreparedStylesheet(Compilation compilation) : base(compilation.getConfiguration())
+        {
+            compilerInfo = compilation.getCompilerInfo();
+            setHostLanguage(Saxon.Api.HostLanguage.XSLT);
+        }
+
+        public CompilerInfo getCompilerInfo() => compilerInfo;
+
+        public StylesheetPackage getTopLevelPackage() => topLevelPackage;
+
+        public void setTopLevelPackage(StylesheetPackage package)
+        {
+            topLevelPackage = package;
+        }
+
+        /// <summary>A controller for one transformation, starting in the default mode.</summary>
+        public XsltController newController()
+        {
+            XsltController controller = new XsltController(getConfiguration(), this);
+            controller.setInitialMode(getDefaultInitialMode());
+            return controller;
+        }
+
+        /// <summary>The mode transformations start in unless another is chosen: the default-mode of the package, or the unnamed mode.</summary>
+        public Component.M getDefaultInitialMode() => getMode(topLevelPackage.getDefaultMode());
+
+        /// <summary>The mode with the given name (null or xsl:unnamed for the unnamed mode), or null if there is none.</summary>
+        public Component.M getMode(StructuredQName name) => topLevelPackage.getRuleManager().obtainMode(name, false);
+
+        /// <summary>The named template with the given name, or null.</summary>
+        public NamedTemplate getNamedTemplate(StructuredQName name) =>
+            topLevelPackage.getComponent(new SymbolicName(StandardNames.XSL_TEMPLATE, name))?.getActor() as NamedTemplate;
+    }
+}

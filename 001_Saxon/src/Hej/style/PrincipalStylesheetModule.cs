@@ -1,0 +1,232 @@
+namespace Saxon.Hej.style
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.functions;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+
+    /// <summary>
+    /// The principal module of a stylesheet package, standing for the whole package: the
+    /// top-level declarations of all its modules in order, the indexes of the named ones
+    /// (global variables, named templates, functions), and the steps that compile them into the
+    /// package: preprocess (splice and index), validate, compile.
+    /// </summary>
+    public class PrincipalStylesheetModule : StylesheetModule
+    {
+        protected readonly List<ComponentDeclaration> topLevel = new List<ComponentDeclaration>();
+        private readonly Dictionary<StructuredQName, ComponentDeclaration> globalVariableIndex = new Dictionary<StructuredQName, ComponentDeclaration>();
+        private readonly Dictionary<StructuredQName, ComponentDeclaration> templateIndex = new Dictionary<StructuredQName, ComponentDeclaration>();
+        private readonly Dictionary<SymbolicName.F, ComponentDeclaration> functionIndex = new Dictionary<SymbolicName.F, ComponentDeclaration>();
+        private readonly Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)> attributeSets = new Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)>();
+        private FunctionLibraryList functionLibrary;
+
+        public PrincipalStylesheetModule(XSLPackage node) : base(node, null)
+        {
+        }
+
+        public XSLPackage getRootElement() => (XSLPackage)sourceElement;
+
+        public Compilation getCompilation() => sourceElement.getCompilation();
+
+        public Configuration getConfiguration() => getCompilation().getConfiguration();
+
+        public StylesheetPackage getStylesheetPackage() => getCompilation().getPackageData();
+
+        public RuleManager getRuleManager() => getStylesheetPackage().getRuleManager();
+
+        public List<ComponentDeclaration> getTopLevel() => topLevel;
+
+        /// <summary>The functions that calls in the stylesheet bind to: the XPath and XSLT functions, constructor functions, and the stylesheet's own.</summary>
+        public FunctionLibraryList getFunctionLibrary()
+        {
+            if (functionLibrary == null)
+            {
+                Configuration config = getConfiguration();
+                int version = getCompilation().getCompilerInfo().getXsltVersion();
+                functionLibrary = config.makeStandardFunctionLibrary(version >= 40 ? 40 : 31);
+                functionLibrary.addFunctionLibrary(config.getXSLTFunctionSet(version));
+                functionLibrary.addFunctionLibrary(new StylesheetFunctionLibrary(this, true));
+            }
+            return functionLibrary;
+        }
+
+        public void compileError(XPathException error)
+        {
+            error.setIsStaticError(true);
+            getCompilation().reportError(error);
+        }
+
+        /// <summary>Gather the declarations of all the modules, prepare the top-level elements' names, and index them.</summary>
+        public void preprocess()
+        {
+            int next = 0;
+            spliceIncludes(topLevel, ref next);
+            importSchemata();
+            foreach (ComponentDeclaration decl in topLevel)
+            {
+                try
+                {
+                    decl.getSourceElement().index(decl, this);
+                }
+                catch (XPathException e)
+                {
+                    decl.getSourceElement().compileError(e);
+                }
+            }
+        }
+
+        /// <summary>Bring in the schema components of xsl:import-schema declarations: only a schema-aware processor can.</summary>
+        protected internal virtual void importSchemata()
+        {
+            foreach (ComponentDeclaration decl in topLevel)
+            {
+                StyleElement e = decl.getSourceElement();
+                if (e.getNodeName().hasURI(NamespaceUri.XSLT) && e.getLocalPart() == "import-schema")
+                {
+                    e.compileError("xsl:import-schema requires a schema-aware processor", "XTSE1650");
+                }
+            }
+        }
+
+        /// <summary>Validate every declaration and what it contains, then compile each into the package.</summary>
+        public void compile(Compilation compilation)
+        {
+            foreach (ComponentDeclaration decl in topLevel)
+            {
+                decl.getSourceElement().validateSubtree(decl, false);
+            }
+            if (compilation.getErrorCount() > 0)
+            {
+                return;
+            }
+            foreach (ComponentDeclaration decl in topLevel)
+            {
+                try
+                {
+                    decl.getSourceElement().compileDeclaration(compilation, decl);
+                }
+                catch (XPathException e)
+                {
+                    decl.getSourceElement().compileError(e);
+                }
+            }
+            completeAttributeSets();
+            getRuleManager().completeModes();
+            getStylesheetPackage().setFunctionLibrary(getFunctionLibrary());
+        }
+
+        // ---- global variables ----
+
+        /// <summary>Index a global variable or parameter: of two with the same name, the one of higher precedence wins; equal precedence is XTSE0630.</summary>
+        public void indexVariableDeclaration(ComponentDeclaration decl)
+        {
+            XSLGeneralVariable v = (XSLGeneralVariable)decl.getSourceElement();
+            StructuredQName name = v.getVariableQName();
+            if (globalVariableIndex.TryGetValue(name, out ComponentDeclaration other))
+            {
+                if (other.getPrecedence() == decl.getPrecedence())
+                {
+                    v.compileError("Duplicate global variable/parameter declaration " + name.getDisplayName(), "XTSE0630");
+                }
+                if (other.getPrecedence() > decl.getPrecedence())
+                {
+                    return;
+                }
+            }
+            globalVariableIndex[name] = decl;
+        }
+
+        /// <summary>The declaration of the global variable or parameter with this name, or null.</summary>
+        public SourceBinding getGlobalVariableBinding(StructuredQName name) =>
+            globalVariableIndex.TryGetValue(name, out ComponentDeclaration decl) ? ((XSLGeneralVariable)decl.getSourceElement()).getSourceBinding() : null;
+
+        /// <summary>Add a compiled global variable to the package.</summary>
+        public virtual void addGlobalVariable(GlobalVariable variable)
+        {
+            getStylesheetPackage().addGlobalVariable(variable);
+        }
+
+        /// <summary>A global variable already computing the same expression, or null (none are shared in this edition).</summary>
+        public virtual GlobalVariable getEquivalentVariable(Expression select) => null;
+
+        // ---- named templates and functions ----
+
+        /// <summary>Index a named template; of two with the same name, the higher precedence wins; equal precedence is XTSE0660.</summary>
+        public void indexNamedTemplate(ComponentDeclaration decl, StructuredQName name)
+        {
+            if (templateIndex.TryGetValue(name, out ComponentDeclaration other))
+            {
+                if (other.getPrecedence() == decl.getPrecedence())
+                {
+                    decl.getSourceElement().compileError("Duplicate named template " + name.getDisplayName(), "XTSE0660");
+                }
+                if (other.getPrecedence() > decl.getPrecedence())
+                {
+                    return;
+                }
+            }
+            templateIndex[name] = decl;
+        }
+
+        public ComponentDeclaration getNamedTemplate(StructuredQName name) => templateIndex.TryGetValue(name, out ComponentDeclaration d) ? d : null;
+
+        /// <summary>Index a stylesheet function by name and arity; equal precedence is XTSE0770.</summary>
+        public void indexFunction(ComponentDeclaration decl, SymbolicName.F name)
+        {
+            if (functionIndex.TryGetValue(name, out ComponentDeclaration other))
+            {
+                if (other.getPrecedence() == decl.getPrecedence())
+                {
+                    decl.getSourceElement().compileError("Duplicate function declaration " + name, "XTSE0770");
+                }
+                if (other.getPrecedence() > decl.getPrecedence())
+                {
+                    return;
+                }
+            }
+            functionIndex[name] = decl;
+        }
+
+        /// <summary>The xsl:function with this name and arity, or null.</summary>
+        public XSLFunction getFunction(SymbolicName.F name) => functionIndex.TryGetValue(name, out ComponentDeclaration d) ? (XSLFunction)d.getSourceElement() : null;
+
+        public IEnumerable<ComponentDeclaration> getFunctionDeclarations() => functionIndex.Values;
+
+        // ---- attribute sets ----
+
+        /// <summary>Index a declaration of an attribute set; the declarations of one name are merged.</summary>
+        public void indexAttributeSet(ComponentDeclaration decl, StructuredQName name)
+        {
+            if (!attributeSets.TryGetValue(name, out var entry))
+            {
+                AttributeSet set = new AttributeSet();
+                set.setName(name);
+                set.setPackageData(getStylesheetPackage());
+                attributeSets[name] = entry = (set, new List<ComponentDeclaration>());
+            }
+            entry.Item2.Add(decl);
+        }
+
+        /// <summary>The attribute set of the given name, or null.</summary>
+        public AttributeSet getAttributeSet(StructuredQName name) => attributeSets.TryGetValue(name, out var entry) ? entry.Item1 : null;
+
+        /// <summary>Give each attribute set the bodies of its declarations, lowest precedence first, and make it a component.</summary>
+        private void completeAttributeSets()
+        {
+            foreach ((AttributeSet set, List<ComponentDeclaration> decls) in attributeSets.Values)
+            {
+                List<Expression> bodies = new List<Expression>();
+                foreach (ComponentDeclaration d in System.Linq.Enumerable.OrderBy(decls, d => d.getPrecedence()))
+                {
+                    bodies.Add(((XSLAttributeSet)d.getSourceElement()).getCompiledBody());
+                }
+                Expression body = expr.instruct.Block.makeBlock(bodies);
+                StyleElement.allocateSlots(body, 0, set.getStackFrameMap());
+                set.setBody(body);
+                getStylesheetPackage().addComponent(set.makeDeclaringComponent(Visibility.PRIVATE, getStylesheetPackage()));
+            }
+        }
+    }
+}

@@ -1,0 +1,129 @@
+namespace Saxon.Hej.style
+{
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr.accum;
+    using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.linked;
+    using Saxon.Hej.type;
+
+    /// <summary>
+    /// Makes the nodes of a stylesheet tree: an element class for each XSLT element, literal
+    /// result elements, user-defined data elements at the top level, and stand-ins for unknown
+    /// XSLT elements and extension instructions (reported if they are used without fallback).
+    /// </summary>
+    public class StyleNodeFactory : NodeFactory
+    {
+        protected readonly Configuration config;
+        private readonly Compilation compilation;
+
+        public StyleNodeFactory(Configuration config, Compilation compilation)
+        {
+            this.config = config;
+            this.compilation = compilation;
+        }
+
+        public Compilation getCompilation() => compilation;
+
+        public virtual ElementImpl makeElementNode(NodeInfo parent, NodeName elementName, SchemaType elementType, bool isNilled,
+            AttributeMap attlist, NamespaceMap namespaces, PipelineConfiguration pipe, Location location, int sequence)
+        {
+            NamespaceUri uri = elementName.getNamespaceUri();
+            StyleElement e;
+            bool unknownXslt = false;
+            if (parent is DataElement)
+            {
+                e = new DataElement();
+            }
+            else if (uri.Equals(NamespaceUri.XSLT))
+            {
+                int fp = StandardNames.getFingerprint(uri, elementName.getLocalPart());
+                e = fp == -1 ? null : makeXSLElement(fp, (NodeImpl)parent);
+                unknownXslt = e == null;
+                e ??= new AbsentExtensionElement();
+            }
+            else
+            {
+                e = parent is XSLModuleRoot ? new DataElement() : new LiteralResultElement();
+            }
+            e.setCompilation(compilation);
+            e.setNamespaceMap(namespaces);
+            e.initialise(elementName, elementType, attlist, parent, sequence);
+            e.setLocation(location.getSystemId(), location.getLineNumber(), location.getColumnNumber());
+            e.processStandardAttributes(uri.Equals(NamespaceUri.XSLT) ? NamespaceUri.NULL : NamespaceUri.XSLT);
+            if (unknownXslt)
+            {
+                e.setValidationError(new XmlProcessingIncident("Unknown XSLT element: " + elementName.getLocalPart(), "XTSE0010"),
+                    e.forwardsCompatibleModeIsEnabled() ? StyleElement.OnFailure.REPORT_DYNAMICALLY_UNLESS_FALLBACK_AVAILABLE : StyleElement.OnFailure.REPORT_ALWAYS);
+            }
+            else if (e is LiteralResultElement && e.isExtensionNamespace(uri))
+            {
+                StyleElement absent = new AbsentExtensionElement();
+                absent.setCompilation(compilation);
+                absent.setNamespaceMap(namespaces);
+                absent.initialise(elementName, elementType, attlist, parent, sequence);
+                absent.setLocation(location.getSystemId(), location.getLineNumber(), location.getColumnNumber());
+                absent.processStandardAttributes(NamespaceUri.XSLT);
+                absent.setValidationError(new XmlProcessingIncident("Unknown extension instruction " + elementName.getDisplayName(), "XTDE1450"),
+                    StyleElement.OnFailure.REPORT_DYNAMICALLY_UNLESS_FALLBACK_AVAILABLE);
+                e = absent;
+            }
+            return e;
+        }
+
+        public TextImpl makeTextNode(NodeInfo parent, UnicodeString content) => new TextImpl(content);
+
+        /// <summary>The element object for an XSLT element, by the fingerprint of its name; null if there is no such element.</summary>
+        protected internal virtual StyleElement makeXSLElement(int f, NodeImpl parent)
+        {
+            bool topLevel = parent is XSLModuleRoot;
+            switch (StandardNames.getStructuredQName(f).getLocalPart())
+            {
+                case "apply-imports": return new XSLApplyImports();
+                case "apply-templates": return new XSLApplyTemplates();
+                case "call-template": return new XSLCallTemplate();
+                case "choose": return new XSLChoose();
+                case "context-item": return new XSLContextItem();
+                case "fallback": return new XSLFallback();
+                case "for-each": return new XSLForEach();
+                case "if": return new XSLIf();
+                case "import": return new XSLImport();
+                case "include": return new XSLInclude();
+                case "mode": return new XSLMode();
+                case "next-match": return new XSLNextMatch();
+                case "otherwise": return new XSLOtherwise();
+                case "package": return new XSLPackage();
+                case "param": return topLevel ? new XSLGlobalParam() : new XSLLocalParam();
+                case "sequence": return new XSLSequence();
+                case "stylesheet": return new XSLPackage();
+                case "template": return new XSLTemplate();
+                case "text": return new XSLText();
+                case "transform": return new XSLPackage();
+                case "value-of": return new XSLValueOf();
+                case "variable": return topLevel ? new XSLGlobalVariable() : new XSLLocalVariable();
+                case "when": return new XSLWhen();
+                case "with-param": return new XSLWithParam();
+                default: return null;
+            }
+        }
+
+        /// <summary>True if the element is available (element-available()): an XSLT element this processor implements, and an instruction if asked.</summary>
+        public virtual bool isElementAvailable(NamespaceUri uri, string localName, bool instructionsOnly)
+        {
+            int fp = StandardNames.getFingerprint(uri, localName);
+            if (!uri.Equals(NamespaceUri.XSLT) || fp == -1)
+            {
+                return false;
+            }
+            StyleElement e = makeXSLElement(fp, null);
+            return e != null && (!instructionsOnly || e.isInstruction());
+        }
+
+        public virtual AccumulatorRegistry makeAccumulatorManager() => new AccumulatorRegistry();
+
+        /// <summary>The principal stylesheet module for the package element.</summary>
+        public virtual PrincipalStylesheetModule newPrincipalModule(XSLPackage node) => new PrincipalStylesheetModule(node);
+    }
+}

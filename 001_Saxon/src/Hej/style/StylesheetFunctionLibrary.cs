@@ -1,0 +1,42 @@
+namespace Saxon.Hej.style
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.functions;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+
+    /// <summary>The functions declared by xsl:function in a stylesheet package, for calls and function references in its expressions.</summary>
+    public class StylesheetFunctionLibrary : FunctionLibrary
+    {
+        private readonly PrincipalStylesheetModule module;
+        private readonly bool overrideExtensionFunction;
+
+        public StylesheetFunctionLibrary(PrincipalStylesheetModule module, bool overrideExtensionFunction)
+        {
+            this.module = module;
+            this.overrideExtensionFunction = overrideExtensionFunction;
+        }
+
+        public PrincipalStylesheetModule getStylesheetModule() => module;
+
+        public bool isOverrideExtensionFunction() => overrideExtensionFunction;
+
+        /// <summary>The declaration of the function, or null; overridden in libraries showing only some of the functions.</summary>
+        protected virtual XSLFunction getDeclaration(SymbolicName.F functionName) => module.getFunction(functionName);
+
+        public Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<string> reasons)
+        {
+            XSLFunction fn = getDeclaration(functionName);
+            if (fn == null || keywords != null && keywords.Count > 0)
+            {
+                return null;
+            }
+            return new StaticFunctionCall(fn.getCompiledFunction(), staticArgs);
+        }
+
+        public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => getDeclaration(functionName)?.getCompiledFunction();
+
+        public FunctionLibrary copy() => this;
+    }
+}

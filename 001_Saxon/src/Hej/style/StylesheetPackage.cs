@@ -1,0 +1,108 @@
+namespace Saxon.Hej.style
+{
+    using System.Collections.Generic;
+    using Saxon.Ejava.util;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.functions;
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+
+    /// <summary>
+    /// A compiled stylesheet package: its components (templates, functions, variables, modes,
+    /// ...) indexed by symbolic name, its modes and rules, global variables, output definitions
+    /// and function library; the basis of the PreparedStylesheet that runs it.
+    /// </summary>
+    public class StylesheetPackage : PackageData
+    {
+        protected readonly Configuration config;
+        private RuleManager ruleManager;
+        private readonly Dictionary<SymbolicName, Component> componentIndex = new Dictionary<SymbolicName, Component>();
+        private readonly List<GlobalVariable> globalVariables = new List<GlobalVariable>();
+        protected Properties defaultOutputProperties = new Properties();
+        protected Dictionary<StructuredQName, Properties> namedOutputProperties = new Dictionary<StructuredQName, Properties>();
+        private FunctionLibraryList functionLibrary;
+        private StructuredQName defaultMode;
+
+        public StylesheetPackage(Configuration config) : base(config)
+        {
+            this.config = config;
+        }
+
+        public RuleManager getRuleManager() => ruleManager;
+
+        public void setRuleManager(RuleManager manager)
+        {
+            ruleManager = manager;
+        }
+
+        /// <summary>Add a component under its symbolic name.</summary>
+        public void addComponent(Component component)
+        {
+            componentIndex[component.getActor().getSymbolicName()] = component;
+        }
+
+        public Component getComponent(SymbolicName name) => componentIndex.TryGetValue(name, out Component c) ? c : null;
+
+        public IDictionary<SymbolicName, Component> getComponentIndex() => componentIndex;
+
+        public void addGlobalVariable(GlobalVariable variable)
+        {
+            globalVariables.Add(variable);
+            addComponent(variable.getDeclaringComponent());
+        }
+
+        public List<GlobalVariable> getGlobalVariables() => globalVariables;
+
+        public FunctionLibraryList getFunctionLibrary() => functionLibrary;
+
+        public void setFunctionLibrary(FunctionLibraryList library)
+        {
+            functionLibrary = library;
+        }
+
+        /// <summary>The mode used when no initial mode is chosen (default-mode of the package element), null for the unnamed mode.</summary>
+        public StructuredQName getDefaultMode() => defaultMode;
+
+        public void setDefaultMode(StructuredQName mode)
+        {
+            defaultMode = mode;
+        }
+
+        /// <summary>The serialization properties of the unnamed output definition.</summary>
+        public Properties getDefaultOutputProperties() => defaultOutputProperties;
+
+        /// <summary>The properties of an output definition, made (empty) if asked for the first time; the unnamed one for a null name.</summary>
+        public Properties obtainNamedOutputProperties(StructuredQName name)
+        {
+            if (name == null)
+            {
+                return defaultOutputProperties;
+            }
+            if (!namedOutputProperties.TryGetValue(name, out Properties p))
+            {
+                namedOutputProperties[name] = p = new Properties();
+            }
+            return p;
+        }
+
+        public Properties getNamedOutputProperties(StructuredQName name) =>
+            name == null ? defaultOutputProperties : namedOutputProperties.TryGetValue(name, out Properties p) ? p : null;
+
+        /// <summary>Make the executable ready to run this package: its global parameters, library and output properties.</summary>
+        public virtual void updatePreparedStylesheet(PreparedStylesheet pss)
+        {
+            pss.setTopLevelPackage(this);
+            pss.setFunctionLibrary(functionLibrary);
+            pss.setPrimarySerializationProperties(defaultOutputProperties);
+            pss.setSchemaAware(isSchemaAware());
+            foreach (GlobalVariable v in globalVariables)
+            {
+                if (v is GlobalParam p && !p.isStaticParam())
+                {
+                    pss.registerGlobalParameter(p);
+                }
+            }
+        }
+    }
+}

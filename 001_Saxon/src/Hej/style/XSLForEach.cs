@@ -1,0 +1,44 @@
+namespace Saxon.Hej.style
+{
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.om;
+
+    /// <summary>xsl:for-each: the content is evaluated for each selected item (sorted by any xsl:sort children).</summary>
+    public class XSLForEach : StyleElement
+    {
+        private Expression select;
+
+        public override bool isInstruction() => true;
+
+        protected internal override bool mayContainSequenceConstructor() => true;
+
+        protected internal override void prepareAttributes()
+        {
+            foreach (AttributeInfo att in attributes())
+            {
+                if (att.getNodeName().hasURI(NamespaceUri.NULL) && att.getNodeName().getLocalPart() == "select")
+                {
+                    select = makeExpression(att.getValue(), att);
+                }
+                else
+                {
+                    checkUnknownAttribute(att.getNodeName());
+                }
+            }
+            if (select == null)
+            {
+                reportAbsence("select");
+            }
+        }
+
+        public override void validate(ComponentDeclaration decl)
+        {
+            XSLForEachGroup.checkSortComesFirst(this);
+            select = typeCheck("select", select);
+        }
+
+        public override Expression compile(Compilation exec, ComponentDeclaration decl) =>
+            new ForEach(XSLSort.makeSortedSequence(this, select, exec, decl), compileSequenceConstructor(exec, decl, false));
+    }
+}

@@ -1,0 +1,91 @@
+namespace Saxon.Hej.style
+{
+    using Saxon.Hej.om;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.trans.rules;
+    using Saxon.Hej.value;
+
+    /// <summary>xsl:mode: declares a mode and its properties, chiefly the built-in rules applied where no template rule matches (on-no-match).</summary>
+    public class XSLMode : StyleElement
+    {
+        private StructuredQName modeName;
+        private BuiltInRuleSet onNoMatch;
+
+        public override bool isDeclaration() => true;
+
+        public override void index(ComponentDeclaration decl, PrincipalStylesheetModule top)
+        {
+            string name = getAttributeValue(NamespaceUri.NULL, "name");
+            modeName = name == null ? Mode.UNNAMED_MODE_NAME : makeQName(name, "XTSE0280", "name");
+            top.getRuleManager().obtainMode(modeName, true);
+        }
+
+        protected internal override void prepareAttributes()
+        {
+            foreach (AttributeInfo att in attributes())
+            {
+                NodeName name = att.getNodeName();
+                string value = Whitespace.trim(att.getValue());
+                switch (name.hasURI(NamespaceUri.NULL) ? name.getLocalPart() : "")
+                {
+                    case "name":
+                        break;
+                    case "on-no-match":
+                        onNoMatch = value switch
+                        {
+                            "text-only-copy" => TextOnlyCopyRuleSet.getInstance(),
+                            "shallow-copy" => ShallowCopyRuleSet.getInstance(),
+                            "deep-copy" => DeepCopyRuleSet.getInstance(),
+                            "shallow-skip" => ShallowSkipRuleSet.getInstance(),
+                            "deep-skip" => DeepSkipRuleSet.getInstance(),
+                            "fail" => FailRuleSet.getInstance(),
+                            _ => null
+                        };
+                        if (onNoMatch == null)
+                        {
+                            invalidAttribute("on-no-match", "text-only-copy, shallow-copy, deep-copy, shallow-skip, deep-skip or fail");
+                        }
+                        break;
+                    case "on-multiple-match":
+                        if (value != "use-last" && value != "fail")
+                        {
+                            invalidAttribute("on-multiple-match", "use-last or fail");
+                        }
+                        break;
+                    case "warning-on-no-match":
+                    case "warning-on-multiple-match":
+                    case "streamable":
+                    case "typed":
+                        if (value != "yes" && value != "no" && value != "true" && value != "false" && value != "1" && value != "0"
+                            && !(name.getLocalPart() == "typed" && (value == "strict" || value == "lax" || value == "unspecified")))
+                        {
+                            invalidAttribute(name.getLocalPart(), "yes or no");
+                        }
+                        break;
+                    case "use-accumulators":
+                        break;
+                    case "visibility":
+                        interpretVisibilityValue(value, false);
+                        break;
+                    default:
+                        checkUnknownAttribute(name);
+                        break;
+                }
+            }
+        }
+
+        public override void validate(ComponentDeclaration decl)
+        {
+            checkTopLevel("XTSE0010", false);
+            checkEmpty();
+        }
+
+        public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
+        {
+            if (onNoMatch != null)
+            {
+                getPrincipalStylesheetModule().getRuleManager().obtainMode(modeName, true).getActor().setBuiltInRuleSet(onNoMatch);
+            }
+        }
+    }
+}

@@ -1,0 +1,21 @@
+namespace Saxon.Hej.style
+{
+    using Saxon.Hej.expr;
+
+    /// <summary>xsl:on-completion of xsl:iterate, and the base of xsl:break: a select expression or content.</summary>
+    public class XSLOnCompletion : XSLSequence
+    {
+        public override bool isInstruction() => false;
+
+        protected internal override bool isPermittedChild(StyleElement parent) => parent is XSLIterate;
+
+        public override void validate(ComponentDeclaration decl)
+        {
+            if (!(getParent() is XSLIterate))
+            {
+                compileError("xsl:on-completion must be a child of xsl:iterate", "XTSE0010");
+            }
+            base.validate(decl);
+        }
+    }
+}

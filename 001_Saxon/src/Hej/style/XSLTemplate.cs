@@ -1,0 +1,231 @@
+namespace Saxon.Hej.style
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.expr.parser;
+    using Saxon.Hej.om;
+    using Saxon.Hej.pattern;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.type;
+    using Saxon.Hej.value;
+
+    /// <summary>
+    /// An xsl:template declaration: a template rule (match), a named template (name), or both.
+    /// It is compiled into a TemplateRule registered with the rules of each of its modes, and/or
+    /// a NamedTemplate component.
+    /// </summary>
+    public class XSLTemplate : StyleElement
+    {
+        private StructuredQName templateName;
+        private List<StructuredQName> modeNames;
+        private bool allModes;
+        private string matchText;
+        private Pattern match;
+        private double priority;
+        private bool hasPriority;
+        private SequenceType requiredType;
+        private Visibility? visibility;
+        private NamedTemplate compiledNamedTemplate;
+        private TemplateRule compiledTemplateRule;
+
+        public override bool isDeclaration() => true;
+
+        protected internal override bool mayContainSequenceConstructor() => true;
+
+        protected internal override bool mayContainParam() => true;
+
+        public StructuredQName getTemplateName() => templateName;
+
+        public Pattern getMatch() => match;
+
+        public NamedTemplate getCompiledNamedTemplate() => compiledNamedTemplate;
+
+        public TemplateRule getCompiledTemplateRule() => compiledTemplateRule ??= new TemplateRule();
+
+        /// <summary>Read the name and modes, so that the template can be indexed before its other attributes are prepared.</summary>
+        private void readNameAndModes()
+        {
+            if (modeNames != null)
+            {
+                return;
+            }
+            string name = getAttributeValue(NamespaceUri.NULL, "name");
+            if (name != null)
+            {
+                templateName = makeQName(name, "XTSE0280", "name");
+                compiledNamedTemplate = new NamedTemplate(templateName);
+            }
+            matchText = getAttributeValue(NamespaceUri.NULL, "match");
+            modeNames = new List<StructuredQName>();
+            string modes = getAttributeValue(NamespaceUri.NULL, "mode");
+            if (modes == null)
+            {
+                modeNames.Add(getDefaultMode());
+                return;
+            }
+            foreach (string m in Whitespace.trim(modes).Split((char[])null, global::System.StringSplitOptions.RemoveEmptyEntries))
+            {
+                StructuredQName mn = m == "#default" ? getDefaultMode() : m == "#unnamed" ? Mode.UNNAMED_MODE_NAME
+                    : m == "#all" ? null : makeQName(m, "XTSE0550", "mode");
+                if (mn == null)
+                {
+                    allModes = true;
+                }
+                else if (modeNames.Contains(mn))
+                {
+                    compileError("The mode " + m + " is listed more than once", "XTSE0550");
+                }
+                else
+                {
+                    modeNames.Add(mn);
+                }
+            }
+            if (allModes && modeNames.Count > 0 || modeNames.Count == 0 && !allModes)
+            {
+                compileError("mode='#all' cannot be combined with other modes, and the list of modes may not be empty", "XTSE0550");
+            }
+        }
+
+        public override void index(ComponentDeclaration decl, PrincipalStylesheetModule top)
+        {
+            readNameAndModes();
+            if (templateName != null)
+            {
+                top.indexNamedTemplate(decl, templateName);
+            }
+            if (matchText != null)
+            {
+                foreach (StructuredQName m in modeNames)
+                {
+                    top.getRuleManager().obtainMode(m, true);
+                }
+            }
+        }
+
+        protected internal override void prepareAttributes()
+        {
+            readNameAndModes();
+            foreach (AttributeInfo att in attributes())
+            {
+                NodeName attName = att.getNodeName();
+                string value = att.getValue();
+                switch (attName.hasURI(NamespaceUri.NULL) ? attName.getLocalPart() : "")
+                {
+                    case "name":
+                    case "mode":
+                        break;
+                    case "match":
+                        match = makePattern(value, "match");
+                        break;
+                    case "priority":
+                        hasPriority = true;
+                        if (!double.TryParse(Whitespace.trim(value), global::System.Globalization.NumberStyles.AllowLeadingSign | global::System.Globalization.NumberStyles.AllowDecimalPoint,
+                            global::System.Globalization.CultureInfo.InvariantCulture, out priority))
+                        {
+                            compileErrorInAttribute("Invalid numeric value for priority (" + value + ")", "XTSE0530", "priority");
+                        }
+                        break;
+                    case "as":
+                        try
+                        {
+                            requiredType = makeSequenceType(value);
+                        }
+                        catch (XPathException e)
+                        {
+                            compileErrorInAttribute(e, "as");
+                        }
+                        break;
+                    case "visibility":
+                        visibility = interpretVisibilityValue(value, false);
+                        break;
+                    default:
+                        checkUnknownAttribute(attName);
+                        break;
+                }
+            }
+            if (matchText == null)
+            {
+                if (templateName == null)
+                {
+                    compileError("xsl:template must have a name or match attribute (or both)", "XTSE0500");
+                }
+                if (getAttributeValue(NamespaceUri.NULL, "mode") != null || hasPriority)
+                {
+                    compileError("An xsl:template with no match attribute must have no mode or priority attribute", "XTSE0500");
+                }
+            }
+            if (visibility != null && templateName == null)
+            {
+                compileError("An xsl:template with no name must have no visibility attribute", "XTSE0020");
+            }
+        }
+
+        public override void validate(ComponentDeclaration decl)
+        {
+            checkTopLevel("XTSE0010", true);
+            match = (Pattern)typeCheck("match", match);
+        }
+
+        public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
+        {
+            if (templateName != null && getPrincipalStylesheetModule().getNamedTemplate(templateName)?.getSourceElement() != this)
+            {
+                if (match == null)
+                {
+                    return;
+                }
+            }
+            Expression body = compileSequenceConstructor(compilation, decl, true);
+            body.setRetainedStaticContext(body.getLocalRetainedStaticContext() ?? makeRetainedStaticContext());
+            if (requiredType != null)
+            {
+                string name = templateName?.getDisplayName() ?? "match=\"" + matchText + "\"";
+                body = staticTypeCheck(body, requiredType, () => new RoleDiagnostic(RoleDiagnostic.TEMPLATE_RESULT, name, 0, "XTTE0505"));
+            }
+            body = typeCheck("body", body);
+            SlotManager frame = new SlotManager();
+            allocateSlots(body, 0, frame);
+            if (compiledNamedTemplate != null && getPrincipalStylesheetModule().getNamedTemplate(templateName)?.getSourceElement() == this)
+            {
+                NamedTemplate nt = compiledNamedTemplate;
+                nt.setBody(body);
+                nt.setStackFrameMap(frame);
+                nt.setRequiredType(requiredType ?? SequenceType.ANY_SEQUENCE);
+                nt.setPackageData(getPackageData());
+                nt.setSystemId(getSystemId());
+                nt.setLineNumber(getLineNumber());
+                nt.setColumnNumber(getColumnNumber());
+                foreach (NodeInfo child in children())
+                {
+                    if (child is XSLContextItem ci)
+                    {
+                        nt.setContextItemRequirements(ci.getRequiredItemType(), ci.getOptionality());
+                    }
+                }
+                getPackageData().addComponent(nt.makeDeclaringComponent(visibility ?? Visibility.PRIVATE, getPackageData()));
+            }
+            if (match != null)
+            {
+                TemplateRule tr = getCompiledTemplateRule();
+                tr.setMatchPattern(match);
+                tr.setBody(body);
+                tr.setStackFrameMap(frame);
+                tr.setRequiredType(requiredType ?? SequenceType.ANY_SEQUENCE);
+                tr.setLocation(allocateLocation());
+                RuleManager rm = getPrincipalStylesheetModule().getRuleManager();
+                StylesheetModule module = decl.getModule();
+                if (allModes)
+                {
+                    rm.registerRuleForAllModes(match, tr, module.getPrecedence(), module.getMinImportPrecedence(), hasPriority ? priority : (double?)null);
+                }
+                foreach (StructuredQName m in modeNames)
+                {
+                    Mode mode = rm.obtainMode(m, true).getActor();
+                    tr.setMode(mode);
+                    rm.registerRule(match, tr, (SimpleMode)mode, module.getPrecedence(), module.getMinImportPrecedence(), hasPriority ? priority : (double?)null);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,111 @@
+namespace Saxon.Hej.trans
+{
+    using System.Collections.Generic;
+    using Saxon.Hej.lib;
+    using Saxon.Hej.om;
+
+    /// <summary>
+    /// The options of a stylesheet compilation: where errors are reported, how modules are
+    /// fetched, the values of static parameters, the XSLT version, the default collation, and
+    /// the code-generation choices.
+    /// </summary>
+    public class CompilerInfo
+    {
+        private readonly Configuration config;
+        private ErrorReporter errorReporter;
+        private JJ_ResourceResolver resourceResolver;
+        private readonly Dictionary<StructuredQName, GroundedValue> parameters = new Dictionary<StructuredQName, GroundedValue>();
+        private int xsltVersion = 30;
+        private string defaultCollation;
+        private bool justInTimeCompilation;
+        private string targetEdition;
+
+        public CompilerInfo(Configuration config)
+        {
+            this.config = config;
+            targetEdition = config.getEditionCode();
+        }
+
+        /// <summary>A copy of another set of options.</summary>
+        public CompilerInfo(CompilerInfo info)
+        {
+            config = info.config;
+            errorReporter = info.errorReporter;
+            resourceResolver = info.resourceResolver;
+            parameters = new Dictionary<StructuredQName, GroundedValue>(info.parameters);
+            xsltVersion = info.xsltVersion;
+            defaultCollation = info.defaultCollation;
+            justInTimeCompilation = info.justInTimeCompilation;
+            targetEdition = info.targetEdition;
+        }
+
+        public Configuration getConfiguration() => config;
+
+        /// <summary>Where static errors and warnings go; by default a reporter made by the configuration.</summary>
+        public ErrorReporter getErrorReporter() => errorReporter ??= config.makeErrorReporter();
+
+        public void setErrorReporter(ErrorReporter reporter)
+        {
+            errorReporter = reporter;
+        }
+
+        /// <summary>The resolver for xsl:include and xsl:import (and other resources read at compile time), or null for the configuration's.</summary>
+        public JJ_ResourceResolver getResourceResolver() => resourceResolver;
+
+        public void setResourceResolver(JJ_ResourceResolver resolver)
+        {
+            resourceResolver = resolver;
+        }
+
+        /// <summary>Supply the value of a static parameter (null removes it).</summary>
+        public void setParameter(StructuredQName name, GroundedValue value)
+        {
+            if (value == null)
+            {
+                parameters.Remove(name);
+            }
+            else
+            {
+                parameters[name] = value;
+            }
+        }
+
+        public GroundedValue getParameter(StructuredQName name) => parameters.TryGetValue(name, out GroundedValue v) ? v : null;
+
+        public void clearParameters()
+        {
+            parameters.Clear();
+        }
+
+        /// <summary>The XSLT version implemented, times ten: 30, or 40 to enable XSLT 4.0.</summary>
+        public int getXsltVersion() => xsltVersion;
+
+        public void setXsltVersion(int version)
+        {
+            xsltVersion = version;
+        }
+
+        /// <summary>The default collation URI when the stylesheet names none, or null for the codepoint collation.</summary>
+        public string getDefaultCollation() => defaultCollation;
+
+        public void setDefaultCollation(string collation)
+        {
+            defaultCollation = collation;
+        }
+
+        public bool isJustInTimeCompilation() => justInTimeCompilation;
+
+        public void setJustInTimeCompilation(bool jit)
+        {
+            justInTimeCompilation = jit;
+        }
+
+        /// <summary>The edition ("HE", "PE", "EE", "JS") for which code is generated.</summary>
+        public string getTargetEdition() => targetEdition;
+
+        public void setTargetEdition(string edition)
+        {
+            targetEdition = edition;
+        }
+    }
+}
