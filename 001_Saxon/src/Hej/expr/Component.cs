@@ -13,11 +13,10 @@ namespace Saxon.Hej.expr
     {
         private Actor actor;
         private Visibility visibility;
-        private VisibilityProvenance provenance;
         private PackageData containingPackage;
         private PackageData declaringPackage;
         private Component baseComponent;
-        private List<ComponentBinding> bindings = new List<ComponentBinding>();
+        private readonly List<ComponentBinding> bindings = new List<ComponentBinding>();
 
         /// <summary>A component that is a mode; its actor is a Mode.</summary>
         public class M : Component
@@ -32,7 +31,6 @@ namespace Saxon.Hej.expr
             Component c = actor is Mode ? new M() : new Component();
             c.actor = actor;
             c.visibility = visibility;
-            c.provenance = provenance;
             c.containingPackage = containingPackage;
             c.declaringPackage = declaringPackage;
             if (actor.getDeclaringComponent() == null)
@@ -45,14 +43,6 @@ namespace Saxon.Hej.expr
         public Actor getActor() => actor;
 
         public Visibility getVisibility() => visibility;
-
-        public VisibilityProvenance getVisibilityProvenance() => provenance;
-
-        public void setVisibility(Visibility visibility, VisibilityProvenance provenance)
-        {
-            this.visibility = visibility;
-            this.provenance = provenance;
-        }
 
         public PackageData getContainingPackage() => containingPackage;
 
@@ -68,11 +58,6 @@ namespace Saxon.Hej.expr
 
         /// <summary>The bindings of references from this component, indexed by binding slot.</summary>
         public List<ComponentBinding> getComponentBindings() => bindings;
-
-        public void setComponentBindings(List<ComponentBinding> bindings)
-        {
-            this.bindings = bindings;
-        }
 
         public override string ToString() => actor.getSymbolicName().ToString();
     }

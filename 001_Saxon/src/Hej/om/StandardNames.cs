@@ -135,10 +135,8 @@ namespace Saxon.Hej.om
         // Names of XSLT declarations, used as the kinds of symbolic names of components.
         public const int XSL_ACCUMULATOR = 131;
         public const int XSL_ATTRIBUTE_SET = 138;
-        public const int XSL_FUNCTION = 158;
         public const int XSL_KEY = 169;
         public const int XSL_MODE = 185;
-        public const int XSL_PARAM = 199;
         public const int XSL_TEMPLATE = 211;
         public const int XSL_VARIABLE = 218;
 

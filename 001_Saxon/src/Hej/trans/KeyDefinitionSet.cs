@@ -7,15 +7,13 @@ namespace Saxon.Hej.trans
     public class KeyDefinitionSet
     {
         private readonly StructuredQName keyName;
-        private readonly int keySetNumber;
         private readonly List<KeyDefinition> keyDefinitions = new List<KeyDefinition>();
         private string collationName;
         private bool reusable = true;
 
-        public KeyDefinitionSet(StructuredQName keyName, int keySetNumber)
+        public KeyDefinitionSet(StructuredQName keyName)
         {
             this.keyName = keyName;
-            this.keySetNumber = keySetNumber;
         }
 
         /// <summary>Add a declaration; all the declarations of a key must use the same collation (XTSE1220).</summary>
@@ -34,8 +32,6 @@ namespace Saxon.Hej.trans
         }
 
         public StructuredQName getKeyName() => keyName;
-
-        public int getKeySetNumber() => keySetNumber;
 
         public List<KeyDefinition> getKeyDefinitions() => keyDefinitions;
 

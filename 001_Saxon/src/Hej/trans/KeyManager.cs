@@ -28,7 +28,7 @@ namespace Saxon.Hej.trans
         {
             if (!keySets.TryGetValue(keyName, out KeyDefinitionSet set))
             {
-                keySets[keyName] = set = new KeyDefinitionSet(keyName, keySets.Count);
+                keySets[keyName] = set = new KeyDefinitionSet(keyName);
             }
             set.addKeyDefinition(keydef);
             set.setReusable(set.isReusable() && reusable);

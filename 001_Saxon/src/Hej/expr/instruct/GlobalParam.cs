@@ -10,20 +10,12 @@ namespace Saxon.Hej.expr.instruct
     public class GlobalParam : GlobalVariable
     {
         private bool required;
-        private bool isStatic;
 
         public bool isRequiredParam() => required;
 
         public void setRequiredParam(bool required)
         {
             this.required = required;
-        }
-
-        public bool isStaticParam() => isStatic;
-
-        public void setStatic(bool isStatic)
-        {
-            this.isStatic = isStatic;
         }
 
         public override Sequence evaluateVariable(XPathContext context)
