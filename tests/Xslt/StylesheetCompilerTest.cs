@@ -1,8 +1,14 @@
+using System.Collections.Generic;
 using System.IO;
+using Saxon.Ejavax.xml.transform;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
 using Saxon.Hej.style;
 using Saxon.Hej.trans;
+using Saxon.Hej.value;
 using Xunit;
 using static Saxon.Tests.Xslt.XsltTestSupport;
 
@@ -12,11 +18,29 @@ namespace Saxon.Tests.Xslt
     {
         private const string Head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:f='urn:f' exclude-result-prefixes='f'>";
 
-        private static PreparedStylesheet Compile(string body) =>
-            Compilation.compileSingletonPackage(Config, new CompilerInfo(Config), new StreamSource(new StringReader(Head + body + "</xsl:stylesheet>"), "file:///style.xsl"));
+        private static PreparedStylesheet Compile(string body, CompilerInfo info = null) =>
+            Compilation.compileSingletonPackage(Config, info ?? new CompilerInfo(Config), new StreamSource(new StringReader(Head + body + "</xsl:stylesheet>"), "file:///style.xsl"));
 
-        private static string Run(string body, string xml = "<doc/>") =>
-            Transform((c, r) => c.applyTemplates(Doc(xml), r), Compile(body).newController());
+        private static string Run(string body, string xml = "<doc/>", GlobalParameterSet parameters = null)
+        {
+            XsltController controller = Compile(body).newController();
+            if (parameters != null)
+            {
+                controller.initializeController(parameters);
+            }
+            return Transform((c, r) => c.applyTemplates(Doc(xml), r), controller);
+        }
+
+        private static XPathException Error(string body, CompilerInfo info = null) => Assert.Throws<XPathException>(() => Compile(body, info));
+
+        /// <summary>Resolves module URIs to stylesheet texts held in a dictionary.</summary>
+        private sealed class Modules : JJ_ResourceResolver
+        {
+            internal readonly Dictionary<string, string> texts = new Dictionary<string, string>();
+
+            public Source resolve(JJ_ResourceRequest request) =>
+                texts.TryGetValue(request.uri, out string text) ? new StreamSource(new StringReader(text), request.uri) : null;
+        }
 
         [Fact]
         public void TemplateRulesApplyTemplatesValueOfAndLiteralResultElements()
@@ -24,6 +48,98 @@ namespace Saxon.Tests.Xslt
             Assert.Equal("<out n=\"2\"><i>a</i><i>b</i></out>", Run(
                 "<xsl:template match='/'><out n='{count(doc/x)}'><xsl:apply-templates select='doc/x'/></out></xsl:template>" +
                 "<xsl:template match='x'><i><xsl:value-of select='.'/></i></xsl:template>", "<doc><x>a</x><x>b</x></doc>"));
+        }
+
+        [Fact]
+        public void ModesPrioritiesNextMatchAndBuiltInRules()
+        {
+            Assert.Equal("[A]y2z(b)c|<x/>", Run(
+                "<xsl:template match='x' priority='2'>[<xsl:apply-templates mode='m'/>]</xsl:template>" +
+                "<xsl:template match='x'>low</xsl:template>" +
+                "<xsl:template match='text()' mode='m'><xsl:value-of select='upper-case(.)'/></xsl:template>" +
+                "<xsl:template match='y|z'><xsl:value-of select='name()'/><xsl:next-match/></xsl:template>" +
+                "<xsl:template match='z' priority='-1'>(<xsl:value-of select='.'/>)</xsl:template>" +
+                "<xsl:template match='w'>|<xsl:apply-templates mode='copy'/></xsl:template>" +
+                "<xsl:mode name='copy' on-no-match='shallow-copy'/>",
+                "<doc><x>a</x><y>2</y><z>b</z>c<w><x/></w></doc>"));
+        }
+
+        [Fact]
+        public void NamedTemplatesWithParamsTunnelParamsAndContextItem()
+        {
+            Assert.Equal("3:d;7:d;t", Run(
+                "<xsl:template match='/'><xsl:call-template name='f:t'><xsl:with-param name='p' select='3'/><xsl:with-param name='q' select=\"'t'\" tunnel='yes'/></xsl:call-template>" +
+                "<xsl:call-template name='f:t'><xsl:with-param name='p' select='7'/></xsl:call-template><xsl:apply-templates select='doc'><xsl:with-param name='q' select=\"'t'\" tunnel='yes'/></xsl:apply-templates></xsl:template>" +
+                "<xsl:template name='f:t'><xsl:param name='p' as='xs:integer' required='yes' xmlns:xs='http://www.w3.org/2001/XMLSchema'/><xsl:param name='d' select=\"'d'\"/>" +
+                "<xsl:value-of select='$p, $d' separator=':'/>;</xsl:template>" +
+                "<xsl:template match='doc'><xsl:call-template name='inner'/></xsl:template>" +
+                "<xsl:template name='inner'><xsl:param name='q' tunnel='yes'/><xsl:value-of select='$q'/></xsl:template>"));
+            Assert.Equal("XTSE0690", Error("<xsl:template name='a'><xsl:param name='p' required='yes'/></xsl:template><xsl:template name='b'><xsl:call-template name='a'/></xsl:template>").getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE0680", Error("<xsl:template name='a'/><xsl:template name='b'><xsl:call-template name='a'><xsl:with-param name='x' select='1'/></xsl:call-template></xsl:template>").getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE0650", Error("<xsl:template name='b'><xsl:call-template name='none'/></xsl:template>").getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
+        public void LocalAndGlobalVariablesAndGlobalParameters()
+        {
+            GlobalParameterSet ps = new GlobalParameterSet();
+            ps.put(new StructuredQName("", NamespaceUri.NULL, "p"), new StringValue("given"));
+            Assert.Equal("<r>given default 6 <t>tree</t>12</r>", Run(
+                "<xsl:param name='p'/><xsl:param name='d' select=\"'default'\"/><xsl:variable name='g' select='$h * 2'/><xsl:variable name='h' select='3'/>" +
+                "<xsl:variable name='tree'><t>tree</t></xsl:variable>" +
+                "<xsl:template match='/'><xsl:variable name='x' select='$g * 2'/><r><xsl:value-of select='$p, $d, $g'/><xsl:text> </xsl:text><xsl:copy-of select='$tree'/> <xsl:value-of select='$x'/></r></xsl:template>", "<doc/>", ps));
+            Assert.Equal("XTSE0630", Error("<xsl:variable name='v'/><xsl:variable name='v'/>").getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
+        public void ForEachSortAndForEachGroup()
+        {
+            Assert.Equal("c b a|a:1,3;b:2", Run(
+                "<xsl:template match='/'><xsl:for-each select='doc/i'><xsl:sort select='.' order='descending'/><xsl:value-of select='.'/><xsl:if test='position() ne last()'><xsl:text> </xsl:text></xsl:if></xsl:for-each>|" +
+                "<xsl:for-each-group select='doc/i' group-by='@k'><xsl:value-of select='current-grouping-key()'/>:<xsl:value-of select='current-group()/@n' separator=','/>" +
+                "<xsl:if test='position() ne last()'>;</xsl:if></xsl:for-each-group></xsl:template>",
+                "<doc><i k='a' n='1'>a</i><i k='b' n='2'>c</i><i k='a' n='3'>b</i></doc>"));
+        }
+
+        [Fact]
+        public void KeysNumbersAndFunctions()
+        {
+            Assert.Equal("Bob|2.a.|9", Run(
+                "<xsl:key name='k' match='p' use='@id'/>" +
+                "<xsl:function name='f:sq' as='xs:integer' xmlns:xs='http://www.w3.org/2001/XMLSchema'><xsl:param name='n' as='xs:integer'/><xsl:sequence select='$n * $n'/></xsl:function>" +
+                "<xsl:template match='/'><xsl:value-of select=\"key('k', 'b')/@name\"/>|<xsl:apply-templates select='//q'/>|<xsl:value-of select='f:sq(3)'/></xsl:template>" +
+                "<xsl:template match='q'><xsl:number level='multiple' count='p|q' format='1.a.'/></xsl:template>",
+                "<doc><p id='a' name='Al'/><p id='b' name='Bob'><q/></p></doc>"));
+            Assert.Equal("XTSE0740", Error("<xsl:function name='nonamespace'/>").getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
+        public void IterateTryAndAccumulator()
+        {
+            Assert.Equal("6|caught|1,2", Run(
+                "<xsl:accumulator name='count' initial-value='0'><xsl:accumulator-rule match='i' select='$value + 1'/></xsl:accumulator>" +
+                "<xsl:mode use-accumulators='count'/>" +
+                "<xsl:template match='/'><xsl:iterate select='1 to 10'><xsl:param name='sum' select='0'/>" +
+                "<xsl:choose><xsl:when test='$sum ge 5'><xsl:break select='$sum'/></xsl:when><xsl:otherwise><xsl:next-iteration><xsl:with-param name='sum' select='$sum + .'/></xsl:next-iteration></xsl:otherwise></xsl:choose></xsl:iterate>|" +
+                "<xsl:try><xsl:value-of select='1 div 0'/><xsl:catch errors='err:FOAR0001' xmlns:err='http://www.w3.org/2005/xqt-errors'>caught</xsl:catch></xsl:try>|" +
+                "<xsl:value-of select='doc/i/accumulator-after(\"count\")' separator=','/></xsl:template>",
+                "<doc><i/><i/><x/></doc>"));
+        }
+
+        [Fact]
+        public void StaticErrorsGiveTheirCodeAndLine()
+        {
+            XPathException e = Error("\n<xsl:template match='/'>\n<xsl:value-of select='1 +'/></xsl:template>");
+            Assert.Equal("XPST0003", e.getErrorCodeQName().getLocalPart());
+            Assert.Equal(3, e.getLocator().getLineNumber());
+            e = Error("<xsl:template match='/'>\n\n<xsl:sequence select='$undeclared'/></xsl:template>");
+            Assert.Equal("XPST0008", e.getErrorCodeQName().getLocalPart());
+            Assert.Equal(3, e.getLocator().getLineNumber());
+            Assert.Equal("XTSE0010", Error("<xsl:value-of select='1'/>").getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE0090", Error("<xsl:template match='/' bogus='1'/>").getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE0500", Error("<xsl:template/>").getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE0280", Error("<xsl:template name='nope:t'/>").getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE0340", Error("<xsl:template match='a+'/>").getErrorCodeQName().getLocalPart());
         }
     }
 }

@@ -53,7 +53,12 @@ namespace Saxon.Hej.style
         /// <summary>A reference to the variable in scope at the element; XPST0008 if none is.</summary>
         public Expression bindVariable(StructuredQName qName)
         {
-            SourceBinding binding = element.bindVariable(qName);
+            SourceBinding binding = element.bindLocalVariable(qName);
+            if (binding == null && element.bindImplicitVariable(qName) is Expression implicitReference)
+            {
+                return implicitReference;
+            }
+            binding ??= element.getPrincipalStylesheetModule().getGlobalVariableBinding(qName);
             if (binding == null)
             {
                 throw new XPathException("Variable " + qName.getDisplayName() + " has not been declared (or its declaration is not in scope)", "XPST0008", element.allocateLocation()).asStaticError();

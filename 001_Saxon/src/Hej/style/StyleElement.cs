@@ -520,23 +520,39 @@ namespace Saxon.Hej.style
         /// The declaration a variable reference here binds to: a preceding sibling xsl:variable or
         /// xsl:param of this element or of an ancestor, or else a global variable; null if none.
         /// </summary>
-        public SourceBinding bindVariable(StructuredQName qName)
+        public SourceBinding bindVariable(StructuredQName qName) => bindLocalVariable(qName) ?? getPrincipalStylesheetModule()?.getGlobalVariableBinding(qName);
+
+        /// <summary>The local xsl:variable or xsl:param in scope here with this name, or null.</summary>
+        public SourceBinding bindLocalVariable(StructuredQName qName)
         {
             for (NodeImpl n = this; n != null && !(n is XSLModuleRoot); n = n.rawParent)
             {
+                if (n.rawParent is XSLModuleRoot)
+                {
+                    break;
+                }
                 for (NodeImpl sib = n.getPreviousSibling(); sib != null; sib = sib.getPreviousSibling())
                 {
-                    if (sib is XSLGeneralVariable v && !(sib is XSLWithParam) && v.getSourceBinding().getVariableQName().Equals(qName))
+                    if (sib is XSLGeneralVariable v && !(sib is XSLWithParam) && qName.Equals(v.getVariableQName()))
                     {
                         return v.getSourceBinding();
                     }
                 }
-                if (n.rawParent is XSLModuleRoot && n is XSLGeneralVariable)
+            }
+            return null;
+        }
+
+        /// <summary>A reference to a variable an enclosing element declares implicitly ($value in xsl:accumulator-rule), or null.</summary>
+        public Expression bindImplicitVariable(StructuredQName qName)
+        {
+            foreach (StyleElement s in ancestorsOrSelf())
+            {
+                if (s is XSLAccumulatorRule r && qName.hasURI(NamespaceUri.NULL) && qName.getLocalPart() == "value")
                 {
-                    break;
+                    return new LocalVariableReference(r.getValueBinding());
                 }
             }
-            return getPrincipalStylesheetModule()?.getGlobalVariableBinding(qName);
+            return null;
         }
 
         // ---- validation ----
@@ -764,6 +780,10 @@ namespace Saxon.Hej.style
                     e.setRetainedStaticContext(e.getLocalRetainedStaticContext() ?? makeRetainedStaticContext());
                     list.Add(e);
                 }
+            }
+            if (list.Exists(e => e is OnEmptyExpr || e is OnNonEmptyExpr))
+            {
+                return new ConditionalBlock(list.ToArray());
             }
             return list.Count == 0 ? Literal.makeEmptySequence() : list.Count == 1 ? list[0] : new Block(list.ToArray());
         }

@@ -23,6 +23,9 @@ namespace Saxon.Hej.style
         protected Dictionary<StructuredQName, Properties> namedOutputProperties = new Dictionary<StructuredQName, Properties>();
         private FunctionLibraryList functionLibrary;
         private StructuredQName defaultMode;
+        private SelectedElementsSpaceStrippingRule stripperRules;
+        private readonly serialize.CharacterMapIndex characterMapIndex = new serialize.CharacterMapIndex();
+        private readonly DecimalFormatManager decimalFormatManager = new DecimalFormatManager();
 
         public StylesheetPackage(Configuration config) : base(config)
         {
@@ -88,6 +91,21 @@ namespace Saxon.Hej.style
 
         public Properties getNamedOutputProperties(StructuredQName name) =>
             name == null ? defaultOutputProperties : namedOutputProperties.TryGetValue(name, out Properties p) ? p : null;
+
+        /// <summary>The rules of xsl:strip-space and xsl:preserve-space for source documents (by default, keep all whitespace).</summary>
+        public SpaceStrippingRule getStripperRules() => (SpaceStrippingRule)stripperRules ?? NoElementsSpaceStrippingRule.INSTANCE;
+
+        public void addStripperRule(pattern.qname.QNameTest test, bool preserve, int precedence, double priority)
+        {
+            stripperRules ??= new SelectedElementsSpaceStrippingRule();
+            stripperRules.addRule(test, preserve, precedence, priority);
+        }
+
+        /// <summary>The character maps (xsl:character-map) of the package.</summary>
+        public serialize.CharacterMapIndex getCharacterMapIndex() => characterMapIndex;
+
+        /// <summary>The decimal formats (xsl:decimal-format) of the package.</summary>
+        public DecimalFormatManager getDecimalFormatManager() => decimalFormatManager;
 
         /// <summary>Make the executable ready to run this package: its global parameters, library and output properties.</summary>
         public virtual void updatePreparedStylesheet(PreparedStylesheet pss)

@@ -35,6 +35,7 @@ namespace Saxon.Hej.style
         {
             foreach (NodeInfo child in children())
             {
+                (child as StyleElement)?.processAttributes();
                 if (!(child is XSLWithParam))
                 {
                     compileError("Only xsl:with-param is allowed within xsl:call-template", "XTSE0010");
@@ -49,6 +50,10 @@ namespace Saxon.Hej.style
             {
                 compileError("Cannot find a template named " + calledTemplateName.getDisplayName(), "XTSE0650");
                 return;
+            }
+            foreach (NodeInfo p in template.children())
+            {
+                (p as XSLLocalParam)?.processAttributes();
             }
             foreach (NodeInfo p in template.children())
             {

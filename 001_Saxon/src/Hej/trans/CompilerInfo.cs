@@ -19,6 +19,7 @@ namespace Saxon.Hej.trans
         private string defaultCollation;
         private bool justInTimeCompilation;
         private string targetEdition;
+        private bool assertionsEnabled;
 
         public CompilerInfo(Configuration config)
         {
@@ -37,6 +38,7 @@ namespace Saxon.Hej.trans
             defaultCollation = info.defaultCollation;
             justInTimeCompilation = info.justInTimeCompilation;
             targetEdition = info.targetEdition;
+            assertionsEnabled = info.assertionsEnabled;
         }
 
         public Configuration getConfiguration() => config;
@@ -91,6 +93,14 @@ namespace Saxon.Hej.trans
         public void setDefaultCollation(string collation)
         {
             defaultCollation = collation;
+        }
+
+        /// <summary>True if xsl:assert instructions are evaluated (by default they are ignored).</summary>
+        public bool isAssertionsEnabled() => assertionsEnabled;
+
+        public void setAssertionsEnabled(bool enabled)
+        {
+            assertionsEnabled = enabled;
         }
 
         public bool isJustInTimeCompilation() => justInTimeCompilation;

@@ -30,6 +30,19 @@ namespace Saxon.Hej.expr.instruct
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
 
+        public override int getImplementationMethod() => EVALUATE_METHOD | PROCESS_METHOD;
+
+        /// <summary>The node constructed, as the root of a new tree built by the controller's builder.</summary>
+        public override om.Item evaluateItem(XPathContext context)
+        {
+            @event.Builder builder = context.getController().makeBuilder();
+            @event.ComplexContentOutputter output = new @event.ComplexContentOutputter(builder);
+            output.open();
+            process(output, context);
+            output.close();
+            return builder.getCurrentRoot();
+        }
+
         /// <summary>The validation mode (Validation.STRIP, PRESERVE, STRICT, LAX), and the type to validate against, if any.</summary>
         public void setValidationAction(int action, SchemaType type)
         {

@@ -1,0 +1,55 @@
+namespace Saxon.Hej.style
+{
+    using Saxon.Hej.om;
+
+    /// <summary>xsl:decimal-format: the symbols format-number uses, for the default format or a named one.</summary>
+    public class XSLDecimalFormat : StyleElement
+    {
+        private static readonly string[] symbolAttributes = {
+            "decimal-separator", "grouping-separator", "infinity", "minus-sign", "NaN", "percent", "per-mille", "zero-digit", "digit",
+            "pattern-separator", "exponent-separator"
+        };
+
+        public override bool isDeclaration() => true;
+
+        protected internal override void prepareAttributes()
+        {
+            foreach (AttributeInfo att in attributes())
+            {
+                NodeName n = att.getNodeName();
+                string f = n.hasURI(NamespaceUri.NULL) ? n.getLocalPart() : "";
+                if (f == "name")
+                {
+                    makeQName(att.getValue(), "XTSE0280", "name");
+                }
+                else if (System.Array.IndexOf(symbolAttributes, f) >= 0)
+                {
+                    string v = att.getValue();
+                    if (f != "infinity" && f != "NaN" && !(v.Length == 1 || v.Length == 2 && char.IsSurrogatePair(v, 0)))
+                    {
+                        invalidAttribute(f, "a single character");
+                    }
+                }
+                else
+                {
+                    checkUnknownAttribute(n);
+                }
+            }
+        }
+
+        public override void validate(ComponentDeclaration decl)
+        {
+            checkTopLevel("XTSE0010", false);
+            checkEmpty();
+        }
+
+        public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
+        {
+            string name = getAttributeValue(NamespaceUri.NULL, "name");
+            if (name != null)
+            {
+                getPackageData().getDecimalFormatManager().obtainNamedDecimalFormat(makeQName(name, "XTSE0280", "name"));
+            }
+        }
+    }
+}

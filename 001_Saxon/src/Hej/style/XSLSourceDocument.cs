@@ -1,0 +1,40 @@
+namespace Saxon.Hej.style
+{
+    using Saxon.Hej.expr;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.om;
+
+    /// <summary>xsl:source-document: the content is evaluated with the document read from href as the context item.</summary>
+    public class XSLSourceDocument : StyleElement
+    {
+        private Expression href;
+
+        public override bool isInstruction() => true;
+
+        protected internal override bool mayContainSequenceConstructor() => true;
+
+        protected internal override void prepareAttributes()
+        {
+            foreach (AttributeInfo att in attributes())
+            {
+                NodeName n = att.getNodeName();
+                switch (n.hasURI(NamespaceUri.NULL) ? n.getLocalPart() : "")
+                {
+                    case "href": href = makeAttributeValueTemplate(att.getValue(), att); break;
+                    case "streamable": processBooleanAttribute("streamable", att.getValue()); break;
+                    case "use-accumulators": break;
+                    case "validation": XSLElement.checkValidation(this, att.getValue()); break;
+                    case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
+                    default: checkUnknownAttribute(n); break;
+                }
+            }
+            if (href == null)
+            {
+                reportAbsence("href");
+            }
+        }
+
+        public override Expression compile(Compilation exec, ComponentDeclaration decl) =>
+            new SourceDocument(href, compileSequenceConstructor(exec, decl, false), getConfiguration().getParseOptions());
+    }
+}
