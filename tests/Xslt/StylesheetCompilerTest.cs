@@ -127,6 +127,34 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void IncludeAndImportWithPrecedencesAndApplyImports()
+        {
+            Modules modules = new Modules();
+            modules.texts["urn:imp"] = Head + "<xsl:template match='x'>imported</xsl:template><xsl:template match='y'>y-imported</xsl:template></xsl:stylesheet>";
+            modules.texts["urn:inc"] = Head + "<xsl:template match='y'>y-included</xsl:template></xsl:stylesheet>";
+            CompilerInfo info = new CompilerInfo(Config);
+            info.setResourceResolver(modules);
+            PreparedStylesheet pss = Compile("<xsl:import href='urn:imp'/><xsl:include href='urn:inc'/>" +
+                "<xsl:template match='x'>main(<xsl:apply-imports/>)</xsl:template>", info);
+            Assert.Equal("main(imported)y-included", Transform((c, r) => c.applyTemplates(Doc("<doc><x/><y/></doc>"), r), pss.newController()));
+            modules.texts["urn:self"] = Head + "<xsl:include href='urn:self'/></xsl:stylesheet>";
+            Assert.Equal("XTSE0180", Error("<xsl:include href='urn:self'/>", info).getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
+        public void UseWhenStaticParametersTextValueTemplatesAndCurrent()
+        {
+            string body = "<xsl:param name='debug' static='yes' select='false()'/>" +
+                "<xsl:template match='/' use-when='$debug'>debug</xsl:template>" +
+                "<xsl:template match='/' use-when='not($debug)' expand-text='yes'>{system-property('xsl:version')} {count(//x[@n = current()//x[1]/@n])}" +
+                "<xsl:element name='e{1+1}'><xsl:attribute name='a' select='1, 2'/></xsl:element></xsl:template>";
+            Assert.Equal("3.0 2<e2 a=\"1 2\"/>", Run(body, "<doc><x n='1'/><x n='1'/></doc>"));
+            CompilerInfo info = new CompilerInfo(Config);
+            info.setParameter(new StructuredQName("", NamespaceUri.NULL, "debug"), BooleanValue.TRUE);
+            Assert.Equal("debug", Transform((c, r) => c.applyTemplates(Doc("<doc/>"), r), Compile(body, info).newController()));
+        }
+
+        [Fact]
         public void StaticErrorsGiveTheirCodeAndLine()
         {
             XPathException e = Error("\n<xsl:template match='/'>\n<xsl:value-of select='1 +'/></xsl:template>");

@@ -435,7 +435,7 @@ namespace Saxon.Hej.style
                 StructuredQName attName = att?.getNodeName().getStructuredQName();
                 Expression exp = ExpressionTool.make(expression, getStaticContext(attName), 0, Tokenizer.END_OF_INPUT, null);
                 exp.setRetainedStaticContext(makeRetainedStaticContext());
-                return exp;
+                return bindCurrentItem(exp);
             }
             catch (XPathException e)
             {
@@ -452,6 +452,13 @@ namespace Saxon.Hej.style
                 ExpressionContext env = getStaticContext(new StructuredQName("", NamespaceUri.NULL, attributeName));
                 Pattern p = (Pattern)getConfiguration().newExpressionParser("PATTERN", false, env).parse(pattern, 0, Tokenizer.END_OF_INPUT, env);
                 ExpressionTool.setDeepRetainedStaticContext(p, makeRetainedStaticContext());
+                List<Operand> calls = findCurrentCalls(p);
+                if (calls.Count > 0)
+                {
+                    LocalVariableBinding current = new LocalVariableBinding(new StructuredQName("saxon", NamespaceUri.SAXON, "current"), SequenceType.SINGLE_ITEM);
+                    calls.ForEach(o => o.setChildExpression(new LocalVariableReference(current)));
+                    p = new PatternThatSetsCurrent(p, current);
+                }
                 p.setLocation(allocateLocation());
                 return p;
             }
@@ -462,12 +469,52 @@ namespace Saxon.Hej.style
             }
         }
 
+        /// <summary>The expression with its calls on current() bound to a variable holding the context item outside it.</summary>
+        private Expression bindCurrentItem(Expression exp)
+        {
+            if (exp.isCallOn(typeof(functions.Current)))
+            {
+                return new ContextItemExpression();
+            }
+            List<Operand> calls = findCurrentCalls(exp);
+            if (calls.Count == 0)
+            {
+                return exp;
+            }
+            LetExpression let = new LetExpression();
+            let.setVariableQName(new StructuredQName("saxon", NamespaceUri.SAXON, "current"));
+            let.setRequiredType(SequenceType.SINGLE_ITEM);
+            let.setSequence(new ContextItemExpression());
+            calls.ForEach(o => o.setChildExpression(new LocalVariableReference(let)));
+            let.setAction(exp);
+            let.setRetainedStaticContext(makeRetainedStaticContext());
+            return let;
+        }
+
+        /// <summary>The operands within the expression whose child is a call on current().</summary>
+        private static List<Operand> findCurrentCalls(Expression exp)
+        {
+            List<Operand> calls = new List<Operand>();
+            foreach (Operand o in exp.operands())
+            {
+                if (o.getChildExpression().isCallOn(typeof(functions.Current)))
+                {
+                    calls.Add(o);
+                }
+                else
+                {
+                    calls.AddRange(findCurrentCalls(o.getChildExpression()));
+                }
+            }
+            return calls;
+        }
+
         /// <summary>Make the expression for an attribute value template.</summary>
         public Expression makeAttributeValueTemplate(string avt, AttributeInfo att)
         {
             try
             {
-                return AttributeValueTemplate.make(avt, getStaticContext(att.getNodeName().getStructuredQName()));
+                return bindCurrentItem(AttributeValueTemplate.make(avt, getStaticContext(att.getNodeName().getStructuredQName())));
             }
             catch (XPathException e)
             {
@@ -840,11 +887,11 @@ namespace Saxon.Hej.style
             return v;
         }
 
-        private Expression makeTextValueTemplate(string text)
+        protected internal Expression makeTextValueTemplate(string text)
         {
             try
             {
-                return AttributeValueTemplate.make(text, getStaticContext());
+                return bindCurrentItem(AttributeValueTemplate.make(text, getStaticContext()));
             }
             catch (XPathException e)
             {

@@ -40,7 +40,7 @@ namespace Saxon.Hej.style
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
             string text = getUnicodeStringValue().ToString();
-            Expression content = isExpandingText() ? AttributeValueTemplate.make(text, getStaticContext()) : new StringLiteral(text);
+            Expression content = isExpandingText() ? makeTextValueTemplate(text) : new StringLiteral(text);
             return new ValueOf(content, disable, true);
         }
     }
