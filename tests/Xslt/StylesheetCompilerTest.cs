@@ -92,12 +92,14 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
-        public void ForEachSortAndForEachGroup()
+        public void ForEachSortForEachGroupAndMerge()
         {
-            Assert.Equal("c b a|a:1,3;b:2", Run(
+            Assert.Equal("c b a|b:2;a:1,3|1a 2ab 3b", Run(
                 "<xsl:template match='/'><xsl:for-each select='doc/i'><xsl:sort select='.' order='descending'/><xsl:value-of select='.'/><xsl:if test='position() ne last()'><xsl:text> </xsl:text></xsl:if></xsl:for-each>|" +
-                "<xsl:for-each-group select='doc/i' group-by='@k'><xsl:value-of select='current-grouping-key()'/>:<xsl:value-of select='current-group()/@n' separator=','/>" +
-                "<xsl:if test='position() ne last()'>;</xsl:if></xsl:for-each-group></xsl:template>",
+                "<xsl:for-each-group select='doc/i' group-by='@k'><xsl:sort select='current-grouping-key()' order='descending'/><xsl:value-of select='current-grouping-key()'/>:<xsl:value-of select='current-group()/@n' separator=','/>" +
+                "<xsl:if test='position() ne last()'>;</xsl:if></xsl:for-each-group>|" +
+                "<xsl:merge><xsl:merge-source name='a' select='1 to 2'><xsl:merge-key select='.'/></xsl:merge-source><xsl:merge-source name='b' select='2 to 3'><xsl:merge-key select='.'/></xsl:merge-source>" +
+                "<xsl:merge-action><xsl:value-of select=\"current-merge-key(), 'a'[exists(current-merge-group('a'))], 'b'[exists(current-merge-group('b'))]\" separator=''/><xsl:if test='current-merge-key() lt 3'><xsl:text> </xsl:text></xsl:if></xsl:merge-action></xsl:merge></xsl:template>",
                 "<doc><i k='a' n='1'>a</i><i k='b' n='2'>c</i><i k='a' n='3'>b</i></doc>"));
         }
 

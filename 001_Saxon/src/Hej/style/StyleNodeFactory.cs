@@ -111,6 +111,10 @@ namespace Saxon.Hej.style
                 case "include": return new XSLInclude();
                 case "iterate": return new XSLIterate();
                 case "key": return new XSLKey();
+                case "merge": return new XSLMerge();
+                case "merge-action": return new XSLMergeAction();
+                case "merge-key": return new XSLMergeKey();
+                case "merge-source": return new XSLMergeSource();
                 case "message": return new XSLMessage();
                 case "mode": return new XSLMode();
                 case "namespace": return new XSLNamespace();

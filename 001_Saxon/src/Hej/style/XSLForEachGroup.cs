@@ -67,13 +67,6 @@ namespace Saxon.Hej.style
         public override void validate(ComponentDeclaration decl)
         {
             checkSortComesFirst(this);
-            foreach (NodeInfo child in children())
-            {
-                if (child is XSLSort s)
-                {
-                    s.compileError("Sorting the groups of xsl:for-each-group is not available in this processor", "XTSE0010");
-                }
-            }
             select = typeCheck("select", select);
             key = typeCheck("group", key);
         }
@@ -89,6 +82,7 @@ namespace Saxon.Hej.style
             }
             ForEachGroup feg = new ForEachGroup(select, compileSequenceConstructor(exec, decl, false), algorithm, key, collator, null);
             feg.setComposite(composite);
+            feg.setSortKeyDefinitions(XSLSort.makeSortKeys(this, exec, decl));
             return feg;
         }
     }

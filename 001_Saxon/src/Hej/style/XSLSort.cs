@@ -64,8 +64,8 @@ namespace Saxon.Hej.style
             return sk;
         }
 
-        /// <summary>The select expression sorted by the xsl:sort children of the element, or unchanged if it has none.</summary>
-        public static Expression makeSortedSequence(StyleElement parent, Expression select, Compilation exec, ComponentDeclaration decl)
+        /// <summary>The sort keys of the xsl:sort children of an element, or null if it has none.</summary>
+        public static SortKeyDefinitionList makeSortKeys(StyleElement parent, Compilation exec, ComponentDeclaration decl)
         {
             List<SortKeyDefinition> keys = new List<SortKeyDefinition>();
             foreach (NodeInfo child in parent.children())
@@ -75,7 +75,11 @@ namespace Saxon.Hej.style
                     keys.Add(s.getSortKeyDefinition(exec, decl));
                 }
             }
-            return keys.Count == 0 ? select : new SortExpression(select, new SortKeyDefinitionList(keys.ToArray()));
+            return keys.Count == 0 ? null : new SortKeyDefinitionList(keys.ToArray());
         }
+
+        /// <summary>The select expression sorted by the xsl:sort children of the element, or unchanged if it has none.</summary>
+        public static Expression makeSortedSequence(StyleElement parent, Expression select, Compilation exec, ComponentDeclaration decl) =>
+            makeSortKeys(parent, exec, decl) is SortKeyDefinitionList keys ? new SortExpression(select, keys) : select;
     }
 }
