@@ -111,6 +111,8 @@ namespace Saxon.Hej.style
                 case "include": return new XSLInclude();
                 case "iterate": return new XSLIterate();
                 case "key": return new XSLKey();
+                case "map": return new XSLMap();
+                case "map-entry": return new XSLMapEntry();
                 case "merge": return new XSLMerge();
                 case "merge-action": return new XSLMergeAction();
                 case "merge-key": return new XSLMergeKey();
