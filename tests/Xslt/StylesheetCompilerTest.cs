@@ -158,6 +158,17 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void SimplifiedStylesheetNamespaceAliasAndShadowAttributes()
+        {
+            PreparedStylesheet simplified = Compilation.compileSingletonPackage(Config, new CompilerInfo(Config), new StreamSource(new StringReader(
+                "<out xsl:version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:value-of select='count(//x)'/></out>"), "file:///s.xsl"));
+            Assert.Equal("<out>2</out>", Transform((c, r) => c.applyTemplates(Doc("<doc><x/><x/></doc>"), r), simplified.newController()));
+            Assert.Equal("<xsl:stylesheet xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">2</xsl:stylesheet>", Run(
+                "<xsl:namespace-alias stylesheet-prefix='a' result-prefix='xsl' xmlns:a='urn:alias'/><xsl:param name='sel' static='yes' select=\"'x'\"/>" +
+                "<xsl:template match='/'><a:stylesheet xmlns:a='urn:alias'><xsl:value-of _select='count(//{$sel})'/></a:stylesheet></xsl:template>", "<doc><x/><x/></doc>"));
+        }
+
+        [Fact]
         public void StaticErrorsGiveTheirCodeAndLine()
         {
             XPathException e = Error("\n<xsl:template match='/'>\n<xsl:value-of select='1 +'/></xsl:template>");

@@ -181,9 +181,21 @@ namespace Saxon.Hej.style
                 {
                     continue;
                 }
-                string useWhen = se.getAttributeValue(se.isInXsltNamespace() ? NamespaceUri.NULL : NamespaceUri.XSLT, "use-when");
                 try
                 {
+                    if (se.isInXsltNamespace())
+                    {
+                        foreach (AttributeInfo att in new List<AttributeInfo>(se.attributes()))
+                        {
+                            string local = att.getNodeName().getLocalPart();
+                            if (att.getNodeName().hasURI(NamespaceUri.NULL) && local.Length > 1 && local[0] == '_')
+                            {
+                                se.addAttribute(new NoNamespaceName(local.Substring(1)), type.BuiltInAtomicType.UNTYPED_ATOMIC,
+                                    new UseWhenStaticContext(this, se).evaluateAvt(att.getValue()), 0, false);
+                            }
+                        }
+                    }
+                    string useWhen = se.getAttributeValue(se.isInXsltNamespace() ? NamespaceUri.NULL : NamespaceUri.XSLT, "use-when");
                     if (useWhen != null && !ExpressionTool.effectiveBooleanValue(new UseWhenStaticContext(this, se).evaluate(useWhen).iterate()))
                     {
                         kid.delete();

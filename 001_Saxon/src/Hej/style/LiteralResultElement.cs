@@ -81,12 +81,14 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
+            PrincipalStylesheetModule psm = getPrincipalStylesheetModule();
             NamespaceMap active = NamespaceMap.emptyMap();
             foreach (NamespaceBinding b in getAllNamespaces())
             {
                 if (!isExcludedNamespace(b.getNamespaceUri()) || b.getPrefix() == getPrefix() && b.getNamespaceUri().Equals(getNamespaceUri()))
                 {
-                    active = active.put(b.getPrefix(), b.getNamespaceUri());
+                    var alias = psm.getNamespaceAlias(b.getNamespaceUri());
+                    active = alias == null ? active.put(b.getPrefix(), b.getNamespaceUri()) : alias.Value.uri.isEmpty() ? active : active.put(alias.Value.prefix, alias.Value.uri);
                 }
             }
             List<Expression> content = new List<Expression>();
@@ -100,13 +102,20 @@ namespace Saxon.Hej.style
                 {
                     active = active.put(name.getPrefix(), name.getNamespaceUri());
                 }
-                FixedAttribute fa = new FixedAttribute(new FingerprintedQName(name.getPrefix(), name.getNamespaceUri(), name.getLocalPart()), value);
+                FixedAttribute fa = new FixedAttribute(aliased(name, true), value);
                 fa.setLocation(allocateLocation());
                 content.Add(fa);
             }
             content.Add(compileSequenceConstructor(exec, decl, false));
-            NodeName elementName = new FingerprintedQName(getPrefix(), getNamespaceUri(), getLocalPart());
-            return new FixedElement(elementName, active, inheritNamespaces, Block.makeBlock(content));
+            return new FixedElement(aliased(getNodeName(), false), active, inheritNamespaces, Block.makeBlock(content));
+        }
+
+        /// <summary>The name, in the namespace (and with the prefix) of its namespace alias if it has one.</summary>
+        private NodeName aliased(NodeName name, bool attribute)
+        {
+            var alias = attribute && name.hasURI(NamespaceUri.NULL) ? null : getPrincipalStylesheetModule().getNamespaceAlias(name.getNamespaceUri());
+            return alias == null ? new FingerprintedQName(name.getPrefix(), name.getNamespaceUri(), name.getLocalPart())
+                : new FingerprintedQName(alias.Value.prefix, alias.Value.uri, name.getLocalPart());
         }
 
         /// <summary>

@@ -20,6 +20,7 @@ namespace Saxon.Hej.style
         private readonly Dictionary<StructuredQName, ComponentDeclaration> templateIndex = new Dictionary<StructuredQName, ComponentDeclaration>();
         private readonly Dictionary<SymbolicName.F, ComponentDeclaration> functionIndex = new Dictionary<SymbolicName.F, ComponentDeclaration>();
         private readonly Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)> attributeSets = new Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)>();
+        private readonly Dictionary<NamespaceUri, (string prefix, NamespaceUri uri, int precedence)> namespaceAliases = new Dictionary<NamespaceUri, (string, NamespaceUri, int)>();
         private FunctionLibraryList functionLibrary;
 
         public PrincipalStylesheetModule(XSLPackage node) : base(node, null)
@@ -193,6 +194,29 @@ namespace Saxon.Hej.style
         public XSLFunction getFunction(SymbolicName.F name) => functionIndex.TryGetValue(name, out ComponentDeclaration d) ? (XSLFunction)d.getSourceElement() : null;
 
         public IEnumerable<ComponentDeclaration> getFunctionDeclarations() => functionIndex.Values;
+
+        // ---- namespace aliases ----
+
+        /// <summary>Record an xsl:namespace-alias; of two for one namespace, the higher precedence wins (equal precedence, XTSE0810).</summary>
+        public void addNamespaceAlias(ComponentDeclaration decl, NamespaceUri stylesheetUri, string resultPrefix, NamespaceUri resultUri)
+        {
+            if (namespaceAliases.TryGetValue(stylesheetUri, out var other))
+            {
+                if (other.precedence == decl.getPrecedence() && !other.uri.Equals(resultUri))
+                {
+                    decl.getSourceElement().compileError("Conflicting namespace aliases for " + stylesheetUri, "XTSE0810");
+                }
+                if (other.precedence > decl.getPrecedence())
+                {
+                    return;
+                }
+            }
+            namespaceAliases[stylesheetUri] = (resultPrefix, resultUri, decl.getPrecedence());
+        }
+
+        /// <summary>The prefix and namespace that literal result elements in the namespace are output with, or null if it has no alias.</summary>
+        public (string prefix, NamespaceUri uri)? getNamespaceAlias(NamespaceUri uri) =>
+            namespaceAliases.TryGetValue(uri, out var a) ? (a.prefix, a.uri) : ((string, NamespaceUri)?)null;
 
         // ---- attribute sets ----
 

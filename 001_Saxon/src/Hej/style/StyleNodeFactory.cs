@@ -120,6 +120,7 @@ namespace Saxon.Hej.style
                 case "message": return new XSLMessage();
                 case "mode": return new XSLMode();
                 case "namespace": return new XSLNamespace();
+                case "namespace-alias": return new XSLNamespaceAlias();
                 case "next-iteration": return new XSLNextIteration();
                 case "next-match": return new XSLNextMatch();
                 case "number": return new XSLNumber();

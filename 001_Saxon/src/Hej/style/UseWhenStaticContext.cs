@@ -45,9 +45,13 @@ namespace Saxon.Hej.style
         }
 
         /// <summary>Evaluate an expression in this context, with the element's namespaces: use-when and static variables.</summary>
-        public GroundedValue evaluate(string text)
+        public GroundedValue evaluate(string text) => evaluate(ExpressionTool.make(text, this, 0, expr.parser.Tokenizer.END_OF_INPUT, null));
+
+        /// <summary>Evaluate an attribute value template in this context (a shadow attribute).</summary>
+        public string evaluateAvt(string avt) => evaluate(AttributeValueTemplate.make(avt, this)).head()?.getStringValue() ?? "";
+
+        private GroundedValue evaluate(Expression exp)
         {
-            Expression exp = ExpressionTool.make(text, this, 0, expr.parser.Tokenizer.END_OF_INPUT, null);
             SlotManager frame = new SlotManager();
             ExpressionTool.allocateSlots(exp, 0, frame);
             XPathContextMajor context = new Controller(getConfiguration()).newXPathContext();
