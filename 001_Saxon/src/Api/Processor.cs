@@ -9,11 +9,32 @@ namespace Saxon.Api
     public class Processor
     {
         private readonly Configuration config;
+        private readonly Saxon.Hej.s9api.Processor jProcessor;
 
         /// <summary>A processor of the open, unlicensed edition.</summary>
         public Processor()
         {
             config = new Configuration();
+            jProcessor = new Saxon.Hej.s9api.Processor(config);
+        }
+
+        /// <summary>The engine processor underneath this one, sharing its Configuration.</summary>
+        public Saxon.Hej.s9api.Processor JProcessor => jProcessor;
+
+        /// <summary>A serializer writing to the given writer.</summary>
+        public Serializer NewSerializer(System.IO.TextWriter writer)
+        {
+            Serializer s = new Serializer(jProcessor.newSerializer());
+            s.SetOutputWriter(writer);
+            return s;
+        }
+
+        /// <summary>A serializer writing to the given stream.</summary>
+        public Serializer NewSerializer(System.IO.Stream stream)
+        {
+            Serializer s = new Serializer(jProcessor.newSerializer());
+            s.SetOutputStream(stream);
+            return s;
         }
 
         /// <summary>The engine Configuration underneath this processor.</summary>

@@ -20,5 +20,16 @@ namespace Saxon.Api
 
         /// <summary>The engine item type this wraps.</summary>
         public ItemType Unwrap() => type;
+
+        /// <summary>The API item type for an engine item type: an atomic type, or else the most general type of its kind (node, map, array, function, item).</summary>
+        internal static XdmItemType MakeXdmItemType(ItemType type, Saxon.Hej.Configuration config) => type switch
+        {
+            AtomicType atomic => new XdmAtomicType(atomic, config),
+            Saxon.Hej.pattern.nodetest.NodeTest => XdmAnyNodeType.Instance,
+            Saxon.Hej.ma.arrays.ArrayItemType => XdmAnyArrayType.Instance,
+            Saxon.Hej.ma.map.MapType => XdmAnyMapType.Instance,
+            FunctionItemType => XdmAnyFunctionType.Instance,
+            _ => XdmAnyItemType.Instance
+        };
     }
 }

@@ -1,0 +1,25 @@
+namespace Saxon.Hej.s9api
+{
+    using Saxon.Hej.lib;
+
+    /// <summary>
+    /// The engine side of the API: a Configuration and the factories of compilers, builders and
+    /// serializers that work with it.
+    /// </summary>
+    public class Processor
+    {
+        private readonly Configuration config;
+
+        public Processor(Configuration config)
+        {
+            this.config = config;
+        }
+
+        public Configuration getUnderlyingConfiguration() => config;
+
+        public T getConfigurationProperty<T>(Feature<T> feature) => config.getConfigurationProperty(feature);
+
+        /// <summary>A new serializer with no destination set yet.</summary>
+        public Serializer newSerializer() => new Serializer(this);
+    }
+}
