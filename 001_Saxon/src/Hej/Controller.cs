@@ -183,6 +183,25 @@ namespace Saxon.Hej
             traceFunctionDestination = destination;
         }
 
+        private UnparsedTextURIResolver unparsedTextResolver;
+        private int schemaValidationMode = Validation.DEFAULT;
+
+        /// <summary>The resolver asked first for the text read by unparsed-text() and its kin; null if none.</summary>
+        public UnparsedTextURIResolver getUnparsedTextURIResolver() => unparsedTextResolver;
+
+        public void setUnparsedTextURIResolver(UnparsedTextURIResolver resolver)
+        {
+            unparsedTextResolver = resolver;
+        }
+
+        /// <summary>The schema validation (a <see cref="Validation"/> code) applied to source documents of this execution.</summary>
+        public int getSchemaValidationMode() => schemaValidationMode;
+
+        public void setSchemaValidationMode(int mode)
+        {
+            schemaValidationMode = mode;
+        }
+
         /// <summary>A new outermost dynamic context for evaluating expressions under this controller.</summary>
         public XPathContextMajor newXPathContext() => new XPathContextMajor(this);
     }

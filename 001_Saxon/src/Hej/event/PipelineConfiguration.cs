@@ -58,6 +58,16 @@ namespace Saxon.Hej.@event
 
         public bool isXSLT() => hostLanguage == Saxon.Api.HostLanguage.XSLT;
 
+        private Controller controller;
+
+        /// <summary>The controller of the execution this pipeline belongs to, or null.</summary>
+        public Controller getController() => controller;
+
+        public void setController(Controller controller)
+        {
+            this.controller = controller;
+        }
+
         public CopyInformee getCopyInformee() => copyInformee;
 
         public void setCopyInformee(CopyInformee informee)

@@ -52,6 +52,14 @@ namespace Saxon.Hej.functions
                 }
             }
             Configuration config = context.getConfiguration();
+            TextReader supplied = context.getController()?.getUnparsedTextURIResolver()?.resolve(new Uri(uri), encoding, config);
+            if (supplied != null)
+            {
+                using (supplied)
+                {
+                    return readFile(config.getValidCharacterChecker(), supplied, false);
+                }
+            }
             JJ_ResourceRequest request = new JJ_ResourceRequest { uri = uri, baseUri = getStaticBaseUriString(), relativeUri = href, nature = TEXT_NATURE };
             Source source;
             try

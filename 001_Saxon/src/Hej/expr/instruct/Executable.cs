@@ -14,7 +14,7 @@ namespace Saxon.Hej.expr.instruct
     {
         private readonly Configuration config;
         private readonly Dictionary<StructuredQName, GlobalParam> globalParams = new Dictionary<StructuredQName, GlobalParam>();
-        private Properties primarySerializationProperties = new Properties();
+        private serialize.SerializationProperties primarySerializationProperties = new serialize.SerializationProperties();
         private FunctionLibraryList functionLibrary;
         private bool schemaAware;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
@@ -41,11 +41,11 @@ namespace Saxon.Hej.expr.instruct
         }
 
         /// <summary>The serialization properties of the principal output (the unnamed xsl:output).</summary>
-        public Properties getPrimarySerializationProperties() => primarySerializationProperties;
+        public serialize.SerializationProperties getPrimarySerializationProperties() => primarySerializationProperties;
 
         public void setPrimarySerializationProperties(Properties properties)
         {
-            primarySerializationProperties = properties;
+            primarySerializationProperties = new serialize.SerializationProperties(properties);
         }
 
         public FunctionLibraryList getFunctionLibrary() => functionLibrary;
