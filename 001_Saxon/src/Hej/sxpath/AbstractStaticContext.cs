@@ -108,8 +108,8 @@ namespace Saxon.Hej.sxpath
 
         public abstract NamespaceResolver getNamespaceResolver();
 
-        /// <summary>The library set by setFunctionLibrary, or else the standard fn: functions of the language level.</summary>
-        public virtual FunctionLibrary getFunctionLibrary() => functionLibrary ?? config.getXPathFunctionSet(xpathLanguageLevel);
+        /// <summary>The library set by setFunctionLibrary, or else the standard functions of the language level (fn:, xs: constructors, ...).</summary>
+        public virtual FunctionLibrary getFunctionLibrary() => functionLibrary ?? config.makeStandardFunctionLibrary(xpathLanguageLevel);
 
         /// <summary>A reference to a variable declared outside the expression; this context declares none (XPST0008).</summary>
         public virtual Expression bindVariable(om.StructuredQName qName) =>
