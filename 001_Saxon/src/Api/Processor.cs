@@ -21,6 +21,9 @@ namespace Saxon.Api
         /// <summary>The engine processor underneath this one, sharing its Configuration.</summary>
         public Saxon.Hej.s9api.Processor JProcessor => jProcessor;
 
+        /// <summary>A new compiler of XSLT stylesheets.</summary>
+        public XsltCompiler NewXsltCompiler() => new XsltCompiler(this);
+
         /// <summary>A serializer writing to the given writer.</summary>
         public Serializer NewSerializer(System.IO.TextWriter writer)
         {

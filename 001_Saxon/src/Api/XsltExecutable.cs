@@ -9,7 +9,6 @@ using Saxon.Hej.trans;
 using Saxon.Hej.om;
 using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
-using Saxon.Java.Impl.Util.Function;
 using Saxon.Ejava.util;
 using Saxon.Ejava.util.function;
 using Saxon.Ejavax.xml.transform;
@@ -20,8 +19,6 @@ using Saxon.Hej.s9api;
 using Saxon.Hej.trans.packages;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.z;
-using Saxon.Hej.orbit;
-using Saxon.Hej.Query;
 
 using Action = Saxon.Hej.s9api.Action;
 

@@ -18,9 +18,7 @@ using Saxon.Hej.trans;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.z;
 using Saxon.Hej.lib;
-using Saxon.Hej.Query;
 using Saxon.Hej.style;
-using Saxon.Java.Impl.Util.Function;
 using FileNotFoundException = System.IO.FileNotFoundException;
 using XmlReaderResource = Saxon.Api.Support.XmlReaderResource;
 

@@ -19,6 +19,9 @@ namespace Saxon.Hej.s9api
 
         public T getConfigurationProperty<T>(Feature<T> feature) => config.getConfigurationProperty(feature);
 
+        /// <summary>A new compiler of XSLT stylesheets.</summary>
+        public XsltCompiler newXsltCompiler() => new XsltCompiler(this);
+
         /// <summary>A new serializer with no destination set yet.</summary>
         public Serializer newSerializer() => new Serializer(this);
     }

@@ -104,5 +104,46 @@ namespace Saxon.Hej.style
                 }
             }
         }
+
+        private string packageName;
+        private trans.packages.PackageVersion packageVersion;
+
+        /// <summary>The name of the package (the name of xsl:package), or null.</summary>
+        public string getPackageName() => packageName;
+
+        public void setPackageName(string name)
+        {
+            packageName = name;
+        }
+
+        public trans.packages.PackageVersion getPackageVersion() => packageVersion;
+
+        public void setPackageVersion(trans.packages.PackageVersion version)
+        {
+            packageVersion = version;
+        }
+
+        /// <summary>Write the package in exported form: its name and version, then each component with its compiled body.</summary>
+        public virtual void export(trace.ExpressionPresenter presenter)
+        {
+            presenter.startElement("package");
+            if (packageName != null)
+            {
+                presenter.emitAttribute("name", packageName);
+            }
+            if (packageVersion != null)
+            {
+                presenter.emitAttribute("packageVersion", packageVersion.ToString());
+            }
+            foreach (Component c in componentIndex.Values)
+            {
+                presenter.startElement("co");
+                presenter.emitAttribute("id", c.getActor().getSymbolicName().ToString());
+                presenter.emitAttribute("vis", c.getVisibility().ToString().ToLowerInvariant());
+                c.getActor().getBody()?.export(presenter);
+                presenter.endElement();
+            }
+            presenter.endElement();
+        }
     }
 }

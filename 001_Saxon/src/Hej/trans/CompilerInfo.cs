@@ -107,5 +107,18 @@ namespace Saxon.Hej.trans
         {
             targetEdition = edition;
         }
+
+        private readonly packages.PackageLibrary packageLibrary = new packages.PackageLibrary();
+        private type.Schema preloadedSchema;
+
+        /// <summary>The library packages that xsl:use-package declarations may name.</summary>
+        public packages.PackageLibrary getPackageLibrary() => packageLibrary;
+
+        /// <summary>Make the components of a schema available to a schema-aware compilation: a licensed feature.</summary>
+        public void preLoadSchema(string targetNamespace, type.Schema schema)
+        {
+            config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "schema-aware XSLT", -1);
+            preloadedSchema = schema;
+        }
     }
 }

@@ -1,0 +1,141 @@
+namespace Saxon.Hej.s9api
+{
+    using System.Collections.Generic;
+    using Saxon.Api;
+    using Saxon.Ejavax.xml.transform;
+    using Saxon.Hej.@event;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.om;
+    using Saxon.Hej.serialize;
+    using Saxon.Hej.trans;
+    using Saxon.Hej.tree.tiny;
+
+    /// <summary>
+    /// A loaded stylesheet, run in the XSLT 3.0 style: stylesheet parameters and a global context
+    /// item are set once, then templates are applied to any value, or a named template is called,
+    /// any number of times.
+    /// </summary>
+    public class Xslt30Transformer : AbstractXsltTransformer
+    {
+        private bool parametersSet;
+
+        internal Xslt30Transformer(Processor processor, XsltController controller) : base(processor, controller)
+        {
+        }
+
+        /// <summary>Supply the stylesheet parameters; this may be done only once, before the first transformation.</summary>
+        public void setStylesheetParameters(IDictionary<QName, XdmValue> parameters)
+        {
+            if (parametersSet)
+            {
+                throw new SaxonApiException("The stylesheet parameters have already been set");
+            }
+            GlobalParameterSet set = new GlobalParameterSet();
+            foreach (KeyValuePair<QName, XdmValue> p in parameters)
+            {
+                set.put(p.Key.GetStructuredQName(), p.Value.Unwrap());
+            }
+            try
+            {
+                controller.initializeController(set);
+            }
+            catch (XPathException e)
+            {
+                throw new SaxonApiException(e);
+            }
+            parametersSet = true;
+        }
+
+        /// <summary>Set the item used as the context item when global variables are evaluated.</summary>
+        public void setGlobalContextItem(XdmItem item)
+        {
+            controller.setGlobalContextItem((Item)item?.value);
+        }
+
+        public XdmItem getGlobalContextItem() => controller.getGlobalContextItem() == null ? null : XdmItem.WrapItem(controller.getGlobalContextItem());
+
+        /// <summary>Set the parameters passed to the initial template, or to the template rules first applied.</summary>
+        public void setInitialTemplateParameters(IDictionary<QName, XdmValue> parameters, bool tunnel)
+        {
+            ParameterSet set = new ParameterSet();
+            foreach (KeyValuePair<QName, XdmValue> p in parameters)
+            {
+                set.put(p.Key.GetStructuredQName(), p.Value.Unwrap(), false);
+            }
+            controller.setInitialTemplateParameters(set, tunnel);
+        }
+
+        /// <summary>Apply templates in the initial mode to the items of the selection.</summary>
+        public void applyTemplates(XdmValue selection, Destination destination)
+        {
+            run(destination, @out =>
+            {
+                prepare();
+                controller.applyTemplates(selection.Unwrap(), @out);
+            });
+        }
+
+        /// <summary>Apply templates to a source document, which also becomes the global context item unless one is set.</summary>
+        public void applyTemplates(Source source, Destination destination)
+        {
+            run(destination, @out =>
+            {
+                NodeInfo doc = buildSource(source);
+                if (controller.getGlobalContextItem() == null)
+                {
+                    controller.setGlobalContextItem(doc);
+                }
+                prepare();
+                controller.applyTemplates(doc, @out);
+            });
+        }
+
+        /// <summary>Call the named template (xsl:initial-template if the name is null).</summary>
+        public void callTemplate(QName templateName, Destination destination)
+        {
+            run(destination, @out =>
+            {
+                prepare();
+                callTemplate(templateName, @out);
+            });
+        }
+
+        /// <summary>
+        /// A destination taking a document which, once complete, has templates applied to it, the
+        /// result going to the final destination.
+        /// </summary>
+        public Destination asDocumentDestination(Destination finalDestination) => new DocumentDestination(this, finalDestination);
+
+        private void prepare()
+        {
+            if (!parametersSet)
+            {
+                controller.initializeController(new GlobalParameterSet());
+                parametersSet = true;
+            }
+        }
+
+        private class DocumentDestination : AbstractDestination
+        {
+            private readonly Xslt30Transformer transformer;
+            private readonly Destination finalDestination;
+
+            public DocumentDestination(Xslt30Transformer transformer, Destination finalDestination)
+            {
+                this.transformer = transformer;
+                this.finalDestination = finalDestination;
+            }
+
+            public override Receiver getReceiver(PipelineConfiguration pipe, SerializationProperties @params)
+            {
+                TinyBuilder builder = new TinyBuilder(pipe);
+                return new XsltTransformer.CompletionReceiver(builder, () => transformer.applyTemplates(builder.getCurrentRoot(), finalDestination));
+            }
+
+            public override void close()
+            {
+                finalDestination.close();
+            }
+        }
+    }
+}

@@ -1,0 +1,45 @@
+namespace Saxon.Hej.trans.packages
+{
+    using System;
+    using System.Linq;
+
+    /// <summary>A package version (XSLT 3.0 section 3.5.1): integers separated by dots, optionally followed by "-" and a suffix.</summary>
+    public class PackageVersion : IEquatable<PackageVersion>
+    {
+        private readonly int[] parts;
+        private readonly string suffix;
+
+        public PackageVersion(string version)
+        {
+            int dash = version.IndexOf('-');
+            suffix = dash < 0 ? null : version.Substring(dash + 1);
+            try
+            {
+                parts = (dash < 0 ? version : version.Substring(0, dash)).Trim().Split('.').Select(int.Parse).ToArray();
+            }
+            catch (FormatException)
+            {
+                throw new XPathException("Invalid package version " + version, "XTSE0020");
+            }
+        }
+
+        /// <summary>Versions are equal when their suffixes are equal and their integers are, trailing zeros ignored.</summary>
+        public bool Equals(PackageVersion other) => other != null && suffix == other.suffix && trimmed().SequenceEqual(other.trimmed());
+
+        public override bool Equals(object other) => Equals(other as PackageVersion);
+
+        public override int GetHashCode() => string.Join(".", trimmed()).GetHashCode();
+
+        private int[] trimmed()
+        {
+            int n = parts.Length;
+            while (n > 1 && parts[n - 1] == 0)
+            {
+                n--;
+            }
+            return parts.Take(n).ToArray();
+        }
+
+        public override string ToString() => string.Join(".", parts) + (suffix == null ? "" : "-" + suffix);
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Saxon.Api;
+using Xunit;
+
+namespace Saxon.Tests.Api
+{
+    public class XsltApiTest
+    {
+        private const string Head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:xs='http://www.w3.org/2001/XMLSchema' exclude-result-prefixes='xs'>";
+
+        private static Stream Text(string s) => new MemoryStream(Encoding.UTF8.GetBytes(s));
+
+        private static XsltExecutable Compile(Processor p, string body) =>
+            p.NewXsltCompiler().Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///style.xsl"));
+
+        private static string Run(Processor p, XsltTransformer t)
+        {
+            StringWriter sw = new StringWriter();
+            Serializer s = p.NewSerializer(sw);
+            s.SetOutputProperty(new QName("", "omit-xml-declaration"), "yes");
+            t.Run(s);
+            return sw.ToString();
+        }
+
+        [Fact]
+        public void CompileLoadAndRunWithParametersInitialTemplateAndInitialMode()
+        {
+            Processor p = new Processor();
+            XsltExecutable exec = Compile(p,
+                "<xsl:param name='n' as='xs:integer' select='1'/>" +
+                "<xsl:template match='/'><r n='{$n + 1}'><xsl:apply-templates select='doc/x'/></r></xsl:template>" +
+                "<xsl:template match='x'><i><xsl:value-of select='.'/></i></xsl:template>" +
+                "<xsl:template match='x' mode='m'><j/></xsl:template>" +
+                "<xsl:template match='/' mode='m'><m><xsl:apply-templates select='doc/x' mode='m'/></m></xsl:template>" +
+                "<xsl:template name='main'><t n='{$n}'/></xsl:template>");
+            XsltTransformer t = exec.Load();
+            t.SetInputStream(Text("<doc><x>a</x><x>b</x></doc>"), new Uri("file:///in.xml"));
+            t.SetParameter(new QName("", "n"), new XdmAtomicValue(41));
+            Assert.Equal("<r n=\"42\"><i>a</i><i>b</i></r>", Run(p, t));
+
+            t = exec.Load();
+            t.InitialTemplate = new QName("", "main");
+            Assert.Equal("<t n=\"1\"/>", Run(p, t));
+
+            t = exec.Load();
+            t.SetInputStream(Text("<doc><x/></doc>"), new Uri("file:///in.xml"));
+            t.InitialMode = new QName("", "m");
+            Assert.Equal("<m><j/></m>", Run(p, t));
+
+            Xslt30Transformer t30 = exec.Load30();
+            t30.SetStylesheetParameters(new Dictionary<QName, XdmValue> { { new QName("", "n"), new XdmAtomicValue(7) } });
+            XdmDestination dest = new XdmDestination();
+            t30.CallTemplate(new QName("", "main"), dest);
+            Assert.Equal("<t n=\"7\"/>", dest.XdmNode.OuterXml);
+        }
+    }
+}
