@@ -56,5 +56,35 @@ namespace Saxon.Tests.Api
             t30.CallTemplate(new QName("", "main"), dest);
             Assert.Equal("<t n=\"7\"/>", dest.XdmNode.OuterXml);
         }
+    
+        [Fact]
+        public void GlobalParametersAreListedWithTheirTypes()
+        {
+            Dictionary<QName, ParameterDetails> ps = Compile(new Processor(),
+                "<xsl:param name='a' as='xs:integer*'/><xsl:param name='b' required='yes'/><xsl:variable name='v' select='1'/>" +
+                "<xsl:template match='/'/>").GetGlobalParameters();
+            Assert.Equal(2, ps.Count);
+            XdmSequenceType a = ps[new QName("", "a")].DeclaredType;
+            Assert.Equal("xs:integer", ((XdmAtomicType)a.ItemType).Name.ToString());
+            Assert.Equal('*', a.OccurrenceIndicator);
+            Assert.IsType<XdmAnyItemType>(ps[new QName("", "b")].DeclaredType.ItemType);
+        }
+
+        [Fact]
+        public void StaticErrorsReportTheirCodeAndLine()
+        {
+            Processor p = new Processor();
+            List<Error> reported = new List<Error>();
+            XsltCompiler c = p.NewXsltCompiler();
+            c.ErrorReporter = e => reported.Add(e);
+            SaxonApiException ex = Assert.Throws<SaxonApiException>(() =>
+                c.Compile(Text(Head + "\n<xsl:template match='/'>\n<xsl:value-of select='1 +'/></xsl:template></xsl:stylesheet>"), new Uri("file:///s.xsl")));
+            Assert.Equal("XPST0003", ex.ErrorCode.LocalName);
+            Assert.Equal(3, ex.LineNumber);
+            Assert.Equal("XPST0003", reported[0].ErrorCode.LocalName);
+            ex = Assert.Throws<SaxonApiException>(() => Compile(p, "\n\n<xsl:template match='/'><xsl:value-of select='$undeclared'/></xsl:template>"));
+            Assert.Equal("XPST0008", ex.ErrorCode.LocalName);
+            Assert.Equal(3, ex.LineNumber);
+        }
     }
 }
