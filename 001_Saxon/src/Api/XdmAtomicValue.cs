@@ -31,6 +31,20 @@ namespace Saxon.Api
         /// <summary>An xs:anyURI.</summary>
         public XdmAtomicValue(Uri u) : base(new AnyURIValue(u.ToString())) { }
 
+        /// <summary>A value of a built-in atomic type (named in the XML Schema namespace) from its lexical form, for example "5" as xs:untypedAtomic.</summary>
+        /// <exception cref="ArgumentException">if the type is not a built-in atomic type</exception>
+        public XdmAtomicValue(string lexicalForm, QName type) : base(FromLexical(lexicalForm, type)) { }
+
+        private static AtomicValue FromLexical(string lexicalForm, QName type)
+        {
+            if (type.Uri == Saxon.Hej.lib.NamespaceConstant.SCHEMA
+                && Saxon.Hej.type.BuiltInType.getSchemaTypeByLocalName(type.LocalName) is Saxon.Hej.type.BuiltInAtomicType t)
+            {
+                return t.getStringConverter(Saxon.Hej.type.ConversionRules.DEFAULT).convertString(Saxon.Hej.str.StringView.of(lexicalForm)).asAtomic();
+            }
+            throw new ArgumentException("Not a built-in atomic type: " + type.ClarkName);
+        }
+
         /// <summary>An xs:QName.</summary>
         public XdmAtomicValue(QName q) : base(new QNameValue(q.GetStructuredQName(), Saxon.Hej.type.BuiltInAtomicType.QNAME)) { }
 
