@@ -3,6 +3,7 @@ using Saxon.Hej.expr;
 using Saxon.Hej.expr.accum;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
+using Saxon.Hej.expr.sort;
 using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern.qname;
@@ -63,10 +64,35 @@ namespace Saxon.Tests.Xslt
             Expression byKey = new ForEachGroup(ChildElements(), Element("g", new ComputedAttribute(new StringLiteral("k"), null, new CurrentGroupingKeyCall()), eachItem()),
                 ForEachGroup.GROUP_BY, Attr("c"), null, null);
             Assert.Equal("<g k=\"x\">12</g><g k=\"y\">3</g>", RunBody(byKey, R));
+            ForEachGroup sorted = (ForEachGroup)byKey.copy(new RebindingMap());
+            SortKeyDefinition descending = new SortKeyDefinition(new CurrentGroupingKeyCall());
+            descending.setOrder(new StringLiteral("descending"));
+            sorted.setSortKeyDefinitions(new SortKeyDefinitionList(new[] { descending }));
+            Assert.Equal("<g k=\"y\">3</g><g k=\"x\">12</g>", RunBody(sorted, R));
             Expression starting = new ForEachGroup(ChildElements(), Element("g", eachItem()), ForEachGroup.GROUP_STARTING, Elem("h"), null, null);
             Assert.Equal("<g>1</g><g>23</g>", RunBody(starting, R));
             Expression adjacent = new ForEachGroup(ChildElements(), Element("g", eachItem()), ForEachGroup.GROUP_ADJACENT, Attr("c"), null, null);
             Assert.Equal("<g>1</g><g/><g>2</g><g>3</g>", RunBody(adjacent, R));
+        }
+
+        [Fact]
+        public void MergeCombinesSourcesInKeyOrderAndGroupsEqualKeys()
+        {
+            Literal Ints(params long[] v) => Literal.makeLiteral(SequenceExtent.makeSequenceExtent(System.Array.ConvertAll(v, n => new Int64Value(n))));
+            MergeInstr.MergeSource Source(string name, Literal rows) => new MergeInstr.MergeSource(name, null, null, rows,
+                new SortKeyDefinitionList(new[] { new SortKeyDefinition(new ContextItemExpression()) }), null);
+            MergeInstr merge = new MergeInstr(new[] { Source("a", Ints(1, 3, 5)), Source("b", Ints(2, 3)) },
+                new Block(new Expression[] { ValueOfDot(), Text(";") }));
+            Assert.Equal("1;2;3;5;", RunBody(merge, null));
+            XPathContextMajor c = new XsltController(Config, new Executable(Config)).newXPathContext();
+            Saxon.Hej.expr.sort.MergeGroupingIterator groups = merge.getGroupIterator(c);
+            groups.next();
+            groups.next();
+            groups.next();
+            Assert.Equal(2, groups.currentGroup().getLength());
+            Assert.Equal(1, groups.currentGroup("b").getLength());
+            Assert.Equal("XTDE2220", Assert.Throws<XPathException>(() =>
+                RunBody(new MergeInstr(new[] { Source("a", Ints(2, 1)) }, ValueOfDot()), null)).getErrorCodeQName().getLocalPart());
         }
 
         [Fact]

@@ -6,7 +6,11 @@ namespace Saxon.Hej.expr.instruct
     using Saxon.Hej.type;
     using Saxon.Hej.value;
 
-    /// <summary>xsl:for-each: the action is evaluated once for each item selected, with that item as the focus.</summary>
+    /// <summary>
+    /// Evaluates the action once for each item of the select expression, that item being the focus, and
+    /// concatenates the results in order: xsl:for-each (where there is no current template rule), and
+    /// the simple map operator "!" of XPath.
+    /// </summary>
     public class ForEach : Instruction, ContextSwitchingExpression
     {
         protected readonly Operand selectOp;
@@ -40,6 +44,11 @@ namespace Saxon.Hej.expr.instruct
 
         /// <summary>The expression giving the number of threads (saxon:threads), or null.</summary>
         public Expression getThreads() => threadsOp?.getChildExpression();
+
+        public Expression getNumberOfThreadsExpression() => getThreads();
+
+        /// <summary>True if the action contains a call in tail position.</summary>
+        public bool isContainsTailCall() => containsTailCall;
 
         public override IEnumerable<Operand> operands() => threadsOp == null ? operandList(selectOp, actionOp) : operandList(selectOp, actionOp, threadsOp);
 
