@@ -435,7 +435,7 @@ namespace Saxon.Hej.style
                 StructuredQName attName = att?.getNodeName().getStructuredQName();
                 Expression exp = ExpressionTool.make(expression, getStaticContext(attName), 0, Tokenizer.END_OF_INPUT, null);
                 exp.setRetainedStaticContext(makeRetainedStaticContext());
-                return exp;
+                return bindCurrentItem(exp);
             }
             catch (XPathException e)
             {
@@ -452,6 +452,13 @@ namespace Saxon.Hej.style
                 ExpressionContext env = getStaticContext(new StructuredQName("", NamespaceUri.NULL, attributeName));
                 Pattern p = (Pattern)getConfiguration().newExpressionParser("PATTERN", false, env).parse(pattern, 0, Tokenizer.END_OF_INPUT, env);
                 ExpressionTool.setDeepRetainedStaticContext(p, makeRetainedStaticContext());
+                List<Operand> calls = findCurrentCalls(p);
+                if (calls.Count > 0)
+                {
+                    LocalVariableBinding current = new LocalVariableBinding(new StructuredQName("saxon", NamespaceUri.SAXON, "current"), SequenceType.SINGLE_ITEM);
+                    calls.ForEach(o => o.setChildExpression(new LocalVariableReference(current)));
+                    p = new PatternThatSetsCurrent(p, current);
+                }
                 p.setLocation(allocateLocation());
                 return p;
             }
@@ -462,12 +469,52 @@ namespace Saxon.Hej.style
             }
         }
 
+        /// <summary>The expression with its calls on current() bound to a variable holding the context item outside it.</summary>
+        private Expression bindCurrentItem(Expression exp)
+        {
+            if (exp.isCallOn(typeof(functions.Current)))
+            {
+                return new ContextItemExpression();
+            }
+            List<Operand> calls = findCurrentCalls(exp);
+            if (calls.Count == 0)
+            {
+                return exp;
+            }
+            LetExpression let = new LetExpression();
+            let.setVariableQName(new StructuredQName("saxon", NamespaceUri.SAXON, "current"));
+            let.setRequiredType(SequenceType.SINGLE_ITEM);
+            let.setSequence(new ContextItemExpression());
+            calls.ForEach(o => o.setChildExpression(new LocalVariableReference(let)));
+            let.setAction(exp);
+            let.setRetainedStaticContext(makeRetainedStaticContext());
+            return let;
+        }
+
+        /// <summary>The operands within the expression whose child is a call on current().</summary>
+        private static List<Operand> findCurrentCalls(Expression exp)
+        {
+            List<Operand> calls = new List<Operand>();
+            foreach (Operand o in exp.operands())
+            {
+                if (o.getChildExpression().isCallOn(typeof(functions.Current)))
+                {
+                    calls.Add(o);
+                }
+                else
+                {
+                    calls.AddRange(findCurrentCalls(o.getChildExpression()));
+                }
+            }
+            return calls;
+        }
+
         /// <summary>Make the expression for an attribute value template.</summary>
         public Expression makeAttributeValueTemplate(string avt, AttributeInfo att)
         {
             try
             {
-                return AttributeValueTemplate.make(avt, getStaticContext(att.getNodeName().getStructuredQName()));
+                return bindCurrentItem(AttributeValueTemplate.make(avt, getStaticContext(att.getNodeName().getStructuredQName())));
             }
             catch (XPathException e)
             {
@@ -520,23 +567,39 @@ namespace Saxon.Hej.style
         /// The declaration a variable reference here binds to: a preceding sibling xsl:variable or
         /// xsl:param of this element or of an ancestor, or else a global variable; null if none.
         /// </summary>
-        public SourceBinding bindVariable(StructuredQName qName)
+        public SourceBinding bindVariable(StructuredQName qName) => bindLocalVariable(qName) ?? getPrincipalStylesheetModule()?.getGlobalVariableBinding(qName);
+
+        /// <summary>The local xsl:variable or xsl:param in scope here with this name, or null.</summary>
+        public SourceBinding bindLocalVariable(StructuredQName qName)
         {
             for (NodeImpl n = this; n != null && !(n is XSLModuleRoot); n = n.rawParent)
             {
+                if (n.rawParent is XSLModuleRoot)
+                {
+                    break;
+                }
                 for (NodeImpl sib = n.getPreviousSibling(); sib != null; sib = sib.getPreviousSibling())
                 {
-                    if (sib is XSLGeneralVariable v && !(sib is XSLWithParam) && v.getSourceBinding().getVariableQName().Equals(qName))
+                    if (sib is XSLGeneralVariable v && !(sib is XSLWithParam) && qName.Equals(v.getVariableQName()))
                     {
                         return v.getSourceBinding();
                     }
                 }
-                if (n.rawParent is XSLModuleRoot && n is XSLGeneralVariable)
+            }
+            return null;
+        }
+
+        /// <summary>A reference to a variable an enclosing element declares implicitly ($value in xsl:accumulator-rule), or null.</summary>
+        public Expression bindImplicitVariable(StructuredQName qName)
+        {
+            foreach (StyleElement s in ancestorsOrSelf())
+            {
+                if (s is XSLAccumulatorRule r && qName.hasURI(NamespaceUri.NULL) && qName.getLocalPart() == "value")
                 {
-                    break;
+                    return new LocalVariableReference(r.getValueBinding());
                 }
             }
-            return getPrincipalStylesheetModule()?.getGlobalVariableBinding(qName);
+            return null;
         }
 
         // ---- validation ----
@@ -765,6 +828,10 @@ namespace Saxon.Hej.style
                     list.Add(e);
                 }
             }
+            if (list.Exists(e => e is OnEmptyExpr || e is OnNonEmptyExpr))
+            {
+                return new ConditionalBlock(list.ToArray());
+            }
             return list.Count == 0 ? Literal.makeEmptySequence() : list.Count == 1 ? list[0] : new Block(list.ToArray());
         }
 
@@ -820,11 +887,11 @@ namespace Saxon.Hej.style
             return v;
         }
 
-        private Expression makeTextValueTemplate(string text)
+        protected internal Expression makeTextValueTemplate(string text)
         {
             try
             {
-                return AttributeValueTemplate.make(text, getStaticContext());
+                return bindCurrentItem(AttributeValueTemplate.make(text, getStaticContext()));
             }
             catch (XPathException e)
             {
