@@ -63,7 +63,7 @@ namespace Saxon.Hej.s9api
         /// <summary>Ask for schema validation of source documents; validation (strict or lax) needs a licensed edition.</summary>
         public void setSchemaValidationMode(ValidationMode mode) => controller.setSchemaValidationMode((int)mode);
 
-        /// <summary>The document of a source (a node is used as it is), read with the stylesheet's validation setting.</summary>
+        /// <summary>The document of a source (a node is used as it is), read with the validation setting and the stylesheet's xsl:strip-space rules.</summary>
         protected NodeInfo buildSource(Source source)
         {
             if (source is NodeInfo node)
@@ -76,7 +76,9 @@ namespace Saxon.Hej.s9api
                 controller.getConfiguration().checkLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION, "schema validation", -1);
             }
             Builder builder = controller.makeBuilder();
-            Sender.send(source, builder, controller.getConfiguration().getParseOptions().withSchemaValidationMode(validation));
+            SpaceStrippingRule rule = getExecutable().getTopLevelPackage().getStripperRules();
+            Sender.send(source, rule == NoElementsSpaceStrippingRule.INSTANCE ? builder : new Stripper(rule, builder),
+                controller.getConfiguration().getParseOptions().withSchemaValidationMode(validation));
             return builder.getCurrentRoot();
         }
 

@@ -17,7 +17,6 @@ namespace Saxon.Hej.s9api
         private readonly Processor processor;
         private readonly CompilerInfo compilerInfo;
         private bool schemaAware;
-        private bool assertionsEnabled;
         private bool fastCompilation;
         private bool relocatable;
 
@@ -60,12 +59,10 @@ namespace Saxon.Hej.s9api
 
         public bool isSchemaAware() => schemaAware;
 
-        public void setAssertionsEnabled(bool enabled)
-        {
-            assertionsEnabled = enabled;
-        }
+        /// <summary>Say whether xsl:assert instructions are compiled to be checked; by default they are ignored.</summary>
+        public void setAssertionsEnabled(bool enabled) => compilerInfo.setAssertionsEnabled(enabled);
 
-        public bool isAssertionsEnabled() => assertionsEnabled;
+        public bool isAssertionsEnabled() => compilerInfo.isAssertionsEnabled();
 
         public void setFastCompilation(bool fast)
         {
