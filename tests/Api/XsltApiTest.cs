@@ -34,7 +34,8 @@ namespace Saxon.Tests.Api
                 "<xsl:template match='/'><r n='{$n + 1}'><xsl:apply-templates select='doc/x'/></r></xsl:template>" +
                 "<xsl:template match='x'><i><xsl:value-of select='.'/></i></xsl:template>" +
                 "<xsl:template match='x' mode='m'><j/></xsl:template>" +
-                "<xsl:template match='/' mode='m'><m><xsl:apply-templates select='doc/x' mode='m'/></m></xsl:template>" +
+                "<xsl:template match='/' mode='m'><xsl:message>m<xsl:value-of select='$n'/></xsl:message>" +
+                "<xsl:result-document href='r.xml'><rd/></xsl:result-document><m><xsl:apply-templates select='doc/x' mode='m'/></m></xsl:template>" +
                 "<xsl:template name='main'><t n='{$n}'/></xsl:template>");
             XsltTransformer t = exec.Load();
             t.SetInputStream(Text("<doc><x>a</x><x>b</x></doc>"), new Uri("file:///in.xml"));
@@ -48,7 +49,13 @@ namespace Saxon.Tests.Api
             t = exec.Load();
             t.SetInputStream(Text("<doc><x/></doc>"), new Uri("file:///in.xml"));
             t.InitialMode = new QName("", "m");
+            List<string> messages = new List<string>();
+            t.MessageListener = m => messages.Add(m.getStringValue());
+            XdmDestination rd = new XdmDestination();
+            t.ResultDocumentHandler = (href, baseUri) => href == "r.xml" ? rd : null;
             Assert.Equal("<m><j/></m>", Run(p, t));
+            Assert.Equal(new[] { "m1" }, messages);
+            Assert.Equal("<rd/>", rd.XdmNode.OuterXml);
 
             Xslt30Transformer t30 = exec.Load30();
             t30.SetStylesheetParameters(new Dictionary<QName, XdmValue> { { new QName("", "n"), new XdmAtomicValue(7) } });
@@ -56,7 +63,7 @@ namespace Saxon.Tests.Api
             t30.CallTemplate(new QName("", "main"), dest);
             Assert.Equal("<t n=\"7\"/>", dest.XdmNode.OuterXml);
         }
-    
+
         [Fact]
         public void GlobalParametersAreListedWithTheirTypes()
         {
@@ -85,6 +92,22 @@ namespace Saxon.Tests.Api
             ex = Assert.Throws<SaxonApiException>(() => Compile(p, "\n\n<xsl:template match='/'><xsl:value-of select='$undeclared'/></xsl:template>"));
             Assert.Equal("XPST0008", ex.ErrorCode.LocalName);
             Assert.Equal(3, ex.LineNumber);
+        }
+
+        [Fact]
+        public void LibraryPackagesAreCompiledLinkedAndImported()
+        {
+            Processor p = new Processor();
+            XsltPackage pack = p.NewXsltCompiler().CompilePackage(Text(
+                "<xsl:package name='http://example.com/lib' package-version='1.2' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                "<xsl:template name='xsl:initial-template'><lib/></xsl:template></xsl:package>"), new Uri("file:///lib.xsl"));
+            Assert.Equal("http://example.com/lib", pack.PackageName);
+            Assert.Equal("1.2", pack.Version);
+            XdmDestination dest = new XdmDestination();
+            pack.Link().Load30().CallTemplate(null, dest);
+            Assert.Equal("<lib/>", dest.XdmNode.OuterXml);
+            p.NewXsltCompiler().ImportPackage(pack);
+            Assert.Throws<SaxonApiException>(() => new Processor().NewXsltCompiler().ImportPackage(pack));
         }
     }
 }
