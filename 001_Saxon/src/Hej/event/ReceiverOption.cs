@@ -6,6 +6,8 @@ namespace Saxon.Hej.@event
         public const int NONE = 0;
         public const int DISABLE_ESCAPING = 1;
         public const int DEFAULTED_VALUE = 8;
+        /// <summary>On a start-element event: the element is nilled (xsi:nil="true").</summary>
+        public const int NILLED_ELEMENT = 0x200;
         public const int REJECT_DUPLICATES = 0x20;
         public const int NAMESPACE_OK = 0x40;
         public const int DISINHERIT_NAMESPACES = 0x80;

@@ -82,6 +82,32 @@ namespace Saxon.Hej.type
         /// <summary>The typed value of an element of this type is its string value as xs:untypedAtomic.</summary>
         public AtomicSequence atomize(NodeInfo node) => new UntypedAtomicValue(node.getUnicodeStringValue());
 
+        public OpenContentVariety getOpenContentMode() => OpenContentVariety.ABSENT;
+
+        // Any element and attribute is allowed, any number of times; children get this same type.
+        public SchemaType getElementParticleType(int elementName, Schema schema, bool considerExtensions) => this;
+
+        public int getElementParticleCardinality(int elementName, Schema schema, bool considerExtensions) => expr.StaticProperty.ALLOWS_ZERO_OR_MORE;
+
+        public SimpleType getAttributeUseType(StructuredQName attributeName, Schema schema) => BuiltInAtomicType.UNTYPED_ATOMIC;
+
+        public int getAttributeUseCardinality(StructuredQName attributeName, Schema schema) => expr.StaticProperty.ALLOWS_ZERO_OR_ONE;
+
+        public bool allowsAttributes(Schema schema) => true;
+
+        public void gatherAllPermittedChildren(Schema schema, z.IntHashSet children, bool ignoreWildcards)
+        {
+            if (!ignoreWildcards) children.add(-1);
+        }
+
+        public void gatherAllPermittedDescendants(Schema schema, z.IntHashSet descendants) => descendants.add(-1);
+
+        public SchemaType getDescendantElementType(Schema schema, int fingerprint) => this;
+
+        public int getDescendantElementCardinality(Schema schema, int elementFingerprint) => expr.StaticProperty.ALLOWS_ZERO_OR_MORE;
+
+        public bool containsElementWildcard(Schema schema) => true;
+
         public override string ToString() => getDisplayName();
     }
 }

@@ -12,6 +12,7 @@ using Saxon.Hej.str;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
+using static Saxon.Hej.type.IElementDecl;
 using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
 

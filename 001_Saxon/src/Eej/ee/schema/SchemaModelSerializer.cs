@@ -158,7 +158,7 @@ namespace Saxon.Eej.ee.schema
             }
             emitAttribute("uuid", uuid);
 
-            SchemaElementDecl mapDef = schema.getElementDecl(
+            IElementDecl mapDef = schema.getElementDecl(
                 new StructuredQName("", NamespaceUri.FN, "map"));
             if (mapDef != null)
             {

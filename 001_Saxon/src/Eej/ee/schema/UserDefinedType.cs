@@ -10,6 +10,7 @@ using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.tree.iter;
 using Saxon.Hej.type;
+using static Saxon.Hej.type.SchemaType;
 using Saxon.Hej.value;
 
 using Err=Saxon.Hej.trans.Err;

@@ -401,7 +401,7 @@ namespace Saxon.Eej.ee.validate
                                     // The location is set to Loc.NONE and the attribute is flagged
                                     // DEFAULTED_ATTRIBUTE, which marks it as supplied by the
                                     // schema rather than the source.
-                                    out1 = out1.put(new AttributeInfo(attName, use.getAttributeDeclaration().getSimpleType(), value.ToString(), Loc.NONE, ReceiverOptions.DEFAULTED_ATTRIBUTE));
+                                    out1 = out1.put(new AttributeInfo(attName, use.getAttributeDeclaration().getSimpleType(), value.ToString(), Loc.NONE, ReceiverOption.DEFAULTED_VALUE));
                                 }
                             }
 

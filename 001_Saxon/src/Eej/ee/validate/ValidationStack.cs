@@ -209,7 +209,7 @@ namespace Saxon.Eej.ee.validate
             SchemaType type = getValidationContext().getXSIType();
             if (isNilled)
             {
-                properties |= ReceiverOptions.NILLED_ELEMENT;
+                properties |= ReceiverOption.NILLED_ELEMENT;
             }
 
             PipelineConfiguration pipe = getPipelineConfiguration();

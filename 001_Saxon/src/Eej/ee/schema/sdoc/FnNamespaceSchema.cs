@@ -142,37 +142,37 @@ public class FnNamespaceSchema {
         mapSelector.setXPathDefaultNamespace(NamespaceUri.NULL);
         // The selector takes child elements of any name. The compiled pattern below matches an
         // element whose parent is the constraint's anchor node, which is the same node set.
-        mapSelector.setSelectExpression(new AxisExpression(Axis.CHILD, NodeKindType.ELEMENT));
+        mapSelector.setSelectExpression(new AxisExpression(AxisInfo.CHILD, NodeKindType.ELEMENT));
         mapSelector.setSelection(
                 new AncestorQualifiedPattern(
                         new NodeTestPattern(NodeKindType.ELEMENT),
                         AnchorPattern.getInstance(),
-                        Axis.PARENT));
+                        AxisInfo.PARENT));
         unique.setSelector(mapSelector);
         var uniqueField = new IdentityField("@key");
         uniqueField.setNamespaceContext(NamespaceMap.emptyMap());
         uniqueField.setXPathDefaultNamespace(NamespaceUri.NULL);
         var keyNT = new NamedXNodeType(Type.ATTRIBUTE, new StructuredQName("", "", "key"), config);
-        uniqueField.setSelectExpression(new AxisExpression(Axis.ATTRIBUTE, keyNT));
+        uniqueField.setSelectExpression(new AxisExpression(AxisInfo.ATTRIBUTE, keyNT));
         // Each field has both a select expression and a matching pattern so that it can be
         // evaluated by navigation or by pattern matching.
         uniqueField.setSelection(
                 new AncestorQualifiedPattern(
                         new NodeTestPattern(keyNT),
                         AnchorPattern.getInstance(),
-                        Axis.PARENT));
+                        AxisInfo.PARENT));
         unique.addField(uniqueField);
         var uniqueField2 = new IdentityField("@escaped-key");
         uniqueField2.setNamespaceContext(NamespaceMap.emptyMap());
         uniqueField2.setXPathDefaultNamespace(NamespaceUri.NULL);
         var escapedKeyNT = new NamedXNodeType(Type.ATTRIBUTE, new StructuredQName("", "", "escaped-key"), config);
-        uniqueField2.setSelectExpression(new AxisExpression(Axis.ATTRIBUTE, escapedKeyNT));
+        uniqueField2.setSelectExpression(new AxisExpression(AxisInfo.ATTRIBUTE, escapedKeyNT));
 
         uniqueField2.setSelection(
                 new AncestorQualifiedPattern(
                         new NodeTestPattern(escapedKeyNT),
                         AnchorPattern.getInstance(),
-                        Axis.PARENT));
+                        AxisInfo.PARENT));
         unique.addField(uniqueField2);
         var uniqueConstraint = new IdentityConstraintReference();
 

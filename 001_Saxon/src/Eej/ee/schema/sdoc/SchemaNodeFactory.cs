@@ -257,10 +257,8 @@ public class SchemaNodeFactory : NodeFactory
                 return new SaxonParam();
             case StandardNames.SAXON_PREPROCESS:
                 return new SaxonPreprocess();
-            // The static error and warning elements are built as facets, alongside the facet
-            // elements listed above.
-            case StandardNames.SAXON_STATIC_ERROR:
-            case StandardNames.SAXON_STATIC_WARNING:
+            case StandardNames.SAXON_DISTINCT:
+            case StandardNames.SAXON_ORDER:
                 return new XSDFacet();
 
             default:

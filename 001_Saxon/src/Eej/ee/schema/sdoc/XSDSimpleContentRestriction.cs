@@ -1,3 +1,4 @@
+using Saxon.Hej;
 using System;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.om;
@@ -77,7 +78,7 @@ namespace Saxon.Eej.ee.schema.sdoc
             }
             int baseType;
             try {
-                baseType = getFingerprint(baseName, false);
+                baseType = getFingerprint(baseName, 0);
             } catch (SchemaException e) {
                 error(e.Message);
                 return;

@@ -63,7 +63,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 try {
                     // If the name cannot be resolved, a placeholder name is used so that
                     // compilation can continue after the error.
-                    qName = getComponentName(name, true);
+                    qName = getComponentName(name, REQUIRE_TARGET_NS);
                 } catch (SchemaException err) {
                     error(err.Message);
                     qName = StandardNames.SQ_XS_INVALID_NAME;

@@ -1,3 +1,4 @@
+using Saxon.Hej;
 using System;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.om;
@@ -98,7 +99,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 String memberType = st.nextToken();
                 int typeCode;
                 try {
-                    typeCode = getFingerprint(memberType, false);
+                    typeCode = getFingerprint(memberType, 0);
                 } catch (SchemaException e) {
                     error(e.Message);
                     // After a name that cannot be resolved, the remaining tokens are skipped.

@@ -1,0 +1,7 @@
+namespace Saxon.Hej.type
+{
+    /// <summary>An attribute declaration in a schema.</summary>
+    public interface IAttributeDecl : SchemaComponent
+    {
+    }
+}
