@@ -8,6 +8,8 @@ namespace Saxon.Hej.expr
         private int localLicenseId = -1;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
         private int hostLanguageVersion = 30;
+        private accum.AccumulatorRegistry accumulatorRegistry;
+        private trans.KeyManager keyManager;
 
         public PackageData(Configuration config)
         {
@@ -42,5 +44,16 @@ namespace Saxon.Hej.expr
         public Saxon.Api.HostLanguage getHostLanguage() => hostLanguage;
 
         public int getHostLanguageVersion() => hostLanguageVersion;
+
+        /// <summary>The accumulators declared in the package.</summary>
+        public accum.AccumulatorRegistry getAccumulatorRegistry() => accumulatorRegistry ??= new accum.AccumulatorRegistry();
+
+        /// <summary>The keys declared in the package.</summary>
+        public trans.KeyManager getKeyManager() => keyManager ??= new trans.KeyManager(config, this);
+
+        public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
+        {
+            accumulatorRegistry = registry;
+        }
     }
 }
