@@ -65,6 +65,16 @@ namespace Saxon.Hej.@event
             copyInformee = informee;
         }
 
+        /// <summary>Set the copy informee as a function of the element being copied.</summary>
+        public void setCopyInformee(System.Func<om.NodeInfo, object> informee) => copyInformee = informee == null ? null : new FunctionInformee(informee);
+
+        private sealed class FunctionInformee : CopyInformee
+        {
+            private readonly System.Func<om.NodeInfo, object> function;
+            internal FunctionInformee(System.Func<om.NodeInfo, object> function) => this.function = function;
+            public object notifyElementNode(om.NodeInfo element) => function(element);
+        }
+
         public bool isRecoverFromValidationErrors() => recoverFromValidationErrors;
 
         public void setRecoverFromValidationErrors(bool recover)

@@ -33,6 +33,16 @@ namespace Saxon.Hej.om
             this.path = path;
         }
 
+        /// <summary>A path of elements, given outermost first by name and position among same-named siblings.</summary>
+        public AbsolutePath(IEnumerable<(NodeName name, int index)> elements)
+        {
+            path = new List<PathElement>();
+            foreach (var (name, index) in elements)
+            {
+                path.Add(new PathElement(Type.ELEMENT, name, index));
+            }
+        }
+
         /// <summary>The path from the root of the node's tree to the node.</summary>
         public static AbsolutePath pathToNode(NodeInfo node)
         {

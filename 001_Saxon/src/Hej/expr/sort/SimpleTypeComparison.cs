@@ -12,7 +12,7 @@ namespace Saxon.Hej.expr.sort
     /// equal to nothing, and has no order; durations and date/time values are partially ordered, giving
     /// SequenceTool.INDETERMINATE_ORDERING where the order is not determined.
     /// </summary>
-    public class SimpleTypeComparison
+    public class SimpleTypeComparison : IEqualityComparer<AtomicSequence>
     {
         private static readonly SimpleTypeComparison instance = new SimpleTypeComparison();
 
@@ -35,6 +35,10 @@ namespace Saxon.Hej.expr.sort
         {
             return allPairs(a, b, (x, y) => !x.isNaN() && equalItems(x, y));
         }
+
+        bool IEqualityComparer<AtomicSequence>.Equals(AtomicSequence a, AtomicSequence b) => equal(a, b);
+
+        int IEqualityComparer<AtomicSequence>.GetHashCode(AtomicSequence a) => hash(a);
 
         /// <summary>Equal or identical, item by item: as equal, except that NaN is identical to NaN.</summary>
         public bool equalOrIdentical(AtomicSequence a, AtomicSequence b)
