@@ -434,6 +434,9 @@ namespace Saxon.Hej
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
 
+        /// <summary>The serialization properties used where none are given: a new set with no property set.</summary>
+        public serialize.SerializationProperties obtainDefaultSerializationProperties() => new serialize.SerializationProperties();
+
         private serialize.SerializerFactory serializerFactory;
 
         /// <summary>The factory that builds serialization pipelines for this configuration.</summary>
