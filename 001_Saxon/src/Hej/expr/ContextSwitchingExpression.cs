@@ -6,5 +6,9 @@ namespace Saxon.Hej.expr
         Expression getSelectExpression();
 
         Expression getActionExpression();
+
+        System.Collections.Generic.IEnumerable<Operand> operands();
+
+        string toShortString();
     }
 }

@@ -50,11 +50,17 @@ namespace Saxon.Hej.expr
 
         public override IEnumerable<Operand> operands() => operanda;
 
+        /// <summary>The argument operands.</summary>
+        public OperandArray getOperanda() => new OperandArray(operanda);
+
         /// <summary>The argument values: each argument evaluated in full.</summary>
-        protected Sequence[] evaluateArguments(XPathContext context)
+        protected Sequence[] evaluateArguments(XPathContext context) => evaluateArguments(context, false);
+
+        /// <summary>The argument values; if streamable, the first argument is the streamed one and is left unevaluated (null).</summary>
+        public Sequence[] evaluateArguments(XPathContext context, bool streamable)
         {
             Sequence[] values = new Sequence[operanda.Length];
-            for (int i = 0; i < values.Length; i++)
+            for (int i = streamable ? 1 : 0; i < values.Length; i++)
             {
                 values[i] = ExpressionTool.eagerEvaluate(operanda[i].getChildExpression(), context);
             }

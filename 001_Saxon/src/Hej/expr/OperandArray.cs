@@ -18,6 +18,15 @@ namespace Saxon.Hej.expr
             }
         }
 
+        /// <summary>An array over existing operands.</summary>
+        public OperandArray(Operand[] operands)
+        {
+            operandArray = operands;
+        }
+
+        /// <summary>A copy of the array of operands (the operands themselves are shared).</summary>
+        public Operand[] copy() => (Operand[])operandArray.Clone();
+
         public Operand getOperand(int n) => operandArray[n];
 
         public Expression getOperandExpression(int n) => operandArray[n].getChildExpression();

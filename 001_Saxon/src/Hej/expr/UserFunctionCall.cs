@@ -31,7 +31,7 @@ namespace Saxon.Hej.expr
 
         public UserFunction getFunction() => function;
 
-        public override FunctionItem getTargetFunction(XPathContext context) => function;
+        public override UserFunction getTargetFunction(XPathContext context) => function;
 
         /// <summary>True while the call is being replaced by the function body, so that it is not inlined again meanwhile.</summary>
         public bool isBeingInlined() => beingInlined;

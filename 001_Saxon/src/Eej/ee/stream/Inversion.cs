@@ -11,6 +11,7 @@ using Saxon.Hej.trace;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Impl.Helpers;
+using Saxon.Hej.expr.instruct;
 
 namespace Saxon.Eej.ee.stream
 {

@@ -17,6 +17,7 @@ namespace Saxon.Hej.expr.instruct
         private UserFunctionParameter[] parameterDefinitions = new UserFunctionParameter[0];
         private SequenceType resultType = SequenceType.ANY_SEQUENCE;
         private SlotManager stackFrameMap;
+        private trans.FunctionStreamability declaredStreamability = trans.FunctionStreamability.UNCLASSIFIED;
 
         /// <summary>The function name, or null for an inline function.</summary>
         public override StructuredQName getFunctionName() => functionName;
@@ -59,6 +60,18 @@ namespace Saxon.Hej.expr.instruct
         public void setStackFrameMap(SlotManager map)
         {
             stackFrameMap = map;
+        }
+
+        public trans.FunctionStreamability getDeclaredStreamability() => declaredStreamability;
+
+        public void setDeclaredStreamability(trans.FunctionStreamability streamability)
+        {
+            declaredStreamability = streamability;
+        }
+
+        /// <summary>Make the function ready to be called on a streamed argument; nothing to do unless a subclass can stream.</summary>
+        public virtual void prepareForStreaming()
+        {
         }
 
         /// <summary>The retained static context of the body.</summary>

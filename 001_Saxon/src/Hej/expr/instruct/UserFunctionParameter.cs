@@ -10,6 +10,7 @@ namespace Saxon.Hej.expr.instruct
         private SequenceType requiredType = SequenceType.ANY_SEQUENCE;
         private int slotNumber;
         private bool indexed;
+        private trans.FunctionStreamability functionStreamability = trans.FunctionStreamability.UNCLASSIFIED;
 
         public StructuredQName getVariableQName() => variableQName;
 
@@ -47,5 +48,13 @@ namespace Saxon.Hej.expr.instruct
         }
 
         public bool isIndexedVariable() => indexed;
+
+        /// <summary>The declared streamability of the function, held on its first parameter (the one that may be streamed).</summary>
+        public trans.FunctionStreamability getFunctionStreamability() => functionStreamability;
+
+        public void setFunctionStreamability(trans.FunctionStreamability ability)
+        {
+            functionStreamability = ability;
+        }
     }
 }

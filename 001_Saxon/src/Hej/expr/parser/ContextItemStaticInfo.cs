@@ -49,6 +49,13 @@ namespace Saxon.Hej.expr.parser
             contextSettingExpression = expression;
         }
 
+        /// <summary>Record the expression that sets the focus, and return this object.</summary>
+        public ContextItemStaticInfo withContextSetter(Expression expression)
+        {
+            contextSettingExpression = expression;
+            return this;
+        }
+
         /// <summary>Without streaming, the context item has no posture to record.</summary>
         public virtual void setContextPostureStriding()
         {

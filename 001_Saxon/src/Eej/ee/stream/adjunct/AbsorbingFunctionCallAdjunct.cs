@@ -18,6 +18,7 @@ using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using SpecificFunctionType = Saxon.Hej.type.SpecificFunctionType;
 using Saxon.Hej.expr.parser;
+using Saxon.Eej.ee.stream.om;
 
 namespace Saxon.Eej.ee.stream.adjunct {
 

@@ -7,7 +7,6 @@ using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.watch;
 using Saxon.Hej.s9api;
 using Saxon.Hej.om;
-using Saxon.Hej.slice;
 using Saxon.Hej.value;
 using Saxon.Hej.tree;
 

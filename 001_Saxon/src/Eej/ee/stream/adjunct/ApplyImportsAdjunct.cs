@@ -14,7 +14,6 @@ using Saxon.Hej.pattern;
 using Saxon.Hej.type;
 using Saxon.Hej.type.gnode;
 using Saxon.Hej.value;
-using Saxon.Hej.parser;
 
 namespace Saxon.Eej.ee.stream.adjunct {
 

@@ -9,6 +9,7 @@ using Saxon.Hej.pattern.nodetest;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using System.Collections.Generic;
+using Saxon.Eej.ee.trans;
 namespace Saxon.Eej.ee.stream.adjunct
 {
 	/// <summary>

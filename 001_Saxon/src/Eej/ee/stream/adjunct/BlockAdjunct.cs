@@ -4,7 +4,6 @@ using Saxon.Eej.ee.stream.watch;
 using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
-using Saxon.Hej.expr.oper;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;

@@ -3,8 +3,6 @@ using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.watch;
 using Saxon.Eej.ee.trans;
 using Saxon.Hej.expr;
-using Saxon.Hej.expr.computation.CStreamable;
-using Saxon.Hej.expr.computation.CTrans;
 using Saxon.Hej.expr.elab;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
@@ -186,7 +184,7 @@ public class ForEachAdjunct : TransmissionAdjunct,
         return null;
     }
 
-    internal Saxon.Eej.ee.stream.adjunct.Inversion actionInversion = null;
+    internal Inversion actionInversion = null;
 
     /// <summary>
     /// Computed once and cached. The forGrouping flag only matters on the first call, and later

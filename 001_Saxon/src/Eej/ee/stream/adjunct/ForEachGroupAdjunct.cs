@@ -3,7 +3,6 @@ using Saxon.Eej.ee.stream.feed;
 using Saxon.Eej.ee.stream.watch;
 using Saxon.Eej.ee.trans;
 using Saxon.Hej.expr;
-using Saxon.Hej.expr.computation.CStreamable;
 using Saxon.Hej.expr.elab;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;

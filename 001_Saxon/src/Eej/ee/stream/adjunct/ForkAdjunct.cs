@@ -9,7 +9,6 @@ using Saxon.Hej.tree.linked;
 using Saxon.Eej.ee.trans;
 using Saxon.Ejava.lang;
 using Saxon.Hej.expr;
-using Saxon.Hej.expr.computation.CStreamable;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.pattern;
 using Saxon.Hej.trans;

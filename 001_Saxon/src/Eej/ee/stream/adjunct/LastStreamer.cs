@@ -4,6 +4,7 @@ using Saxon.Hej.expr;
 
 
 using Saxon.Hej.pattern;
+using Saxon.Eej.ee.trans;
 
 namespace Saxon.Eej.ee.stream.adjunct
 {

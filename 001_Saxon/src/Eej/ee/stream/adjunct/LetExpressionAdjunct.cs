@@ -5,7 +5,6 @@ using Saxon.Hej.expr;
 using Saxon.Hej.expr.elab;
 using Saxon.Hej.@event;
 using Saxon.Eej.ee.stream.feed;
-using Saxon.Eej.ee.stream.user;
 using Saxon.Eej.ee.stream.watch;
 using Saxon.Eej.ee.trans;
 using Saxon.Hej.om;

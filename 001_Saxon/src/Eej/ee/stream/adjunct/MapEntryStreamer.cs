@@ -9,8 +9,6 @@ using Saxon.Eej.ee.stream.watch;
 using Saxon.Hej.om;
 using Saxon.Hej.value;
 using Saxon.Hej.trans;
-using Saxon.Eej.ee.stream.user;
-using Saxon.Eej.ee.pattern;
 
 namespace Saxon.Eej.ee.stream.adjunct
 {

@@ -14,8 +14,6 @@ using Saxon.Hej.om;
 using Saxon.Hej.style;
 using Saxon.Hej.trans;
 using Saxon.Impl.Parallel;
-using Saxon.Eej.ee.stream.validate;
-using Saxon.Hej.ma.trie;
 using Saxon.Hej.s9api;
 using Saxon.Hej.type;
 using Saxon.Hej.type.gnode;

@@ -8,6 +8,7 @@ using Saxon.Hej.trans;
 using Saxon.Hej.value;
 using Saxon.Ejava;
 using Saxon.Ejava.lang;
+using Saxon.Hej.expr.instruct;
 
 namespace Saxon.Eej.ee.stream.adjunct
 {

@@ -8,7 +8,6 @@ using Saxon.Hej.expr;
 using Saxon.Hej.expr.accum;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
-using Saxon.Hej.ikvm;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern;

@@ -10,7 +10,6 @@ using Saxon.Hej.expr.parser;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
-using Saxon.Hej.s9api.streams;
 using Saxon.Hej.str;
 using Saxon.Hej.trace;
 using Saxon.Hej.trans;

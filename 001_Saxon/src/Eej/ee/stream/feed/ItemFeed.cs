@@ -6,7 +6,6 @@ using Saxon.Eej.ee.stream.adjunct;
 using Saxon.Hej.@event;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
-using Saxon.Hej.s9api.streams;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;

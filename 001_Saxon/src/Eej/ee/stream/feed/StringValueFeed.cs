@@ -12,6 +12,7 @@ using Saxon.Hej.@event;
 using Orphan = Saxon.Hej.tree.util.Orphan;
 using Saxon.Hej.tree;
 using static Saxon.Hej.om.NamespaceUri;
+using Saxon.Eej.ee.stream.om;
 
 namespace Saxon.Eej.ee.stream.feed {
     /**

@@ -8,13 +8,13 @@ using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
 using Saxon.Hej.ma.arrays;
 using Saxon.Hej.om;
-using Saxon.Hej.query;
 using Saxon.Hej.s9api;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Saxon.Hej.tree.util;
+using Saxon.Eej.ee.stream.om;
 
 namespace Saxon.Eej.ee.stream.feed {
 

@@ -50,6 +50,18 @@ namespace Saxon.Eej.ee.stream.watch
         public virtual void open(Terminator terminator) {
         }
 
+        public abstract bool matchesNode(FleetingNode node, XPathContext context);
+
+        public abstract bool matchesNodesOfKind(UType kind);
+
+        public abstract void setAnchorNode(FleetingParentNode anchor);
+
+        public abstract FleetingParentNode getAnchorNode();
+
+        public abstract Receiver startSelectedParentNode(FleetingParentNode node, Location locationId);
+
+        public abstract void endSelectedParentNode(Location locationId);
+
         /**
          * Process an item matched by the approved downstream watch.
          *
