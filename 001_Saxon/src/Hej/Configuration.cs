@@ -289,6 +289,19 @@ namespace Saxon.Hej
 
         public virtual bool isFeatureAllowedBySecondaryLicense(int localLicenseId, int feature) => false;
 
+        /// <summary>Whether streamability analysis is done; never in this edition, which has no streaming.</summary>
+        public virtual bool isStreamabilityEnabled() => false;
+
+        /// <summary>A filter removing type annotations from the events sent to the destination; here, where nodes carry none, the destination itself.</summary>
+        public virtual Receiver getAnnotationStripper(Receiver destination) => destination;
+
+        /// <summary>A dynamic context for conversions done outside any query or transformation.</summary>
+        public virtual expr.XPathContext getConversionContext() => new Controller(this).newXPathContext();
+
+        private readonly tree.util.DocumentNumberAllocator documentNumberAllocator = new tree.util.DocumentNumberAllocator();
+
+        public tree.util.DocumentNumberAllocator getDocumentNumberAllocator() => documentNumberAllocator;
+
         /// <summary>Share the licence state of another configuration; there is none to share here.</summary>
         public virtual void importLicenseDetails(Configuration other)
         {

@@ -33,6 +33,8 @@ namespace Saxon.Hej.@event
             recoverFromValidationErrors = p.recoverFromValidationErrors;
             parseOptions = p.parseOptions;
             hostLanguage = p.hostLanguage;
+            controller = p.controller;
+            context = p.context;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -107,6 +109,25 @@ namespace Saxon.Hej.@event
         public object getComponent(string name)
         {
             return components != null && components.TryGetValue(name, out object value) ? value : null;
+        }
+
+        private Controller controller;
+        private expr.XPathContext context;
+
+        /// <summary>The controller of the transformation or query that the pipeline serves, if any.</summary>
+        public Controller getController() => controller;
+
+        public void setController(Controller controller)
+        {
+            this.controller = controller;
+        }
+
+        /// <summary>The dynamic context in which the pipeline runs, if known (e.g. for a streamed input).</summary>
+        public expr.XPathContext getXPathContext() => context;
+
+        public void setXPathContext(expr.XPathContext context)
+        {
+            this.context = context;
         }
     }
 }

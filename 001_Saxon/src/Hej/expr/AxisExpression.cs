@@ -158,6 +158,11 @@ namespace Saxon.Hej.expr
             }
         }
 
+        /// <summary>The pattern matching the nodes the step can select, whatever its origin.</summary>
+        public override pattern.Pattern toPattern(Configuration config, bool is30) =>
+            new pattern.NodeTestPattern(test ?? (axis == AxisInfo.ATTRIBUTE ? NodeKindType.ATTRIBUTE : axis == AxisInfo.NAMESPACE ? NodeKindType.NAMESPACE
+                : axis == AxisInfo.SELF ? AnyXNodeType.getInstance() : MultipleNodeKindTest.CHILD_NODE));
+
         public override Expression copy(RebindingMap rebindings)
         {
             AxisExpression a2 = new AxisExpression(axis, test);

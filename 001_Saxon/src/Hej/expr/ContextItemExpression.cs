@@ -61,6 +61,8 @@ namespace Saxon.Hej.expr
 
         public override SequenceIterator iterate(XPathContext context) => SingletonIterator.makeIterator(evaluateItem(context));
 
+        public override pattern.Pattern toPattern(Configuration config, bool is30) => pattern.AnchorPattern.getInstance();
+
         public override Expression copy(RebindingMap rebindings)
         {
             ContextItemExpression cie2 = new ContextItemExpression();

@@ -35,6 +35,7 @@ namespace Saxon.Hej.expr
         private Dictionary<string, object> extraProperties;
         private double cost = -1;
         private RetainedStaticContext retainedStaticContext;
+        private int evaluationMethod;
 
         /// <summary>A name for the kind of expression, used in diagnostics and exported plans.</summary>
         public virtual string getExpressionName() => GetType().Name;
@@ -421,6 +422,13 @@ namespace Saxon.Hej.expr
 
         /// <summary>The elaborator for this expression; the default evaluates through iterate, evaluateItem and process.</summary>
         public virtual elab.Elaborator getElaborator() => new elab.FallbackElaborator();
+
+        /// <summary>The pattern matching the nodes this expression selects, where the expression has the form of a pattern ("." being the anchor node).</summary>
+        public virtual pattern.Pattern toPattern(Configuration config, bool is30) =>
+            throw new XPathException("Cannot convert the expression {" + toShortString() + "} to a pattern", "XTSE0340");
+
+        /// <summary>Record how the expression is to be evaluated, as a code of the evaluator that drives it (e.g. a streaming inversion).</summary>
+        public void setEvaluationMethod(int method) { evaluationMethod = method; }
 
         /// <summary>A new elaborator for this expression, bound to it.</summary>
         public elab.Elaborator makeElaborator() { elab.Elaborator e = getElaborator(); e.setExpression(this); return e; }

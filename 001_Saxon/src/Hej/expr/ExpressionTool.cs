@@ -171,6 +171,20 @@ namespace Saxon.Hej.expr
             return null;
         }
 
+        /// <summary>The nearest ancestor that sets the focus for the given expression (its operand holding the expression sets a new focus), or null.</summary>
+        public static Expression getFocusSettingContainer(Expression exp)
+        {
+            for (Expression child = exp, parent = exp.getParentExpression(); parent != null; child = parent, parent = parent.getParentExpression())
+            {
+                Operand o = findOperand(parent, child);
+                if (o != null && o.setsNewFocus())
+                {
+                    return parent;
+                }
+            }
+            return null;
+        }
+
         /// <summary>Forget the cached static properties of the expression, its ancestors, and all its descendants.</summary>
         public static void resetPropertiesWithinSubtree(Expression exp)
         {

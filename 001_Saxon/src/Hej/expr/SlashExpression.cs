@@ -198,6 +198,21 @@ namespace Saxon.Hej.expr
             return ordered ? result : new DocumentOrderIterator(result, GlobalOrderComparer.getInstance());
         }
 
+        /// <summary>A path E/axis::test as a pattern: the step's pattern qualified by E's pattern on the parent, an ancestor, or (self axes) the node itself.</summary>
+        public override pattern.Pattern toPattern(Configuration config, bool is30)
+        {
+            Expression stepExp = getActionExpression();
+            pattern.Pattern upper = getSelectExpression().toPattern(config, is30);
+            pattern.Pattern stepPattern = stepExp.toPattern(config, is30);
+            int axis = stepExp is AxisExpression a ? a.getAxis() : -1;
+            if (axis == AxisInfo.SELF || axis == AxisInfo.DESCENDANT_OR_SELF)
+            {
+                pattern.Pattern self = new pattern.IntersectPattern(stepPattern, upper);
+                return axis == AxisInfo.SELF ? self : new pattern.UnionPattern(self, new pattern.AncestorQualifiedPattern(stepPattern, upper, AxisInfo.ANCESTOR));
+            }
+            return new pattern.AncestorQualifiedPattern(stepPattern, upper, pattern.PatternMaker.getAxisForPathStep(stepExp));
+        }
+
         public override Expression copy(RebindingMap rebindings)
         {
             SlashExpression s2 = new SlashExpression(getSelectExpression().copy(rebindings), getActionExpression().copy(rebindings));

@@ -8,10 +8,10 @@ namespace Saxon.Hej.functions
     /// <summary>fn:accumulator-before and fn:accumulator-after: the value of a named accumulator at the context node.</summary>
     public abstract class AccumulatorFn : SystemFunction
     {
-        /// <summary>Which value of an accumulator is wanted (or being computed).</summary>
+        /// <summary>Which value of an accumulator is wanted (or being computed); END is the phase="end" rules, evaluated outside streaming.</summary>
         public enum Phase
         {
-            BEFORE, AFTER, UNSPECIFIED
+            BEFORE, AFTER, UNSPECIFIED, END
         }
 
         public abstract Phase getPhase();

@@ -13,6 +13,7 @@ namespace Saxon.Hej.pattern
     public abstract class Pattern : Expression
     {
         private string originalText;
+        private bool recoverable = true;
 
         /// <summary>True if the pattern refers to local variables (which then need slots in the frame).</summary>
         public static bool patternContainsVariable(Pattern pattern) =>
@@ -44,6 +45,9 @@ namespace Saxon.Hej.pattern
 
         /// <summary>True if matching a streamed node needs no look at its descendants or following nodes.</summary>
         public virtual bool isMotionless() => true;
+
+        /// <summary>Whether a dynamic error in matching may be taken as a non-match; a pattern that drives streaming is not (matching here never suppresses errors).</summary>
+        public void setRecoverable(bool recoverable) => this.recoverable = recoverable;
 
         public string getOriginalText() => originalText;
 

@@ -33,6 +33,25 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>Write the namespace nodes the element is to have, after its start tag.</summary>
         public abstract void outputNamespaceNodes(Outputter output, NodeName nameCode, NodeInfo copiedNode);
 
+        /// <summary>What is needed to start the element in a given context: its name and system identifier.</summary>
+        public ElementCreationDetails makeElementCreationDetails() => new ElementCreationDetails(this);
+
+        /// <summary>The name and system identifier of an element about to be constructed.</summary>
+        public class ElementCreationDetails
+        {
+            private readonly ElementCreator creator;
+
+            internal ElementCreationDetails(ElementCreator creator)
+            {
+                this.creator = creator;
+            }
+
+            public NodeName getNodeName(XPathContext context) => creator.getElementName(context, null);
+
+            /// <summary>The static base URI of the instruction, which becomes the base URI of the new element.</summary>
+            public string getSystemId(XPathContext context) => creator.getStaticBaseURIString();
+        }
+
         public override void process(Outputter output, XPathContext context)
         {
             NodeName name = getElementName(context, null);

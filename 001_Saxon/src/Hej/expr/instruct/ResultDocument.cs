@@ -41,6 +41,15 @@ namespace Saxon.Hej.expr.instruct
 
         public override void process(Outputter output, XPathContext context)
         {
+            Outputter cco = processLeft(context);
+            getContentExpression().process(cco, context);
+            cco.endDocument();
+            cco.close();
+        }
+
+        /// <summary>Open the result document: resolve the href, open the destination and start the document, which the caller then writes and closes.</summary>
+        public Outputter processLeft(XPathContext context)
+        {
             if (context.getTemporaryOutputState() != 0)
             {
                 throw new XPathException("Cannot execute xsl:result-document while evaluating a variable or function", "XTDE1480", getLocation());
@@ -64,9 +73,7 @@ namespace Saxon.Hej.expr.instruct
             ComplexContentOutputter cco = new ComplexContentOutputter(r);
             cco.open();
             cco.startDocument(ReceiverOption.NONE);
-            getContentExpression().process(cco, context);
-            cco.endDocument();
-            cco.close();
+            return cco;
         }
 
         public override Expression copy(RebindingMap rebindings)

@@ -13,7 +13,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
             if (expression is Saxon.Hej.expr.CardinalityChecker) {
                 expression = ((Saxon.Hej.expr.CardinalityChecker)expression).getBaseExpression();
             }
-            Saxon.Hej.pattern.Pattern sr = Saxon.Eej.ee.stream.StreamingPatternMaker.makeStreamingPattern(expression, this.getConfiguration(), (Saxon.Hej.expr.SlotManager)null);
+            Saxon.Hej.pattern.Pattern sr = Saxon.Eej.ee.stream.StreamingPatternMaker.makeStreamingPattern(expression, this.getConfiguration(), null);
             if (sr != null) {
                 return new Saxon.Eej.ee.stream.watch.WatchMaker((Saxon.Eej.ee.stream.watch.WatchManager watchManager, Saxon.Eej.ee.stream.feed.ItemFeed @out, Saxon.Hej.expr.XPathContext context) => {
                     Saxon.Eej.ee.stream.adjunct.XmlToJsonFnStreamer.ToJsonAction action = new Saxon.Eej.ee.stream.adjunct.XmlToJsonFnStreamer.ToJsonAction(this.getExpression(), @out, context);
