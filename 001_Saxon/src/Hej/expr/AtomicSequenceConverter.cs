@@ -11,6 +11,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public class AtomicSequenceConverter : UnaryExpression
     {
+        public override string getStreamerName() => "AtomicSequenceConverter";
+
         protected AtomicType requiredItemType;
         protected Converter converter;
 

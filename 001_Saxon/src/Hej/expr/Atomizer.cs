@@ -13,6 +13,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public sealed class Atomizer : UnaryExpression
     {
+        public override string getStreamerName() => "Atomizer";
+
         private readonly RoleDiagnostic role;
 
         public Atomizer(Expression sequence, RoleDiagnostic role) : base(sequence)

@@ -13,6 +13,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public class AxisExpression : Expression
     {
+        public override string getStreamerName() => "AxisExpression";
+
         private readonly int axis;
         private readonly NodeTest test;
         private ItemType itemType;

@@ -9,6 +9,8 @@ namespace Saxon.Hej.expr
     /// <summary>Passes on the value of its operand, raising a type error at run time if the number of items is not allowed by the required cardinality.</summary>
     public sealed class CardinalityChecker : UnaryExpression
     {
+        public override string getStreamerName() => "CardinalityChecker";
+
         private readonly int requiredCardinality;
         private readonly Supplier<RoleDiagnostic> role;
 

@@ -9,6 +9,8 @@ namespace Saxon.Hej.expr
     /// <summary>The expression ".", returning the context item; XPDY0002 when the context item is absent.</summary>
     public class ContextItemExpression : Expression
     {
+        public override string getStreamerName() => "ContextItemExpr";
+
         private ContextItemStaticInfo staticInfo;
 
         public override string getExpressionName() => "dot";

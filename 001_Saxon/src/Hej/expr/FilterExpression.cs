@@ -14,6 +14,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public class FilterExpression : Expression
     {
+        public override string getStreamerName() => "FilterExpression";
+
         /// <summary>The role of a predicate: evaluated once per item of the base, with that item as the focus.</summary>
         public static readonly OperandRole FILTER_PREDICATE =
             new OperandRole(OperandRole.SETS_NEW_FOCUS | OperandRole.HIGHER_ORDER, OperandUsage.INSPECTION);

@@ -5,6 +5,8 @@ namespace Saxon.Hej.expr
     /// <summary>The first item of its base sequence, E[1], reading no further than that item.</summary>
     public class FirstItemExpression : UnaryExpression
     {
+        public override string getStreamerName() => "FirstItemExpression";
+
         private FirstItemExpression(Expression @base) : base(@base)
         {
         }

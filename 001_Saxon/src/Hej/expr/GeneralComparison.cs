@@ -20,6 +20,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public abstract class GeneralComparison : BinaryExpression, ComparisonExpression
     {
+        public override string getStreamerName() => "GeneralComparison";
+
         public const int ONE_TO_ONE = 0;
         public const int MANY_TO_ONE = 1;
         public const int MANY_TO_MANY = 2;

@@ -7,6 +7,8 @@ namespace Saxon.Hej.expr
     /// <summary>"E instance of T": true if every item of E matches the item type of T and the number of items suits its cardinality.</summary>
     public sealed class InstanceOfExpression : UnaryExpression
     {
+        public override string getStreamerName() => "InstanceOf";
+
         private readonly ItemType targetType;
         private readonly int targetCardinality;
 

@@ -9,6 +9,8 @@ namespace Saxon.Hej.expr
     /// <summary>Passes on the value of its operand, raising a type error at run time for any item not of the required item type.</summary>
     public sealed class ItemChecker : UnaryExpression
     {
+        public override string getStreamerName() => "ItemChecker";
+
         private readonly ItemType requiredItemType;
         private readonly Supplier<RoleDiagnostic> role;
 

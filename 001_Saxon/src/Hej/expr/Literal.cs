@@ -10,6 +10,8 @@ namespace Saxon.Hej.expr
     /// <summary>An expression whose value is a constant sequence, known at compile time.</summary>
     public class Literal : Expression
     {
+        public override string getStreamerName() => "Literal";
+
         private readonly GroundedValue value;
 
         protected Literal(GroundedValue value)

@@ -9,6 +9,8 @@ namespace Saxon.Hej.expr
     /// <summary>The expression "/": the document node at the root of the tree containing the context node.</summary>
     public class RootExpression : Expression
     {
+        public override string getStreamerName() => "RootExpression";
+
         public override string getExpressionName() => "root";
 
         /// <summary>An absent context item is the static error XPDY0002; one known not to be a node, XPTY0020.</summary>

@@ -12,6 +12,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public sealed class SingletonAtomizer : UnaryExpression
     {
+        public override string getStreamerName() => "SingletonAtomizer";
+
         private readonly bool allowEmpty;
         private readonly RoleDiagnostic role;
 

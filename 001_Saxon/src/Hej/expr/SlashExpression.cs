@@ -15,6 +15,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public class SlashExpression : Expression
     {
+        public override string getStreamerName() => "SlashExpression";
+
         private readonly Operand start;
         private readonly Operand step;
         private ItemType contextItemType;

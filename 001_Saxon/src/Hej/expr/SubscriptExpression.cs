@@ -11,6 +11,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public class SubscriptExpression : Expression
     {
+        public override string getStreamerName() => "SubscriptExpression";
+
         private readonly Operand @base;
         private readonly Operand subscript;
 

@@ -5,6 +5,8 @@ namespace Saxon.Hej.expr
     /// <summary>The items of its base sequence from a fixed position (1-based) onwards, like subsequence(E, n).</summary>
     public class TailExpression : UnaryExpression
     {
+        public override string getStreamerName() => "TailExpression";
+
         private readonly int start;
 
         public TailExpression(Expression @base, int start) : base(@base)

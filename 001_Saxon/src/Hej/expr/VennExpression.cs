@@ -12,6 +12,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public class VennExpression : BinaryExpression
     {
+        public override string getStreamerName() => "VennExpression";
+
         public VennExpression(Expression p1, OperatorSymbol op, Expression p2) : base(p1, op, p2)
         {
         }

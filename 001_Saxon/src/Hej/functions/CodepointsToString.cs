@@ -10,6 +10,8 @@ namespace Saxon.Hej.functions
     /// <summary>fn:codepoints-to-string: the string made of the given code points; FOCH0001 for one that is not a character of the configured XML version.</summary>
     public class CodepointsToString : SystemFunction
     {
+        public override string getStreamerName() => "CodepointsToString";
+
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             IntPredicateProxy checker = context.getConfiguration().getValidCharacterChecker();

@@ -8,6 +8,8 @@ namespace Saxon.Hej.functions
     /// <summary>fn:current-merge-group: the items of the group being processed by the innermost xsl:merge-action, or those of one named merge source.</summary>
     public class CurrentMergeGroup : SystemFunction
     {
+        public override string getStreamerName() => "CurrentMergeGroup";
+
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             MergeGroupingIterator groups = context.getCurrentMergeGroupIterator()

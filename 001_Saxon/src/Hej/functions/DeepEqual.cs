@@ -19,6 +19,8 @@ namespace Saxon.Hej.functions
     /// </summary>
     public class DeepEqual : CollatingFunctionFixed
     {
+        public override string getStreamerName() => "DeepEqual";
+
         /// <summary>How items are compared: the collation for strings.</summary>
         public class DeepEqualOptions
         {

@@ -7,6 +7,8 @@ namespace Saxon.Hej.functions
     /// <summary>fn:insert-before($target, $position, $inserts).</summary>
     public class InsertBefore : SystemFunction
     {
+        public override string getStreamerName() => "InsertBefore";
+
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             NumericValue n = (NumericValue)arguments[1].head();

@@ -10,6 +10,8 @@ namespace Saxon.Hej.functions
     /// <summary>fn:outermost($nodes): the nodes that have no ancestor among the nodes, in document order.</summary>
     public class Outermost : SystemFunction
     {
+        public override string getStreamerName() => "Outermost";
+
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             SequenceIterator sorted = new DocumentOrderIterator(arguments[0].iterate(), GlobalOrderComparer.getInstance());

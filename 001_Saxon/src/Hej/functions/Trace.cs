@@ -11,6 +11,8 @@ namespace Saxon.Hej.functions
     /// </summary>
     public class Trace : SystemFunction
     {
+        public override string getStreamerName() => "Trace";
+
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             GroundedValue value = arguments[0].materialize();

@@ -104,5 +104,23 @@ namespace Saxon.Hej.style
                 }
             }
         }
+
+        private bool stripsTypeAnnotations;
+
+        /// <summary>True if type annotations of input documents are stripped (input-type-annotations="strip").</summary>
+        public bool isStripsTypeAnnotations() => stripsTypeAnnotations;
+
+        public void setStripsTypeAnnotations(bool strips)
+        {
+            stripsTypeAnnotations = strips;
+        }
+
+        /// <summary>Switch streaming off for the package; without streaming in this edition, nothing to switch.</summary>
+        public virtual void setFallbackToNonStreaming()
+        {
+        }
+
+        /// <summary>True if the package is run without streaming: always, in this edition.</summary>
+        public virtual bool isFallbackToNonStreaming() => true;
     }
 }

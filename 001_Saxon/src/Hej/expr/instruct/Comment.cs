@@ -13,7 +13,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "comment";
 
-        public override string getStreamerName() => "Comment";
+        public override string getStreamerName() => "SimpleNodeConstructor";
 
         public override int getNodeKind() => Type.COMMENT;
 

@@ -19,7 +19,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "compAtt";
 
-        public override string getStreamerName() => "ComputedAttribute";
+        public override string getStreamerName() => "SimpleNodeConstructor";
 
         public Expression getNameExp() => nameOp.getChildExpression();
 

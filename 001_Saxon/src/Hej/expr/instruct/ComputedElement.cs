@@ -21,7 +21,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "compElem";
 
-        public override string getStreamerName() => "ComputedElement";
+        public override string getStreamerName() => "ElementCreator";
 
         public Expression getNameExp() => nameOp.getChildExpression();
 

@@ -14,7 +14,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "att";
 
-        public override string getStreamerName() => "FixedAttribute";
+        public override string getStreamerName() => "SimpleNodeConstructor";
 
         public NodeName getAttributeName() => attributeName;
 

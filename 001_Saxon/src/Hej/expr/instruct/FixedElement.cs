@@ -19,7 +19,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "elem";
 
-        public override string getStreamerName() => "FixedElement";
+        public override string getStreamerName() => "ElementCreator";
 
         public NodeName getFixedElementName() => elementName;
 

@@ -21,7 +21,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "namespace";
 
-        public override string getStreamerName() => "NamespaceConstructor";
+        public override string getStreamerName() => "SimpleNodeConstructor";
 
         public override int getNodeKind() => Type.NAMESPACE;
 

@@ -24,7 +24,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "procInst";
 
-        public override string getStreamerName() => "ProcessingInstruction";
+        public override string getStreamerName() => "SimpleNodeConstructor";
 
         public override int getNodeKind() => Type.PROCESSING_INSTRUCTION;
 

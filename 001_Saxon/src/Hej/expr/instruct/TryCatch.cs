@@ -14,6 +14,8 @@ namespace Saxon.Hej.expr.instruct
     /// </summary>
     public class TryCatch : Instruction
     {
+        public override string getStreamerName() => "TryCatch";
+
         private readonly Operand tryOp;
         private readonly List<CatchClause> catchClauses = new List<CatchClause>();
 

@@ -20,7 +20,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "valueOf";
 
-        public override string getStreamerName() => "ValueOf";
+        public override string getStreamerName() => "SimpleNodeConstructor";
 
         public override int getNodeKind() => Type.TEXT;
 

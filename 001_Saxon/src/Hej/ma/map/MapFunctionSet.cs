@@ -207,6 +207,8 @@ namespace Saxon.Hej.ma.map
         /// <summary>map:entry($key, $value): a map with the one entry.</summary>
         public class MapEntry : MapFunction
         {
+            public override string getStreamerName() => "MapEntry";
+
             public override Sequence call(XPathContext context, Sequence[] arguments) =>
                 new SingleEntryMap(key(arguments[0]), arguments[1].materialize(), version());
         }
