@@ -1,7 +1,6 @@
 using Saxon.Hej.expr.elab;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
-using Saxon.Hej.expr.rules;
 using Saxon.Hej.functions;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
@@ -9,7 +8,6 @@ using Saxon.Hej.regex;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.expr.sort;
-using Saxon.Hej.query;
 
 namespace Saxon.Eej.trans
 {

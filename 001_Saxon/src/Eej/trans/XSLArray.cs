@@ -5,7 +5,6 @@ using Saxon.Hej.expr.parser;
 using Saxon.Hej.ma.arrays;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
-using Saxon.Hej.query;
 using Saxon.Hej.s9api;
 using Saxon.Hej.style;
 using Saxon.Hej.trans;

@@ -1,5 +1,6 @@
 namespace Saxon.Hej.expr
 {
+    using System.Collections.Generic;
     using Saxon.Hej.om;
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.type;
@@ -10,7 +11,7 @@ namespace Saxon.Hej.expr
     /// the subexpression plays. Replacing the child through the operand keeps the tree's parent
     /// pointers and the parent's cached static properties right.
     /// </summary>
-    public sealed class Operand
+    public sealed class Operand : IEnumerable<Operand>
     {
         private readonly Expression parentExpression;
         private Expression childExpression;
@@ -102,5 +103,13 @@ namespace Saxon.Hej.expr
         public bool isEvaluatedRepeatedly() => role.isEvaluatedRepeatedly();
 
         public bool isInChoiceGroup() => role.isInChoiceGroup();
+
+        /// <summary>An operand is also the sequence of operands holding just itself.</summary>
+        public IEnumerator<Operand> GetEnumerator()
+        {
+            yield return this;
+        }
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }

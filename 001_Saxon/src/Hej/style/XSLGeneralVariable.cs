@@ -29,6 +29,10 @@ namespace Saxon.Hej.style
 
         public bool isStaticVariable() => isStatic;
 
+        /// <summary>True for a global variable with saxon:assignable="yes" (the target of saxon:assign).</summary>
+        public bool isAssignable() => isGlobal() && getAttributeValue(NamespaceUri.SAXON, "assignable") is string a
+            && Whitespace.trim(a) is "yes" or "true" or "1";
+
         protected internal override bool mayContainSequenceConstructor() => true;
 
         /// <summary>Which of required, tunnel, static and visibility the element may have.</summary>
@@ -118,7 +122,8 @@ namespace Saxon.Hej.style
                 if (hasChildNodes())
                 {
                     Expression content = compileSequenceConstructor(exec, decl, false);
-                    value = declared == null ? new DocumentInstr(false, content) : content;
+                    value = declared == null && !(getNumberOfChildren() == 1 && getChildAt(0) is AutoDocumentInhibitor)
+                        ? new DocumentInstr(false, content) : content;
                     value.setLocation(allocateLocation());
                     value.setRetainedStaticContext(makeRetainedStaticContext());
                 }

@@ -47,6 +47,7 @@ namespace Saxon.Hej.style
                 : noDefault ? null : compileValue(compilation, decl, "XTTE0570");
             gv.init(value, getVariableQName());
             gv.setRequiredType(getSourceBinding().getDeclaredType());
+            gv.setAssignable(isAssignable());
             if (gv is GlobalParam gp)
             {
                 gp.setRequiredParam(required);

@@ -17,6 +17,7 @@ namespace Saxon.Hej.expr.instruct
         private StructuredQName variableQName;
         private SequenceType requiredType;
         private bool indexed;
+        private bool assignable;
         private GlobalVariable originalVariable;
         private readonly List<BindingReference> references = new List<BindingReference>();
 
@@ -51,7 +52,12 @@ namespace Saxon.Hej.expr.instruct
 
         public bool isGlobal() => true;
 
-        public bool isAssignable() => false;
+        public bool isAssignable() => assignable;
+
+        public void setAssignable(bool assignable)
+        {
+            this.assignable = assignable;
+        }
 
         public bool isPrivate() => getDeclaringComponent()?.getVisibility() == Visibility.PRIVATE;
 

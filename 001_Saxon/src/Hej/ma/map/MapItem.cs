@@ -16,6 +16,9 @@ namespace Saxon.Hej.ma.map
     /// </summary>
     public abstract class MapItem : FunctionItem
     {
+        /// <summary>The duplicates option xsl:record gives map:merge by default: a repeated key is an error.</summary>
+        public static readonly StringValue xslRecordDuplicatesAction = new StringValue("reject");
+
         /// <summary>The value bound to the key, or null if the map has no such entry.</summary>
         public abstract GroundedValue get(AtomicValue key);
 
