@@ -100,6 +100,9 @@ namespace Saxon.Hej
         /// <summary>The type hierarchy used to relate item types under this configuration; made on first use.</summary>
         public virtual TypeHierarchy getTypeHierarchy() => typeHierarchy ??= new TypeHierarchy(this);
 
+        /// <summary>The static type checker; this edition has no separate XPath 1.0 mode checker.</summary>
+        public virtual TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker();
+
         /// <summary>Static information about a context item of the given type, which must be present.</summary>
         public virtual ContextItemStaticInfo makeContextItemStaticInfo(ItemType itemType) => makeContextItemStaticInfo(itemType, Optionality.REQUIRED);
 
@@ -168,6 +171,8 @@ namespace Saxon.Hej
         {
             functions.FunctionLibraryList list = new functions.FunctionLibraryList();
             list.addFunctionLibrary(functions.MathFunctionSet.getInstance(version));
+            list.addFunctionLibrary(ma.map.MapFunctionSet.getInstance(version));
+            list.addFunctionLibrary(ma.arrays.ArrayFunctionSet.getInstance(version));
             return list;
         }
 
@@ -206,6 +211,26 @@ namespace Saxon.Hej
         /// <summary>The compiled form of a query whose body (already optimized) is exp.</summary>
         public virtual query.XQueryExpression makeXQueryExpression(expr.Expression exp, query.QueryModule mainModule, bool streaming) =>
             new query.XQueryExpression(exp, mainModule, streaming);
+
+        /// <summary>The functions XSLT adds to XPath (current, key, document, ...); this edition has the XSLT 3.0 set.</summary>
+        public virtual functions.registry.BuiltInFunctionSet getXSLTFunctionSet(int version) => functions.registry.XSLT30FunctionSet.getInstance();
+
+        /// <summary>The functions available in use-when expressions and static variables.</summary>
+        public virtual functions.registry.UseWhen30FunctionSet getUseWhenFunctionLibrary(int version) => functions.registry.UseWhen30FunctionSet.getInstance();
+
+        /// <summary>The factory making the elements of stylesheet trees for a compilation.</summary>
+        public virtual style.StyleNodeFactory makeStyleNodeFactory(style.Compilation compilation) => new style.StyleNodeFactory(this, compilation);
+
+        /// <summary>A new, empty stylesheet package.</summary>
+        public virtual style.StylesheetPackage makeStylesheetPackage() => new style.StylesheetPackage(this);
+
+        /// <summary>A new mode of a stylesheet, of the kind this edition uses.</summary>
+        public virtual trans.SimpleMode makeMode(om.StructuredQName modeName, trans.CompilerInfo compilerInfo) => new trans.SimpleMode(modeName);
+
+        /// <summary>The options stylesheet compilations start from.</summary>
+        public trans.CompilerInfo getDefaultXsltCompilerInfo() => defaultXsltCompilerInfo ??= new trans.CompilerInfo(this);
+
+        protected trans.CompilerInfo defaultXsltCompilerInfo;
 
         /// <summary>
         /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns, "XQ" for XQuery. Updating expressions need a licensed edition.
@@ -291,6 +316,19 @@ namespace Saxon.Hej
         }
 
         public virtual bool isFeatureAllowedBySecondaryLicense(int localLicenseId, int feature) => false;
+
+        /// <summary>Whether streamability analysis is done; never in this edition, which has no streaming.</summary>
+        public virtual bool isStreamabilityEnabled() => false;
+
+        /// <summary>A filter removing type annotations from the events sent to the destination; here, where nodes carry none, the destination itself.</summary>
+        public virtual Receiver getAnnotationStripper(Receiver destination) => destination;
+
+        /// <summary>A dynamic context for conversions done outside any query or transformation.</summary>
+        public virtual expr.XPathContext getConversionContext() => new Controller(this).newXPathContext();
+
+        private readonly tree.util.DocumentNumberAllocator documentNumberAllocator = new tree.util.DocumentNumberAllocator();
+
+        public tree.util.DocumentNumberAllocator getDocumentNumberAllocator() => documentNumberAllocator;
 
         /// <summary>Share the licence state of another configuration; there is none to share here.</summary>
         public virtual void importLicenseDetails(Configuration other)
@@ -436,6 +474,9 @@ namespace Saxon.Hej
         private bool isOn(Api.Feature feature) => (bool)getFeature(FeatureIndex.getData(feature.Code));
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
+
+        /// <summary>The serialization properties used where none are given: a new set with no property set.</summary>
+        public serialize.SerializationProperties obtainDefaultSerializationProperties() => new serialize.SerializationProperties();
 
         private serialize.SerializerFactory serializerFactory;
 

@@ -9,6 +9,8 @@ namespace Saxon.Hej.expr
     /// <summary>The expression ".", returning the context item; XPDY0002 when the context item is absent.</summary>
     public class ContextItemExpression : Expression
     {
+        public override string getStreamerName() => "ContextItemExpr";
+
         private ContextItemStaticInfo staticInfo;
 
         public override string getExpressionName() => "dot";
@@ -60,6 +62,8 @@ namespace Saxon.Hej.expr
         }
 
         public override SequenceIterator iterate(XPathContext context) => SingletonIterator.makeIterator(evaluateItem(context));
+
+        public override pattern.Pattern toPattern(Configuration config, bool is30) => pattern.AnchorPattern.getInstance();
 
         public override Expression copy(RebindingMap rebindings)
         {

@@ -76,9 +76,6 @@ namespace Saxon.Hej.expr
         /// <summary>The implicit timezone, in minutes from UTC.</summary>
         int getImplicitTimezone();
 
-        /// <summary>The resolver asked first for resources read by functions such as fn:doc; null if there is none.</summary>
-        JJ_ResourceResolver getResourceResolver();
-
         /// <summary>The parameters passed to the current template, or null.</summary>
         ParameterSet getLocalParameters();
 
@@ -100,10 +97,16 @@ namespace Saxon.Hej.expr
         /// <summary>The iterator over the groups of the innermost xsl:for-each-group, or null.</summary>
         GroupIterator getCurrentGroupIterator();
 
+        /// <summary>The iterator over the groups of the innermost xsl:merge, or null.</summary>
+        MergeGroupingIterator getCurrentMergeGroupIterator();
+
         /// <summary>The component being evaluated, or null.</summary>
         Component getCurrentComponent();
 
         /// <summary>The component that a binding slot of the current component refers to.</summary>
         Component getTargetComponent(int bindingSlot);
+
+        /// <summary>The resolver asked first for resources read by functions such as fn:doc; null if there is none.</summary>
+        JJ_ResourceResolver getResourceResolver();
     }
 }

@@ -128,8 +128,6 @@ namespace Saxon.Hej.expr
 
         public int getImplicitTimezone() => controller.getImplicitTimezone();
 
-        public JJ_ResourceResolver getResourceResolver() => controller.getResourceResolver();
-
         public virtual instruct.ParameterSet getLocalParameters() => getMajorContext().getLocalParameters();
 
         public virtual instruct.ParameterSet getTunnelParameters() => getMajorContext().getTunnelParameters();
@@ -143,8 +141,12 @@ namespace Saxon.Hej.expr
 
         public virtual sort.GroupIterator getCurrentGroupIterator() => getMajorContext().getCurrentGroupIterator();
 
+        public virtual sort.MergeGroupingIterator getCurrentMergeGroupIterator() => getMajorContext().getCurrentMergeGroupIterator();
+
         public virtual Component getCurrentComponent() => getMajorContext().getCurrentComponent();
 
         public Component getTargetComponent(int bindingSlot) => getCurrentComponent().getComponentBindings()[bindingSlot].getTarget();
+
+        public JJ_ResourceResolver getResourceResolver() => controller.getResourceResolver();
     }
 }

@@ -160,7 +160,7 @@ namespace Saxon.Hej.query
         protected Properties validateOutputProperties(Controller controller, Properties supplied)
         {
             Properties props = new Properties();
-            props.putAll(executable.getPrimarySerializationProperties());
+            props.putAll(executable.getPrimarySerializationProperties().getProperties());
             if (supplied != null)
             {
                 SerializerFactory factory = controller.getConfiguration().getSerializerFactory();

@@ -21,7 +21,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "compElem";
 
-        public override string getStreamerName() => "ComputedElement";
+        public override string getStreamerName() => "ElementCreator";
 
         public Expression getNameExp() => nameOp.getChildExpression();
 
@@ -35,7 +35,10 @@ namespace Saxon.Hej.expr.instruct
 
         public override void outputNamespaceNodes(Outputter output, NodeName nameCode, NodeInfo copiedNode)
         {
-            output.@namespace(nameCode.getPrefix(), nameCode.getNamespaceUri(), ReceiverOption.NONE);
+            if (!nameCode.getNamespaceUri().isEmpty())
+            {
+                output.@namespace(nameCode.getPrefix(), nameCode.getNamespaceUri(), ReceiverOption.NONE);
+            }
         }
 
         /// <summary>

@@ -30,6 +30,19 @@ namespace Saxon.Hej.expr.instruct
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
 
+        public override int getImplementationMethod() => EVALUATE_METHOD | PROCESS_METHOD;
+
+        /// <summary>The node constructed, as the root of a new tree built by the controller's builder.</summary>
+        public override om.Item evaluateItem(XPathContext context)
+        {
+            @event.Builder builder = context.getController().makeBuilder();
+            @event.ComplexContentOutputter output = new @event.ComplexContentOutputter(builder);
+            output.open();
+            process(output, context);
+            output.close();
+            return builder.getCurrentRoot();
+        }
+
         /// <summary>The validation mode (Validation.STRIP, PRESERVE, STRICT, LAX), and the type to validate against, if any.</summary>
         public void setValidationAction(int action, SchemaType type)
         {
@@ -40,6 +53,13 @@ namespace Saxon.Hej.expr.instruct
         public int getValidationAction() => validation;
 
         public SchemaType getSchemaType() => schemaType;
+
+        /// <summary>The options for validating the node constructed: the validation mode and the type, if any.</summary>
+        public ParseOptions getValidationOptions()
+        {
+            ParseOptions options = new ParseOptions().withSchemaValidationMode(validation);
+            return schemaType == null ? options : options.withTopLevelType(schemaType);
+        }
 
         /// <summary>True if the type annotations of copied nodes are kept (validation="preserve").</summary>
         public bool isPreservingTypes() => validation == Validation.PRESERVE;

@@ -36,6 +36,12 @@ namespace Saxon.Hej.functions.registry
         /// <summary>Property: the result is empty only when argument 0 is empty.</summary>
         public const int CARD0 = 1 << 7;
 
+        /// <summary>
+        /// Property of an arity-1 entry: the function is sequence-variadic, so a call with any other number of
+        /// arguments is a call with the sequence of all of them as its one argument.
+        /// </summary>
+        public const int SEQV = 1 << 14;
+
         /// <summary>Argument usage flags, combined with the argument cardinality.</summary>
         public const int INS = 1 << 24;
         public const int ABS = 1 << 25;
@@ -113,7 +119,15 @@ namespace Saxon.Hej.functions.registry
             SystemFunction f = getFunctionItem(functionName, env) as SystemFunction;
             if (f == null)
             {
-                return null;
+                StructuredQName name = functionName.getComponentName();
+                Entry variadic = name.getNamespaceUri().Equals(getNamespace()) ? getFunctionDetails(name.getLocalPart(), 1) : null;
+                if (variadic == null || (variadic.properties & SEQV) == 0)
+                {
+                    return null;
+                }
+                f = makeFunction(name.getLocalPart(), 1);
+                f.setRetainedStaticContext(env.makeRetainedStaticContext());
+                staticArgs = new[] { Saxon.Hej.expr.instruct.Block.makeBlock(staticArgs) };
             }
             if (keywords != null && keywords.Count > 0)
             {
@@ -156,6 +170,8 @@ namespace Saxon.Hej.functions.registry
             public Supplier<Expression>[] defaultValues;
             /// <summary>The set that registered this entry, which also holds the entries for the other arities of the name.</summary>
             public BuiltInFunctionSet functionSet;
+            /// <summary>The options accepted in an options-map argument, or null if the function has none.</summary>
+            public OptionsParameter optionDetails;
 
             public Entry(StructuredQName name, int arity)
             {
@@ -194,6 +210,12 @@ namespace Saxon.Hej.functions.registry
                     : (options & NAV) != 0 ? OperandUsage.NAVIGATION
                     : Operand.typeDeterminedUsage(type);
                 this.resultIfEmpty[a] = resultIfEmpty;
+                return this;
+            }
+
+            public Entry setOptionDetails(OptionsParameter details)
+            {
+                optionDetails = details;
                 return this;
             }
 
