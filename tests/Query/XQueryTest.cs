@@ -60,7 +60,8 @@ namespace Saxon.Tests.Query
         {
             Assert.Equal("<a b=\"x y 1 2\"><c/>12&lt;A</a>", Run("<a b='x\ny {1, 2}'>  <c/>  {1}{2}&lt;&#65;</a>"));
             Assert.Equal("<a> <b/> </a>", Run("declare boundary-space preserve; <a> <b/> </a>"));
-            Assert.Equal("<e n=\"1 2\">t<!--c--></e>", Run("element e { attribute n { 1 to 2 }, text { 't' }, comment { 'c' } }"));
+            Assert.Equal("<e n=\"1 2\">t<!--c--></e><p:x xmlns:p=\"http://u\"/>",
+                Run("element e { attribute n { 1 to 2 }, text { 't' }, comment { 'c' } }, element { QName('http://u', 'p:x') } { }"));
             Assert.Equal("XQST0118", Code(() => Compile("<a></b>")));
         }
 

@@ -34,6 +34,11 @@ namespace Saxon.Hej.query
             this.mainModule = mainModule;
             executable = mainModule.getExecutable();
             ExpressionTool.allocateSlots(exp, 0, stackFrameMap);
+            Expression contextDefault = executable.getGlobalContextRequirement()?.getDefaultValue();
+            if (contextDefault != null)
+            {
+                ExpressionTool.allocateSlots(contextDefault, 0, stackFrameMap);
+            }
         }
 
         /// <summary>The expression tree of the query body.</summary>
@@ -67,7 +72,7 @@ namespace Saxon.Hej.query
             if (gcr != null && gcr.getDefaultValue() != null && (item == null || !gcr.isExternal()))
             {
                 XPathContextMajor c = controller.newXPathContext();
-                c.openStackFrame(new SlotManager(0));
+                c.openStackFrame(stackFrameMap);
                 item = gcr.getDefaultValue().evaluateItem(c);
                 controller.setGlobalContextItem(item);
             }
@@ -130,15 +135,7 @@ namespace Saxon.Hej.query
             ComplexContentOutputter output = new ComplexContentOutputter(receiver);
             output.open();
             output.startDocument(ReceiverOption.NONE);
-            try
-            {
-                processQuery(output, context);
-            }
-            catch (XPathException e)
-            {
-                controller.reportFatalError(e);
-                throw;
-            }
+            processQuery(output, context);
             output.endDocument();
             output.close();
         }

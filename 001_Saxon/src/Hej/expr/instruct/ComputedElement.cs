@@ -42,14 +42,19 @@ namespace Saxon.Hej.expr.instruct
         }
 
         /// <summary>
-        /// The name of a node constructed with a computed name: the lexical QName the name expression
-        /// gives, in the namespace the namespace expression gives, or else the namespace its prefix
+        /// The name of a node constructed with a computed name: the QName value the name expression gives
+        /// (as XQuery allows), or the lexical QName it gives, in the namespace the namespace expression gives, or else the namespace its prefix
         /// (or, if useDefault, no prefix) is bound to in the instruction's static context.
         /// </summary>
         public static NodeName makeNodeName(Expression nameExp, Expression namespaceExp, bool useDefault, XPathContext context,
             Expression instr, string invalidNameCode, string unboundPrefixCode)
         {
-            string lexical = nameExp.evaluateAsString(context).ToString().Trim();
+            Item item = nameExp.evaluateItem(context);
+            if (item is value.QNameValue qName)
+            {
+                return new FingerprintedQName(qName.getStructuredQName());
+            }
+            string lexical = item?.getStringValue().Trim() ?? "";
             string[] parts;
             try
             {
