@@ -271,9 +271,9 @@ namespace Saxon.Hej.query
                     module.setBaseURI(resolveURI(readURILiteral(), offset));
                     return;
             }
-            if (tryKeyword("element") || isKeyword("function"))
+            bool element = tryKeyword("element");
+            if (element || tryKeyword("function"))
             {
-                bool element = !tryKeyword("function");
                 readKeyword("namespace");
                 setOnce(element ? "default element namespace" : "default function namespace", "XQST0066", offset);
                 NamespaceUri uri = NamespaceUri.of(readURILiteral());
