@@ -14,6 +14,7 @@ using Saxon.Hej.functions.registry;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
+using Saxon.Hej.type.gnode;
 using Saxon.Hej.value;
 using Xunit;
 
@@ -80,6 +81,17 @@ namespace Tests.Functions
                 register("parse-integer", 1, 2, e => e.populate(() => new ParseInteger(), BuiltInAtomicType.INTEGER, OPT, 0)
                     .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, BuiltInAtomicType.INTEGER, OPT, null));
                 register("unparsed-binary", 1, e => e.populate(() => new UnparsedBinary(), BuiltInAtomicType.BASE64_BINARY, OPT, 520).arg(0, BuiltInAtomicType.STRING, OPT, null));
+                register("hash", 1, 3, e => e.populate(() => new HashFn(), BuiltInAtomicType.HEX_BINARY, OPT, 0)
+                    .arg(0, LocalUnionType.of(BuiltInAtomicType.STRING, BuiltInAtomicType.HEX_BINARY, BuiltInAtomicType.BASE64_BINARY), OPT, null)
+                    .arg(1, BuiltInAtomicType.STRING, OPT, null).arg(2, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(HashFn.getOptionDetails()));
+                register("csv-to-arrays", 1, 2, e => e.populate(() => new CsvToArrays(), new ArrayItemType(SequenceType.SINGLE_STRING), STAR, 0)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(CsvToArrays.OPTION_DETAILS));
+                register("csv-to-xml", 1, 2, e => e.populate(() => new CsvToXml(), NodeKindType.DOCUMENT, OPT, 0)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(CsvToXml.OPTION_DETAILS));
+                register("parse-csv", 1, 2, e => e.populate(() => new ParseCsv(), ParseCsv.RESULT_TYPE, OPT, 0)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(ParseCsv.OPTION_DETAILS));
+                register("html-doc", 1, 2, e => e.populate(() => new HtmlDoc(), NodeKindType.DOCUMENT, OPT, 520)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(HtmlDoc.makeOptionsParameter()));
                 register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
                 register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
                 register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
@@ -282,6 +294,28 @@ namespace Tests.Functions
         }
 
         [Fact]
+        public void HashesAndParsesCsvAndHtml()
+        {
+            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", X("hash('abc')"));
+            Assert.Equal("6437B3AC38465133FFB63B75273A8DB548C558465D79DB03FD359C6CD5BD9D85,352441C2", X("hash('abc', 'blake3'), hash('abc', ' crc-32 ')"));
+            Assert.Equal("FOHA0001", XError("hash('abc', 'no-such-digest')"));
+
+            const string csv = "'name,note\r\nBob,\"says \"\"hi\"\"\"\n\nAl\n'";
+            Assert.Equal("name|note,Bob|says \"hi\",,Al", X("csv-to-arrays(" + csv + ") ! string-join(?*, '|')"));
+            Assert.Equal("a;b", X("csv-to-arrays('a;b', map { 'field-delimiter': '|' }) ! ?*"));
+            Assert.Equal("FOCV0003", XError("csv-to-arrays('a', map { 'field-delimiter': ',', 'quote-character': ',' })"));
+            Assert.Equal("FOCV0001", XError("csv-to-arrays('\"a')"));
+            Assert.Equal("name,note,says \"hi\",2", X("parse-csv(" + csv + ", map { 'header': 1 eq 1 }) ! (?columns, ?get(1 cast as xs:positiveInteger, 'note'), ?column-index?note)"));
+            Assert.Equal("Bob,says \"hi\",,Al", X("csv-to-xml(" + csv + ", map { 'header': 1 eq 1, 'trim-rows': 1 eq 1 })/*:csv/*:rows/*:row/*:field[@column = 'name' or . = 'says \"hi\"']"));
+            Assert.Equal("FOCV0004", XError("parse-csv('a', map { 'header': 1 eq 1 })?get(1 cast as xs:positiveInteger, 'age')"));
+            Assert.Equal("name,note", X("csv-to-xml(" + csv + ", map { 'header': 1 eq 1 })/*:csv/*:columns/*:column"));
+
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "<title>T</title><p class=a>Hi<svg><circle r=1></svg>");
+            Assert.Equal("T,a,http://www.w3.org/2000/svg", X("html-doc('" + new System.Uri(file) + "') ! (//*:title, //*:p/@class, namespace-uri(//*:circle))"));
+        }
+
+        [Fact]
         public void ChoiceUnionAndEnumerationTypesMatchAndRelate()
         {
             var th = new TypeHierarchy(Config);
@@ -332,28 +366,6 @@ namespace Tests.Functions
             Assert.Equal("mixed", anyType.get(new StringValue("variety")).getStringValue());
             Assert.Null(((FunctionItem)anyType.get(new StringValue("base-type")).head()).call(Context, new Sequence[0]).head());
             Assert.Equal("", Call(new SchemaTypeFn(), new QNameValue("", NamespaceUri.NULL, "no-such-type")));
-        }
-
-        [Fact]
-        public void ParsesCsv()
-        {
-            var options = new Dictionary<string, GroundedValue>
-            {
-                ["field-delimiter"] = new StringValue(","), ["row-delimiter"] = new StringValue("\n"),
-                ["quote-character"] = new StringValue("\""), ["trim-whitespace"] = BooleanValue.FALSE,
-                ["header"] = BooleanValue.TRUE, ["trim-rows"] = BooleanValue.TRUE
-            };
-            var record = new CsvRecordGenerator(options).fromRowSequence(
-                CsvParser.parse(new StringValue("name,note\r\nBob,\"says \"\"hi\"\", twice\"\n\nAl\n"), options));
-            Assert.Equal("name,note", string.Join(",", record.get(new StringValue("columns")).asIterable().Select(i => i.getStringValue())));
-            Assert.Equal("[\"Bob\",\"says \\\"hi\\\", twice\"] [\"\",\"\"] [\"Al\",\"\"]",
-                string.Join(" ", record.get(new StringValue("rows")).asIterable().Select(r => "[" + string.Join(",",
-                    ((ArrayItem)r).members().Select(m => "\"" + m.getStringValue().Replace("\"", "\\\"") + "\"")) + "]")));
-            var get = (FunctionItem)record.get(new StringValue("get")).head();
-            Assert.Equal("Al", get.call(Context, new Sequence[] { Int64Value.makeIntegerValue(3), new StringValue("name") }).head().getStringValue());
-            Assert.Equal("", get.call(Context, new Sequence[] { Int64Value.makeIntegerValue(9), Int64Value.PLUS_ONE }).head().getStringValue());
-            Assert.Equal("FOCV0004", Error(() => get.call(Context, new Sequence[] { Int64Value.PLUS_ONE, new StringValue("age") })));
-            Assert.Equal("FOCV0001", Error(() => CsvParser.parse(new StringValue("a,\"b\"c"), options)));
         }
     }
 }

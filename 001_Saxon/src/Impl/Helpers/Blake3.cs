@@ -1,15 +1,17 @@
+extern alias Blake3Lib;
+
 namespace Saxon.Impl.Helpers;
 
 /// <summary>An incremental BLAKE3 hash, in the manner of a message digest: initialize, update, finalize.</summary>
 public sealed class Blake3
 {
-    private global::Blake3.Hasher hasher;
+    private Blake3Lib::Blake3.Hasher hasher;
 
-    private Blake3(global::Blake3.Hasher hasher) {
+    private Blake3(Blake3Lib::Blake3.Hasher hasher) {
         this.hasher = hasher;
     }
 
-    public static Blake3 initHash() => new Blake3(global::Blake3.Hasher.New());
+    public static Blake3 initHash() => new Blake3(Blake3Lib::Blake3.Hasher.New());
 
     public void update(byte[] input) {
         hasher.Update(input);
