@@ -92,6 +92,20 @@ namespace Tests.Functions
                     .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(ParseCsv.OPTION_DETAILS));
                 register("html-doc", 1, 2, e => e.populate(() => new HtmlDoc(), NodeKindType.DOCUMENT, OPT, 520)
                     .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(HtmlDoc.makeOptionsParameter()));
+                register("transitive-closure", 2, e => e.populate(() => new TransitiveClosure(), AnyGNodeType.getInstance(), STAR, 0)
+                    .arg(0, AnyGNodeType.getInstance(), OPT, EmptySequence.INSTANCE)
+                    .arg(1, new SpecificFunctionType(new[] { SequenceType.SINGLE_GNODE, SequenceType.GNODE_SEQUENCE }), ONE, null));
+                register("siblings", 1, e => e.populate(() => new Siblings_1(), AnyGNodeType.getInstance(), STAR, 0).arg(0, AnyGNodeType.getInstance(), OPT, null));
+                register("distinct-ordered-nodes", 0, 1, e => e.populate(() => new DistinctOrderedNodes(), AnyGNodeType.getInstance(), STAR, 0)
+                    .arg(0, AnyGNodeType.getInstance(), STAR, EMPTY));
+                register("in-scope-namespaces", 1, e => e.populate(() => new InScopeNamespacesFn(),
+                    new MapType(LocalUnionType.of(BuiltInAtomicType.NCNAME, InScopeNamespacesFn.EMPTY_STRING_TYPE), BuiltInAtomicType.ANY_URI.one()), ONE, LATE)
+                    .arg(0, NodeKindType.ELEMENT, ONE, null));
+                register("atomic-type-annotation", 1, e => e.populate(() => new AtomicTypeAnnotationFn(), RecordType.SCHEMA_TYPE_RECORD, ONE, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, ONE, null));
+                register("node-type-annotation", 1, e => e.populate(() => new NodeTypeAnnotationFn(), RecordType.SCHEMA_TYPE_RECORD, ONE, 0)
+                    .arg(0, ChoiceItemType.of(NodeKindType.ELEMENT, NodeKindType.ATTRIBUTE), ONE, null));
+                register("schema-type", 1, e => e.populate(() => new SchemaTypeFn(), RecordType.SCHEMA_TYPE_RECORD, OPT, 0).arg(0, BuiltInAtomicType.QNAME, ONE, null));
                 register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
                 register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
                 register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
@@ -108,7 +122,14 @@ namespace Tests.Functions
             }
         }
 
-        private static readonly BuiltInFunctionSet Functions = new TestSet();
+        private static readonly FunctionLibraryList Functions = new FunctionLibraryList();
+
+        static Functions40Test()
+        {
+            Functions.addFunctionLibrary(new TestSet());
+            Functions.addFunctionLibrary(Config.getBuiltInExtensionLibraryList(40));
+            Functions.addFunctionLibrary(new ConstructorFunctionLibrary(Config));
+        }
 
         /// <summary>The string values of the result, comma-separated, of an expression evaluated at language level 4.0.</summary>
         private static string X(string xpath)
@@ -216,8 +237,8 @@ namespace Tests.Functions
         {
             Assert.Equal("\u00A0,\u00E9,\n", X("char('nbsp'), char('eacute'), char('\\n')"));
             Assert.Equal("FOCH0005", XError("char('no-such-name')"));
-            Assert.Equal("A", Call(new CharFn(), Seq(65L)));
-            Assert.Equal("FOCH0005", Error(() => Call(new CharFn(), Seq(0xD800L))));
+            Assert.Equal("A", X("char(xs:positiveInteger(65))"));
+            Assert.Equal("FOCH0005", XError("char(xs:positiveInteger(55296))"));
 
             Assert.Equal("a b/\u00E9\uFFFDzx", X("decode-from-uri('a+b%2F%C3%A9%zx')"));
             Assert.Equal("\uFFFD!", X("decode-from-uri('%FF%21')"));
@@ -316,6 +337,16 @@ namespace Tests.Functions
         }
 
         [Fact]
+        public void NavigatesXmlNodes()
+        {
+            const string doc = "parse-xml('<a xmlns:p=\"urn:p\" i=\"0\"><b i=\"1\"><c i=\"2\"/></b><d i=\"3\"/><e i=\"4\"/></a>')";
+            Assert.Equal("1,2,3,4", X("transitive-closure(" + doc + "/*, function($n) { $n/* }) ! data(@i)"));
+            Assert.Equal("1,3,4,0", X("let $d := " + doc + " return (siblings($d//d) ! data(@i), siblings($d/*/@i))"));
+            Assert.Equal("0,1,3", X("let $d := " + doc + " return distinct-ordered-nodes(($d//d, $d//b, $d/*, $d//d)) ! data(@i)"));
+            Assert.Equal("urn:p,http://www.w3.org/XML/1998/namespace", X("in-scope-namespaces(" + doc + "/*) ! (?p, ?xml)"));
+        }
+
+        [Fact]
         public void ChoiceUnionAndEnumerationTypesMatchAndRelate()
         {
             var th = new TypeHierarchy(Config);
@@ -348,24 +379,12 @@ namespace Tests.Functions
         [Fact]
         public void DescribesSchemaTypes()
         {
-            var rec = (MapItem)Eval(new AtomicTypeAnnotationFn(), Int64Value.makeDerived(5, BuiltInAtomicType.POSITIVE_INTEGER)).head();
-            Assert.True(RecordType.SCHEMA_TYPE_RECORD.matches(rec));
-            Assert.Equal("positiveInteger atomic", ((QNameValue)rec.get(new StringValue("name")).head()).getStructuredQName().getLocalPart()
-                + " " + rec.get(new StringValue("variety")).getStringValue());
-            var baseType = (MapItem)((FunctionItem)rec.get(new StringValue("base-type")).head()).call(Context, new Sequence[0]).head();
-            Assert.Equal("nonNegativeInteger", ((QNameValue)baseType.get(new StringValue("name")).head()).getStructuredQName().getLocalPart());
-            var primitive = (MapItem)((FunctionItem)rec.get(new StringValue("primitive-type")).head()).call(Context, new Sequence[0]).head();
-            Assert.Equal("decimal", ((QNameValue)primitive.get(new StringValue("name")).head()).getStructuredQName().getLocalPart());
-            var construct = (FunctionItem)rec.get(new StringValue("constructor")).head();
-            Assert.Equal("12", construct.call(Context, new Sequence[] { new StringValue("12") }).head().getStringValue());
-            Assert.Equal("FORG0001", Error(() => construct.call(Context, new Sequence[] { new StringValue("-1") })));
-            var matches = (FunctionItem)rec.get(new StringValue("matches")).head();
-            Assert.Equal("false", matches.call(Context, new Sequence[] { Int64Value.PLUS_ONE }).head().getStringValue());
-
-            var anyType = (MapItem)Eval(new SchemaTypeFn(), new QNameValue("xs", NamespaceUri.SCHEMA, "anyType")).head();
-            Assert.Equal("mixed", anyType.get(new StringValue("variety")).getStringValue());
-            Assert.Null(((FunctionItem)anyType.get(new StringValue("base-type")).head()).call(Context, new Sequence[0]).head());
-            Assert.Equal("", Call(new SchemaTypeFn(), new QNameValue("", NamespaceUri.NULL, "no-such-type")));
+            Assert.Equal("xs:positiveInteger,atomic,xs:nonNegativeInteger,xs:decimal,12,false",
+                X("atomic-type-annotation(xs:positiveInteger(5)) ! (?name, ?variety, ?base-type()?name, ?primitive-type()?name, ?constructor('12'), ?matches(1))"));
+            Assert.Equal("FORG0001", XError("atomic-type-annotation(xs:positiveInteger(5))?constructor('-1')"));
+            Assert.Equal("mixed,true", X("schema-type(xs:QName('xs:anyType')) ! (?variety, empty(?base-type()))"));
+            Assert.Equal("", X("schema-type(xs:QName('xs:no-such-type'))"));
+            Assert.Equal("xs:untyped,false", X("node-type-annotation(parse-xml('<a/>')/*) ! (?name, ?is-simple)"));
         }
     }
 }
