@@ -33,6 +33,8 @@ namespace Saxon.Hej.@event
             recoverFromValidationErrors = p.recoverFromValidationErrors;
             parseOptions = p.parseOptions;
             hostLanguage = p.hostLanguage;
+            controller = p.controller;
+            context = p.context;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -58,11 +60,31 @@ namespace Saxon.Hej.@event
 
         public bool isXSLT() => hostLanguage == Saxon.Api.HostLanguage.XSLT;
 
+        private Controller controller;
+
+        /// <summary>The controller of the execution this pipeline belongs to, or null.</summary>
+        public Controller getController() => controller;
+
+        public void setController(Controller controller)
+        {
+            this.controller = controller;
+        }
+
         public CopyInformee getCopyInformee() => copyInformee;
 
         public void setCopyInformee(CopyInformee informee)
         {
             copyInformee = informee;
+        }
+
+        /// <summary>Set the copy informee as a function of the element being copied.</summary>
+        public void setCopyInformee(System.Func<om.NodeInfo, object> informee) => copyInformee = informee == null ? null : new FunctionInformee(informee);
+
+        private sealed class FunctionInformee : CopyInformee
+        {
+            private readonly System.Func<om.NodeInfo, object> function;
+            internal FunctionInformee(System.Func<om.NodeInfo, object> function) => this.function = function;
+            public object notifyElementNode(om.NodeInfo element) => function(element);
         }
 
         public bool isRecoverFromValidationErrors() => recoverFromValidationErrors;
@@ -107,6 +129,16 @@ namespace Saxon.Hej.@event
         public object getComponent(string name)
         {
             return components != null && components.TryGetValue(name, out object value) ? value : null;
+        }
+
+        private expr.XPathContext context;
+
+        /// <summary>The dynamic context in which the pipeline runs, if known (e.g. for a streamed input).</summary>
+        public expr.XPathContext getXPathContext() => context;
+
+        public void setXPathContext(expr.XPathContext context)
+        {
+            this.context = context;
         }
     }
 }

@@ -23,6 +23,9 @@ namespace Saxon.Hej.style
         protected Dictionary<StructuredQName, Properties> namedOutputProperties = new Dictionary<StructuredQName, Properties>();
         private FunctionLibraryList functionLibrary;
         private StructuredQName defaultMode;
+        private SelectedElementsSpaceStrippingRule stripperRules;
+        private readonly serialize.CharacterMapIndex characterMapIndex = new serialize.CharacterMapIndex();
+        private readonly DecimalFormatManager decimalFormatManager = new DecimalFormatManager();
 
         public StylesheetPackage(Configuration config) : base(config)
         {
@@ -89,6 +92,21 @@ namespace Saxon.Hej.style
         public Properties getNamedOutputProperties(StructuredQName name) =>
             name == null ? defaultOutputProperties : namedOutputProperties.TryGetValue(name, out Properties p) ? p : null;
 
+        /// <summary>The rules of xsl:strip-space and xsl:preserve-space for source documents (by default, keep all whitespace).</summary>
+        public SpaceStrippingRule getStripperRules() => (SpaceStrippingRule)stripperRules ?? NoElementsSpaceStrippingRule.INSTANCE;
+
+        public void addStripperRule(pattern.qname.QNameTest test, bool preserve, int precedence, double priority)
+        {
+            stripperRules ??= new SelectedElementsSpaceStrippingRule();
+            stripperRules.addRule(test, preserve, precedence, priority);
+        }
+
+        /// <summary>The character maps (xsl:character-map) of the package.</summary>
+        public serialize.CharacterMapIndex getCharacterMapIndex() => characterMapIndex;
+
+        /// <summary>The decimal formats (xsl:decimal-format) of the package.</summary>
+        public DecimalFormatManager getDecimalFormatManager() => decimalFormatManager;
+
         /// <summary>Make the executable ready to run this package: its global parameters, library and output properties.</summary>
         public virtual void updatePreparedStylesheet(PreparedStylesheet pss)
         {
@@ -104,5 +122,64 @@ namespace Saxon.Hej.style
                 }
             }
         }
+
+        private string packageName;
+        private trans.packages.PackageVersion packageVersion;
+
+        /// <summary>The name of the package (the name of xsl:package), or null.</summary>
+        public string getPackageName() => packageName;
+
+        public void setPackageName(string name)
+        {
+            packageName = name;
+        }
+
+        public trans.packages.PackageVersion getPackageVersion() => packageVersion;
+
+        public void setPackageVersion(trans.packages.PackageVersion version)
+        {
+            packageVersion = version;
+        }
+
+        /// <summary>Write the package in exported form: its name and version, then each component with its compiled body.</summary>
+        public virtual void export(trace.ExpressionPresenter presenter)
+        {
+            presenter.startElement("package");
+            if (packageName != null)
+            {
+                presenter.emitAttribute("name", packageName);
+            }
+            if (packageVersion != null)
+            {
+                presenter.emitAttribute("packageVersion", packageVersion.ToString());
+            }
+            foreach (Component c in componentIndex.Values)
+            {
+                presenter.startElement("co");
+                presenter.emitAttribute("id", c.getActor().getSymbolicName().ToString());
+                presenter.emitAttribute("vis", c.getVisibility().ToString().ToLowerInvariant());
+                c.getActor().getBody()?.export(presenter);
+                presenter.endElement();
+            }
+            presenter.endElement();
+        }
+
+        private bool stripsTypeAnnotations;
+
+        /// <summary>True if type annotations of input documents are stripped (input-type-annotations="strip").</summary>
+        public bool isStripsTypeAnnotations() => stripsTypeAnnotations;
+
+        public void setStripsTypeAnnotations(bool strips)
+        {
+            stripsTypeAnnotations = strips;
+        }
+
+        /// <summary>Switch streaming off for the package; without streaming in this edition, nothing to switch.</summary>
+        public virtual void setFallbackToNonStreaming()
+        {
+        }
+
+        /// <summary>True if the package is run without streaming: always, in this edition.</summary>
+        public virtual bool isFallbackToNonStreaming() => true;
     }
 }

@@ -19,6 +19,7 @@ namespace Saxon.Hej.trans
         private string defaultCollation;
         private bool justInTimeCompilation;
         private string targetEdition;
+        private bool assertionsEnabled;
 
         public CompilerInfo(Configuration config)
         {
@@ -37,6 +38,7 @@ namespace Saxon.Hej.trans
             defaultCollation = info.defaultCollation;
             justInTimeCompilation = info.justInTimeCompilation;
             targetEdition = info.targetEdition;
+            assertionsEnabled = info.assertionsEnabled;
         }
 
         public Configuration getConfiguration() => config;
@@ -93,6 +95,14 @@ namespace Saxon.Hej.trans
             defaultCollation = collation;
         }
 
+        /// <summary>True if xsl:assert instructions are evaluated (by default they are ignored).</summary>
+        public bool isAssertionsEnabled() => assertionsEnabled;
+
+        public void setAssertionsEnabled(bool enabled)
+        {
+            assertionsEnabled = enabled;
+        }
+
         public bool isJustInTimeCompilation() => justInTimeCompilation;
 
         public void setJustInTimeCompilation(bool jit)
@@ -106,6 +116,19 @@ namespace Saxon.Hej.trans
         public void setTargetEdition(string edition)
         {
             targetEdition = edition;
+        }
+
+        private readonly packages.PackageLibrary packageLibrary = new packages.PackageLibrary();
+        private type.Schema preloadedSchema;
+
+        /// <summary>The library packages that xsl:use-package declarations may name.</summary>
+        public packages.PackageLibrary getPackageLibrary() => packageLibrary;
+
+        /// <summary>Make the components of a schema available to a schema-aware compilation: a licensed feature.</summary>
+        public void preLoadSchema(string targetNamespace, type.Schema schema)
+        {
+            config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "schema-aware XSLT", -1);
+            preloadedSchema = schema;
         }
     }
 }
