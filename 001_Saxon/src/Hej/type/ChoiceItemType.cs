@@ -5,7 +5,7 @@ namespace Saxon.Hej.type
     using Saxon.Hej.om;
 
     /// <summary>The choice item type (T1 | T2 | ...) of XPath 4.0: an item matches if it matches any of the alternatives.</summary>
-    public class ChoiceItemType : ItemType
+    public class ChoiceItemType : ItemType, ChoiceType
     {
         private readonly ItemType[] types;
 
@@ -17,7 +17,7 @@ namespace Saxon.Hej.type
         public static ChoiceItemType of(params ItemType[] types) => new ChoiceItemType(types);
 
         /// <summary>The alternatives, in the order written.</summary>
-        public IList<ItemType> getTypes() => types;
+        public IEnumerable<ItemType> getAlternatives() => types;
 
         public Genre getGenre() => types.All(t => t.getGenre() == types[0].getGenre()) ? types[0].getGenre() : Genre.ANY;
 

@@ -5,7 +5,7 @@ namespace Saxon.Hej.type
     using Saxon.Hej.om;
 
     /// <summary>An anonymous union of plain types, union(T1, T2, ...): an atomic value matches if it matches any member.</summary>
-    public class LocalUnionType : PlainType
+    public class LocalUnionType : PlainType, ChoiceType
     {
         private readonly PlainType[] members;
 
@@ -17,6 +17,8 @@ namespace Saxon.Hej.type
         public static LocalUnionType of(params PlainType[] members) => new LocalUnionType(members);
 
         public IList<PlainType> getPlainMemberTypes() => members;
+
+        public IEnumerable<ItemType> getAlternatives() => members;
 
         public Genre getGenre() => Genre.ATOMIC;
 

@@ -91,8 +91,7 @@ namespace Saxon.Hej.type
             return Affinity.OVERLAPS;
         }
 
-        private static IEnumerable<ItemType> alternatives(ItemType t) =>
-            t is ChoiceItemType c ? c.getTypes() : t is LocalUnionType u ? u.getPlainMemberTypes() : null;
+        private static IEnumerable<ItemType> alternatives(ItemType t) => t is ChoiceType c ? c.getAlternatives() : null;
 
         /// <summary>A type relates to a set of alternatives as the union of its relationships to each.</summary>
         private Affinity alternativesRelationship(ItemType t1, IEnumerable<ItemType> alts)
