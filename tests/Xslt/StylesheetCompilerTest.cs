@@ -74,6 +74,9 @@ namespace Saxon.Tests.Xslt
                 "<xsl:value-of select='$p, $d' separator=':'/>;</xsl:template>" +
                 "<xsl:template match='doc'><xsl:call-template name='inner'/></xsl:template>" +
                 "<xsl:template name='inner'><xsl:param name='q' tunnel='yes'/><xsl:value-of select='$q'/></xsl:template>"));
+            Assert.Equal("done", Run("<xsl:template match='/'><xsl:call-template name='loop'><xsl:with-param name='n' select='20000'/></xsl:call-template></xsl:template>" +
+                "<xsl:template name='loop'><xsl:param name='n'/><xsl:choose><xsl:when test='$n = 0'>done</xsl:when><xsl:otherwise>" +
+                "<xsl:call-template name='loop'><xsl:with-param name='n' select='$n - 1'/></xsl:call-template></xsl:otherwise></xsl:choose></xsl:template>"));
             Assert.Equal("XTSE0690", Error("<xsl:template name='a'><xsl:param name='p' required='yes'/></xsl:template><xsl:template name='b'><xsl:call-template name='a'/></xsl:template>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE0680", Error("<xsl:template name='a'/><xsl:template name='b'><xsl:call-template name='a'><xsl:with-param name='x' select='1'/></xsl:call-template></xsl:template>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE0650", Error("<xsl:template name='b'><xsl:call-template name='none'/></xsl:template>").getErrorCodeQName().getLocalPart());

@@ -22,20 +22,21 @@ namespace Saxon.Hej.style
 
         public bool isOverrideExtensionFunction() => overrideExtensionFunction;
 
-        /// <summary>The declaration of the function, or null; overridden in libraries showing only some of the functions.</summary>
-        protected virtual XSLFunction getDeclaration(SymbolicName.F functionName) => module.getFunction(functionName);
-
         public Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<string> reasons)
         {
-            XSLFunction fn = getDeclaration(functionName);
+            XSLFunction fn = module.getFunction(functionName);
             if (fn == null || keywords != null && keywords.Count > 0)
             {
                 return null;
             }
-            return new StaticFunctionCall(fn.getCompiledFunction(), staticArgs);
+            UserFunctionCall call = new UserFunctionCall();
+            call.setFunctionName(functionName.getComponentName());
+            call.setFunction(fn.getCompiledFunction());
+            call.setArguments(staticArgs);
+            return call;
         }
 
-        public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => getDeclaration(functionName)?.getCompiledFunction();
+        public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => module.getFunction(functionName)?.getCompiledFunction();
 
         public FunctionLibrary copy() => this;
     }

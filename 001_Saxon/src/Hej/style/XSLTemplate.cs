@@ -167,6 +167,45 @@ namespace Saxon.Hej.style
             match = (Pattern)typeCheck("match", match);
         }
 
+        /// <summary>
+        /// Make the call-template and apply-templates instructions in a tail position of the body
+        /// (its last instruction, through blocks, choices and local variables) leave their call
+        /// to the caller, so that recursion does not deepen the stack.
+        /// </summary>
+        private Expression markTailCalls(Expression exp)
+        {
+            switch (exp)
+            {
+                case CallTemplate ct:
+                    XSLTemplate target = (XSLTemplate)getPrincipalStylesheetModule().getNamedTemplate(ct.getSymbolicName().getComponentName()).getSourceElement();
+                    CallTemplate tail = new CallTemplate(target.getCompiledNamedTemplate(), true);
+                    tail.setActualParameters(ct.getActualParams(), ct.getTunnelParams());
+                    ExpressionTool.copyLocationInfo(ct, tail);
+                    return tail;
+                case ApplyTemplates at:
+                    ApplyTemplates tailApply = new ApplyTemplates(at.getSelectExpression(), at.usesCurrentMode(), true, (Component.M)at.getFixedTarget());
+                    tailApply.setActualParams(at.getActualParams());
+                    tailApply.setTunnelParams(at.getTunnelParams());
+                    ExpressionTool.copyLocationInfo(at, tailApply);
+                    return tailApply;
+                case Block b:
+                    Operand last = b.getOperanda()[b.getOperanda().Length - 1];
+                    last.setChildExpression(markTailCalls(last.getChildExpression()));
+                    return b;
+                case Choose c:
+                    for (int i = 0; i < c.size(); i++)
+                    {
+                        ExpressionTool.findOperand(c, c.getAction(i)).setChildExpression(markTailCalls(c.getAction(i)));
+                    }
+                    return c;
+                case LetExpression let:
+                    let.setAction(markTailCalls(let.getAction()));
+                    return let;
+                default:
+                    return exp;
+            }
+        }
+
         public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
         {
             if (templateName != null && getPrincipalStylesheetModule().getNamedTemplate(templateName)?.getSourceElement() != this)
@@ -183,7 +222,7 @@ namespace Saxon.Hej.style
                 string name = templateName?.getDisplayName() ?? "match=\"" + matchText + "\"";
                 body = staticTypeCheck(body, requiredType, () => new RoleDiagnostic(RoleDiagnostic.TEMPLATE_RESULT, name, 0, "XTTE0505"));
             }
-            body = typeCheck("body", body);
+            body = typeCheck("body", markTailCalls(body));
             SlotManager frame = new SlotManager();
             allocateSlots(body, 0, frame);
             if (compiledNamedTemplate != null && getPrincipalStylesheetModule().getNamedTemplate(templateName)?.getSourceElement() == this)
