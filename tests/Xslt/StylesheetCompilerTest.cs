@@ -172,6 +172,24 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void UsePackageSeesPublicComponentsAndExposedOnes()
+        {
+            CompilerInfo info = new CompilerInfo(Config);
+            Compilation lib = new Compilation(Config, info);
+            lib.compilePackage(new StreamSource(new StringReader(
+                "<xsl:package name='urn:lib' package-version='1.0' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:f='urn:f'>" +
+                "<xsl:expose component='function' names='f:twice' visibility='public'/>" +
+                "<xsl:function name='f:twice'><xsl:param name='x'/><xsl:sequence select='2 * $x'/></xsl:function>" +
+                "<xsl:variable name='v' select='5' visibility='public'/><xsl:variable name='hidden' select='0'/>" +
+                "<xsl:template name='t' visibility='public'>[<xsl:value-of select='f:twice($v)'/>]</xsl:template></xsl:package>"), "file:///lib.xsl"));
+            info.getPackageLibrary().addPackage(lib.getPackageData());
+            Assert.Equal("[10]10", Transform((c, r) => c.applyTemplates(Doc("<doc/>"), r),
+                Compile("<xsl:use-package name='urn:lib' package-version='1.0'/><xsl:template match='/'><xsl:call-template name='t'/><xsl:value-of select='f:twice($v)'/></xsl:template>", info).newController()));
+            Assert.Equal("XPST0008", Error("<xsl:use-package name='urn:lib'/><xsl:template match='/'><xsl:value-of select='$hidden'/></xsl:template>", info).getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE3000", Error("<xsl:use-package name='urn:none'/>", info).getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
         public void StaticErrorsGiveTheirCodeAndLine()
         {
             XPathException e = Error("\n<xsl:template match='/'>\n<xsl:value-of select='1 +'/></xsl:template>");

@@ -75,6 +75,11 @@ namespace Saxon.Hej.style
                 {
                     principalModule = makeStyleNodeFactory().newPrincipalModule(pack);
                     pack.processAttributes();
+                    if (pack.getLocalPart() == "package")
+                    {
+                        packageData.setPackageName(pack.getAttributeValue(NamespaceUri.NULL, "name"));
+                        packageData.setPackageVersion(new trans.packages.PackageVersion(pack.getAttributeValue(NamespaceUri.NULL, "package-version") ?? "1"));
+                    }
                     packageData.setDefaultMode(pack.getDefaultMode().Equals(Mode.UNNAMED_MODE_NAME) ? null : pack.getDefaultMode());
                     principalModule.preprocess();
                     if (errorCount == 0)

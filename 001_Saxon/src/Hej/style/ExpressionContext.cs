@@ -59,6 +59,11 @@ namespace Saxon.Hej.style
                 return implicitReference;
             }
             binding ??= element.getPrincipalStylesheetModule().getGlobalVariableBinding(qName);
+            if (binding == null && element.getPrincipalStylesheetModule().getUsedComponent(new SymbolicName(StandardNames.XSL_VARIABLE, qName))?.getActor()
+                is expr.instruct.GlobalVariable used)
+            {
+                return new GlobalVariableReference(used);
+            }
             if (binding == null)
             {
                 throw new XPathException("Variable " + qName.getDisplayName() + " has not been declared (or its declaration is not in scope)", "XPST0008", element.allocateLocation()).asStaticError();

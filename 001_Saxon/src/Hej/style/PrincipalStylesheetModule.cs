@@ -22,6 +22,8 @@ namespace Saxon.Hej.style
         private readonly Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)> attributeSets = new Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)>();
         private readonly Dictionary<NamespaceUri, (string prefix, NamespaceUri uri, int precedence)> namespaceAliases = new Dictionary<NamespaceUri, (string, NamespaceUri, int)>();
         private FunctionLibraryList functionLibrary;
+        private readonly List<(StylesheetPackage package, List<XSLAccept> accepts)> usedPackages = new List<(StylesheetPackage, List<XSLAccept>)>();
+        private readonly List<XSLAccept> exposes = new List<XSLAccept>();
 
         public PrincipalStylesheetModule(XSLPackage node) : base(node, null)
         {
@@ -194,6 +196,79 @@ namespace Saxon.Hej.style
         public XSLFunction getFunction(SymbolicName.F name) => functionIndex.TryGetValue(name, out ComponentDeclaration d) ? (XSLFunction)d.getSourceElement() : null;
 
         public IEnumerable<ComponentDeclaration> getFunctionDeclarations() => functionIndex.Values;
+
+        // ---- packages ----
+
+        /// <summary>Use a library package, with the xsl:accept elements that say which of its components are seen here.</summary>
+        public void addUsedPackage(StylesheetPackage package, List<XSLAccept> accepts)
+        {
+            usedPackages.Add((package, accepts));
+        }
+
+        /// <summary>A public (or final) component of a used package that its xsl:accept elements do not hide, or null.</summary>
+        public Component getUsedComponent(SymbolicName name)
+        {
+            foreach ((StylesheetPackage package, List<XSLAccept> accepts) in usedPackages)
+            {
+                Component c = package.getComponent(name);
+                if (c != null && (c.getVisibility() == Visibility.PUBLIC || c.getVisibility() == Visibility.FINAL) && accepted(accepts, name))
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The public (or final) stylesheet function of a used package with the name and arity, or null.</summary>
+        public XSLFunction getUsedFunction(SymbolicName.F name)
+        {
+            foreach ((StylesheetPackage package, List<XSLAccept> accepts) in usedPackages)
+            {
+                foreach (FunctionLibrary lib in package.getFunctionLibrary()?.getLibraryList() ?? new List<FunctionLibrary>())
+                {
+                    if (lib is StylesheetFunctionLibrary s && s.getStylesheetModule().getFunction(name) is XSLFunction f
+                        && (f.getVisibility() == Visibility.PUBLIC || f.getVisibility() == Visibility.FINAL) && accepted(accepts, name))
+                    {
+                        return f;
+                    }
+                }
+            }
+            return null;
+        }
+
+        private static bool accepted(List<XSLAccept> accepts, SymbolicName name)
+        {
+            for (int i = accepts.Count - 1; i >= 0; i--)
+            {
+                if (accepts[i].getVisibilityOf(name.getComponentKind(), name.getComponentName()) is Visibility v)
+                {
+                    return v != Visibility.HIDDEN;
+                }
+            }
+            return true;
+        }
+
+        public void addExpose(XSLAccept expose)
+        {
+            exposes.Add(expose);
+        }
+
+        /// <summary>The visibility of one of the package's own components: as declared, else as xsl:expose says, else private.</summary>
+        public Visibility getVisibility(int kind, StructuredQName name, Visibility? declared)
+        {
+            if (declared != null)
+            {
+                return declared.Value;
+            }
+            for (int i = exposes.Count - 1; i >= 0; i--)
+            {
+                if (exposes[i].getVisibilityOf(kind, name) is Visibility v)
+                {
+                    return v;
+                }
+            }
+            return Visibility.PRIVATE;
+        }
 
         // ---- namespace aliases ----
 

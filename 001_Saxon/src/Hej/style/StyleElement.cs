@@ -702,7 +702,7 @@ namespace Saxon.Hej.style
         /// <summary>Check that the element is a top-level declaration (a child of the module root), reporting the error code otherwise.</summary>
         public void checkTopLevel(string errorCode, bool allowOverride)
         {
-            if (!(getParent() is XSLModuleRoot))
+            if (!(getParent() is XSLModuleRoot) && !(allowOverride && getParent() is XSLOverride))
             {
                 compileError("Element " + getDisplayName() + " must be top-level (a child of xsl:stylesheet, xsl:transform or xsl:package)", errorCode);
             }

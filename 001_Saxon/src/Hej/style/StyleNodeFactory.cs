@@ -78,9 +78,10 @@ namespace Saxon.Hej.style
         /// <summary>The element object for an XSLT element, by the fingerprint of its name; null if there is no such element.</summary>
         protected internal virtual StyleElement makeXSLElement(int f, NodeImpl parent)
         {
-            bool topLevel = parent is XSLModuleRoot;
+            bool topLevel = parent is XSLModuleRoot || parent is XSLOverride;
             switch (StandardNames.getStructuredQName(f).getLocalPart())
             {
+                case "accept": return new XSLAccept();
                 case "accumulator": return new XSLAccumulator();
                 case "accumulator-rule": return new XSLAccumulatorRule();
                 case "apply-imports": return new XSLApplyImports();
@@ -100,6 +101,7 @@ namespace Saxon.Hej.style
                 case "decimal-format": return new XSLDecimalFormat();
                 case "document": return new XSLDocument();
                 case "element": return new XSLElement();
+                case "expose": return new XSLExpose();
                 case "fallback": return new XSLFallback();
                 case "for-each": return new XSLForEach();
                 case "for-each-group": return new XSLForEachGroup();
@@ -128,6 +130,7 @@ namespace Saxon.Hej.style
                 case "on-empty": return new XSLOnEmpty();
                 case "on-non-empty": return new XSLOnNonEmpty();
                 case "otherwise": return new XSLOtherwise();
+                case "override": return new XSLOverride();
                 case "output": return new XSLOutput();
                 case "output-character": return new XSLOutputCharacter();
                 case "package": return new XSLPackage();
@@ -145,6 +148,7 @@ namespace Saxon.Hej.style
                 case "text": return new XSLText();
                 case "transform": return new XSLPackage();
                 case "try": return new XSLTry();
+                case "use-package": return new XSLUsePackage();
                 case "value-of": return new XSLValueOf();
                 case "variable": return topLevel ? new XSLGlobalVariable() : new XSLLocalVariable();
                 case "when": return new XSLWhen();

@@ -24,7 +24,7 @@ namespace Saxon.Hej.style
 
         public Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<string> reasons)
         {
-            XSLFunction fn = module.getFunction(functionName);
+            XSLFunction fn = module.getFunction(functionName) ?? module.getUsedFunction(functionName);
             if (fn == null || keywords != null && keywords.Count > 0)
             {
                 return null;
@@ -36,7 +36,7 @@ namespace Saxon.Hej.style
             return call;
         }
 
-        public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => module.getFunction(functionName)?.getCompiledFunction();
+        public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => (module.getFunction(functionName) ?? module.getUsedFunction(functionName))?.getCompiledFunction();
 
         public FunctionLibrary copy() => this;
     }

@@ -68,6 +68,19 @@ namespace Saxon.Hej.style
                 else if (child is StyleElement se && !(se is XSLImport))
                 {
                     topLevel.Add(new ComponentDeclaration(this, se));
+                    foreach (NodeInfo o in se.children())
+                    {
+                        if (o is XSLOverride)
+                        {
+                            foreach (NodeInfo d in o.children())
+                            {
+                                if (d is StyleElement overriding)
+                                {
+                                    topLevel.Add(new ComponentDeclaration(this, overriding));
+                                }
+                            }
+                        }
+                    }
                 }
             }
         }

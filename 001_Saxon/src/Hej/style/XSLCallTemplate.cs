@@ -9,6 +9,7 @@ namespace Saxon.Hej.style
     {
         private StructuredQName calledTemplateName;
         private XSLTemplate template;
+        private NamedTemplate usedTemplate;
 
         public override bool isInstruction() => true;
 
@@ -46,6 +47,11 @@ namespace Saxon.Hej.style
                 return;
             }
             template = getPrincipalStylesheetModule().getNamedTemplate(calledTemplateName)?.getSourceElement() as XSLTemplate;
+            usedTemplate = template == null ? getPrincipalStylesheetModule().getUsedComponent(new trans.SymbolicName(StandardNames.XSL_TEMPLATE, calledTemplateName))?.getActor() as NamedTemplate : null;
+            if (usedTemplate != null)
+            {
+                return;
+            }
             if (template == null)
             {
                 compileError("Cannot find a template named " + calledTemplateName.getDisplayName(), "XTSE0650");
@@ -97,7 +103,7 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            CallTemplate call = new CallTemplate(template.getCompiledNamedTemplate(), false);
+            CallTemplate call = new CallTemplate(usedTemplate ?? template.getCompiledNamedTemplate(), false);
             call.setActualParameters(XSLWithParam.getWithParamInstructions(this, exec, decl, false),
                 XSLWithParam.getWithParamInstructions(this, exec, decl, true));
             return call;

@@ -30,7 +30,7 @@ namespace Saxon.Hej.style
 
         public UserFunction getCompiledFunction() => compiledFunction;
 
-        public Visibility getVisibility() => visibility ?? Visibility.PRIVATE;
+        public Visibility getVisibility() => getPrincipalStylesheetModule().getVisibility(StandardNames.XSL_FUNCTION, functionName, visibility);
 
         public override void index(ComponentDeclaration decl, PrincipalStylesheetModule top)
         {

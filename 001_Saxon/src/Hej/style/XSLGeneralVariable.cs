@@ -25,7 +25,7 @@ namespace Saxon.Hej.style
         public StructuredQName getVariableQName() => getSourceBinding().getVariableQName();
 
         /// <summary>True for a top-level declaration.</summary>
-        public virtual bool isGlobal() => getParent() is XSLModuleRoot;
+        public virtual bool isGlobal() => getParent() is XSLModuleRoot || getParent() is XSLOverride;
 
         public bool isStaticVariable() => isStatic;
 

@@ -2,6 +2,7 @@ namespace Saxon.Hej.style
 {
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.om;
     using Saxon.Hej.trans;
 
     /// <summary>A top-level xsl:variable: compiled into a GlobalVariable component of the package.</summary>
@@ -56,7 +57,7 @@ namespace Saxon.Hej.style
             gv.setSystemId(getSystemId());
             gv.setLineNumber(getLineNumber());
             gv.setColumnNumber(getColumnNumber());
-            gv.makeDeclaringComponent(visibility ?? Visibility.PRIVATE, getPackageData());
+            gv.makeDeclaringComponent(getPrincipalStylesheetModule().getVisibility(StandardNames.XSL_VARIABLE, getVariableQName(), visibility), getPackageData());
             if (value != null)
             {
                 allocateSlots(value, 0, gv.getStackFrameMap());

@@ -176,9 +176,8 @@ namespace Saxon.Hej.style
         {
             switch (exp)
             {
-                case CallTemplate ct:
-                    XSLTemplate target = (XSLTemplate)getPrincipalStylesheetModule().getNamedTemplate(ct.getSymbolicName().getComponentName()).getSourceElement();
-                    CallTemplate tail = new CallTemplate(target.getCompiledNamedTemplate(), true);
+                case CallTemplate ct when getPrincipalStylesheetModule().getNamedTemplate(ct.getSymbolicName().getComponentName()) is ComponentDeclaration d:
+                    CallTemplate tail = new CallTemplate(((XSLTemplate)d.getSourceElement()).getCompiledNamedTemplate(), true);
                     tail.setActualParameters(ct.getActualParams(), ct.getTunnelParams());
                     ExpressionTool.copyLocationInfo(ct, tail);
                     return tail;
@@ -242,7 +241,7 @@ namespace Saxon.Hej.style
                         nt.setContextItemRequirements(ci.getRequiredItemType(), ci.getOptionality());
                     }
                 }
-                getPackageData().addComponent(nt.makeDeclaringComponent(visibility ?? Visibility.PRIVATE, getPackageData()));
+                getPackageData().addComponent(nt.makeDeclaringComponent(getPrincipalStylesheetModule().getVisibility(StandardNames.XSL_TEMPLATE, templateName, visibility), getPackageData()));
             }
             if (match != null)
             {
