@@ -753,6 +753,29 @@ namespace Saxon.Hej.style
             return false;
         }
 
+        /// <summary>The accumulators named in a use-accumulators attribute (#all for all of them); XTSE3300 for an unknown name.</summary>
+        protected internal ISet<expr.accum.Accumulator> getAccumulators(string names)
+        {
+            expr.accum.AccumulatorRegistry registry = getPackageData().getAccumulatorRegistry();
+            HashSet<expr.accum.Accumulator> set = new HashSet<expr.accum.Accumulator>();
+            foreach (string name in Whitespace.trim(names).Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (name == "#all")
+                {
+                    set.UnionWith(registry.getAllAccumulators());
+                }
+                else if (registry.getAccumulator(makeQName(name, "XTSE3300", "use-accumulators")) is expr.accum.Accumulator a)
+                {
+                    set.Add(a);
+                }
+                else
+                {
+                    compileError("Unknown accumulator " + name, "XTSE3300");
+                }
+            }
+            return set;
+        }
+
         // ---- indexing and compiling ----
 
         /// <summary>Register a declaration with the principal stylesheet module (named templates, variables, functions, ...).</summary>

@@ -152,6 +152,7 @@ namespace Saxon.Hej.style
                 case "value-of": return new XSLValueOf();
                 case "variable": return topLevel ? new XSLGlobalVariable() : new XSLLocalVariable();
                 case "when": return new XSLWhen();
+                case "where-populated": return new XSLWherePopulated();
                 case "with-param": return new XSLWithParam();
                 default: return null;
             }

@@ -10,6 +10,7 @@ namespace Saxon.Hej.style
     {
         private StructuredQName modeName;
         private BuiltInRuleSet onNoMatch;
+        private string useAccumulators;
 
         public override bool isDeclaration() => true;
 
@@ -63,6 +64,7 @@ namespace Saxon.Hej.style
                         }
                         break;
                     case "use-accumulators":
+                        useAccumulators = value;
                         break;
                     case "visibility":
                         interpretVisibilityValue(value, false);
@@ -82,9 +84,14 @@ namespace Saxon.Hej.style
 
         public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
         {
+            Mode mode = getPrincipalStylesheetModule().getRuleManager().obtainMode(modeName, true).getActor();
             if (onNoMatch != null)
             {
-                getPrincipalStylesheetModule().getRuleManager().obtainMode(modeName, true).getActor().setBuiltInRuleSet(onNoMatch);
+                mode.setBuiltInRuleSet(onNoMatch);
+            }
+            if (useAccumulators != null)
+            {
+                mode.setAccumulators(getAccumulators(useAccumulators));
             }
         }
     }

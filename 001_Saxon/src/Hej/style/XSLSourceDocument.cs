@@ -8,6 +8,7 @@ namespace Saxon.Hej.style
     public class XSLSourceDocument : StyleElement
     {
         private Expression href;
+        private string useAccumulators;
 
         public override bool isInstruction() => true;
 
@@ -22,7 +23,7 @@ namespace Saxon.Hej.style
                 {
                     case "href": href = makeAttributeValueTemplate(att.getValue(), att); break;
                     case "streamable": processBooleanAttribute("streamable", att.getValue()); break;
-                    case "use-accumulators": break;
+                    case "use-accumulators": useAccumulators = att.getValue(); break;
                     case "validation": XSLElement.checkValidation(this, att.getValue()); break;
                     case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
                     default: checkUnknownAttribute(n); break;
@@ -34,7 +35,14 @@ namespace Saxon.Hej.style
             }
         }
 
-        public override Expression compile(Compilation exec, ComponentDeclaration decl) =>
-            new SourceDocument(href, compileSequenceConstructor(exec, decl, false), getConfiguration().getParseOptions());
+        public override Expression compile(Compilation exec, ComponentDeclaration decl)
+        {
+            SourceDocument sd = new SourceDocument(href, compileSequenceConstructor(exec, decl, false), getConfiguration().getParseOptions());
+            if (useAccumulators != null)
+            {
+                sd.setUsedAccumulators(getAccumulators(useAccumulators));
+            }
+            return sd;
+        }
     }
 }
