@@ -55,11 +55,6 @@ namespace Saxon.Hej.style
 
         public PrincipalStylesheetModule getPrincipalStylesheetModule() => principalModule;
 
-        public void setPrincipalStylesheetModule(PrincipalStylesheetModule module)
-        {
-            principalModule = module;
-        }
-
         /// <summary>Compile the package whose principal module the source holds; throws the first static error if there were any.</summary>
         public PrincipalStylesheetModule compilePackage(Source source)
         {

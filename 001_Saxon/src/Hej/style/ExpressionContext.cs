@@ -22,8 +22,6 @@ namespace Saxon.Hej.style
             this.attributeName = attributeName;
         }
 
-        public StyleElement getStyleElement() => element;
-
         public Configuration getConfiguration() => element.getConfiguration();
 
         public PackageData getPackageData() => element.getPackageData();

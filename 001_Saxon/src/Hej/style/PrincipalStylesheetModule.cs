@@ -25,7 +25,7 @@ namespace Saxon.Hej.style
         private readonly List<(StylesheetPackage package, List<XSLAccept> accepts)> usedPackages = new List<(StylesheetPackage, List<XSLAccept>)>();
         private readonly List<XSLAccept> exposes = new List<XSLAccept>();
 
-        public PrincipalStylesheetModule(XSLPackage node) : base(node, null)
+        public PrincipalStylesheetModule(XSLPackage node) : base(node)
         {
         }
 
@@ -39,8 +39,6 @@ namespace Saxon.Hej.style
 
         public RuleManager getRuleManager() => getStylesheetPackage().getRuleManager();
 
-        public List<ComponentDeclaration> getTopLevel() => topLevel;
-
         /// <summary>The functions that calls in the stylesheet bind to: the XPath and XSLT functions, constructor functions, and the stylesheet's own.</summary>
         public FunctionLibraryList getFunctionLibrary()
         {
@@ -50,7 +48,7 @@ namespace Saxon.Hej.style
                 int version = getCompilation().getCompilerInfo().getXsltVersion();
                 functionLibrary = config.makeStandardFunctionLibrary(version >= 40 ? 40 : 31);
                 functionLibrary.addFunctionLibrary(config.getXSLTFunctionSet(version));
-                functionLibrary.addFunctionLibrary(new StylesheetFunctionLibrary(this, true));
+                functionLibrary.addFunctionLibrary(new StylesheetFunctionLibrary(this));
             }
             return functionLibrary;
         }
@@ -195,7 +193,6 @@ namespace Saxon.Hej.style
         /// <summary>The xsl:function with this name and arity, or null.</summary>
         public XSLFunction getFunction(SymbolicName.F name) => functionIndex.TryGetValue(name, out ComponentDeclaration d) ? (XSLFunction)d.getSourceElement() : null;
 
-        public IEnumerable<ComponentDeclaration> getFunctionDeclarations() => functionIndex.Values;
 
         // ---- packages ----
 

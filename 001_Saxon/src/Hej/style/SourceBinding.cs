@@ -65,8 +65,6 @@ namespace Saxon.Hej.style
             }
         }
 
-        public List<BindingReference> getReferences() => references;
-
         /// <summary>Bind all the references, past and future, to the compiled binding.</summary>
         public void fixupReferences(Binding binding)
         {

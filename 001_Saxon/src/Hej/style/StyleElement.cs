@@ -59,8 +59,6 @@ namespace Saxon.Hej.style
 
         public StylesheetPackage getPackageData() => compilation.getPackageData();
 
-        public StylesheetPackage getContainingPackage() => compilation.getPackageData();
-
         public PrincipalStylesheetModule getPrincipalStylesheetModule() => compilation.getPrincipalStylesheetModule();
 
         /// <summary>Record an error found while building the element, to be reported when (and if) the circumstances say.</summary>

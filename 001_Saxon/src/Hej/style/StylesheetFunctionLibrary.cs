@@ -10,17 +10,13 @@ namespace Saxon.Hej.style
     public class StylesheetFunctionLibrary : FunctionLibrary
     {
         private readonly PrincipalStylesheetModule module;
-        private readonly bool overrideExtensionFunction;
 
-        public StylesheetFunctionLibrary(PrincipalStylesheetModule module, bool overrideExtensionFunction)
+        public StylesheetFunctionLibrary(PrincipalStylesheetModule module)
         {
             this.module = module;
-            this.overrideExtensionFunction = overrideExtensionFunction;
         }
 
         public PrincipalStylesheetModule getStylesheetModule() => module;
-
-        public bool isOverrideExtensionFunction() => overrideExtensionFunction;
 
         public Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<string> reasons)
         {

@@ -12,19 +12,15 @@ namespace Saxon.Hej.style
     public class StylesheetModule
     {
         protected readonly XSLModuleRoot sourceElement;
-        private readonly StylesheetModule importer;
         private int precedence;
         private int minImportPrecedence;
 
-        public StylesheetModule(XSLModuleRoot sourceElement, StylesheetModule importer)
+        public StylesheetModule(XSLModuleRoot sourceElement)
         {
             this.sourceElement = sourceElement;
-            this.importer = importer;
         }
 
         public XSLModuleRoot getSourceElement() => sourceElement;
-
-        public StylesheetModule getImporter() => importer;
 
         public int getPrecedence() => precedence;
 
@@ -43,7 +39,7 @@ namespace Saxon.Hej.style
                 {
                     if (child is XSLImport imp && imp.getIncludedStylesheet() is XSLModuleRoot imported)
                     {
-                        new StylesheetModule(imported, this).spliceIncludes(topLevel, ref nextPrecedence);
+                        new StylesheetModule(imported).spliceIncludes(topLevel, ref nextPrecedence);
                     }
                 }
             }

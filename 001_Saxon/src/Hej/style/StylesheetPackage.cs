@@ -55,8 +55,6 @@ namespace Saxon.Hej.style
             addComponent(variable.getDeclaringComponent());
         }
 
-        public List<GlobalVariable> getGlobalVariables() => globalVariables;
-
         public FunctionLibraryList getFunctionLibrary() => functionLibrary;
 
         public void setFunctionLibrary(FunctionLibraryList library)
@@ -71,9 +69,6 @@ namespace Saxon.Hej.style
         {
             defaultMode = mode;
         }
-
-        /// <summary>The serialization properties of the unnamed output definition.</summary>
-        public Properties getDefaultOutputProperties() => defaultOutputProperties;
 
         /// <summary>The properties of an output definition, made (empty) if asked for the first time; the unnamed one for a null name.</summary>
         public Properties obtainNamedOutputProperties(StructuredQName name)

@@ -20,8 +20,6 @@ namespace Saxon.Hej.style
 
         public override bool isDeclaration() => true;
 
-        public StructuredQName getAttributeSetName() => setName;
-
         public override void index(ComponentDeclaration decl, PrincipalStylesheetModule top)
         {
             string name = getAttributeValue(NamespaceUri.NULL, "name");

@@ -27,8 +27,6 @@ namespace Saxon.Hej.style
         /// <summary>True for a top-level declaration.</summary>
         public virtual bool isGlobal() => getParent() is XSLModuleRoot || getParent() is XSLOverride;
 
-        public bool isStaticVariable() => isStatic;
-
         protected internal override bool mayContainSequenceConstructor() => true;
 
         /// <summary>Which of required, tunnel, static and visibility the element may have.</summary>

@@ -35,8 +35,6 @@ namespace Saxon.Hej.style
 
         protected internal override bool mayContainParam() => true;
 
-        public StructuredQName getTemplateName() => templateName;
-
         public Pattern getMatch() => match;
 
         public NamedTemplate getCompiledNamedTemplate() => compiledNamedTemplate;
