@@ -55,11 +55,6 @@ namespace Saxon.Hej.style
 
         public PrincipalStylesheetModule getPrincipalStylesheetModule() => principalModule;
 
-        public void setPrincipalStylesheetModule(PrincipalStylesheetModule module)
-        {
-            principalModule = module;
-        }
-
         /// <summary>Compile the package whose principal module the source holds; throws the first static error if there were any.</summary>
         public PrincipalStylesheetModule compilePackage(Source source)
         {
@@ -75,6 +70,11 @@ namespace Saxon.Hej.style
                 {
                     principalModule = makeStyleNodeFactory().newPrincipalModule(pack);
                     pack.processAttributes();
+                    if (pack.getLocalPart() == "package")
+                    {
+                        packageData.setPackageName(pack.getAttributeValue(NamespaceUri.NULL, "name"));
+                        packageData.setPackageVersion(new trans.packages.PackageVersion(pack.getAttributeValue(NamespaceUri.NULL, "package-version") ?? "1"));
+                    }
                     packageData.setDefaultMode(pack.getDefaultMode().Equals(Mode.UNNAMED_MODE_NAME) ? null : pack.getDefaultMode());
                     principalModule.preprocess();
                     if (errorCount == 0)
