@@ -24,14 +24,14 @@ namespace Saxon.Hej.s9api
         }
 
         /// <summary>Supply the stylesheet parameters; this may be done only once, before the first transformation.</summary>
-        public void setStylesheetParameters(IDictionary<QName, XdmValue> parameters)
+        public void setStylesheetParameters(IDictionary<QName, Saxon.Api.XdmValue> parameters)
         {
             if (parametersSet)
             {
                 throw new SaxonApiException("The stylesheet parameters have already been set");
             }
             GlobalParameterSet set = new GlobalParameterSet();
-            foreach (KeyValuePair<QName, XdmValue> p in parameters)
+            foreach (KeyValuePair<QName, Saxon.Api.XdmValue> p in parameters)
             {
                 set.put(p.Key.GetStructuredQName(), p.Value.Unwrap());
             }
@@ -55,10 +55,10 @@ namespace Saxon.Hej.s9api
         public XdmItem getGlobalContextItem() => controller.getGlobalContextItem() == null ? null : XdmItem.WrapItem(controller.getGlobalContextItem());
 
         /// <summary>Set the parameters passed to the initial template, or to the template rules first applied.</summary>
-        public void setInitialTemplateParameters(IDictionary<QName, XdmValue> parameters, bool tunnel)
+        public void setInitialTemplateParameters(IDictionary<QName, Saxon.Api.XdmValue> parameters, bool tunnel)
         {
             ParameterSet set = new ParameterSet();
-            foreach (KeyValuePair<QName, XdmValue> p in parameters)
+            foreach (KeyValuePair<QName, Saxon.Api.XdmValue> p in parameters)
             {
                 set.put(p.Key.GetStructuredQName(), p.Value.Unwrap(), false);
             }
@@ -66,7 +66,7 @@ namespace Saxon.Hej.s9api
         }
 
         /// <summary>Apply templates in the initial mode to the items of the selection.</summary>
-        public void applyTemplates(XdmValue selection, Destination destination)
+        public void applyTemplates(Saxon.Api.XdmValue selection, Destination destination)
         {
             run(destination, @out =>
             {

@@ -51,7 +51,7 @@ namespace Saxon.Hej.s9api
         }
 
         /// <summary>Set a stylesheet parameter, or remove it if the value is null.</summary>
-        public void setParameter(QName name, XdmValue value)
+        public void setParameter(QName name, Saxon.Api.XdmValue value)
         {
             parameters.put(name.GetStructuredQName(), value?.Unwrap());
         }
