@@ -92,22 +92,25 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
-        public void ForEachSortAndForEachGroup()
+        public void ForEachSortForEachGroupAndMerge()
         {
-            Assert.Equal("c b a|a:1,3;b:2", Run(
+            Assert.Equal("c b a|b:2;a:1,3|1a 2ab 3b", Run(
                 "<xsl:template match='/'><xsl:for-each select='doc/i'><xsl:sort select='.' order='descending'/><xsl:value-of select='.'/><xsl:if test='position() ne last()'><xsl:text> </xsl:text></xsl:if></xsl:for-each>|" +
-                "<xsl:for-each-group select='doc/i' group-by='@k'><xsl:value-of select='current-grouping-key()'/>:<xsl:value-of select='current-group()/@n' separator=','/>" +
-                "<xsl:if test='position() ne last()'>;</xsl:if></xsl:for-each-group></xsl:template>",
+                "<xsl:for-each-group select='doc/i' group-by='@k'><xsl:sort select='current-grouping-key()' order='descending'/><xsl:value-of select='current-grouping-key()'/>:<xsl:value-of select='current-group()/@n' separator=','/>" +
+                "<xsl:if test='position() ne last()'>;</xsl:if></xsl:for-each-group>|" +
+                "<xsl:merge><xsl:merge-source name='a' select='1 to 2'><xsl:merge-key select='.'/></xsl:merge-source><xsl:merge-source name='b' select='2 to 3'><xsl:merge-key select='.'/></xsl:merge-source>" +
+                "<xsl:merge-action><xsl:value-of select=\"current-merge-key(), 'a'[exists(current-merge-group('a'))], 'b'[exists(current-merge-group('b'))]\" separator=''/><xsl:if test='current-merge-key() lt 3'><xsl:text> </xsl:text></xsl:if></xsl:merge-action></xsl:merge></xsl:template>",
                 "<doc><i k='a' n='1'>a</i><i k='b' n='2'>c</i><i k='a' n='3'>b</i></doc>"));
         }
 
         [Fact]
-        public void KeysNumbersAndFunctions()
+        public void KeysNumbersFunctionsAndMaps()
         {
-            Assert.Equal("Bob|2.a.|9", Run(
+            Assert.Equal("Bob|2.a.|9|1 2", Run(
                 "<xsl:key name='k' match='p' use='@id'/>" +
                 "<xsl:function name='f:sq' as='xs:integer' xmlns:xs='http://www.w3.org/2001/XMLSchema'><xsl:param name='n' as='xs:integer'/><xsl:sequence select='$n * $n'/></xsl:function>" +
-                "<xsl:template match='/'><xsl:value-of select=\"key('k', 'b')/@name\"/>|<xsl:apply-templates select='//q'/>|<xsl:value-of select='f:sq(3)'/></xsl:template>" +
+                "<xsl:template match='/'><xsl:value-of select=\"key('k', 'b')/@name\"/>|<xsl:apply-templates select='//q'/>|<xsl:value-of select='f:sq(3)'/>|" +
+                "<xsl:variable name='m' as='map(*)'><xsl:map><xsl:map-entry key=\"'a'\" select='1'/><xsl:map-entry key=\"'b'\">2</xsl:map-entry></xsl:map></xsl:variable><xsl:value-of select='$m?a, $m?b'/></xsl:template>" +
                 "<xsl:template match='q'><xsl:number level='multiple' count='p|q' format='1.a.'/></xsl:template>",
                 "<doc><p id='a' name='Al'/><p id='b' name='Bob'><q/></p></doc>"));
             Assert.Equal("XTSE0740", Error("<xsl:function name='nonamespace'/>").getErrorCodeQName().getLocalPart());
@@ -152,6 +155,17 @@ namespace Saxon.Tests.Xslt
             CompilerInfo info = new CompilerInfo(Config);
             info.setParameter(new StructuredQName("", NamespaceUri.NULL, "debug"), BooleanValue.TRUE);
             Assert.Equal("debug", Transform((c, r) => c.applyTemplates(Doc("<doc/>"), r), Compile(body, info).newController()));
+        }
+
+        [Fact]
+        public void SimplifiedStylesheetNamespaceAliasAndShadowAttributes()
+        {
+            PreparedStylesheet simplified = Compilation.compileSingletonPackage(Config, new CompilerInfo(Config), new StreamSource(new StringReader(
+                "<out xsl:version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:value-of select='count(//x)'/></out>"), "file:///s.xsl"));
+            Assert.Equal("<out>2</out>", Transform((c, r) => c.applyTemplates(Doc("<doc><x/><x/></doc>"), r), simplified.newController()));
+            Assert.Equal("<xsl:stylesheet xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">2</xsl:stylesheet>", Run(
+                "<xsl:namespace-alias stylesheet-prefix='a' result-prefix='xsl' xmlns:a='urn:alias'/><xsl:param name='sel' static='yes' select=\"'x'\"/>" +
+                "<xsl:template match='/'><a:stylesheet xmlns:a='urn:alias'><xsl:value-of _select='count(//{$sel})'/></a:stylesheet></xsl:template>", "<doc><x/><x/></doc>"));
         }
 
         [Fact]

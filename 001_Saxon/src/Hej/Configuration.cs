@@ -100,6 +100,9 @@ namespace Saxon.Hej
         /// <summary>The type hierarchy used to relate item types under this configuration; made on first use.</summary>
         public virtual TypeHierarchy getTypeHierarchy() => typeHierarchy ??= new TypeHierarchy(this);
 
+        /// <summary>The static type checker; this edition has no separate XPath 1.0 mode checker.</summary>
+        public virtual TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker();
+
         /// <summary>Static information about a context item of the given type, which must be present.</summary>
         public virtual ContextItemStaticInfo makeContextItemStaticInfo(ItemType itemType) => makeContextItemStaticInfo(itemType, Optionality.REQUIRED);
 
@@ -289,6 +292,19 @@ namespace Saxon.Hej
 
         public virtual bool isFeatureAllowedBySecondaryLicense(int localLicenseId, int feature) => false;
 
+        /// <summary>Whether streamability analysis is done; never in this edition, which has no streaming.</summary>
+        public virtual bool isStreamabilityEnabled() => false;
+
+        /// <summary>A filter removing type annotations from the events sent to the destination; here, where nodes carry none, the destination itself.</summary>
+        public virtual Receiver getAnnotationStripper(Receiver destination) => destination;
+
+        /// <summary>A dynamic context for conversions done outside any query or transformation.</summary>
+        public virtual expr.XPathContext getConversionContext() => new Controller(this).newXPathContext();
+
+        private readonly tree.util.DocumentNumberAllocator documentNumberAllocator = new tree.util.DocumentNumberAllocator();
+
+        public tree.util.DocumentNumberAllocator getDocumentNumberAllocator() => documentNumberAllocator;
+
         /// <summary>Share the licence state of another configuration; there is none to share here.</summary>
         public virtual void importLicenseDetails(Configuration other)
         {
@@ -433,6 +449,9 @@ namespace Saxon.Hej
         private bool isOn(Api.Feature feature) => (bool)getFeature(FeatureIndex.getData(feature.Code));
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
+
+        /// <summary>The serialization properties used where none are given: a new set with no property set.</summary>
+        public serialize.SerializationProperties obtainDefaultSerializationProperties() => new serialize.SerializationProperties();
 
         private serialize.SerializerFactory serializerFactory;
 

@@ -111,9 +111,16 @@ namespace Saxon.Hej.style
                 case "include": return new XSLInclude();
                 case "iterate": return new XSLIterate();
                 case "key": return new XSLKey();
+                case "map": return new XSLMap();
+                case "map-entry": return new XSLMapEntry();
+                case "merge": return new XSLMerge();
+                case "merge-action": return new XSLMergeAction();
+                case "merge-key": return new XSLMergeKey();
+                case "merge-source": return new XSLMergeSource();
                 case "message": return new XSLMessage();
                 case "mode": return new XSLMode();
                 case "namespace": return new XSLNamespace();
+                case "namespace-alias": return new XSLNamespaceAlias();
                 case "next-iteration": return new XSLNextIteration();
                 case "next-match": return new XSLNextMatch();
                 case "number": return new XSLNumber();

@@ -1,11 +1,16 @@
 namespace Saxon.Hej.type
 {
-    /// <summary>
-    /// A compiled schema: the type and declaration components that schema-aware processing uses.
-    /// The base edition compiles no schemas (schema processing is licensed); the editions that do
-    /// implement this type.
-    /// </summary>
+    using Saxon.Hej.om;
+
+    /// <summary>A compiled schema: the global element and attribute declarations and types that validation and schema-aware queries use.</summary>
     public interface Schema
     {
+        IElementDecl getElementDecl(int fingerprint);
+
+        IElementDecl getElementDecl(StructuredQName name);
+
+        IAttributeDecl getAttributeDecl(int fingerprint);
+
+        IAttributeDecl getAttributeDecl(StructuredQName name);
     }
 }
