@@ -109,5 +109,18 @@ namespace Saxon.Tests.Api
             p.NewXsltCompiler().ImportPackage(pack);
             Assert.Throws<SaxonApiException>(() => new Processor().NewXsltCompiler().ImportPackage(pack));
         }
+    
+        [Fact]
+        public void StaticParametersReachTheCompilerAndSchemaAwarenessNeedsALicence()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            c.SetParameter(new QName("", "debug"), new XdmAtomicValue(true));
+            XsltTransformer t = c.Compile(Text(Head + "<xsl:param name='debug' static='yes' as='xs:boolean' select='false()'/>" +
+                "<xsl:template name='xsl:initial-template'><r d='{$debug}'><x xsl:use-when='$debug'/><y xsl:use-when='not($debug)'/></r></xsl:template></xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();
+            Assert.Equal("<r d=\"true\"><x/></r>", Run(p, t));
+            Assert.Throws<Saxon.Hej.trans.LicenseException>(() => c.SchemaAware = true);
+            Assert.False(c.SchemaAware);
+        }
     }
 }
