@@ -100,13 +100,17 @@ namespace Saxon.Tests.Api
             Processor p = new Processor();
             XsltPackage pack = p.NewXsltCompiler().CompilePackage(Text(
                 "<xsl:package name='http://example.com/lib' package-version='1.2' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
-                "<xsl:template name='xsl:initial-template'><lib/></xsl:template></xsl:package>"), new Uri("file:///lib.xsl"));
+                "<xsl:template name='xsl:initial-template'><lib/></xsl:template><xsl:template name='lib' visibility='public'><lib/></xsl:template></xsl:package>"), new Uri("file:///lib.xsl"));
             Assert.Equal("http://example.com/lib", pack.PackageName);
             Assert.Equal("1.2", pack.Version);
             XdmDestination dest = new XdmDestination();
             pack.Link().Load30().CallTemplate(null, dest);
             Assert.Equal("<lib/>", dest.XdmNode.OuterXml);
-            p.NewXsltCompiler().ImportPackage(pack);
+            XsltCompiler c = p.NewXsltCompiler();
+            c.ImportPackage(pack);
+            XsltTransformer t = c.Compile(Text(Head + "<xsl:use-package name='http://example.com/lib' package-version='1.2'/>" +
+                "<xsl:template name='xsl:initial-template'><main><xsl:call-template name='lib'/></main></xsl:template></xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();
+            Assert.Equal("<main><lib/></main>", Run(p, t));
             Assert.Throws<SaxonApiException>(() => new Processor().NewXsltCompiler().ImportPackage(pack));
         }
     

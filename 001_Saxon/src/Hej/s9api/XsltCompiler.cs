@@ -6,7 +6,6 @@ namespace Saxon.Hej.s9api
     using Saxon.Hej.lib;
     using Saxon.Hej.style;
     using Saxon.Hej.trans;
-    using Saxon.Hej.trans.packages;
 
     /// <summary>
     /// Compiles XSLT stylesheets and library packages. The settings (the static context of the
@@ -115,16 +114,13 @@ namespace Saxon.Hej.s9api
             }
         }
 
-        /// <summary>Compile a library package, known by the name and package-version of its xsl:package element (version 1 if none).</summary>
+        /// <summary>Compile a library package, known by the name and package-version of its xsl:package element.</summary>
         public XsltPackage compilePackage(Source source)
         {
             try
             {
                 Compilation compilation = new Compilation(processor.getUnderlyingConfiguration(), compilerInfo);
-                XSLPackage root = compilation.compilePackage(source).getRootElement();
-                StylesheetPackage package = compilation.getPackageData();
-                package.setPackageName(root.getAttributeValue(Saxon.Hej.om.NamespaceUri.NULL, "name"));
-                package.setPackageVersion(new PackageVersion(root.getAttributeValue(Saxon.Hej.om.NamespaceUri.NULL, "package-version") ?? "1"));
+                compilation.compilePackage(source);
                 return new XsltPackage(processor, compilation);
             }
             catch (XPathException e)
