@@ -76,10 +76,15 @@ namespace Saxon.Hej.s9api
                 controller.getConfiguration().checkLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION, "schema validation", -1);
             }
             Builder builder = controller.makeBuilder();
-            SpaceStrippingRule rule = getExecutable().getTopLevelPackage().getStripperRules();
-            Sender.send(source, rule == NoElementsSpaceStrippingRule.INSTANCE ? builder : new Stripper(rule, builder),
-                controller.getConfiguration().getParseOptions().withSchemaValidationMode(validation));
+            Sender.send(source, stripping(builder), controller.getConfiguration().getParseOptions().withSchemaValidationMode(validation));
             return builder.getCurrentRoot();
+        }
+
+        /// <summary>The receiver that applies the stylesheet's xsl:strip-space rules to a source document on its way to the builder.</summary>
+        internal Receiver stripping(Builder builder)
+        {
+            SpaceStrippingRule rule = getExecutable().getTopLevelPackage().getStripperRules();
+            return rule == NoElementsSpaceStrippingRule.INSTANCE ? builder : new Stripper(rule, builder);
         }
 
         /// <summary>

@@ -129,7 +129,7 @@ namespace Saxon.Hej.s9api
             public override Receiver getReceiver(PipelineConfiguration pipe, SerializationProperties @params)
             {
                 TinyBuilder builder = new TinyBuilder(pipe);
-                return new XsltTransformer.CompletionReceiver(builder, () => transformer.applyTemplates(builder.getCurrentRoot(), finalDestination));
+                return new XsltTransformer.CompletionReceiver(transformer.stripping(builder), () => transformer.applyTemplates(builder.getCurrentRoot(), finalDestination));
             }
 
             public override void close()

@@ -96,7 +96,7 @@ namespace Saxon.Hej.s9api
         public Receiver getReceiver(PipelineConfiguration pipe, SerializationProperties @params)
         {
             TinyBuilder builder = new TinyBuilder(pipe);
-            return new CompletionReceiver(builder, () =>
+            return new CompletionReceiver(stripping(builder), () =>
             {
                 setInitialContextNode(new XdmNode(builder.getCurrentRoot()));
                 transform();
