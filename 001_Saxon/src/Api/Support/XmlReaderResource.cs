@@ -4,9 +4,7 @@ namespace Saxon.Api.Support
     using System.Xml;
     using Saxon.Hej;
     using Saxon.Hej.@event;
-    using Saxon.Hej.pull;
     using Saxon.Hej.tree.tiny;
-    using Saxon.Impl.Helpers;
 
     /// <summary>An XML resource, returned by a <see cref="ResourceResolver"/>, read from an XmlReader positioned at its start.</summary>
     public class XmlReaderResource : IResource

@@ -9,7 +9,7 @@ namespace Saxon.Hej.s9api
 
     /// <summary>
     /// Compiles XSLT stylesheets and library packages. The settings (the static context of the
-    /// compilation) are held in a CompilerInfo; changing them does not affect what was compiled before.
+    /// compilation, and the library packages imported) are held in its CompilerInfo.
     /// </summary>
     public class XsltCompiler
     {
