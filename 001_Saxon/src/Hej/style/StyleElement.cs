@@ -59,8 +59,6 @@ namespace Saxon.Hej.style
 
         public StylesheetPackage getPackageData() => compilation.getPackageData();
 
-        public StylesheetPackage getContainingPackage() => compilation.getPackageData();
-
         public PrincipalStylesheetModule getPrincipalStylesheetModule() => compilation.getPrincipalStylesheetModule();
 
         /// <summary>Record an error found while building the element, to be reported when (and if) the circumstances say.</summary>
@@ -702,7 +700,7 @@ namespace Saxon.Hej.style
         /// <summary>Check that the element is a top-level declaration (a child of the module root), reporting the error code otherwise.</summary>
         public void checkTopLevel(string errorCode, bool allowOverride)
         {
-            if (!(getParent() is XSLModuleRoot))
+            if (!(getParent() is XSLModuleRoot) && !(allowOverride && getParent() is XSLOverride))
             {
                 compileError("Element " + getDisplayName() + " must be top-level (a child of xsl:stylesheet, xsl:transform or xsl:package)", errorCode);
             }
@@ -751,6 +749,29 @@ namespace Saxon.Hej.style
             }
             compileErrorInAttribute("Attribute " + attributeName + " requires XSLT 4.0 to be enabled", "XTSE0090", attributeName);
             return false;
+        }
+
+        /// <summary>The accumulators named in a use-accumulators attribute (#all for all of them); XTSE3300 for an unknown name.</summary>
+        protected internal ISet<expr.accum.Accumulator> getAccumulators(string names)
+        {
+            expr.accum.AccumulatorRegistry registry = getPackageData().getAccumulatorRegistry();
+            HashSet<expr.accum.Accumulator> set = new HashSet<expr.accum.Accumulator>();
+            foreach (string name in Whitespace.trim(names).Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (name == "#all")
+                {
+                    set.UnionWith(registry.getAllAccumulators());
+                }
+                else if (registry.getAccumulator(makeQName(name, "XTSE3300", "use-accumulators")) is expr.accum.Accumulator a)
+                {
+                    set.Add(a);
+                }
+                else
+                {
+                    compileError("Unknown accumulator " + name, "XTSE3300");
+                }
+            }
+            return set;
         }
 
         // ---- indexing and compiling ----
