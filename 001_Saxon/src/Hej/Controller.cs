@@ -136,6 +136,7 @@ namespace Saxon.Hej
         {
             PipelineConfiguration pipe = config.makePipelineConfiguration();
             pipe.setErrorReporter(errorReporter);
+            pipe.setController(this);
             return pipe;
         }
 

@@ -16,6 +16,8 @@ namespace Saxon.Hej.@event
         private ParseOptions parseOptions;
         private Dictionary<string, object> components;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
+        private Controller controller;
+        private expr.XPathContext xpathContext;
 
         public PipelineConfiguration(Configuration config)
         {
@@ -33,6 +35,8 @@ namespace Saxon.Hej.@event
             recoverFromValidationErrors = p.recoverFromValidationErrors;
             parseOptions = p.parseOptions;
             hostLanguage = p.hostLanguage;
+            controller = p.controller;
+            xpathContext = p.xpathContext;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -57,6 +61,16 @@ namespace Saxon.Hej.@event
         }
 
         public bool isXSLT() => hostLanguage == Saxon.Api.HostLanguage.XSLT;
+
+        /// <summary>The controller of the transformation or query the pipeline belongs to; null if none.</summary>
+        public Controller getController() => controller;
+
+        public void setController(Controller controller) => this.controller = controller;
+
+        /// <summary>The dynamic context of the instruction writing to the pipeline, if any (used in error reports).</summary>
+        public expr.XPathContext getXPathContext() => xpathContext;
+
+        public void setXPathContext(expr.XPathContext context) => xpathContext = context;
 
         public CopyInformee getCopyInformee() => copyInformee;
 

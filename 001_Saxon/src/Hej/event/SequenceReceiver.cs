@@ -55,6 +55,31 @@ namespace Saxon.Hej.@event
             append(item, Loc.NONE, ReceiverOption.ALL_NAMESPACES);
         }
 
+        /// <summary>Send an item as events: a node is copied (with its namespaces if copyNamespaces has
+        /// ALL_NAMESPACES), an atomic value becomes text, separated by a space from an atomic value before it.</summary>
+        protected void decompose(Item item, Location locationId, int copyNamespaces)
+        {
+            if (item is NodeInfo node)
+            {
+                int options = CopyOptions.TYPE_ANNOTATIONS | (ReceiverOption.contains(copyNamespaces, ReceiverOption.ALL_NAMESPACES) ? CopyOptions.ALL_NAMESPACES : 0);
+                node.copy(this, options, locationId);
+                previousAtomic = false;
+            }
+            else if (item is value.AtomicValue atomic)
+            {
+                if (previousAtomic)
+                {
+                    characters(StringConstants.SINGLE_SPACE, locationId, ReceiverOption.SEPARATOR);
+                }
+                characters(atomic.getUnicodeStringValue(), locationId, ReceiverOption.NONE);
+                previousAtomic = true;
+            }
+            else
+            {
+                throw new trans.XPathException("A function item cannot be written as part of a tree", "XTDE0450");
+            }
+        }
+
         public abstract void startDocument(int properties);
         public abstract void endDocument();
         public abstract void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties);

@@ -28,6 +28,7 @@ namespace Saxon.Hej.lib
         private SpaceStrippingRule spaceStrippingRule;
         private InvalidityHandler invalidityHandler;
         private ValidationParams validationParams;
+        private Schema schema;
         private ValidationStatisticsRecipient validationStatisticsRecipient;
 
         private ParseOptions copy() => (ParseOptions)MemberwiseClone();
@@ -175,6 +176,16 @@ namespace Saxon.Hej.lib
         {
             ParseOptions p = copy();
             p.validationParams = validationParams;
+            return p;
+        }
+
+        /// <summary>The schema to validate against; null to use the schema components loaded in the configuration.</summary>
+        public Schema getSchema() => schema;
+
+        public ParseOptions withSchema(Schema schema)
+        {
+            ParseOptions p = copy();
+            p.schema = schema;
             return p;
         }
 

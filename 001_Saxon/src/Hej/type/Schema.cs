@@ -1,8 +1,15 @@
 namespace Saxon.Hej.type
 {
+    using Saxon.Hej.@event;
+    using Saxon.Hej.lib;
     using Saxon.Hej.om;
+    using Saxon.Hej.s9api;
 
-    /// <summary>A compiled schema: the global element and attribute declarations and types that validation and schema-aware queries use.</summary>
+    /// <summary>
+    /// A compiled schema: the type and declaration components that schema-aware processing uses.
+    /// The base edition compiles no schemas (schema processing is licensed); the editions that do
+    /// implement this type.
+    /// </summary>
     public interface Schema
     {
         IElementDecl getElementDecl(int fingerprint);
@@ -12,5 +19,16 @@ namespace Saxon.Hej.type
         IAttributeDecl getAttributeDecl(int fingerprint);
 
         IAttributeDecl getAttributeDecl(StructuredQName name);
+
+        /// <summary>The named type (built-in or in this schema), or null.</summary>
+        SchemaType getSchemaType(StructuredQName name);
+
+        bool includesTargetNamespace(NamespaceUri target);
+
+        /// <summary>A receiver that validates a document sent to it (as the options say) and passes it on to the given receiver.</summary>
+        Receiver getDocumentValidator(Receiver receiver, string systemId, ParseOptions validationOptions, Location initiatingLocation);
+
+        /// <summary>A receiver that validates an element subtree sent to it and passes it on to the given receiver.</summary>
+        Receiver getElementValidator(Receiver receiver, ParseOptions options, Location location);
     }
 }

@@ -4,6 +4,7 @@ using Saxon.Eej.config;
 using Saxon.Eej.ee.stream;
 using Saxon.Eej.ee.validate;
 using Saxon.Hej;
+using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
 using Saxon.Hej.lib;

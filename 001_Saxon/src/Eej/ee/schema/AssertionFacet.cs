@@ -104,7 +104,7 @@ namespace Saxon.Eej.ee.schema
             AssertionFacet facet = this;
             // Exposes the properties "class", "implementation" and "value". The "value" property
             // delegates to the assertion's own accessor function.
-            return accessorFunction(arg => {
+            return SchemaStructure.accessorFunction(arg => {
                 string property = arg.head().getStringValue();
                 return property switch
                 {

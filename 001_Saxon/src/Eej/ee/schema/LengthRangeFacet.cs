@@ -108,7 +108,7 @@ public abstract class LengthRangeFacet : Facet
     }
 
     public override FunctionItem getFacetAsFunctionItem() {
-        return accessorFunction(arg => {
+        return SchemaStructure.accessorFunction(arg => {
             var function = arg.head().getStringValue();
             switch (function) {
                 case "class":

@@ -111,7 +111,7 @@ namespace Saxon.Eej.ee.schema {
 
         /*@Override*/
         public override FunctionItem getFacetAsFunctionItem() {
-            return accessorFunction((arg) => {
+            return SchemaStructure.accessorFunction((arg) => {
                 string key = arg.head().getStringValue();
 
                 switch (key) {

@@ -82,6 +82,15 @@ namespace Saxon.Eej.ee.schema
             return config.getNamePool();
         }
 
+        /// <summary>The XSD versions a compiler can use, as getLanguageVersion gives them.</summary>
+        public const int VERSION10 = Saxon.Hej.Configuration.XSD10;
+
+        public static class LanguageVersion
+        {
+            public const int XSD10 = Saxon.Hej.Configuration.XSD10;
+            public const int XSD11 = Saxon.Hej.Configuration.XSD11;
+        }
+
         public void setLanguageVersion(int version)
         {
             xsdVersion = version;

@@ -623,6 +623,14 @@ namespace Saxon.Eej.ee.schema
 
         protected internal abstract void serializeVariety(SchemaModelSerializer serializer);
 
+        public abstract bool isBuiltInType();
+
+        public abstract bool isNamespaceSensitive();
+
+        public abstract AtomicSequence getTypedValue(UnicodeString value, NamespaceResolver resolver, ConversionRules rules);
+
+        public abstract ValidationFailure validateContent(UnicodeString value, NamespaceResolver nsResolver, ConversionRules rules);
+
 
         public virtual new void serialize(SchemaModelSerializer serializer)
         {

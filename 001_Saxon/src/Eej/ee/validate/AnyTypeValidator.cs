@@ -1,4 +1,5 @@
 using System;
+using Saxon.Hej.@event;
 using System.Linq;
 
 namespace Saxon.Eej.ee.validate

@@ -1,4 +1,5 @@
 using System;
+using Saxon.Hej.@event;
 using System.Collections.Generic;
 
 using Saxon.Hej.om;

@@ -7,13 +7,14 @@ namespace Saxon.Eej.ee.validate {
     using Saxon.Hej.type;
     using System;
     using System.Collections.Generic;
+    using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.expr.parser;
     using Saxon.Eej.ee.schema;
     using Saxon.Hej.@event;
     using Saxon.Hej.str;
     using Saxon.Hej.sxpath;
-    using XdmValue = Saxon.Hej.s9api.XdmValue;
+    using XdmValue = Saxon.Api.XdmValue;
     using XmlProcessingIncident = Saxon.Hej.trans.XmlProcessingIncident;
     using Location = Saxon.Hej.s9api.Location;
     using Validation = Saxon.Hej.lib.Validation;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Ejava.Extensions;
 using Saxon.Eej.ee.schema;
 using Saxon.Hej;
 using Saxon.Hej.expr.instruct;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Ejava.Extensions;
 using System.Linq;
 using Saxon.Ejava.util;
 

@@ -8,6 +8,7 @@ using Saxon.Hej.tree.linked;
 using Saxon.Hej.type;
 using Saxon.Impl.Helpers;
 using System.Collections.Generic;
+using Ejava.Extensions;
 
 namespace Saxon.Eej.ee.schema.sdoc;
 
@@ -83,7 +84,7 @@ public class SchemaNodeFactory : NodeFactory
         // schema-validation licence fails once per schema document before any of its children are
         // built.
         if (element is XSDSchemaElement) {
-            config.checkLicensedFeature(Saxon.Hej.lic.LicenseFeature.SCHEMA_VALIDATION, "schema processing", -1);
+            config.checkLicensedFeature(Saxon.Hej.Configuration.LicenseFeature.SCHEMA_VALIDATION, "schema processing", -1);
         }
         
         // The factory must be attached before initialise runs, so that attribute processing during
