@@ -289,6 +289,23 @@ namespace Saxon.Hej
 
         public virtual bool isFeatureAllowedBySecondaryLicense(int localLicenseId, int feature) => false;
 
+        /// <summary>Check that a type may be derived from another when the derivations in block are blocked;
+        /// a SchemaException if not. Only built-in types exist here, each of which makes the check itself.</summary>
+        public virtual void checkTypeDerivationIsOK(SchemaType derived, SchemaType baseType, int block) => derived.checkTypeDerivationIsOK(baseType, block);
+
+        /// <summary>The implementation of fn:xsd-validator; schema validation needs a licensed edition.</summary>
+        public virtual functions.SystemFunction getXsdValidatorFunction(functions.registry.BuiltInFunctionSet.Entry details, int arity)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A new slot manager, for the local variables of an expression or function.</summary>
+        public virtual expr.SlotManager makeSlotManager() => new expr.SlotManager();
+
+        /// <summary>The type checker for static type checks (the same rules apply in backwards-compatible mode).</summary>
+        public virtual TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker();
+
         /// <summary>Share the licence state of another configuration; there is none to share here.</summary>
         public virtual void importLicenseDetails(Configuration other)
         {

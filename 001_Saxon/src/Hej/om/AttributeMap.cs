@@ -68,6 +68,9 @@ namespace Saxon.Hej.om
             return get(uri, local)?.getValue();
         }
 
+        /// <summary>The value of the attribute with this local name in no namespace, or null if there is none.</summary>
+        string getValue(string local) => getValue(NamespaceUri.NULL, local);
+
         /// <summary>A map with this attribute added, replacing any attribute of the same name.</summary>
         AttributeMap put(AttributeInfo att)
         {

@@ -19,6 +19,7 @@ namespace Saxon.Hej.sxpath
         private readonly List<XPathVariable> variableList = new List<XPathVariable>();
         private bool allowUndeclaredVariables;
         private ItemType requiredContextItemType = AnyItemType.INSTANCE;
+        private expr.instruct.Executable executable;
 
         public IndependentContext(Configuration config) : base(config)
         {
@@ -115,6 +116,11 @@ namespace Saxon.Hej.sxpath
 
         /// <summary>The type the context item must have, if there is one.</summary>
         public ItemType getRequiredContextItemType() => requiredContextItemType;
+
+        /// <summary>The executable the expression belongs to, if any.</summary>
+        public virtual expr.instruct.Executable getExecutable() => executable;
+
+        public void setExecutable(expr.instruct.Executable executable) => this.executable = executable;
 
         public void setRequiredContextItemType(ItemType type)
         {

@@ -26,6 +26,12 @@ namespace Saxon.Hej.tree
             columnNumber = location?.getColumnNumber() ?? -1;
         }
 
+        /// <summary>The location of the named attribute of an element node.</summary>
+        public AttributeLocation(NodeInfo element, StructuredQName attributeName)
+            : this(new StructuredQName(element.getPrefix(), element.getNamespaceUri(), element.getLocalPart()), attributeName, element)
+        {
+        }
+
         /// <summary>The name of the containing element, or null if not known.</summary>
         public StructuredQName getElementName()
         {

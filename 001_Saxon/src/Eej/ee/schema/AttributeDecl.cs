@@ -15,7 +15,7 @@ namespace Saxon.Eej.ee.schema {
 
     // A user-defined attribute declaration.
 
-    public sealed class AttributeDecl : SchemaStructure, ComponentWithValueConstraint, UserSchemaComponent,
+    public sealed class AttributeDecl : SchemaStructure, ComponentWithValueConstraint, UserSchemaComponent, SerializableSchemaComponent,
         Saxon.Hej.type.IAttributeDecl {
 
         private UserComplexType containingComplexType;
@@ -163,7 +163,7 @@ namespace Saxon.Eej.ee.schema {
             // through and is marked VALIDATED.
             if (getFixupStatus() == SchemaValidationStatus.UNVALIDATED) {
                 setFixupStatus(SchemaValidationStatus.VALIDATING);
-                SchemaType type = PreparedSchema.validateReference(simpleTypeRef, compiler, false);
+                SchemaType type = (SchemaType)PreparedSchema.validateReference(simpleTypeRef, compiler, false);
 
                 // A user-defined type that fails its own fixup is treated as unresolved, so this
                 // declaration also becomes INVALID.
@@ -190,7 +190,7 @@ namespace Saxon.Eej.ee.schema {
             bool ok = true;
 
             /*@Nullable*/
-            SchemaType type = PreparedSchema.validateReference(simpleTypeRef, compiler, false);
+            SchemaType type = (SchemaType)PreparedSchema.validateReference(simpleTypeRef, compiler, false);
             if (type == null) {
                 return true;
             }

@@ -132,7 +132,7 @@ namespace Saxon.Eej.ee.schema {
         /*@Override*/
         public override FunctionItem getFacetAsFunctionItem() {
             PatternFacet facet = this;
-            return accessorFunction((arg) => {
+            return SchemaStructure.accessorFunction((arg) => {
                 string key = arg.head().getStringValue();
                 switch (key) {
                     case "class":

@@ -27,6 +27,7 @@ using Path = System.String;
 using ValidationFailure = Saxon.Hej.type.ValidationFailure;
 using Ejava.Extensions;
 using Saxon.Api;
+using ErrorReporter = Saxon.Hej.lib.ErrorReporter;
 using Saxon.Ejavax.xml.transform;
 
 namespace Saxon.Eej.ee.schema
@@ -69,10 +70,10 @@ namespace Saxon.Eej.ee.schema
         private readonly EnterpriseConfiguration config;
         private int xsdVersion;
 
-        private IDictionary<StructuredQName, AttributeDecl> attributesByName;
+        private IDictionary<NodeName, AttributeDecl> attributesByName;
         private IntHashMap<AttributeDecl> attributesByFingerprint;
-        private IDictionary<StructuredQName, AttributeGroupDecl> attributeGroups;
-        private IDictionary<StructuredQName, ModelGroupDefinition> groups;
+        private IDictionary<NodeName, AttributeGroupDecl> attributeGroups;
+        private IDictionary<NodeName, ModelGroupDefinition> groups;
 
         private IDictionary<StructuredQName, SchemaType> typesByName;
         private IDictionary<StructuredQName, SchemaType> anonymousTypesByName;
@@ -110,10 +111,10 @@ namespace Saxon.Eej.ee.schema
             this.config = config;
             xsdVersion = config.getXsdVersion();
 
-            attributesByName = new Dictionary<StructuredQName, AttributeDecl>(10);
+            attributesByName = new Dictionary<NodeName, AttributeDecl>(10);
             attributesByFingerprint = new IntHashMap<AttributeDecl>(10);
-            attributeGroups = new Dictionary<StructuredQName, AttributeGroupDecl>(20);
-            groups = new Dictionary<StructuredQName, ModelGroupDefinition>(20);
+            attributeGroups = new Dictionary<NodeName, AttributeGroupDecl>(20);
+            groups = new Dictionary<NodeName, ModelGroupDefinition>(20);
             typesByName = new Dictionary<StructuredQName, SchemaType>(100);
             elementsByName = new Dictionary<StructuredQName, ElementDecl>(100);
             elementsByFingerprint = new IntHashMap<ElementDecl>(100);
@@ -297,7 +298,7 @@ namespace Saxon.Eej.ee.schema
         }
 
         /*@Nullable */ 
-        public IAttributeDecl getAttributeDecl(StructuredQName name)
+        public IAttributeDecl getAttributeDecl(NodeName name)
         {
             return MapUtils.Get(attributesByName, name);
         }
@@ -332,7 +333,7 @@ namespace Saxon.Eej.ee.schema
         // Determine if an attribute group with a given name has been defined
 
         /*@Nullable */
-        public AttributeGroupDecl getAttributeGroup(StructuredQName name)
+        public AttributeGroupDecl getAttributeGroup(NodeName name)
         {
             return MapUtils.Get(attributeGroups, name);
         }
@@ -364,7 +365,7 @@ namespace Saxon.Eej.ee.schema
         // Ask whether a group with a given name has been defined
 
         /*@Nullable */
-        public ModelGroupDefinition getGroup(StructuredQName name)
+        public ModelGroupDefinition getGroup(NodeName name)
         {
             return MapUtils.Get(groups, name);
         }
@@ -395,7 +396,7 @@ namespace Saxon.Eej.ee.schema
         // Get a named schema type
 
         /*@Nullable */
-        public SchemaType getSchemaType(StructuredQName name)
+        public SchemaType getSchemaType(NodeName name)
         {
             // Names in the XSD namespace are looked up among the built-in types first. The
             // typesByName lookup below is reached only for a local name that is not built in.
@@ -412,7 +413,7 @@ namespace Saxon.Eej.ee.schema
         }
 
         /*@Nullable */
-        public SimpleType getSimpleType(StructuredQName name)
+        public SimpleType getSimpleType(NodeName name)
         {
             SchemaType type = getSchemaType(name);
             if (type is SimpleType)
@@ -576,7 +577,7 @@ namespace Saxon.Eej.ee.schema
         }
 
         /*@Nullable */
-        public Saxon.Hej.type.IElementDecl getElementDecl(StructuredQName name)
+        public Saxon.Hej.type.IElementDecl getElementDecl(NodeName name)
         {
             return (Saxon.Hej.type.IElementDecl)MapUtils.Get(elementsByName, name);
         }
@@ -1613,7 +1614,7 @@ namespace Saxon.Eej.ee.schema
                 return m1;
             }
             Dictionary<StructuredQName, T> combo = new Dictionary<StructuredQName, T>(m1.Count + m2.Count);
-            foreach (StructuredQName name in MapUtils.KeySet(m1))
+            foreach (NodeName name in MapUtils.KeySet(m1))
             {
                 T comp1 = MapUtils.Get(m1, name);
                 T comp2 = MapUtils.Get(m2, name);
@@ -1634,7 +1635,7 @@ namespace Saxon.Eej.ee.schema
             }
             // Entries from m2 are written last, so for a shared name the second schema's component
             // is the one kept.
-            foreach (StructuredQName name in MapUtils.KeySet(m2))
+            foreach (NodeName name in MapUtils.KeySet(m2))
             {
                 combo.Put(name, MapUtils.Get(m2, name));
             }

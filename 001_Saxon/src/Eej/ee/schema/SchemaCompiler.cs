@@ -1,3 +1,4 @@
+using Ejava.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -669,7 +670,7 @@ namespace Saxon.Eej.ee.schema
 
             // Uses the pipeline configuration field directly, not getPipelineConfiguration(), so
             // the value can still be null if none has been set or created yet.
-            NodeInfo tree = chameleonTransformer.transform(this, pipelineConfiguration, referrer, input, params1);
+            TreeInfo tree = chameleonTransformer.transform(this, pipelineConfiguration, referrer, input, params1);
             return new SchemaDocument(tree);
         }
 

@@ -1,4 +1,5 @@
 using Saxon.Eej.config;
+using Saxon.Eej.ee.schema.sdoc;
 using Saxon.Hej.om;
 using Saxon.Hej.type;
 using Saxon.Hej.str;

@@ -152,7 +152,7 @@ public class FnNamespaceSchema {
         var uniqueField = new IdentityField("@key");
         uniqueField.setNamespaceContext(NamespaceMap.emptyMap());
         uniqueField.setXPathDefaultNamespace(NamespaceUri.NULL);
-        var keyNT = new NamedXNodeType(Type.ATTRIBUTE, new StructuredQName("", "", "key"), config);
+        var keyNT = NamedXNodeType.make(Type.ATTRIBUTE, NamespaceUri.NULL, "key", config);
         uniqueField.setSelectExpression(new AxisExpression(AxisInfo.ATTRIBUTE, keyNT));
         // Each field has both a select expression and a matching pattern so that it can be
         // evaluated by navigation or by pattern matching.
@@ -165,7 +165,7 @@ public class FnNamespaceSchema {
         var uniqueField2 = new IdentityField("@escaped-key");
         uniqueField2.setNamespaceContext(NamespaceMap.emptyMap());
         uniqueField2.setXPathDefaultNamespace(NamespaceUri.NULL);
-        var escapedKeyNT = new NamedXNodeType(Type.ATTRIBUTE, new StructuredQName("", "", "escaped-key"), config);
+        var escapedKeyNT = NamedXNodeType.make(Type.ATTRIBUTE, NamespaceUri.NULL, "escaped-key", config);
         uniqueField2.setSelectExpression(new AxisExpression(AxisInfo.ATTRIBUTE, escapedKeyNT));
 
         uniqueField2.setSelection(

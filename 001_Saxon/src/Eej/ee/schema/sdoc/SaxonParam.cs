@@ -117,7 +117,7 @@ public class SaxonParam : AnnotationParent {
 
     public StructuredQName makeQName(string lexicalQName) {
         try {
-            return StructuredQName.fromLexicalQName(lexicalQName, false, 2, this);
+            return StructuredQName.fromLexicalQName(lexicalQName, false, 2, getAllNamespaces());
         } catch (XPathException e) {
             // Lexical QName failures are turned into static errors. A prefix with no binding maps
             // to XTSE0280, and other syntax problems map to XTSE0020.

@@ -95,6 +95,9 @@ namespace Saxon.Eej.ee.schema.sdoc
             return factory;
         }
 
+        /// <summary>Schema documents are only built by a configuration that processes schemas.</summary>
+        public override Saxon.Eej.config.EnterpriseConfiguration getConfiguration() => (Saxon.Eej.config.EnterpriseConfiguration)base.getConfiguration();
+
         /**
          * This method is called once all nodes have been attached to their parents,
          * to process their attributes. The purpose of doing this is to allow forward
@@ -906,7 +909,7 @@ namespace Saxon.Eej.ee.schema.sdoc
             }
             try
             {
-                ConversionResult cr = IntegerValue.stringToInteger(attValue);
+                ConversionResult cr = IntegerValue.stringToInteger(StringView.of(attValue));
                 if (cr is ValidationFailure)
                 {
                     invalidAttributeValue("maxOccurs", attValue, "Must be numeric or 'unbounded'");
@@ -944,7 +947,7 @@ namespace Saxon.Eej.ee.schema.sdoc
             attValue = Whitespace.trim(attValue);
             try
             {
-                ConversionResult cr = IntegerValue.stringToInteger(attValue);
+                ConversionResult cr = IntegerValue.stringToInteger(StringView.of(attValue));
                 if (cr is ValidationFailure)
                 {
                     invalidAttributeValue("minOccurs", attValue, "Must be numeric");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;

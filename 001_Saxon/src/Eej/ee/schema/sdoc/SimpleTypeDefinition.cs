@@ -179,7 +179,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
             // A base that is already resolved keeps its target as it is; only unresolved
             // references are looked up, fixed up and retargeted.
             if (baseRef != null && !baseRef.isResolved()) {
-                SchemaType @base = PreparedSchema.validateReference(baseRef, compiler, true);
+                SchemaType @base = (SchemaType)PreparedSchema.validateReference(baseRef, compiler, true);
                 if (@base == null) {
                     setFixupStatus(SchemaValidationStatus.INVALID);
                     return false;
@@ -258,7 +258,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
                 // On any failure of the item type, a list of xs:error is still built as the
                 // working type, so later lookups find a type rather than null.
                 bool wasInvalid = false;
-                SchemaType memberType = PreparedSchema.validateReference(itemTypeReference, compiler, false);
+                SchemaType memberType = (SchemaType)PreparedSchema.validateReference(itemTypeReference, compiler, false);
                 if (memberType == null) {
                     wasInvalid = true;
                 } else if (memberType is UserSchemaComponent) {
@@ -293,7 +293,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
                 // Unlike the item type, a bad member ends fixup at once with no working type
                 // built.
                 foreach (TypeReference memberRef in members) {
-                    SchemaType memberType = PreparedSchema.validateReference(memberRef, compiler, false);
+                    SchemaType memberType = (SchemaType)PreparedSchema.validateReference(memberRef, compiler, false);
                     if (memberType == null) {
                         setFixupStatus(SchemaValidationStatus.INVALID);
                         return false;
@@ -599,7 +599,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
 
         private bool checkFacetsForListType(SchemaCompiler compiler) {
             foreach (Facet facet in getLocalFacetList()) {
-                Type facetType = facet.GetType();
+                global::System.Type facetType = facet.GetType();
                 // An exact type match is used, so subclasses of these facet classes are not caught
                 // here.
                 if (facetType.Equals(typeof(MaxExclusiveFacet)) ||
@@ -619,7 +619,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
 
         private bool checkFacetsForUnionType(SchemaCompiler compiler) {
             foreach (Facet c in getLocalFacetList()) {
-                Type facetType = c.GetType();
+                global::System.Type facetType = c.GetType();
                 // Spec now allows these facets for union types, bug 4014
                 if (!(facetType.Equals(typeof(PatternFacet)) ||
                     facetType.Equals(typeof(EnumerationFacet)) ||

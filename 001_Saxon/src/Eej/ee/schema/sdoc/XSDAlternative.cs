@@ -1,3 +1,4 @@
+using Ejava.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Ejava.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -276,7 +277,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 }
                 else if (test.isCallOn(typeof(Empty)))
                 {
-                    Operand arg = ((SystemFunctionCall)test).getOperanda().getOperand(0);
+                    Operand arg = System.Linq.Enumerable.First(((SystemFunctionCall)test).operands());
                     // For empty(E), the nodes of E are themselves the failures. If E is not nodes,
                     // the general rewrite below is used.
                     if (arg.getChildExpression().getItemType() is NodeTest)

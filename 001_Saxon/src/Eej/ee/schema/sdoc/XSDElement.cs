@@ -54,11 +54,11 @@ namespace Saxon.Eej.ee.schema.sdoc
             isReference = refAtt != null;
             if (isReference)
             {
-                foreach (string att in new[] { "name", "type", "nillable", "default", "fixed", "form", "block", "targetNamespace" })
+                foreach (string other in new[] { "name", "type", "nillable", "default", "fixed", "form", "block", "targetNamespace" })
                 {
-                    if (atts.getValue(NamespaceUri.NULL, att) != null)
+                    if (atts.getValue(NamespaceUri.NULL, other) != null)
                     {
-                        mutuallyExclusiveAttributes(att, "ref");
+                        mutuallyExclusiveAttributes(other, "ref");
                     }
                 }
                 try
@@ -216,7 +216,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                 {
                     checkLocalTargetNamespace("element");
                 }
-                for (NodeInfo anc = getParent(); anc != null; anc = anc.getParent())
+                for (NodeInfo anc = (NodeInfo)getParent(); anc != null; anc = (NodeInfo)anc.getParent())
                 {
                     if (anc is XSDComplexType ct)
                     {

@@ -1,5 +1,6 @@
 using Saxon.Eej.config;
 using Saxon.Hej.om;
+using Saxon.Hej.type;
 
 namespace Saxon.Eej.ee.schema.sdoc
 {
