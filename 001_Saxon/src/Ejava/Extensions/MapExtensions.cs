@@ -4,7 +4,7 @@ namespace Ejava.Extensions
     using Saxon.Impl.Helpers;
 
     /// <summary>
-    /// Java's map.put as an extension method on .NET dictionaries: stores the value and returns the
+    /// Java's map.put and map.get as extension methods on .NET dictionaries: put stores the value and returns the
     /// one it replaced, or the default when the key was absent.
     /// </summary>
     public static class MapExtensions
@@ -12,6 +12,12 @@ namespace Ejava.Extensions
         public static V Put<K, V>(this IDictionary<K, V> map, K key, V value)
         {
             return MapUtils.Put(map, key, value);
+        }
+
+        /// <summary>Java's map.get: the value for the key, or the default when the key is absent.</summary>
+        public static V Get<K, V>(this IDictionary<K, V> map, K key)
+        {
+            return MapUtils.Get(map, key);
         }
     }
 }

@@ -19,6 +19,7 @@ namespace Saxon.Hej.@event
 
         public virtual void setPipelineConfiguration(PipelineConfiguration pipe) => nextOutputter.setPipelineConfiguration(pipe);
         public virtual PipelineConfiguration getPipelineConfiguration() => nextOutputter.getPipelineConfiguration();
+        public Configuration getConfiguration() => getPipelineConfiguration().getConfiguration();
         public virtual void setSystemId(string systemId) => nextOutputter.setSystemId(systemId);
         public virtual string getSystemId() => nextOutputter.getSystemId();
         public virtual void open() => nextOutputter.open();

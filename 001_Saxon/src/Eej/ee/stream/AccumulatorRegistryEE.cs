@@ -6,6 +6,7 @@ using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Impl.Helpers;
+using Ejava.Extensions;
 
 namespace Saxon.Eej.ee.stream
 {

@@ -48,25 +48,6 @@ namespace Saxon.Hej.expr.instruct
             return Cardinality.union(card, StaticProperty.EMPTY);
         }
 
-        /// <summary>
-        /// False for an item that does not count as content: a zero-length text node, a document
-        /// node without children, or an atomic value whose string value is zero-length.
-        /// </summary>
-        private static bool isSignificant(Item item)
-        {
-            if (item is NodeInfo node)
-            {
-                int kind = node.getNodeKind();
-                return !(kind == Type.TEXT && node.getUnicodeStringValue().length() == 0
-                    || kind == Type.DOCUMENT && !node.hasChildNodes());
-            }
-            if (item is AtomicValue)
-            {
-                return item.getUnicodeStringValue().length() != 0;
-            }
-            return true;
-        }
-
         private List<Item> evaluate(XPathContext context)
         {
             GroundedValue[] results = new GroundedValue[operanda.Length];
@@ -81,7 +62,7 @@ namespace Saxon.Hej.expr.instruct
                 results[i] = ExpressionTool.eagerEvaluate(e, context);
                 foreach (Item item in results[i].asIterable())
                 {
-                    significant = significant || isSignificant(item);
+                    significant = significant || SignificantItemDetector.isSignificant(item);
                 }
             }
             List<Item> items = new List<Item>();

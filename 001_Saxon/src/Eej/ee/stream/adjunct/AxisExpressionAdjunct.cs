@@ -10,6 +10,7 @@ using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using System.Collections.Generic;
 using Saxon.Eej.ee.trans;
+using Saxon.Hej.type.gnode;
 namespace Saxon.Eej.ee.stream.adjunct
 {
 	/// <summary>

@@ -3,6 +3,7 @@ using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
 using System.Collections.Generic;
+using Saxon.Hej.type;
 namespace Saxon.Eej.ee.stream.adjunct
 {
 	/// <summary>

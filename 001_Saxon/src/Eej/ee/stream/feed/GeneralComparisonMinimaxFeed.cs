@@ -11,6 +11,7 @@ using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;
 using Saxon.Hej.value;
+using Saxon.Hej.type;
 
 namespace Saxon.Eej.ee.stream.feed {
 
