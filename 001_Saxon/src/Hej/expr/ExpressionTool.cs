@@ -62,6 +62,9 @@ namespace Saxon.Hej.expr
         /// if it starts with a node, the value's own EBV for a single atomic value, and FORG0006
         /// otherwise. Reads no more items than it needs.
         /// </summary>
+        /// <summary>The effective boolean value of a single item (false for null, the empty sequence).</summary>
+        public static bool effectiveBooleanValue(Item item) => item != null && effectiveBooleanValue(item.iterate());
+
         public static bool effectiveBooleanValue(SequenceIterator iterator)
         {
             Item first = iterator.next();

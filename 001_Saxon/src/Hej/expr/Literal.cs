@@ -135,6 +135,9 @@ namespace Saxon.Hej.expr
 
         public override SequenceIterator iterate(XPathContext context) => value.iterate();
 
+        /// <summary>The value, which needs no context.</summary>
+        public SequenceIterator iterate() => value.iterate();
+
         public override bool effectiveBooleanValue(XPathContext context) => value.effectiveBooleanValue();
 
         public override UnicodeString evaluateAsString(XPathContext context)

@@ -10,6 +10,7 @@ namespace Saxon.Hej.style
     {
         private Expression select;
         private bool copyNamespaces = true;
+        private bool copyAccumulators;
 
         public override bool isInstruction() => true;
 
@@ -22,7 +23,7 @@ namespace Saxon.Hej.style
                 {
                     case "select": select = makeExpression(att.getValue(), att); break;
                     case "copy-namespaces": copyNamespaces = processBooleanAttribute("copy-namespaces", att.getValue()); break;
-                    case "copy-accumulators": processBooleanAttribute("copy-accumulators", att.getValue()); break;
+                    case "copy-accumulators": copyAccumulators = processBooleanAttribute("copy-accumulators", att.getValue()); break;
                     case "validation": XSLElement.checkValidation(this, att.getValue()); break;
                     case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
                     default: checkUnknownAttribute(n); break;
@@ -40,6 +41,11 @@ namespace Saxon.Hej.style
             select = typeCheck("select", select);
         }
 
-        public override Expression compile(Compilation exec, ComponentDeclaration decl) => new CopyOf(select, copyNamespaces, Validation.STRIP, null, false);
+        public override Expression compile(Compilation exec, ComponentDeclaration decl)
+        {
+            CopyOf c = new CopyOf(select, copyNamespaces, Validation.STRIP, null, false);
+            c.setCopyAccumulators(copyAccumulators);
+            return c;
+        }
     }
 }

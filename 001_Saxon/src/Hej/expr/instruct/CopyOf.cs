@@ -16,6 +16,7 @@ namespace Saxon.Hej.expr.instruct
         private readonly SchemaType schemaType;
         private readonly bool rejectDuplicateAttributes;
         private bool copyForUpdate;
+        private bool copyAccumulators;
 
         public CopyOf(Expression select, bool copyNamespaces, int validation, SchemaType schemaType, bool rejectDuplicateAttributes)
         {
@@ -45,6 +46,14 @@ namespace Saxon.Hej.expr.instruct
         }
 
         public bool isCopyForUpdate() => copyForUpdate;
+
+        /// <summary>True if the copies keep the accumulator values of the nodes copied (copy-accumulators="yes").</summary>
+        public bool isCopyAccumulators() => copyAccumulators;
+
+        public void setCopyAccumulators(bool copy)
+        {
+            copyAccumulators = copy;
+        }
 
         public override IEnumerable<Operand> operands() => operandList(selectOp);
 
@@ -95,6 +104,7 @@ namespace Saxon.Hej.expr.instruct
         {
             CopyOf c = new CopyOf(getSelect().copy(rebindings), copyNamespaces, validation, schemaType, rejectDuplicateAttributes);
             c.copyForUpdate = copyForUpdate;
+            c.copyAccumulators = copyAccumulators;
             ExpressionTool.copyLocationInfo(this, c);
             return c;
         }
