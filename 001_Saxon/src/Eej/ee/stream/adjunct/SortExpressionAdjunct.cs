@@ -38,11 +38,10 @@ namespace Saxon.Eej.ee.stream.adjunct {
                 }
             }
             PostureAndSweep result = Streamability.generalStreamabilityRules(getExpression(), o2, contextInfo, reasons);
-            // With an inherited or consuming result, the sort keys are marked grounded and
+            // With a consuming result, the sort keys are marked grounded and
             // motionless because they are evaluated on the already grounded input, so later checks
             // do not treat them as streaming.
-            if (result.getSweep() == Sweep.INHERIT ||
-                result.getSweep() == Sweep.CONSUMING) {
+            if (result.getSweep() == Sweep.CONSUMING) {
                 // we deem the components of the sort key definition to be motionless
                 Streamability.setPostureAndSweep(skd, PostureAndSweep.GROUNDED_AND_MOTIONLESS);
                 foreach (SortKeyDefinition sKey in skd) {
