@@ -87,7 +87,10 @@ namespace Saxon.Hej.expr.instruct
             (getActionExpression().getSpecialProperties() & StaticProperty.NO_NODES_NEWLY_CREATED) == 0;
 
         /// <summary>An iterator over the groups of the items selected.</summary>
-        public GroupIterator getGroupIterator(XPathContext context)
+        public GroupIterator getGroupIterator(XPathContext context) => getGroupIterator(c => getSelectExpression().iterate(c), context);
+
+        /// <summary>The groups of the population that the given evaluator delivers.</summary>
+        public GroupIterator getGroupIterator(elab.PullEvaluator select, XPathContext context)
         {
             StringCollator coll = collator;
             if (collationOp != null)
@@ -97,7 +100,7 @@ namespace Saxon.Hej.expr.instruct
                     ?? throw new XPathException("Unknown collation " + Err.wrap(name), "XTDE1110", getLocation());
             }
             XPathContextMajor c2 = context.newContext();
-            SequenceIterator population = getSelectExpression().iterate(context);
+            SequenceIterator population = select(context);
             switch (algorithm)
             {
                 case GROUP_BY:

@@ -320,7 +320,7 @@ public class ForEachAdjunct : TransmissionAdjunct,
         PostureAndSweep operandPas = Streamability.getStreamability(select, contextInfo, reasons);
         if (operandPas.getPosture() == (Posture.GROUNDED))
         {
-            return Streamability.generalStreamabilityRules(expression, expression.operands(), contextInfo, reasons);
+            return Streamability.generalStreamabilityRules((Expression)expression, expression.operands(), contextInfo, reasons);
         }
         if (select is SortExpression)
         {
