@@ -100,6 +100,9 @@ namespace Saxon.Hej
         /// <summary>The type hierarchy used to relate item types under this configuration; made on first use.</summary>
         public virtual TypeHierarchy getTypeHierarchy() => typeHierarchy ??= new TypeHierarchy(this);
 
+        /// <summary>The static type checker; this edition has no separate XPath 1.0 mode checker.</summary>
+        public virtual TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker();
+
         /// <summary>Static information about a context item of the given type, which must be present.</summary>
         public virtual ContextItemStaticInfo makeContextItemStaticInfo(ItemType itemType) => makeContextItemStaticInfo(itemType, Optionality.REQUIRED);
 
@@ -446,6 +449,9 @@ namespace Saxon.Hej
         private bool isOn(Api.Feature feature) => (bool)getFeature(FeatureIndex.getData(feature.Code));
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
+
+        /// <summary>The serialization properties used where none are given: a new set with no property set.</summary>
+        public serialize.SerializationProperties obtainDefaultSerializationProperties() => new serialize.SerializationProperties();
 
         private serialize.SerializerFactory serializerFactory;
 

@@ -1,0 +1,359 @@
+using System.Collections.Generic;
+using System.Linq;
+using Saxon.Eej.functions.qt4;
+using Saxon.Eej.functions.qt4.csv;
+using Saxon.Hej;
+using Saxon.Hej.expr;
+using Saxon.Hej.functions;
+using Saxon.Hej.ma.arrays;
+using Saxon.Hej.ma.jnode;
+using Saxon.Hej.ma.map;
+using Saxon.Hej.om;
+using Saxon.Hej.str;
+using Saxon.Hej.functions.registry;
+using Saxon.Hej.sxpath;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Saxon.Hej.value;
+using Xunit;
+
+namespace Tests.Functions
+{
+    public class Functions40Test
+    {
+        private static readonly Configuration Config = new Configuration();
+        private static readonly XPathContext Context = new Controller(Config).newXPathContext();
+
+        /// <summary>The 4.0 functions under test, registered as XPath40FunctionSet registers them, over the 3.1 set.</summary>
+        private class TestSet : BuiltInFunctionSet
+        {
+            public TestSet()
+            {
+                importFunctionSet(XPath31FunctionSet.getInstance());
+                var predicate2 = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_INTEGER, SequenceType.OPTIONAL_BOOLEAN }).withAcceptReducedArity();
+                var valueAction = new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.SINGLE_INTEGER, SequenceType.ANY_SEQUENCE }).withAcceptReducedArity();
+                var valuePredicate = new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.SINGLE_INTEGER, SequenceType.OPTIONAL_BOOLEAN }).withAcceptReducedArity();
+                var compare = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_ITEM, SequenceType.OPTIONAL_BOOLEAN });
+                var comparator = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_ITEM, SequenceType.SINGLE_INTEGER });
+                var chrono = ChoiceItemType.of(BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.DATE, BuiltInAtomicType.TIME, BuiltInAtomicType.G_YEAR,
+                    BuiltInAtomicType.G_YEAR_MONTH, BuiltInAtomicType.G_MONTH, BuiltInAtomicType.G_MONTH_DAY, BuiltInAtomicType.G_DAY);
+                var any = AnyItemType.INSTANCE;
+                register("slice", 1, 4, e => e.populate(() => new Slice(), any, STAR, 0).arg(0, any, STAR, null)
+                    .arg(1, BuiltInAtomicType.INTEGER, OPT, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null).arg(3, BuiltInAtomicType.INTEGER, OPT, null));
+                register("replicate", 2, e => e.populate(() => new Replicate(), any, STAR, 0).arg(0, any, STAR, null).arg(1, BuiltInAtomicType.NON_NEGATIVE_INTEGER, ONE, null));
+                register("take-while", 1, 2, e => e.populate(() => new TakeWhile(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, predicate2, ONE, null));
+                register("subsequence-where", 1, 3, e => e.populate(() => new SubsequenceWhere(), any, STAR, LATE).arg(0, any, STAR, null)
+                    .arg(1, predicate2, OPT, null).arg(2, predicate2, OPT, null));
+                register("some", 1, 2, e => e.populate(() => new SomeFn(), BuiltInAtomicType.BOOLEAN, ONE, LATE).arg(0, any, STAR, BooleanValue.FALSE).arg(1, predicate2, OPT, null));
+                register("do-until", 3, e => e.populate(() => new DoUntilFn(), any, STAR, 0).arg(0, any, STAR, null).arg(1, valueAction, ONE, null).arg(2, valuePredicate, ONE, null));
+                register("trunk", 1, e => e.populate(() => new Trunk(), any, STAR, 0).arg(0, any, STAR, EmptySequence.INSTANCE));
+                register("insert-separator", 2, e => e.populate(() => new InsertSeparator(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, any, STAR, null));
+                register("sort-with", 2, e => e.populate(() => new SortWith(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, comparator, PLUS, null));
+                register("sort-by", 2, e => e.populate(() => new SortBy(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, SortBy.sortKeyRecord, STAR, null));
+                register("contains-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.ContainsSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
+                register("starts-with-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.StartsWithSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
+                register("ends-with-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.EndsWithSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
+                register("all-equal", 1, e => e.populate(() => new AllEqual(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY));
+                register("all-equal", 2, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY).arg(1, BuiltInAtomicType.STRING, OPT, null));
+                register("atomic-equal", 2, e => e.populate(() => new AtomicEqual(), BuiltInAtomicType.BOOLEAN, ONE, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, ONE, null).arg(1, BuiltInAtomicType.ANY_ATOMIC, ONE, null));
+                register("char", 1, e => e.populate(() => new CharFn(), BuiltInAtomicType.STRING, ONE, 0)
+                    .arg(0, LocalUnionType.of(BuiltInAtomicType.STRING, BuiltInAtomicType.POSITIVE_INTEGER), ONE, null));
+                register("decode-from-uri", 1, e => e.populate(() => new DecodeFromURI(), BuiltInAtomicType.STRING, ONE, 0).arg(0, BuiltInAtomicType.STRING, OPT, null));
+                register("build-uri", 1, 2, e => e.populate(() => new BuildURI(), BuiltInAtomicType.STRING, ONE, 0)
+                    .arg(0, BuildURI.uriStructureRecord, ONE, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null));
+                register("concat", 1, e => e.populate(() => new Concat(), BuiltInAtomicType.STRING, ONE, SEQV).arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, null));
+                register("op", 1, e => e.populate(() => new OpFn(), new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.ANY_SEQUENCE, SequenceType.ANY_SEQUENCE }), ONE, LATE)
+                    .arg(0, BuiltInAtomicType.STRING, ONE, null));
+                register("partial-apply", 2, e => e.populate(() => new PartialApplyFn(), AnyFunctionType.INSTANCE, ONE, LATE).arg(0, AnyFunctionType.INSTANCE, ONE, null)
+                    .arg(1, new MapType(BuiltInAtomicType.POSITIVE_INTEGER, SequenceType.ANY_SEQUENCE), ONE, null));
+                var key = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.ATOMIC_SEQUENCE });
+                foreach (string name in new[] { "highest", "lowest" })
+                {
+                    register(name, 1, 3, e => e.populate(() => new HighestOrLowest(), any, STAR, LATE).arg(0, any, STAR, null)
+                        .arg(1, BuiltInAtomicType.STRING, OPT, null).arg(2, key, OPT, null));
+                }
+                register("parse-integer", 1, 2, e => e.populate(() => new ParseInteger(), BuiltInAtomicType.INTEGER, OPT, 0)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, BuiltInAtomicType.INTEGER, OPT, null));
+                register("unparsed-binary", 1, e => e.populate(() => new UnparsedBinary(), BuiltInAtomicType.BASE64_BINARY, OPT, 520).arg(0, BuiltInAtomicType.STRING, OPT, null));
+                register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
+                register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
+                register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
+                    .arg(0, BuiltInAtomicType.DECIMAL, ONE, null).arg(1, BuiltInAtomicType.DECIMAL, ONE, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null));
+                register("seconds", 1, e => e.populate(() => new SecondsFn(), BuiltInAtomicType.DAY_TIME_DURATION, OPT, 0).arg(0, BuiltInAtomicType.DECIMAL, OPT, null));
+                register("parts-of-dateTime", 1, e => e.populate(() => new PartsOfDateTimeFn(), DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, 0).arg(0, chrono, OPT, EMPTY));
+                register("build-dateTime", 1, e => e.populate(() => new BuildDateTimeFn(), chrono, OPT, 0).arg(0, DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, EMPTY));
+                register("dateTime-record", 0, 7, e => e.populate(() => new DateTimeRecordFn(), DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, 0)
+                    .arg(0, BuiltInAtomicType.INTEGER, OPT, null).arg(1, BuiltInAtomicType.INTEGER, OPT, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null)
+                    .arg(3, BuiltInAtomicType.INTEGER, OPT, null).arg(4, BuiltInAtomicType.INTEGER, OPT, null).arg(5, BuiltInAtomicType.DECIMAL, OPT, null)
+                    .arg(6, BuiltInAtomicType.DAY_TIME_DURATION, OPT, null));
+                register("civil-timezone", 1, 2, e => e.populate(() => new CivilTimezoneFn(), BuiltInAtomicType.DAY_TIME_DURATION, ONE, 0)
+                    .arg(0, BuiltInAtomicType.DATE_TIME, ONE, null).arg(1, BuiltInAtomicType.STRING, OPT, null));
+            }
+        }
+
+        private static readonly BuiltInFunctionSet Functions = new TestSet();
+
+        /// <summary>The string values of the result, comma-separated, of an expression evaluated at language level 4.0.</summary>
+        private static string X(string xpath)
+        {
+            var env = new IndependentContext(Config);
+            env.setXPathLanguageLevel(40);
+            env.setFunctionLibrary(Functions);
+            var evaluator = new XPathEvaluator(Config);
+            evaluator.setStaticContext(env);
+            XPathExpression exp = evaluator.createExpression(xpath);
+            return string.Join(",", exp.evaluate(exp.createDynamicContext(null)).Select(i => i.getStringValue()));
+        }
+
+        private static string XError(string xpath) => Error(() => X(xpath));
+
+        private static GroundedValue Seq(params object[] values) =>
+            SequenceExtent.makeSequenceExtent(values.Select(v => v is Item i ? i : v is long l ? Int64Value.makeIntegerValue(l)
+                : v is double d ? new DoubleValue(d) : v is bool b ? BooleanValue.get(b) : (Item)new StringValue((string)v)).ToList());
+
+        private static Sequence Eval(SystemFunction f, params Sequence[] args)
+        {
+            f.setArity(args.Length);
+            return f.call(Context, args);
+        }
+
+        private static string Call(SystemFunction f, params Sequence[] args) =>
+            string.Join(",", Eval(f, args).materialize().asIterable().Select(i => i.getStringValue()));
+
+        private static string Error(System.Action action) => Assert.ThrowsAny<XPathException>(action).getErrorCodeQName().getLocalPart();
+
+        private static MapItem Map(params (string key, GroundedValue value)[] entries)
+        {
+            var b = new StringMapBuilder(40);
+            foreach (var (key, value) in entries)
+            {
+                b.put(StringView.tidy(key), value);
+            }
+            return b.getCompletedMap();
+        }
+
+        [Fact]
+        public void SlicesRepeatsAndSelectsSubsequences()
+        {
+            Assert.Equal("b,c,d", X("slice(('a','b','c','d','e'), 2, 4)"));
+            Assert.Equal("d,e", X("slice(('a','b','c','d','e'), -2)"));
+            Assert.Equal("e,c,a", X("slice(('a','b','c','d','e'), -1, 1, -2)"));
+            Assert.Equal("a,c,e", X("slice(('a','b','c','d','e'), (), (), 2)"));
+            Assert.Equal("", X("slice(('a','b','c','d','e'), 4, 2, 1)"));
+            Assert.Equal("5,1,2,3", X("op('+')(2, 3), op(',')(1, (2, 3))"));
+            Assert.Equal("XPTY0004", XError("op('nope')"));
+            Assert.Equal("9", X("partial-apply(function($a, $b) { $a - $b }, map { 2 cast as xs:positiveInteger: 1 })(10)"));
+            Assert.Equal("5,5", X("highest((3, 5, 1, 5))"));
+            Assert.Equal("b,B", X("lowest(('b', 'c', 'B'), 'http://saxon.sf.net/collation?ignore-case=yes')"));
+            Assert.Equal("apple", X("highest(('pear', 'apple', 'fig'), (), function($w) { $w = 'apple' })"));
+            Assert.Equal("255,-12", X("parse-integer('ff', 16), parse-integer(' -12 ')"));
+            Assert.Equal("FORG0012", XError("parse-integer('12x')"));
+            Assert.Equal("a1bc,,x", X("concat('a', 1, ('b', 'c')), concat(), concat('x')"));
+            Assert.Equal("a,b,a,b,a,b", X("replicate(('a','b'), 3 cast as xs:nonNegativeInteger)"));
+
+            Assert.Equal("a,b,c", X("take-while(('a','b','c','d','e'), function($x, $p) { $x lt 'd' })"));
+            Assert.Equal("c,d,e", X("subsequence-where(('a','b','c','d','e'), function($x, $p) { $x eq 'c' })"));
+            Assert.Equal("b,c", X("subsequence-where(('a','b','c','d','e'), function($x, $p) { $p eq 2 }, function($x, $p) { $x eq 'c' })"));
+            Assert.Equal("true", X("some((1, 2, 3), function($x, $p) { $x gt 2 })"));
+            Assert.Equal("false", X("some((0, ''))"));
+            Assert.Equal("a,b,c,d", X("trunk(('a','b','c','d','e'))"));
+            Assert.Equal("", X("trunk('a')"));
+            Assert.Equal("a,-,+,b", X("insert-separator(('a','b'), ('-','+'))"));
+            Assert.Equal("16", X("do-until(1, function($v, $i) { $v * 2 }, function($v, $i) { $v gt 10 })"));
+            Assert.Equal("3", X("do-until(0, function($v, $i) { $i }, function($v, $i) { $i eq 3 })"));
+        }
+
+        [Fact]
+        public void SortsStablyByKeysAndComparators()
+        {
+            const string words = "('pear', 'Fig', 'apple', 'kiwi', 'fig')";
+            Assert.Equal("12,3,15,5,9", X("sort-with((15, 3, 12, 5, 9), function($a, $b) { $a mod 10 - $b mod 10 })"));
+            Assert.Equal("9,15,5,3,12", X("sort-by((15, 3, 12, 5, 9), map { 'key': function($n as item()) as xs:anyAtomicType* { $n mod 10 }, 'order': 'descending' })"));
+            Assert.Equal("apple,Fig,fig,kiwi,pear", X("sort-by(" + words + ", map { 'collation': 'http://saxon.sf.net/collation?ignore-case=yes' })"));
+            Assert.Equal("Fig,apple,fig,kiwi,pear", X("sort-by(" + words + ", ())"));
+            Assert.Equal("XPTY0004", XError("sort-by(('a', 1), ())"));
+        }
+
+        [Fact]
+        public void MatchesSubsequencesAndComparesValues()
+        {
+            Assert.Equal("true", X("contains-subsequence((1, 2, 3, 4), (2, 3))"));
+            Assert.Equal("false", X("contains-subsequence((1, 2, 3, 4), (2, 4))"));
+            Assert.Equal("true", X("contains-subsequence((1, 2, 3, 4), ('2', '3'), function($a, $b) { string($a) eq $b })"));
+            Assert.Equal("true", X("starts-with-subsequence((1, 2), ())"));
+            Assert.Equal("false", X("starts-with-subsequence((1, 2), 2)"));
+            Assert.Equal("true", X("ends-with-subsequence((1, 2, 3), (2, 3.0))"));
+            Assert.Equal("false", X("ends-with-subsequence(4, (3, 4))"));
+
+            Assert.Equal("true", X("all-equal((1, 1.0, 1e0))"));
+            Assert.Equal("true", X("all-equal(('NaN' cast as xs:double, 'NaN' cast as xs:double))"));
+            Assert.Equal("false", X("all-equal(('1', 1))"));
+            Assert.Equal("true", X("all-equal(('a', 'A'), 'http://saxon.sf.net/collation?ignore-case=yes')"));
+            Assert.Equal("true", X("atomic-equal(1, 1e0)"));
+            Assert.Equal("false", X("atomic-equal('1', 1)"));
+            Assert.Equal("true", X("atomic-equal('NaN' cast as xs:double, 'NaN' cast as xs:double)"));
+        }
+
+        [Fact]
+        public void MakesCharactersCollationsAndDecodedUris()
+        {
+            Assert.Equal("\u00A0,\u00E9,\n", X("char('nbsp'), char('eacute'), char('\\n')"));
+            Assert.Equal("FOCH0005", XError("char('no-such-name')"));
+            Assert.Equal("A", Call(new CharFn(), Seq(65L)));
+            Assert.Equal("FOCH0005", Error(() => Call(new CharFn(), Seq(0xD800L))));
+
+            Assert.Equal("a b/\u00E9\uFFFDzx", X("decode-from-uri('a+b%2F%C3%A9%zx')"));
+            Assert.Equal("\uFFFD!", X("decode-from-uri('%FF%21')"));
+
+            Assert.Equal("http://example.com:8080/a%20b/c?q=x%20y&q=z#f%23g", X("build-uri(map { 'scheme': 'http', 'host': 'example.com', "
+                + "'port': 8080, 'path-segments': ('', 'a b', 'c'), 'query-parameters': map { 'q': ('x y', 'z') }, 'fragment': 'f#g' })"));
+            Assert.Equal("https://u@h", X("build-uri(map { 'scheme': 'https', 'userinfo': 'u', 'host': 'h', 'port': '443' }, map { 'omit-default-ports': 1 eq 1 })"));
+            Assert.Equal("mailto:a@b.org,file:///C:/x?a=1", X("build-uri(map { 'scheme': 'mailto', 'path': 'a@b.org' }), build-uri(map { 'scheme': 'file', 'path': '/C:/x', 'query': 'a=1' })"));
+
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllBytes(file, new byte[] { 1, 2, 255 });
+            Assert.Equal("AQL/", X("unparsed-binary('" + new System.Uri(file) + "')"));
+            Assert.Equal("FOUT1170", XError("unparsed-binary('file:///no/such/file.bin')"));
+
+            Assert.Equal("http://www.w3.org/2013/collation/UCA?lang=de;numeric=yes", X("collation(map { 'lang': 'de', 'numeric': 1 eq 1 })"));
+            Assert.Equal("true", X("collation-available('http://www.w3.org/2005/xpath-functions/collation/codepoint')"));
+            Assert.Equal("false", X("collation-available('http://example.com/no-such-collation')"));
+        }
+
+        [Fact]
+        public void DividesDecimalsAndMakesDurations()
+        {
+            Assert.Equal("3.33,0.01", X("divide-decimals(10, 3, 2) ! (?quotient, ?remainder)"));
+            Assert.Equal("-3,-1", X("divide-decimals(-7, 2) ! (?quotient, ?remainder)"));
+            Assert.Equal("1200,34", X("divide-decimals(1234, 1, -2) ! (?quotient, ?remainder)"));
+            Assert.Equal("FOAR0001", XError("divide-decimals(1, 0)"));
+
+            Assert.Equal("PT1M30.5S", X("seconds(90.5)"));
+            Assert.Equal("-P1D", X("seconds(-86400)"));
+        }
+
+        [Fact]
+        public void SplitsAndBuildsDateTimes()
+        {
+            const string dt = "('2024-02-29T13:05:07.25-05:00' cast as xs:dateTime)";
+            Assert.Equal("2024,2,29,13,5,7.25,-PT5H", X("parts-of-dateTime(" + dt + ") ! (?year, ?month, ?day, ?hours, ?minutes, ?seconds, ?timezone)"));
+            Assert.Equal("2024-02-29T13:05:07.25-05:00", X("build-dateTime(parts-of-dateTime(" + dt + "))"));
+            Assert.Equal("12,25,--12-25", X("parts-of-dateTime('--12-25' cast as xs:gMonthDay) ! (?year, ?month, ?day, ?hours, build-dateTime(.))"));
+            Assert.Equal("2023-07", X("build-dateTime(dateTime-record(2023, 7))"));
+            Assert.Equal("09:30:00Z", X("build-dateTime(dateTime-record((), (), (), 9, 30, (), 'PT0S' cast as xs:dayTimeDuration))"));
+            Assert.Equal("FORG0001", XError("build-dateTime(dateTime-record(2023, (), 1))"));
+            Assert.Equal("FORG0001", XError("build-dateTime(dateTime-record(2023, 2, 30))"));
+
+            Assert.Equal("-PT5H", X("civil-timezone('2024-01-15T12:00:00Z' cast as xs:dateTime, 'America/New_York')"));
+            Assert.Equal("-PT4H", X("civil-timezone('2024-07-15T12:00:00' cast as xs:dateTime, 'America/New_York')"));
+            Assert.Equal("FODT0004", XError("civil-timezone('2024-07-15T12:00:00' cast as xs:dateTime, 'Nowhere/Atlantis')"));
+        }
+
+        [Fact]
+        public void NavigatesJsonTrees()
+        {
+            var array = SimpleArrayItem.of(new GroundedValue[] { new StringValue("x"), Seq(1L, 2L) });
+            MapItem map = Map(("a", new StringValue("va")), ("b", array), ("c", BooleanValue.TRUE));
+            var root = (RootJNode)Eval(new JTreeFn(), map).head();
+            Assert.Same(root, Eval(new JTreeFn(), map).head());
+            Assert.True(new RootJNodeType(SequenceType.one(MapType.ANY_MAP_TYPE)).matches(root));
+
+            var children = root.getChildren();
+            Assert.Equal("a,b,c", string.Join(",", children.Select(c => Call(new JKeyFn(), c))));
+            Assert.Equal("2,", Call(new JNodePositionFn(), children[1]) + "," + Call(new JNodePositionFn(), root));
+            var members = ((JNode)children[1]).getChildren();
+            Assert.Equal("2:1,2", Call(new JKeyFn(), members[1]) + ":" + Call(new JValueFn(), members[1]));
+            Assert.Equal("a,b,1,2,c", string.Join(",", SequenceTool.toGroundedValue(root.iterateDescendantAxis(null)).asIterable()
+                .Select(n => ((JNode)n).getSelector().getStringValue())));
+            Assert.Equal("2,c", string.Join(",", SequenceTool.toGroundedValue(members[0].iterateFollowingAxis(AnyJNodeType.getInstance())).asIterable()
+                .Select(n => ((JNode)n).getSelector().getStringValue())));
+            Assert.Equal("1,a", string.Join(",", SequenceTool.toGroundedValue(members[1].iteratePrecedingAxis(null)).asIterable()
+                .Select(n => ((JNode)n).getSelector().getStringValue())));
+
+            Assert.Equal(3, Eval(new Siblings_1(), children[2]).materialize().getLength());
+            Assert.Same(root, Eval(new Siblings_1(), root));
+            var ordered = Eval(new DistinctOrderedNodes(), Seq(members[1], children[2], root, members[1], children[0])).materialize();
+            Assert.Equal(new Item[] { root, children[0], members[1], children[2] }, ordered.asIterable());
+        }
+
+        [Fact]
+        public void ChoiceUnionAndEnumerationTypesMatchAndRelate()
+        {
+            var th = new TypeHierarchy(Config);
+            var stringOrInt = LocalUnionType.of(BuiltInAtomicType.STRING, BuiltInAtomicType.POSITIVE_INTEGER);
+            Assert.True(stringOrInt.matches(new StringValue("a")));
+            Assert.False(stringOrInt.matches(new DoubleValue(1)));
+            Assert.Equal(Affinity.SUBSUMED_BY, th.relationship(BuiltInAtomicType.NCNAME, stringOrInt));
+            Assert.Equal(Affinity.OVERLAPS, th.relationship(BuiltInAtomicType.INTEGER, stringOrInt));
+            Assert.Equal(Affinity.DISJOINT, th.relationship(BuiltInAtomicType.DOUBLE, stringOrInt));
+
+            var modes = EnumerationUnionType.of("floor", "ceiling");
+            Assert.True(modes.matches(new StringValue("floor")));
+            Assert.False(modes.matches(new StringValue("round")));
+            Assert.False(modes.matches(new UntypedAtomicValue(StringView.tidy("floor"))));
+            Assert.Equal(Affinity.SUBSUMED_BY, th.relationship(modes, BuiltInAtomicType.STRING));
+            Assert.Equal(Affinity.DISJOINT, th.relationship(modes, BuiltInAtomicType.INTEGER));
+            Assert.Equal("enum(\"floor\", \"ceiling\")", modes.toExportString());
+
+            Assert.Same(BuiltInAtomicType.INTEGER, Type.getCommonSuperType(BuiltInAtomicType.POSITIVE_INTEGER, BuiltInAtomicType.NEGATIVE_INTEGER));
+            Assert.Same(BuiltInAtomicType.ANY_ATOMIC, Type.getCommonSuperType(BuiltInAtomicType.STRING, BuiltInAtomicType.DOUBLE));
+            Assert.Same(AnyItemType.getInstance(), Type.getCommonSuperType(BuiltInAtomicType.STRING, MapType.ANY_MAP_TYPE));
+
+            var mapOrString = ChoiceItemType.of(BuiltInAtomicType.STRING, MapType.ANY_MAP_TYPE);
+            Assert.True(mapOrString.matches(Map()));
+            Assert.False(mapOrString.matches(Int64Value.PLUS_ONE));
+            Assert.Equal(Affinity.SUBSUMES, th.relationship(mapOrString, BuiltInAtomicType.STRING));
+            Assert.Equal(Affinity.SAME_TYPE, th.relationship(mapOrString, ChoiceItemType.of(MapType.ANY_MAP_TYPE, BuiltInAtomicType.STRING)));
+        }
+
+        [Fact]
+        public void DescribesSchemaTypes()
+        {
+            var rec = (MapItem)Eval(new AtomicTypeAnnotationFn(), Int64Value.makeDerived(5, BuiltInAtomicType.POSITIVE_INTEGER)).head();
+            Assert.True(RecordType.SCHEMA_TYPE_RECORD.matches(rec));
+            Assert.Equal("positiveInteger atomic", ((QNameValue)rec.get(new StringValue("name")).head()).getStructuredQName().getLocalPart()
+                + " " + rec.get(new StringValue("variety")).getStringValue());
+            var baseType = (MapItem)((FunctionItem)rec.get(new StringValue("base-type")).head()).call(Context, new Sequence[0]).head();
+            Assert.Equal("nonNegativeInteger", ((QNameValue)baseType.get(new StringValue("name")).head()).getStructuredQName().getLocalPart());
+            var primitive = (MapItem)((FunctionItem)rec.get(new StringValue("primitive-type")).head()).call(Context, new Sequence[0]).head();
+            Assert.Equal("decimal", ((QNameValue)primitive.get(new StringValue("name")).head()).getStructuredQName().getLocalPart());
+            var construct = (FunctionItem)rec.get(new StringValue("constructor")).head();
+            Assert.Equal("12", construct.call(Context, new Sequence[] { new StringValue("12") }).head().getStringValue());
+            Assert.Equal("FORG0001", Error(() => construct.call(Context, new Sequence[] { new StringValue("-1") })));
+            var matches = (FunctionItem)rec.get(new StringValue("matches")).head();
+            Assert.Equal("false", matches.call(Context, new Sequence[] { Int64Value.PLUS_ONE }).head().getStringValue());
+
+            var anyType = (MapItem)Eval(new SchemaTypeFn(), new QNameValue("xs", NamespaceUri.SCHEMA, "anyType")).head();
+            Assert.Equal("mixed", anyType.get(new StringValue("variety")).getStringValue());
+            Assert.Null(((FunctionItem)anyType.get(new StringValue("base-type")).head()).call(Context, new Sequence[0]).head());
+            Assert.Equal("", Call(new SchemaTypeFn(), new QNameValue("", NamespaceUri.NULL, "no-such-type")));
+        }
+
+        [Fact]
+        public void ParsesCsv()
+        {
+            var options = new Dictionary<string, GroundedValue>
+            {
+                ["field-delimiter"] = new StringValue(","), ["row-delimiter"] = new StringValue("\n"),
+                ["quote-character"] = new StringValue("\""), ["trim-whitespace"] = BooleanValue.FALSE,
+                ["header"] = BooleanValue.TRUE, ["trim-rows"] = BooleanValue.TRUE
+            };
+            var record = new CsvRecordGenerator(options).fromRowSequence(
+                CsvParser.parse(new StringValue("name,note\r\nBob,\"says \"\"hi\"\", twice\"\n\nAl\n"), options));
+            Assert.Equal("name,note", string.Join(",", record.get(new StringValue("columns")).asIterable().Select(i => i.getStringValue())));
+            Assert.Equal("[\"Bob\",\"says \\\"hi\\\", twice\"] [\"\",\"\"] [\"Al\",\"\"]",
+                string.Join(" ", record.get(new StringValue("rows")).asIterable().Select(r => "[" + string.Join(",",
+                    ((ArrayItem)r).members().Select(m => "\"" + m.getStringValue().Replace("\"", "\\\"") + "\"")) + "]")));
+            var get = (FunctionItem)record.get(new StringValue("get")).head();
+            Assert.Equal("Al", get.call(Context, new Sequence[] { Int64Value.makeIntegerValue(3), new StringValue("name") }).head().getStringValue());
+            Assert.Equal("", get.call(Context, new Sequence[] { Int64Value.makeIntegerValue(9), Int64Value.PLUS_ONE }).head().getStringValue());
+            Assert.Equal("FOCV0004", Error(() => get.call(Context, new Sequence[] { Int64Value.PLUS_ONE, new StringValue("age") })));
+            Assert.Equal("FOCV0001", Error(() => CsvParser.parse(new StringValue("a,\"b\"c"), options)));
+        }
+    }
+}
