@@ -4,7 +4,7 @@ namespace Ejava.Extensions
     using Saxon.Impl.Helpers;
 
     /// <summary>
-    /// Java's map.put as an extension method on .NET dictionaries: stores the value and returns the
+    /// Java's map.put and map.get as extension methods on .NET dictionaries: put stores the value and returns the
     /// one it replaced, or the default when the key was absent.
     /// </summary>
     public static class MapExtensions
