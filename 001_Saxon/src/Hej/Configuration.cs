@@ -118,11 +118,14 @@ namespace Saxon.Hej
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
         /// <summary>A new instance of the fn: function with this local name and arity, or null if there is none.</summary>
-        public functions.SystemFunction makeSystemFunction(string localName, int arity)
+        public functions.SystemFunction makeSystemFunction(string localName, int arity) => makeSystemFunction(localName, arity, 31);
+
+        /// <summary>A new instance of the fn: function of this name and arity at an XPath language level, or null if there is none.</summary>
+        public functions.SystemFunction makeSystemFunction(string localName, int arity, int version)
         {
             try
             {
-                return getXPathFunctionSet(31).makeFunction(localName, arity);
+                return getXPathFunctionSet(version).makeFunction(localName, arity);
             }
             catch (XPathException)
             {
@@ -187,6 +190,9 @@ namespace Saxon.Hej
             addExtensionBinders(list);
             return list;
         }
+
+        /// <summary>A receiver that removes type annotations before passing events on; this edition builds only untyped trees, so it passes them on as they are.</summary>
+        public virtual @event.Receiver getAnnotationStripper(@event.Receiver destination) => destination;
 
         /// <summary>The functions XSLT adds to XPath (current, key, document, ...); this edition has the XSLT 3.0 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXSLTFunctionSet(int version) => functions.registry.XSLT30FunctionSet.getInstance();

@@ -12,7 +12,6 @@ namespace Saxon.Hej
     /// </summary>
     public class PreparedStylesheet : Executable
     {
-        private StylesheetPackage topLevelPackage;
         private readonly CompilerInfo compilerInfo;
 
         public PreparedStylesheet(Compilation compilation) : base(compilation.getConfiguration())
@@ -23,12 +22,7 @@ namespace Saxon.Hej
 
         public CompilerInfo getCompilerInfo() => compilerInfo;
 
-        public StylesheetPackage getTopLevelPackage() => topLevelPackage;
-
-        public void setTopLevelPackage(StylesheetPackage package)
-        {
-            topLevelPackage = package;
-        }
+        public override StylesheetPackage getTopLevelPackage() => (StylesheetPackage)base.getTopLevelPackage();
 
         /// <summary>A controller for one transformation, starting in the default mode.</summary>
         public XsltController newController()
@@ -39,13 +33,13 @@ namespace Saxon.Hej
         }
 
         /// <summary>The mode transformations start in unless another is chosen: the default-mode of the package, or the unnamed mode.</summary>
-        public Component.M getDefaultInitialMode() => getMode(topLevelPackage.getDefaultMode());
+        public Component.M getDefaultInitialMode() => getMode(getTopLevelPackage().getDefaultMode());
 
         /// <summary>The mode with the given name (null or xsl:unnamed for the unnamed mode), or null if there is none.</summary>
-        public Component.M getMode(StructuredQName name) => topLevelPackage.getRuleManager().obtainMode(name, false);
+        public Component.M getMode(StructuredQName name) => getTopLevelPackage().getRuleManager().obtainMode(name, false);
 
         /// <summary>The named template with the given name, or null.</summary>
         public NamedTemplate getNamedTemplate(StructuredQName name) =>
-            topLevelPackage.getComponent(new SymbolicName(StandardNames.XSL_TEMPLATE, name))?.getActor() as NamedTemplate;
+            getTopLevelPackage().getComponent(new SymbolicName(StandardNames.XSL_TEMPLATE, name))?.getActor() as NamedTemplate;
     }
 }

@@ -16,6 +16,7 @@ namespace Saxon.Hej.@event
         private ParseOptions parseOptions;
         private Dictionary<string, object> components;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
+        private expr.XPathContext context;
 
         public PipelineConfiguration(Configuration config)
         {
@@ -33,6 +34,7 @@ namespace Saxon.Hej.@event
             recoverFromValidationErrors = p.recoverFromValidationErrors;
             parseOptions = p.parseOptions;
             hostLanguage = p.hostLanguage;
+            context = p.context;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -42,6 +44,14 @@ namespace Saxon.Hej.@event
         public Configuration getConfiguration() => config;
 
         public ErrorReporter getErrorReporter() => errorReporter;
+
+        /// <summary>The dynamic context of the evaluation that feeds this pipeline, or null.</summary>
+        public expr.XPathContext getXPathContext() => context;
+
+        public void setXPathContext(expr.XPathContext context)
+        {
+            this.context = context;
+        }
 
         public void setErrorReporter(ErrorReporter errorReporter)
         {

@@ -57,6 +57,9 @@ namespace Saxon.Hej.expr
             return path;
         }
 
+        /// <summary>The effective boolean value of a single item, or false if it is absent.</summary>
+        public static bool effectiveBooleanValue(Item item) => item != null && item.effectiveBooleanValue();
+
         /// <summary>
         /// The effective boolean value of a sequence delivered by an iterator: false if empty, true
         /// if it starts with a node, the value's own EBV for a single atomic value, and FORG0006
@@ -265,6 +268,35 @@ namespace Saxon.Hej.expr
                 }
                 return false;
             });
+        }
+
+        /// <summary>
+        /// Bind the calls on current() within an XPath expression to a variable holding the context item of the
+        /// whole expression: the result is let $current := . return EXP, or the expression itself if it has none.
+        /// </summary>
+        public static Expression resolveCallsToCurrentFunction(Expression exp)
+        {
+            if (!processExpressionTree(exp, null, (e, r) => e is SystemFunctionCall c && c.getTargetFunction() is functions.Current))
+            {
+                return exp;
+            }
+            LetExpression let = new LetExpression();
+            let.setVariableQName(new StructuredQName("saxon", NamespaceUri.SAXON, "current" + exp.GetHashCode()));
+            let.setRequiredType(SequenceType.SINGLE_ITEM);
+            let.setSequence(new ContextItemExpression());
+            processExpressionTree(exp, null, (e, r) =>
+            {
+                foreach (Operand o in e.operands())
+                {
+                    if (o.getChildExpression() is SystemFunctionCall c && c.getTargetFunction() is functions.Current)
+                    {
+                        o.setChildExpression(new LocalVariableReference(let));
+                    }
+                }
+                return false;
+            });
+            let.setAction(exp is SystemFunctionCall top && top.getTargetFunction() is functions.Current ? new LocalVariableReference(let) : exp);
+            return let;
         }
 
         /// <summary>True if the tree contains a reference to a local variable bound outside it.</summary>

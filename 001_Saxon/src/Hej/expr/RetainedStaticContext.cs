@@ -32,6 +32,19 @@ namespace Saxon.Hej.expr
 
         public Configuration getConfiguration() => config;
 
+        /// <summary>A new XPath static context with the base URI, namespaces and defaults retained here.</summary>
+        public sxpath.IndependentContext reinstate()
+        {
+            sxpath.IndependentContext ic = new sxpath.IndependentContext(config);
+            ic.setBaseURI(staticBaseUri);
+            ic.setNamespaceResolver(namespaces);
+            ic.setDefaultCollationName(defaultCollationName);
+            ic.setDefaultFunctionNamespace(defaultFunctionNamespace);
+            ic.setDefaultElementNamespace(defaultElementNamespace);
+            ic.setBackwardsCompatibilityMode(backwardsCompatibility);
+            return ic;
+        }
+
         public PackageData getPackageData() => packageData;
 
         /// <summary>The static base URI as written, or null if unknown.</summary>

@@ -17,6 +17,7 @@ namespace Saxon.Hej.expr
         private sort.MergeGroupingIterator currentMergeGroupIterator;
         private Component currentComponent;
         private TailCallInfo tailCallInfo;
+        private ContextOriginator origin;
 
         /// <summary>What an instruction in tail position of an xsl:iterate body asks of the loop (xsl:break or xsl:next-iteration).</summary>
         public interface TailCallInfo
@@ -69,6 +70,14 @@ namespace Saxon.Hej.expr
         public override XPathContextMajor newContext() => newContext(this);
 
         public override XPathContextMajor getMajorContext() => this;
+
+        /// <summary>The construct that created this context (a dynamic call, saxon:evaluate, ...), or null.</summary>
+        public ContextOriginator getOrigin() => origin;
+
+        public void setOrigin(ContextOriginator origin)
+        {
+            this.origin = origin;
+        }
 
         /// <summary>Give this context a new stack frame with the slots the slot manager allocates.</summary>
         public void openStackFrame(SlotManager map)

@@ -23,11 +23,19 @@ namespace Saxon.Hej.style
         protected Dictionary<StructuredQName, Properties> namedOutputProperties = new Dictionary<StructuredQName, Properties>();
         private FunctionLibraryList functionLibrary;
         private StructuredQName defaultMode;
+        private readonly SpaceStrippingRule spaceStrippingRule = NoElementsSpaceStrippingRule.INSTANCE;
+        private readonly bool stripsTypeAnnotations;
 
         public StylesheetPackage(Configuration config) : base(config)
         {
             this.config = config;
         }
+
+        /// <summary>Which whitespace text nodes are stripped from source documents (xsl:strip-space, xsl:preserve-space).</summary>
+        public SpaceStrippingRule getSpaceStrippingRule() => spaceStrippingRule;
+
+        /// <summary>Whether type annotations are stripped from source documents (input-type-annotations="strip").</summary>
+        public bool isStripsTypeAnnotations() => stripsTypeAnnotations;
 
         public RuleManager getRuleManager() => ruleManager;
 

@@ -2,6 +2,7 @@ namespace Saxon.Hej.sxpath
 {
     using System.Collections.Generic;
     using Saxon.Hej.expr;
+    using Saxon.Hej.expr.instruct;
     using Saxon.Hej.functions;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
@@ -19,6 +20,7 @@ namespace Saxon.Hej.sxpath
         private readonly List<XPathVariable> variableList = new List<XPathVariable>();
         private bool allowUndeclaredVariables;
         private ItemType requiredContextItemType = AnyItemType.INSTANCE;
+        private Executable executable;
 
         public IndependentContext(Configuration config) : base(config)
         {
@@ -31,6 +33,28 @@ namespace Saxon.Hej.sxpath
                 .put("array", NamespaceUri.of(NamespaceConstant.ARRAY_FUNCTIONS))
                 .put("math", NamespaceUri.of(NamespaceConstant.MATH))
                 .put("err", NamespaceUri.of(NamespaceConstant.ERR));
+        }
+
+        /// <summary>
+        /// The executable that runs the expressions compiled here; unless one is set, an executable of this
+        /// context's package and function library, made on first use.
+        /// </summary>
+        public virtual Executable getExecutable()
+        {
+            if (executable == null)
+            {
+                executable = new Executable(getConfiguration());
+                executable.setTopLevelPackage(getPackageData());
+                FunctionLibraryList libraries = new FunctionLibraryList();
+                libraries.addFunctionLibrary(getFunctionLibrary());
+                executable.setFunctionLibrary(libraries);
+            }
+            return executable;
+        }
+
+        public void setExecutable(Executable executable)
+        {
+            this.executable = executable;
         }
 
         /// <summary>Bind a prefix ("" for the default element namespace) for use in expressions.</summary>

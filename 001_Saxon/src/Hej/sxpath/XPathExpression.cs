@@ -31,7 +31,7 @@ namespace Saxon.Hej.sxpath
         public XPathDynamicContext createDynamicContext() => createDynamicContext(null);
 
         public XPathDynamicContext createDynamicContext(Item contextItem) =>
-            createDynamicContext(new Controller(env.getConfiguration()), contextItem);
+            createDynamicContext(new Controller(env.getConfiguration(), env.getExecutable()), contextItem);
 
         /// <summary>A dynamic context using the given controller, with the context item (or none) and the variables' default values.</summary>
         public XPathDynamicContext createDynamicContext(Controller controller, Item contextItem)

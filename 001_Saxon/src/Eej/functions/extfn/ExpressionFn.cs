@@ -16,7 +16,7 @@ using Saxon.Hej.tree.util;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
-using Evaluate = Saxon.Hej.functions.Evaluate;
+using Evaluate = Saxon.Eej.functions.extfn.Evaluate;
 
 namespace Saxon.Eej.functions.extfn
 {

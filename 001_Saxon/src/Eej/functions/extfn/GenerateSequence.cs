@@ -1,5 +1,4 @@
 using System;
-using Saxon.Eej.expr.instruct;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
@@ -7,7 +6,7 @@ using Saxon.Hej.ma.arrays;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.value;
-using Evaluate = Saxon.Hej.functions.Evaluate;
+using Evaluate = Saxon.Eej.functions.extfn.Evaluate;
 
 namespace Saxon.Eej.functions.extfn
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Saxon.Eej.expr.instruct;
 using Saxon.Ejava.io;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
@@ -8,6 +7,7 @@ using Saxon.Hej.ma.arrays;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.value;
+using Saxon.Hej.tree.iter;
 
 namespace Saxon.Eej.functions.extfn
 {
@@ -85,7 +85,7 @@ namespace Saxon.Eej.functions.extfn
 
                         // The very first input item is tested too; if it is true, the first group
                         // returned is an empty array before the real groups begin.
-                        var b = ExpressionTool.effectiveBooleanValue(function.call(context, SequenceTool.fromItems(it)).head());
+                        var b = ExpressionTool.effectiveBooleanValue(function.call(context, new Sequence[] { it }).head());
                         if (b)
                         {
                             // new group; return the current one

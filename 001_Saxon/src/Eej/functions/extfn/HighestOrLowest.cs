@@ -12,7 +12,7 @@ using Saxon.Hej.tree.iter;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
-using Evaluate = Saxon.Hej.functions.Evaluate;
+using Evaluate = Saxon.Eej.functions.extfn.Evaluate;
 
 namespace Saxon.Eej.functions.extfn
 {

@@ -1,4 +1,3 @@
-using Saxon.Eej.expr.instruct;
 using Saxon.Ejava.io;
 using Saxon.Hej.expr;
 using Saxon.Hej.functions;

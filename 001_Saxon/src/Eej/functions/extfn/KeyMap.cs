@@ -9,7 +9,7 @@ using Saxon.Hej.str;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Saxon.Hej.trans;
-using Evaluate = Saxon.Hej.functions.Evaluate;
+using Evaluate = Saxon.Eej.functions.extfn.Evaluate;
 
 namespace Saxon.Eej.functions.extfn
 {

@@ -3,7 +3,7 @@ using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
-using Evaluate = Saxon.Hej.functions.Evaluate;
+using Evaluate = Saxon.Eej.functions.extfn.Evaluate;
 
 namespace Saxon.Eej.functions.extfn
 {

@@ -6,7 +6,6 @@ using Saxon.Hej.s9api;
 using Saxon.Hej;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej.trans;
-using Saxon.Hej.iter;
 using Saxon.Hej.functions;
 using Saxon.Hej.ma.map;
 

@@ -17,7 +17,10 @@ namespace Saxon.Hej.expr.instruct
 
         public override int getNodeKind() => Type.COMMENT;
 
-        protected override UnicodeString checkContent(UnicodeString data, XPathContext context)
+        protected override UnicodeString checkContent(UnicodeString data, XPathContext context) => checkContentXSLT(data);
+
+        /// <summary>The comment content made well-formed by the XSLT rules.</summary>
+        public static UnicodeString checkContentXSLT(UnicodeString data)
         {
             string s = data.ToString();
             while (s.Contains("--"))

@@ -18,6 +18,7 @@ namespace Saxon.Hej.expr.instruct
         private FunctionLibraryList functionLibrary;
         private bool schemaAware;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
+        private PackageData topLevelPackage;
 
         public Executable(Configuration config)
         {
@@ -25,6 +26,14 @@ namespace Saxon.Hej.expr.instruct
         }
 
         public Configuration getConfiguration() => config;
+
+        /// <summary>The package whose code this executable runs (for a stylesheet, the top-level stylesheet package).</summary>
+        public virtual PackageData getTopLevelPackage() => topLevelPackage;
+
+        public void setTopLevelPackage(PackageData package)
+        {
+            topLevelPackage = package;
+        }
 
         public Saxon.Api.HostLanguage getHostLanguage() => hostLanguage;
 

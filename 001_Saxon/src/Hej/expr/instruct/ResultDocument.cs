@@ -27,6 +27,39 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "resultDoc";
 
+        /// <summary>
+        /// Add to the properties the serialization parameters written as attributes of an xsl:output element
+        /// (other than its name): lists of element names and a prefixed method become Clark names, and an
+        /// attribute in a namespace gives a property named {uri}local.
+        /// </summary>
+        public static void processXslOutputElement(om.NodeInfo element, Saxon.Ejava.util.Properties props, XPathContext context)
+        {
+            foreach (om.AttributeInfo att in element.attributes())
+            {
+                om.NodeName name = att.getNodeName();
+                string local = name.getLocalPart(), value = att.getValue();
+                if (!name.getNamespaceUri().isEmpty())
+                {
+                    props.setProperty("{" + name.getURI() + "}" + local, value);
+                    continue;
+                }
+                if (local == "name")
+                {
+                    continue;
+                }
+                if (local == "cdata-section-elements" || local == "suppress-indentation" || (local == "method" && value.Contains(":")))
+                {
+                    List<string> names = new List<string>();
+                    foreach (string token in value.Split(new[] { ' ', '\t', '\r', '\n' }, global::System.StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        names.Add(om.StructuredQName.fromLexicalQName(token, true, 1, element.getAllNamespaces()).getClarkName());
+                    }
+                    value = string.Join(" ", names);
+                }
+                props.setProperty(local, value);
+            }
+        }
+
         public override string getStreamerName() => "ResultDocument";
 
         public Expression getHref() => hrefOp.getChildExpression();
