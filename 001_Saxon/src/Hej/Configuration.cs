@@ -117,6 +117,9 @@ namespace Saxon.Hej
         /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
+        /// <summary>The library of saxon: functions this edition offers.</summary>
+        public virtual functions.registry.BuiltInFunctionSet getVendorFunctionSet() => functions.registry.VendorFunctionSetHE.getInstance();
+
         /// <summary>A new instance of the fn: function with this local name and arity, or null if there is none.</summary>
         public functions.SystemFunction makeSystemFunction(string localName, int arity) => makeSystemFunction(localName, arity, 31);
 
@@ -170,6 +173,7 @@ namespace Saxon.Hej
         protected internal virtual functions.FunctionLibraryList makeBuiltInExtensionLibraryList(int version)
         {
             functions.FunctionLibraryList list = new functions.FunctionLibraryList();
+            list.addFunctionLibrary(getVendorFunctionSet());
             list.addFunctionLibrary(functions.MathFunctionSet.getInstance(version));
             list.addFunctionLibrary(ma.map.MapFunctionSet.getInstance(version));
             list.addFunctionLibrary(ma.arrays.ArrayFunctionSet.getInstance(version));
