@@ -195,6 +195,9 @@ namespace Saxon.Hej
             return list;
         }
 
+        /// <summary>The serialization parameters used where none are given: this configuration sets none, so each has its default.</summary>
+        public serialize.SerializationProperties obtainDefaultSerializationProperties() => new serialize.SerializationProperties();
+
         /// <summary>A receiver that removes type annotations before passing events on; this edition builds only untyped trees, so it passes them on as they are.</summary>
         public virtual @event.Receiver getAnnotationStripper(@event.Receiver destination) => destination;
 

@@ -18,6 +18,9 @@ namespace Saxon.Hej.expr
 
         public Configuration getConfiguration() => config;
 
+        /// <summary>Whether the package may be moved after compilation, so that its static base URI is not known until run time; packages made here are not.</summary>
+        public bool isRelocatable() => false;
+
         /// <summary>True if the package may import a schema and use schema types.</summary>
         public bool isSchemaAware() => schemaAware;
 

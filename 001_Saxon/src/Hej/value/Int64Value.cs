@@ -31,7 +31,7 @@ namespace Saxon.Hej.value
             this.typeLabel = typeLabel;
         }
 
-        private Int64Value(long value, AtomicType typeLabel)
+        public Int64Value(long value, AtomicType typeLabel)
         {
             this.value = value;
             this.typeLabel = typeLabel;

@@ -8,7 +8,6 @@ using Saxon.Hej.functions.registry;
 using Saxon.Hej.lib;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
-using Saxon.Hej.report;
 using Saxon.Hej.resource;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
