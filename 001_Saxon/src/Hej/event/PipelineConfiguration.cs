@@ -16,7 +16,6 @@ namespace Saxon.Hej.@event
         private ParseOptions parseOptions;
         private Dictionary<string, object> components;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
-        private expr.XPathContext context;
 
         public PipelineConfiguration(Configuration config)
         {
@@ -34,6 +33,7 @@ namespace Saxon.Hej.@event
             recoverFromValidationErrors = p.recoverFromValidationErrors;
             parseOptions = p.parseOptions;
             hostLanguage = p.hostLanguage;
+            controller = p.controller;
             context = p.context;
             if (p.components != null)
             {
@@ -44,14 +44,6 @@ namespace Saxon.Hej.@event
         public Configuration getConfiguration() => config;
 
         public ErrorReporter getErrorReporter() => errorReporter;
-
-        /// <summary>The dynamic context of the evaluation that feeds this pipeline, or null.</summary>
-        public expr.XPathContext getXPathContext() => context;
-
-        public void setXPathContext(expr.XPathContext context)
-        {
-            this.context = context;
-        }
 
         public void setErrorReporter(ErrorReporter errorReporter)
         {
@@ -83,6 +75,16 @@ namespace Saxon.Hej.@event
         public void setCopyInformee(CopyInformee informee)
         {
             copyInformee = informee;
+        }
+
+        /// <summary>Set the copy informee as a function of the element being copied.</summary>
+        public void setCopyInformee(System.Func<om.NodeInfo, object> informee) => copyInformee = informee == null ? null : new FunctionInformee(informee);
+
+        private sealed class FunctionInformee : CopyInformee
+        {
+            private readonly System.Func<om.NodeInfo, object> function;
+            internal FunctionInformee(System.Func<om.NodeInfo, object> function) => this.function = function;
+            public object notifyElementNode(om.NodeInfo element) => function(element);
         }
 
         public bool isRecoverFromValidationErrors() => recoverFromValidationErrors;
@@ -127,6 +129,16 @@ namespace Saxon.Hej.@event
         public object getComponent(string name)
         {
             return components != null && components.TryGetValue(name, out object value) ? value : null;
+        }
+
+        private expr.XPathContext context;
+
+        /// <summary>The dynamic context in which the pipeline runs, if known (e.g. for a streamed input).</summary>
+        public expr.XPathContext getXPathContext() => context;
+
+        public void setXPathContext(expr.XPathContext context)
+        {
+            this.context = context;
         }
     }
 }

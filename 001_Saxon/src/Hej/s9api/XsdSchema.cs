@@ -18,5 +18,8 @@ namespace Saxon.Hej.s9api
 
         /// <summary>Write the schema components in exported form to the destination.</summary>
         public abstract void exportComponents(Destination destination);
+
+        /// <summary>A new validator for instance documents against this schema.</summary>
+        public abstract SchemaValidator newValidator();
     }
 }

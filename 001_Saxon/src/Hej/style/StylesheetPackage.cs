@@ -23,7 +23,6 @@ namespace Saxon.Hej.style
         protected Dictionary<StructuredQName, Properties> namedOutputProperties = new Dictionary<StructuredQName, Properties>();
         private FunctionLibraryList functionLibrary;
         private StructuredQName defaultMode;
-        private readonly bool stripsTypeAnnotations;
         private SelectedElementsSpaceStrippingRule stripperRules;
         private readonly serialize.CharacterMapIndex characterMapIndex = new serialize.CharacterMapIndex();
         private readonly DecimalFormatManager decimalFormatManager = new DecimalFormatManager();
@@ -35,9 +34,6 @@ namespace Saxon.Hej.style
 
         /// <summary>Which whitespace text nodes are stripped from source documents (xsl:strip-space, xsl:preserve-space).</summary>
         public SpaceStrippingRule getSpaceStrippingRule() => getStripperRules();
-
-        /// <summary>Whether type annotations are stripped from source documents (input-type-annotations="strip").</summary>
-        public bool isStripsTypeAnnotations() => stripsTypeAnnotations;
 
         public RuleManager getRuleManager() => ruleManager;
 
@@ -170,5 +166,23 @@ namespace Saxon.Hej.style
             }
             presenter.endElement();
         }
+
+        private bool stripsTypeAnnotations;
+
+        /// <summary>True if type annotations of input documents are stripped (input-type-annotations="strip").</summary>
+        public bool isStripsTypeAnnotations() => stripsTypeAnnotations;
+
+        public void setStripsTypeAnnotations(bool strips)
+        {
+            stripsTypeAnnotations = strips;
+        }
+
+        /// <summary>Switch streaming off for the package; without streaming in this edition, nothing to switch.</summary>
+        public virtual void setFallbackToNonStreaming()
+        {
+        }
+
+        /// <summary>True if the package is run without streaming: always, in this edition.</summary>
+        public virtual bool isFallbackToNonStreaming() => true;
     }
 }
