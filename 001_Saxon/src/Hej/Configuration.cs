@@ -117,6 +117,9 @@ namespace Saxon.Hej
         /// <summary>What is assumed of the context item when nothing is known: any item, possibly absent.</summary>
         public virtual ContextItemStaticInfo getDefaultContextItemStaticInfo() => makeContextItemStaticInfo(AnyItemType.INSTANCE, Optionality.IN_SCOPE);
 
+        /// <summary>The version (31, 40) of the rules by which map keys are compared; this edition follows 3.1.</summary>
+        public virtual int getMapSpecVersion() => 31;
+
         /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
