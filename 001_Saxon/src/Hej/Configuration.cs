@@ -117,15 +117,24 @@ namespace Saxon.Hej
         /// <summary>What is assumed of the context item when nothing is known: any item, possibly absent.</summary>
         public virtual ContextItemStaticInfo getDefaultContextItemStaticInfo() => makeContextItemStaticInfo(AnyItemType.INSTANCE, Optionality.IN_SCOPE);
 
+        /// <summary>The version (31, 40) of the rules by which map keys are compared; this edition follows 3.1.</summary>
+        public virtual int getMapSpecVersion() => 31;
+
         /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
+        /// <summary>The library of saxon: functions this edition offers.</summary>
+        public virtual functions.registry.BuiltInFunctionSet getVendorFunctionSet() => functions.registry.VendorFunctionSetHE.getInstance();
+
         /// <summary>A new instance of the fn: function with this local name and arity, or null if there is none.</summary>
-        public functions.SystemFunction makeSystemFunction(string localName, int arity)
+        public functions.SystemFunction makeSystemFunction(string localName, int arity) => makeSystemFunction(localName, arity, 31);
+
+        /// <summary>A new instance of the fn: function of this name and arity at an XPath language level, or null if there is none.</summary>
+        public functions.SystemFunction makeSystemFunction(string localName, int arity, int version)
         {
             try
             {
-                return getXPathFunctionSet(31).makeFunction(localName, arity);
+                return getXPathFunctionSet(version).makeFunction(localName, arity);
             }
             catch (XPathException)
             {
@@ -170,6 +179,7 @@ namespace Saxon.Hej
         protected internal virtual functions.FunctionLibraryList makeBuiltInExtensionLibraryList(int version)
         {
             functions.FunctionLibraryList list = new functions.FunctionLibraryList();
+            list.addFunctionLibrary(getVendorFunctionSet());
             list.addFunctionLibrary(functions.MathFunctionSet.getInstance(version));
             list.addFunctionLibrary(ma.map.MapFunctionSet.getInstance(version));
             list.addFunctionLibrary(ma.arrays.ArrayFunctionSet.getInstance(version));

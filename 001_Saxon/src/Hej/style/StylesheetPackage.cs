@@ -32,6 +32,9 @@ namespace Saxon.Hej.style
             this.config = config;
         }
 
+        /// <summary>Which whitespace text nodes are stripped from source documents (xsl:strip-space, xsl:preserve-space).</summary>
+        public SpaceStrippingRule getSpaceStrippingRule() => getStripperRules();
+
         public RuleManager getRuleManager() => ruleManager;
 
         public void setRuleManager(RuleManager manager)

@@ -18,6 +18,7 @@ namespace Saxon.Hej.expr.instruct
         private FunctionLibraryList functionLibrary;
         private bool schemaAware;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
+        private PackageData topLevelPackage;
 
         public Executable(Configuration config)
         {
@@ -25,6 +26,14 @@ namespace Saxon.Hej.expr.instruct
         }
 
         public Configuration getConfiguration() => config;
+
+        /// <summary>The package whose code this executable runs (for a stylesheet, the top-level stylesheet package).</summary>
+        public virtual PackageData getTopLevelPackage() => topLevelPackage;
+
+        public void setTopLevelPackage(PackageData package)
+        {
+            topLevelPackage = package;
+        }
 
         public Saxon.Api.HostLanguage getHostLanguage() => hostLanguage;
 
@@ -67,7 +76,6 @@ namespace Saxon.Hej.expr.instruct
         public GlobalParam getGlobalParameter(StructuredQName name) => globalParams.TryGetValue(name, out GlobalParam p) ? p : null;
 
         private GlobalContextRequirement globalContextRequirement;
-        private PackageData topLevelPackage;
         private readonly Dictionary<NamespaceUri, List<query.QueryModule>> queryLibraryModules = new Dictionary<NamespaceUri, List<query.QueryModule>>();
 
         /// <summary>What is required of the global context item, or null if nothing is.</summary>
@@ -76,14 +84,6 @@ namespace Saxon.Hej.expr.instruct
         public void setGlobalContextRequirement(GlobalContextRequirement requirement)
         {
             globalContextRequirement = requirement;
-        }
-
-        /// <summary>The package of the program's top-level module.</summary>
-        public PackageData getTopLevelPackage() => topLevelPackage;
-
-        public void setTopLevelPackage(PackageData package)
-        {
-            topLevelPackage = package;
         }
 
         /// <summary>Register a library module of a query, under its module namespace.</summary>
