@@ -14,7 +14,6 @@ using Saxon.Hej.@event;
 
 using Saxon.Hej.expr;
 
-using Saxon.Hej.funct;
 
 using Saxon.Hej.ma.arrays;
 
@@ -48,7 +47,6 @@ using Saxon.Hej.z;
 
 using Array = System.Array;
 
-using IgnorableWhitespaceException = Saxon.Hej.trans.IgnorableWhitespaceException;
 
 using NullPointerException = Saxon.Ejava.lang.NullPointerException;
 
@@ -64,9 +62,7 @@ using XPathParser = Saxon.Hej.expr.parser.XPathParser;
 
 using XsltController = Saxon.Hej.trans.XsltController;
 
-using XsltNodeFactory = Saxon.Hej.trans.XsltNodeFactory;
 
-using XsltStaticContext = Saxon.Hej.trans.XsltStaticContext;
 
 /// <summary>
 /// This class represents an attribute node implemented as a wrapper around an HTML/DOM attribute node

@@ -15,7 +15,6 @@ using Saxon.Hej.@event;
 
 using Saxon.Hej.expr;
 
-using Saxon.Hej.funct;
 
 using Saxon.Hej.ma.arrays;
 
@@ -49,7 +48,6 @@ using Saxon.Hej.z;
 
 using Array = System.Array;
 
-using IgnorableWhitespaceException = Saxon.Hej.trans.IgnorableWhitespaceException;
 
 using StringBuilder = Saxon.Ejava.lang.StringBuilder;
 
@@ -63,9 +61,7 @@ using XPathParser = Saxon.Hej.expr.parser.XPathParser;
 
 using XsltController = Saxon.Hej.trans.XsltController;
 
-using XsltNodeFactory = Saxon.Hej.trans.XsltNodeFactory;
 
-using XsltStaticContext = Saxon.Hej.trans.XsltStaticContext;
 
 /// <summary>
 /// Root of the wrapped tree. Its children are the document's DOM children with the doctype left

@@ -16,7 +16,6 @@ using Saxon.Hej.@event;
 
 using Saxon.Hej.expr;
 
-using Saxon.Hej.funct;
 
 using Saxon.Hej.ma.arrays;
 
@@ -52,7 +51,6 @@ using Array = System.Array;
 
 using AssertionError = Saxon.Ejava.lang.AssertionError;
 
-using IgnorableWhitespaceException = Saxon.Hej.trans.IgnorableWhitespaceException;
 
 using NullPointerException = Saxon.Ejava.lang.NullPointerException;
 
@@ -68,9 +66,7 @@ using XPathParser = Saxon.Hej.expr.parser.XPathParser;
 
 using XsltController = Saxon.Hej.trans.XsltController;
 
-using XsltNodeFactory = Saxon.Hej.trans.XsltNodeFactory;
 
-using XsltStaticContext = Saxon.Hej.trans.XsltStaticContext;
 
 /// <summary>
 /// Wraps an element, text or comment node. Any other DOM node kind is rejected by makeWrapper.
