@@ -1,6 +1,7 @@
 namespace Saxon.Hej.serialize
 {
     using Saxon.Ejava.util;
+    using Saxon.Hej.@event;
 
     /// <summary>A set of serialization parameters: output properties plus the character maps they may name.</summary>
     public class SerializationProperties
@@ -32,5 +33,9 @@ namespace Saxon.Hej.serialize
         public Properties getProperties() => properties;
 
         public CharacterMapIndex getCharacterMapIndex() => charMapIndex;
+
+        /// <summary>A receiver normalizing a sequence (with the item-separator, if there is one) before sending it to next.</summary>
+        public SequenceNormalizer makeSequenceNormalizer(Receiver next) =>
+            getProperty("item-separator") is string separator ? new SequenceNormalizer(next, separator) : new SequenceNormalizerWithSpaceSeparator(next);
     }
 }
