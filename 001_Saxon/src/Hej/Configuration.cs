@@ -231,6 +231,9 @@ namespace Saxon.Hej
             throw new IllegalArgumentException("Unknown expression language " + language);
         }
 
+        /// <summary>True if template rules are compiled when first used; not in this edition.</summary>
+        public virtual bool isJITEnabled() => false;
+
         /// <summary>The optimizer options requested.</summary>
         protected OptimizerOptions optimizerOptions = OptimizerOptions.FULL_EE_OPTIMIZATION;
 

@@ -25,6 +25,15 @@ namespace Saxon.Hej
         private expr.instruct.GlobalParameterSet globalParameters = new expr.instruct.GlobalParameterSet();
         private Item globalContextItem;
         private bool applyConversionRulesToExternalVariables;
+        private string baseOutputURI;
+
+        /// <summary>The URI against which the href of xsl:result-document is resolved.</summary>
+        public string getBaseOutputURI() => baseOutputURI;
+
+        public void setBaseOutputURI(string uri)
+        {
+            baseOutputURI = uri;
+        }
 
         public Controller(Configuration config)
         {
@@ -136,6 +145,7 @@ namespace Saxon.Hej
         {
             PipelineConfiguration pipe = config.makePipelineConfiguration();
             pipe.setErrorReporter(errorReporter);
+            pipe.setController(this);
             return pipe;
         }
 

@@ -23,6 +23,22 @@ namespace Saxon.Hej
 
         public CompilerInfo getCompilerInfo() => compilerInfo;
 
+        private readonly System.Collections.Generic.Dictionary<(string, string), PreparedStylesheet> nextStylesheets =
+            new System.Collections.Generic.Dictionary<(string, string), PreparedStylesheet>();
+
+        /// <summary>The stylesheet compiled earlier for a saxon:next-in-chain href and base URI, or null.</summary>
+        public PreparedStylesheet getCachedStylesheet(string href, string baseURI) =>
+            nextStylesheets.TryGetValue((href, baseURI), out PreparedStylesheet sheet) ? sheet : null;
+
+        public void putCachedStylesheet(string href, string baseURI, PreparedStylesheet sheet)
+        {
+            nextStylesheets[(href, baseURI)] = sheet;
+        }
+
+        /// <summary>The serialization parameters the stylesheet declares for its principal result (its unnamed xsl:output).</summary>
+        public Saxon.Hej.serialize.SerializationProperties getDeclaredSerializationProperties() =>
+            new Saxon.Hej.serialize.SerializationProperties(getPrimarySerializationProperties());
+
         public StylesheetPackage getTopLevelPackage() => topLevelPackage;
 
         public void setTopLevelPackage(StylesheetPackage package)

@@ -16,6 +16,8 @@ namespace Saxon.Hej.@event
         private ParseOptions parseOptions;
         private Dictionary<string, object> components;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
+        private Controller controller;
+        private Saxon.Hej.expr.XPathContext xpathContext;
 
         public PipelineConfiguration(Configuration config)
         {
@@ -33,6 +35,8 @@ namespace Saxon.Hej.@event
             recoverFromValidationErrors = p.recoverFromValidationErrors;
             parseOptions = p.parseOptions;
             hostLanguage = p.hostLanguage;
+            controller = p.controller;
+            xpathContext = p.xpathContext;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -40,6 +44,22 @@ namespace Saxon.Hej.@event
         }
 
         public Configuration getConfiguration() => config;
+
+        /// <summary>The controller of the execution the pipeline belongs to, or null.</summary>
+        public Controller getController() => controller;
+
+        public void setController(Controller controller)
+        {
+            this.controller = controller;
+        }
+
+        /// <summary>The dynamic context in which the pipeline's events are produced, or null.</summary>
+        public Saxon.Hej.expr.XPathContext getXPathContext() => xpathContext;
+
+        public void setXPathContext(Saxon.Hej.expr.XPathContext context)
+        {
+            xpathContext = context;
+        }
 
         public ErrorReporter getErrorReporter() => errorReporter;
 

@@ -25,6 +25,11 @@ namespace Saxon.Hej.@event
 
         public Receiver getNextReceiver() => nextReceiver;
 
+        /// <summary>Take the serialization parameters that govern this filter; a plain proxy has none.</summary>
+        public virtual void setOutputProperties(Saxon.Ejava.util.Properties details)
+        {
+        }
+
         public override void setSystemId(string systemId)
         {
             if (systemId != this.systemId)

@@ -42,7 +42,7 @@ namespace Saxon.Hej.serialize
             this.method = method;
         }
 
-        public virtual void setOutputProperties(Properties props)
+        public override void setOutputProperties(Properties props)
         {
             suppressedElements = XMLEmitter.clarkNames(props.getProperty(SaxonOutputKeys.SUPPRESS_INDENTATION));
         }

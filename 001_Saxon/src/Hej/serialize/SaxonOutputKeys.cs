@@ -26,6 +26,9 @@ namespace Saxon.Hej.serialize
         public const string DOUBLE_SPACE = "{http://saxon.sf.net/}double-space";
         public const string CHARACTER_REPRESENTATION = "{http://saxon.sf.net/}character-representation";
         public const string RECOGNIZE_BINARY = "{http://saxon.sf.net/}recognize-binary";
+        public const string ATTRIBUTE_ORDER = "{http://saxon.sf.net/}attribute-order";
+        public const string NEXT_IN_CHAIN = "{http://saxon.sf.net/}next-in-chain";
+        public const string NEXT_IN_CHAIN_BASE_URI = "{http://saxon.sf.net/}next-in-chain-base-uri";
 
         /// <summary>True if the html-version property (default 5) asks for HTML5.</summary>
         public static bool isHtmlVersion5(Properties properties)

@@ -44,6 +44,10 @@ namespace Saxon.Hej.serialize
             {
                 return r;
             }
+            if (props.getProperty(SaxonOutputKeys.NEXT_IN_CHAIN) is string nextInChain)
+            {
+                return prepareNextStylesheet(pipe, nextInChain, props.getProperty(SaxonOutputKeys.NEXT_IN_CHAIN_BASE_URI), result);
+            }
             string method = Whitespace.trim(props.getProperty(SaxonOutputKeys.METHOD)) ?? "xml";
             CharacterMapExpander expander = makeCharacterMapExpander(parameters, pipe);
             string form = Whitespace.trim(props.getProperty("normalization-form"));
@@ -93,6 +97,15 @@ namespace Saxon.Hej.serialize
                     }
                     target = createSaxonSerializationMethod(method, parameters, pipe, expander, normalizer, expanded, result);
                     break;
+            }
+            bool canonical = "yes".Equals(props.getProperty(SaxonOutputKeys.CANONICAL));
+            if (method != "text" && (canonical || props.getProperty(SaxonOutputKeys.ATTRIBUTE_ORDER) != null) && newAttributeSorter(target, props) is ProxyReceiver sorter)
+            {
+                target = sorter;
+            }
+            if (canonical)
+            {
+                target = newNamespaceSorter(target, props);
             }
             if (expander != null)
             {
@@ -329,6 +342,27 @@ namespace Saxon.Hej.serialize
         public virtual Receiver addTextOutputFilter(Receiver next, Properties properties)
         {
             return next;
+        }
+
+        /// <summary>
+        /// A filter putting attributes in the order of saxon:attribute-order (or canonical order);
+        /// null here, as this edition does not reorder attributes.
+        /// </summary>
+        protected internal virtual ProxyReceiver newAttributeSorter(Receiver next, Properties outputProperties) => null;
+
+        /// <summary>A filter putting namespaces in canonical order: none is needed here, so next itself.</summary>
+        protected internal virtual Receiver newNamespaceSorter(Receiver next, Properties outputProperties) => next;
+
+        /// <summary>The order of map keys in JSON output named by saxon:property-order; null (the map's own order) here.</summary>
+        protected internal virtual Comparer<AtomicValue> getPropertySorter(string propertyOrder) => null;
+
+        /// <summary>
+        /// The receiver for output that a further stylesheet (saxon:next-in-chain, href resolved against
+        /// baseURI) is to transform into the result. Chained stylesheets are not available in this edition.
+        /// </summary>
+        public virtual SequenceReceiver prepareNextStylesheet(PipelineConfiguration pipe, string href, string baseURI, Result result)
+        {
+            throw new XPathException("saxon:next-in-chain is not available in this configuration", "SXCH0004");
         }
 
         protected internal virtual Emitter newXMLEmitter(Properties properties) => new XMLEmitter();

@@ -33,7 +33,7 @@ namespace Saxon.Hej.serialize
             emitter = next;
         }
 
-        public virtual void setOutputProperties(Properties props)
+        public override void setOutputProperties(Properties props)
         {
             suppressedElements = XMLEmitter.clarkNames(props.getProperty(SaxonOutputKeys.SUPPRESS_INDENTATION));
         }

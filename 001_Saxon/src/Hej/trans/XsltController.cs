@@ -25,7 +25,6 @@ namespace Saxon.Hej.trans
         private readonly HashSet<string> outputDestinations = new HashSet<string>();
         private readonly AccumulatorManager accumulatorManager = new AccumulatorManager();
         private ResultDocumentResolver resultDocumentResolver;
-        private string baseOutputURI;
 
         public XsltController(Configuration config, Executable executable) : base(config, executable)
         {
@@ -75,14 +74,6 @@ namespace Saxon.Hej.trans
         public void setResultDocumentResolver(ResultDocumentResolver resolver)
         {
             resultDocumentResolver = resolver;
-        }
-
-        /// <summary>The URI against which the href of xsl:result-document is resolved.</summary>
-        public string getBaseOutputURI() => baseOutputURI;
-
-        public void setBaseOutputURI(string uri)
-        {
-            baseOutputURI = uri;
         }
 
         /// <summary>Claim an output URI for a result document: XTDE1490 if it has been written already in this transformation.</summary>
