@@ -36,8 +36,7 @@ namespace Saxon.Hej
         }
 
         /// <summary>The serialization parameters the stylesheet declares for its principal result (its unnamed xsl:output).</summary>
-        public Saxon.Hej.serialize.SerializationProperties getDeclaredSerializationProperties() =>
-            new Saxon.Hej.serialize.SerializationProperties(getPrimarySerializationProperties());
+        public Saxon.Hej.serialize.SerializationProperties getDeclaredSerializationProperties() => getPrimarySerializationProperties();
 
         public StylesheetPackage getTopLevelPackage() => topLevelPackage;
 

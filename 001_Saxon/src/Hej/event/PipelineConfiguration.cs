@@ -16,8 +16,6 @@ namespace Saxon.Hej.@event
         private ParseOptions parseOptions;
         private Dictionary<string, object> components;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
-        private Controller controller;
-        private Saxon.Hej.expr.XPathContext xpathContext;
 
         public PipelineConfiguration(Configuration config)
         {
@@ -36,7 +34,7 @@ namespace Saxon.Hej.@event
             parseOptions = p.parseOptions;
             hostLanguage = p.hostLanguage;
             controller = p.controller;
-            xpathContext = p.xpathContext;
+            context = p.context;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -44,22 +42,6 @@ namespace Saxon.Hej.@event
         }
 
         public Configuration getConfiguration() => config;
-
-        /// <summary>The controller of the execution the pipeline belongs to, or null.</summary>
-        public Controller getController() => controller;
-
-        public void setController(Controller controller)
-        {
-            this.controller = controller;
-        }
-
-        /// <summary>The dynamic context in which the pipeline's events are produced, or null.</summary>
-        public Saxon.Hej.expr.XPathContext getXPathContext() => xpathContext;
-
-        public void setXPathContext(Saxon.Hej.expr.XPathContext context)
-        {
-            xpathContext = context;
-        }
 
         public ErrorReporter getErrorReporter() => errorReporter;
 
@@ -78,11 +60,31 @@ namespace Saxon.Hej.@event
 
         public bool isXSLT() => hostLanguage == Saxon.Api.HostLanguage.XSLT;
 
+        private Controller controller;
+
+        /// <summary>The controller of the execution this pipeline belongs to, or null.</summary>
+        public Controller getController() => controller;
+
+        public void setController(Controller controller)
+        {
+            this.controller = controller;
+        }
+
         public CopyInformee getCopyInformee() => copyInformee;
 
         public void setCopyInformee(CopyInformee informee)
         {
             copyInformee = informee;
+        }
+
+        /// <summary>Set the copy informee as a function of the element being copied.</summary>
+        public void setCopyInformee(System.Func<om.NodeInfo, object> informee) => copyInformee = informee == null ? null : new FunctionInformee(informee);
+
+        private sealed class FunctionInformee : CopyInformee
+        {
+            private readonly System.Func<om.NodeInfo, object> function;
+            internal FunctionInformee(System.Func<om.NodeInfo, object> function) => this.function = function;
+            public object notifyElementNode(om.NodeInfo element) => function(element);
         }
 
         public bool isRecoverFromValidationErrors() => recoverFromValidationErrors;
@@ -127,6 +129,16 @@ namespace Saxon.Hej.@event
         public object getComponent(string name)
         {
             return components != null && components.TryGetValue(name, out object value) ? value : null;
+        }
+
+        private expr.XPathContext context;
+
+        /// <summary>The dynamic context in which the pipeline runs, if known (e.g. for a streamed input).</summary>
+        public expr.XPathContext getXPathContext() => context;
+
+        public void setXPathContext(expr.XPathContext context)
+        {
+            this.context = context;
         }
     }
 }

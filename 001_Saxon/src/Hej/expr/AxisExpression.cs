@@ -13,6 +13,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public class AxisExpression : Expression
     {
+        public override string getStreamerName() => "AxisExpression";
+
         private readonly int axis;
         private readonly NodeTest test;
         private ItemType itemType;
@@ -157,6 +159,11 @@ namespace Saxon.Hej.expr
                     throw new XPathException("The " + AxisInfo.axisName[axis] + " axis is not supported", "XPST0010", loc);
             }
         }
+
+        /// <summary>The pattern matching the nodes the step can select, whatever its origin.</summary>
+        public override pattern.Pattern toPattern(Configuration config, bool is30) =>
+            new pattern.NodeTestPattern(test ?? (axis == AxisInfo.ATTRIBUTE ? NodeKindType.ATTRIBUTE : axis == AxisInfo.NAMESPACE ? NodeKindType.NAMESPACE
+                : axis == AxisInfo.SELF ? AnyXNodeType.getInstance() : MultipleNodeKindTest.CHILD_NODE));
 
         public override Expression copy(RebindingMap rebindings)
         {
