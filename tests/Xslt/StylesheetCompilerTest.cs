@@ -110,11 +110,11 @@ namespace Saxon.Tests.Xslt
         [Fact]
         public void KeysNumbersFunctionsAndMaps()
         {
-            Assert.Equal("Bob|2.a.|9|1 2", Run(
+            Assert.Equal("Bob|2.a.|9|1 2|1 Bob", Run(
                 "<xsl:key name='k' match='p' use='@id'/>" +
                 "<xsl:function name='f:sq' as='xs:integer' xmlns:xs='http://www.w3.org/2001/XMLSchema'><xsl:param name='n' as='xs:integer'/><xsl:sequence select='$n * $n'/></xsl:function>" +
                 "<xsl:template match='/'><xsl:value-of select=\"key('k', 'b')/@name\"/>|<xsl:apply-templates select='//q'/>|<xsl:value-of select='f:sq(3)'/>|" +
-                "<xsl:variable name='m' as='map(*)'><xsl:map><xsl:map-entry key=\"'a'\" select='1'/><xsl:map-entry key=\"'b'\">2</xsl:map-entry></xsl:map></xsl:variable><xsl:value-of select='$m?a, $m?b'/></xsl:template>" +
+                "<xsl:variable name='m' as='map(*)'><xsl:map><xsl:map-entry key=\"'a'\" select='1'/><xsl:map-entry key=\"'b'\">2</xsl:map-entry></xsl:map></xsl:variable><xsl:value-of select='$m?a, $m?b'/>|<xsl:value-of select='count(snapshot(//q)/../../*), snapshot(//q)/../@name'/></xsl:template>" +
                 "<xsl:template match='q'><xsl:number level='multiple' count='p|q' format='1.a.'/></xsl:template>",
                 "<doc><p id='a' name='Al'/><p id='b' name='Bob'><q/></p></doc>"));
             Assert.Equal("XTSE0740", Error("<xsl:function name='nonamespace'/>").getErrorCodeQName().getLocalPart());
