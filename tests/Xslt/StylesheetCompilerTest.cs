@@ -121,8 +121,11 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
-        public void IterateTryAndAccumulator()
+        public void IterateTryAccumulatorAndAnalyzeString()
         {
+            Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +
+                "<xsl:matching-substring>[<xsl:value-of select='regex-group(1), .' separator=':'/>]</xsl:matching-substring>" +
+                "<xsl:non-matching-substring>(<xsl:value-of select='.'/>)</xsl:non-matching-substring></xsl:analyze-string></xsl:template>"));
             Assert.Equal("6|caught|1,2", Run(
                 "<xsl:accumulator name='count' initial-value='0'><xsl:accumulator-rule match='i' select='$value + 1'/></xsl:accumulator>" +
                 "<xsl:mode use-accumulators='count'/>" +

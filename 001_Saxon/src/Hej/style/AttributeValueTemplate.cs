@@ -49,7 +49,7 @@ namespace Saxon.Hej.style
                     if (!(exp is Literal lit && lit.getGroundedValue().getLength() == 0) && end > i + 1)
                     {
                         Expression atomized = Atomizer.makeAtomizer(exp, null);
-                        parts.Add(fn.makeFunction("string-join", 2).makeFunctionCall(atomized, new StringLiteral(" ")));
+                        parts.Add(call(fn, env, "string-join", atomized, new StringLiteral(" ")));
                     }
                     i = end + 1;
                 }
@@ -63,9 +63,16 @@ namespace Saxon.Hej.style
             {
                 parts.Add(new StringLiteral(text.ToString()));
             }
-            Expression result = parts.Count == 1 ? parts[0] : fn.makeFunction("concat", parts.Count).makeFunctionCall(parts.ToArray());
+            Expression result = parts.Count == 1 ? parts[0] : call(fn, env, "concat", parts.ToArray());
             ExpressionTool.setDeepRetainedStaticContext(result, env.makeRetainedStaticContext());
             return result;
+        }
+
+        private static Expression call(BuiltInFunctionSet set, StaticContext env, string name, params Expression[] args)
+        {
+            functions.SystemFunction f = set.makeFunction(name, args.Length);
+            f.setRetainedStaticContext(env.makeRetainedStaticContext());
+            return f.makeFunctionCall(args);
         }
 
         /// <summary>Parse the expression starting at start and ending at the matching closing brace, whose offset is set in end (-1 if none).</summary>

@@ -864,10 +864,18 @@ namespace Saxon.Hej.style
         protected internal Expression makeSimpleContent(Expression select, Expression separator, Compilation exec, ComponentDeclaration decl)
         {
             Expression content = select ?? compileSequenceConstructor(exec, decl, false);
-            Expression value = getConfiguration().getXPathFunctionSet(31).makeFunction("string-join", 2)
-                .makeFunctionCall(Atomizer.makeAtomizer(content, null), separator ?? new StringLiteral(select == null ? "" : " "));
-            value.setRetainedStaticContext(makeRetainedStaticContext());
-            return value;
+            return makeSystemCall(getConfiguration().getXPathFunctionSet(31), "string-join",
+                Atomizer.makeAtomizer(content, null), separator ?? new StringLiteral(select == null ? "" : " "));
+        }
+
+        /// <summary>A call on a built-in function of the set, bound to the static context of this element.</summary>
+        protected internal Expression makeSystemCall(functions.registry.BuiltInFunctionSet set, string name, params Expression[] args)
+        {
+            functions.SystemFunction f = set.makeFunction(name, args.Length);
+            f.setRetainedStaticContext(makeRetainedStaticContext());
+            Expression call = f.makeFunctionCall(args);
+            call.setRetainedStaticContext(makeRetainedStaticContext());
+            return call;
         }
 
         /// <summary>Give the local variables of a compiled body their slots in the frame (from start), and the parameters of xsl:next-iteration the slots of theirs.</summary>

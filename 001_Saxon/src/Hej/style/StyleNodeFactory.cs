@@ -84,6 +84,7 @@ namespace Saxon.Hej.style
                 case "accept": return new XSLAccept();
                 case "accumulator": return new XSLAccumulator();
                 case "accumulator-rule": return new XSLAccumulatorRule();
+                case "analyze-string": return new XSLAnalyzeString();
                 case "apply-imports": return new XSLApplyImports();
                 case "apply-templates": return new XSLApplyTemplates();
                 case "assert": return new XSLAssert();
@@ -115,6 +116,7 @@ namespace Saxon.Hej.style
                 case "key": return new XSLKey();
                 case "map": return new XSLMap();
                 case "map-entry": return new XSLMapEntry();
+                case "matching-substring": return new XSLMatchingSubstring();
                 case "merge": return new XSLMerge();
                 case "merge-action": return new XSLMergeAction();
                 case "merge-key": return new XSLMergeKey();
@@ -125,6 +127,7 @@ namespace Saxon.Hej.style
                 case "namespace-alias": return new XSLNamespaceAlias();
                 case "next-iteration": return new XSLNextIteration();
                 case "next-match": return new XSLNextMatch();
+                case "non-matching-substring": return new XSLMatchingSubstring();
                 case "number": return new XSLNumber();
                 case "on-completion": return new XSLOnCompletion();
                 case "on-empty": return new XSLOnEmpty();

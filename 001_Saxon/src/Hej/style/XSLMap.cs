@@ -16,10 +16,7 @@ namespace Saxon.Hej.style
         {
             GeneralMapBuilder options = AbstractFixedMap.getBuilder(31);
             options.put(new StringValue("duplicates"), new StringValue("reject"));
-            Expression merge = MapFunctionSet.getInstance(31).makeFunction("merge", 2)
-                .makeFunctionCall(compileSequenceConstructor(exec, decl, false), Literal.makeLiteral(options.getCompletedMap()));
-            merge.setRetainedStaticContext(makeRetainedStaticContext());
-            return merge;
+            return makeSystemCall(MapFunctionSet.getInstance(31), "merge", compileSequenceConstructor(exec, decl, false), Literal.makeLiteral(options.getCompletedMap()));
         }
     }
 }

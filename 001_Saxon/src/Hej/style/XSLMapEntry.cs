@@ -40,10 +40,7 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            Expression entry = MapFunctionSet.getInstance(31).makeFunction("entry", 2)
-                .makeFunctionCall(key, select ?? compileSequenceConstructor(exec, decl, false));
-            entry.setRetainedStaticContext(makeRetainedStaticContext());
-            return entry;
+            return makeSystemCall(MapFunctionSet.getInstance(31), "entry", key, select ?? compileSequenceConstructor(exec, decl, false));
         }
     }
 }
