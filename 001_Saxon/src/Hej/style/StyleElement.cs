@@ -596,6 +596,10 @@ namespace Saxon.Hej.style
                 {
                     return new LocalVariableReference(r.getValueBinding());
                 }
+                if (s is XSLCatch && System.Array.IndexOf(StandardNames.errorVariables, qName) is int i && i >= 0 && i < 6)
+                {
+                    return new CatchErrorVariable(qName.getLocalPart());
+                }
             }
             return null;
         }
