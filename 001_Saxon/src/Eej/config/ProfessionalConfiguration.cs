@@ -29,7 +29,6 @@ using Saxon.Hej.ma.map;
 using Saxon.Hej.ma.arrays;
 using Saxon.Hej.ma.json;
 using Saxon.Hej.expr.sort;
-using Saxon.Hej.style.functions;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.type;
 using Saxon.Hej.regex;
