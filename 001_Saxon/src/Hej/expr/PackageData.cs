@@ -18,6 +18,17 @@ namespace Saxon.Hej.expr
 
         public Configuration getConfiguration() => config;
 
+        private readonly System.Collections.Generic.Dictionary<string, type.Schema> importedSchemas = new System.Collections.Generic.Dictionary<string, type.Schema>();
+
+        /// <summary>The schema imported for a schema role ("" for the default role).</summary>
+        public void setImportedSchema(string role, type.Schema schema)
+        {
+            importedSchemas[role] = schema;
+        }
+
+        /// <summary>The schema imported for the default role, or null if none is.</summary>
+        public type.Schema getImportedSchema() => importedSchemas.TryGetValue("", out type.Schema s) ? s : null;
+
         /// <summary>Whether the package may be moved after compilation, so that its static base URI is not known until run time; packages made here are not.</summary>
         public bool isRelocatable() => false;
 

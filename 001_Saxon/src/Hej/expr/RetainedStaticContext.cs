@@ -47,6 +47,9 @@ namespace Saxon.Hej.expr
 
         public PackageData getPackageData() => packageData;
 
+        /// <summary>The schema imported (for the default role) by the package the expression belongs to, or null.</summary>
+        public type.Schema getImportedSchema() => packageData?.getImportedSchema();
+
         /// <summary>The static base URI as written, or null if unknown.</summary>
         public string getStaticBaseUriString() => staticBaseUri;
 

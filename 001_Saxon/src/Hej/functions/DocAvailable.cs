@@ -12,7 +12,7 @@ namespace Saxon.Hej.functions
             Item uri = arguments[0].head();
             return BooleanValue.get(uri != null && !uri.getStringValue().Contains('#')
                 && DocumentFn.makeDoc(uri.getStringValue(), getStaticBaseUriString(), getRetainedStaticContext()?.getPackageData(),
-                    context.getConfiguration().getParseOptions(), context, null, true) != null);
+                    Doc.parseOptions(this, arguments, context), context, null, true) != null);
         }
     }
 }

@@ -18,17 +18,22 @@ namespace Saxon.Hej.functions
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             Item text = arguments[0].head();
-            return text == null ? EmptySequence.getInstance() : parse(text.getStringValue(), null, context);
+            return text == null ? EmptySequence.getInstance() : parse(text.getStringValue(), null, Doc.parseOptions(this, arguments, context), context);
         }
 
+        /// <summary>The parsing options of the 4.0 function: those of <see cref="Doc.makeOptionsParameter"/>.</summary>
+        public static OptionsParameter makeOptionsParameter(int version) => Doc.makeOptionsParameter(version);
+
         /// <summary>Parses the text into a new tree, sending it through the filter made from the builder if one is given.</summary>
-        protected NodeInfo parse(string text, Func<Receiver, Receiver> filter, XPathContext context)
+        protected NodeInfo parse(string text, Func<Receiver, Receiver> filter, lib.ParseOptions options, XPathContext context)
         {
             string baseURI = getStaticBaseUriString();
             Builder builder = context.getController().makeBuilder();
             try
             {
-                Sender.send(new StreamSource(new StringReader(text), baseURI), filter == null ? builder : filter(builder), context.getConfiguration().getParseOptions());
+                Receiver target = filter == null ? builder : filter(builder);
+                SpaceStrippingRule rule = options.getSpaceStrippingRule();
+                Sender.send(new StreamSource(new StringReader(text), baseURI), rule == null || rule == NoElementsSpaceStrippingRule.INSTANCE ? target : new Stripper(rule, target), options);
             }
             catch (Exception e) when (e is XPathException || e is UncheckedXPathException || e is System.Xml.XmlException)
             {

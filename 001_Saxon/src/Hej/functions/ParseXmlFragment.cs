@@ -35,7 +35,7 @@ namespace Saxon.Hej.functions
                 }
                 content = content.Substring(m.Length);
             }
-            return parse("<w>" + content + "</w>", b => new WrapperRemover(b), context);
+            return parse("<w>" + content + "</w>", b => new WrapperRemover(b), Doc.parseOptions(this, arguments, context), context);
         }
 
         /// <summary>Passes on everything but the outermost element, the wrapper put round the fragment.</summary>

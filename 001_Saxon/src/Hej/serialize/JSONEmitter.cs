@@ -15,6 +15,9 @@ namespace Saxon.Hej.serialize
     /// </summary>
     public class JSONEmitter
     {
+        /// <summary>The value standing for JSON null in maps made from XML or JSON: the empty sequence.</summary>
+        public static readonly om.GroundedValue JSON_NULL = EmptySequence.INSTANCE;
+
         private readonly UnicodeWriter writer;
         private readonly bool indenting;
         private readonly bool escapeSolidus;

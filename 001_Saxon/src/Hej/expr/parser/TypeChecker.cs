@@ -41,8 +41,9 @@ namespace Saxon.Hej.expr.parser
                     err.setIsStaticError(true);
                     throw err;
                 }
-                return CardinalityChecker.makeCardinalityChecker(
-                    new SequenceCoercer(supplied, req, type.coercion.CoercionPlan.forItemType(reqItemType), role), reqCard, role);
+                Expression coercer = reqItemType is SpecificFunctionType ft ? new FunctionSequenceCoercer(supplied, ft, role)
+                    : new SequenceCoercer(supplied, req, type.coercion.CoercionPlan.forItemType(reqItemType, visitor.getStaticContext()?.getXPathVersion() ?? 31), role);
+                return CardinalityChecker.makeCardinalityChecker(coercer, reqCard, role);
             }
             if (rel == Affinity.DISJOINT)
             {

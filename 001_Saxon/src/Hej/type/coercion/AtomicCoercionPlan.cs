@@ -8,13 +8,25 @@ namespace Saxon.Hej.type.coercion
     /// <summary>
     /// The coercion of items to an atomic (plain) type: the item is atomized; untypedAtomic values are cast to
     /// the required type; integers and decimals are promoted to float or double, floats to double, and anyURI
-    /// values to string; any other value not of the required type is a type error.
+    /// values to string; any other value not of the required type is a type error. By the 4.0 rules a value is
+    /// also relabeled to a type derived from its primitive type (an integer to xs:positiveInteger) if it is valid
+    /// for it, and to a member of a required union type in the same way.
     /// </summary>
     public sealed class AtomicCoercionPlan : CoercionPlan
     {
-        private static readonly AtomicCoercionPlan INSTANCE = new AtomicCoercionPlan();
+        private static readonly AtomicCoercionPlan INSTANCE = new AtomicCoercionPlan(false), INSTANCE40 = new AtomicCoercionPlan(true);
+
+        private readonly bool relabel;
+
+        private AtomicCoercionPlan(bool relabel)
+        {
+            this.relabel = relabel;
+        }
 
         public static AtomicCoercionPlan getInstance() => INSTANCE;
+
+        /// <summary>The plan of a language version (31, 40).</summary>
+        public static AtomicCoercionPlan getInstance(int version) => version >= 40 ? INSTANCE40 : INSTANCE;
 
         public override Sequence coerceItem(Item item, ItemType requiredType, CoercionRequest request)
         {
@@ -31,7 +43,7 @@ namespace Saxon.Hej.type.coercion
             return SequenceExtent.makeSequenceExtent(result);
         }
 
-        private static AtomicValue coerceAtomic(AtomicValue value, ItemType requiredType, CoercionRequest request)
+        private AtomicValue coerceAtomic(AtomicValue value, ItemType requiredType, CoercionRequest request)
         {
             if (requiredType.matches(value))
             {
@@ -48,6 +60,10 @@ namespace Saxon.Hej.type.coercion
                     || (target == BuiltInAtomicType.STRING && th.isSubType(source, BuiltInAtomicType.ANY_URI)))
                 {
                     return Converter.convert(value, target, rules);
+                }
+                if (relabel && relabeled(value, target, rules) is AtomicValue r)
+                {
+                    return r;
                 }
             }
             else if (value.isUntypedAtomic() && requiredType is PlainType union)
@@ -70,7 +86,34 @@ namespace Saxon.Hej.type.coercion
                 }
                 throw failure ?? request.typeError(requiredType, value);
             }
+            else if (relabel && requiredType is PlainType members)
+            {
+                foreach (PlainType member in members.getPlainMemberTypes())
+                {
+                    if (member is AtomicType m && relabeled(value, m, rules) is AtomicValue r)
+                    {
+                        return r;
+                    }
+                }
+            }
             throw request.typeError(requiredType, value);
+        }
+
+        /// <summary>The value as an instance of a type derived from its primitive type, if its canonical form is valid there; else null.</summary>
+        private static AtomicValue relabeled(AtomicValue value, AtomicType target, ConversionRules rules)
+        {
+            if (target.getPrimitiveType() != value.getItemType().getPrimitiveType())
+            {
+                return null;
+            }
+            try
+            {
+                return Converter.convert(new StringValue(value.getStringValue()), target, rules);
+            }
+            catch (XPathException)
+            {
+                return null;
+            }
         }
     }
 }

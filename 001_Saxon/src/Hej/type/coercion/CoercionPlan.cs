@@ -12,9 +12,9 @@ namespace Saxon.Hej.type.coercion
         /// <summary>The item coerced to the required item type: zero or more items (atomization may give several).</summary>
         public abstract Sequence coerceItem(Item item, ItemType requiredType, CoercionRequest request);
 
-        /// <summary>The plan for a required item type.</summary>
-        public static CoercionPlan forItemType(ItemType requiredType) =>
-            requiredType.isPlainType() ? AtomicCoercionPlan.getInstance() : ItemCoercionPlan.INSTANCE;
+        /// <summary>The plan for a required item type, by the rules of a language version (31, 40).</summary>
+        public static CoercionPlan forItemType(ItemType requiredType, int version = 31) =>
+            requiredType.isPlainType() ? AtomicCoercionPlan.getInstance(version) : ItemCoercionPlan.INSTANCE;
 
         private sealed class ItemCoercionPlan : CoercionPlan
         {
@@ -22,10 +22,13 @@ namespace Saxon.Hej.type.coercion
 
             public override Sequence coerceItem(Item item, ItemType requiredType, CoercionRequest request)
             {
-                if (requiredType.matches(item)
-                    || (requiredType is SpecificFunctionType f && item is FunctionItem fi && fi.getArity() == f.getArgumentTypes().Length))
+                if (requiredType.matches(item))
                 {
                     return item;
+                }
+                if (requiredType is SpecificFunctionType f)
+                {
+                    return expr.FunctionSequenceCoercer.coerce(item, f, request);
                 }
                 throw request.typeError(requiredType, item);
             }

@@ -44,7 +44,7 @@ namespace Saxon.Hej.type.coercion
                 return value;
             }
             CoercionRequest request = new CoercionRequest(requiredType, config, role, location);
-            CoercionPlan plan = CoercionPlan.forItemType(required);
+            CoercionPlan plan = CoercionPlan.forItemType(required, version);
             List<Item> result = new List<Item>();
             SequenceIterator iter = value.iterate();
             for (Item item; (item = iter.next()) != null;)
