@@ -56,6 +56,19 @@ namespace Saxon.Hej.value
         /// <summary>A copy of the value labelled with another type, which must be one whose constraints the value meets.</summary>
         public abstract AtomicValue copyAsSubType(AtomicType typeLabel);
 
+        private AtomicMetadata metadata;
+
+        /// <summary>The metadata attached by <see cref="withMetadata"/>, or null.</summary>
+        public AtomicMetadata getMetadata() => metadata;
+
+        /// <summary>A copy of the value with the metadata attached, labeled with the type the metadata gives.</summary>
+        public AtomicValue withMetadata(AtomicMetadata metadata)
+        {
+            AtomicValue v = copyAsSubType(metadata.getType());
+            v.metadata = metadata;
+            return v;
+        }
+
         public AtomicValue asAtomic() => this;
 
         /// <summary>
