@@ -195,6 +195,19 @@ namespace Saxon.Hej
             defaultCollection = uri;
         }
 
+        private lib.TraceListener traceListener;
+
+        /// <summary>The listener told of the traced constructs' evaluation, or null.</summary>
+        public lib.TraceListener getTraceListener() => traceListener;
+
+        public void setTraceListener(lib.TraceListener listener)
+        {
+            traceListener = listener;
+        }
+
+        /// <summary>True if the execution is traced: a trace listener is set.</summary>
+        public bool isTracing() => traceListener != null;
+
         /// <summary>Where fn:trace writes: the logger set for this execution, else the configuration's.</summary>
         public Logger getTraceFunctionDestination() => traceFunctionDestination ?? config.getLogger();
 

@@ -20,7 +20,7 @@ namespace Saxon.Hej.expr
     /// Static properties (cardinality, dependencies, special properties) are computed on first
     /// request and cached until the expression or one of its operands changes.
     /// </summary>
-    public abstract class Expression
+    public abstract class Expression : trace.Traceable
     {
         public const int EVALUATE_METHOD = 1;
         public const int ITERATE_METHOD = 2;
