@@ -45,6 +45,9 @@ namespace Saxon.Hej.functions
             return null;
         }
 
+        public bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel) =>
+            libraryList.Exists(lib => lib.isAvailable(functionName, schema, languageLevel));
+
         /// <summary>A new list holding a copy of each library.</summary>
         public FunctionLibrary copy()
         {

@@ -30,6 +30,10 @@ namespace Saxon.Hej.expr.parser
             {
                 throw staticError(Cardinality.allowsZero(suppliedCard) ? 0 : reqCard == StaticProperty.EMPTY ? 1 : 2, role(), supplied);
             }
+            if (!itemsFit && reqItemType == type.gnode.AnyGNodeType.getInstance() && !(suppliedItemType is AtomicType))
+            {
+                return CardinalityChecker.makeCardinalityChecker(new type.coercion.GNodeSequenceConverter(supplied, role), reqCard, role);
+            }
             if (!itemsFit && (reqItemType.isPlainType() || reqItemType is SpecificFunctionType))
             {
                 if (rel == Affinity.DISJOINT && suppliedItemType is AtomicType from && !mayConvert(from, reqItemType, th)
