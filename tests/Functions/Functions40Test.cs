@@ -10,7 +10,7 @@ using Saxon.Hej.ma.jnode;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
-using Saxon.Hej.functions.registry;
+using Saxon.Eej.functions.registry;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
@@ -25,108 +25,11 @@ namespace Tests.Functions
         private static readonly Configuration Config = new Configuration();
         private static readonly XPathContext Context = new Controller(Config).newXPathContext();
 
-        /// <summary>The 4.0 functions under test, registered as XPath40FunctionSet registers them, over the 3.1 set.</summary>
-        private class TestSet : BuiltInFunctionSet
-        {
-            public TestSet()
-            {
-                importFunctionSet(XPath31FunctionSet.getInstance());
-                var predicate2 = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_INTEGER, SequenceType.OPTIONAL_BOOLEAN }).withAcceptReducedArity();
-                var valueAction = new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.SINGLE_INTEGER, SequenceType.ANY_SEQUENCE }).withAcceptReducedArity();
-                var valuePredicate = new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.SINGLE_INTEGER, SequenceType.OPTIONAL_BOOLEAN }).withAcceptReducedArity();
-                var compare = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_ITEM, SequenceType.OPTIONAL_BOOLEAN });
-                var comparator = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.SINGLE_ITEM, SequenceType.SINGLE_INTEGER });
-                var chrono = ChoiceItemType.of(BuiltInAtomicType.DATE_TIME, BuiltInAtomicType.DATE, BuiltInAtomicType.TIME, BuiltInAtomicType.G_YEAR,
-                    BuiltInAtomicType.G_YEAR_MONTH, BuiltInAtomicType.G_MONTH, BuiltInAtomicType.G_MONTH_DAY, BuiltInAtomicType.G_DAY);
-                var any = AnyItemType.INSTANCE;
-                register("slice", 1, 4, e => e.populate(() => new Slice(), any, STAR, 0).arg(0, any, STAR, null)
-                    .arg(1, BuiltInAtomicType.INTEGER, OPT, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null).arg(3, BuiltInAtomicType.INTEGER, OPT, null));
-                register("replicate", 2, e => e.populate(() => new Replicate(), any, STAR, 0).arg(0, any, STAR, null).arg(1, BuiltInAtomicType.NON_NEGATIVE_INTEGER, ONE, null));
-                register("take-while", 1, 2, e => e.populate(() => new TakeWhile(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, predicate2, ONE, null));
-                register("subsequence-where", 1, 3, e => e.populate(() => new SubsequenceWhere(), any, STAR, LATE).arg(0, any, STAR, null)
-                    .arg(1, predicate2, OPT, null).arg(2, predicate2, OPT, null));
-                register("some", 1, 2, e => e.populate(() => new SomeFn(), BuiltInAtomicType.BOOLEAN, ONE, LATE).arg(0, any, STAR, BooleanValue.FALSE).arg(1, predicate2, OPT, null));
-                register("do-until", 3, e => e.populate(() => new DoUntilFn(), any, STAR, 0).arg(0, any, STAR, null).arg(1, valueAction, ONE, null).arg(2, valuePredicate, ONE, null));
-                register("trunk", 1, e => e.populate(() => new Trunk(), any, STAR, 0).arg(0, any, STAR, EmptySequence.INSTANCE));
-                register("insert-separator", 2, e => e.populate(() => new InsertSeparator(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, any, STAR, null));
-                register("sort-with", 2, e => e.populate(() => new SortWith(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, comparator, PLUS, null));
-                register("sort-by", 2, e => e.populate(() => new SortBy(), any, STAR, LATE).arg(0, any, STAR, null).arg(1, SortBy.sortKeyRecord, STAR, null));
-                register("contains-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.ContainsSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
-                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
-                register("starts-with-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.StartsWithSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
-                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
-                register("ends-with-subsequence", 2, 3, e => e.populate(() => new SequenceMatching.EndsWithSequence(), BuiltInAtomicType.BOOLEAN, ONE, 0)
-                    .arg(0, any, STAR, null).arg(1, any, STAR, BooleanValue.FALSE).arg(2, compare, OPT, null));
-                register("all-equal", 1, e => e.populate(() => new AllEqual(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY));
-                register("all-equal", 2, e => e.populate(() => new CollatingFunctionFree(), BuiltInAtomicType.BOOLEAN, ONE, 0)
-                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, EMPTY).arg(1, BuiltInAtomicType.STRING, OPT, null));
-                register("atomic-equal", 2, e => e.populate(() => new AtomicEqual(), BuiltInAtomicType.BOOLEAN, ONE, 0)
-                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, ONE, null).arg(1, BuiltInAtomicType.ANY_ATOMIC, ONE, null));
-                register("char", 1, e => e.populate(() => new CharFn(), BuiltInAtomicType.STRING, ONE, 0)
-                    .arg(0, LocalUnionType.of(BuiltInAtomicType.STRING, BuiltInAtomicType.POSITIVE_INTEGER), ONE, null));
-                register("decode-from-uri", 1, e => e.populate(() => new DecodeFromURI(), BuiltInAtomicType.STRING, ONE, 0).arg(0, BuiltInAtomicType.STRING, OPT, null));
-                register("build-uri", 1, 2, e => e.populate(() => new BuildURI(), BuiltInAtomicType.STRING, ONE, 0)
-                    .arg(0, BuildURI.uriStructureRecord, ONE, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null));
-                register("concat", 1, e => e.populate(() => new Concat(), BuiltInAtomicType.STRING, ONE, SEQV).arg(0, BuiltInAtomicType.ANY_ATOMIC, STAR, null));
-                register("op", 1, e => e.populate(() => new OpFn(), new SpecificFunctionType(new[] { SequenceType.ANY_SEQUENCE, SequenceType.ANY_SEQUENCE, SequenceType.ANY_SEQUENCE }), ONE, LATE)
-                    .arg(0, BuiltInAtomicType.STRING, ONE, null));
-                register("partial-apply", 2, e => e.populate(() => new PartialApplyFn(), AnyFunctionType.INSTANCE, ONE, LATE).arg(0, AnyFunctionType.INSTANCE, ONE, null)
-                    .arg(1, new MapType(BuiltInAtomicType.POSITIVE_INTEGER, SequenceType.ANY_SEQUENCE), ONE, null));
-                var key = new SpecificFunctionType(new[] { SequenceType.SINGLE_ITEM, SequenceType.ATOMIC_SEQUENCE });
-                foreach (string name in new[] { "highest", "lowest" })
-                {
-                    register(name, 1, 3, e => e.populate(() => new HighestOrLowest(), any, STAR, LATE).arg(0, any, STAR, null)
-                        .arg(1, BuiltInAtomicType.STRING, OPT, null).arg(2, key, OPT, null));
-                }
-                register("parse-integer", 1, 2, e => e.populate(() => new ParseInteger(), BuiltInAtomicType.INTEGER, OPT, 0)
-                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, BuiltInAtomicType.INTEGER, OPT, null));
-                register("unparsed-binary", 1, e => e.populate(() => new UnparsedBinary(), BuiltInAtomicType.BASE64_BINARY, OPT, 520).arg(0, BuiltInAtomicType.STRING, OPT, null));
-                register("hash", 1, 3, e => e.populate(() => new HashFn(), BuiltInAtomicType.HEX_BINARY, OPT, 0)
-                    .arg(0, LocalUnionType.of(BuiltInAtomicType.STRING, BuiltInAtomicType.HEX_BINARY, BuiltInAtomicType.BASE64_BINARY), OPT, null)
-                    .arg(1, BuiltInAtomicType.STRING, OPT, null).arg(2, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(HashFn.getOptionDetails()));
-                register("csv-to-arrays", 1, 2, e => e.populate(() => new CsvToArrays(), new ArrayItemType(SequenceType.SINGLE_STRING), STAR, 0)
-                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(CsvToArrays.OPTION_DETAILS));
-                register("csv-to-xml", 1, 2, e => e.populate(() => new CsvToXml(), NodeKindType.DOCUMENT, OPT, 0)
-                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(CsvToXml.OPTION_DETAILS));
-                register("parse-csv", 1, 2, e => e.populate(() => new ParseCsv(), ParseCsv.RESULT_TYPE, OPT, 0)
-                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(ParseCsv.OPTION_DETAILS));
-                register("html-doc", 1, 2, e => e.populate(() => new HtmlDoc(), NodeKindType.DOCUMENT, OPT, 520)
-                    .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(HtmlDoc.makeOptionsParameter()));
-                register("transitive-closure", 2, e => e.populate(() => new TransitiveClosure(), AnyGNodeType.getInstance(), STAR, 0)
-                    .arg(0, AnyGNodeType.getInstance(), OPT, EmptySequence.INSTANCE)
-                    .arg(1, new SpecificFunctionType(new[] { SequenceType.SINGLE_GNODE, SequenceType.GNODE_SEQUENCE }), ONE, null));
-                register("siblings", 1, e => e.populate(() => new Siblings_1(), AnyGNodeType.getInstance(), STAR, 0).arg(0, AnyGNodeType.getInstance(), OPT, null));
-                register("distinct-ordered-nodes", 0, 1, e => e.populate(() => new DistinctOrderedNodes(), AnyGNodeType.getInstance(), STAR, 0)
-                    .arg(0, AnyGNodeType.getInstance(), STAR, EMPTY));
-                register("in-scope-namespaces", 1, e => e.populate(() => new InScopeNamespacesFn(),
-                    new MapType(LocalUnionType.of(BuiltInAtomicType.NCNAME, InScopeNamespacesFn.EMPTY_STRING_TYPE), BuiltInAtomicType.ANY_URI.one()), ONE, LATE)
-                    .arg(0, NodeKindType.ELEMENT, ONE, null));
-                register("atomic-type-annotation", 1, e => e.populate(() => new AtomicTypeAnnotationFn(), RecordType.SCHEMA_TYPE_RECORD, ONE, 0)
-                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, ONE, null));
-                register("node-type-annotation", 1, e => e.populate(() => new NodeTypeAnnotationFn(), RecordType.SCHEMA_TYPE_RECORD, ONE, 0)
-                    .arg(0, ChoiceItemType.of(NodeKindType.ELEMENT, NodeKindType.ATTRIBUTE), ONE, null));
-                register("schema-type", 1, e => e.populate(() => new SchemaTypeFn(), RecordType.SCHEMA_TYPE_RECORD, OPT, 0).arg(0, BuiltInAtomicType.QNAME, ONE, null));
-                register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
-                register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
-                register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
-                    .arg(0, BuiltInAtomicType.DECIMAL, ONE, null).arg(1, BuiltInAtomicType.DECIMAL, ONE, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null));
-                register("seconds", 1, e => e.populate(() => new SecondsFn(), BuiltInAtomicType.DAY_TIME_DURATION, OPT, 0).arg(0, BuiltInAtomicType.DECIMAL, OPT, null));
-                register("parts-of-dateTime", 1, e => e.populate(() => new PartsOfDateTimeFn(), DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, 0).arg(0, chrono, OPT, EMPTY));
-                register("build-dateTime", 1, e => e.populate(() => new BuildDateTimeFn(), chrono, OPT, 0).arg(0, DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, EMPTY));
-                register("dateTime-record", 0, 7, e => e.populate(() => new DateTimeRecordFn(), DateTimeRecordFn.DATE_TIME_RECORD_ITEM_TYPE, OPT, 0)
-                    .arg(0, BuiltInAtomicType.INTEGER, OPT, null).arg(1, BuiltInAtomicType.INTEGER, OPT, null).arg(2, BuiltInAtomicType.INTEGER, OPT, null)
-                    .arg(3, BuiltInAtomicType.INTEGER, OPT, null).arg(4, BuiltInAtomicType.INTEGER, OPT, null).arg(5, BuiltInAtomicType.DECIMAL, OPT, null)
-                    .arg(6, BuiltInAtomicType.DAY_TIME_DURATION, OPT, null));
-                register("civil-timezone", 1, 2, e => e.populate(() => new CivilTimezoneFn(), BuiltInAtomicType.DAY_TIME_DURATION, ONE, 0)
-                    .arg(0, BuiltInAtomicType.DATE_TIME, ONE, null).arg(1, BuiltInAtomicType.STRING, OPT, null));
-            }
-        }
-
         private static readonly FunctionLibraryList Functions = new FunctionLibraryList();
 
         static Functions40Test()
         {
-            Functions.addFunctionLibrary(new TestSet());
+            Functions.addFunctionLibrary(XPath40FunctionSet.getInstance());
             Functions.addFunctionLibrary(Config.getBuiltInExtensionLibraryList(40));
             Functions.addFunctionLibrary(new ConstructorFunctionLibrary(Config));
         }
@@ -187,7 +90,10 @@ namespace Tests.Functions
             Assert.Equal("255,-12", X("parse-integer('ff', 16), parse-integer(' -12 ')"));
             Assert.Equal("FORG0012", XError("parse-integer('12x')"));
             Assert.Equal("a1bc,,x", X("concat('a', 1, ('b', 'c')), concat(), concat('x')"));
-            Assert.Equal("a,b,a,b,a,b", X("replicate(('a','b'), 3 cast as xs:nonNegativeInteger)"));
+            // 4.0 coercion: an integer relabeled to a derived or union type; a function of fewer parameters where allowed
+            Assert.Equal("a,b,a,b,a,b,A", X("replicate(('a','b'), 3), char(65)"));
+            Assert.Equal("XPTY0004", XError("replicate('a', -1)"));
+            Assert.Equal("a,b", X("take-while(('a','b','c'), function($x) { $x lt 'c' })"));
 
             Assert.Equal("a,b,c", X("take-while(('a','b','c','d','e'), function($x, $p) { $x lt 'd' })"));
             Assert.Equal("c,d,e", X("subsequence-where(('a','b','c','d','e'), function($x, $p) { $x eq 'c' })"));
@@ -230,6 +136,18 @@ namespace Tests.Functions
             Assert.Equal("true", X("atomic-equal(1, 1e0)"));
             Assert.Equal("false", X("atomic-equal('1', 1)"));
             Assert.Equal("true", X("atomic-equal('NaN' cast as xs:double, 'NaN' cast as xs:double)"));
+
+            Assert.Equal("2,1,NaN", X("duplicate-values((1, 2, 2.0, '1', 2, xs:double('NaN'), 1.0, xs:double('NaN'), 1))"));
+            Assert.Equal("A,B", X("duplicate-values(('a', 'A', 'b', 'B', 'a'), 'http://saxon.sf.net/collation?lang=en;ignore-case=yes')"));
+            Assert.Equal("true,false", X("all-different(('a', 'A', 1, '1')), all-different((1, 2, 1.0))"));
+            Assert.Equal("FOCH0002", XError("all-different('a', 'http://example.com/no-such-collation')"));
+
+            // deep-equal with an options map (4.0)
+            Assert.Equal("true,false", X("deep-equal((1, 2), (2, 1), map { 'ordered': false() }), deep-equal((1, 2), (2, 1))"));
+            Assert.Equal("true,false", X("for $d in parse-xml('<a><b/> <!--c--></a>') return (deep-equal($d, parse-xml('<a><b/></a>'), map { 'whitespace': 'strip' }), "
+                + "deep-equal($d, parse-xml('<a><b/> </a>'), map { 'comments': true() }))"));
+            Assert.Equal("true", X("deep-equal((1, 'A'), (1, 'a'), map { 'items-equal': function($x, $y) { if ($x instance of xs:string) then lower-case($x) eq lower-case($y) else () } })"));
+            Assert.Equal("true,false", X("deep-equal(abs#1, abs#1), deep-equal(abs#1, function($x) { abs($x) })"));
         }
 
         [Fact]
