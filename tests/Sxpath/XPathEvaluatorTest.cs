@@ -2,7 +2,9 @@ using System.IO;
 using System.Linq;
 using System.Xml;
 using Saxon.Hej;
+using Saxon.Eej.functions.registry;
 using Saxon.Hej.@event;
+using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.pull;
 using Saxon.Hej.sxpath;
@@ -121,6 +123,20 @@ namespace Saxon.Tests.Sxpath
             Assert.Equal("XPTY0004", Code("function($x) { $x }(1, 2)"));
             Assert.Equal("XPTY0004", Code("function($x) as xs:string { $x }(1)"));
             Assert.Equal("XPDY0002", Code("function() { . }()"));
+        }
+
+        [Fact]
+        public void EachFunctionLibraryIsReached()
+        {
+            Assert.Equal("3 2 2 3 A", Eval("count(//book), math:sqrt(4), map:size(map { 1 : 2, 3 : 4 }), array:size([1, 2, 3]), upper-case('a')"));
+            XPathEvaluator xpe = Evaluator();
+            xpe.getStaticContext().setXPathLanguageLevel(40);
+            FunctionLibraryList functions = new FunctionLibraryList();
+            functions.addFunctionLibrary(XPath40FunctionSet.getInstance());
+            functions.addFunctionLibrary(Config.makeStandardFunctionLibrary(40));
+            xpe.getStaticContext().setFunctionLibrary(functions);
+            Assert.Equal("C B", Eval("slice(//t, -1, 1, -2)", xpe));
+            Assert.Equal("XPST0017", Code("slice(//t, 2)"));
         }
 
         [Fact]

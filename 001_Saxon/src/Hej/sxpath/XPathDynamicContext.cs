@@ -65,6 +65,18 @@ namespace Saxon.Hej.sxpath
 
         public ErrorReporter getErrorReporter() => contextObject.getController().getErrorReporter();
 
+        /// <summary>The resolver that doc() and other resource requests of the evaluation use.</summary>
+        public void setResourceResolver(JJ_ResourceResolver resolver)
+        {
+            contextObject.getController().setResourceResolver(resolver);
+        }
+
+        /// <summary>The finder that collection() uses in the evaluation.</summary>
+        public void setCollectionFinder(CollectionFinder finder)
+        {
+            contextObject.getController().setCollectionFinder(finder);
+        }
+
         /// <summary>Report XPDY0002 for the first of the declared variables that has no value.</summary>
         internal void checkExternalVariables(int numberOfExternalVariables)
         {
