@@ -1,17 +1,15 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej;
 using Saxon.Hej.@event;
-using Saxon.Hej.expr;
-using Saxon.Hej.functions.registry;
-using Saxon.Hej.om;
-using Saxon.Hej.trans;
-using Saxon.Hej.tree.iter;
-using Saxon.Hej.tree.tiny;
-using Saxon.Hej.value;
-using Saxon.Hej.type;
 using Saxon.Hej.expr.parser;
+using Saxon.Hej.om;
+using Saxon.Hej.sxpath;
+using Saxon.Hej.trans;
+using Saxon.Hej.tree.tiny;
+using Saxon.Hej.type;
 using Xunit;
 
 namespace Saxon.Tests.Functions
@@ -27,70 +25,38 @@ namespace Saxon.Tests.Functions
             return b.getCurrentRoot();
         }
 
-        internal static XPathContext Focus(Item item)
+        /// <summary>The result items joined by ","; a node other than a document node shown as name=value.</summary>
+        internal static string X(string xpath, Item context = null, Controller controller = null)
         {
-            XPathContextMajor c = new Controller(Config).newXPathContext();
-            if (item != null)
-            {
-                c.setCurrentIterator(new ManualIterator(item));
-            }
-            return c;
+            XPathExpression exp = new XPathEvaluator(Config).createExpression(xpath);
+            XPathDynamicContext dc = controller == null ? exp.createDynamicContext(context) : exp.createDynamicContext(controller, context);
+            return string.Join(",", exp.evaluate(dc).Select(i => i is NodeInfo n && n.getNodeKind() != Saxon.Hej.type.Type.DOCUMENT ? n.getDisplayName() + "=" + n.getStringValue() : i.getStringValue()));
         }
 
-        internal static string Fn(XPathContext c, string name, params Sequence[] args)
-        {
-            List<string> parts = new List<string>();
-            SequenceIterator iter = XPath31FunctionSet.getInstance().makeFunction(name, args.Length).call(c, args).iterate();
-            for (Item item; (item = iter.next()) != null;)
-            {
-                parts.Add(item is NodeInfo n && n.getNodeKind() != 9 ? n.getDisplayName() + "=" + n.getStringValue() : item.getStringValue());
-            }
-            return string.Join(",", parts);
-        }
-
-        internal static string ErrorCode(System.Action a) => Assert.Throws<XPathException>(a).getErrorCodeQName().getLocalPart();
-
-        private static NodeInfo Child(NodeInfo n, int i)
-        {
-            SequenceIterator iter = n.iterateChildAxis(null);
-            for (int k = 0; k < i; k++)
-            {
-                iter.next();
-            }
-            return (NodeInfo)iter.next();
-        }
+        internal static string Code(string xpath, Item context = null, Controller controller = null) =>
+            Assert.ThrowsAny<XPathException>(() => X(xpath, context, controller)).getErrorCodeQName().getLocalPart();
 
         [Fact]
         public void NodeAccessorsFollowTheDataModel()
         {
             NodeInfo doc = Parse("<?pi x?><p:a xmlns:p='urn:p' p:b='1' c='2' xml:lang='en-GB'>t<!--c--><d xml:id='i1'/></p:a>", "file:///tmp/n.xml");
-            NodeInfo pi = Child(doc, 0), a = Child(doc, 1), text = Child(a, 0), d = Child(a, 2);
-            NodeInfo b = (NodeInfo)a.iterateAttributeAxis(null).next();
-            XPathContext c = Focus(a);
-            Assert.Equal("p:a|a|urn:p|p:a", Fn(c, "name") + "|" + Fn(c, "local-name") + "|" + Fn(c, "namespace-uri") + "|" + Fn(c, "node-name"));
-            Assert.Equal("p:b|pi|pi|", Fn(c, "name", b) + "|" + Fn(c, "node-name", pi) + "|" + Fn(c, "local-name", pi) + "|" + Fn(c, "namespace-uri", pi));
-            Assert.Equal("||", Fn(c, "name", text) + "|" + Fn(c, "node-name", text) + "|" + Fn(c, "name", EmptySequence.getInstance()));
-            Assert.Equal("false||", Fn(c, "nilled") + "|" + Fn(c, "nilled", text) + "|" + Fn(c, "nilled", EmptySequence.getInstance()));
-            Assert.Equal("file:///tmp/n.xml|file:///tmp/n.xml|", Fn(c, "base-uri", text) + "|" + Fn(c, "document-uri", doc) + "|" + Fn(c, "document-uri", a));
-            Assert.Equal("t|true|false", Fn(c, "root", text).Trim() + "|" + Fn(c, "has-children") + "|" + Fn(c, "has-children", d));
-            Assert.Equal(Fn(c, "generate-id"), Fn(c, "generate-id", a));
-            Assert.NotEqual(Fn(c, "generate-id", a), Fn(c, "generate-id", d));
-            Assert.Equal("1,5|t|", Fn(c, "data", SequenceExtent.makeSequenceExtent(new List<Item> { b, Int64Value.makeIntegerValue(5) }))
-                + "|" + Fn(c, "string") + "|" + Fn(c, "string", EmptySequence.getInstance()));
-            Assert.Equal("/|/Q{urn:p}a[1]/@Q{urn:p}b|/Q{urn:p}a[1]/Q{}d[1]|/processing-instruction(pi)[1]", Fn(c, "path", doc) + "|" + Fn(c, "path", b) + "|" + Fn(c, "path", d) + "|" + Fn(c, "path", pi));
-
+            Assert.Equal("p:a,a,urn:p,p:a", X("/*/(name(), local-name(), namespace-uri(), node-name())", doc));
+            Assert.Equal("p:b,pi,pi,", X("let $pi := /processing-instruction() return (name(/*/@*[1]), node-name($pi), local-name($pi), namespace-uri($pi))", doc));
+            Assert.Equal(",", X("/*/text()/(name(), node-name()), name(())", doc));
+            Assert.Equal("false", X("/*/(nilled(), nilled(text()), nilled(()))", doc));
+            Assert.Equal("file:///tmp/n.xml,file:///tmp/n.xml", X("base-uri(/*/text()), document-uri(/), document-uri(/*)", doc));
+            Assert.Equal("true,true,false,true,true", X("root(/*/text()) is /, /*/has-children(), has-children(//d), generate-id(/*) eq /*/generate-id(), generate-id(/*) ne generate-id(//d)", doc));
+            Assert.Equal("1,5,t,", X("data((/*/@*[1], 5)), /*/string(), string(())", doc));
+            Assert.Equal("/,/Q{urn:p}a[1]/@Q{urn:p}b,/Q{urn:p}a[1]/Q{}d[1],/processing-instruction(pi)[1]", X("path(/), path(/*/@*[1]), path(//d), path(/processing-instruction())", doc));
             // lang: the nearest xml:lang, a sublanguage matching, case ignored; arity 1 uses the context node.
-            Assert.Equal("true,true,false", Fn(c, "lang", new StringValue("en"), d) + "," + Fn(c, "lang", new StringValue("EN-gb"), d) + "," + Fn(c, "lang", new StringValue("fr")));
-
-            // id: tokens of the values, invalid NCNames ignored; the tree must have a document root.
-            Assert.Equal("d=", Fn(c, "id", new StringValue(" i1 i2 !bad ")));
-            Assert.Equal("d=", Fn(c, "element-with-id", new StringValue("i1"), b));
-            NodeInfo orphan = (NodeInfo)Parse("<r/>", null).iterateChildAxis(null).next();
-            Assert.Equal("XPDY0002", ErrorCode(() => Fn(Focus(null), "name")));
-            Assert.Equal("XPTY0004", ErrorCode(() => Fn(Focus(new StringValue("s")), "local-name")));
-            Assert.Equal("XPTY0004", ErrorCode(() => Fn(Focus(new StringValue("s")), "id", new StringValue("i1"))));
-            Assert.Equal("FOTY0014", ErrorCode(() => Fn(c, "string", XPath31FunctionSet.getInstance().makeFunction("name", 1))));
-            Assert.Equal("FOTY0013", ErrorCode(() => Fn(c, "data", XPath31FunctionSet.getInstance().makeFunction("name", 1))));
+            Assert.Equal("true,true,false", X("lang('en', //d), lang('EN-gb', //d), /*/lang('fr')", doc));
+            // id: tokens of the values, invalid NCNames ignored
+            Assert.Equal("d=,d=", X("/*/id(' i1 i2 !bad '), element-with-id('i1', /*/@*[1])", doc));
+            Assert.Equal("XPDY0002", Code("name()"));
+            Assert.Equal("XPTY0004", Code("'s' ! local-name()"));
+            Assert.Equal("XPTY0004", Code("'s' ! id('i1')"));
+            Assert.Equal("FOTY0014", Code("string(name#1)"));
+            Assert.Equal("FOTY0013", Code("data(name#1)"));
         }
 
         [Fact]
@@ -113,30 +79,23 @@ namespace Saxon.Tests.Functions
             b.endElement();
             b.endDocument();
             b.close();
-            XPathContext c = Focus(b.getCurrentRoot());
-            Assert.Equal("e=", Fn(c, "id", new StringValue("x")));
-            Assert.Equal("refs=y x", Fn(c, "idref", new StringValue("x")));
-            Assert.Equal("refs=y x,refs=z", Fn(c, "idref", SequenceExtent.makeSequenceExtent(new List<Item> { new StringValue(" z "), new StringValue("y") })));
-            Assert.Equal("", Fn(c, "idref", new StringValue("y x")));
+            NodeInfo root = b.getCurrentRoot();
+            Assert.Equal("e=", X("id('x')", root));
+            Assert.Equal("refs=y x", X("idref('x')", root));
+            Assert.Equal("refs=y x,refs=z", X("idref((' z ', 'y'))", root));
+            Assert.Equal("", X("idref('y x')", root));
         }
 
         [Fact]
         public void InnermostOutermostPositionAndLast()
         {
             NodeInfo doc = Parse("<a><b><c/></b><d/></a>", null);
-            NodeInfo a = Child(doc, 0), b = Child(a, 0), c = Child(b, 0), d = Child(a, 1);
-            Sequence nodes = SequenceExtent.makeSequenceExtent(new List<NodeInfo> { d, c, a, b, c });
-            XPathContext ctx = Focus(null);
-            Assert.Equal("c=,d=", Fn(ctx, "innermost", nodes));
-            Assert.Equal("a=", Fn(ctx, "outermost", nodes));
-            Assert.Equal("b=,d=", Fn(ctx, "outermost", SequenceExtent.makeSequenceExtent(new List<NodeInfo> { d, c, b })));
-
-            Assert.Equal("XPDY0002", ErrorCode(() => Fn(ctx, "position")));
-            Assert.Equal("XPDY0002", ErrorCode(() => Fn(ctx, "last")));
-            ctx.trackFocus(nodes.iterate());
-            ctx.getCurrentIterator().next();
-            ctx.getCurrentIterator().next();
-            Assert.Equal("2 of 5", Fn(ctx, "position") + " of " + Fn(ctx, "last"));
+            Assert.Equal("c=,d=", X("innermost((//d, //c, /a, //b, //c))", doc));
+            Assert.Equal("a=", X("outermost((//d, //c, /a, //b, //c))", doc));
+            Assert.Equal("b=,d=", X("outermost((//d, //c, //b))", doc));
+            Assert.Equal("6,9", X("(5 to 9)[position() = 2], (5 to 9)[last()]"));
+            Assert.Equal("XPDY0002", Code("position()"));
+            Assert.Equal("XPDY0002", Code("last()"));
         }
     }
 }

@@ -115,7 +115,8 @@ namespace Saxon.Hej.functions
             }
             catch (XPathException e)
             {
-                throw e.maybeWithErrorCode("FODC0002");
+                // a resource that is not well-formed is FODC0002, not the parser's own error
+                throw e.getErrorCodeQName()?.getLocalPart() == "SXXP0003" ? new XPathException(e.Message, "FODC0002", locator) : e.maybeWithErrorCode("FODC0002");
             }
             catch (UncheckedXPathException e)
             {
