@@ -38,6 +38,8 @@ namespace Saxon.Hej.tree.tiny
         /// <summary>The tree being built, or null before the first event.</summary>
         public TinyTree getTree() => tree;
 
+        public override BuilderMonitor getBuilderMonitor() => new TinyBuilderMonitor(this);
+
         /// <summary>The element whose end tag came last, or null.</summary>
         public TinyNodeImpl getLastCompletedElement() => lastCompletedElement < 0 ? null : (TinyNodeImpl)tree.getNode(lastCompletedElement);
 
