@@ -14,9 +14,29 @@ namespace Saxon.Hej.functions
     /// </summary>
     public class KeyFn : SystemFunction
     {
+        private KeyManager internalManager;
+        private KeyDefinitionSet internalKeySet;
+
+        /// <summary>
+        /// A call of key(name, value, doc) bound to a given key definition set of the key manager, which need not
+        /// be reachable by name (as a key the optimizer makes for a filter expression).
+        /// </summary>
+        public static Expression internalKeyCall(KeyManager km, KeyDefinitionSet keySet, string name, Expression value, Expression doc, RetainedStaticContext rsc)
+        {
+            KeyFn fn = (KeyFn)rsc.getConfiguration().getXSLTFunctionSet(30).makeFunction("key", 3);
+            fn.setRetainedStaticContext(rsc);
+            fn.internalManager = km;
+            fn.internalKeySet = keySet;
+            return fn.makeFunctionCall(Literal.makeLiteral(new StringValue(name)), value, doc);
+        }
+
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             string name = arguments[0].head().getStringValue();
+            if (internalKeySet != null)
+            {
+                return select(internalManager, internalKeySet, (NodeInfo)arguments[2].head(), arguments[1], context);
+            }
             StructuredQName qName;
             try
             {
@@ -29,24 +49,20 @@ namespace Saxon.Hej.functions
             KeyManager manager = getRetainedStaticContext().getPackageData().getKeyManager();
             KeyDefinitionSet keySet = manager.getKeyDefinitionSet(qName)
                 ?? throw new XPathException("No key named " + name + " has been declared", "XTDE1260", context);
-            NodeInfo origin;
-            if (arguments.Length > 2)
-            {
-                origin = (NodeInfo)arguments[2].head();
-            }
-            else
-            {
-                origin = context.getContextItem() as NodeInfo
-                    ?? throw new XPathException("The context item for key() must be a node",
-                        context.getContextItem() == null ? "XTDE1270" : "XPTY0004", context);
-            }
+            return select(manager, keySet, arguments.Length > 2 ? (NodeInfo)arguments[2].head()
+                : context.getContextItem() as NodeInfo ?? throw new XPathException("The context item for key() must be a node",
+                    context.getContextItem() == null ? "XTDE1270" : "XPTY0004", context), arguments[1], context);
+        }
+
+        private static Sequence select(KeyManager manager, KeyDefinitionSet keySet, NodeInfo origin, Sequence values, XPathContext context)
+        {
             NodeInfo root = origin.getRoot();
             if (root.getNodeKind() != Type.DOCUMENT)
             {
                 throw new XPathException("The root of the tree searched by key() must be a document node", "XTDE1270", context);
             }
             List<AtomicValue> sought = new List<AtomicValue>();
-            SequenceIterator iter = arguments[1].iterate();
+            SequenceIterator iter = values.iterate();
             for (Item item; (item = iter.next()) != null;)
             {
                 sought.AddRange(item.atomize());

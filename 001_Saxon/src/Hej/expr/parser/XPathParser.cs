@@ -82,6 +82,14 @@ namespace Saxon.Hej.expr.parser
 
         public CodeInjector getCodeInjector() => codeInjector;
 
+        private int catchDepth;
+
+        /// <summary>The number of catch clauses the expression is parsed within; within one, $err:code and the other error variables are bound.</summary>
+        public void setCatchDepth(int depth)
+        {
+            catchDepth = depth;
+        }
+
         public void setAccelerator(Accelerator accelerator)
         {
             this.accelerator = accelerator;
@@ -352,6 +360,10 @@ namespace Saxon.Hej.expr.parser
             }
             if (level == 0)
             {
+                if (catchDepth > 0 && System.Array.IndexOf(StandardNames.errorVariables, name) >= 0)
+                {
+                    return new DynamicErrorInfo(name.getLocalPart());
+                }
                 return env.bindVariable(name);
             }
             InlineScope scope = inlineScopes[level - 1];
