@@ -58,6 +58,8 @@ namespace Saxon.Tests.Sxpath
             Assert.Equal("B C", Eval("//t except //book[2]/t"));
             Assert.Equal("A", Eval("//book[2]/t | //book[2]/t"));
             Assert.Equal("B", Eval("/*/*[1]/*:t"));
+            // the namespace axis: the xml namespace is always in scope; its node precedes the element's content
+            Assert.Equal("xml B true", Eval("/lib/namespace::*/name(), /lib/namespace::xml/following::t[1], /lib/namespace::xml << /lib/book[1]"));
         }
 
         [Fact]

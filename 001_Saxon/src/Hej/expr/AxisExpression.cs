@@ -148,6 +148,7 @@ namespace Saxon.Hej.expr
                 case AxisInfo.FOLLOWING: return node.iterateFollowingAxis(test);
                 case AxisInfo.FOLLOWING_SIBLING: return node.iterateFollowingSiblingAxis(test);
                 case AxisInfo.PARENT: return node.iterateParentAxis(test);
+                case AxisInfo.NAMESPACE: return node.iterateNamespaceAxis(test);
                 case AxisInfo.PRECEDING: return node.iteratePrecedingAxis(test);
                 case AxisInfo.PRECEDING_SIBLING: return node.iteratePrecedingSiblingAxis(test);
                 case AxisInfo.SELF: return node.iterateSelfAxis(test);

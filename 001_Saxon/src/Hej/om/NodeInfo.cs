@@ -87,6 +87,10 @@ namespace Saxon.Hej.om
         /// <summary>All the in-scope namespaces of an element, or null for other kinds.</summary>
         NamespaceMap getAllNamespaces();
 
+        /// <summary>The namespace nodes of an element that satisfy the predicate; nothing for other kinds.</summary>
+        SequenceIterator iterateNamespaceAxis(NodePredicate predicate) =>
+            getNodeKind() == type.Type.ELEMENT ? tree.util.NamespaceNode.makeIterator(this, predicate) : tree.iter.EmptyIterator.INSTANCE;
+
         bool isId() => false;
 
         bool isIdref() => false;
