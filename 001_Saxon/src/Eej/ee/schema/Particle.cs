@@ -2,7 +2,6 @@ using Saxon.Ejava.io;
 using Saxon.Ejava.lang;
 
 namespace Saxon.Eej.ee.schema {
-    using InscopeNamespaceResolver = Saxon.Hej.expr.parser.InscopeNamespaceResolver;
     using StaticProperty = Saxon.Hej.expr.StaticProperty;
     using BigInteger = Saxon.Ejava.math.BigInteger;
     using FunctionItem = Saxon.Hej.om.FunctionItem;

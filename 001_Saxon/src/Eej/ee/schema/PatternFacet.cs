@@ -7,7 +7,6 @@ namespace Saxon.Eej.ee.schema {
     using StringCollator = Saxon.Hej.lib.StringCollator;
     using ValidationFailure = Saxon.Hej.type.ValidationFailure;
     using XPathContext = Saxon.Hej.expr.XPathContext;
-    using Comparison = Saxon.Hej.expr.sort.Comparison;
     using SimpleTypeComparison = Saxon.Hej.expr.sort.SimpleTypeComparison;
     using BooleanValue = Saxon.Hej.value.BooleanValue;
     using EmptySequence = Saxon.Hej.value.EmptySequence;

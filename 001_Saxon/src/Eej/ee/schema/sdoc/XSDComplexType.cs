@@ -4,7 +4,6 @@ using Saxon.Eej.config;
 using Saxon.Eej.ee.expr.sort;
 using Saxon.Eej.ee.schema.sdoc;
 
-using JPattern = Saxon.Hej.expr.flwor.JPattern;
 using QNameTest = Saxon.Hej.pattern.qname.QNameTest;
 
 using Saxon.Ej.Util;
