@@ -160,7 +160,7 @@ namespace Saxon.Eej.config
             {
                 Stream @is;
                 // This stays false if the failure happens before the existence test, which makes
-                // the error code 5.
+                // the error code 3 (not found).
                 bool exists = false;
                 try
                 {
@@ -169,18 +169,18 @@ namespace Saxon.Eej.config
                         filename = new Saxon.Ejava.io.File(new Uri(filename, UriKind.RelativeOrAbsolute)).getPath();
                     }
                     // The existence test comes before opening the file, so a missing file reports
-                    // code 5 and an unreadable one reports code 3.
+                    // code 3 (not found) and an unreadable one reports code 5.
                     exists = new Saxon.Ejava.io.File(filename).exists();
                     @is = System.IO.File.OpenRead(filename);
                     primaryLicense = readLicenseFile(@is);
                     status = AVAILABLE;
                     @is.Close();
                 }
-                catch (Exception e) when (e is System.IO.IOException || e is UriFormatException)
+                catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException || e is UriFormatException)
                 {
                     primaryLicense = null;
                     status = UNAVAILABLE;
-                    throw new LicenseException("Failed to read license file " + filename, exists ? 3 : 5);
+                    throw new LicenseException("Failed to read license file " + filename, exists ? 5 : 3);
                 }
             }
         }
