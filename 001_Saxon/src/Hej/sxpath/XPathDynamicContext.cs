@@ -63,6 +63,12 @@ namespace Saxon.Hej.sxpath
         /// <summary>The XPath context that evaluation uses.</summary>
         public XPathContextMajor getXPathContextObject() => contextObject;
 
+        /// <summary>Set the resolver used for doc() and other resources in this evaluation.</summary>
+        public void setResourceResolver(JJ_ResourceResolver resolver) => contextObject.getController().setResourceResolver(resolver);
+
+        /// <summary>Set the finder used for collection() in this evaluation.</summary>
+        public void setCollectionFinder(CollectionFinder finder) => contextObject.getController().setCollectionFinder(finder);
+
         public ErrorReporter getErrorReporter() => contextObject.getController().getErrorReporter();
 
         /// <summary>Report XPDY0002 for the first of the declared variables that has no value.</summary>

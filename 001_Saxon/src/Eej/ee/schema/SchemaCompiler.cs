@@ -695,7 +695,7 @@ namespace Saxon.Eej.ee.schema
             // The referring override element node itself is passed to the stylesheet as a
             // parameter.
             params1.put(NamespaceUri.NULL.qName("overrideElement"), referrer);
-            NodeInfo tree = overrideTransformer.transform(this, pipelineConfiguration, referrer, input, params1);
+            TreeInfo tree = overrideTransformer.transform(this, pipelineConfiguration, referrer, input, params1);
             return new SchemaDocument(tree);
         }
 

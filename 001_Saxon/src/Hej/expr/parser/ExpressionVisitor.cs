@@ -11,6 +11,7 @@ namespace Saxon.Hej.expr.parser
         private bool optimizeForPatternMatching;
         private bool inliningFunctions;
         private bool suppressWarnings;
+        private type.Schema schemaForTypeChecking;
 
         public ExpressionVisitor(Configuration config)
         {
@@ -33,6 +34,12 @@ namespace Saxon.Hej.expr.parser
         {
             this.staticContext = staticContext;
         }
+
+        /// <summary>The schema whose declarations type checking uses (as when checking the paths of
+        /// identity constraints); null to use the schema components known to the static context.</summary>
+        public type.Schema getSchemaForTypeChecking() => schemaForTypeChecking;
+
+        public void setSchemaForTypeChecking(type.Schema schema) => schemaForTypeChecking = schema;
 
         /// <summary>The edition whose features the compiled code may use: that of the configuration.</summary>
         public string getTargetEdition() => config.getEditionCode();

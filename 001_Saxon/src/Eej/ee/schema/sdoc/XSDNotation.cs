@@ -16,7 +16,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 
         protected internal override void prepareAttributes()
         {
-            notation = new Notation(getSchema().getConfiguration(), this);
+            notation = new Notation(getConfiguration(), this);
 
             AttributeMap atts = attributes();
             string[] permitted = { "id", "name", "public", "system"};
