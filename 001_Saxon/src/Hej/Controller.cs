@@ -25,6 +25,15 @@ namespace Saxon.Hej
         private expr.instruct.GlobalParameterSet globalParameters = new expr.instruct.GlobalParameterSet();
         private Item globalContextItem;
         private bool applyConversionRulesToExternalVariables;
+        private string baseOutputURI;
+
+        /// <summary>The URI against which the href of xsl:result-document is resolved.</summary>
+        public string getBaseOutputURI() => baseOutputURI;
+
+        public void setBaseOutputURI(string uri)
+        {
+            baseOutputURI = uri;
+        }
 
         public Controller(Configuration config)
         {
@@ -61,6 +70,16 @@ namespace Saxon.Hej
         }
 
         public expr.instruct.GlobalParameterSet getGlobalParameters() => globalParameters;
+
+        private TreeModel treeModel = TreeModel.TINY_TREE;
+
+        /// <summary>The kind of tree built for nodes constructed during the execution.</summary>
+        public TreeModel getModel() => treeModel;
+
+        public void setModel(TreeModel model)
+        {
+            treeModel = model;
+        }
 
         /// <summary>The item that is the focus for evaluating global variables, or null.</summary>
         public Item getGlobalContextItem() => globalContextItem;
@@ -182,6 +201,25 @@ namespace Saxon.Hej
         public void setTraceFunctionDestination(Logger destination)
         {
             traceFunctionDestination = destination;
+        }
+
+        private UnparsedTextURIResolver unparsedTextResolver;
+        private int schemaValidationMode = Validation.DEFAULT;
+
+        /// <summary>The resolver asked first for the text read by unparsed-text() and its kin; null if none.</summary>
+        public UnparsedTextURIResolver getUnparsedTextURIResolver() => unparsedTextResolver;
+
+        public void setUnparsedTextURIResolver(UnparsedTextURIResolver resolver)
+        {
+            unparsedTextResolver = resolver;
+        }
+
+        /// <summary>The schema validation (a <see cref="Validation"/> code) applied to source documents of this execution.</summary>
+        public int getSchemaValidationMode() => schemaValidationMode;
+
+        public void setSchemaValidationMode(int mode)
+        {
+            schemaValidationMode = mode;
         }
 
         /// <summary>A new outermost dynamic context for evaluating expressions under this controller.</summary>

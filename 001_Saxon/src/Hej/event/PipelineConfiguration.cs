@@ -17,7 +17,6 @@ namespace Saxon.Hej.@event
         private Dictionary<string, object> components;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
         private Controller controller;
-        private expr.XPathContext xpathContext;
 
         public PipelineConfiguration(Configuration config)
         {
@@ -36,7 +35,7 @@ namespace Saxon.Hej.@event
             parseOptions = p.parseOptions;
             hostLanguage = p.hostLanguage;
             controller = p.controller;
-            xpathContext = p.xpathContext;
+            context = p.context;
             if (p.components != null)
             {
                 components = new Dictionary<string, object>(p.components);
@@ -62,15 +61,13 @@ namespace Saxon.Hej.@event
 
         public bool isXSLT() => hostLanguage == Saxon.Api.HostLanguage.XSLT;
 
-        /// <summary>The controller of the transformation or query the pipeline belongs to; null if none.</summary>
+        /// <summary>The controller of the execution this pipeline belongs to, or null.</summary>
         public Controller getController() => controller;
 
-        public void setController(Controller controller) => this.controller = controller;
-
-        /// <summary>The dynamic context of the instruction writing to the pipeline, if any (used in error reports).</summary>
-        public expr.XPathContext getXPathContext() => xpathContext;
-
-        public void setXPathContext(expr.XPathContext context) => xpathContext = context;
+        public void setController(Controller controller)
+        {
+            this.controller = controller;
+        }
 
         public CopyInformee getCopyInformee() => copyInformee;
 
@@ -131,6 +128,16 @@ namespace Saxon.Hej.@event
         public object getComponent(string name)
         {
             return components != null && components.TryGetValue(name, out object value) ? value : null;
+        }
+
+        private expr.XPathContext context;
+
+        /// <summary>The dynamic context in which the pipeline runs, if known (e.g. for a streamed input).</summary>
+        public expr.XPathContext getXPathContext() => context;
+
+        public void setXPathContext(expr.XPathContext context)
+        {
+            this.context = context;
         }
     }
 }

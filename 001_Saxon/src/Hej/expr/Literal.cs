@@ -10,6 +10,8 @@ namespace Saxon.Hej.expr
     /// <summary>An expression whose value is a constant sequence, known at compile time.</summary>
     public class Literal : Expression
     {
+        public override string getStreamerName() => "Literal";
+
         private readonly GroundedValue value;
 
         protected Literal(GroundedValue value)
@@ -132,6 +134,9 @@ namespace Saxon.Hej.expr
         public override Item evaluateItem(XPathContext context) => value.head();
 
         public override SequenceIterator iterate(XPathContext context) => value.iterate();
+
+        /// <summary>The value, which needs no context.</summary>
+        public SequenceIterator iterate() => value.iterate();
 
         public override bool effectiveBooleanValue(XPathContext context) => value.effectiveBooleanValue();
 

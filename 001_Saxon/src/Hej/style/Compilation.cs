@@ -55,11 +55,6 @@ namespace Saxon.Hej.style
 
         public PrincipalStylesheetModule getPrincipalStylesheetModule() => principalModule;
 
-        public void setPrincipalStylesheetModule(PrincipalStylesheetModule module)
-        {
-            principalModule = module;
-        }
-
         /// <summary>Compile the package whose principal module the source holds; throws the first static error if there were any.</summary>
         public PrincipalStylesheetModule compilePackage(Source source)
         {
@@ -75,6 +70,11 @@ namespace Saxon.Hej.style
                 {
                     principalModule = makeStyleNodeFactory().newPrincipalModule(pack);
                     pack.processAttributes();
+                    if (pack.getLocalPart() == "package")
+                    {
+                        packageData.setPackageName(pack.getAttributeValue(NamespaceUri.NULL, "name"));
+                        packageData.setPackageVersion(new trans.packages.PackageVersion(pack.getAttributeValue(NamespaceUri.NULL, "package-version") ?? "1"));
+                    }
                     packageData.setDefaultMode(pack.getDefaultMode().Equals(Mode.UNNAMED_MODE_NAME) ? null : pack.getDefaultMode());
                     principalModule.preprocess();
                     if (errorCount == 0)
@@ -181,9 +181,21 @@ namespace Saxon.Hej.style
                 {
                     continue;
                 }
-                string useWhen = se.getAttributeValue(se.isInXsltNamespace() ? NamespaceUri.NULL : NamespaceUri.XSLT, "use-when");
                 try
                 {
+                    if (se.isInXsltNamespace())
+                    {
+                        foreach (AttributeInfo att in new List<AttributeInfo>(se.attributes()))
+                        {
+                            string local = att.getNodeName().getLocalPart();
+                            if (att.getNodeName().hasURI(NamespaceUri.NULL) && local.Length > 1 && local[0] == '_')
+                            {
+                                se.addAttribute(new NoNamespaceName(local.Substring(1)), type.BuiltInAtomicType.UNTYPED_ATOMIC,
+                                    new UseWhenStaticContext(this, se).evaluateAvt(att.getValue()), 0, false);
+                            }
+                        }
+                    }
+                    string useWhen = se.getAttributeValue(se.isInXsltNamespace() ? NamespaceUri.NULL : NamespaceUri.XSLT, "use-when");
                     if (useWhen != null && !ExpressionTool.effectiveBooleanValue(new UseWhenStaticContext(this, se).evaluate(useWhen).iterate()))
                     {
                         kid.delete();

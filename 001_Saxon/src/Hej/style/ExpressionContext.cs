@@ -22,8 +22,6 @@ namespace Saxon.Hej.style
             this.attributeName = attributeName;
         }
 
-        public StyleElement getStyleElement() => element;
-
         public Configuration getConfiguration() => element.getConfiguration();
 
         public PackageData getPackageData() => element.getPackageData();
@@ -53,7 +51,17 @@ namespace Saxon.Hej.style
         /// <summary>A reference to the variable in scope at the element; XPST0008 if none is.</summary>
         public Expression bindVariable(StructuredQName qName)
         {
-            SourceBinding binding = element.bindVariable(qName);
+            SourceBinding binding = element.bindLocalVariable(qName);
+            if (binding == null && element.bindImplicitVariable(qName) is Expression implicitReference)
+            {
+                return implicitReference;
+            }
+            binding ??= element.getPrincipalStylesheetModule().getGlobalVariableBinding(qName);
+            if (binding == null && element.getPrincipalStylesheetModule().getUsedComponent(new SymbolicName(StandardNames.XSL_VARIABLE, qName))?.getActor()
+                is expr.instruct.GlobalVariable used)
+            {
+                return new GlobalVariableReference(used);
+            }
             if (binding == null)
             {
                 throw new XPathException("Variable " + qName.getDisplayName() + " has not been declared (or its declaration is not in scope)", "XPST0008", element.allocateLocation()).asStaticError();

@@ -20,9 +20,12 @@ namespace Saxon.Hej.style
         private readonly Dictionary<StructuredQName, ComponentDeclaration> templateIndex = new Dictionary<StructuredQName, ComponentDeclaration>();
         private readonly Dictionary<SymbolicName.F, ComponentDeclaration> functionIndex = new Dictionary<SymbolicName.F, ComponentDeclaration>();
         private readonly Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)> attributeSets = new Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)>();
+        private readonly Dictionary<NamespaceUri, (string prefix, NamespaceUri uri, int precedence)> namespaceAliases = new Dictionary<NamespaceUri, (string, NamespaceUri, int)>();
         private FunctionLibraryList functionLibrary;
+        private readonly List<(StylesheetPackage package, List<XSLAccept> accepts)> usedPackages = new List<(StylesheetPackage, List<XSLAccept>)>();
+        private readonly List<XSLAccept> exposes = new List<XSLAccept>();
 
-        public PrincipalStylesheetModule(XSLPackage node) : base(node, null)
+        public PrincipalStylesheetModule(XSLPackage node) : base(node)
         {
         }
 
@@ -36,8 +39,6 @@ namespace Saxon.Hej.style
 
         public RuleManager getRuleManager() => getStylesheetPackage().getRuleManager();
 
-        public List<ComponentDeclaration> getTopLevel() => topLevel;
-
         /// <summary>The functions that calls in the stylesheet bind to: the XPath and XSLT functions, constructor functions, and the stylesheet's own.</summary>
         public FunctionLibraryList getFunctionLibrary()
         {
@@ -47,7 +48,7 @@ namespace Saxon.Hej.style
                 int version = getCompilation().getCompilerInfo().getXsltVersion();
                 functionLibrary = config.makeStandardFunctionLibrary(version >= 40 ? 40 : 31);
                 functionLibrary.addFunctionLibrary(config.getXSLTFunctionSet(version));
-                functionLibrary.addFunctionLibrary(new StylesheetFunctionLibrary(this, true));
+                functionLibrary.addFunctionLibrary(new StylesheetFunctionLibrary(this));
             }
             return functionLibrary;
         }
@@ -192,7 +193,102 @@ namespace Saxon.Hej.style
         /// <summary>The xsl:function with this name and arity, or null.</summary>
         public XSLFunction getFunction(SymbolicName.F name) => functionIndex.TryGetValue(name, out ComponentDeclaration d) ? (XSLFunction)d.getSourceElement() : null;
 
-        public IEnumerable<ComponentDeclaration> getFunctionDeclarations() => functionIndex.Values;
+
+        // ---- packages ----
+
+        /// <summary>Use a library package, with the xsl:accept elements that say which of its components are seen here.</summary>
+        public void addUsedPackage(StylesheetPackage package, List<XSLAccept> accepts)
+        {
+            usedPackages.Add((package, accepts));
+        }
+
+        /// <summary>A public (or final) component of a used package that its xsl:accept elements do not hide, or null.</summary>
+        public Component getUsedComponent(SymbolicName name)
+        {
+            foreach ((StylesheetPackage package, List<XSLAccept> accepts) in usedPackages)
+            {
+                Component c = package.getComponent(name);
+                if (c != null && (c.getVisibility() == Visibility.PUBLIC || c.getVisibility() == Visibility.FINAL) && accepted(accepts, name))
+                {
+                    return c;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The public (or final) stylesheet function of a used package with the name and arity, or null.</summary>
+        public XSLFunction getUsedFunction(SymbolicName.F name)
+        {
+            foreach ((StylesheetPackage package, List<XSLAccept> accepts) in usedPackages)
+            {
+                foreach (FunctionLibrary lib in package.getFunctionLibrary()?.getLibraryList() ?? new List<FunctionLibrary>())
+                {
+                    if (lib is StylesheetFunctionLibrary s && s.getStylesheetModule().getFunction(name) is XSLFunction f
+                        && (f.getVisibility() == Visibility.PUBLIC || f.getVisibility() == Visibility.FINAL) && accepted(accepts, name))
+                    {
+                        return f;
+                    }
+                }
+            }
+            return null;
+        }
+
+        private static bool accepted(List<XSLAccept> accepts, SymbolicName name)
+        {
+            for (int i = accepts.Count - 1; i >= 0; i--)
+            {
+                if (accepts[i].getVisibilityOf(name.getComponentKind(), name.getComponentName()) is Visibility v)
+                {
+                    return v != Visibility.HIDDEN;
+                }
+            }
+            return true;
+        }
+
+        public void addExpose(XSLAccept expose)
+        {
+            exposes.Add(expose);
+        }
+
+        /// <summary>The visibility of one of the package's own components: as declared, else as xsl:expose says, else private.</summary>
+        public Visibility getVisibility(int kind, StructuredQName name, Visibility? declared)
+        {
+            if (declared != null)
+            {
+                return declared.Value;
+            }
+            for (int i = exposes.Count - 1; i >= 0; i--)
+            {
+                if (exposes[i].getVisibilityOf(kind, name) is Visibility v)
+                {
+                    return v;
+                }
+            }
+            return Visibility.PRIVATE;
+        }
+
+        // ---- namespace aliases ----
+
+        /// <summary>Record an xsl:namespace-alias; of two for one namespace, the higher precedence wins (equal precedence, XTSE0810).</summary>
+        public void addNamespaceAlias(ComponentDeclaration decl, NamespaceUri stylesheetUri, string resultPrefix, NamespaceUri resultUri)
+        {
+            if (namespaceAliases.TryGetValue(stylesheetUri, out var other))
+            {
+                if (other.precedence == decl.getPrecedence() && !other.uri.Equals(resultUri))
+                {
+                    decl.getSourceElement().compileError("Conflicting namespace aliases for " + stylesheetUri, "XTSE0810");
+                }
+                if (other.precedence > decl.getPrecedence())
+                {
+                    return;
+                }
+            }
+            namespaceAliases[stylesheetUri] = (resultPrefix, resultUri, decl.getPrecedence());
+        }
+
+        /// <summary>The prefix and namespace that literal result elements in the namespace are output with, or null if it has no alias.</summary>
+        public (string prefix, NamespaceUri uri)? getNamespaceAlias(NamespaceUri uri) =>
+            namespaceAliases.TryGetValue(uri, out var a) ? (a.prefix, a.uri) : ((string, NamespaceUri)?)null;
 
         // ---- attribute sets ----
 

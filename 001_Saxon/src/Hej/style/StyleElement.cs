@@ -59,8 +59,6 @@ namespace Saxon.Hej.style
 
         public StylesheetPackage getPackageData() => compilation.getPackageData();
 
-        public StylesheetPackage getContainingPackage() => compilation.getPackageData();
-
         public PrincipalStylesheetModule getPrincipalStylesheetModule() => compilation.getPrincipalStylesheetModule();
 
         /// <summary>Record an error found while building the element, to be reported when (and if) the circumstances say.</summary>
@@ -435,7 +433,7 @@ namespace Saxon.Hej.style
                 StructuredQName attName = att?.getNodeName().getStructuredQName();
                 Expression exp = ExpressionTool.make(expression, getStaticContext(attName), 0, Tokenizer.END_OF_INPUT, null);
                 exp.setRetainedStaticContext(makeRetainedStaticContext());
-                return exp;
+                return bindCurrentItem(exp);
             }
             catch (XPathException e)
             {
@@ -452,6 +450,13 @@ namespace Saxon.Hej.style
                 ExpressionContext env = getStaticContext(new StructuredQName("", NamespaceUri.NULL, attributeName));
                 Pattern p = (Pattern)getConfiguration().newExpressionParser("PATTERN", false, env).parse(pattern, 0, Tokenizer.END_OF_INPUT, env);
                 ExpressionTool.setDeepRetainedStaticContext(p, makeRetainedStaticContext());
+                List<Operand> calls = findCurrentCalls(p);
+                if (calls.Count > 0)
+                {
+                    LocalVariableBinding current = new LocalVariableBinding(new StructuredQName("saxon", NamespaceUri.SAXON, "current"), SequenceType.SINGLE_ITEM);
+                    calls.ForEach(o => o.setChildExpression(new LocalVariableReference(current)));
+                    p = new PatternThatSetsCurrent(p, current);
+                }
                 p.setLocation(allocateLocation());
                 return p;
             }
@@ -462,12 +467,52 @@ namespace Saxon.Hej.style
             }
         }
 
+        /// <summary>The expression with its calls on current() bound to a variable holding the context item outside it.</summary>
+        private Expression bindCurrentItem(Expression exp)
+        {
+            if (exp.isCallOn(typeof(functions.Current)))
+            {
+                return new ContextItemExpression();
+            }
+            List<Operand> calls = findCurrentCalls(exp);
+            if (calls.Count == 0)
+            {
+                return exp;
+            }
+            LetExpression let = new LetExpression();
+            let.setVariableQName(new StructuredQName("saxon", NamespaceUri.SAXON, "current"));
+            let.setRequiredType(SequenceType.SINGLE_ITEM);
+            let.setSequence(new ContextItemExpression());
+            calls.ForEach(o => o.setChildExpression(new LocalVariableReference(let)));
+            let.setAction(exp);
+            let.setRetainedStaticContext(makeRetainedStaticContext());
+            return let;
+        }
+
+        /// <summary>The operands within the expression whose child is a call on current().</summary>
+        private static List<Operand> findCurrentCalls(Expression exp)
+        {
+            List<Operand> calls = new List<Operand>();
+            foreach (Operand o in exp.operands())
+            {
+                if (o.getChildExpression().isCallOn(typeof(functions.Current)))
+                {
+                    calls.Add(o);
+                }
+                else
+                {
+                    calls.AddRange(findCurrentCalls(o.getChildExpression()));
+                }
+            }
+            return calls;
+        }
+
         /// <summary>Make the expression for an attribute value template.</summary>
         public Expression makeAttributeValueTemplate(string avt, AttributeInfo att)
         {
             try
             {
-                return AttributeValueTemplate.make(avt, getStaticContext(att.getNodeName().getStructuredQName()));
+                return bindCurrentItem(AttributeValueTemplate.make(avt, getStaticContext(att.getNodeName().getStructuredQName())));
             }
             catch (XPathException e)
             {
@@ -520,23 +565,43 @@ namespace Saxon.Hej.style
         /// The declaration a variable reference here binds to: a preceding sibling xsl:variable or
         /// xsl:param of this element or of an ancestor, or else a global variable; null if none.
         /// </summary>
-        public SourceBinding bindVariable(StructuredQName qName)
+        public SourceBinding bindVariable(StructuredQName qName) => bindLocalVariable(qName) ?? getPrincipalStylesheetModule()?.getGlobalVariableBinding(qName);
+
+        /// <summary>The local xsl:variable or xsl:param in scope here with this name, or null.</summary>
+        public SourceBinding bindLocalVariable(StructuredQName qName)
         {
             for (NodeImpl n = this; n != null && !(n is XSLModuleRoot); n = n.rawParent)
             {
+                if (n.rawParent is XSLModuleRoot)
+                {
+                    break;
+                }
                 for (NodeImpl sib = n.getPreviousSibling(); sib != null; sib = sib.getPreviousSibling())
                 {
-                    if (sib is XSLGeneralVariable v && !(sib is XSLWithParam) && v.getSourceBinding().getVariableQName().Equals(qName))
+                    if (sib is XSLGeneralVariable v && !(sib is XSLWithParam) && qName.Equals(v.getVariableQName()))
                     {
                         return v.getSourceBinding();
                     }
                 }
-                if (n.rawParent is XSLModuleRoot && n is XSLGeneralVariable)
+            }
+            return null;
+        }
+
+        /// <summary>A reference to a variable an enclosing element declares implicitly ($value in xsl:accumulator-rule), or null.</summary>
+        public Expression bindImplicitVariable(StructuredQName qName)
+        {
+            foreach (StyleElement s in ancestorsOrSelf())
+            {
+                if (s is XSLAccumulatorRule r && qName.hasURI(NamespaceUri.NULL) && qName.getLocalPart() == "value")
                 {
-                    break;
+                    return new LocalVariableReference(r.getValueBinding());
+                }
+                if (s is XSLCatch && System.Array.IndexOf(StandardNames.errorVariables, qName) is int i && i >= 0 && i < 6)
+                {
+                    return new CatchErrorVariable(qName.getLocalPart());
                 }
             }
-            return getPrincipalStylesheetModule()?.getGlobalVariableBinding(qName);
+            return null;
         }
 
         // ---- validation ----
@@ -639,7 +704,7 @@ namespace Saxon.Hej.style
         /// <summary>Check that the element is a top-level declaration (a child of the module root), reporting the error code otherwise.</summary>
         public void checkTopLevel(string errorCode, bool allowOverride)
         {
-            if (!(getParent() is XSLModuleRoot))
+            if (!(getParent() is XSLModuleRoot) && !(allowOverride && getParent() is XSLOverride))
             {
                 compileError("Element " + getDisplayName() + " must be top-level (a child of xsl:stylesheet, xsl:transform or xsl:package)", errorCode);
             }
@@ -688,6 +753,29 @@ namespace Saxon.Hej.style
             }
             compileErrorInAttribute("Attribute " + attributeName + " requires XSLT 4.0 to be enabled", "XTSE0090", attributeName);
             return false;
+        }
+
+        /// <summary>The accumulators named in a use-accumulators attribute (#all for all of them); XTSE3300 for an unknown name.</summary>
+        protected internal ISet<expr.accum.Accumulator> getAccumulators(string names)
+        {
+            expr.accum.AccumulatorRegistry registry = getPackageData().getAccumulatorRegistry();
+            HashSet<expr.accum.Accumulator> set = new HashSet<expr.accum.Accumulator>();
+            foreach (string name in Whitespace.trim(names).Split((char[])null, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (name == "#all")
+                {
+                    set.UnionWith(registry.getAllAccumulators());
+                }
+                else if (registry.getAccumulator(makeQName(name, "XTSE3300", "use-accumulators")) is expr.accum.Accumulator a)
+                {
+                    set.Add(a);
+                }
+                else
+                {
+                    compileError("Unknown accumulator " + name, "XTSE3300");
+                }
+            }
+            return set;
         }
 
         // ---- indexing and compiling ----
@@ -765,6 +853,10 @@ namespace Saxon.Hej.style
                     list.Add(e);
                 }
             }
+            if (list.Exists(e => e is OnEmptyExpr || e is OnNonEmptyExpr))
+            {
+                return new ConditionalBlock(list.ToArray());
+            }
             return list.Count == 0 ? Literal.makeEmptySequence() : list.Count == 1 ? list[0] : new Block(list.ToArray());
         }
 
@@ -776,10 +868,18 @@ namespace Saxon.Hej.style
         protected internal Expression makeSimpleContent(Expression select, Expression separator, Compilation exec, ComponentDeclaration decl)
         {
             Expression content = select ?? compileSequenceConstructor(exec, decl, false);
-            Expression value = getConfiguration().getXPathFunctionSet(31).makeFunction("string-join", 2)
-                .makeFunctionCall(Atomizer.makeAtomizer(content, null), separator ?? new StringLiteral(select == null ? "" : " "));
-            value.setRetainedStaticContext(makeRetainedStaticContext());
-            return value;
+            return makeSystemCall(getConfiguration().getXPathFunctionSet(31), "string-join",
+                Atomizer.makeAtomizer(content, null), separator ?? new StringLiteral(select == null ? "" : " "));
+        }
+
+        /// <summary>A call on a built-in function of the set, bound to the static context of this element.</summary>
+        protected internal Expression makeSystemCall(functions.registry.BuiltInFunctionSet set, string name, params Expression[] args)
+        {
+            functions.SystemFunction f = set.makeFunction(name, args.Length);
+            f.setRetainedStaticContext(makeRetainedStaticContext());
+            Expression call = f.makeFunctionCall(args);
+            call.setRetainedStaticContext(makeRetainedStaticContext());
+            return call;
         }
 
         /// <summary>Give the local variables of a compiled body their slots in the frame (from start), and the parameters of xsl:next-iteration the slots of theirs.</summary>
@@ -820,11 +920,11 @@ namespace Saxon.Hej.style
             return v;
         }
 
-        private Expression makeTextValueTemplate(string text)
+        protected internal Expression makeTextValueTemplate(string text)
         {
             try
             {
-                return AttributeValueTemplate.make(text, getStaticContext());
+                return bindCurrentItem(AttributeValueTemplate.make(text, getStaticContext()));
             }
             catch (XPathException e)
             {

@@ -25,9 +25,11 @@ namespace Saxon.Hej.style
         public StructuredQName getVariableQName() => getSourceBinding().getVariableQName();
 
         /// <summary>True for a top-level declaration.</summary>
-        public virtual bool isGlobal() => getParent() is XSLModuleRoot;
+        public virtual bool isGlobal() => getParent() is XSLModuleRoot || getParent() is XSLOverride;
 
-        public bool isStaticVariable() => isStatic;
+        /// <summary>True for a global variable with saxon:assignable="yes" (the target of saxon:assign).</summary>
+        public bool isAssignable() => isGlobal() && getAttributeValue(NamespaceUri.SAXON, "assignable") is string a
+            && Whitespace.trim(a) is "yes" or "true" or "1";
 
         protected internal override bool mayContainSequenceConstructor() => true;
 
@@ -118,7 +120,8 @@ namespace Saxon.Hej.style
                 if (hasChildNodes())
                 {
                     Expression content = compileSequenceConstructor(exec, decl, false);
-                    value = declared == null ? new DocumentInstr(false, content) : content;
+                    value = declared == null && !(getNumberOfChildren() == 1 && getChildAt(0) is AutoDocumentInhibitor)
+                        ? new DocumentInstr(false, content) : content;
                     value.setLocation(allocateLocation());
                     value.setRetainedStaticContext(makeRetainedStaticContext());
                 }

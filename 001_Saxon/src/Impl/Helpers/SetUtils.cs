@@ -1,19 +1,15 @@
-namespace Saxon.Impl.Helpers
-{
-    using System.Collections.Generic;
+using System.Collections.Generic;
 
-    /// <summary>Java-style set operations on .NET collections.</summary>
-    public static class SetUtils
-    {
-        /// <summary>Add every item to the set; true if the set changed.</summary>
-        public static bool AddAll<T>(ISet<T> set, IEnumerable<T> items)
-        {
-            bool changed = false;
-            foreach (T item in items)
-            {
-                changed |= set.Add(item);
-            }
-            return changed;
+namespace Saxon.Impl.Helpers;
+
+public class SetUtils
+{
+    /// <summary>Adds every item to the set, as Set.addAll does: true if the set changed.</summary>
+    public static bool AddAll<T>(ISet<T> set, IEnumerable<T> extra) {
+        bool changed = false;
+        foreach (var item in extra) {
+            changed |= set.Add(item);
         }
+        return changed;
     }
 }

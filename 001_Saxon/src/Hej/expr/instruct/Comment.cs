@@ -13,11 +13,14 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "comment";
 
-        public override string getStreamerName() => "Comment";
+        public override string getStreamerName() => "SimpleNodeConstructor";
 
         public override int getNodeKind() => Type.COMMENT;
 
-        protected override UnicodeString checkContent(UnicodeString data, XPathContext context)
+        protected override UnicodeString checkContent(UnicodeString data, XPathContext context) => checkContentXSLT(data);
+
+        /// <summary>The comment content made well-formed by the XSLT rules.</summary>
+        public static UnicodeString checkContentXSLT(UnicodeString data)
         {
             string s = data.ToString();
             while (s.Contains("--"))

@@ -27,6 +27,39 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "resultDoc";
 
+        /// <summary>
+        /// Add to the properties the serialization parameters written as attributes of an xsl:output element
+        /// (other than its name): lists of element names and a prefixed method become Clark names, and an
+        /// attribute in a namespace gives a property named {uri}local.
+        /// </summary>
+        public static void processXslOutputElement(om.NodeInfo element, Saxon.Ejava.util.Properties props, XPathContext context)
+        {
+            foreach (om.AttributeInfo att in element.attributes())
+            {
+                om.NodeName name = att.getNodeName();
+                string local = name.getLocalPart(), value = att.getValue();
+                if (!name.getNamespaceUri().isEmpty())
+                {
+                    props.setProperty("{" + name.getURI() + "}" + local, value);
+                    continue;
+                }
+                if (local == "name")
+                {
+                    continue;
+                }
+                if (local == "cdata-section-elements" || local == "suppress-indentation" || (local == "method" && value.Contains(":")))
+                {
+                    List<string> names = new List<string>();
+                    foreach (string token in value.Split(new[] { ' ', '\t', '\r', '\n' }, global::System.StringSplitOptions.RemoveEmptyEntries))
+                    {
+                        names.Add(om.StructuredQName.fromLexicalQName(token, true, 1, element.getAllNamespaces()).getClarkName());
+                    }
+                    value = string.Join(" ", names);
+                }
+                props.setProperty(local, value);
+            }
+        }
+
         public override string getStreamerName() => "ResultDocument";
 
         public Expression getHref() => hrefOp.getChildExpression();
@@ -40,6 +73,15 @@ namespace Saxon.Hej.expr.instruct
         protected internal override int computeCardinality() => StaticProperty.EMPTY;
 
         public override void process(Outputter output, XPathContext context)
+        {
+            Outputter cco = processLeft(context);
+            getContentExpression().process(cco, context);
+            cco.endDocument();
+            cco.close();
+        }
+
+        /// <summary>Open the result document: resolve the href, open the destination and start the document, which the caller then writes and closes.</summary>
+        public Outputter processLeft(XPathContext context)
         {
             if (context.getTemporaryOutputState() != 0)
             {
@@ -64,9 +106,7 @@ namespace Saxon.Hej.expr.instruct
             ComplexContentOutputter cco = new ComplexContentOutputter(r);
             cco.open();
             cco.startDocument(ReceiverOption.NONE);
-            getContentExpression().process(cco, context);
-            cco.endDocument();
-            cco.close();
+            return cco;
         }
 
         public override Expression copy(RebindingMap rebindings)

@@ -9,6 +9,8 @@ using Saxon.Hej.pattern.nodetest;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using System.Collections.Generic;
+using Saxon.Eej.ee.trans;
+using Saxon.Hej.type.gnode;
 namespace Saxon.Eej.ee.stream.adjunct
 {
 	/// <summary>
