@@ -1,6 +1,5 @@
 using System;
 using Saxon.Eej.config;
-using Saxon.Eej.expr.instruct;
 using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;

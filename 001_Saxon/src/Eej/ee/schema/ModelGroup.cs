@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Saxon.Hej;
-using Saxon.Hej.analyze;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
 using Saxon.Hej.str;

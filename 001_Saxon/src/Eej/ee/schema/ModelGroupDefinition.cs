@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Saxon.Eej.config;
-using Saxon.Hej.analyze;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;

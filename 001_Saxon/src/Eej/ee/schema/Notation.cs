@@ -8,7 +8,7 @@ namespace Saxon.Eej.ee.schema {
 	using BooleanValue = Saxon.Hej.value.BooleanValue;
 	using EmptySequence = Saxon.Hej.value.EmptySequence;
 	using Int64Value = Saxon.Hej.value.Int64Value;
-	using ObjectValue = Saxon.Hej.value.ObjectValue;
+	using Saxon.Hej.value;
 	using StringValue = Saxon.Hej.value.StringValue;
 	using FunctionItem = Saxon.Hej.om.FunctionItem;
 	using SimpleUnaryFunction = Saxon.Hej.functions.SimpleUnaryFunction;

@@ -8,12 +8,11 @@ namespace Saxon.Eej.ee.schema {
     using SimpleTypeComparison = Saxon.Hej.expr.sort.SimpleTypeComparison;
     using BooleanValue = Saxon.Hej.value.BooleanValue;
     using EmptySequence = Saxon.Hej.value.EmptySequence;
-    using ObjectValue = Saxon.Hej.value.ObjectValue;
+    using Saxon.Hej.value;
     using StringValue = Saxon.Hej.value.StringValue;
     using FunctionItem = Saxon.Hej.om.FunctionItem;
     using SimpleUnaryFunction = Saxon.Hej.functions.SimpleUnaryFunction;
     using AtomicSequence = Saxon.Hej.om.AtomicSequence;
-    using Facets = Saxon.Hej.type.Facets;
     using SchemaException = Saxon.Hej.type.SchemaException;
     using SimpleType = Saxon.Hej.type.SimpleType;
     using AtomicValue = Saxon.Hej.value.AtomicValue;

@@ -2,7 +2,6 @@ using Saxon.Ejava.io;
 using Saxon.Ejava.lang;
 
 namespace Saxon.Eej.ee.schema {
-    using InscopeNamespaceResolver = Saxon.Hej.expr.parser.InscopeNamespaceResolver;
     using StaticProperty = Saxon.Hej.expr.StaticProperty;
     using BigInteger = Saxon.Ejava.math.BigInteger;
     using FunctionItem = Saxon.Hej.om.FunctionItem;
@@ -14,7 +13,7 @@ namespace Saxon.Eej.ee.schema {
     using Int64Value = Saxon.Hej.value.Int64Value;
     using NumericValue = Saxon.Hej.value.NumericValue;
     using StringValue = Saxon.Hej.value.StringValue;
-    using ObjectValue = Saxon.Hej.value.ObjectValue;
+    using Saxon.Hej.value;
     using EmptySequence = Saxon.Hej.value.EmptySequence;
 
 

@@ -7,7 +7,6 @@ using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.functions;
-using Saxon.Eej.ee.om;
 using Saxon.Eej.ee.validate;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;

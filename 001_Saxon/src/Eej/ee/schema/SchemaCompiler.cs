@@ -23,7 +23,6 @@ using Saxon.Hej.functions;
 using Saxon.Hej.s9api;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
-using Saxon.Hej.utils;
 using Saxon.Impl.Helpers;
 using Saxon.Hej.trace;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Saxon.Eej.config;
-using Saxon.Eej.value;
 using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.s9api;

@@ -1,4 +1,3 @@
-using Saxon.Eej.value;
 using Saxon.Hej.functions;
 using Saxon.Hej.om;
 using Saxon.Hej.type;

@@ -15,7 +15,6 @@ using Saxon.Hej.value;
 
 using Err=Saxon.Hej.trans.Err;
 using Whitespace=Saxon.Hej.value.Whitespace;
-using XmlProcUncheckedException=Saxon.Hej.trans.XmlProcUncheckedException;
 
 using Saxon.Eej.config;
 

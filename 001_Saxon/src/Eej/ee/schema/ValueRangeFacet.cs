@@ -6,7 +6,6 @@ using Saxon.Hej;
 using Saxon.Hej.expr.sort;
 using Saxon.Hej.functions;
 using Saxon.Hej.om;
-using Saxon.Hej.serialize.codenorm;
 using Saxon.Hej.str;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;

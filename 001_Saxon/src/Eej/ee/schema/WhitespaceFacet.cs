@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Saxon.Hej.functions;
 using Saxon.Hej.om;
-using Saxon.Hej.serialize.codenorm;
 using Saxon.Hej.str;
 using Saxon.Hej.type;
 using Saxon.Hej.value;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Saxon.Hej.comparison;
 using Saxon.Hej.expr;
 using Saxon.Hej.functions;
 using Saxon.Hej.lib;

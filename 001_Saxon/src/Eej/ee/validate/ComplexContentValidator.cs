@@ -10,7 +10,6 @@ using Saxon.Hej.@value;
 using Saxon.Ejava.lang;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
-using Saxon.Hej.utils;
 using Saxon.Eej.ee.schema;
 using Saxon.Eej.ee.schema.fsa;
 

@@ -7,7 +7,6 @@ using Saxon.Hej.s9api;
 using Saxon.Hej.trans.rules;
 using Saxon.Hej.tree.jiter;
 using Saxon.Hej.type;
-using Saxon.Hej.utils;
 using Saxon.Ejava.util.function;
 using Saxon.Eej.ee.schema;
 using Saxon.Eej.ee.stream.watch;

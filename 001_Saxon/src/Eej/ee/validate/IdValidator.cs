@@ -16,7 +16,6 @@ using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
 using Saxon.Ejava.lang;
 using Saxon.Ejava.util;
-using Saxon.Jax.xml.transform;
 
 namespace Saxon.Eej.ee.validate
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Saxon.Eej.ee.schema;
 using Saxon.Hej;
-using Saxon.Hej.com;
 using Saxon.Hej.expr.sort;
 using Saxon.Hej.@event;
 using Saxon.Hej.lib;

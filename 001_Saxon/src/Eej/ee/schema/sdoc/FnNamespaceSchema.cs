@@ -9,7 +9,6 @@ using Saxon.Hej.str;
 using Saxon.Hej.type;
 using Saxon.Hej.type.gnode;
 using Saxon.Hej.value;
-using Saxon.Hej.visit;
 
 namespace Saxon.Eej.ee.schema.sdoc;
 

@@ -11,7 +11,6 @@ using Saxon.Hej.trans;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
-using Saxon.Hej.visit;
 
 namespace Saxon.Eej.ee.schema.sdoc;
 

@@ -25,7 +25,6 @@ namespace Saxon.Eej.ee.schema.sdoc {
     using Saxon.Hej.@event;
     using Saxon.Hej.om;
     using Saxon.Hej.type;
-    using Saxon.Hej.util;
     using Saxon.Hej.value;
 
     /// <summary>

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Saxon.Eej.ee.schema.capability;
 using Saxon.Eej.config;
 using Saxon.Ejava.lang;
 using Saxon.Hej.expr;

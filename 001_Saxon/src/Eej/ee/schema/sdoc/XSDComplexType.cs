@@ -1,13 +1,10 @@
 using System;
 
 using Saxon.Eej.config;
-using Saxon.Eej.ee.expr.sort;
 using Saxon.Eej.ee.schema.sdoc;
 
-using JPattern = Saxon.Hej.expr.flwor.JPattern;
 using QNameTest = Saxon.Hej.pattern.qname.QNameTest;
 
-using Saxon.Ej.Util;
 using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
@@ -22,7 +19,6 @@ using Saxon.Hej.trans.rules;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.tree.wrapper;
 using Saxon.Hej.type;
-using Saxon.Hej.type.u;
 using Saxon.Hej.value;
 using Saxon.Ejava.lang;
 using Saxon.Ejava.util;

@@ -4,7 +4,6 @@ using Saxon.Eej.config;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.om;
 using Saxon.Impl.Helpers;
-using Saxon.Eej.query;
 using Saxon.Hej;
 using Saxon.Hej.lib;
 using Saxon.Hej.pattern;

@@ -1,10 +1,8 @@
 using Saxon.Hej.tree.linked;
-using Saxon.Eej.ee.schema.compat;
 using Saxon.Hej.om;
 using Saxon.Hej.value;
 using System;
 using Saxon.Hej.type;
-using Saxon.Feej.Trans;
 using Saxon.Hej.trans;
 namespace Saxon.Eej.ee.schema.sdoc
 {

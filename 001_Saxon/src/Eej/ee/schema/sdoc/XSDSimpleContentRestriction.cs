@@ -4,7 +4,6 @@ using Saxon.Hej.tree.linked;
 using Saxon.Hej.om;
 using Saxon.Hej.value;
 using Saxon.Hej.type;
-using Saxon.Feej.Trans;
 using Saxon.Hej.z;
 using Saxon.Hej.expr;
 using Saxon.Eej.config;

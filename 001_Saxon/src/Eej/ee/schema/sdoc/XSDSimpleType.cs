@@ -1,5 +1,4 @@
 using Saxon.Hej.tree.linked;
-using Saxon.Eej.ee.schema.compat;
 using Saxon.Hej.om;
 using Saxon.Hej.trans;
 using Saxon.Hej.expr;
@@ -9,7 +8,6 @@ using Saxon.Ejava.util;
 using Saxon.Hej.z;
 using Saxon.Hej.lib;
 using Saxon.Hej.type;
-using Saxon.Feej.Trans;
 using Saxon.Eej.config;
 namespace Saxon.Eej.ee.schema.sdoc
 {

@@ -3,7 +3,6 @@ using System;
 using Saxon.Hej.tree.linked;
 using Saxon.Hej.om;
 using Saxon.Hej.type;
-using Saxon.Feej.Trans;
 using Saxon.Hej.z;
 using Saxon.Hej.trans;
 

@@ -5,7 +5,6 @@ using Saxon.Hej.om;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Saxon.Ejava.util;
-using Saxon.Feej.Trans;
 namespace Saxon.Eej.ee.schema.sdoc
 {
     /// <summary>
