@@ -354,6 +354,13 @@ namespace Saxon.Hej
             return null;
         }
 
+        /// <summary>A schema compiler for the processor; schema processing needs a licensed edition.</summary>
+        internal virtual s9api.XsdCompiler makeXsdCompiler(s9api.Processor proc)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
         /// <summary>A new slot manager, for the local variables of an expression or function.</summary>
         public virtual expr.SlotManager makeSlotManager() => new expr.SlotManager();
 
