@@ -13,10 +13,5 @@ namespace Ejava.Extensions
         {
             return MapUtils.Put(map, key, value);
         }
-
-        /// <summary>Java's map.get: the value for the key, or the default when the key is absent.</summary>
-        public static V Get<K, V>(this IDictionary<K, V> map, K key) => MapUtils.Get(map, key);
-
-        public static V GetOrDefault<K, V>(this IDictionary<K, V> map, K key, V defaultValue) => MapUtils.GetOrDefault(map, key, defaultValue);
     }
 }

@@ -82,6 +82,8 @@ namespace Saxon.Hej.type
         /// <summary>The typed value of an element of this type is its string value as xs:untypedAtomic.</summary>
         public AtomicSequence atomize(NodeInfo node) => new UntypedAtomicValue(node.getUnicodeStringValue());
 
+        public ComplexVariety getVariety() => ComplexVariety.MIXED;
+
         public OpenContentVariety getOpenContentMode() => OpenContentVariety.ABSENT;
 
         // Any element and attribute is allowed, any number of times; children get this same type.

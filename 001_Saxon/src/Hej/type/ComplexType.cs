@@ -30,6 +30,8 @@ namespace Saxon.Hej.type
 
         bool hasAssertions();
 
+        ComplexVariety getVariety();
+
         OpenContentVariety getOpenContentMode();
 
         /// <summary>The type of child elements with the given name, or null if the content model allows none.</summary>

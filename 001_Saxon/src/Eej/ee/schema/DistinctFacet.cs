@@ -102,7 +102,7 @@ public class DistinctFacet : Facet
         {
             "class" => new StringValue(getName()),
             "implementation" => new ObjectValue<DistinctFacet>(facet),
-            "value" => StringValue.makeUStringValue(getValue()),
+            "value" => StringValue.makeStringValue(getValue()),
             "fixed" => BooleanValue.get(isFixed()),
             _ => (Sequence)EmptySequence.INSTANCE,
         }));

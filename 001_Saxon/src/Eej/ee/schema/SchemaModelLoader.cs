@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ejava.Extensions;
 using Saxon.Eej.config;
 using Saxon.Eej.ee.schema.sdoc;
 using Saxon.Ejava.lang;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ejava.Extensions;
 using Saxon.Eej.ee.schema;
 using Saxon.Hej;
 using Saxon.Hej.expr.instruct;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ejava.Extensions;
 using System.Linq;
 using Saxon.Ejava.util;
 

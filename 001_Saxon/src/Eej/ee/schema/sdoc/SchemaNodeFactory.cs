@@ -8,7 +8,7 @@ using Saxon.Hej.tree.linked;
 using Saxon.Hej.type;
 using Saxon.Impl.Helpers;
 using System.Collections.Generic;
-using Ejava.Extensions;
+using Saxon.Ejava.util;
 
 namespace Saxon.Eej.ee.schema.sdoc;
 

@@ -1,4 +1,4 @@
-using Ejava.Extensions;
+using Saxon.Ejava.util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
