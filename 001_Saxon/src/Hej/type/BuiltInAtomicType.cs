@@ -243,6 +243,17 @@ namespace Saxon.Hej.type
             return false;
         }
 
+        /// <summary>Check at compile time that an expression giving the content of an element of a simple
+        /// type can be valid: it must construct no child elements (the expression checks its own content).
+        /// The content of an attribute is atomized, so any expression may give it.</summary>
+        public static void analyzeContentExpression(SimpleType simpleType, expr.Expression expression, int kind)
+        {
+            if (kind == Type.ELEMENT)
+            {
+                expression.checkPermittedContents(simpleType, true);
+            }
+        }
+
         /// <summary>True for item types whose values compare as strings under the codepoint collation: xs:string and its subtypes, xs:anyURI, xs:untypedAtomic.</summary>
         public static bool isStringLike(ItemType type)
         {
