@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ejava.Extensions;
 using Saxon.Eej.ee.schema;
 using Saxon.Hej;
 using Saxon.Hej.expr.instruct;
@@ -16,7 +15,6 @@ using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
 using Saxon.Ejava.lang;
 using Saxon.Ejava.util;
-using Saxon.Jax.xml.transform;
 
 namespace Saxon.Eej.ee.validate
 {
