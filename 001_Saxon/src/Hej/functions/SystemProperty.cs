@@ -36,9 +36,9 @@ namespace Saxon.Hej.functions
             "version" => "3.0",
             "xpath-version" => "3.1",
             "xsd-version" => config.getXsdVersion() == Configuration.XSD11 ? "1.1" : "1.0",
-            "is-schema-aware" or "supports-streaming" => "no",
+            "is-schema-aware" or "supports-streaming" or "supports-dynamic-evaluation" => "no",
             "supports-serialization" or "supports-backwards-compatibility" or "supports-namespace-axis"
-                or "supports-dynamic-evaluation" or "supports-higher-order-functions" => "yes",
+                or "supports-higher-order-functions" => "yes",
             _ => ""
         };
     }

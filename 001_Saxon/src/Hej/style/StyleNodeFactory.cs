@@ -102,6 +102,7 @@ namespace Saxon.Hej.style
                 case "decimal-format": return new XSLDecimalFormat();
                 case "document": return new XSLDocument();
                 case "element": return new XSLElement();
+                case "evaluate": return new XSLEvaluate();
                 case "expose": return new XSLExpose();
                 case "fallback": return new XSLFallback();
                 case "for-each": return new XSLForEach();

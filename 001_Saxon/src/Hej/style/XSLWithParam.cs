@@ -17,7 +17,7 @@ namespace Saxon.Hej.style
         public bool isTunnelParam() => tunnel;
 
         protected internal override bool isPermittedChild(StyleElement parent) =>
-            parent is XSLApplyTemplates || parent is XSLCallTemplate || parent is XSLApplyImports || parent is XSLNextMatch || parent is XSLNextIteration;
+            parent is XSLApplyTemplates || parent is XSLEvaluate || parent is XSLCallTemplate || parent is XSLApplyImports || parent is XSLNextMatch || parent is XSLNextIteration;
 
         public override void validate(ComponentDeclaration decl)
         {
