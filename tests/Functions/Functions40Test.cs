@@ -14,6 +14,7 @@ using Saxon.Hej.functions.registry;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
+using Saxon.Hej.type.gnode;
 using Saxon.Hej.value;
 using Xunit;
 
@@ -80,6 +81,31 @@ namespace Tests.Functions
                 register("parse-integer", 1, 2, e => e.populate(() => new ParseInteger(), BuiltInAtomicType.INTEGER, OPT, 0)
                     .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, BuiltInAtomicType.INTEGER, OPT, null));
                 register("unparsed-binary", 1, e => e.populate(() => new UnparsedBinary(), BuiltInAtomicType.BASE64_BINARY, OPT, 520).arg(0, BuiltInAtomicType.STRING, OPT, null));
+                register("hash", 1, 3, e => e.populate(() => new HashFn(), BuiltInAtomicType.HEX_BINARY, OPT, 0)
+                    .arg(0, LocalUnionType.of(BuiltInAtomicType.STRING, BuiltInAtomicType.HEX_BINARY, BuiltInAtomicType.BASE64_BINARY), OPT, null)
+                    .arg(1, BuiltInAtomicType.STRING, OPT, null).arg(2, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(HashFn.getOptionDetails()));
+                register("csv-to-arrays", 1, 2, e => e.populate(() => new CsvToArrays(), new ArrayItemType(SequenceType.SINGLE_STRING), STAR, 0)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(CsvToArrays.OPTION_DETAILS));
+                register("csv-to-xml", 1, 2, e => e.populate(() => new CsvToXml(), NodeKindType.DOCUMENT, OPT, 0)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(CsvToXml.OPTION_DETAILS));
+                register("parse-csv", 1, 2, e => e.populate(() => new ParseCsv(), ParseCsv.RESULT_TYPE, OPT, 0)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(ParseCsv.OPTION_DETAILS));
+                register("html-doc", 1, 2, e => e.populate(() => new HtmlDoc(), NodeKindType.DOCUMENT, OPT, 520)
+                    .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(HtmlDoc.makeOptionsParameter()));
+                register("transitive-closure", 2, e => e.populate(() => new TransitiveClosure(), AnyGNodeType.getInstance(), STAR, 0)
+                    .arg(0, AnyGNodeType.getInstance(), OPT, EmptySequence.INSTANCE)
+                    .arg(1, new SpecificFunctionType(new[] { SequenceType.SINGLE_GNODE, SequenceType.GNODE_SEQUENCE }), ONE, null));
+                register("siblings", 1, e => e.populate(() => new Siblings_1(), AnyGNodeType.getInstance(), STAR, 0).arg(0, AnyGNodeType.getInstance(), OPT, null));
+                register("distinct-ordered-nodes", 0, 1, e => e.populate(() => new DistinctOrderedNodes(), AnyGNodeType.getInstance(), STAR, 0)
+                    .arg(0, AnyGNodeType.getInstance(), STAR, EMPTY));
+                register("in-scope-namespaces", 1, e => e.populate(() => new InScopeNamespacesFn(),
+                    new MapType(LocalUnionType.of(BuiltInAtomicType.NCNAME, InScopeNamespacesFn.EMPTY_STRING_TYPE), BuiltInAtomicType.ANY_URI.one()), ONE, LATE)
+                    .arg(0, NodeKindType.ELEMENT, ONE, null));
+                register("atomic-type-annotation", 1, e => e.populate(() => new AtomicTypeAnnotationFn(), RecordType.SCHEMA_TYPE_RECORD, ONE, 0)
+                    .arg(0, BuiltInAtomicType.ANY_ATOMIC, ONE, null));
+                register("node-type-annotation", 1, e => e.populate(() => new NodeTypeAnnotationFn(), RecordType.SCHEMA_TYPE_RECORD, ONE, 0)
+                    .arg(0, ChoiceItemType.of(NodeKindType.ELEMENT, NodeKindType.ATTRIBUTE), ONE, null));
+                register("schema-type", 1, e => e.populate(() => new SchemaTypeFn(), RecordType.SCHEMA_TYPE_RECORD, OPT, 0).arg(0, BuiltInAtomicType.QNAME, ONE, null));
                 register("collation", 1, e => e.populate(() => new CollationFn(), BuiltInAtomicType.STRING, ONE, 0).arg(0, MapType.ANY_MAP_TYPE, ONE, null));
                 register("collation-available", 1, e => e.populate(() => new CollationAvailable(), BuiltInAtomicType.BOOLEAN, ONE, 0).arg(0, BuiltInAtomicType.STRING, ONE, null));
                 register("divide-decimals", 2, 3, e => e.populate(() => new DivideDecimals(), DivideDecimals.QUOTIENT_AND_REMAINDER_RECORD, ONE, 0)
@@ -96,7 +122,14 @@ namespace Tests.Functions
             }
         }
 
-        private static readonly BuiltInFunctionSet Functions = new TestSet();
+        private static readonly FunctionLibraryList Functions = new FunctionLibraryList();
+
+        static Functions40Test()
+        {
+            Functions.addFunctionLibrary(new TestSet());
+            Functions.addFunctionLibrary(Config.getBuiltInExtensionLibraryList(40));
+            Functions.addFunctionLibrary(new ConstructorFunctionLibrary(Config));
+        }
 
         /// <summary>The string values of the result, comma-separated, of an expression evaluated at language level 4.0.</summary>
         private static string X(string xpath)
@@ -204,8 +237,8 @@ namespace Tests.Functions
         {
             Assert.Equal("\u00A0,\u00E9,\n", X("char('nbsp'), char('eacute'), char('\\n')"));
             Assert.Equal("FOCH0005", XError("char('no-such-name')"));
-            Assert.Equal("A", Call(new CharFn(), Seq(65L)));
-            Assert.Equal("FOCH0005", Error(() => Call(new CharFn(), Seq(0xD800L))));
+            Assert.Equal("A", X("char(xs:positiveInteger(65))"));
+            Assert.Equal("FOCH0005", XError("char(xs:positiveInteger(55296))"));
 
             Assert.Equal("a b/\u00E9\uFFFDzx", X("decode-from-uri('a+b%2F%C3%A9%zx')"));
             Assert.Equal("\uFFFD!", X("decode-from-uri('%FF%21')"));
@@ -282,6 +315,38 @@ namespace Tests.Functions
         }
 
         [Fact]
+        public void HashesAndParsesCsvAndHtml()
+        {
+            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", X("hash('abc')"));
+            Assert.Equal("6437B3AC38465133FFB63B75273A8DB548C558465D79DB03FD359C6CD5BD9D85,352441C2", X("hash('abc', 'blake3'), hash('abc', ' crc-32 ')"));
+            Assert.Equal("FOHA0001", XError("hash('abc', 'no-such-digest')"));
+
+            const string csv = "'name,note\r\nBob,\"says \"\"hi\"\"\"\n\nAl\n'";
+            Assert.Equal("name|note,Bob|says \"hi\",,Al", X("csv-to-arrays(" + csv + ") ! string-join(?*, '|')"));
+            Assert.Equal("a;b", X("csv-to-arrays('a;b', map { 'field-delimiter': '|' }) ! ?*"));
+            Assert.Equal("FOCV0003", XError("csv-to-arrays('a', map { 'field-delimiter': ',', 'quote-character': ',' })"));
+            Assert.Equal("FOCV0001", XError("csv-to-arrays('\"a')"));
+            Assert.Equal("name,note,says \"hi\",2", X("parse-csv(" + csv + ", map { 'header': 1 eq 1 }) ! (?columns, ?get(1 cast as xs:positiveInteger, 'note'), ?column-index?note)"));
+            Assert.Equal("Bob,says \"hi\",,Al", X("csv-to-xml(" + csv + ", map { 'header': 1 eq 1, 'trim-rows': 1 eq 1 })/*:csv/*:rows/*:row/*:field[@column = 'name' or . = 'says \"hi\"']"));
+            Assert.Equal("FOCV0004", XError("parse-csv('a', map { 'header': 1 eq 1 })?get(1 cast as xs:positiveInteger, 'age')"));
+            Assert.Equal("name,note", X("csv-to-xml(" + csv + ", map { 'header': 1 eq 1 })/*:csv/*:columns/*:column"));
+
+            string file = System.IO.Path.GetTempFileName();
+            System.IO.File.WriteAllText(file, "<title>T</title><p class=a>Hi<svg><circle r=1></svg>");
+            Assert.Equal("T,a,http://www.w3.org/2000/svg", X("html-doc('" + new System.Uri(file) + "') ! (//*:title, //*:p/@class, namespace-uri(//*:circle))"));
+        }
+
+        [Fact]
+        public void NavigatesXmlNodes()
+        {
+            const string doc = "parse-xml('<a xmlns:p=\"urn:p\" i=\"0\"><b i=\"1\"><c i=\"2\"/></b><d i=\"3\"/><e i=\"4\"/></a>')";
+            Assert.Equal("1,2,3,4", X("transitive-closure(" + doc + "/*, function($n) { $n/* }) ! data(@i)"));
+            Assert.Equal("1,3,4,0", X("let $d := " + doc + " return (siblings($d//d) ! data(@i), siblings($d/*/@i))"));
+            Assert.Equal("0,1,3", X("let $d := " + doc + " return distinct-ordered-nodes(($d//d, $d//b, $d/*, $d//d)) ! data(@i)"));
+            Assert.Equal("urn:p,http://www.w3.org/XML/1998/namespace", X("in-scope-namespaces(" + doc + "/*) ! (?p, ?xml)"));
+        }
+
+        [Fact]
         public void ChoiceUnionAndEnumerationTypesMatchAndRelate()
         {
             var th = new TypeHierarchy(Config);
@@ -314,46 +379,12 @@ namespace Tests.Functions
         [Fact]
         public void DescribesSchemaTypes()
         {
-            var rec = (MapItem)Eval(new AtomicTypeAnnotationFn(), Int64Value.makeDerived(5, BuiltInAtomicType.POSITIVE_INTEGER)).head();
-            Assert.True(RecordType.SCHEMA_TYPE_RECORD.matches(rec));
-            Assert.Equal("positiveInteger atomic", ((QNameValue)rec.get(new StringValue("name")).head()).getStructuredQName().getLocalPart()
-                + " " + rec.get(new StringValue("variety")).getStringValue());
-            var baseType = (MapItem)((FunctionItem)rec.get(new StringValue("base-type")).head()).call(Context, new Sequence[0]).head();
-            Assert.Equal("nonNegativeInteger", ((QNameValue)baseType.get(new StringValue("name")).head()).getStructuredQName().getLocalPart());
-            var primitive = (MapItem)((FunctionItem)rec.get(new StringValue("primitive-type")).head()).call(Context, new Sequence[0]).head();
-            Assert.Equal("decimal", ((QNameValue)primitive.get(new StringValue("name")).head()).getStructuredQName().getLocalPart());
-            var construct = (FunctionItem)rec.get(new StringValue("constructor")).head();
-            Assert.Equal("12", construct.call(Context, new Sequence[] { new StringValue("12") }).head().getStringValue());
-            Assert.Equal("FORG0001", Error(() => construct.call(Context, new Sequence[] { new StringValue("-1") })));
-            var matches = (FunctionItem)rec.get(new StringValue("matches")).head();
-            Assert.Equal("false", matches.call(Context, new Sequence[] { Int64Value.PLUS_ONE }).head().getStringValue());
-
-            var anyType = (MapItem)Eval(new SchemaTypeFn(), new QNameValue("xs", NamespaceUri.SCHEMA, "anyType")).head();
-            Assert.Equal("mixed", anyType.get(new StringValue("variety")).getStringValue());
-            Assert.Null(((FunctionItem)anyType.get(new StringValue("base-type")).head()).call(Context, new Sequence[0]).head());
-            Assert.Equal("", Call(new SchemaTypeFn(), new QNameValue("", NamespaceUri.NULL, "no-such-type")));
-        }
-
-        [Fact]
-        public void ParsesCsv()
-        {
-            var options = new Dictionary<string, GroundedValue>
-            {
-                ["field-delimiter"] = new StringValue(","), ["row-delimiter"] = new StringValue("\n"),
-                ["quote-character"] = new StringValue("\""), ["trim-whitespace"] = BooleanValue.FALSE,
-                ["header"] = BooleanValue.TRUE, ["trim-rows"] = BooleanValue.TRUE
-            };
-            var record = new CsvRecordGenerator(options).fromRowSequence(
-                CsvParser.parse(new StringValue("name,note\r\nBob,\"says \"\"hi\"\", twice\"\n\nAl\n"), options));
-            Assert.Equal("name,note", string.Join(",", record.get(new StringValue("columns")).asIterable().Select(i => i.getStringValue())));
-            Assert.Equal("[\"Bob\",\"says \\\"hi\\\", twice\"] [\"\",\"\"] [\"Al\",\"\"]",
-                string.Join(" ", record.get(new StringValue("rows")).asIterable().Select(r => "[" + string.Join(",",
-                    ((ArrayItem)r).members().Select(m => "\"" + m.getStringValue().Replace("\"", "\\\"") + "\"")) + "]")));
-            var get = (FunctionItem)record.get(new StringValue("get")).head();
-            Assert.Equal("Al", get.call(Context, new Sequence[] { Int64Value.makeIntegerValue(3), new StringValue("name") }).head().getStringValue());
-            Assert.Equal("", get.call(Context, new Sequence[] { Int64Value.makeIntegerValue(9), Int64Value.PLUS_ONE }).head().getStringValue());
-            Assert.Equal("FOCV0004", Error(() => get.call(Context, new Sequence[] { Int64Value.PLUS_ONE, new StringValue("age") })));
-            Assert.Equal("FOCV0001", Error(() => CsvParser.parse(new StringValue("a,\"b\"c"), options)));
+            Assert.Equal("xs:positiveInteger,atomic,xs:nonNegativeInteger,xs:decimal,12,false",
+                X("atomic-type-annotation(xs:positiveInteger(5)) ! (?name, ?variety, ?base-type()?name, ?primitive-type()?name, ?constructor('12'), ?matches(1))"));
+            Assert.Equal("FORG0001", XError("atomic-type-annotation(xs:positiveInteger(5))?constructor('-1')"));
+            Assert.Equal("mixed,true", X("schema-type(xs:QName('xs:anyType')) ! (?variety, empty(?base-type()))"));
+            Assert.Equal("", X("schema-type(xs:QName('xs:no-such-type'))"));
+            Assert.Equal("xs:untyped,false", X("node-type-annotation(parse-xml('<a/>')/*) ! (?name, ?is-simple)"));
         }
     }
 }

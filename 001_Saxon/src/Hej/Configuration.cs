@@ -100,6 +100,9 @@ namespace Saxon.Hej
         /// <summary>The type hierarchy used to relate item types under this configuration; made on first use.</summary>
         public virtual TypeHierarchy getTypeHierarchy() => typeHierarchy ??= new TypeHierarchy(this);
 
+        /// <summary>The static type checker; this edition has no separate XPath 1.0 mode checker.</summary>
+        public virtual TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker();
+
         /// <summary>Static information about a context item of the given type, which must be present.</summary>
         public virtual ContextItemStaticInfo makeContextItemStaticInfo(ItemType itemType) => makeContextItemStaticInfo(itemType, Optionality.REQUIRED);
 
@@ -114,15 +117,24 @@ namespace Saxon.Hej
         /// <summary>What is assumed of the context item when nothing is known: any item, possibly absent.</summary>
         public virtual ContextItemStaticInfo getDefaultContextItemStaticInfo() => makeContextItemStaticInfo(AnyItemType.INSTANCE, Optionality.IN_SCOPE);
 
+        /// <summary>The version (31, 40) of the rules by which map keys are compared; this edition follows 3.1.</summary>
+        public virtual int getMapSpecVersion() => 31;
+
         /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
+        /// <summary>The library of saxon: functions this edition offers.</summary>
+        public virtual functions.registry.BuiltInFunctionSet getVendorFunctionSet() => functions.registry.VendorFunctionSetHE.getInstance();
+
         /// <summary>A new instance of the fn: function with this local name and arity, or null if there is none.</summary>
-        public functions.SystemFunction makeSystemFunction(string localName, int arity)
+        public functions.SystemFunction makeSystemFunction(string localName, int arity) => makeSystemFunction(localName, arity, 31);
+
+        /// <summary>A new instance of the fn: function of this name and arity at an XPath language level, or null if there is none.</summary>
+        public functions.SystemFunction makeSystemFunction(string localName, int arity, int version)
         {
             try
             {
-                return getXPathFunctionSet(31).makeFunction(localName, arity);
+                return getXPathFunctionSet(version).makeFunction(localName, arity);
             }
             catch (XPathException)
             {
@@ -167,6 +179,7 @@ namespace Saxon.Hej
         protected internal virtual functions.FunctionLibraryList makeBuiltInExtensionLibraryList(int version)
         {
             functions.FunctionLibraryList list = new functions.FunctionLibraryList();
+            list.addFunctionLibrary(getVendorFunctionSet());
             list.addFunctionLibrary(functions.MathFunctionSet.getInstance(version));
             list.addFunctionLibrary(ma.map.MapFunctionSet.getInstance(version));
             list.addFunctionLibrary(ma.arrays.ArrayFunctionSet.getInstance(version));
@@ -187,6 +200,27 @@ namespace Saxon.Hej
             addExtensionBinders(list);
             return list;
         }
+
+        protected query.StaticQueryContext defaultStaticQueryContext;
+        private query.StaticQueryContextFactory staticQueryContextFactory = new query.StaticQueryContextFactory();
+
+        /// <summary>A new static context for compiling queries, starting with this configuration's default settings.</summary>
+        public query.StaticQueryContext newStaticQueryContext() => makeStaticQueryContext(true);
+
+        protected internal virtual query.StaticQueryContext makeStaticQueryContext(bool copyFromDefault) =>
+            staticQueryContextFactory.newStaticQueryContext(this, copyFromDefault);
+
+        public void setStaticQueryContextFactory(query.StaticQueryContextFactory factory)
+        {
+            staticQueryContextFactory = factory;
+        }
+
+        /// <summary>The static query context whose settings new ones start with.</summary>
+        public query.StaticQueryContext getDefaultStaticQueryContext() => defaultStaticQueryContext ??= makeStaticQueryContext(false);
+
+        /// <summary>The compiled form of a query whose body (already optimized) is exp.</summary>
+        public virtual query.XQueryExpression makeXQueryExpression(expr.Expression exp, query.QueryModule mainModule, bool streaming) =>
+            new query.XQueryExpression(exp, mainModule, streaming);
 
         /// <summary>The functions XSLT adds to XPath (current, key, document, ...); this edition has the XSLT 3.0 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXSLTFunctionSet(int version) => functions.registry.XSLT30FunctionSet.getInstance();
@@ -209,7 +243,7 @@ namespace Saxon.Hej
         protected trans.CompilerInfo defaultXsltCompilerInfo;
 
         /// <summary>
-        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns. Updating expressions need a licensed edition.
+        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns, "XQ" for XQuery. Updating expressions need a licensed edition.
         /// </summary>
         public virtual XPathParser newExpressionParser(string language, bool updating, expr.StaticContext env)
         {
@@ -225,8 +259,15 @@ namespace Saxon.Hej
             {
                 return new pattern.PatternParser(env);
             }
+            if (language == "XQ")
+            {
+                return new query.XQueryParser(env);
+            }
             throw new IllegalArgumentException("Unknown expression language " + language);
         }
+
+        /// <summary>True if template rules are compiled when first used; not in this edition.</summary>
+        public virtual bool isJITEnabled() => false;
 
         /// <summary>The optimizer options requested.</summary>
         protected OptimizerOptions optimizerOptions = OptimizerOptions.FULL_EE_OPTIMIZATION;
@@ -288,6 +329,34 @@ namespace Saxon.Hej
         }
 
         public virtual bool isFeatureAllowedBySecondaryLicense(int localLicenseId, int feature) => false;
+
+        /// <summary>Whether streamability analysis is done; never in this edition, which has no streaming.</summary>
+        public virtual bool isStreamabilityEnabled() => false;
+
+        /// <summary>A filter removing type annotations from the events sent to the destination; here, where nodes carry none, the destination itself.</summary>
+        public virtual Receiver getAnnotationStripper(Receiver destination) => destination;
+
+        /// <summary>A dynamic context for conversions done outside any query or transformation.</summary>
+        public virtual expr.XPathContext getConversionContext() => new Controller(this).newXPathContext();
+
+        private readonly tree.util.DocumentNumberAllocator documentNumberAllocator = new tree.util.DocumentNumberAllocator();
+
+        public tree.util.DocumentNumberAllocator getDocumentNumberAllocator() => documentNumberAllocator;
+
+        /// <summary>Check that a type may be derived from another when the derivations in block are blocked;
+        /// a SchemaException if not. Only built-in types exist here, each of which makes the check itself.</summary>
+        public virtual void checkTypeDerivationIsOK(SchemaType derived, SchemaType baseType, int block) => derived.checkTypeDerivationIsOK(baseType, block);
+
+        /// <summary>The implementation of fn:xsd-validator; schema validation needs a licensed edition.</summary>
+        public virtual functions.SystemFunction getXsdValidatorFunction(functions.registry.BuiltInFunctionSet.Entry details, int arity)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A new slot manager, for the local variables of an expression or function.</summary>
+        public virtual expr.SlotManager makeSlotManager() => new expr.SlotManager();
+
 
         /// <summary>Share the licence state of another configuration; there is none to share here.</summary>
         public virtual void importLicenseDetails(Configuration other)
@@ -433,6 +502,9 @@ namespace Saxon.Hej
         private bool isOn(Api.Feature feature) => (bool)getFeature(FeatureIndex.getData(feature.Code));
 
         public PipelineConfiguration makePipelineConfiguration() => new PipelineConfiguration(this);
+
+        /// <summary>The serialization properties used where none are given: a new set with no property set.</summary>
+        public serialize.SerializationProperties obtainDefaultSerializationProperties() => new serialize.SerializationProperties();
 
         private serialize.SerializerFactory serializerFactory;
 

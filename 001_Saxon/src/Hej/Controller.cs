@@ -25,6 +25,15 @@ namespace Saxon.Hej
         private expr.instruct.GlobalParameterSet globalParameters = new expr.instruct.GlobalParameterSet();
         private Item globalContextItem;
         private bool applyConversionRulesToExternalVariables;
+        private string baseOutputURI;
+
+        /// <summary>The URI against which the href of xsl:result-document is resolved.</summary>
+        public string getBaseOutputURI() => baseOutputURI;
+
+        public void setBaseOutputURI(string uri)
+        {
+            baseOutputURI = uri;
+        }
 
         public Controller(Configuration config)
         {
@@ -61,6 +70,16 @@ namespace Saxon.Hej
         }
 
         public expr.instruct.GlobalParameterSet getGlobalParameters() => globalParameters;
+
+        private TreeModel treeModel = TreeModel.TINY_TREE;
+
+        /// <summary>The kind of tree built for nodes constructed during the execution.</summary>
+        public TreeModel getModel() => treeModel;
+
+        public void setModel(TreeModel model)
+        {
+            treeModel = model;
+        }
 
         /// <summary>The item that is the focus for evaluating global variables, or null.</summary>
         public Item getGlobalContextItem() => globalContextItem;
@@ -136,6 +155,7 @@ namespace Saxon.Hej
         {
             PipelineConfiguration pipe = config.makePipelineConfiguration();
             pipe.setErrorReporter(errorReporter);
+            pipe.setController(this);
             return pipe;
         }
 

@@ -15,6 +15,8 @@ namespace Saxon.Hej.expr
     /// </summary>
     public class SlashExpression : Expression
     {
+        public override string getStreamerName() => "SlashExpression";
+
         private readonly Operand start;
         private readonly Operand step;
         private ItemType contextItemType;
@@ -196,6 +198,21 @@ namespace Saxon.Hej.expr
             bool ordered = (p2 & StaticProperty.ORDERED_NODESET) != 0 && (singleStart
                 || ((p1 & StaticProperty.ORDERED_NODESET) != 0 && (p1 & StaticProperty.PEER_NODESET) != 0 && (p2 & StaticProperty.SUBTREE_NODESET) != 0));
             return ordered ? result : new DocumentOrderIterator(result, GlobalOrderComparer.getInstance());
+        }
+
+        /// <summary>A path E/axis::test as a pattern: the step's pattern qualified by E's pattern on the parent, an ancestor, or (self axes) the node itself.</summary>
+        public override pattern.Pattern toPattern(Configuration config, bool is30)
+        {
+            Expression stepExp = getActionExpression();
+            pattern.Pattern upper = getSelectExpression().toPattern(config, is30);
+            pattern.Pattern stepPattern = stepExp.toPattern(config, is30);
+            int axis = stepExp is AxisExpression a ? a.getAxis() : -1;
+            if (axis == AxisInfo.SELF || axis == AxisInfo.DESCENDANT_OR_SELF)
+            {
+                pattern.Pattern self = new pattern.IntersectPattern(stepPattern, upper);
+                return axis == AxisInfo.SELF ? self : new pattern.UnionPattern(self, new pattern.AncestorQualifiedPattern(stepPattern, upper, AxisInfo.ANCESTOR));
+            }
+            return new pattern.AncestorQualifiedPattern(stepPattern, upper, pattern.PatternMaker.getAxisForPathStep(stepExp));
         }
 
         public override Expression copy(RebindingMap rebindings)

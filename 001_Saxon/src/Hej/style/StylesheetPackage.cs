@@ -32,6 +32,9 @@ namespace Saxon.Hej.style
             this.config = config;
         }
 
+        /// <summary>Which whitespace text nodes are stripped from source documents (xsl:strip-space, xsl:preserve-space).</summary>
+        public SpaceStrippingRule getSpaceStrippingRule() => getStripperRules();
+
         public RuleManager getRuleManager() => ruleManager;
 
         public void setRuleManager(RuleManager manager)
@@ -158,5 +161,23 @@ namespace Saxon.Hej.style
             }
             presenter.endElement();
         }
+
+        private bool stripsTypeAnnotations;
+
+        /// <summary>True if type annotations of input documents are stripped (input-type-annotations="strip").</summary>
+        public bool isStripsTypeAnnotations() => stripsTypeAnnotations;
+
+        public void setStripsTypeAnnotations(bool strips)
+        {
+            stripsTypeAnnotations = strips;
+        }
+
+        /// <summary>Switch streaming off for the package; without streaming in this edition, nothing to switch.</summary>
+        public virtual void setFallbackToNonStreaming()
+        {
+        }
+
+        /// <summary>True if the package is run without streaming: always, in this edition.</summary>
+        public virtual bool isFallbackToNonStreaming() => true;
     }
 }

@@ -27,6 +27,7 @@ using Path = System.String;
 using ValidationFailure = Saxon.Hej.type.ValidationFailure;
 using Ejava.Extensions;
 using Saxon.Api;
+using ErrorReporter = Saxon.Hej.lib.ErrorReporter;
 using Saxon.Ejavax.xml.transform;
 
 namespace Saxon.Eej.ee.schema

@@ -8,6 +8,7 @@ using Saxon.Hej.tree.linked;
 using Saxon.Hej.type;
 using Saxon.Impl.Helpers;
 using System.Collections.Generic;
+using Ejava.Extensions;
 
 namespace Saxon.Eej.ee.schema.sdoc;
 
@@ -83,7 +84,7 @@ public class SchemaNodeFactory : NodeFactory
         // schema-validation licence fails once per schema document before any of its children are
         // built.
         if (element is XSDSchemaElement) {
-            config.checkLicensedFeature(Saxon.Hej.lic.LicenseFeature.SCHEMA_VALIDATION, "schema processing", -1);
+            config.checkLicensedFeature(Saxon.Hej.Configuration.LicenseFeature.SCHEMA_VALIDATION, "schema processing", -1);
         }
         
         // The factory must be attached before initialise runs, so that attribute processing during
@@ -257,10 +258,8 @@ public class SchemaNodeFactory : NodeFactory
                 return new SaxonParam();
             case StandardNames.SAXON_PREPROCESS:
                 return new SaxonPreprocess();
-            // The static error and warning elements are built as facets, alongside the facet
-            // elements listed above.
-            case StandardNames.SAXON_STATIC_ERROR:
-            case StandardNames.SAXON_STATIC_WARNING:
+            case StandardNames.SAXON_DISTINCT:
+            case StandardNames.SAXON_ORDER:
                 return new XSDFacet();
 
             default:
