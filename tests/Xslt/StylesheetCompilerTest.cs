@@ -209,6 +209,7 @@ namespace Saxon.Tests.Xslt
             Assert.Equal("XTSE0500", Error("<xsl:template/>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE0280", Error("<xsl:template name='nope:t'/>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE0340", Error("<xsl:template match='a+'/>").getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE1650", Error("<xsl:import-schema namespace='urn:s'/>").getErrorCodeQName().getLocalPart());
         }
     }
 }

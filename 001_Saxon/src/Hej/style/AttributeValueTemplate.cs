@@ -70,7 +70,7 @@ namespace Saxon.Hej.style
 
         private static Expression call(BuiltInFunctionSet set, StaticContext env, string name, params Expression[] args)
         {
-            functions.SystemFunction f = set.makeFunction(name, args.Length);
+            Saxon.Hej.functions.SystemFunction f = set.makeFunction(name, args.Length);
             f.setRetainedStaticContext(env.makeRetainedStaticContext());
             return f.makeFunctionCall(args);
         }

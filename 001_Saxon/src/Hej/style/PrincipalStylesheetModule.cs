@@ -83,8 +83,7 @@ namespace Saxon.Hej.style
         {
             foreach (ComponentDeclaration decl in topLevel)
             {
-                StyleElement e = decl.getSourceElement();
-                if (e.getNodeName().hasURI(NamespaceUri.XSLT) && e.getLocalPart() == "import-schema")
+                if (decl.getSourceElement() is XSLImportSchema e)
                 {
                     e.compileError("xsl:import-schema requires a schema-aware processor", "XTSE1650");
                 }

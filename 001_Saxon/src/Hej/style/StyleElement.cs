@@ -470,7 +470,7 @@ namespace Saxon.Hej.style
         /// <summary>The expression with its calls on current() bound to a variable holding the context item outside it.</summary>
         private Expression bindCurrentItem(Expression exp)
         {
-            if (exp.isCallOn(typeof(functions.Current)))
+            if (exp.isCallOn(typeof(Saxon.Hej.functions.Current)))
             {
                 return new ContextItemExpression();
             }
@@ -495,7 +495,7 @@ namespace Saxon.Hej.style
             List<Operand> calls = new List<Operand>();
             foreach (Operand o in exp.operands())
             {
-                if (o.getChildExpression().isCallOn(typeof(functions.Current)))
+                if (o.getChildExpression().isCallOn(typeof(Saxon.Hej.functions.Current)))
                 {
                     calls.Add(o);
                 }
@@ -873,9 +873,9 @@ namespace Saxon.Hej.style
         }
 
         /// <summary>A call on a built-in function of the set, bound to the static context of this element.</summary>
-        protected internal Expression makeSystemCall(functions.registry.BuiltInFunctionSet set, string name, params Expression[] args)
+        protected internal Expression makeSystemCall(Saxon.Hej.functions.registry.BuiltInFunctionSet set, string name, params Expression[] args)
         {
-            functions.SystemFunction f = set.makeFunction(name, args.Length);
+            Saxon.Hej.functions.SystemFunction f = set.makeFunction(name, args.Length);
             f.setRetainedStaticContext(makeRetainedStaticContext());
             Expression call = f.makeFunctionCall(args);
             call.setRetainedStaticContext(makeRetainedStaticContext());

@@ -33,7 +33,7 @@ namespace Saxon.Hej.style
             NamespaceUri uri = elementName.getNamespaceUri();
             StyleElement e;
             bool unknownXslt = false;
-            if (parent is DataElement)
+            if (parent is DataElement || parent is XSLImportSchema)
             {
                 e = new DataElement();
             }
@@ -112,6 +112,7 @@ namespace Saxon.Hej.style
                 case "global-context-item": return new XSLGlobalContextItem();
                 case "if": return new XSLIf();
                 case "import": return new XSLImport();
+                case "import-schema": return new XSLImportSchema();
                 case "include": return new XSLInclude();
                 case "iterate": return new XSLIterate();
                 case "key": return new XSLKey();

@@ -102,7 +102,7 @@ namespace Saxon.Hej.style
         /// <summary>Replace the calls on regex-group(n) in the body by the n'th captured group of the match held in the variable.</summary>
         private Expression bindRegexGroups(Expression body, LetExpression segment)
         {
-            if (body.isCallOn(typeof(functions.RegexGroup)))
+            if (body.isCallOn(typeof(Saxon.Hej.functions.RegexGroup)))
             {
                 return makeGroup(((FunctionCall)body).getArg(0), segment);
             }
