@@ -45,8 +45,9 @@ namespace Saxon.Tests.Xslt
         [Fact]
         public void TemplateRulesApplyTemplatesValueOfAndLiteralResultElements()
         {
-            Assert.Equal("<out n=\"2\"><i>a</i><i>b</i><p>1</p></out>", Run(
-                "<xsl:template match='/'><out n='{count(doc/x)}'><xsl:apply-templates select='doc/x'/>" +
+            Assert.Equal("<out s=\"1\" n=\"2\"><i>a</i><i>b</i><p>1</p></out>", Run(
+                "<xsl:attribute-set name='as'><xsl:attribute name='s' select='1'/></xsl:attribute-set>" +
+                "<xsl:template match='/'><out n='{count(doc/x)}' xsl:use-attribute-sets='as'><xsl:apply-templates select='doc/x'/>" +
                 "<xsl:where-populated><ul><xsl:apply-templates select='doc/none'/></ul><p>1</p></xsl:where-populated></out></xsl:template>" +
                 "<xsl:template match='x'><i><xsl:value-of select='.'/></i></xsl:template>", "<doc><x>a</x><x>b</x></doc>"));
         }

@@ -14,6 +14,8 @@ namespace Saxon.Hej.style
 
         protected internal override bool mayContainSequenceConstructor() => true;
 
+        protected internal override bool isPermittedChild(StyleElement parent) => parent is XSLAttributeSet || base.isPermittedChild(parent);
+
         protected internal override void prepareAttributes()
         {
             foreach (AttributeInfo att in attributes())
