@@ -127,11 +127,13 @@ namespace Saxon.Tests.Xslt
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +
                 "<xsl:matching-substring>[<xsl:value-of select='regex-group(1), .' separator=':'/>]</xsl:matching-substring>" +
                 "<xsl:non-matching-substring>(<xsl:value-of select='.'/>)</xsl:non-matching-substring></xsl:analyze-string></xsl:template>"));
-            Assert.Equal("6|caught FOAR0001|1,2", Run(
+            Assert.Equal("6|6|ok|caught FOAR0001|1,2", Run(
                 "<xsl:accumulator name='count' initial-value='0'><xsl:accumulator-rule match='i' select='$value + 1'/></xsl:accumulator>" +
                 "<xsl:mode use-accumulators='count'/>" +
                 "<xsl:template match='/'><xsl:iterate select='1 to 10'><xsl:param name='sum' select='0'/>" +
                 "<xsl:choose><xsl:when test='$sum ge 5'><xsl:break select='$sum'/></xsl:when><xsl:otherwise><xsl:next-iteration><xsl:with-param name='sum' select='$sum + .'/></xsl:next-iteration></xsl:otherwise></xsl:choose></xsl:iterate>|" +
+                "<xsl:iterate select='1 to 3'><xsl:param name='s' select='0'/><xsl:on-completion select='$s'/><xsl:next-iteration><xsl:with-param name='s' select='$s + .'/></xsl:next-iteration></xsl:iterate>|" +
+                "<xsl:try>ok<xsl:catch>bad</xsl:catch></xsl:try>|" +
                 "<xsl:try><xsl:value-of select='1 div 0'/><xsl:catch errors='err:FOAR0001' xmlns:err='http://www.w3.org/2005/xqt-errors'>caught <xsl:value-of select='local-name-from-QName($err:code)'/></xsl:catch></xsl:try>|" +
                 "<xsl:value-of select='doc/i/accumulator-after(\"count\")' separator=','/></xsl:template>",
                 "<doc><i/><i/><x/></doc>"));

@@ -16,6 +16,12 @@ namespace Saxon.Hej.style
 
         public QNameTest getErrorTest() => errorTest;
 
+        /// <summary>Nothing in the sequence constructor of xsl:try: the try compiles its catch clauses itself (compileCatch).</summary>
+        public override expr.Expression compile(Compilation exec, ComponentDeclaration decl) => null;
+
+        /// <summary>The result to deliver when the error is caught: the select expression or the content.</summary>
+        public expr.Expression compileCatch(Compilation exec, ComponentDeclaration decl) => getSelectExpression() ?? compileSequenceConstructor(exec, decl, false);
+
         protected internal override void prepareAttributes()
         {
             foreach (AttributeInfo att in attributes())

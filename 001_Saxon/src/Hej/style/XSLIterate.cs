@@ -61,7 +61,7 @@ namespace Saxon.Hej.style
                 }
                 else if (child is XSLOnCompletion c)
                 {
-                    onCompletion = c.compile(exec, decl);
+                    onCompletion = c.compileContent(exec, decl);
                 }
             }
             return new IterateInstr(select, Block.makeBlock(parameters), compileSequenceConstructor(exec, decl, false), onCompletion);

@@ -28,12 +28,12 @@ namespace Saxon.Hej.style
             }
             for (NodeImpl sib = getPreviousSibling(); sib != null; sib = sib.getPreviousSibling())
             {
-                if (!(sib is XSLLocalParam))
+                if (!(sib is XSLLocalParam || sib is XSLContextItem))
                 {
                     compileError("xsl:param elements must come before any other children", "XTSE0010");
                     break;
                 }
-                if (((XSLLocalParam)sib).getVariableQName().Equals(getVariableQName()))
+                if (sib is XSLLocalParam other && other.getVariableQName().Equals(getVariableQName()))
                 {
                     compileError("The name of the parameter is not unique", "XTSE0580");
                 }

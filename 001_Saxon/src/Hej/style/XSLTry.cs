@@ -58,7 +58,7 @@ namespace Saxon.Hej.style
             {
                 if (child is XSLCatch c)
                 {
-                    t.addCatchExpression(c.getErrorTest(), c.compile(exec, decl));
+                    t.addCatchExpression(c.getErrorTest(), c.compileCatch(exec, decl));
                 }
             }
             return t;
