@@ -33,7 +33,7 @@ namespace Saxon.Hej.style
             NamespaceUri uri = elementName.getNamespaceUri();
             StyleElement e;
             bool unknownXslt = false;
-            if (parent is DataElement)
+            if (parent is DataElement || parent is XSLImportSchema)
             {
                 e = new DataElement();
             }
@@ -102,6 +102,7 @@ namespace Saxon.Hej.style
                 case "decimal-format": return new XSLDecimalFormat();
                 case "document": return new XSLDocument();
                 case "element": return new XSLElement();
+                case "evaluate": return new XSLEvaluate();
                 case "expose": return new XSLExpose();
                 case "fallback": return new XSLFallback();
                 case "for-each": return new XSLForEach();
@@ -111,6 +112,7 @@ namespace Saxon.Hej.style
                 case "global-context-item": return new XSLGlobalContextItem();
                 case "if": return new XSLIf();
                 case "import": return new XSLImport();
+                case "import-schema": return new XSLImportSchema();
                 case "include": return new XSLInclude();
                 case "iterate": return new XSLIterate();
                 case "key": return new XSLKey();
