@@ -100,6 +100,8 @@ namespace Saxon.Hej.trans
             outputDestinations.Remove(uri);
         }
 
+        public void removeUnavailableOutputDestination(DocumentKey uri) => removeUnavailableOutputDestination(uri.ToString());
+
         /// <summary>
         /// Apply templates in the initial mode to the items of the source, building the principal
         /// result as a document sent to the receiver.

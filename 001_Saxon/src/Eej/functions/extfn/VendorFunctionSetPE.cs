@@ -174,7 +174,6 @@ namespace Saxon.Eej.functions.extfn
                 {
                     se.arg(i, AnyItemType.INSTANCE, STAR, null);
                 }
-                return se;
             });
 
             register("evaluate", 1, 10, (e) => {
@@ -184,7 +183,6 @@ namespace Saxon.Eej.functions.extfn
                 {
                     se.arg(i, AnyItemType.INSTANCE, STAR, null);
                 }
-                return se;
             });
 
             register("expression", 1, (e) => e
