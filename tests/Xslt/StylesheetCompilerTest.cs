@@ -45,8 +45,9 @@ namespace Saxon.Tests.Xslt
         [Fact]
         public void TemplateRulesApplyTemplatesValueOfAndLiteralResultElements()
         {
-            Assert.Equal("<out n=\"2\"><i>a</i><i>b</i></out>", Run(
-                "<xsl:template match='/'><out n='{count(doc/x)}'><xsl:apply-templates select='doc/x'/></out></xsl:template>" +
+            Assert.Equal("<out n=\"2\"><i>a</i><i>b</i><p>1</p></out>", Run(
+                "<xsl:template match='/'><out n='{count(doc/x)}'><xsl:apply-templates select='doc/x'/>" +
+                "<xsl:where-populated><ul><xsl:apply-templates select='doc/none'/></ul><p>1</p></xsl:where-populated></out></xsl:template>" +
                 "<xsl:template match='x'><i><xsl:value-of select='.'/></i></xsl:template>", "<doc><x>a</x><x>b</x></doc>"));
         }
 
@@ -74,6 +75,9 @@ namespace Saxon.Tests.Xslt
                 "<xsl:value-of select='$p, $d' separator=':'/>;</xsl:template>" +
                 "<xsl:template match='doc'><xsl:call-template name='inner'/></xsl:template>" +
                 "<xsl:template name='inner'><xsl:param name='q' tunnel='yes'/><xsl:value-of select='$q'/></xsl:template>"));
+            Assert.Equal("done", Run("<xsl:template match='/'><xsl:call-template name='loop'><xsl:with-param name='n' select='20000'/></xsl:call-template></xsl:template>" +
+                "<xsl:template name='loop'><xsl:param name='n'/><xsl:choose><xsl:when test='$n = 0'>done</xsl:when><xsl:otherwise>" +
+                "<xsl:call-template name='loop'><xsl:with-param name='n' select='$n - 1'/></xsl:call-template></xsl:otherwise></xsl:choose></xsl:template>"));
             Assert.Equal("XTSE0690", Error("<xsl:template name='a'><xsl:param name='p' required='yes'/></xsl:template><xsl:template name='b'><xsl:call-template name='a'/></xsl:template>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE0680", Error("<xsl:template name='a'/><xsl:template name='b'><xsl:call-template name='a'><xsl:with-param name='x' select='1'/></xsl:call-template></xsl:template>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE0650", Error("<xsl:template name='b'><xsl:call-template name='none'/></xsl:template>").getErrorCodeQName().getLocalPart());
@@ -166,6 +170,24 @@ namespace Saxon.Tests.Xslt
             Assert.Equal("<xsl:stylesheet xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">2</xsl:stylesheet>", Run(
                 "<xsl:namespace-alias stylesheet-prefix='a' result-prefix='xsl' xmlns:a='urn:alias'/><xsl:param name='sel' static='yes' select=\"'x'\"/>" +
                 "<xsl:template match='/'><a:stylesheet xmlns:a='urn:alias'><xsl:value-of _select='count(//{$sel})'/></a:stylesheet></xsl:template>", "<doc><x/><x/></doc>"));
+        }
+
+        [Fact]
+        public void UsePackageSeesPublicComponentsAndExposedOnes()
+        {
+            CompilerInfo info = new CompilerInfo(Config);
+            Compilation lib = new Compilation(Config, info);
+            lib.compilePackage(new StreamSource(new StringReader(
+                "<xsl:package name='urn:lib' package-version='1.0' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:f='urn:f'>" +
+                "<xsl:expose component='function' names='f:twice' visibility='public'/>" +
+                "<xsl:function name='f:twice'><xsl:param name='x'/><xsl:sequence select='2 * $x'/></xsl:function>" +
+                "<xsl:variable name='v' select='5' visibility='public'/><xsl:variable name='hidden' select='0'/>" +
+                "<xsl:template name='t' visibility='public'>[<xsl:value-of select='f:twice($v)'/>]</xsl:template></xsl:package>"), "file:///lib.xsl"));
+            info.getPackageLibrary().addPackage(lib.getPackageData());
+            Assert.Equal("[10]10", Transform((c, r) => c.applyTemplates(Doc("<doc/>"), r),
+                Compile("<xsl:use-package name='urn:lib' package-version='1.0'/><xsl:template match='/'><xsl:call-template name='t'/><xsl:value-of select='f:twice($v)'/></xsl:template>", info).newController()));
+            Assert.Equal("XPST0008", Error("<xsl:use-package name='urn:lib'/><xsl:template match='/'><xsl:value-of select='$hidden'/></xsl:template>", info).getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE3000", Error("<xsl:use-package name='urn:none'/>", info).getErrorCodeQName().getLocalPart());
         }
 
         [Fact]

@@ -201,6 +201,27 @@ namespace Saxon.Hej
             return list;
         }
 
+        protected query.StaticQueryContext defaultStaticQueryContext;
+        private query.StaticQueryContextFactory staticQueryContextFactory = new query.StaticQueryContextFactory();
+
+        /// <summary>A new static context for compiling queries, starting with this configuration's default settings.</summary>
+        public query.StaticQueryContext newStaticQueryContext() => makeStaticQueryContext(true);
+
+        protected internal virtual query.StaticQueryContext makeStaticQueryContext(bool copyFromDefault) =>
+            staticQueryContextFactory.newStaticQueryContext(this, copyFromDefault);
+
+        public void setStaticQueryContextFactory(query.StaticQueryContextFactory factory)
+        {
+            staticQueryContextFactory = factory;
+        }
+
+        /// <summary>The static query context whose settings new ones start with.</summary>
+        public query.StaticQueryContext getDefaultStaticQueryContext() => defaultStaticQueryContext ??= makeStaticQueryContext(false);
+
+        /// <summary>The compiled form of a query whose body (already optimized) is exp.</summary>
+        public virtual query.XQueryExpression makeXQueryExpression(expr.Expression exp, query.QueryModule mainModule, bool streaming) =>
+            new query.XQueryExpression(exp, mainModule, streaming);
+
         /// <summary>The functions XSLT adds to XPath (current, key, document, ...); this edition has the XSLT 3.0 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXSLTFunctionSet(int version) => functions.registry.XSLT30FunctionSet.getInstance();
 
@@ -222,7 +243,7 @@ namespace Saxon.Hej
         protected trans.CompilerInfo defaultXsltCompilerInfo;
 
         /// <summary>
-        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns. Updating expressions need a licensed edition.
+        /// A parser for expressions of a language: "XP" for XPath, "PATTERN" for XSLT match patterns, "XQ" for XQuery. Updating expressions need a licensed edition.
         /// </summary>
         public virtual XPathParser newExpressionParser(string language, bool updating, expr.StaticContext env)
         {
@@ -237,6 +258,10 @@ namespace Saxon.Hej
             if (language == "PATTERN")
             {
                 return new pattern.PatternParser(env);
+            }
+            if (language == "XQ")
+            {
+                return new query.XQueryParser(env);
             }
             throw new IllegalArgumentException("Unknown expression language " + language);
         }
@@ -314,6 +339,21 @@ namespace Saxon.Hej
         private readonly tree.util.DocumentNumberAllocator documentNumberAllocator = new tree.util.DocumentNumberAllocator();
 
         public tree.util.DocumentNumberAllocator getDocumentNumberAllocator() => documentNumberAllocator;
+
+        /// <summary>Check that a type may be derived from another when the derivations in block are blocked;
+        /// a SchemaException if not. Only built-in types exist here, each of which makes the check itself.</summary>
+        public virtual void checkTypeDerivationIsOK(SchemaType derived, SchemaType baseType, int block) => derived.checkTypeDerivationIsOK(baseType, block);
+
+        /// <summary>The implementation of fn:xsd-validator; schema validation needs a licensed edition.</summary>
+        public virtual functions.SystemFunction getXsdValidatorFunction(functions.registry.BuiltInFunctionSet.Entry details, int arity)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A new slot manager, for the local variables of an expression or function.</summary>
+        public virtual expr.SlotManager makeSlotManager() => new expr.SlotManager();
+
 
         /// <summary>Share the licence state of another configuration; there is none to share here.</summary>
         public virtual void importLicenseDetails(Configuration other)

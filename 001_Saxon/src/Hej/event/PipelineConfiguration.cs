@@ -16,6 +16,7 @@ namespace Saxon.Hej.@event
         private ParseOptions parseOptions;
         private Dictionary<string, object> components;
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
+        private Controller controller;
 
         public PipelineConfiguration(Configuration config)
         {
@@ -59,8 +60,6 @@ namespace Saxon.Hej.@event
         }
 
         public bool isXSLT() => hostLanguage == Saxon.Api.HostLanguage.XSLT;
-
-        private Controller controller;
 
         /// <summary>The controller of the execution this pipeline belongs to, or null.</summary>
         public Controller getController() => controller;

@@ -65,6 +65,7 @@ namespace Saxon.Hej.expr
         /// if it starts with a node, the value's own EBV for a single atomic value, and FORG0006
         /// otherwise. Reads no more items than it needs.
         /// </summary>
+
         public static bool effectiveBooleanValue(SequenceIterator iterator)
         {
             Item first = iterator.next();

@@ -25,9 +25,7 @@ namespace Saxon.Hej.style
         public StructuredQName getVariableQName() => getSourceBinding().getVariableQName();
 
         /// <summary>True for a top-level declaration.</summary>
-        public virtual bool isGlobal() => getParent() is XSLModuleRoot;
-
-        public bool isStaticVariable() => isStatic;
+        public virtual bool isGlobal() => getParent() is XSLModuleRoot || getParent() is XSLOverride;
 
         /// <summary>True for a global variable with saxon:assignable="yes" (the target of saxon:assign).</summary>
         public bool isAssignable() => isGlobal() && getAttributeValue(NamespaceUri.SAXON, "assignable") is string a

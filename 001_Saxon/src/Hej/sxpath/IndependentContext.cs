@@ -20,7 +20,7 @@ namespace Saxon.Hej.sxpath
         private readonly List<XPathVariable> variableList = new List<XPathVariable>();
         private bool allowUndeclaredVariables;
         private ItemType requiredContextItemType = AnyItemType.INSTANCE;
-        private Executable executable;
+        private expr.instruct.Executable executable;
 
         public IndependentContext(Configuration config) : base(config)
         {

@@ -1,3 +1,4 @@
+using Ejava.Extensions;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -80,6 +81,15 @@ namespace Saxon.Eej.ee.schema
         public NamePool getNamePool()
         {
             return config.getNamePool();
+        }
+
+        /// <summary>The XSD versions a compiler can use, as getLanguageVersion gives them.</summary>
+        public const int VERSION10 = Saxon.Hej.Configuration.XSD10;
+
+        public static class LanguageVersion
+        {
+            public const int XSD10 = Saxon.Hej.Configuration.XSD10;
+            public const int XSD11 = Saxon.Hej.Configuration.XSD11;
         }
 
         public void setLanguageVersion(int version)
@@ -660,7 +670,7 @@ namespace Saxon.Eej.ee.schema
 
             // Uses the pipeline configuration field directly, not getPipelineConfiguration(), so
             // the value can still be null if none has been set or created yet.
-            NodeInfo tree = chameleonTransformer.transform(this, pipelineConfiguration, referrer, input, params1);
+            TreeInfo tree = chameleonTransformer.transform(this, pipelineConfiguration, referrer, input, params1);
             return new SchemaDocument(tree);
         }
 

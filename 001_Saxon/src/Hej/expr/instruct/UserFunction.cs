@@ -17,6 +17,7 @@ namespace Saxon.Hej.expr.instruct
         private UserFunctionParameter[] parameterDefinitions = new UserFunctionParameter[0];
         private SequenceType resultType = SequenceType.ANY_SEQUENCE;
         private SlotManager stackFrameMap;
+        private query.AnnotationList annotations = query.AnnotationList.EMPTY;
         private trans.FunctionStreamability declaredStreamability = trans.FunctionStreamability.UNCLASSIFIED;
 
         /// <summary>The function name, or null for an inline function.</summary>
@@ -60,6 +61,13 @@ namespace Saxon.Hej.expr.instruct
         public void setStackFrameMap(SlotManager map)
         {
             stackFrameMap = map;
+        }
+
+        public override query.AnnotationList getAnnotations() => annotations;
+
+        public void setAnnotations(query.AnnotationList list)
+        {
+            annotations = list;
         }
 
         public trans.FunctionStreamability getDeclaredStreamability() => declaredStreamability;
