@@ -123,6 +123,10 @@ namespace Saxon.Hej
         /// <summary>The fn: function library of an XPath language level (31, 40, ...); this edition has the 3.1 set.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXPathFunctionSet(int version) => functions.registry.XPath31FunctionSet.getInstance();
 
+        /// <summary>An iterator applying the mapping function to each item of the base sequence; in this edition, one item after another.</summary>
+        public virtual SequenceIterator getMultithreadedItemMappingIterator(SequenceIterator @base, expr.ItemMappingFunction action) =>
+            new expr.ItemMappingIterator(@base, action);
+
         /// <summary>The library of saxon: functions this edition offers.</summary>
         public virtual functions.registry.BuiltInFunctionSet getVendorFunctionSet() => functions.registry.VendorFunctionSetHE.getInstance();
 

@@ -78,6 +78,9 @@ namespace Saxon.Hej.functions
             return readFile(config.getValidCharacterChecker(), reader, false);
         }
 
+        /// <summary>All the text of the reader, as readFile without fallback: a character the checker rejects is an error.</summary>
+        public static UnicodeString codepoints(IntPredicateProxy checker, TextReader reader) => readFile(checker, reader, false);
+
         /// <summary>
         /// All the text of the reader, less a leading byte order mark. A character the checker rejects is an
         /// error (FOUT1190), or with <paramref name="fallback"/> is replaced by U+FFFD; so are bytes that the

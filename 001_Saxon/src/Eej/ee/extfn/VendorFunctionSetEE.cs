@@ -3,7 +3,7 @@ using Saxon.Eej.functions.extfn;
 using Saxon.Hej.expr;
 using Saxon.Hej.functions;
 using Saxon.Hej.functions.registry;
-using Saxon.Hej.ma.array;
+using Saxon.Hej.ma.arrays;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
 using Saxon.Hej.tree.linked;

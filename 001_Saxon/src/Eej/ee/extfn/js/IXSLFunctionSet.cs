@@ -177,7 +177,7 @@ public class IXSLFunctionSet : BuiltInFunctionSet {
         /// <param name="arguments">the values of the arguments, supplied as Sequences.</param>
         /// <returns>the result of the evaluation, in the form of a Sequence</returns>
         /*@Nullable*/
-        public override Sequence call(XPathContext context, Sequence[] arguments) => context.getController().getGlobalContextValue();
+        public override Sequence call(XPathContext context, Sequence[] arguments) => (Sequence)context.getController().getGlobalContextItem() ?? EmptySequence.INSTANCE;
     }
 
     /// <summary>

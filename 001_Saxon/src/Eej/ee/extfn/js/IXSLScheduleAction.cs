@@ -12,7 +12,6 @@ using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
-using Saxon.Impl.Timing;
 using Array = System.Array;
 
 namespace Saxon.Eej.ee.extfn.js {

@@ -11,7 +11,6 @@ using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.value;
 using Saxon.Impl.Helpers;
-using Saxon.Impl.Timing;
 using Array = System.Array;
 using Whitespace = Saxon.Hej.value.Whitespace;
 
