@@ -110,25 +110,28 @@ namespace Saxon.Tests.Xslt
         [Fact]
         public void KeysNumbersFunctionsAndMaps()
         {
-            Assert.Equal("Bob|2.a.|9|1 2", Run(
+            Assert.Equal("Bob|2.a.|9|1 2|1 Bob", Run(
                 "<xsl:key name='k' match='p' use='@id'/>" +
                 "<xsl:function name='f:sq' as='xs:integer' xmlns:xs='http://www.w3.org/2001/XMLSchema'><xsl:param name='n' as='xs:integer'/><xsl:sequence select='$n * $n'/></xsl:function>" +
                 "<xsl:template match='/'><xsl:value-of select=\"key('k', 'b')/@name\"/>|<xsl:apply-templates select='//q'/>|<xsl:value-of select='f:sq(3)'/>|" +
-                "<xsl:variable name='m' as='map(*)'><xsl:map><xsl:map-entry key=\"'a'\" select='1'/><xsl:map-entry key=\"'b'\">2</xsl:map-entry></xsl:map></xsl:variable><xsl:value-of select='$m?a, $m?b'/></xsl:template>" +
+                "<xsl:variable name='m' as='map(*)'><xsl:map><xsl:map-entry key=\"'a'\" select='1'/><xsl:map-entry key=\"'b'\">2</xsl:map-entry></xsl:map></xsl:variable><xsl:value-of select='$m?a, $m?b'/>|<xsl:value-of select='count(snapshot(//q)/../../*), snapshot(//q)/../@name'/></xsl:template>" +
                 "<xsl:template match='q'><xsl:number level='multiple' count='p|q' format='1.a.'/></xsl:template>",
                 "<doc><p id='a' name='Al'/><p id='b' name='Bob'><q/></p></doc>"));
             Assert.Equal("XTSE0740", Error("<xsl:function name='nonamespace'/>").getErrorCodeQName().getLocalPart());
         }
 
         [Fact]
-        public void IterateTryAndAccumulator()
+        public void IterateTryAccumulatorAndAnalyzeString()
         {
-            Assert.Equal("6|caught|1,2", Run(
+            Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +
+                "<xsl:matching-substring>[<xsl:value-of select='regex-group(1), .' separator=':'/>]</xsl:matching-substring>" +
+                "<xsl:non-matching-substring>(<xsl:value-of select='.'/>)</xsl:non-matching-substring></xsl:analyze-string></xsl:template>"));
+            Assert.Equal("6|caught FOAR0001|1,2", Run(
                 "<xsl:accumulator name='count' initial-value='0'><xsl:accumulator-rule match='i' select='$value + 1'/></xsl:accumulator>" +
                 "<xsl:mode use-accumulators='count'/>" +
                 "<xsl:template match='/'><xsl:iterate select='1 to 10'><xsl:param name='sum' select='0'/>" +
                 "<xsl:choose><xsl:when test='$sum ge 5'><xsl:break select='$sum'/></xsl:when><xsl:otherwise><xsl:next-iteration><xsl:with-param name='sum' select='$sum + .'/></xsl:next-iteration></xsl:otherwise></xsl:choose></xsl:iterate>|" +
-                "<xsl:try><xsl:value-of select='1 div 0'/><xsl:catch errors='err:FOAR0001' xmlns:err='http://www.w3.org/2005/xqt-errors'>caught</xsl:catch></xsl:try>|" +
+                "<xsl:try><xsl:value-of select='1 div 0'/><xsl:catch errors='err:FOAR0001' xmlns:err='http://www.w3.org/2005/xqt-errors'>caught <xsl:value-of select='local-name-from-QName($err:code)'/></xsl:catch></xsl:try>|" +
                 "<xsl:value-of select='doc/i/accumulator-after(\"count\")' separator=','/></xsl:template>",
                 "<doc><i/><i/><x/></doc>"));
         }
