@@ -48,7 +48,7 @@ namespace Saxon.Hej.tree.iter
                 close();
                 return null;
             }
-            if (reader.getLineNumber() == 0 && line.StartsWith("\uFEFF"))
+            if (reader.getLineNumber() == 0 && line.Length > 0 && line[0] == '\uFEFF')
             {
                 line = line.Substring(1);
             }

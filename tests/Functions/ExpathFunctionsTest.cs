@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Linq;
+using Saxon.Eej.functions.extfn;
+using Saxon.Hej;
+using Saxon.Hej.functions;
+using Saxon.Hej.om;
+using Saxon.Hej.sxpath;
+using Saxon.Hej.trans;
+using Xunit;
+
+namespace Saxon.Tests.Functions
+{
+    /// <summary>The EXPath file and binary modules, in a function library as a configuration that offers them makes it.</summary>
+    public class ExpathFunctionsTest
+    {
+        private static string X(string xpath)
+        {
+            Configuration config = new Configuration();
+            XPathEvaluator xpe = new XPathEvaluator(config);
+            FunctionLibraryList library = config.makeStandardFunctionLibrary(31);
+            library.addFunctionLibrary(EXPathBinaryFunctionSet.getInstance());
+            library.addFunctionLibrary(EXPathFileFunctionSet.getInstance());
+            xpe.getStaticContext().setFunctionLibrary(library);
+            xpe.getStaticContext().declareNamespace("file", NamespaceUri.EXPATH_FILE);
+            xpe.getStaticContext().declareNamespace("bin", NamespaceUri.EXPATH_BINARY);
+            XPathExpression exp = xpe.createExpression(xpath);
+            return string.Join("|", exp.evaluate(exp.createDynamicContext(null)).Select(i => i.getStringValue()));
+        }
+
+        private static string Err(string xpath) => Assert.ThrowsAny<XPathException>(() => X(xpath)).getErrorCodeQName().getLocalPart();
+
+        [Fact]
+        public void FileFunctionsWriteReadListAndDelete()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "extfn-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            try
+            {
+                string d = "'" + dir + Path.DirectorySeparatorChar + "'";
+                Assert.Equal("", X("file:write-text(" + d + " || 'a.txt', 'hello'), file:append-text(" + d + " || 'a.txt', ' world'), " +
+                    "file:write-text-lines(" + d + " || 'b.txt', ('x', 'y')), file:create-dir(" + d + " || 'sub')"));
+                Assert.Equal("hello world", File.ReadAllText(Path.Combine(dir, "a.txt")));
+                Assert.Equal("hello world|x|y|11|true|false|true", X("file:read-text(" + d + " || 'a.txt'), file:read-text-lines(" + d + " || 'b.txt'), " +
+                    "file:size(" + d + " || 'a.txt'), file:exists(" + d + " || 'a.txt'), file:is-dir(" + d + " || 'a.txt'), file:is-dir(" + d + " || 'sub')"));
+                Assert.Equal("a.txt|b.txt|sub" + Path.DirectorySeparatorChar, X("sort(file:list(" + d + "))"));
+                Assert.Equal("a.txt", X("file:list(" + d + ", false(), 'a*')"));
+                Assert.Equal("false", X("file:delete(" + d + " || 'a.txt'), file:exists(" + d + " || 'a.txt')"));
+                Assert.Equal("not-found", Err("file:read-text(" + d + " || 'a.txt')"));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void BinaryFunctionsOnBytes()
+        {
+            Assert.Equal("0AFF|10|255|3|0AFF01|FF|0AF0|1|258|Hé|C3A9",
+                X("let $h := function($b) { string(xs:hexBinary($b)) } return ($h(bin:hex('0aFF')), bin:to-octets(bin:hex('0aFF')), " +
+                  "bin:length(bin:join((bin:hex('0aFF'), bin:hex('01')))), $h(bin:join((bin:hex('0aFF'), bin:from-octets(1)))), " +
+                  "$h(bin:part(bin:hex('0aFF'), 1)), $h(bin:and(bin:hex('0aFF'), bin:hex('FFF0'))), bin:find(bin:hex('0aFF01'), 0, bin:hex('FF')), " +
+                  "bin:unpack-unsigned-integer(bin:pack-integer(258, 2), 0, 2), bin:decode-string(bin:hex('48C3A9')), $h(bin:encode-string('é')))"));
+            Assert.Equal("index-out-of-range", Err("bin:part(bin:hex('0aFF'), 3)"));
+        }
+    }
+}
