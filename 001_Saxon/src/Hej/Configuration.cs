@@ -203,6 +203,9 @@ namespace Saxon.Hej
         /// <summary>A new, empty stylesheet package.</summary>
         public virtual style.StylesheetPackage makeStylesheetPackage() => new style.StylesheetPackage(this);
 
+        /// <summary>A new template rule, of the kind this edition uses.</summary>
+        public virtual expr.instruct.TemplateRule makeTemplateRule() => new expr.instruct.TemplateRule();
+
         /// <summary>A new mode of a stylesheet, of the kind this edition uses.</summary>
         public virtual trans.SimpleMode makeMode(om.StructuredQName modeName, trans.CompilerInfo compilerInfo) => new trans.SimpleMode(modeName);
 

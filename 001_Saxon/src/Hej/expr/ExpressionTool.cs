@@ -172,6 +172,22 @@ namespace Saxon.Hej.expr
         }
 
         /// <summary>The nearest ancestor that sets the focus for the given expression (its operand holding the expression sets a new focus), or null.</summary>
+        /// <summary>
+        /// The body of a component optimized: rewritten by the optimizer, with subexpressions that
+        /// depend on nothing local moved into global variables of the package if extractGlobals is
+        /// set, and common subexpressions shared (each as far as the optimizer's options allow).
+        /// </summary>
+        public static Expression optimizeComponentBody(Expression body, style.Compilation compilation, parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo cisi, bool extractGlobals)
+        {
+            parser.Optimizer opt = compilation.getConfiguration().obtainOptimizer();
+            body = body.optimize(visitor, cisi);
+            if (extractGlobals && opt.promoteExpressionsToGlobal(body, compilation.getPrincipalStylesheetModule(), visitor) is Expression promoted)
+            {
+                body = promoted.optimize(visitor, cisi);
+            }
+            return opt.eliminateCommonSubexpressions(body);
+        }
+
         public static Expression getFocusSettingContainer(Expression exp)
         {
             for (Expression child = exp, parent = exp.getParentExpression(); parent != null; child = parent, parent = parent.getParentExpression())

@@ -35,6 +35,7 @@ namespace Saxon.Hej.style
             packageData = config.makeStylesheetPackage();
             packageData.setHostLanguage(Saxon.Api.HostLanguage.XSLT, info.getXsltVersion());
             packageData.setRuleManager(new RuleManager(packageData, info));
+            packageData.setJustInTimeCompilation(info.isJustInTimeCompilation());
         }
 
         /// <summary>Compile a stylesheet that is a package of its own (using no others) into an executable.</summary>

@@ -13,7 +13,7 @@ namespace Saxon.Hej.style
     /// (global variables, named templates, functions), and the steps that compile them into the
     /// package: preprocess (splice and index), validate, compile.
     /// </summary>
-    public class PrincipalStylesheetModule : StylesheetModule
+    public class PrincipalStylesheetModule : StylesheetModule, GlobalVariableManager
     {
         protected readonly List<ComponentDeclaration> topLevel = new List<ComponentDeclaration>();
         private readonly Dictionary<StructuredQName, ComponentDeclaration> globalVariableIndex = new Dictionary<StructuredQName, ComponentDeclaration>();
@@ -147,6 +147,11 @@ namespace Saxon.Hej.style
         public virtual void addGlobalVariable(GlobalVariable variable)
         {
             getStylesheetPackage().addGlobalVariable(variable);
+        }
+
+        /// <summary>Check an attribute set declared streamable against the streamability rules; without streaming, it is simply not streamed.</summary>
+        protected internal virtual void checkStreamability(AttributeSet aSet)
+        {
         }
 
         /// <summary>A global variable already computing the same expression, or null (none are shared in this edition).</summary>

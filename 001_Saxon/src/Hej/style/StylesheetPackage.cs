@@ -181,5 +181,32 @@ namespace Saxon.Hej.style
 
         /// <summary>True if the package is run without streaming: always, in this edition.</summary>
         public virtual bool isFallbackToNonStreaming() => true;
+
+        /// <summary>True if template rules are compiled when first used: never, in this edition.</summary>
+        public virtual bool isJustInTimeCompilation() => false;
+
+        /// <summary>Ask for template rules to be compiled when first used; this edition compiles them at once, so the request is not kept.</summary>
+        public virtual void setJustInTimeCompilation(bool justInTimeCompilation)
+        {
+        }
+
+        /// <summary>Note that the package cannot be exported, and why; this edition exports no package, so nothing to note.</summary>
+        public virtual void markNonExportable(string message, string errorCode)
+        {
+        }
+
+        /// <summary>Add the interactive XSLT (browser) function libraries, version 1 or 3; they exist only in editions that compile for the browser.</summary>
+        protected internal virtual void addIxslFunctionLibrary(functions.FunctionLibraryList functionLibrary)
+        {
+        }
+
+        protected internal virtual void addIxsl3FunctionLibrary(functions.FunctionLibraryList functionLibrary)
+        {
+        }
+
+        /// <summary>Add a library of stubs for functions bound only at run time in the browser; as for the interactive libraries.</summary>
+        protected internal virtual void addStubFunctionLibrary(functions.FunctionLibrary stubFunctions)
+        {
+        }
     }
 }

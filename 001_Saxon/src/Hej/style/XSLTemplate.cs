@@ -41,7 +41,22 @@ namespace Saxon.Hej.style
 
         public NamedTemplate getCompiledNamedTemplate() => compiledNamedTemplate;
 
-        public TemplateRule getCompiledTemplateRule() => compiledTemplateRule ??= new TemplateRule();
+        public TemplateRule getCompiledTemplateRule() => compiledTemplateRule ??= getConfiguration().makeTemplateRule();
+
+        /// <summary>The name or match pattern, identifying the template in messages.</summary>
+        public string getDiagnosticId() => templateName?.getDisplayName() ?? "match=\"" + matchText + "\"";
+
+        /// <summary>The type of the context item in the body of the template rule: the type the match pattern matches.</summary>
+        public ItemType getContextItemTypeForTemplateRule(TemplateRule rule) => rule.getMatchPattern().getItemType();
+
+        /// <summary>Compile the body of a template rule whose compilation was left until first use; the rule checks and optimizes it.</summary>
+        public void jitCompile(Compilation compilation, ComponentDeclaration decl)
+        {
+            Expression body = compileSequenceConstructor(compilation, decl, true);
+            body.setRetainedStaticContext(body.getLocalRetainedStaticContext() ?? makeRetainedStaticContext());
+            getCompiledTemplateRule().setBody(body);
+            getCompiledTemplateRule().setStackFrameMap(new SlotManager());
+        }
 
         /// <summary>Read the name and modes, so that the template can be indexed before its other attributes are prepared.</summary>
         private void readNameAndModes()
@@ -176,11 +191,12 @@ namespace Saxon.Hej.style
                     return;
                 }
             }
-            Expression body = compileSequenceConstructor(compilation, decl, true);
+            bool deferred = match != null && compiledNamedTemplate == null && getPackageData().isJustInTimeCompilation();
+            Expression body = deferred ? Literal.makeEmptySequence() : compileSequenceConstructor(compilation, decl, true);
             body.setRetainedStaticContext(body.getLocalRetainedStaticContext() ?? makeRetainedStaticContext());
-            if (requiredType != null)
+            if (requiredType != null && !deferred)
             {
-                string name = templateName?.getDisplayName() ?? "match=\"" + matchText + "\"";
+                string name = getDiagnosticId();
                 body = staticTypeCheck(body, requiredType, () => new RoleDiagnostic(RoleDiagnostic.TEMPLATE_RESULT, name, 0, "XTTE0505"));
             }
             body = typeCheck("body", body);
@@ -224,6 +240,10 @@ namespace Saxon.Hej.style
                     Mode mode = rm.obtainMode(m, true).getActor();
                     tr.setMode(mode);
                     rm.registerRule(match, tr, (SimpleMode)mode, module.getPrecedence(), module.getMinImportPrecedence(), hasPriority ? priority : (double?)null);
+                }
+                if (deferred)
+                {
+                    tr.prepareInitializer(compilation, decl);
                 }
             }
         }

@@ -20,6 +20,7 @@ namespace Saxon.Hej.trans
         private bool justInTimeCompilation;
         private string targetEdition;
         private bool assertionsEnabled;
+        private Saxon.Hej.expr.parser.CodeInjector codeInjector;
 
         public CompilerInfo(Configuration config)
         {
@@ -39,6 +40,7 @@ namespace Saxon.Hej.trans
             justInTimeCompilation = info.justInTimeCompilation;
             targetEdition = info.targetEdition;
             assertionsEnabled = info.assertionsEnabled;
+            codeInjector = info.codeInjector;
         }
 
         public Configuration getConfiguration() => config;
@@ -101,6 +103,14 @@ namespace Saxon.Hej.trans
         public void setAssertionsEnabled(bool enabled)
         {
             assertionsEnabled = enabled;
+        }
+
+        /// <summary>The tool (tracer, debugger) that processes the compiled code, or null.</summary>
+        public Saxon.Hej.expr.parser.CodeInjector getCodeInjector() => codeInjector;
+
+        public void setCodeInjector(Saxon.Hej.expr.parser.CodeInjector injector)
+        {
+            codeInjector = injector;
         }
 
         public bool isJustInTimeCompilation() => justInTimeCompilation;

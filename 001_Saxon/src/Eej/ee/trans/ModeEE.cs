@@ -10,7 +10,6 @@ using Saxon.Hej.trans;
 using Saxon.Hej.trans.rules;
 using Saxon.Hej.z;
 using Saxon.Impl.Helpers;
-using Saxon.Impl.Transpile.CSharp;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -212,7 +212,7 @@ namespace Saxon.Eej.ee.trans
                         ContextItemStaticInfo itemType = new ContextItemStaticInfo(
                                 xslTemplate.getContextItemTypeForTemplateRule(templateRule));
 
-                        Mode mode = compilation.getPrincipalStylesheetModule().getRuleManager().obtainMode(modeName, false);
+                        Mode mode = compilation.getPrincipalStylesheetModule().getRuleManager().obtainMode(modeName, false).getActor();
                         visitor.setOptimizeForStreaming(mode.isDeclaredStreamable());
                         Expression binding = templateRule.getBody().typeCheck(visitor, itemType);
 

@@ -11,6 +11,29 @@ namespace Saxon.Hej.expr.instruct
     public abstract class Actor : Location
     {
         protected Expression body;
+
+        /// <summary>
+        /// Give each invocation of another component in the expression (global variable reference,
+        /// call, ...) whose target is known a slot in the bindings of the component of actor p, reusing
+        /// the slot of an earlier invocation of the same target.
+        /// </summary>
+        public static void allocateBindingSlotsRecursive(PackageData pack, Actor p, Expression exp, System.Collections.Generic.List<ComponentBinding> bindings)
+        {
+            if (exp is ComponentInvocation invocation && invocation.getBindingSlot() < 0 && invocation.getFixedTarget() is Component target)
+            {
+                int slot = bindings.FindIndex(b => b.getTarget() == target);
+                if (slot < 0)
+                {
+                    slot = bindings.Count;
+                    bindings.Add(new ComponentBinding(invocation.getSymbolicName(), target));
+                }
+                invocation.setBindingSlot(slot);
+            }
+            foreach (Operand o in exp.operands())
+            {
+                allocateBindingSlotsRecursive(pack, p, o.getChildExpression(), bindings);
+            }
+        }
         private PackageData packageData;
         private Component declaringComponent;
         private SlotManager slotManager = new SlotManager();

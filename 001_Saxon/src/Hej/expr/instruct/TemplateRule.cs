@@ -68,6 +68,11 @@ namespace Saxon.Hej.expr.instruct
             declaredStreamable = streamable;
         }
 
+        /// <summary>Arrange for the body to be compiled when the rule is first used; this class compiles it at once, so there is nothing to arrange.</summary>
+        public virtual void prepareInitializer(style.Compilation compilation, style.ComponentDeclaration decl)
+        {
+        }
+
         /// <summary>Finish any compilation left until first use; the body of this class is complete when it is set.</summary>
         public virtual void initialize()
         {

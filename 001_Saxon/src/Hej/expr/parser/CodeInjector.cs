@@ -5,5 +5,10 @@ namespace Saxon.Hej.expr.parser
     {
         /// <summary>The expression to put in the tree in place of the one just parsed (often a wrapper around it).</summary>
         Expression inject(Expression exp);
+
+        /// <summary>Process a template rule once its body is compiled; by default nothing is done.</summary>
+        void process(instruct.TemplateRule rule)
+        {
+        }
     }
 }

@@ -78,5 +78,45 @@ namespace Saxon.Hej.expr.parser
 
         /// <summary>Evaluate an argument of a streaming function; the base evaluates it in full.</summary>
         public virtual Sequence evaluateStreamingArgument(Expression expr, XPathContext context) => ExpressionTool.eagerEvaluate(expr, context);
+
+        /// <summary>Check an axis step against the schema type of the context item; without schema types, the step as it is.</summary>
+        public virtual Expression checkAxisExprAgainstSchema(AxisExpression expr, ExpressionVisitor visitor, ContextItemStaticInfo contextInfo, bool warnings) => expr;
+
+        /// <summary>A streamed evaluation of the argument of saxon:stream(), or null if none can be made (as here, without streaming).</summary>
+        public virtual Expression optimizeSaxonStreamFunction(ExpressionVisitor visitor, ContextItemStaticInfo cisi, Expression select) => null;
+
+        /// <summary>Make explicit the copying of nodes an operand passes through to its parent; the base leaves copying implicit.</summary>
+        public virtual void makeCopyOperationsExplicit(Expression parent, Operand childOp)
+        {
+        }
+
+        /// <summary>Check a template rule declared streamable against the streamability rules; without streaming, it is simply not streamed.</summary>
+        public virtual void checkStreamability(style.XSLTemplate sourceTemplate, TemplateRule compiledTemplate)
+        {
+        }
+
+        /// <summary>Check a function declared streamable against the streamability rules; without streaming, it is simply not streamed.</summary>
+        public virtual void assessFunctionStreamability(style.XSLFunction sourceFunction, UserFunction compiledFunction)
+        {
+        }
+
+        /// <summary>The value of an indexed variable; the base builds no index, so the items as they are.</summary>
+        public virtual GroundedValue makeIndexedValue(SequenceIterator iter) => SequenceTool.toGroundedValue(iter);
+
+        /// <summary>Optimize a pattern that matches the nodes selected by an expression; nothing to do in the base.</summary>
+        public virtual void optimizeNodeSetPattern(pattern.NodeSetPattern pattern)
+        {
+        }
+
+        /// <summary>Replace expressions by their streamed forms; nothing to replace without streaming.</summary>
+        public virtual void prepareForStreaming(Expression exp)
+        {
+        }
+
+        /// <summary>Move subexpressions that depend on nothing local into global variables; null as the base extracts none.</summary>
+        public virtual Expression promoteExpressionsToGlobal(Expression expr, GlobalVariableManager globalVariableManager, ExpressionVisitor visitor) => null;
+
+        /// <summary>A faster equivalent of an xsl:number instruction, or null if there is none (as here).</summary>
+        public virtual Expression optimizeNumberInstruction(NumberInstruction ni, ContextItemStaticInfo contextInfo) => null;
     }
 }
