@@ -203,6 +203,10 @@ namespace Saxon.Hej
         /// <summary>A new, empty stylesheet package.</summary>
         public virtual style.StylesheetPackage makeStylesheetPackage() => new style.StylesheetPackage(this);
 
+        /// <summary>Makes the iterators that track the focus in an executable; this edition has no multithreaded kind.</summary>
+        public virtual global::System.Func<SequenceIterator, FocusTrackingIterator> getFocusTrackerFactory(expr.instruct.Executable exec, bool multithreaded) =>
+            iter => new FocusTrackingIterator(iter);
+
         /// <summary>A new template rule, of the kind this edition uses.</summary>
         public virtual expr.instruct.TemplateRule makeTemplateRule() => new expr.instruct.TemplateRule();
 

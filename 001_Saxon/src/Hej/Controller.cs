@@ -50,6 +50,10 @@ namespace Saxon.Hej
         /// <summary>The compiled program this execution runs, or null.</summary>
         public expr.instruct.Executable getExecutable() => executable;
 
+        /// <summary>An iterator tracking the focus over the items of iter, safe for use by several threads if multithreaded.</summary>
+        public FocusIterator makeFocusTracker(SequenceIterator iter, bool multithreaded) =>
+            config.getFocusTrackerFactory(executable, multithreaded)(iter);
+
         /// <summary>The values of the global variables of a package in this execution.</summary>
         public expr.instruct.Bindery getBindery(PackageData pack)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Saxon.Eej.Impl.Parallel;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.elab;
 using Saxon.Hej.om;
@@ -53,7 +52,7 @@ namespace Saxon.Impl.Parallel
             ParallelOptions parallelOptions = new(){MaxDegreeOfParallelism = threads};
             try
             {
-                Parallel.For(0, nItems, parallelOptions, i =>
+                System.Threading.Tasks.Parallel.For(0, nItems, parallelOptions, i =>
                 {
                     // Each invocation of the function (which may use a SingletonClosure)
                     // is using a different context object

@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Saxon.Eej.ee.config;
-using Saxon.Eej.Impl.Parallel;
 using Saxon.Hej.expr;
 using Saxon.Hej.om;
 

@@ -31,7 +31,7 @@ namespace Saxon.Impl.Parallel
             // Each source gets its own validator, so no validator is shared between threads.
             // reportDocs.add is called from several threads, in completion order rather than
             // source order.
-            Parallel.ForEach(sources, source =>
+            System.Threading.Tasks.Parallel.ForEach(sources, source =>
             {
                 var validator = schema.newValidator();
                 var invalidityHandlerForDoc = invalidityHandler;

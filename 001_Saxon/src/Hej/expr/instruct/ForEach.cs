@@ -47,6 +47,33 @@ namespace Saxon.Hej.expr.instruct
 
         public Expression getNumberOfThreadsExpression() => getThreads();
 
+        private bool instruction = true;
+
+        /// <summary>True for xsl:for-each, false for the XPath simple map operator.</summary>
+        public override bool isInstruction() => instruction;
+
+        public void setInstruction(bool inst)
+        {
+            instruction = inst;
+        }
+
+        /// <summary>True if the items are processed in parallel threads; this class processes them in order in one thread.</summary>
+        public virtual bool isMultiThreaded(Configuration config) => false;
+
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            getSelect().export(@out);
+            getAction().export(@out);
+            explainThreads(@out);
+            @out.endElement();
+        }
+
+        /// <summary>Export the number of threads; a single-threaded for-each has none to export.</summary>
+        protected internal virtual void explainThreads(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+        }
+
         /// <summary>True if the action contains a call in tail position.</summary>
         public bool isContainsTailCall() => containsTailCall;
 
@@ -96,6 +123,7 @@ namespace Saxon.Hej.expr.instruct
         public override Expression copy(RebindingMap rebindings)
         {
             ForEach f = new ForEach(getSelect().copy(rebindings), getAction().copy(rebindings), containsTailCall, getThreads()?.copy(rebindings));
+            f.instruction = instruction;
             ExpressionTool.copyLocationInfo(this, f);
             return f;
         }

@@ -6,12 +6,13 @@ namespace Saxon.Hej.tree.iter
     /// <summary>
     /// A focus whose current item and position are set by the caller rather than by reading a
     /// sequence, for evaluating expressions item by item (for example while streaming). It is
-    /// never advanced by <c>next()</c>; the context size is not known.
+    /// never advanced by <c>next()</c>; the context size is known only if a length finder is supplied.
     /// </summary>
     public class ManualIterator : FocusIterator, LookaheadIterator
     {
         private Item item;
         private int pos;
+        private global::System.Func<int> lengthFinder;
 
         public ManualIterator()
         {
@@ -56,12 +57,18 @@ namespace Saxon.Hej.tree.iter
 
         public virtual int position() => pos;
 
-        public virtual bool supportsGetLength() => false;
+        /// <summary>Supply the context size (last()), computed when asked for.</summary>
+        public void setLengthFinder(global::System.Func<int> finder)
+        {
+            lengthFinder = finder;
+        }
 
-        /// <summary>The context size is not available from a manual focus: a dynamic error.</summary>
+        public virtual bool supportsGetLength() => lengthFinder != null;
+
+        /// <summary>The context size from the length finder; without one it is not available: a dynamic error.</summary>
         public virtual int getLength()
         {
-            throw new XPathException("The context size (last()) is not available here", "XPDY0002");
+            return lengthFinder != null ? lengthFinder() : throw new XPathException("The context size (last()) is not available here", "XPDY0002");
         }
     }
 }
