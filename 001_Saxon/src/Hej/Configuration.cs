@@ -207,6 +207,9 @@ namespace Saxon.Hej
         public virtual global::System.Func<SequenceIterator, FocusTrackingIterator> getFocusTrackerFactory(expr.instruct.Executable exec, bool multithreaded) =>
             iter => new FocusTrackingIterator(iter);
 
+        /// <summary>The manager of the threads an execution starts (for asynchronous result documents); null, as this edition starts none.</summary>
+        public virtual expr.XPathContextMajor.ThreadManager makeThreadManager() => null;
+
         /// <summary>A new template rule, of the kind this edition uses.</summary>
         public virtual expr.instruct.TemplateRule makeTemplateRule() => new expr.instruct.TemplateRule();
 
