@@ -23,6 +23,15 @@ namespace Saxon.Hej.om
             return SequenceExtent.from(iterator).reduce();
         }
 
+        /// <summary>The most specific item type of the item that can be stated without schema types: its atomic type, node kind or function type.</summary>
+        public static type.ItemType getItemType(Item item, type.TypeHierarchy th) => item switch
+        {
+            AtomicValue av => av.getItemType(),
+            NodeInfo node => type.gnode.NodeKindType.of(node.getNodeKind()),
+            FunctionItem f => f.getFunctionItemType(),
+            _ => type.AnyItemType.getInstance()
+        };
+
         /// <summary>A sequence that reads the iterator only when its items are wanted.</summary>
         public static Sequence toLazySequence(SequenceIterator iterator)
         {

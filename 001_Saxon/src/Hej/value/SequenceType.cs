@@ -31,6 +31,11 @@ namespace Saxon.Hej.value
         public static readonly SequenceType NODE_SEQUENCE = zeroOrMore(AnyXNodeType.getInstance());
         public static readonly SequenceType SINGLE_GNODE = one(AnyGNodeType.getInstance());
         public static readonly SequenceType GNODE_SEQUENCE = zeroOrMore(AnyGNodeType.getInstance());
+        public static readonly SequenceType FUNCTION_ITEM_SEQUENCE = zeroOrMore(AnyFunctionType.getInstance());
+        private static SequenceType singleMap;
+
+        /// <summary>map(*): made on first use, as the map type's own initialization uses sequence types.</summary>
+        public static SequenceType SINGLE_MAP => singleMap ??= one(Saxon.Hej.ma.map.MapType.ANY_MAP_TYPE);
 
         public SequenceType(ItemType primaryType, int cardinality)
         {
