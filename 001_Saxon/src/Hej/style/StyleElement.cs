@@ -825,7 +825,7 @@ namespace Saxon.Hej.style
                 {
                     e = compileText(node.getUnicodeStringValue().ToString());
                 }
-                else if (node is StyleElement se && !(se is XSLFallback) && (includeParams || !(se is XSLLocalParam)) && (!(se is XSLOnCompletion) || se is XSLBreak))
+                else if (node is StyleElement se && !(se is XSLFallback) && (includeParams || !(se is XSLLocalParam)))
                 {
                     if (se.validationError != null && se.reportingCircumstances != OnFailure.IGNORED_INSTRUCTION)
                     {
