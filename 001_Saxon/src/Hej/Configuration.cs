@@ -60,6 +60,7 @@ namespace Saxon.Hej
                 }
             }
             Version.platform.initialize(this);
+            defaultXsltCompilerInfo = new trans.CompilerInfo(this);
         }
 
         public NamePool getNamePool() => namePool;
@@ -390,6 +391,164 @@ namespace Saxon.Hej
 
         public virtual void displayLicenseMessage()
         {
+        }
+
+        /// <summary>A new user-defined function; the editions make memo and streamable functions of their own kinds.</summary>
+        public virtual expr.instruct.UserFunction newUserFunction(bool memoFunction, FunctionStreamability streamability) => new expr.instruct.UserFunction();
+
+        /// <summary>A new registry of the accumulators of a package.</summary>
+        public virtual expr.accum.AccumulatorRegistry makeAccumulatorRegistry() => new expr.accum.AccumulatorRegistry();
+
+        /// <summary>The instruction of xsl:source-document; streamed processing needs a licensed edition, so here the document is built in full.</summary>
+        public virtual expr.Expression makeStreamInstruction(expr.Expression hrefExp, expr.Expression body, bool streaming, ParseOptions options,
+            expr.PackageData packageData, s9api.Location location, expr.RetainedStaticContext rsc)
+        {
+            expr.instruct.SourceDocument sd = new expr.instruct.SourceDocument(hrefExp, body, options);
+            sd.setLocation(location);
+            sd.setRetainedStaticContext(rsc);
+            return sd;
+        }
+
+        /// <summary>A receiver applying templates to a streamed document: streaming is licensed, so this throws a LicenseException.</summary>
+        public virtual Receiver makeStreamingTransformer(trans.Mode mode, expr.instruct.ParameterSet ordinaryParams, expr.instruct.ParameterSet tunnelParams,
+            Outputter @out, expr.XPathContext context)
+        {
+            checkLicensedFeature(LicenseFeature.ENTERPRISE_XSLT, "streaming", -1);
+            return null;
+        }
+
+        /// <summary>Check a template rule of a streamable mode against the strict streamability rules; there is no streaming here, so nothing to check.</summary>
+        public virtual void checkStrictStreamability(style.XSLTemplate template, expr.Expression body)
+        {
+        }
+
+        /// <summary>Whether the node is one of a streamed document; streaming is not offered here.</summary>
+        public virtual bool isStreamedNode(NodeInfo node) => false;
+
+        /// <summary>The value of an expression, grounded; ref says how it will be used, which this edition does not exploit.</summary>
+        public virtual GroundedValue makeSequenceExtent(expr.Expression expression, int @ref, expr.XPathContext context)
+        {
+            try
+            {
+                return SequenceTool.toGroundedValue(expression.iterate(context));
+            }
+            catch (UncheckedXPathException e)
+            {
+                throw e.getXPathException();
+            }
+        }
+
+        /// <summary>A saxon: function that the vendor function set in use lacks, or null: this edition has no others.</summary>
+        public virtual functions.SystemFunction bindSaxonExtensionFunction(string localName, int arity) => null;
+
+        /// <summary>The XQuery Update functions; updates need a licensed edition.</summary>
+        public virtual functions.registry.BuiltInFunctionSet getXQueryUpdateFunctionSet(int version)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A new instance of the XSLT 4.0 function of this name and arity, or null: this edition has no 4.0 functions.</summary>
+        public virtual functions.SystemFunction makeSystemFunction40(string localName, int arity) => null;
+
+        /// <summary>The built-in record type of this name, or null: this edition names none.</summary>
+        public virtual ItemType getBuiltInRecordType(string localName) => null;
+
+        /// <summary>Whether an extension instruction of this name is available; this edition has none.</summary>
+        public virtual bool isExtensionElementAvailable(StructuredQName qName) => false;
+
+        /// <summary>Whether the function has been disabled for security; no function can be disabled in this edition.</summary>
+        public bool isDisabledFunction(StructuredQName name) => false;
+
+        /// <summary>The reader of configuration files for this edition.</summary>
+        protected internal virtual trans.ConfigurationReader makeConfigurationReader() => new trans.ConfigurationReader();
+
+        /// <summary>Apply the settings of a configuration file to this configuration.</summary>
+        public void readConfigurationFile(Source source) => makeConfigurationReader().readConfiguration(source, this);
+
+        /// <summary>The global parameters of schema-aware queries declared by the configuration: none here.</summary>
+        public virtual ICollection<expr.instruct.GlobalParam> getDeclaredSchemaParameters() => new List<expr.instruct.GlobalParam>();
+
+        /// <summary>Whether a schema for the namespace is loaded or awaited; this edition loads no schemas.</summary>
+        public virtual bool isSchemaAvailable(NamespaceUri targetNamespace) => false;
+
+        /// <summary>The schema of a namespace the processor defines itself (xml:, xsi:, fn:), or null: this edition has no schemas.</summary>
+        public virtual Schema getSchemaForBuiltInNamespace(NamespaceUri @namespace) => null;
+
+        /// <summary>Load a schema document; schema processing needs a licensed edition.</summary>
+        public virtual Schema loadSchema(string absoluteURI)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>Add the schema of a schema document to the configuration; schema processing needs a licensed edition.</summary>
+        public virtual void addSchemaSource(Source schemaSource, ErrorReporter errorReporter)
+        {
+            needEnterpriseEdition();
+        }
+
+        /// <summary>A resolver of schema locations that uses the given resource resolver; schema processing needs a licensed edition.</summary>
+        public virtual SchemaURIResolver makeSchemaURIResolver(JJ_ResourceResolver resolver)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A union of atomic types; user-defined types need a licensed edition.</summary>
+        public virtual UnionType makeUserUnionType(IList<AtomicType> memberTypes)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A receiver validating the document sent to it before passing it on; validation needs a licensed edition.</summary>
+        public virtual Receiver addValidatorToPipeline(ParseOptions options, string systemId, Receiver destination)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>Set up the reporting of validation errors for a validation about to start; validation needs a licensed edition.</summary>
+        public virtual void prepareValidationReporting(expr.XPathContext context, ParseOptions options)
+        {
+            needEnterpriseEdition();
+        }
+
+        /// <summary>A library of functions known only by the signatures in a JSON document; these need a licensed edition.</summary>
+        public virtual functions.FunctionLibrary loadStubFunctionLibrary(Ejavax.xml.transform.stream.StreamSource jsonSignatures)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A presenter writing a compiled package for export; export is a licensed feature, so this throws a LicenseException.</summary>
+        public virtual trace.ExpressionPresenter newExpressionExporter(string target, global::System.IO.Stream destination, style.StylesheetPackage rootPackage)
+        {
+            checkLicensedFeature(LicenseFeature.ENTERPRISE_XSLT, "stylesheet export", -1);
+            return null;
+        }
+
+        /// <summary>A new list of pending updates; XQuery Update needs a licensed edition.</summary>
+        public virtual expr.PendingUpdateList newPendingUpdateList(Schema schema)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A new Configuration of the class with this name (the class must be a Configuration with a constructor taking no arguments).</summary>
+        public static Configuration instantiateConfiguration(string className, ClassLoader classLoader) =>
+            (Configuration)Version.platform.getDefaultDynamicLoader().getInstance(className, classLoader);
+
+        /// <summary>An instance of the class a property names, which must be of the required type; IllegalArgumentException if not.</summary>
+        protected object instantiateClassName(string propertyName, object value, global::System.Type requiredClass)
+        {
+            object instance = Version.platform.getDefaultDynamicLoader().getInstance(requireString(propertyName, value), null);
+            if (!requiredClass.IsInstanceOfType(instance))
+            {
+                throw new IllegalArgumentException(propertyName + " must name a class of type " + requiredClass.Name);
+            }
+            return instance;
         }
 
         /// <summary>A checker of the characters allowed in XML documents of the XML version in use.</summary>

@@ -183,7 +183,7 @@ namespace Saxon.Hej.expr
         /// </summary>
         public static Expression optimizeComponentBody(Expression body, style.Compilation compilation, parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo cisi, bool extractGlobals)
         {
-            parser.Optimizer opt = compilation.getConfiguration().obtainOptimizer();
+            parser.Optimizer opt = compilation.getConfiguration().obtainOptimizer(compilation.getCompilerInfo().getOptimizerOptions());
             body = body.optimize(visitor, cisi);
             if (extractGlobals && opt.promoteExpressionsToGlobal(body, compilation.getPrincipalStylesheetModule(), visitor) is Expression promoted)
             {

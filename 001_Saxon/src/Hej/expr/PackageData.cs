@@ -49,7 +49,7 @@ namespace Saxon.Hej.expr
         public int getHostLanguageVersion() => hostLanguageVersion;
 
         /// <summary>The accumulators declared in the package.</summary>
-        public accum.AccumulatorRegistry getAccumulatorRegistry() => accumulatorRegistry ??= new accum.AccumulatorRegistry();
+        public accum.AccumulatorRegistry getAccumulatorRegistry() => accumulatorRegistry ??= config.makeAccumulatorRegistry();
 
         /// <summary>The keys declared in the package.</summary>
         public trans.KeyManager getKeyManager() => keyManager ??= new trans.KeyManager(config, this);

@@ -78,14 +78,23 @@ namespace Saxon.Hej.style
             }
         }
 
-        /// <summary>Bring in the schema components of xsl:import-schema declarations: only a schema-aware processor can.</summary>
+        /// <summary>Bring in the schema components of xsl:import-schema declarations: only a schema-aware processor can; the licence check says why this one cannot.</summary>
         protected internal virtual void importSchemata()
         {
             foreach (ComponentDeclaration decl in topLevel)
             {
                 if (decl.getSourceElement() is XSLImportSchema e)
                 {
-                    e.compileError("xsl:import-schema requires a schema-aware processor", "XTSE1650");
+                    string message = "xsl:import-schema requires a schema-aware processor";
+                    try
+                    {
+                        getConfiguration().checkLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION, "xsl:import-schema", getStylesheetPackage().getLocalLicenseId());
+                    }
+                    catch (LicenseException err)
+                    {
+                        message = err.Message;
+                    }
+                    e.compileError(message, "XTSE1650");
                 }
             }
         }

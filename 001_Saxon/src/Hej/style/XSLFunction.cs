@@ -19,6 +19,8 @@ namespace Saxon.Hej.style
         private SequenceType resultType;
         private Visibility? visibility;
         private UserFunction compiledFunction;
+        private bool memoFunction;
+        private FunctionStreamability streamability = FunctionStreamability.UNCLASSIFIED;
 
         public override bool isDeclaration() => true;
 
@@ -77,7 +79,7 @@ namespace Saxon.Hej.style
                     parameters.Add(ufp);
                 }
             }
-            compiledFunction = new UserFunction();
+            compiledFunction = getConfiguration().newUserFunction(memoFunction, streamability);
             compiledFunction.setFunctionName(functionName);
             compiledFunction.setParameterDefinitions(parameters.ToArray());
             string result = getAttributeValue(NamespaceUri.NULL, "as");
@@ -120,7 +122,13 @@ namespace Saxon.Hej.style
                         }
                         break;
                     case "streamability":
+                        if (!global::System.Enum.TryParse(value.Replace('-', '_'), true, out streamability))
+                        {
+                            invalidAttribute("streamability", "unclassified, absorbing, inspection, filter, shallow-descent, deep-descent or ascent");
+                        }
+                        break;
                     case "cache":
+                        memoFunction = value == "yes" || value == "true" || value == "1";
                         break;
                     default:
                         checkUnknownAttribute(name);

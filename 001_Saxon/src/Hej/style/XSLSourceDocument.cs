@@ -9,6 +9,7 @@ namespace Saxon.Hej.style
     {
         private Expression href;
         private string useAccumulators;
+        private bool streamable;
 
         public override bool isInstruction() => true;
 
@@ -22,7 +23,7 @@ namespace Saxon.Hej.style
                 switch (n.hasURI(NamespaceUri.NULL) ? n.getLocalPart() : "")
                 {
                     case "href": href = makeAttributeValueTemplate(att.getValue(), att); break;
-                    case "streamable": processBooleanAttribute("streamable", att.getValue()); break;
+                    case "streamable": streamable = processBooleanAttribute("streamable", att.getValue()); break;
                     case "use-accumulators": useAccumulators = att.getValue(); break;
                     case "validation": XSLElement.checkValidation(this, att.getValue()); break;
                     case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
@@ -37,12 +38,13 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            SourceDocument sd = new SourceDocument(href, compileSequenceConstructor(exec, decl, false), getConfiguration().getParseOptions());
-            if (useAccumulators != null)
+            Expression inst = getConfiguration().makeStreamInstruction(href, compileSequenceConstructor(exec, decl, false), streamable,
+                getConfiguration().getParseOptions(), getPackageData(), allocateLocation(), makeRetainedStaticContext());
+            if (useAccumulators != null && inst is SourceDocument sd)
             {
                 sd.setUsedAccumulators(getAccumulators(useAccumulators));
             }
-            return sd;
+            return inst;
         }
     }
 }

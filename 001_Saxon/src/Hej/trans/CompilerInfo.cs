@@ -21,11 +21,13 @@ namespace Saxon.Hej.trans
         private string targetEdition;
         private bool assertionsEnabled;
         private Saxon.Hej.expr.parser.CodeInjector codeInjector;
+        private Saxon.Hej.expr.parser.OptimizerOptions optimizerOptions;
 
         public CompilerInfo(Configuration config)
         {
             this.config = config;
             targetEdition = config.getEditionCode();
+            optimizerOptions = config.getOptimizerOptions();
         }
 
         /// <summary>A copy of another set of options.</summary>
@@ -41,6 +43,7 @@ namespace Saxon.Hej.trans
             targetEdition = info.targetEdition;
             assertionsEnabled = info.assertionsEnabled;
             codeInjector = info.codeInjector;
+            optimizerOptions = info.optimizerOptions;
         }
 
         public Configuration getConfiguration() => config;
@@ -107,6 +110,14 @@ namespace Saxon.Hej.trans
 
         /// <summary>The tool (tracer, debugger) that processes the compiled code, or null.</summary>
         public Saxon.Hej.expr.parser.CodeInjector getCodeInjector() => codeInjector;
+
+        /// <summary>The optimizations to apply to stylesheets compiled with these options (as far as the edition permits them).</summary>
+        public Saxon.Hej.expr.parser.OptimizerOptions getOptimizerOptions() => optimizerOptions;
+
+        public void setOptimizerOptions(Saxon.Hej.expr.parser.OptimizerOptions options)
+        {
+            optimizerOptions = options;
+        }
 
         public void setCodeInjector(Saxon.Hej.expr.parser.CodeInjector injector)
         {

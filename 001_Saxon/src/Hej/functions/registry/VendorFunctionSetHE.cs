@@ -23,6 +23,23 @@ namespace Saxon.Hej.functions.registry
 
         public override NamespaceUri getNamespace() => NamespaceUri.SAXON;
 
+        /// <summary>A call on a saxon: function of this set, else on one the configuration binds (those of the licensed editions), else null.</summary>
+        public override Expression bind(trans.SymbolicName.F functionName, Expression[] staticArgs, System.Collections.Generic.IDictionary<StructuredQName, int> keywords, StaticContext env, System.Collections.Generic.IList<string> reasons)
+        {
+            Expression call = base.bind(functionName, staticArgs, keywords, env, reasons);
+            if (call != null || !functionName.getComponentName().hasURI(NamespaceUri.SAXON))
+            {
+                return call;
+            }
+            SystemFunction f = env.getConfiguration().bindSaxonExtensionFunction(functionName.getComponentName().getLocalPart(), functionName.getArity());
+            if (f == null)
+            {
+                return null;
+            }
+            f.setRetainedStaticContext(env.makeRetainedStaticContext());
+            return f.makeFunctionCall(staticArgs);
+        }
+
         public override string getConventionalPrefix() => "saxon";
 
         /// <summary>
