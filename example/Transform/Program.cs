@@ -2,15 +2,16 @@ using System;
 using System.IO;
 using Saxon.Api;
 
-// Transform STYLESHEET [SOURCE] [name=value ...] [-it:name] [-im:name]
+// Transform [-licensed] STYLESHEET [SOURCE] [name=value ...] [-it:name] [-im:name]
 // Compiles the stylesheet, runs it on the source document and writes the result to standard output.
+// -licensed runs it on a Processor of the licensed edition.
 // Each static or dynamic error is written to standard error with its code and line number.
 internal static class Program
 {
     private static int Main(string[] args)
     {
         string stylesheet = null, source = null;
-        Processor processor = new Processor();
+        Processor processor = new Processor(Array.IndexOf(args, "-licensed") >= 0);
         XsltCompiler compiler = processor.NewXsltCompiler();
         int errors = 0;
         compiler.ErrorReporter = e =>
@@ -26,7 +27,7 @@ internal static class Program
             XsltTransformer transformer = null;
             foreach (string arg in args)
             {
-                if (arg.StartsWith("-it:") || arg.StartsWith("-im:") || arg.Contains('='))
+                if (arg == "-licensed" || arg.StartsWith("-it:") || arg.StartsWith("-im:") || arg.Contains('='))
                 {
                     continue;
                 }
@@ -41,7 +42,7 @@ internal static class Program
             }
             if (stylesheet == null)
             {
-                Console.Error.WriteLine("Usage: Transform STYLESHEET [SOURCE] [name=value ...] [-it:name] [-im:name]");
+                Console.Error.WriteLine("Usage: Transform [-licensed] STYLESHEET [SOURCE] [name=value ...] [-it:name] [-im:name]");
                 return 2;
             }
             using (FileStream xsl = File.OpenRead(stylesheet))
@@ -79,6 +80,11 @@ internal static class Program
             {
                 Report(e.ErrorCode, e.LineNumber, e.ModuleUri, e.Message);
             }
+            return 1;
+        }
+        catch (Saxon.Hej.trans.LicenseException e)
+        {
+            Report(null, -1, null, e.Message);
             return 1;
         }
         catch (IOException e)
