@@ -1,4 +1,5 @@
 using System;
+using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.functions;
