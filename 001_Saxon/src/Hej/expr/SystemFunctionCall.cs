@@ -49,7 +49,7 @@ namespace Saxon.Hej.expr
             {
                 return rewritten;
             }
-            if ((getTargetFunction().getDetails().properties & BuiltInFunctionSet.LATE) == 0 && visitor.getStaticContext() != null)
+            if ((getTargetFunction().getDetails().properties & BuiltInFunctionSet.LATE) == 0 && getIntrinsicDependencies() == 0 && visitor.getStaticContext() != null)
             {
                 foreach (Expression arg in getArguments())
                 {
