@@ -1,3 +1,5 @@
+// Stand-in adapter: the BLAKE3 hasher that HashFn calls (initHash, update, doFinalize), handing the
+// hashing on to the Blake3 NuGet package.
 extern alias Blake3Lib;
 
 namespace Saxon.Impl.Helpers;
