@@ -5,6 +5,7 @@ namespace Saxon.Hej.style
     using Saxon.Hej.om;
     using Saxon.Hej.s9api;
     using Saxon.Hej.trans;
+    using Saxon.Hej.tree.linked;
 
     /// <summary>
     /// The static context of an XPath expression in a stylesheet: namespaces and defaults come
@@ -15,11 +16,18 @@ namespace Saxon.Hej.style
     {
         private readonly StyleElement element;
         private readonly StructuredQName attributeName;
+        private readonly NodeImpl scope;
 
-        public ExpressionContext(StyleElement styleElement, StructuredQName attributeName)
+        public ExpressionContext(StyleElement styleElement, StructuredQName attributeName) : this(styleElement, attributeName, styleElement)
+        {
+        }
+
+        /// <summary>A context for an expression whose variables are those in scope at the given node (the element, or a text node within it).</summary>
+        public ExpressionContext(StyleElement styleElement, StructuredQName attributeName, NodeImpl scope)
         {
             element = styleElement;
             this.attributeName = attributeName;
+            this.scope = scope;
         }
 
         public Configuration getConfiguration() => element.getConfiguration();
@@ -51,7 +59,7 @@ namespace Saxon.Hej.style
         /// <summary>A reference to the variable in scope at the element; XPST0008 if none is.</summary>
         public Expression bindVariable(StructuredQName qName)
         {
-            SourceBinding binding = element.bindLocalVariable(qName);
+            SourceBinding binding = element.bindLocalVariable(qName, scope);
             if (binding == null && element.bindImplicitVariable(qName) is Expression implicitReference)
             {
                 return implicitReference;

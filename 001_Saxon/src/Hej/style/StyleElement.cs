@@ -561,16 +561,16 @@ namespace Saxon.Hej.style
 
         // ---- variables ----
 
-        /// <summary>
-        /// The declaration a variable reference here binds to: a preceding sibling xsl:variable or
-        /// xsl:param of this element or of an ancestor, or else a global variable; null if none.
-        /// </summary>
-        public SourceBinding bindVariable(StructuredQName qName) => bindLocalVariable(qName) ?? getPrincipalStylesheetModule()?.getGlobalVariableBinding(qName);
+        /// <summary>The declaration a variable reference here binds to: a local xsl:variable or xsl:param in scope, or else a global variable; null if none.</summary>
+        public SourceBinding bindVariable(StructuredQName qName) => bindLocalVariable(qName, this) ?? getPrincipalStylesheetModule()?.getGlobalVariableBinding(qName);
 
-        /// <summary>The local xsl:variable or xsl:param in scope here with this name, or null.</summary>
-        public SourceBinding bindLocalVariable(StructuredQName qName)
+        /// <summary>
+        /// The local xsl:variable or xsl:param with this name in scope at a node (this element, or
+        /// a text node child): a preceding sibling of the node or of an ancestor; null if none.
+        /// </summary>
+        public SourceBinding bindLocalVariable(StructuredQName qName, NodeImpl scope)
         {
-            for (NodeImpl n = this; n != null && !(n is XSLModuleRoot); n = n.rawParent)
+            for (NodeImpl n = scope; n != null && !(n is XSLModuleRoot); n = n.rawParent)
             {
                 if (n.rawParent is XSLModuleRoot)
                 {
@@ -823,7 +823,7 @@ namespace Saxon.Hej.style
                 }
                 else if (node.getNodeKind() == Type.TEXT)
                 {
-                    e = compileText(node.getUnicodeStringValue().ToString());
+                    e = compileText(node);
                 }
                 else if (node is StyleElement se && !(se is XSLFallback) && (includeParams || !(se is XSLLocalParam)))
                 {
@@ -912,19 +912,20 @@ namespace Saxon.Hej.style
         }
 
         /// <summary>The instruction for a text node of a sequence constructor: fixed text, or a text value template.</summary>
-        private Expression compileText(string text)
+        private Expression compileText(NodeImpl textNode)
         {
-            Expression content = isExpandingText() && !(this is XSLText) ? makeTextValueTemplate(text) : new StringLiteral(text);
+            string text = textNode.getUnicodeStringValue().ToString();
+            Expression content = isExpandingText() && !(this is XSLText) ? makeTextValueTemplate(text, textNode) : new StringLiteral(text);
             ValueOf v = new ValueOf(content, false, true);
             v.setLocation(allocateLocation());
             return v;
         }
 
-        protected internal Expression makeTextValueTemplate(string text)
+        protected internal Expression makeTextValueTemplate(string text, NodeImpl textNode)
         {
             try
             {
-                return bindCurrentItem(AttributeValueTemplate.make(text, getStaticContext()));
+                return bindCurrentItem(AttributeValueTemplate.make(text, new ExpressionContext(this, null, textNode)));
             }
             catch (XPathException e)
             {

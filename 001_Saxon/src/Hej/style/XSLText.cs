@@ -40,7 +40,7 @@ namespace Saxon.Hej.style
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
             string text = getUnicodeStringValue().ToString();
-            Expression content = isExpandingText() ? makeTextValueTemplate(text) : new StringLiteral(text);
+            Expression content = isExpandingText() ? makeTextValueTemplate(text, this) : new StringLiteral(text);
             return new ValueOf(content, disable, true);
         }
     }
