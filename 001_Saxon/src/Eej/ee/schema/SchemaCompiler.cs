@@ -1,4 +1,4 @@
-using Ejava.Extensions;
+using Saxon.Ejava.util;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +23,6 @@ using Saxon.Hej.functions;
 using Saxon.Hej.s9api;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
-using Saxon.Hej.utils;
 using Saxon.Impl.Helpers;
 using Saxon.Hej.trace;
 
@@ -695,7 +694,7 @@ namespace Saxon.Eej.ee.schema
             // The referring override element node itself is passed to the stylesheet as a
             // parameter.
             params1.put(NamespaceUri.NULL.qName("overrideElement"), referrer);
-            NodeInfo tree = overrideTransformer.transform(this, pipelineConfiguration, referrer, input, params1);
+            TreeInfo tree = overrideTransformer.transform(this, pipelineConfiguration, referrer, input, params1);
             return new SchemaDocument(tree);
         }
 
