@@ -45,8 +45,9 @@ namespace Saxon.Tests.Xslt
         [Fact]
         public void TemplateRulesApplyTemplatesValueOfAndLiteralResultElements()
         {
-            Assert.Equal("<out n=\"2\"><i>a</i><i>b</i><p>1</p></out>", Run(
-                "<xsl:template match='/'><out n='{count(doc/x)}'><xsl:apply-templates select='doc/x'/>" +
+            Assert.Equal("<out s=\"1\" n=\"2\"><i>a</i><i>b</i><p>1</p></out>", Run(
+                "<xsl:attribute-set name='as'><xsl:attribute name='s' select='1'/></xsl:attribute-set>" +
+                "<xsl:template match='/'><out n='{count(doc/x)}' xsl:use-attribute-sets='as'><xsl:apply-templates select='doc/x'/>" +
                 "<xsl:where-populated><ul><xsl:apply-templates select='doc/none'/></ul><p>1</p></xsl:where-populated></out></xsl:template>" +
                 "<xsl:template match='x'><i><xsl:value-of select='.'/></i></xsl:template>", "<doc><x>a</x><x>b</x></doc>"));
         }
@@ -126,11 +127,13 @@ namespace Saxon.Tests.Xslt
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +
                 "<xsl:matching-substring>[<xsl:value-of select='regex-group(1), .' separator=':'/>]</xsl:matching-substring>" +
                 "<xsl:non-matching-substring>(<xsl:value-of select='.'/>)</xsl:non-matching-substring></xsl:analyze-string></xsl:template>"));
-            Assert.Equal("6|caught FOAR0001|1,2", Run(
+            Assert.Equal("6|6|ok|caught FOAR0001|1,2", Run(
                 "<xsl:accumulator name='count' initial-value='0'><xsl:accumulator-rule match='i' select='$value + 1'/></xsl:accumulator>" +
                 "<xsl:mode use-accumulators='count'/>" +
                 "<xsl:template match='/'><xsl:iterate select='1 to 10'><xsl:param name='sum' select='0'/>" +
                 "<xsl:choose><xsl:when test='$sum ge 5'><xsl:break select='$sum'/></xsl:when><xsl:otherwise><xsl:next-iteration><xsl:with-param name='sum' select='$sum + .'/></xsl:next-iteration></xsl:otherwise></xsl:choose></xsl:iterate>|" +
+                "<xsl:iterate select='1 to 3'><xsl:param name='s' select='0'/><xsl:on-completion select='$s'/><xsl:next-iteration><xsl:with-param name='s' select='$s + .'/></xsl:next-iteration></xsl:iterate>|" +
+                "<xsl:try>ok<xsl:catch>bad</xsl:catch></xsl:try>|" +
                 "<xsl:try><xsl:value-of select='1 div 0'/><xsl:catch errors='err:FOAR0001' xmlns:err='http://www.w3.org/2005/xqt-errors'>caught <xsl:value-of select='local-name-from-QName($err:code)'/></xsl:catch></xsl:try>|" +
                 "<xsl:value-of select='doc/i/accumulator-after(\"count\")' separator=','/></xsl:template>",
                 "<doc><i/><i/><x/></doc>"));
@@ -157,8 +160,10 @@ namespace Saxon.Tests.Xslt
             string body = "<xsl:param name='debug' static='yes' select='false()'/>" +
                 "<xsl:template match='/' use-when='$debug'>debug</xsl:template>" +
                 "<xsl:template match='/' use-when='not($debug)' expand-text='yes'>{system-property('xsl:version')} {count(//x[@n = current()//x[1]/@n])}" +
-                "<xsl:element name='e{1+1}'><xsl:attribute name='a' select='1, 2'/></xsl:element></xsl:template>";
-            Assert.Equal("3.0 2<e2 a=\"1 2\"/>", Run(body, "<doc><x n='1'/><x n='1'/></doc>"));
+                "<xsl:element name='e{1+1}'><xsl:attribute name='a' select='1, 2'/></xsl:element><xsl:variable name='tv' select='7'/>{$tv}</xsl:template>";
+            Assert.Equal("3.0 2<e2 a=\"1 2\"/>7", Run(body, "<doc><x n='1'/><x n='1'/></doc>"));
+            Assert.Equal("no:fallback", Run("<xsl:template match='/'><xsl:value-of select=\"system-property('xsl:supports-dynamic-evaluation')\"/>:" +
+                "<xsl:evaluate xpath=\"'1+1'\"><xsl:fallback>fallback</xsl:fallback></xsl:evaluate></xsl:template>"));
             CompilerInfo info = new CompilerInfo(Config);
             info.setParameter(new StructuredQName("", NamespaceUri.NULL, "debug"), BooleanValue.TRUE);
             Assert.Equal("debug", Transform((c, r) => c.applyTemplates(Doc("<doc/>"), r), Compile(body, info).newController()));
@@ -207,6 +212,7 @@ namespace Saxon.Tests.Xslt
             Assert.Equal("XTSE0500", Error("<xsl:template/>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE0280", Error("<xsl:template name='nope:t'/>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE0340", Error("<xsl:template match='a+'/>").getErrorCodeQName().getLocalPart());
+            Assert.Equal("XTSE1650", Error("<xsl:import-schema namespace='urn:s'/>").getErrorCodeQName().getLocalPart());
         }
     }
 }

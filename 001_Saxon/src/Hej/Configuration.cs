@@ -238,6 +238,16 @@ namespace Saxon.Hej
         /// <summary>A new, empty stylesheet package.</summary>
         public virtual style.StylesheetPackage makeStylesheetPackage() => new style.StylesheetPackage(this);
 
+        /// <summary>Makes the iterators that track the focus in an executable; this edition has no multithreaded kind.</summary>
+        public virtual global::System.Func<SequenceIterator, FocusTrackingIterator> getFocusTrackerFactory(expr.instruct.Executable exec, bool multithreaded) =>
+            iter => new FocusTrackingIterator(iter);
+
+        /// <summary>The manager of the threads an execution starts (for asynchronous result documents); null, as this edition starts none.</summary>
+        public virtual expr.XPathContextMajor.ThreadManager makeThreadManager() => null;
+
+        /// <summary>A new template rule, of the kind this edition uses.</summary>
+        public virtual expr.instruct.TemplateRule makeTemplateRule() => new expr.instruct.TemplateRule();
+
         /// <summary>A new mode of a stylesheet, of the kind this edition uses.</summary>
         public virtual trans.SimpleMode makeMode(om.StructuredQName modeName, trans.CompilerInfo compilerInfo) => new trans.SimpleMode(modeName);
 
@@ -353,6 +363,13 @@ namespace Saxon.Hej
 
         /// <summary>The implementation of fn:xsd-validator; schema validation needs a licensed edition.</summary>
         public virtual functions.SystemFunction getXsdValidatorFunction(functions.registry.BuiltInFunctionSet.Entry details, int arity)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
+        /// <summary>A schema compiler for the processor; schema processing needs a licensed edition.</summary>
+        internal virtual s9api.XsdCompiler makeXsdCompiler(s9api.Processor proc)
         {
             needEnterpriseEdition();
             return null;
