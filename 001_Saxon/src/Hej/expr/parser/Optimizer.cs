@@ -74,9 +74,6 @@ namespace Saxon.Hej.expr.parser
 
         public virtual Expression optimizeForExpressionForStreaming(ForExpression expr) => expr;
 
-        /// <summary>The streamed form of the argument of saxon:stream(), or null if there is none: this edition does not stream.</summary>
-        public virtual Expression optimizeSaxonStreamFunction(ExpressionVisitor visitor, ContextItemStaticInfo cisi, Expression select) => null;
-
         public virtual Expression optimizeQuantifiedExpressionForStreaming(QuantifiedExpression expr) => expr;
 
         /// <summary>Evaluate an argument of a streaming function; the base evaluates it in full.</summary>
