@@ -89,7 +89,7 @@ namespace Saxon.Eej.config
             internalSetBooleanProperty(DISABLE_XSL_EVALUATE_CODE, "http://saxon.sf.net/feature/disableXslEvaluate", false);
         }
 
-        private Verifier makeVerifier() { return new Verifier(); }
+        private Verifier makeVerifier() { return new Saxon.Impl.Overrides.Verifier(); }
 
         // @Override
         protected internal override ConfigurationReader makeConfigurationReader()
