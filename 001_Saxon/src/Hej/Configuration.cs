@@ -457,9 +457,6 @@ namespace Saxon.Hej
         /// <summary>Whether an extension instruction of this name is available; this edition has none.</summary>
         public virtual bool isExtensionElementAvailable(StructuredQName qName) => false;
 
-        /// <summary>Whether the function has been disabled for security; no function can be disabled in this edition.</summary>
-        public bool isDisabledFunction(StructuredQName name) => false;
-
         /// <summary>The reader of configuration files for this edition.</summary>
         protected internal virtual trans.ConfigurationReader makeConfigurationReader() => new trans.ConfigurationReader();
 
@@ -526,13 +523,6 @@ namespace Saxon.Hej
         public virtual trace.ExpressionPresenter newExpressionExporter(string target, global::System.IO.Stream destination, style.StylesheetPackage rootPackage)
         {
             checkLicensedFeature(LicenseFeature.ENTERPRISE_XSLT, "stylesheet export", -1);
-            return null;
-        }
-
-        /// <summary>A new list of pending updates; XQuery Update needs a licensed edition.</summary>
-        public virtual expr.PendingUpdateList newPendingUpdateList(Schema schema)
-        {
-            needEnterpriseEdition();
             return null;
         }
 
