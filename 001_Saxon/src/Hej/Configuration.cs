@@ -242,6 +242,9 @@ namespace Saxon.Hej
         public virtual global::System.Func<SequenceIterator, FocusTrackingIterator> getFocusTrackerFactory(expr.instruct.Executable exec, bool multithreaded) =>
             iter => new FocusTrackingIterator(iter);
 
+        /// <summary>True if calls to the function are refused; this edition disables none.</summary>
+        public virtual bool isDisabledFunction(StructuredQName functionName) => false;
+
         /// <summary>The manager of the threads an execution starts (for asynchronous result documents); null, as this edition starts none.</summary>
         public virtual expr.XPathContextMajor.ThreadManager makeThreadManager() => null;
 
