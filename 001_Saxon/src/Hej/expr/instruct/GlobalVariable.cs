@@ -52,6 +52,23 @@ namespace Saxon.Hej.expr.instruct
 
         public bool isGlobal() => true;
 
+        /// <summary>Type-check the initializing expression (its focus being the global context item) against the required type.</summary>
+        public void typeCheck(parser.ExpressionVisitor visitor)
+        {
+            Expression value = getBody();
+            if (value == null)
+            {
+                return;
+            }
+            value = value.typeCheck(visitor, visitor.getConfiguration().getDefaultContextItemStaticInfo());
+            if (requiredType != null)
+            {
+                value = visitor.getConfiguration().getTypeChecker(false).staticTypeCheck(value, requiredType,
+                    () => new parser.RoleDiagnostic(parser.RoleDiagnostic.VARIABLE, variableQName.getDisplayName(), 0), visitor);
+            }
+            setBody(value);
+        }
+
         public bool isAssignable() => assignable;
 
         public void setAssignable(bool assignable)
