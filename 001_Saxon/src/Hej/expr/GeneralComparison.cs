@@ -77,6 +77,16 @@ namespace Saxon.Hej.expr
         /// <summary>True unless the operand types are known to be comparable.</summary>
         public bool needsRuntimeCheck() => runtimeCheckNeeded;
 
+        public void setComparisonCardinality(int card)
+        {
+            comparisonCardinality = card;
+        }
+
+        public void setNeedsRuntimeCheck(bool needed)
+        {
+            runtimeCheckNeeded = needed;
+        }
+
         /// <summary>The same comparison with the operands swapped and the operator inverted.</summary>
         protected internal abstract GeneralComparison getInverseComparison();
 

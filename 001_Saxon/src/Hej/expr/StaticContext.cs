@@ -11,6 +11,9 @@ namespace Saxon.Hej.expr
         /// <summary>The data of the package (query, stylesheet, schema) the expression belongs to.</summary>
         PackageData getPackageData();
 
+        /// <summary>The key definitions (xsl:key) of the package.</summary>
+        trans.KeyManager getKeyManager() => getPackageData().getKeyManager();
+
         /// <summary>The static base URI, or null if unknown.</summary>
         string getStaticBaseURI();
 

@@ -52,6 +52,15 @@ namespace Saxon.Hej.style
 
         public CompilerInfo getCompilerInfo() => compilerInfo;
 
+        /// <summary>Note that parts of the package declared streamable are to be run without streaming.</summary>
+        public void setFallbackToNonStreaming(bool fallback)
+        {
+            if (fallback)
+            {
+                packageData.setFallbackToNonStreaming();
+            }
+        }
+
         public StylesheetPackage getPackageData() => packageData;
 
         public PrincipalStylesheetModule getPrincipalStylesheetModule() => principalModule;

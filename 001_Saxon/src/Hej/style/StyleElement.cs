@@ -990,6 +990,8 @@ namespace Saxon.Hej.style
             compileError(error);
         }
 
+        public void issueWarning(string message, string errorCode) => compileWarning(message, errorCode);
+
         /// <summary>Report a warning (with its code) about this element.</summary>
         public void compileWarning(string message, string errorCode)
         {
