@@ -1,4 +1,5 @@
 using System;
+using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.functions;
@@ -12,7 +13,7 @@ using Saxon.Eej.expr;
 using Saxon.Eej.xsltextn.instruct;
 using Saxon.Impl.Helpers;
 
-namespace Saxon.Eej;
+namespace Saxon.Eej.trans;
 
 /**
  * A PackageLoader is responsible for reconstructing a package that has been exported to SEF format

@@ -41,23 +41,26 @@ namespace Saxon.Hej.expr
 
         public OperatorSymbol getOperator() => @operator;
 
+        /// <summary>The operator as written in exported code (its XPath form, e.g. "=" or "idiv").</summary>
+        public static string operatorName(OperatorSymbol op) => op switch
+        {
+            OperatorSymbol.OR => "or", OperatorSymbol.AND => "and", OperatorSymbol.EQUALS => "=",
+            OperatorSymbol.NE => "!=", OperatorSymbol.LT => "<", OperatorSymbol.GT => ">",
+            OperatorSymbol.LE => "<=", OperatorSymbol.GE => ">=", OperatorSymbol.FEQ => "eq",
+            OperatorSymbol.FNE => "ne", OperatorSymbol.FLT => "lt", OperatorSymbol.FGT => "gt",
+            OperatorSymbol.FLE => "le", OperatorSymbol.FGE => "ge", OperatorSymbol.IS => "is",
+            OperatorSymbol.PRECEDES => "<<", OperatorSymbol.FOLLOWS => ">>", OperatorSymbol.CONCAT => "||",
+            OperatorSymbol.TO => "to", OperatorSymbol.PLUS => "+", OperatorSymbol.MINUS => "-",
+            OperatorSymbol.MULT => "*", OperatorSymbol.DIV => "div", OperatorSymbol.IDIV => "idiv",
+            OperatorSymbol.MOD => "mod", OperatorSymbol.UNION => "union", OperatorSymbol.INTERSECT => "intersect",
+            OperatorSymbol.EXCEPT => "except", _ => "otherwise"
+        };
+
         /// <summary>Export as an element with the operator in its "op" attribute and the two operands.</summary>
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("op", @operator switch
-            {
-                OperatorSymbol.OR => "or", OperatorSymbol.AND => "and", OperatorSymbol.EQUALS => "=",
-                OperatorSymbol.NE => "!=", OperatorSymbol.LT => "<", OperatorSymbol.GT => ">",
-                OperatorSymbol.LE => "<=", OperatorSymbol.GE => ">=", OperatorSymbol.FEQ => "eq",
-                OperatorSymbol.FNE => "ne", OperatorSymbol.FLT => "lt", OperatorSymbol.FGT => "gt",
-                OperatorSymbol.FLE => "le", OperatorSymbol.FGE => "ge", OperatorSymbol.IS => "is",
-                OperatorSymbol.PRECEDES => "<<", OperatorSymbol.FOLLOWS => ">>", OperatorSymbol.CONCAT => "||",
-                OperatorSymbol.TO => "to", OperatorSymbol.PLUS => "+", OperatorSymbol.MINUS => "-",
-                OperatorSymbol.MULT => "*", OperatorSymbol.DIV => "div", OperatorSymbol.IDIV => "idiv",
-                OperatorSymbol.MOD => "mod", OperatorSymbol.UNION => "union", OperatorSymbol.INTERSECT => "intersect",
-                OperatorSymbol.EXCEPT => "except", _ => "otherwise"
-            });
+            @out.emitAttribute("op", operatorName(@operator));
             getLhsExpression().export(@out);
             getRhsExpression().export(@out);
             @out.endElement();

@@ -1,5 +1,6 @@
 namespace Saxon.Hej.trace
 {
+    using System.Collections.Generic;
     using Saxon.Ejava.util;
     using Saxon.Ejavax.xml.transform.stream;
     using Saxon.Hej.@event;
@@ -22,6 +23,28 @@ namespace Saxon.Hej.trace
         {
             public string target = "";
             public int targetVersion = 0;
+            /// <summary>The number given to each component written, and to each package.</summary>
+            public IDictionary<Component, int> componentMap;
+            public IDictionary<style.StylesheetPackage, int> packageMap;
+            /// <summary>The package at the root of the export.</summary>
+            public style.StylesheetPackage rootPackage;
+        }
+
+        /// <summary>
+        /// The namespaces of a context as written in exported code: space-separated prefix=uri pairs,
+        /// "#" standing for the empty prefix (the default namespace, included only if asked for).
+        /// </summary>
+        public static string getNamespacesAsString(NamespaceMap map, bool includeDefault)
+        {
+            List<string> pairs = new List<string>();
+            foreach (NamespaceBinding b in map)
+            {
+                if (b.getPrefix().Length > 0 || includeDefault)
+                {
+                    pairs.Add((b.getPrefix().Length == 0 ? "#" : b.getPrefix()) + "=" + global::System.Uri.EscapeDataString(b.getNamespaceUri().ToString()));
+                }
+            }
+            return string.Join(" ", pairs);
         }
 
         private Configuration config;

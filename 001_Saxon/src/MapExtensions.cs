@@ -1,9 +1,12 @@
 using System.Collections.Generic;
 using Saxon.Impl.Helpers;
 
-namespace Saxon.Ejava.util
+namespace Saxon
 {
-    /// <summary>Java's map get, put and getOrDefault as extension methods on .NET dictionaries.</summary>
+    /// <summary>
+    /// Java's map get, put and getOrDefault as extension methods on .NET dictionaries. Being in the
+    /// root namespace, they are found from every Saxon namespace without a using directive.
+    /// </summary>
     public static class MapExtensions
     {
         public static V Get<K, V>(this IDictionary<K, V> map, K key) => MapUtils.Get(map, key);
