@@ -13,7 +13,7 @@ using Saxon.Eej.expr;
 using Saxon.Eej.xsltextn.instruct;
 using Saxon.Impl.Helpers;
 
-namespace Saxon.Eej;
+namespace Saxon.Eej.trans;
 
 /**
  * A PackageLoader is responsible for reconstructing a package that has been exported to SEF format
