@@ -82,15 +82,15 @@ namespace Saxon.Hej.@event
         public void characters(UnicodeString chars, Location location, int properties)
             => buffer.Add(new OutputterEvent.Text(chars, location, properties));
 
-        /// <summary>A consumer recording each chunk it is given as text.</summary>
+        /// <summary>A consumer passing each chunk it is given to an outputter as text.</summary>
         public UniStringConsumer getStringReceiver(bool asTextNode, Location loc) => new TextRecorder(this, loc);
 
-        private sealed class TextRecorder : UniStringConsumer
+        internal sealed class TextRecorder : UniStringConsumer
         {
-            private readonly OutputterEventBuffer owner;
+            private readonly Outputter owner;
             private readonly Location loc;
 
-            public TextRecorder(OutputterEventBuffer owner, Location loc)
+            public TextRecorder(Outputter owner, Location loc)
             {
                 this.owner = owner;
                 this.loc = loc;

@@ -8,6 +8,7 @@ namespace Saxon.Hej.style
     public class XSLForEach : StyleElement
     {
         private Expression select;
+        private Expression separator;
 
         public override bool isInstruction() => true;
 
@@ -20,6 +21,13 @@ namespace Saxon.Hej.style
                 if (att.getNodeName().hasURI(NamespaceUri.NULL) && att.getNodeName().getLocalPart() == "select")
                 {
                     select = makeExpression(att.getValue(), att);
+                }
+                else if (att.getNodeName().hasURI(NamespaceUri.NULL) && att.getNodeName().getLocalPart() == "separator")
+                {
+                    if (requireXslt40Attribute("separator"))
+                    {
+                        separator = makeAttributeValueTemplate(att.getValue(), att);
+                    }
                 }
                 else
                 {
@@ -36,9 +44,14 @@ namespace Saxon.Hej.style
         {
             XSLForEachGroup.checkSortComesFirst(this);
             select = typeCheck("select", select);
+            separator = typeCheck("separator", separator);
         }
 
-        public override Expression compile(Compilation exec, ComponentDeclaration decl) =>
-            new ForEach(XSLSort.makeSortedSequence(this, select, exec, decl), compileSequenceConstructor(exec, decl, false));
+        public override Expression compile(Compilation exec, ComponentDeclaration decl)
+        {
+            ForEach forEach = new ForEach(XSLSort.makeSortedSequence(this, select, exec, decl), compileSequenceConstructor(exec, decl, false));
+            forEach.setSeparatorExpression(separator);
+            return forEach;
+        }
     }
 }

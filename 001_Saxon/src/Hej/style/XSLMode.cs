@@ -11,6 +11,7 @@ namespace Saxon.Hej.style
         private StructuredQName modeName;
         private BuiltInRuleSet onNoMatch;
         private string useAccumulators;
+        private bool warningOnNoMatch, failOnMultipleMatch, warningOnMultipleMatch;
 
         public override bool isDeclaration() => true;
 
@@ -52,9 +53,14 @@ namespace Saxon.Hej.style
                         {
                             invalidAttribute("on-multiple-match", "use-last or fail");
                         }
+                        failOnMultipleMatch = value == "fail";
                         break;
                     case "warning-on-no-match":
+                        warningOnNoMatch = processBooleanAttribute("warning-on-no-match", value);
+                        break;
                     case "warning-on-multiple-match":
+                        warningOnMultipleMatch = processBooleanAttribute("warning-on-multiple-match", value);
+                        break;
                     case "streamable":
                     case "typed":
                         if (value != "yes" && value != "no" && value != "true" && value != "false" && value != "1" && value != "0"
@@ -85,10 +91,12 @@ namespace Saxon.Hej.style
         public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
         {
             Mode mode = getPrincipalStylesheetModule().getRuleManager().obtainMode(modeName, true).getActor();
-            if (onNoMatch != null)
+            if (onNoMatch != null || warningOnNoMatch)
             {
-                mode.setBuiltInRuleSet(onNoMatch);
+                BuiltInRuleSet rules = onNoMatch ?? mode.getBuiltInRuleSet();
+                mode.setBuiltInRuleSet(warningOnNoMatch ? new RuleSetWithWarnings(rules) : rules);
             }
+            mode.setMultipleMatchPolicy(failOnMultipleMatch, warningOnMultipleMatch);
             if (useAccumulators != null)
             {
                 mode.setAccumulators(getAccumulators(useAccumulators));

@@ -44,6 +44,33 @@ namespace Saxon.Hej.trans
             builtInRuleSet = rules;
         }
 
+        private bool failOnMultipleMatch, warningOnMultipleMatch;
+
+        /// <summary>
+        /// What happens when several template rules of the best precedence and priority match: the last is
+        /// used, after a warning if asked (warning-on-multiple-match), or it is an error XTDE0540 (on-multiple-match="fail").
+        /// </summary>
+        public void setMultipleMatchPolicy(bool fail, bool warning)
+        {
+            failOnMultipleMatch = fail;
+            warningOnMultipleMatch = warning;
+        }
+
+        protected bool isCheckingMultipleMatches() => failOnMultipleMatch || warningOnMultipleMatch;
+
+        /// <summary>Deal with two rules of equal rank that both match the item, as the policy says; the chosen one is used.</summary>
+        protected void reportMultipleMatch(Item item, Rule chosen, Rule other, XPathContext context)
+        {
+            string message = "Several template rules of the same precedence and priority match "
+                + (item is NodeInfo node ? "the node " + tree.util.Navigator.getPath(node) : "the item " + Err.depict(item))
+                + " in mode " + modeName.getDisplayName() + " (match=\"" + other.getPattern() + "\" and match=\"" + chosen.getPattern() + "\")";
+            if (failOnMultipleMatch)
+            {
+                throw new XPathException(message, "XTDE0540");
+            }
+            context.getErrorReporter()?.report(new XmlProcessingIncident(message + "; the last is used", "XTDE0540").asWarning());
+        }
+
         public bool isDeclaredStreamable() => streamable;
 
         public void setStreamable(bool streamable)

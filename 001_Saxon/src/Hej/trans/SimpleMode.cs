@@ -172,8 +172,22 @@ namespace Saxon.Hej.trans
             });
         }
 
-        /// <summary>The best rule that matches the item and passes the filter, or null.</summary>
+        /// <summary>The best rule that matches the item and passes the filter, or null; another matching rule of the same rank is dealt with as the mode says.</summary>
         private Rule searchRules(Item item, XPathContext context, Func<Rule, bool> filter)
+        {
+            Rule best = searchAllChains(item, context, filter);
+            if (best != null && isCheckingMultipleMatches())
+            {
+                Rule other = searchAllChains(item, context, r => (filter == null || filter(r)) && r.compareRank(best) == 0 && r.getSequence() != best.getSequence());
+                if (other != null)
+                {
+                    reportMultipleMatch(item, best, other, context);
+                }
+            }
+            return best;
+        }
+
+        private Rule searchAllChains(Item item, XPathContext context, Func<Rule, bool> filter)
         {
             if (!ranked)
             {

@@ -25,6 +25,8 @@ namespace Saxon.Eej.ee.stream
          * of more fundamental motion properties. 
          */
         MOTIONLESS,
+        /** Inspection: the expression looks only at the node itself (its name and attributes), not at its content. */
+        INSPECTION,
         /**
          * Consuming: The expression is consuming with respect to the containing element,
          * in the sense that it can visit ancestor elements up to and including the element

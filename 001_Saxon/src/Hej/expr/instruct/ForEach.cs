@@ -16,6 +16,7 @@ namespace Saxon.Hej.expr.instruct
         protected readonly Operand selectOp;
         protected readonly Operand actionOp;
         protected readonly Operand threadsOp;
+        private Operand separatorOp;
         protected bool containsTailCall;
 
         public ForEach(Expression select, Expression action) : this(select, action, false, null)
@@ -47,6 +48,27 @@ namespace Saxon.Hej.expr.instruct
 
         public Expression getNumberOfThreadsExpression() => getThreads();
 
+        /// <summary>The separator (XSLT 4.0): a text node with its string value is put between the results for successive items. Null if none.</summary>
+        public Expression getSeparatorExpression() => separatorOp?.getChildExpression();
+
+        public void setSeparatorExpression(Expression separator)
+        {
+            separatorOp = separator == null ? null : new Operand(this, separator, OperandRole.SINGLE_ATOMIC);
+        }
+
+        /// <summary>The separator as a text node, or null if there is none.</summary>
+        private NodeInfo makeSeparator(XPathContext context)
+        {
+            if (separatorOp == null)
+            {
+                return null;
+            }
+            tree.util.Orphan text = new tree.util.Orphan(context.getConfiguration());
+            text.setNodeKind(type.Type.TEXT);
+            text.setStringValue(getSeparatorExpression().evaluateAsString(context));
+            return text;
+        }
+
         private bool instruction = true;
 
         /// <summary>True for xsl:for-each, false for the XPath simple map operator.</summary>
@@ -77,7 +99,7 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>True if the action contains a call in tail position.</summary>
         public bool isContainsTailCall() => containsTailCall;
 
-        public override IEnumerable<Operand> operands() => threadsOp == null ? operandList(selectOp, actionOp) : operandList(selectOp, actionOp, threadsOp);
+        public override IEnumerable<Operand> operands() => operandSparseList(selectOp, actionOp, threadsOp, separatorOp);
 
         public override ItemType getItemType() => getAction().getItemType();
 
@@ -104,26 +126,35 @@ namespace Saxon.Hej.expr.instruct
 
         public override void process(Outputter output, XPathContext context)
         {
+            NodeInfo separator = makeSeparator(context);
             XPathContextMajor c2 = makeContext(context);
             FocusIterator iter = c2.getCurrentIterator();
             Expression action = getAction();
             while (iter.next() != null)
             {
+                if (separator != null && iter.position() > 1)
+                {
+                    output.append(separator, getLocation(), ReceiverOption.ALL_NAMESPACES);
+                }
                 action.process(output, c2);
             }
         }
 
         public override SequenceIterator iterate(XPathContext context)
         {
+            NodeInfo separator = makeSeparator(context);
             XPathContextMajor c2 = makeContext(context);
             Expression action = getAction();
-            return new MappingIterator(c2.getCurrentIterator(), new SequenceMapper.Lambda(item => action.iterate(c2)));
+            FocusIterator focus = c2.getCurrentIterator();
+            return new MappingIterator(focus, new SequenceMapper.Lambda(item =>
+                separator != null && focus.position() > 1 ? new tree.iter.PrependIterator(separator, action.iterate(c2)) : action.iterate(c2)));
         }
 
         public override Expression copy(RebindingMap rebindings)
         {
             ForEach f = new ForEach(getSelect().copy(rebindings), getAction().copy(rebindings), containsTailCall, getThreads()?.copy(rebindings));
             f.instruction = instruction;
+            f.setSeparatorExpression(getSeparatorExpression()?.copy(rebindings));
             ExpressionTool.copyLocationInfo(this, f);
             return f;
         }

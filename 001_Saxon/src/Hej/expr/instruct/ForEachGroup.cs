@@ -29,6 +29,7 @@ namespace Saxon.Hej.expr.instruct
         private readonly int algorithm;
         private readonly StringCollator collator;
         private bool composite;
+        private bool inFork;
         private Operand sortKeysOp;
 
         /// <summary>
@@ -67,6 +68,14 @@ namespace Saxon.Hej.expr.instruct
         public void setComposite(bool composite)
         {
             this.composite = composite;
+        }
+
+        /// <summary>True if the instruction is a prong of xsl:fork (which lets a streamed group-by through).</summary>
+        public bool isInFork() => inFork;
+
+        public void setInFork(bool inFork)
+        {
+            this.inFork = inFork;
         }
 
         /// <summary>The xsl:sort keys by which the groups are processed, or null for the order of first appearance.</summary>
@@ -151,6 +160,7 @@ namespace Saxon.Hej.expr.instruct
             ForEachGroup f = new ForEachGroup(getSelectExpression().copy(rebindings), getActionExpression().copy(rebindings), algorithm,
                 getGroupingKey().copy(rebindings), collator, collationOp?.getChildExpression().copy(rebindings));
             f.composite = composite;
+            f.inFork = inFork;
             f.setSortKeyDefinitions((SortKeyDefinitionList)getSortKeyDefinitions()?.copy(rebindings));
             ExpressionTool.copyLocationInfo(this, f);
             return f;

@@ -76,6 +76,38 @@ namespace Saxon.Hej.expr.instruct
             }
         }
 
+        /// <summary>A row of a merge source, with the name of the source and the values of its merge keys.</summary>
+        public sealed class ItemWithMergeKeys
+        {
+            public readonly Item item;
+            public readonly string sourceName;
+            public readonly AtomicValue[] keys;
+
+            public ItemWithMergeKeys(Item item, string sourceName, AtomicValue[] keys)
+            {
+                this.item = item;
+                this.sourceName = sourceName;
+                this.keys = keys;
+            }
+        }
+
+        /// <summary>Maps a row of a merge source (the context item of the given context) to an ObjectValue holding it as an ItemWithMergeKeys.</summary>
+        public class MergeKeyMappingFunction
+        {
+            private readonly XPathContext keyContext;
+            private readonly MergeSource source;
+
+            /// <param name="keyContext">the context whose focus is on the rows, in which the merge keys are evaluated</param>
+            public MergeKeyMappingFunction(XPathContext keyContext, MergeSource source)
+            {
+                this.keyContext = keyContext;
+                this.source = source;
+            }
+
+            public SequenceIterator map(XPathContext context) => SingletonIterator.makeIterator(new ObjectValue<ItemWithMergeKeys>(
+                new ItemWithMergeKeys(context.getContextItem(), source.getSourceName(), source.getMergeKeyDefinitionSet().evaluateKeys(keyContext))));
+        }
+
         private readonly MergeSource[] mergeSources;
         private readonly Operand actionOp;
 
@@ -128,25 +160,25 @@ namespace Saxon.Hej.expr.instruct
             {
                 anchors.Add(context.getContextItem());
             }
-            SortKeyDefinitionList keys = source.getMergeKeyDefinitionSet();
             foreach (Item anchor in anchors)
             {
                 XPathContextMinor c = context.newMinorContext();
                 c.setCurrentIterator(anchor == null ? null : new ManualIterator(anchor));
                 XPathContextMinor c2 = c.newMinorContext();
-                FocusIterator rows = c2.trackFocus(source.getRowSelect().iterate(c));
+                c2.trackFocus(source.getRowSelect().iterate(c));
+                SequenceIterator rows = new ContextMappingIterator(new MergeKeyMappingFunction(c2, source).map, c2);
                 AtomicValue[] previous = null;
                 for (Item row; (row = rows.next()) != null;)
                 {
-                    AtomicValue[] k = keys.evaluateKeys(c2);
-                    if (previous != null && compare(previous, k, comparers) > 0)
+                    ItemWithMergeKeys r = ((ObjectValue<ItemWithMergeKeys>)row).getObject();
+                    if (previous != null && compare(previous, r.keys, comparers) > 0)
                     {
                         throw new XPathException("The input to merge source " + source.getSourceName() + " is not in merge key order", "XTDE2220", getLocation());
                     }
-                    items.Add(row);
-                    names.Add(source.getSourceName());
-                    keyValues.Add(k);
-                    previous = k;
+                    items.Add(r.item);
+                    names.Add(r.sourceName);
+                    keyValues.Add(r.keys);
+                    previous = r.keys;
                 }
             }
         }

@@ -22,6 +22,11 @@ namespace Saxon.Hej.trans.rules
         /// <summary>The value of on-no-match that selects this rule set.</summary>
         public abstract string getName();
 
+        /// <summary>The message for an item that no template rule of the current mode matches.</summary>
+        protected internal static string describeNoMatch(Item item, XPathContext context) =>
+            "No user-defined template rule matches " + (item is NodeInfo node ? "the node " + tree.util.Navigator.getPath(node) : "the item " + Err.depict(item))
+            + " in mode " + (context.getCurrentMode()?.getActor().getModeName().getDisplayName() ?? "#unnamed");
+
         /// <summary>Apply templates in the current mode to the items, passing on the parameters.</summary>
         protected static void applyTemplates(SequenceIterator items, ParameterSet parameters, ParameterSet tunnelParams,
             Outputter output, XPathContext context, Location locationId)

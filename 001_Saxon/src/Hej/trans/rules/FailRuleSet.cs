@@ -5,7 +5,6 @@ namespace Saxon.Hej.trans.rules
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
     using Saxon.Hej.s9api;
-    using Saxon.Hej.tree.util;
 
     /// <summary>The built-in rules of on-no-match="fail": any item no template rule matches is a dynamic error (XTDE0555).</summary>
     public class FailRuleSet : BuiltInRuleSet
@@ -17,9 +16,7 @@ namespace Saxon.Hej.trans.rules
         public override void process(Item item, ParameterSet parameters, ParameterSet tunnelParams,
             Outputter output, XPathContext context, Location locationId)
         {
-            string what = item is NodeInfo node ? "the node " + Navigator.getPath(node) : "the item " + Err.depict(item);
-            string mode = context.getCurrentMode()?.getActor().getModeName().getDisplayName() ?? "#unnamed";
-            throw new XPathException("No user-defined template rule matches " + what + " in mode " + mode, "XTDE0555", locationId);
+            throw new XPathException(describeNoMatch(item, context), "XTDE0555", locationId);
         }
 
         public override BuiltInRules[] getActionForParentNodes(int nodeKind) => new[] { BuiltInRules.FAIL };
