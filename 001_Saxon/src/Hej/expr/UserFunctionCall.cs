@@ -3,6 +3,7 @@ namespace Saxon.Hej.expr
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.om;
+    using Saxon.Hej.trans;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
 
@@ -10,11 +11,12 @@ namespace Saxon.Hej.expr
     /// A static call on a user-defined function. The call may be made before the function is known (it is
     /// then bound by name later, with setFunction); the arguments are coerced to the parameter types.
     /// </summary>
-    public class UserFunctionCall : FunctionCall
+    public class UserFunctionCall : FunctionCall, ComponentInvocation
     {
         private StructuredQName name;
         private UserFunction function;
         private bool beingInlined;
+        private int bindingSlot = -1;
 
         public void setFunctionName(StructuredQName name)
         {
@@ -31,7 +33,23 @@ namespace Saxon.Hej.expr
 
         public UserFunction getFunction() => function;
 
-        public override UserFunction getTargetFunction(XPathContext context) => function;
+        public override UserFunction getTargetFunction(XPathContext context) =>
+            bindingSlot >= 0 ? (UserFunction)getTargetComponent(context).getActor() : function;
+
+        /// <summary>The component of the function called: the one bound to the call's binding slot in the current component, if it has one, else the function's own.</summary>
+        public Component getTargetComponent(XPathContext context) =>
+            bindingSlot >= 0 ? context.getTargetComponent(bindingSlot) : function.getDeclaringComponent();
+
+        public Component getFixedTarget() => function?.getDeclaringComponent();
+
+        public int getBindingSlot() => bindingSlot;
+
+        public void setBindingSlot(int slot)
+        {
+            bindingSlot = slot;
+        }
+
+        public SymbolicName getSymbolicName() => new SymbolicName.F(getFunctionName(), getArity());
 
         /// <summary>True while the call is being replaced by the function body, so that it is not inlined again meanwhile.</summary>
         public bool isBeingInlined() => beingInlined;
@@ -72,6 +90,7 @@ namespace Saxon.Hej.expr
             UserFunctionCall c = new UserFunctionCall();
             c.name = name;
             c.function = function;
+            c.bindingSlot = bindingSlot;
             c.setArguments(args);
             ExpressionTool.copyLocationInfo(this, c);
             return c;

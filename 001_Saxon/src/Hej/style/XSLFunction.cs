@@ -157,6 +157,8 @@ namespace Saxon.Hej.style
             allocateSlots(body, arity, frame);
             compiledFunction.setBody(body);
             compiledFunction.setStackFrameMap(frame);
+            compiledFunction.setPackageData(getPackageData());
+            getPackageData().addComponent(compiledFunction.makeDeclaringComponent(getVisibility(), getPackageData()));
         }
     }
 }

@@ -2,37 +2,33 @@ namespace Saxon.Hej.expr.instruct
 {
     using Saxon.Hej.functions;
     using Saxon.Hej.om;
+    using Saxon.Hej.str;
+    using Saxon.Hej.trans;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
 
     /// <summary>
     /// A function written in the language (an inline function, or a function declared in a query or stylesheet):
-    /// a body evaluated in a stack frame of its own, whose first slots hold the parameters. It is itself a
-    /// function item; the caller supplies arguments already coerced to the parameter types.
+    /// a body evaluated in a stack frame of its own, whose first slots hold the parameters. It is the actor of a
+    /// function component, and itself a function item; the caller supplies arguments already coerced to the
+    /// parameter types.
     /// </summary>
-    public class UserFunction : AbstractFunction
+    public class UserFunction : Actor, FunctionItem
     {
         private StructuredQName functionName;
-        private Expression body;
         private UserFunctionParameter[] parameterDefinitions = new UserFunctionParameter[0];
         private SequenceType resultType = SequenceType.ANY_SEQUENCE;
-        private SlotManager stackFrameMap;
         private query.AnnotationList annotations = query.AnnotationList.EMPTY;
         private trans.FunctionStreamability declaredStreamability = trans.FunctionStreamability.UNCLASSIFIED;
 
         /// <summary>The function name, or null for an inline function.</summary>
-        public override StructuredQName getFunctionName() => functionName;
+        public StructuredQName getFunctionName() => functionName;
+
+        public override SymbolicName getSymbolicName() => new SymbolicName.F(functionName, getArity());
 
         public void setFunctionName(StructuredQName name)
         {
             functionName = name;
-        }
-
-        public Expression getBody() => body;
-
-        public void setBody(Expression body)
-        {
-            this.body = body;
         }
 
         public UserFunctionParameter[] getParameterDefinitions() => parameterDefinitions;
@@ -44,7 +40,7 @@ namespace Saxon.Hej.expr.instruct
 
         public int getNumberOfParameters() => parameterDefinitions.Length;
 
-        public override int getArity() => parameterDefinitions.Length;
+        public int getArity() => parameterDefinitions.Length;
 
         public SequenceType getArgumentType(int n) => parameterDefinitions[n].getRequiredType();
 
@@ -55,15 +51,7 @@ namespace Saxon.Hej.expr.instruct
             resultType = type;
         }
 
-        /// <summary>The slots of the function's stack frame: the parameters first, then the local variables of the body.</summary>
-        public SlotManager getStackFrameMap() => stackFrameMap;
-
-        public void setStackFrameMap(SlotManager map)
-        {
-            stackFrameMap = map;
-        }
-
-        public override query.AnnotationList getAnnotations() => annotations;
+        public query.AnnotationList getAnnotations() => annotations;
 
         public void setAnnotations(query.AnnotationList list)
         {
@@ -85,7 +73,7 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>The retained static context of the body.</summary>
         public RetainedStaticContext getRetainedStaticContext() => body?.getRetainedStaticContext();
 
-        public override FunctionItemType getFunctionItemType()
+        public FunctionItemType getFunctionItemType()
         {
             SequenceType[] args = new SequenceType[parameterDefinitions.Length];
             for (int i = 0; i < args.Length; i++)
@@ -95,15 +83,42 @@ namespace Saxon.Hej.expr.instruct
             return new SpecificFunctionType(args, resultType);
         }
 
-        public override string getDescription() =>
+        public string getDescription() =>
             (functionName == null ? "anonymous function" : functionName.getDisplayName()) + "#" + getArity();
 
-        /// <summary>Evaluate the body with the arguments in the parameter slots of a new stack frame, and no focus.</summary>
-        public override Sequence call(XPathContext context, Sequence[] arguments)
+        /// <summary>
+        /// Evaluate the body with the arguments in the parameter slots of a new stack frame, and no focus;
+        /// the function's component, if it has one, is the current component.
+        /// </summary>
+        public virtual Sequence call(XPathContext context, Sequence[] arguments)
         {
             XPathContextMajor c = context.newCleanContext();
-            c.setStackFrame(stackFrameMap ?? new SlotManager(arguments.Length), (Sequence[])arguments.Clone());
+            c.setStackFrame(getStackFrameMap(), (Sequence[])arguments.Clone());
+            if (getDeclaringComponent() != null)
+            {
+                c.setCurrentComponent(getDeclaringComponent());
+            }
             return ExpressionTool.eagerEvaluate(body, c);
         }
+
+        public bool isMap() => false;
+
+        public bool isArray() => false;
+
+        public Genre getGenre() => Genre.FUNCTION;
+
+        /// <summary>Every argument is absorbed: evaluated in full before the call.</summary>
+        public OperandRole[] getOperandRoles() => System.Array.ConvertAll(parameterDefinitions, p => new OperandRole(0, OperandUsage.ABSORPTION));
+
+        public XPathContext makeNewContext(XPathContext callingContext, ContextOriginator originator) => callingContext;
+
+        public bool isTrustedResultType() => false;
+
+        public AtomicSequence atomize() => throw new XPathException("Cannot atomize a function item (" + getDescription() + ")", "FOTY0013");
+
+        public UnicodeString getUnicodeStringValue() =>
+            throw new UncheckedXPathException("A function item (" + getDescription() + ") has no string value", "FOTY0014");
+
+        public override string ToString() => getDescription();
     }
 }
