@@ -154,5 +154,47 @@ namespace Saxon.Tests.Api
             Assert.Throws<Saxon.Hej.trans.LicenseException>(() => c.SchemaAware = true);
             Assert.False(c.SchemaAware);
         }
+
+        private static string RunInitial(string body)
+        {
+            Processor p = new Processor();
+            XsltTransformer t = Compile(p, body).Load();
+            t.InitialTemplate = new QName("http://www.w3.org/1999/XSL/Transform", "initial-template");
+            return Run(p, t);
+        }
+
+        private static string DynamicErrorCode(string body) =>
+            Assert.Throws<SaxonApiException>(() => RunInitial(body)).ErrorCode.LocalName;
+
+        [Fact]
+        public void AnalyzeStringFocusAndRegexGroupsInCalledTemplates()
+        {
+            Assert.Equal("a[2/4:1,,]b[4/4:2,2,]", RunInitial("<xsl:template name='xsl:initial-template'><xsl:analyze-string select=\"'a1b22'\" regex='([0-9])([0-9])?'>" +
+                "<xsl:matching-substring>[<xsl:value-of select='position(), last()' separator='/'/>:<xsl:call-template name='g'/>]</xsl:matching-substring>" +
+                "<xsl:non-matching-substring><xsl:value-of select='., regex-group(0)' separator=''/></xsl:non-matching-substring></xsl:analyze-string></xsl:template>" +
+                "<xsl:template name='g'><xsl:value-of select='regex-group(1), regex-group(2), regex-group(9)' separator=','/></xsl:template>"));
+            Assert.Equal("XTDE1150", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:analyze-string select=\"'a'\" regex='x?'><xsl:matching-substring/></xsl:analyze-string></xsl:template>"));
+        }
+
+        [Fact]
+        public void MapInstructionRejectsDuplicateKeysAndSystemPropertiesNameTheProduct()
+        {
+            Assert.Equal("XTDE3365", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:sequence select='map:size($m)' xmlns:map='http://www.w3.org/2005/xpath-functions/map'/></xsl:template>" +
+                "<xsl:variable name='m'><xsl:map><xsl:map-entry key='1' select='1'/><xsl:map-entry key='1' select='2'/></xsl:map></xsl:variable>"));
+            Assert.Equal(Saxon.Hej.Version.getProductName() + " " + Saxon.Hej.Version.getProductVersion() + " yes", RunInitial("<xsl:template name='xsl:initial-template'>" +
+                "<xsl:value-of select=\"system-property('xsl:product-name'), system-property('xsl:product-version'), system-property('xsl:supports-dynamic-evaluation')\"/></xsl:template>"));
+        }
+
+        [Fact]
+        public void EvaluateCompilesItsXPathAtRunTime()
+        {
+            Assert.Equal("23 http://x/ 1", RunInitial("<xsl:function name='f:g' xmlns:f='urn:f'><xsl:param name='n'/><xsl:sequence select='$n + 1'/></xsl:function>" +
+                "<xsl:template name='xsl:initial-template' xmlns:p='urn:p'><xsl:variable name='d'><p:x/><p:x/></xsl:variable><xsl:variable name='n'><q:e xmlns:q='urn:q'/></xsl:variable>" +
+                "<xsl:evaluate xpath=\"'$a * 2 + count(p:x) + f:g($b)'\" context-item='$d' with-params=\"map{QName('', 'b'): 0}\" as='xs:integer' xmlns:f='urn:f'><xsl:with-param name='a' select='10'/></xsl:evaluate>" +
+                "<xsl:text> </xsl:text><xsl:evaluate xpath=\"'static-base-uri()'\" base-uri='http://x/'/><xsl:text> </xsl:text>" +
+                "<xsl:evaluate xpath=\"'count(//q:e)'\" context-item='$n' namespace-context='$n/*'/></xsl:template>"));
+            Assert.Equal("XTDE3160", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:evaluate xpath=\"'1 +'\"/></xsl:template>"));
+            Assert.Equal("XTTE3210", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:evaluate xpath=\"'.'\" context-item='1, 2'/></xsl:template>"));
+        }
     }
 }

@@ -162,8 +162,6 @@ namespace Saxon.Tests.Xslt
                 "<xsl:template match='/' use-when='not($debug)' expand-text='yes'>{system-property('xsl:version')} {count(//x[@n = current()//x[1]/@n])}" +
                 "<xsl:element name='e{1+1}'><xsl:attribute name='a' select='1, 2'/></xsl:element><xsl:variable name='tv' select='7'/>{$tv}</xsl:template>";
             Assert.Equal("3.0 2<e2 a=\"1 2\"/>7", Run(body, "<doc><x n='1'/><x n='1'/></doc>"));
-            Assert.Equal("no:fallback", Run("<xsl:template match='/'><xsl:value-of select=\"system-property('xsl:supports-dynamic-evaluation')\"/>:" +
-                "<xsl:evaluate xpath=\"'1+1'\"><xsl:fallback>fallback</xsl:fallback></xsl:evaluate></xsl:template>"));
             CompilerInfo info = new CompilerInfo(Config);
             info.setParameter(new StructuredQName("", NamespaceUri.NULL, "debug"), BooleanValue.TRUE);
             Assert.Equal("debug", Transform((c, r) => c.applyTemplates(Doc("<doc/>"), r), Compile(body, info).newController()));

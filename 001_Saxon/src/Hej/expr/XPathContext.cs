@@ -97,6 +97,9 @@ namespace Saxon.Hej.expr
         /// <summary>The iterator over the groups of the innermost xsl:for-each-group, or null.</summary>
         GroupIterator getCurrentGroupIterator();
 
+        /// <summary>The captured substrings of the current xsl:matching-substring (group 0 the whole match), or null.</summary>
+        str.UnicodeString[] getCurrentRegexGroups();
+
         /// <summary>The iterator over the groups of the innermost xsl:merge, or null.</summary>
         MergeGroupingIterator getCurrentMergeGroupIterator();
 

@@ -16,6 +16,7 @@ namespace Saxon.Hej.expr
         private sort.GroupIterator currentGroupIterator;
         private sort.MergeGroupingIterator currentMergeGroupIterator;
         private Component currentComponent;
+        private str.UnicodeString[] currentRegexGroups;
         private TailCallInfo tailCallInfo;
         private ContextOriginator origin;
 
@@ -53,6 +54,7 @@ namespace Saxon.Hej.expr
             c.currentGroupIterator = prev.getCurrentGroupIterator();
             c.currentMergeGroupIterator = prev.getCurrentMergeGroupIterator();
             c.currentComponent = prev.getCurrentComponent();
+            c.currentRegexGroups = prev.getCurrentRegexGroups();
             return c;
         }
 
@@ -167,6 +169,13 @@ namespace Saxon.Hej.expr
         }
 
         public override Component getCurrentComponent() => currentComponent;
+
+        public override str.UnicodeString[] getCurrentRegexGroups() => currentRegexGroups;
+
+        public void setCurrentRegexGroups(str.UnicodeString[] groups)
+        {
+            currentRegexGroups = groups;
+        }
 
         public void setCurrentComponent(Component component)
         {

@@ -143,6 +143,8 @@ namespace Saxon.Hej.expr
 
         public virtual sort.MergeGroupingIterator getCurrentMergeGroupIterator() => getMajorContext().getCurrentMergeGroupIterator();
 
+        public virtual str.UnicodeString[] getCurrentRegexGroups() => getMajorContext().getCurrentRegexGroups();
+
         public virtual Component getCurrentComponent() => getMajorContext().getCurrentComponent();
 
         public Component getTargetComponent(int bindingSlot) => getCurrentComponent().getComponentBindings()[bindingSlot].getTarget();

@@ -12,7 +12,8 @@ namespace Saxon.Hej.functions
         public static readonly string[] PROPERTY_NAMES =
         {
             "version", "xpath-version", "xsd-version", "is-schema-aware", "supports-serialization", "supports-backwards-compatibility",
-            "supports-namespace-axis", "supports-streaming", "supports-dynamic-evaluation", "supports-higher-order-functions"
+            "supports-namespace-axis", "supports-streaming", "supports-dynamic-evaluation", "supports-higher-order-functions",
+            "product-name", "product-version"
         };
 
         public override Sequence call(XPathContext context, Sequence[] arguments)
@@ -36,9 +37,11 @@ namespace Saxon.Hej.functions
             "version" => "3.0",
             "xpath-version" => "3.1",
             "xsd-version" => config.getXsdVersion() == Configuration.XSD11 ? "1.1" : "1.0",
-            "is-schema-aware" or "supports-streaming" or "supports-dynamic-evaluation" => "no",
+            "is-schema-aware" or "supports-streaming" => "no",
             "supports-serialization" or "supports-backwards-compatibility" or "supports-namespace-axis"
-                or "supports-higher-order-functions" => "yes",
+                or "supports-higher-order-functions" or "supports-dynamic-evaluation" => "yes",
+            "product-name" => Version.getProductName(),
+            "product-version" => Version.getProductVersion(),
             _ => ""
         };
     }

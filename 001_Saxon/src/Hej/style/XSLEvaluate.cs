@@ -1,16 +1,17 @@
 namespace Saxon.Hej.style
 {
     using Saxon.Hej.expr;
+    using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.value;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
 
-    /// <summary>
-    /// xsl:evaluate. This processor does not offer the dynamic evaluation feature (system-property
-    /// xsl:supports-dynamic-evaluation is "no"): the instruction's attributes and content are
-    /// checked, and evaluating it gives its xsl:fallback children, or else the dynamic error XTDE3175.
-    /// </summary>
+    /// <summary>xsl:evaluate, compiled to the EvaluateInstr instruction, which compiles its XPath string at run time.</summary>
     public class XSLEvaluate : StyleElement
     {
+        private readonly System.Collections.Generic.Dictionary<string, Expression> exps = new System.Collections.Generic.Dictionary<string, Expression>();
+        private SequenceType requiredType;
+
         public override bool isInstruction() => true;
 
         protected internal override bool mayContainFallback() => true;
@@ -23,15 +24,15 @@ namespace Saxon.Hej.style
                 switch (n.hasURI(NamespaceUri.NULL) ? n.getLocalPart() : "")
                 {
                     case "xpath": case "context-item": case "namespace-context": case "with-params":
-                        makeExpression(att.getValue(), att);
+                        exps[n.getLocalPart()] = makeExpression(att.getValue(), att);
                         break;
                     case "base-uri": case "schema-aware":
-                        makeAttributeValueTemplate(att.getValue(), att);
+                        exps[n.getLocalPart()] = makeAttributeValueTemplate(att.getValue(), att);
                         break;
                     case "as":
                         try
                         {
-                            makeSequenceType(att.getValue());
+                            requiredType = makeSequenceType(att.getValue());
                         }
                         catch (XPathException e)
                         {
@@ -62,8 +63,12 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            validationError = new XmlProcessingIncident("Dynamic evaluation (xsl:evaluate) is not available in this processor", "XTDE3175");
-            return fallbackProcessing(exec, decl);
+            Expression get(string name) => exps.TryGetValue(name, out Expression e) ? e : null;
+            EvaluateInstr instr = new EvaluateInstr(get("xpath"), requiredType, get("context-item"), get("base-uri"), get("namespace-context"),
+                get("with-params"), get("schema-aware"), getPrincipalStylesheetModule().getFunctionLibrary());
+            instr.setActualParameters(XSLWithParam.getWithParamInstructions(this, exec, decl, false));
+            instr.setRetainedStaticContext(makeRetainedStaticContext());
+            return instr;
         }
     }
 }

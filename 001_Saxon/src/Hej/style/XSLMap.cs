@@ -16,6 +16,7 @@ namespace Saxon.Hej.style
         {
             GeneralMapBuilder options = AbstractFixedMap.getBuilder(31);
             options.put(new StringValue("duplicates"), new StringValue("reject"));
+            options.put(new StringValue(MapFunctionSet.MapMerge.ERROR_CODE_OPTION), new StringValue("XTDE3365"));
             return makeSystemCall(MapFunctionSet.getInstance(31), "merge", compileSequenceConstructor(exec, decl, false), Literal.makeLiteral(options.getCompletedMap()));
         }
     }

@@ -42,6 +42,7 @@ namespace Saxon.Hej.ma.map
             ItemType item = AnyItemType.INSTANCE;
             OptionsParameter mergeOptions = new OptionsParameter(version);
             mergeOptions.addAllowedOption("duplicates", SequenceType.SINGLE_STRING, new StringValue("use-first"));
+            mergeOptions.addAllowedOption(MapMerge.ERROR_CODE_OPTION, SequenceType.SINGLE_STRING, new StringValue("FOJS0003"));
             register("merge", 1, 2, e => e.populate(() => new MapMerge(), anyMap, ONE, 0)
                 .arg(0, anyMap, STAR, null).arg(1, anyMap, ONE, null).setOptionDetails(mergeOptions));
             register("size", 1, e => e.populate(() => new MapSize(), BuiltInAtomicType.INTEGER, ONE, 0).arg(0, anyMap, ONE, null));
@@ -71,16 +72,21 @@ namespace Saxon.Hej.ma.map
 
         /// <summary>
         /// map:merge($maps, $options?): the entries of all the maps; a key in several maps is handled by the
-        /// duplicates option: use-first (default), use-last, use-any, combine (the values concatenated), or reject (FOJS0003).
+        /// duplicates option: use-first (default), use-last, use-any, combine (the values concatenated), or reject (FOJS0003,
+        /// or the code given by the ERROR_CODE_OPTION, as xsl:map uses for XTDE3365).
         /// </summary>
         public class MapMerge : MapFunction
         {
+            public const string ERROR_CODE_OPTION = "Q{http://saxon.sf.net/}duplicates-error-code";
+
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                string duplicates = "use-first";
+                string duplicates = "use-first", errorCode = "FOJS0003";
                 if (arguments.Length > 1)
                 {
-                    duplicates = getDetails().optionDetails.processSuppliedOptions(map(arguments[1]), context, version())["duplicates"].getStringValue();
+                    IDictionary<string, GroundedValue> options = getDetails().optionDetails.processSuppliedOptions(map(arguments[1]), context, version());
+                    duplicates = options["duplicates"].getStringValue();
+                    errorCode = options[ERROR_CODE_OPTION].getStringValue();
                     if (duplicates != "use-first" && duplicates != "use-last" && duplicates != "use-any" && duplicates != "combine" && duplicates != "reject")
                     {
                         throw new XPathException("Invalid value for the duplicates option of map:merge: " + duplicates, "FOJS0005");
@@ -103,7 +109,7 @@ namespace Saxon.Hej.ma.map
                         }
                         else if (duplicates == "reject")
                         {
-                            throw new XPathException("map:merge: duplicate key " + Err.depict(pair.key), "FOJS0003");
+                            throw new XPathException("map:merge: duplicate key " + Err.depict(pair.key), errorCode);
                         }
                     }
                 }
