@@ -196,5 +196,16 @@ namespace Saxon.Tests.Api
             Assert.Equal("XTDE3160", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:evaluate xpath=\"'1 +'\"/></xsl:template>"));
             Assert.Equal("XTTE3210", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:evaluate xpath=\"'.'\" context-item='1, 2'/></xsl:template>"));
         }
+
+        [Fact]
+        public void DecimalFormatsAreHonouredByFormatNumber()
+        {
+            string formats = "<xsl:decimal-format decimal-separator=',' grouping-separator='.'/><xsl:decimal-format name='f:x' NaN='none' minus-sign='~' xmlns:f='urn:f'/>";
+            Assert.Equal("1.234,50 ~1 none", RunInitial(formats + "<xsl:template name='xsl:initial-template' xmlns:f='urn:f'>" +
+                "<xsl:value-of select=\"format-number(1234.5, '#.##0,00'), format-number(-1, '0', 'f:x'), format-number(number('a'), '0', 'Q{urn:f}x')\"/></xsl:template>"));
+            Assert.Equal("FODF1280", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:value-of select=\"format-number(1, '0', 'nope')\"/></xsl:template>"));
+            Assert.Equal("XTSE1290", Assert.Throws<SaxonApiException>(() => Compile(new Processor(), "<xsl:decimal-format percent='!'/><xsl:decimal-format percent='?'/>")).ErrorCode.LocalName);
+            Assert.Equal("XTSE1300", Assert.Throws<SaxonApiException>(() => Compile(new Processor(), "<xsl:decimal-format percent='.'/>")).ErrorCode.LocalName);
+        }
     }
 }

@@ -15,14 +15,28 @@ namespace Saxon.Hej.functions
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            if (arguments.Length > 2 && arguments[2].head() != null)
-            {
-                // The retained static context carries no declared decimal formats, so every name is unknown.
-                throw new XPathException("Unknown decimal format " + arguments[2].head(), "FODF1280");
-            }
             NumericValue number = (NumericValue)arguments[0].head();
             UnicodeString picture = arguments[1].head().getUnicodeStringValue();
-            return StringValue.makeStringValue(formatNumber(number, picture, new DecimalSymbols()));
+            return StringValue.makeStringValue(formatNumber(number, picture, getDecimalSymbols(arguments.Length > 2 ? arguments[2].head() : null)));
+        }
+
+        /// <summary>The decimal format of the package (xsl:decimal-format) with the given lexical QName or EQName, or the default one for null; FODF1280 if unknown.</summary>
+        private DecimalSymbols getDecimalSymbols(Item name)
+        {
+            DecimalFormatManager dfm = (getRetainedStaticContext()?.getPackageData() as style.StylesheetPackage)?.getDecimalFormatManager();
+            if (name == null)
+            {
+                return dfm?.getDefaultDecimalFormat() ?? new DecimalSymbols();
+            }
+            try
+            {
+                return dfm?.getNamedDecimalFormat(StructuredQName.fromLexicalQName(name.getStringValue(), false, 1, getRetainedStaticContext()))
+                    ?? throw new XPathException("Unknown decimal format " + Err.wrap(name.getStringValue()), "FODF1280");
+            }
+            catch (XPathException e)
+            {
+                throw new XPathException(e.Message, "FODF1280");
+            }
         }
 
         /// <summary>Formats a number (null for the empty sequence, which formats as NaN) under a picture string.</summary>

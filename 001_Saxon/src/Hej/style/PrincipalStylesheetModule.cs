@@ -113,6 +113,14 @@ namespace Saxon.Hej.style
                 }
             }
             completeAttributeSets();
+            try
+            {
+                getStylesheetPackage().getDecimalFormatManager().checkConsistency();
+            }
+            catch (XPathException e)
+            {
+                compileError(e);
+            }
             getRuleManager().completeModes();
             getStylesheetPackage().setFunctionLibrary(getFunctionLibrary());
         }

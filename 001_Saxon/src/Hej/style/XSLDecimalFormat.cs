@@ -46,9 +46,14 @@ namespace Saxon.Hej.style
         public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
         {
             string name = getAttributeValue(NamespaceUri.NULL, "name");
-            if (name != null)
+            trans.DecimalFormatManager dfm = getPackageData().getDecimalFormatManager();
+            trans.DecimalSymbols symbols = name == null ? dfm.getDefaultDecimalFormat() : dfm.obtainNamedDecimalFormat(makeQName(name, "XTSE0280", "name"));
+            foreach (string f in symbolAttributes)
             {
-                getPackageData().getDecimalFormatManager().obtainNamedDecimalFormat(makeQName(name, "XTSE0280", "name"));
+                if (getAttributeValue(NamespaceUri.NULL, f) is string v)
+                {
+                    symbols.setSymbol(f, v, decl.getPrecedence());
+                }
             }
         }
     }

@@ -25,5 +25,15 @@ namespace Saxon.Hej.trans
         }
 
         public IEnumerable<StructuredQName> getDecimalFormatNames() => formatTable.Keys;
+
+        /// <summary>Check that each format's symbols are distinct (XTSE1300).</summary>
+        public void checkConsistency()
+        {
+            defaultDecimalFormat.checkConsistency("#default");
+            foreach (KeyValuePair<StructuredQName, DecimalSymbols> e in formatTable)
+            {
+                e.Value.checkConsistency(e.Key.getDisplayName());
+            }
+        }
     }
 }

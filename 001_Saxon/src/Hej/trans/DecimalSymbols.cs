@@ -1,5 +1,8 @@
 namespace Saxon.Hej.trans
 {
+    using System.Collections.Generic;
+    using System.Globalization;
+
     /// <summary>
     /// The symbols of a decimal format, as used by format-number: each single-character symbol is held
     /// as a code point; infinity and NaN are strings. A new instance holds the default format.
@@ -17,6 +20,7 @@ namespace Saxon.Hej.trans
         private int patternSeparator = ';';
         private string infinity = "Infinity";
         private string nan = "NaN";
+        private Dictionary<string, int> precedences;
 
         public int getDecimalSeparator() => decimalSeparator;
         public int getGroupingSeparator() => groupingSeparator;
@@ -29,5 +33,73 @@ namespace Saxon.Hej.trans
         public int getPatternSeparator() => patternSeparator;
         public string getInfinity() => infinity;
         public string getNaN() => nan;
+
+        /// <summary>The value of a property, by the name of its xsl:decimal-format attribute.</summary>
+        public string getSymbol(string name) => name switch
+        {
+            "infinity" => infinity,
+            "NaN" => nan,
+            _ => char.ConvertFromUtf32(name switch
+            {
+                "decimal-separator" => decimalSeparator, "grouping-separator" => groupingSeparator, "digit" => digit,
+                "minus-sign" => minusSign, "percent" => percent, "per-mille" => perMill, "zero-digit" => zeroDigit,
+                "exponent-separator" => exponentSeparator, _ => patternSeparator
+            })
+        };
+
+        /// <summary>
+        /// Set a property from an attribute of an xsl:decimal-format of the given import precedence: one of lower
+        /// precedence than the value already set is ignored, one of equal precedence with another value is XTSE1290.
+        /// </summary>
+        public void setSymbol(string name, string value, int precedence)
+        {
+            precedences ??= new Dictionary<string, int>();
+            if (precedences.TryGetValue(name, out int p))
+            {
+                if (p > precedence || p == precedence && getSymbol(name) == value)
+                {
+                    return;
+                }
+                if (p == precedence)
+                {
+                    throw new XPathException("Conflicting values for the " + name + " property of a decimal format", "XTSE1290");
+                }
+            }
+            precedences[name] = precedence;
+            int c = char.ConvertToUtf32(value, 0);
+            switch (name)
+            {
+                case "decimal-separator": decimalSeparator = c; break;
+                case "grouping-separator": groupingSeparator = c; break;
+                case "digit": digit = c; break;
+                case "minus-sign": minusSign = c; break;
+                case "percent": percent = c; break;
+                case "per-mille": perMill = c; break;
+                case "exponent-separator": exponentSeparator = c; break;
+                case "pattern-separator": patternSeparator = c; break;
+                case "infinity": infinity = value; break;
+                case "NaN": nan = value; break;
+                case "zero-digit":
+                    if (CharUnicodeInfo.GetDecimalDigitValue(value, 0) != 0)
+                    {
+                        throw new XPathException("The zero-digit of a decimal format must be a digit with the value zero", "XTSE1295");
+                    }
+                    zeroDigit = c;
+                    break;
+            }
+        }
+
+        /// <summary>XTSE1300 unless the separators, percent, per-mille, digit and the ten digits are all different characters.</summary>
+        public void checkConsistency(string name)
+        {
+            HashSet<int> seen = new HashSet<int>();
+            foreach (int c in new[] { decimalSeparator, groupingSeparator, percent, perMill, digit, patternSeparator, exponentSeparator })
+            {
+                if (!seen.Add(c) || c >= zeroDigit && c <= zeroDigit + 9)
+                {
+                    throw new XPathException("The symbols of the decimal format " + name + " are not distinct", "XTSE1300");
+                }
+            }
+        }
     }
 }
