@@ -207,5 +207,21 @@ namespace Saxon.Tests.Api
             Assert.Equal("XTSE1290", Assert.Throws<SaxonApiException>(() => Compile(new Processor(), "<xsl:decimal-format percent='!'/><xsl:decimal-format percent='?'/>")).ErrorCode.LocalName);
             Assert.Equal("XTSE1300", Assert.Throws<SaxonApiException>(() => Compile(new Processor(), "<xsl:decimal-format percent='.'/>")).ErrorCode.LocalName);
         }
+
+        [Fact]
+        public void CurrentOutputUriFollowsTheResultBeingWritten()
+        {
+            Processor p = new Processor();
+            XsltTransformer t = Compile(p, "<xsl:template name='xsl:initial-template'><r a='{current-output-uri()}'>" +
+                "<xsl:variable name='t'><v><xsl:value-of select='empty(current-output-uri())'/></v></xsl:variable><xsl:copy-of select='$t'/><f><xsl:value-of select='empty(f:c())' xmlns:f='urn:f'/></f>" +
+                "<xsl:result-document href='sub.xml'><s u='{current-output-uri()}'/></xsl:result-document></r></xsl:template>" +
+                "<xsl:function name='f:c' xmlns:f='urn:f'><xsl:sequence select='current-output-uri()'/></xsl:function>").Load();
+            t.InitialTemplate = new QName("http://www.w3.org/1999/XSL/Transform", "initial-template");
+            t.BaseOutputUri = new Uri("file:///out/main.xml");
+            XdmDestination sub = new XdmDestination();
+            t.ResultDocumentHandler = (href, baseUri) => sub;
+            Assert.Equal("<r a=\"file:///out/main.xml\"><v>true</v><f>true</f></r>", Run(p, t));
+            Assert.Equal("<s u=\"file:///out/sub.xml\"/>", sub.XdmNode.OuterXml);
+        }
     }
 }

@@ -100,6 +100,9 @@ namespace Saxon.Hej.expr
         /// <summary>The captured substrings of the current xsl:matching-substring (group 0 the whole match), or null.</summary>
         str.UnicodeString[] getCurrentRegexGroups();
 
+        /// <summary>The current output URI (of the principal result or of the enclosing xsl:result-document), or null where it is absent.</summary>
+        string getCurrentOutputUri();
+
         /// <summary>The iterator over the groups of the innermost xsl:merge, or null.</summary>
         MergeGroupingIterator getCurrentMergeGroupIterator();
 

@@ -17,6 +17,7 @@ namespace Saxon.Hej.expr
         private sort.MergeGroupingIterator currentMergeGroupIterator;
         private Component currentComponent;
         private str.UnicodeString[] currentRegexGroups;
+        private string currentOutputUri;
         private TailCallInfo tailCallInfo;
         private ContextOriginator origin;
 
@@ -55,6 +56,7 @@ namespace Saxon.Hej.expr
             c.currentMergeGroupIterator = prev.getCurrentMergeGroupIterator();
             c.currentComponent = prev.getCurrentComponent();
             c.currentRegexGroups = prev.getCurrentRegexGroups();
+            c.currentOutputUri = prev.getCurrentOutputUri();
             return c;
         }
 
@@ -175,6 +177,14 @@ namespace Saxon.Hej.expr
         public void setCurrentRegexGroups(str.UnicodeString[] groups)
         {
             currentRegexGroups = groups;
+        }
+
+        /// <summary>The current output URI set in this context, whatever the temporary output state.</summary>
+        internal string getOwnOutputUri() => currentOutputUri;
+
+        public void setCurrentOutputUri(string uri)
+        {
+            currentOutputUri = uri;
         }
 
         public void setCurrentComponent(Component component)

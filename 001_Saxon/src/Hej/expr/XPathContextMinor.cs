@@ -145,6 +145,8 @@ namespace Saxon.Hej.expr
 
         public virtual str.UnicodeString[] getCurrentRegexGroups() => getMajorContext().getCurrentRegexGroups();
 
+        public string getCurrentOutputUri() => temporaryOutputState != 0 ? null : getMajorContext().getOwnOutputUri();
+
         public virtual Component getCurrentComponent() => getMajorContext().getCurrentComponent();
 
         public Component getTargetComponent(int bindingSlot) => getCurrentComponent().getComponentBindings()[bindingSlot].getTarget();

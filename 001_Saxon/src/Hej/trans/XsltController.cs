@@ -105,6 +105,7 @@ namespace Saxon.Hej.trans
             }
             ComplexContentOutputter output = openResult(@out);
             XPathContextMajor c = newXPathContext();
+            c.setCurrentOutputUri(getBaseOutputURI());
             c.trackFocus(source.iterate());
             c.setCurrentMode(initialMode);
             c.setCurrentComponent(initialMode);
@@ -118,6 +119,7 @@ namespace Saxon.Hej.trans
         {
             ComplexContentOutputter output = openResult(@out);
             XPathContextMajor c = newXPathContext();
+            c.setCurrentOutputUri(getBaseOutputURI());
             if (getGlobalContextItem() != null)
             {
                 c.setCurrentIterator(new tree.iter.ManualIterator(getGlobalContextItem()));

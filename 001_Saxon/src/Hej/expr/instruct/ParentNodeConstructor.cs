@@ -38,7 +38,9 @@ namespace Saxon.Hej.expr.instruct
             @event.Builder builder = context.getController().makeBuilder();
             @event.ComplexContentOutputter output = new @event.ComplexContentOutputter(builder);
             output.open();
-            process(output, context);
+            XPathContextMinor c2 = context.newMinorContext();
+            c2.setTemporaryOutputState(om.StandardNames.XSL_VARIABLE);
+            process(output, c2);
             output.close();
             return builder.getCurrentRoot();
         }

@@ -74,14 +74,19 @@ namespace Saxon.Hej.expr.instruct
 
         public override void process(Outputter output, XPathContext context)
         {
-            Outputter cco = processLeft(context);
-            getContentExpression().process(cco, context);
+            Outputter cco = processLeft(context, out string currentUri);
+            XPathContextMajor c2 = context.newContext();
+            c2.setCurrentOutputUri(currentUri);
+            getContentExpression().process(cco, c2);
             cco.endDocument();
             cco.close();
         }
 
         /// <summary>Open the result document: resolve the href, open the destination and start the document, which the caller then writes and closes.</summary>
-        public Outputter processLeft(XPathContext context)
+        public Outputter processLeft(XPathContext context) => processLeft(context, out _);
+
+        /// <summary>Open the result document, giving the absolute URI it is written to (the current output URI of its content).</summary>
+        public Outputter processLeft(XPathContext context, out string uri)
         {
             if (context.getTemporaryOutputState() != 0)
             {
@@ -91,7 +96,7 @@ namespace Saxon.Hej.expr.instruct
                 ?? throw new XPathException("xsl:result-document is available only in XSLT", "XTDE1480", getLocation());
             string href = getHref().evaluateAsString(context).ToString();
             string baseUri = controller.getBaseOutputURI() ?? getRetainedStaticContext()?.getStaticBaseUriString();
-            string uri = href;
+            uri = href;
             if (baseUri != null && System.Uri.TryCreate(baseUri, System.UriKind.Absolute, out System.Uri b))
             {
                 if (!System.Uri.TryCreate(b, href, out System.Uri resolved))

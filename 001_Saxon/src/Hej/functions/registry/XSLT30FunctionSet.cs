@@ -38,6 +38,7 @@ namespace Saxon.Hej.functions.registry
             register("accumulator-after", 1, e => e.populate(() => new AccumulatorFn.AccumulatorAfter(), anyItem, STAR, CITEM | LATE).arg(0, xsString, ONE, null));
             register("current-merge-group", 0, 1, e => e.populate(() => new CurrentMergeGroup(), anyItem, STAR, LATE).arg(0, xsString, ONE, null));
             register("current-merge-key", 0, e => e.populate(() => new CurrentMergeKey(), BuiltInAtomicType.ANY_ATOMIC, STAR, LATE));
+            register("current-output-uri", 0, e => e.populate(() => new CurrentOutputUri(), BuiltInAtomicType.ANY_URI, OPT, LATE));
             register("regex-group", 1, e => e.populate(() => new RegexGroup(), xsString, ONE, LATE).arg(0, BuiltInAtomicType.INTEGER, ONE, null));
             register("snapshot", 0, 1, e => e.populate(() => new SnapshotFn(), anyItem, STAR, LATE).arg(0, anyItem, STAR, EMPTY));
             register("copy-of", 0, 1, e => e.populate(() => new CopyOfFn(), anyItem, STAR, LATE).arg(0, anyItem, STAR, EMPTY));
