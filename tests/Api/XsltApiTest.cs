@@ -158,9 +158,7 @@ namespace Saxon.Tests.Api
         private static string RunInitial(string body)
         {
             Processor p = new Processor();
-            XsltTransformer t = Compile(p, body).Load();
-            t.InitialTemplate = new QName("http://www.w3.org/1999/XSL/Transform", "initial-template");
-            return Run(p, t);
+            return RunWith(p, p.NewXsltCompiler(), body);
         }
 
         private static string DynamicErrorCode(string body) =>
@@ -222,6 +220,35 @@ namespace Saxon.Tests.Api
             t.ResultDocumentHandler = (href, baseUri) => sub;
             Assert.Equal("<r a=\"file:///out/main.xml\"><v>true</v><f>true</f></r>", Run(p, t));
             Assert.Equal("<s u=\"file:///out/sub.xml\"/>", sub.XdmNode.OuterXml);
+        }
+
+        [Fact]
+        public void UsePackageVersionRangesOverridesAndAccepts()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            foreach (string v in new[] { "1.5", "2.0" })
+            {
+                c.ImportPackage(c.CompilePackage(Text("<xsl:package name='urn:v' package-version='" + v + "' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                    "<xsl:template name='t' visibility='public'>" + v + "</xsl:template><xsl:template name='fin' visibility='final'/></xsl:package>"), new Uri("file:///v.xsl")));
+            }
+            string Use(string range, string inside = "") => RunWith(p, c, "<xsl:use-package name='urn:v' package-version='" + range + "'>" + inside + "</xsl:use-package>" +
+                "<xsl:template name='xsl:initial-template'><xsl:call-template name='t'/></xsl:template>");
+            Assert.Equal("1.5|1.5|2.0|2.0|1.5", string.Join("|", Use("1.*"), Use("1.0 to 1.9"), Use("1+"), Use("*"), Use("to 1.9, 3.*")));
+            Assert.Equal("over", Use("1.*", "<xsl:override><xsl:template name='t'>over</xsl:template></xsl:override>"));
+            string Code(string range, string inside) => Assert.Throws<SaxonApiException>(() => Use(range, inside)).ErrorCode.LocalName;
+            Assert.Equal("XTSE3000", Code("3.*", ""));
+            Assert.Equal("XTSE3060", Code("*", "<xsl:override><xsl:template name='fin'/></xsl:override>"));
+            Assert.Equal("XTSE3058", Code("*", "<xsl:override><xsl:template name='none'/></xsl:override>"));
+            Assert.Equal("XTSE3030", Code("*", "<xsl:accept component='template' names='none' visibility='public'/>"));
+            Assert.Equal("XTSE3040", Code("*", "<xsl:accept component='template' names='fin' visibility='public'/>"));
+        }
+
+        private static string RunWith(Processor p, XsltCompiler c, string body)
+        {
+            XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();
+            t.InitialTemplate = new QName("http://www.w3.org/1999/XSL/Transform", "initial-template");
+            return Run(p, t);
         }
     }
 }

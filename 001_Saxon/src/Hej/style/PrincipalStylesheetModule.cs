@@ -245,6 +245,28 @@ namespace Saxon.Hej.style
             return null;
         }
 
+        /// <summary>The components of a compiled package that a using package can see (public, final or abstract ones), with their visibilities.</summary>
+        public static List<(SymbolicName name, Visibility visibility)> getComponents(StylesheetPackage package)
+        {
+            List<(SymbolicName, Visibility)> list = new List<(SymbolicName, Visibility)>();
+            foreach (KeyValuePair<SymbolicName, Component> c in package.getComponentIndex())
+            {
+                list.Add((c.Key, c.Value.getVisibility()));
+            }
+            foreach (FunctionLibrary lib in package.getFunctionLibrary()?.getLibraryList() ?? new List<FunctionLibrary>())
+            {
+                if (lib is StylesheetFunctionLibrary s)
+                {
+                    foreach (KeyValuePair<SymbolicName.F, ComponentDeclaration> f in s.getStylesheetModule().functionIndex)
+                    {
+                        list.Add((f.Key, ((XSLFunction)f.Value.getSourceElement()).getVisibility()));
+                    }
+                }
+            }
+            list.RemoveAll(c => c.Item2 != Visibility.PUBLIC && c.Item2 != Visibility.FINAL && c.Item2 != Visibility.ABSTRACT);
+            return list;
+        }
+
         private static bool accepted(List<XSLAccept> accepts, SymbolicName name)
         {
             for (int i = accepts.Count - 1; i >= 0; i--)

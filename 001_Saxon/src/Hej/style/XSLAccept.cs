@@ -13,6 +13,7 @@ namespace Saxon.Hej.style
     {
         private int kind = -1;
         private readonly List<StructuredQName> names = new List<StructuredQName>();
+        private readonly List<int> arities = new List<int>();
         private bool allNames;
         private Visibility visibility = Visibility.PRIVATE;
 
@@ -51,7 +52,9 @@ namespace Saxon.Hej.style
                             }
                             else
                             {
-                                names.Add(makeQName(s.Contains("#") ? s.Substring(0, s.IndexOf('#')) : s, "XTSE0020", "names"));
+                                int hash = s.IndexOf('#');
+                                names.Add(makeQName(hash < 0 ? s : s.Substring(0, hash), "XTSE0020", "names"));
+                                arities.Add(hash < 0 ? -1 : int.Parse(s.Substring(hash + 1)));
                             }
                         }
                         break;
@@ -72,6 +75,31 @@ namespace Saxon.Hej.style
         /// <summary>The visibility this element gives a component of the kind and name, or null if it does not list it.</summary>
         public Visibility? getVisibilityOf(int componentKind, StructuredQName name) =>
             (kind == 0 || kind == componentKind) && (allNames || names.Contains(name)) ? visibility : (Visibility?)null;
+
+        /// <summary>
+        /// Each name listed (not a wildcard) must match a component of the used package (XTSE3030) whose visibility
+        /// allows the one given here (XTSE3040): a final component cannot become public, an abstract one only stays abstract or is hidden.
+        /// </summary>
+        public void checkAgainst(List<(SymbolicName name, Visibility visibility)> components)
+        {
+            for (int i = 0; i < names.Count; i++)
+            {
+                int n = i;
+                List<(SymbolicName name, Visibility visibility)> matched = components.FindAll(c => (kind == 0 || kind == c.name.getComponentKind())
+                    && c.name.getComponentName().Equals(names[n]) && (arities[n] < 0 || c.name is SymbolicName.F f && f.getArity() == arities[n]));
+                if (matched.Count == 0)
+                {
+                    compileError("No component " + names[i].getDisplayName() + " in the used package matches xsl:accept", "XTSE3030");
+                }
+                foreach ((SymbolicName name, Visibility v) in matched)
+                {
+                    if (visibility != Visibility.HIDDEN && (v == Visibility.FINAL && visibility == Visibility.PUBLIC || v == Visibility.ABSTRACT && visibility != Visibility.ABSTRACT))
+                    {
+                        compileError("The " + v.ToString().ToLowerInvariant() + " component " + name + " cannot be accepted as " + visibility.ToString().ToLowerInvariant(), "XTSE3040");
+                    }
+                }
+            }
+        }
 
         public override void validate(ComponentDeclaration decl)
         {

@@ -4,7 +4,7 @@ namespace Saxon.Hej.trans.packages
     using System.Linq;
 
     /// <summary>A package version (XSLT 3.0 section 3.5.1): integers separated by dots, optionally followed by "-" and a suffix.</summary>
-    public class PackageVersion : IEquatable<PackageVersion>
+    public class PackageVersion : IEquatable<PackageVersion>, IComparable<PackageVersion>
     {
         private readonly int[] parts;
         private readonly string suffix;
@@ -38,6 +38,35 @@ namespace Saxon.Hej.trans.packages
                 n--;
             }
             return parts.Take(n).ToArray();
+        }
+
+        /// <summary>Versions are ordered by their integers (missing ones counting as zero), then a version with a suffix before one without, then by suffix.</summary>
+        public int CompareTo(PackageVersion other)
+        {
+            for (int i = 0; i < Math.Max(parts.Length, other.parts.Length); i++)
+            {
+                int c = part(i).CompareTo(other.part(i));
+                if (c != 0)
+                {
+                    return c;
+                }
+            }
+            return suffix == other.suffix ? 0 : suffix == null ? 1 : other.suffix == null ? -1 : string.CompareOrdinal(suffix, other.suffix);
+        }
+
+        private int part(int i) => i < parts.Length ? parts[i] : 0;
+
+        /// <summary>True if the version's first integers are those of the prefix (as "1.2.*" requires).</summary>
+        public bool hasPrefix(PackageVersion prefix)
+        {
+            for (int i = 0; i < prefix.parts.Length; i++)
+            {
+                if (part(i) != prefix.parts[i])
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         public override string ToString() => string.Join(".", parts) + (suffix == null ? "" : "-" + suffix);
