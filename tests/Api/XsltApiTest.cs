@@ -154,5 +154,101 @@ namespace Saxon.Tests.Api
             Assert.Throws<Saxon.Hej.trans.LicenseException>(() => c.SchemaAware = true);
             Assert.False(c.SchemaAware);
         }
+
+        private static string RunInitial(string body)
+        {
+            Processor p = new Processor();
+            return RunWith(p, p.NewXsltCompiler(), body);
+        }
+
+        private static string DynamicErrorCode(string body) =>
+            Assert.Throws<SaxonApiException>(() => RunInitial(body)).ErrorCode.LocalName;
+
+        [Fact]
+        public void AnalyzeStringFocusAndRegexGroupsInCalledTemplates()
+        {
+            Assert.Equal("a[2/4:1,,]b[4/4:2,2,]", RunInitial("<xsl:template name='xsl:initial-template'><xsl:analyze-string select=\"'a1b22'\" regex='([0-9])([0-9])?'>" +
+                "<xsl:matching-substring>[<xsl:value-of select='position(), last()' separator='/'/>:<xsl:call-template name='g'/>]</xsl:matching-substring>" +
+                "<xsl:non-matching-substring><xsl:value-of select='., regex-group(0)' separator=''/></xsl:non-matching-substring></xsl:analyze-string></xsl:template>" +
+                "<xsl:template name='g'><xsl:value-of select='regex-group(1), regex-group(2), regex-group(9)' separator=','/></xsl:template>"));
+            Assert.Equal("XTDE1150", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:analyze-string select=\"'a'\" regex='x?'><xsl:matching-substring/></xsl:analyze-string></xsl:template>"));
+        }
+
+        [Fact]
+        public void MapInstructionRejectsDuplicateKeysAndSystemPropertiesNameTheProduct()
+        {
+            Assert.Equal("XTDE3365", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:sequence select='map:size($m)' xmlns:map='http://www.w3.org/2005/xpath-functions/map'/></xsl:template>" +
+                "<xsl:variable name='m'><xsl:map><xsl:map-entry key='1' select='1'/><xsl:map-entry key='1' select='2'/></xsl:map></xsl:variable>"));
+            Assert.Equal(Saxon.Hej.Version.getProductName() + " " + Saxon.Hej.Version.getProductVersion() + " yes", RunInitial("<xsl:template name='xsl:initial-template'>" +
+                "<xsl:value-of select=\"system-property('xsl:product-name'), system-property('xsl:product-version'), system-property('xsl:supports-dynamic-evaluation')\"/></xsl:template>"));
+        }
+
+        [Fact]
+        public void EvaluateCompilesItsXPathAtRunTime()
+        {
+            Assert.Equal("23 http://x/ 1", RunInitial("<xsl:function name='f:g' xmlns:f='urn:f'><xsl:param name='n'/><xsl:sequence select='$n + 1'/></xsl:function>" +
+                "<xsl:template name='xsl:initial-template' xmlns:p='urn:p'><xsl:variable name='d'><p:x/><p:x/></xsl:variable><xsl:variable name='n'><q:e xmlns:q='urn:q'/></xsl:variable>" +
+                "<xsl:evaluate xpath=\"'$a * 2 + count(p:x) + f:g($b)'\" context-item='$d' with-params=\"map{QName('', 'b'): 0}\" as='xs:integer' xmlns:f='urn:f'><xsl:with-param name='a' select='10'/></xsl:evaluate>" +
+                "<xsl:text> </xsl:text><xsl:evaluate xpath=\"'static-base-uri()'\" base-uri='http://x/'/><xsl:text> </xsl:text>" +
+                "<xsl:evaluate xpath=\"'count(//q:e)'\" context-item='$n' namespace-context='$n/*'/></xsl:template>"));
+            Assert.Equal("XTDE3160", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:evaluate xpath=\"'1 +'\"/></xsl:template>"));
+            Assert.Equal("XTTE3210", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:evaluate xpath=\"'.'\" context-item='1, 2'/></xsl:template>"));
+        }
+
+        [Fact]
+        public void DecimalFormatsAreHonouredByFormatNumber()
+        {
+            string formats = "<xsl:decimal-format decimal-separator=',' grouping-separator='.'/><xsl:decimal-format name='f:x' NaN='none' minus-sign='~' xmlns:f='urn:f'/>";
+            Assert.Equal("1.234,50 ~1 none", RunInitial(formats + "<xsl:template name='xsl:initial-template' xmlns:f='urn:f'>" +
+                "<xsl:value-of select=\"format-number(1234.5, '#.##0,00'), format-number(-1, '0', 'f:x'), format-number(number('a'), '0', 'Q{urn:f}x')\"/></xsl:template>"));
+            Assert.Equal("FODF1280", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:value-of select=\"format-number(1, '0', 'nope')\"/></xsl:template>"));
+            Assert.Equal("XTSE1290", Assert.Throws<SaxonApiException>(() => Compile(new Processor(), "<xsl:decimal-format percent='!'/><xsl:decimal-format percent='?'/>")).ErrorCode.LocalName);
+            Assert.Equal("XTSE1300", Assert.Throws<SaxonApiException>(() => Compile(new Processor(), "<xsl:decimal-format percent='.'/>")).ErrorCode.LocalName);
+        }
+
+        [Fact]
+        public void CurrentOutputUriFollowsTheResultBeingWritten()
+        {
+            Processor p = new Processor();
+            XsltTransformer t = Compile(p, "<xsl:template name='xsl:initial-template'><r a='{current-output-uri()}'>" +
+                "<xsl:variable name='t'><v><xsl:value-of select='empty(current-output-uri())'/></v></xsl:variable><xsl:copy-of select='$t'/><f><xsl:value-of select='empty(f:c())' xmlns:f='urn:f'/></f>" +
+                "<xsl:result-document href='sub.xml'><s u='{current-output-uri()}'/></xsl:result-document></r></xsl:template>" +
+                "<xsl:function name='f:c' xmlns:f='urn:f'><xsl:sequence select='current-output-uri()'/></xsl:function>").Load();
+            t.InitialTemplate = new QName("http://www.w3.org/1999/XSL/Transform", "initial-template");
+            t.BaseOutputUri = new Uri("file:///out/main.xml");
+            XdmDestination sub = new XdmDestination();
+            t.ResultDocumentHandler = (href, baseUri) => sub;
+            Assert.Equal("<r a=\"file:///out/main.xml\"><v>true</v><f>true</f></r>", Run(p, t));
+            Assert.Equal("<s u=\"file:///out/sub.xml\"/>", sub.XdmNode.OuterXml);
+        }
+
+        [Fact]
+        public void UsePackageVersionRangesOverridesAndAccepts()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            foreach (string v in new[] { "1.5", "2.0" })
+            {
+                c.ImportPackage(c.CompilePackage(Text("<xsl:package name='urn:v' package-version='" + v + "' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                    "<xsl:template name='t' visibility='public'>" + v + "</xsl:template><xsl:template name='fin' visibility='final'/></xsl:package>"), new Uri("file:///v.xsl")));
+            }
+            string Use(string range, string inside = "") => RunWith(p, c, "<xsl:use-package name='urn:v' package-version='" + range + "'>" + inside + "</xsl:use-package>" +
+                "<xsl:template name='xsl:initial-template'><xsl:call-template name='t'/></xsl:template>");
+            Assert.Equal("1.5|1.5|2.0|2.0|1.5", string.Join("|", Use("1.*"), Use("1.0 to 1.9"), Use("1+"), Use("*"), Use("to 1.9, 3.*")));
+            Assert.Equal("over", Use("1.*", "<xsl:override><xsl:template name='t'>over</xsl:template></xsl:override>"));
+            string Code(string range, string inside) => Assert.Throws<SaxonApiException>(() => Use(range, inside)).ErrorCode.LocalName;
+            Assert.Equal("XTSE3000", Code("3.*", ""));
+            Assert.Equal("XTSE3060", Code("*", "<xsl:override><xsl:template name='fin'/></xsl:override>"));
+            Assert.Equal("XTSE3058", Code("*", "<xsl:override><xsl:template name='none'/></xsl:override>"));
+            Assert.Equal("XTSE3030", Code("*", "<xsl:accept component='template' names='none' visibility='public'/>"));
+            Assert.Equal("XTSE3040", Code("*", "<xsl:accept component='template' names='fin' visibility='public'/>"));
+        }
+
+        private static string RunWith(Processor p, XsltCompiler c, string body)
+        {
+            XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();
+            t.InitialTemplate = new QName("http://www.w3.org/1999/XSL/Transform", "initial-template");
+            return Run(p, t);
+        }
     }
 }
