@@ -368,6 +368,13 @@ namespace Saxon.Hej
             return null;
         }
 
+        /// <summary>A new pending update list, for the changes of an updating expression; XQuery Update needs a licensed edition.</summary>
+        public virtual expr.PendingUpdateList newPendingUpdateList(Schema schema)
+        {
+            needEnterpriseEdition();
+            return null;
+        }
+
         /// <summary>A schema compiler for the processor; schema processing needs a licensed edition.</summary>
         internal virtual s9api.XsdCompiler makeXsdCompiler(s9api.Processor proc)
         {

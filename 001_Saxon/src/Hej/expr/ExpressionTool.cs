@@ -135,6 +135,9 @@ namespace Saxon.Hej.expr
             return (exp.getDependencies() & StaticProperty.DEPENDS_ON_FOCUS) != 0;
         }
 
+        /// <summary>True if the expression may not stand where an updating expression is required: it is neither updating nor vacuous (empty or an error).</summary>
+        public static bool isNotAllowedInUpdatingContext(Expression exp) => !exp.isUpdatingExpression() && !exp.isVacuousExpression();
+
         /// <summary>The number of expressions in the tree rooted at the given one.</summary>
         public static int expressionSize(Expression exp)
         {

@@ -10,6 +10,7 @@ namespace Saxon.Hej.expr
         private int hostLanguageVersion = 30;
         private accum.AccumulatorRegistry accumulatorRegistry;
         private trans.KeyManager keyManager;
+        private System.Collections.Generic.Dictionary<string, type.Schema> importedSchemata;
 
         public PackageData(Configuration config)
         {
@@ -53,6 +54,14 @@ namespace Saxon.Hej.expr
 
         /// <summary>The keys declared in the package.</summary>
         public trans.KeyManager getKeyManager() => keyManager ??= new trans.KeyManager(config, this);
+
+        /// <summary>The schema imported in the given role ("" for the default one), or null if none is.</summary>
+        public type.Schema getImportedSchema(string role) => importedSchemata != null && importedSchemata.TryGetValue(role, out type.Schema s) ? s : null;
+
+        public void setImportedSchema(string role, type.Schema schema)
+        {
+            (importedSchemata ??= new System.Collections.Generic.Dictionary<string, type.Schema>())[role] = schema;
+        }
 
         public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
         {

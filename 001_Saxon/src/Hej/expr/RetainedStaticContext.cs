@@ -47,6 +47,9 @@ namespace Saxon.Hej.expr
 
         public PackageData getPackageData() => packageData;
 
+        /// <summary>The schema imported into the package in the default role, or null if there is none.</summary>
+        public type.Schema getImportedSchema() => packageData?.getImportedSchema("");
+
         /// <summary>The static base URI as written, or null if unknown.</summary>
         public string getStaticBaseUriString() => staticBaseUri;
 

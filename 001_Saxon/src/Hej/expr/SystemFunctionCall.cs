@@ -20,6 +20,9 @@ namespace Saxon.Hej.expr
 
         public override bool isCallOn(System.Type function) => function.IsInstanceOfType(getTargetFunction());
 
+        /// <summary>A call on fn:error is vacuous: it never returns a value.</summary>
+        public override bool isVacuousExpression() => isCallOn(typeof(functions.Error));
+
         public override ItemType getItemType() => getTargetFunction().getResultItemType(getArguments());
 
         protected internal override int computeCardinality() => getTargetFunction().getCardinality(getArguments());

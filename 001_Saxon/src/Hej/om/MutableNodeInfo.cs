@@ -31,6 +31,12 @@ namespace Saxon.Hej.om
         /// <summary>Mark the node (and, for an element, its ancestors) as no longer valid against its type.</summary>
         void removeTypeAnnotation();
 
+        /// <summary>Set the type annotation of an element or attribute, as validation in place gives it.</summary>
+        void setTypeAnnotation(SchemaType type);
+
+        /// <summary>Replace all the attributes of an element.</summary>
+        void setAttributes(AttributeMap attributes);
+
         /// <summary>True if the node has been deleted from its tree.</summary>
         bool isDeleted();
 

@@ -82,6 +82,11 @@ namespace Saxon.Hej.tree.linked
             element.removeTypeAnnotation();
         }
 
+        public override void setTypeAnnotation(SchemaType type)
+        {
+            update(getNodeName(), (SimpleType)type, getInfo().getValue());
+        }
+
         public override NodeImpl getNextSibling() => null;
 
         public override NodeImpl getPreviousSibling() => null;
