@@ -23,6 +23,9 @@ namespace Saxon.Hej.expr
         /// <summary>A call on fn:error is vacuous: it never returns a value.</summary>
         public override bool isVacuousExpression() => isCallOn(typeof(functions.Error));
 
+        /// <summary>A call on fn:put is an updating expression.</summary>
+        public override bool isUpdatingExpression() => isCallOn(typeof(Put)) || base.isUpdatingExpression();
+
         public override ItemType getItemType() => getTargetFunction().getResultItemType(getArguments());
 
         protected internal override int computeCardinality() => getTargetFunction().getCardinality(getArguments());

@@ -20,6 +20,9 @@ namespace Saxon.Hej.type
         /// <summary>The type item(), matching every item.</summary>
         public static readonly ItemType ITEM_TYPE = AnyItemType.getInstance();
 
+        /// <summary>The type node(), matching every node of the XML data model.</summary>
+        public static readonly ItemType XNODE_TYPE = AnyXNodeType.getInstance();
+
         /// <summary>True if the fingerprint is that of a primitive atomic type (including xs:integer and xs:untypedAtomic).</summary>
         public static bool isPrimitiveAtomicType(int fingerprint)
         {
