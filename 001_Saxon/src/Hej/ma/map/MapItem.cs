@@ -22,6 +22,9 @@ namespace Saxon.Hej.ma.map
         /// <summary>The value bound to the key, or null if the map has no such entry.</summary>
         public abstract GroundedValue get(AtomicValue key);
 
+        /// <summary>The value bound to the string key, or null if the map has no such entry.</summary>
+        public GroundedValue getU(UnicodeString key) => get(new StringValue(key));
+
         public abstract int size();
 
         public virtual bool isEmpty() => size() == 0;
