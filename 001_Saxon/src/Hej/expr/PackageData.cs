@@ -65,6 +65,9 @@ namespace Saxon.Hej.expr
         /// <summary>The keys declared in the package.</summary>
         public trans.KeyManager getKeyManager() => keyManager ??= new trans.KeyManager(config, this);
 
+        /// <summary>The schema imported in the given role ("" for the default one), or null if none is.</summary>
+        public type.Schema getImportedSchema(string role) => importedSchemas.TryGetValue(role, out type.Schema s) ? s : null;
+
         public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
         {
             accumulatorRegistry = registry;
