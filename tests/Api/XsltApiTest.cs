@@ -65,6 +65,34 @@ namespace Saxon.Tests.Api
         }
 
         [Fact]
+        public void StylesheetFeaturesGiveTheRightOutput()
+        {
+            Processor p = new Processor();
+            XsltExecutable exec = Compile(p,
+                "<xsl:param name='title' select='1'/><xsl:variable name='total' select='count(//book)'/>" +
+                "<xsl:key name='by' match='book' use='@author'/><xsl:mode use-accumulators='n'/>" +
+                "<xsl:accumulator name='n' as='xs:integer' initial-value='0'><xsl:accumulator-rule match='book' select='$value + 1'/></xsl:accumulator>" +
+                "<xsl:function name='f:p' xmlns:f='urn:f' as='xs:decimal'><xsl:param name='b'/><xsl:sequence select='xs:decimal($b/@price)'/></xsl:function>" +
+                "<xsl:template match='/'><out t='{$title}' n='{$total}'><xsl:apply-templates select='lib'/><xsl:apply-templates select='lib/book' mode='toc'/>" +
+                "<xsl:call-template name='sum'><xsl:with-param name='books' select='//book'/></xsl:call-template>" +
+                "<xsl:for-each-group select='//book' group-by='@author'><xsl:sort select='current-grouping-key()' order='descending'/><g a='{current-grouping-key()}' n='{count(current-group())}'/></xsl:for-each-group>" +
+                "<k><xsl:value-of select=\"key('by', 'X')/@title\"/></k>" +
+                "<xsl:iterate select='//book'><xsl:param name='run' select='0'/><xsl:on-completion><run><xsl:value-of select='$run'/></run></xsl:on-completion>" +
+                "<xsl:next-iteration><xsl:with-param name='run' select='$run + f:p(.)' xmlns:f='urn:f'/></xsl:next-iteration></xsl:iterate>" +
+                "<xsl:try><xsl:value-of select='1 div 0'/><xsl:catch errors='*:FOAR0001'><caught/></xsl:catch></xsl:try>" +
+                "<acc><xsl:value-of select=\"//book[last()]/accumulator-after('n')\"/></acc></out></xsl:template>" +
+                "<xsl:template match='book' priority='2'><b><xsl:number/>:<xsl:value-of select='@title'/></b></xsl:template>" +
+                "<xsl:template match=\"book[@author = 'X']\" priority='1'><never/></xsl:template>" +
+                "<xsl:template match='book' mode='toc'><t><xsl:value-of select='upper-case(@title)'/></t></xsl:template>" +
+                "<xsl:template name='sum'><xsl:param name='books'/><sum><xsl:value-of select='sum($books/@price)'/></sum></xsl:template>");
+            XsltTransformer t = exec.Load();
+            t.SetInputStream(Text("<lib><book title='a' author='X' price='1.5'/><book title='b' author='Y' price='2'/>text<book title='c' author='X' price='3'/></lib>"), new Uri("file:///in.xml"));
+            t.SetParameter(new QName("", "title"), new XdmAtomicValue("Shelf"));
+            Assert.Equal("<out t=\"Shelf\" n=\"3\"><b>1:a</b><b>2:b</b>text<b>3:c</b><t>A</t><t>B</t><t>C</t><sum>6.5</sum>" +
+                "<g a=\"Y\" n=\"1\"/><g a=\"X\" n=\"2\"/><k>a c</k><run>6.5</run><caught/><acc>3</acc></out>", Run(p, t));
+        }
+
+        [Fact]
         public void GlobalParametersAreListedWithTheirTypes()
         {
             Dictionary<QName, ParameterDetails> ps = Compile(new Processor(),
@@ -125,6 +153,102 @@ namespace Saxon.Tests.Api
             Assert.Equal("<r d=\"true\"><x/></r>", Run(p, t));
             Assert.Throws<Saxon.Hej.trans.LicenseException>(() => c.SchemaAware = true);
             Assert.False(c.SchemaAware);
+        }
+
+        private static string RunInitial(string body)
+        {
+            Processor p = new Processor();
+            return RunWith(p, p.NewXsltCompiler(), body);
+        }
+
+        private static string DynamicErrorCode(string body) =>
+            Assert.Throws<SaxonApiException>(() => RunInitial(body)).ErrorCode.LocalName;
+
+        [Fact]
+        public void AnalyzeStringFocusAndRegexGroupsInCalledTemplates()
+        {
+            Assert.Equal("a[2/4:1,,]b[4/4:2,2,]", RunInitial("<xsl:template name='xsl:initial-template'><xsl:analyze-string select=\"'a1b22'\" regex='([0-9])([0-9])?'>" +
+                "<xsl:matching-substring>[<xsl:value-of select='position(), last()' separator='/'/>:<xsl:call-template name='g'/>]</xsl:matching-substring>" +
+                "<xsl:non-matching-substring><xsl:value-of select='., regex-group(0)' separator=''/></xsl:non-matching-substring></xsl:analyze-string></xsl:template>" +
+                "<xsl:template name='g'><xsl:value-of select='regex-group(1), regex-group(2), regex-group(9)' separator=','/></xsl:template>"));
+            Assert.Equal("XTDE1150", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:analyze-string select=\"'a'\" regex='x?'><xsl:matching-substring/></xsl:analyze-string></xsl:template>"));
+        }
+
+        [Fact]
+        public void MapInstructionRejectsDuplicateKeysAndSystemPropertiesNameTheProduct()
+        {
+            Assert.Equal("XTDE3365", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:sequence select='map:size($m)' xmlns:map='http://www.w3.org/2005/xpath-functions/map'/></xsl:template>" +
+                "<xsl:variable name='m'><xsl:map><xsl:map-entry key='1' select='1'/><xsl:map-entry key='1' select='2'/></xsl:map></xsl:variable>"));
+            Assert.Equal(Saxon.Hej.Version.getProductName() + " " + Saxon.Hej.Version.getProductVersion() + " yes", RunInitial("<xsl:template name='xsl:initial-template'>" +
+                "<xsl:value-of select=\"system-property('xsl:product-name'), system-property('xsl:product-version'), system-property('xsl:supports-dynamic-evaluation')\"/></xsl:template>"));
+        }
+
+        [Fact]
+        public void EvaluateCompilesItsXPathAtRunTime()
+        {
+            Assert.Equal("23 http://x/ 1", RunInitial("<xsl:function name='f:g' xmlns:f='urn:f'><xsl:param name='n'/><xsl:sequence select='$n + 1'/></xsl:function>" +
+                "<xsl:template name='xsl:initial-template' xmlns:p='urn:p'><xsl:variable name='d'><p:x/><p:x/></xsl:variable><xsl:variable name='n'><q:e xmlns:q='urn:q'/></xsl:variable>" +
+                "<xsl:evaluate xpath=\"'$a * 2 + count(p:x) + f:g($b)'\" context-item='$d' with-params=\"map{QName('', 'b'): 0}\" as='xs:integer' xmlns:f='urn:f'><xsl:with-param name='a' select='10'/></xsl:evaluate>" +
+                "<xsl:text> </xsl:text><xsl:evaluate xpath=\"'static-base-uri()'\" base-uri='http://x/'/><xsl:text> </xsl:text>" +
+                "<xsl:evaluate xpath=\"'count(//q:e)'\" context-item='$n' namespace-context='$n/*'/></xsl:template>"));
+            Assert.Equal("XTDE3160", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:evaluate xpath=\"'1 +'\"/></xsl:template>"));
+            Assert.Equal("XTTE3210", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:evaluate xpath=\"'.'\" context-item='1, 2'/></xsl:template>"));
+        }
+
+        [Fact]
+        public void DecimalFormatsAreHonouredByFormatNumber()
+        {
+            string formats = "<xsl:decimal-format decimal-separator=',' grouping-separator='.'/><xsl:decimal-format name='f:x' NaN='none' minus-sign='~' xmlns:f='urn:f'/>";
+            Assert.Equal("1.234,50 ~1 none", RunInitial(formats + "<xsl:template name='xsl:initial-template' xmlns:f='urn:f'>" +
+                "<xsl:value-of select=\"format-number(1234.5, '#.##0,00'), format-number(-1, '0', 'f:x'), format-number(number('a'), '0', 'Q{urn:f}x')\"/></xsl:template>"));
+            Assert.Equal("FODF1280", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:value-of select=\"format-number(1, '0', 'nope')\"/></xsl:template>"));
+            Assert.Equal("XTSE1290", Assert.Throws<SaxonApiException>(() => Compile(new Processor(), "<xsl:decimal-format percent='!'/><xsl:decimal-format percent='?'/>")).ErrorCode.LocalName);
+            Assert.Equal("XTSE1300", Assert.Throws<SaxonApiException>(() => Compile(new Processor(), "<xsl:decimal-format percent='.'/>")).ErrorCode.LocalName);
+        }
+
+        [Fact]
+        public void CurrentOutputUriFollowsTheResultBeingWritten()
+        {
+            Processor p = new Processor();
+            XsltTransformer t = Compile(p, "<xsl:template name='xsl:initial-template'><r a='{current-output-uri()}'>" +
+                "<xsl:variable name='t'><v><xsl:value-of select='empty(current-output-uri())'/></v></xsl:variable><xsl:copy-of select='$t'/><f><xsl:value-of select='empty(f:c())' xmlns:f='urn:f'/></f>" +
+                "<xsl:result-document href='sub.xml'><s u='{current-output-uri()}'/></xsl:result-document></r></xsl:template>" +
+                "<xsl:function name='f:c' xmlns:f='urn:f'><xsl:sequence select='current-output-uri()'/></xsl:function>").Load();
+            t.InitialTemplate = new QName("http://www.w3.org/1999/XSL/Transform", "initial-template");
+            t.BaseOutputUri = new Uri("file:///out/main.xml");
+            XdmDestination sub = new XdmDestination();
+            t.ResultDocumentHandler = (href, baseUri) => sub;
+            Assert.Equal("<r a=\"file:///out/main.xml\"><v>true</v><f>true</f></r>", Run(p, t));
+            Assert.Equal("<s u=\"file:///out/sub.xml\"/>", sub.XdmNode.OuterXml);
+        }
+
+        [Fact]
+        public void UsePackageVersionRangesOverridesAndAccepts()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            foreach (string v in new[] { "1.5", "2.0" })
+            {
+                c.ImportPackage(c.CompilePackage(Text("<xsl:package name='urn:v' package-version='" + v + "' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                    "<xsl:template name='t' visibility='public'>" + v + "</xsl:template><xsl:template name='fin' visibility='final'/></xsl:package>"), new Uri("file:///v.xsl")));
+            }
+            string Use(string range, string inside = "") => RunWith(p, c, "<xsl:use-package name='urn:v' package-version='" + range + "'>" + inside + "</xsl:use-package>" +
+                "<xsl:template name='xsl:initial-template'><xsl:call-template name='t'/></xsl:template>");
+            Assert.Equal("1.5|1.5|2.0|2.0|1.5", string.Join("|", Use("1.*"), Use("1.0 to 1.9"), Use("1+"), Use("*"), Use("to 1.9, 3.*")));
+            Assert.Equal("over", Use("1.*", "<xsl:override><xsl:template name='t'>over</xsl:template></xsl:override>"));
+            string Code(string range, string inside) => Assert.Throws<SaxonApiException>(() => Use(range, inside)).ErrorCode.LocalName;
+            Assert.Equal("XTSE3000", Code("3.*", ""));
+            Assert.Equal("XTSE3060", Code("*", "<xsl:override><xsl:template name='fin'/></xsl:override>"));
+            Assert.Equal("XTSE3058", Code("*", "<xsl:override><xsl:template name='none'/></xsl:override>"));
+            Assert.Equal("XTSE3030", Code("*", "<xsl:accept component='template' names='none' visibility='public'/>"));
+            Assert.Equal("XTSE3040", Code("*", "<xsl:accept component='template' names='fin' visibility='public'/>"));
+        }
+
+        private static string RunWith(Processor p, XsltCompiler c, string body)
+        {
+            XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();
+            t.InitialTemplate = new QName("http://www.w3.org/1999/XSL/Transform", "initial-template");
+            return Run(p, t);
         }
     }
 }

@@ -135,6 +135,9 @@ namespace Saxon.Hej.expr
             return (exp.getDependencies() & StaticProperty.DEPENDS_ON_FOCUS) != 0;
         }
 
+        /// <summary>True if the expression may not stand where an updating expression is required: it is neither updating nor vacuous (empty or an error).</summary>
+        public static bool isNotAllowedInUpdatingContext(Expression exp) => !exp.isUpdatingExpression() && !exp.isVacuousExpression();
+
         /// <summary>The number of expressions in the tree rooted at the given one.</summary>
         public static int expressionSize(Expression exp)
         {
@@ -176,6 +179,22 @@ namespace Saxon.Hej.expr
         }
 
         /// <summary>The nearest ancestor that sets the focus for the given expression (its operand holding the expression sets a new focus), or null.</summary>
+        /// <summary>
+        /// The body of a component optimized: rewritten by the optimizer, with subexpressions that
+        /// depend on nothing local moved into global variables of the package if extractGlobals is
+        /// set, and common subexpressions shared (each as far as the optimizer's options allow).
+        /// </summary>
+        public static Expression optimizeComponentBody(Expression body, style.Compilation compilation, parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo cisi, bool extractGlobals)
+        {
+            parser.Optimizer opt = compilation.getConfiguration().obtainOptimizer(compilation.getCompilerInfo().getOptimizerOptions());
+            body = body.optimize(visitor, cisi);
+            if (extractGlobals && opt.promoteExpressionsToGlobal(body, compilation.getPrincipalStylesheetModule(), visitor) is Expression promoted)
+            {
+                body = promoted.optimize(visitor, cisi);
+            }
+            return opt.eliminateCommonSubexpressions(body);
+        }
+
         public static Expression getFocusSettingContainer(Expression exp)
         {
             for (Expression child = exp, parent = exp.getParentExpression(); parent != null; child = parent, parent = parent.getParentExpression())

@@ -5,8 +5,9 @@ namespace Saxon.Hej.functions
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
     using Saxon.Hej.trans;
+    using Saxon.Hej.type;
 
-    /// <summary>The user-defined functions of an executable (such as the functions of a compiled query library), by name and arity.</summary>
+    /// <summary>The user-defined functions of an executable (such as the global functions of a query), by name and arity.</summary>
     public class ExecutableFunctionLibrary : FunctionLibrary
     {
         private readonly Configuration config;
@@ -17,18 +18,18 @@ namespace Saxon.Hej.functions
             this.config = config;
         }
 
-        /// <summary>Adds the function, in place of any of the same name and arity.</summary>
         public virtual void addFunction(UserFunction fn)
         {
             functions[new SymbolicName.F(fn.getFunctionName(), fn.getArity())] = fn;
         }
 
-        public virtual bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel) => functions.ContainsKey(functionName);
+        /// <summary>Whether the library has a function of this name and arity.</summary>
+        public virtual bool isAvailable(SymbolicName.F functionName, Schema schema, int languageLevel) => functions.ContainsKey(functionName);
 
-        /// <summary>A call bound to the function, or null if the library has no such function.</summary>
+        /// <summary>A call on the function of this name and arity, or null if there is none (or keywords are used).</summary>
         public virtual Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<string> reasons)
         {
-            if (!functions.TryGetValue(functionName, out UserFunction fn))
+            if (!functions.TryGetValue(functionName, out UserFunction fn) || keywords != null && keywords.Count > 0)
             {
                 return null;
             }
@@ -42,13 +43,13 @@ namespace Saxon.Hej.functions
         public virtual FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) =>
             functions.TryGetValue(functionName, out UserFunction fn) ? fn : null;
 
-        /// <summary>A new library holding the same functions.</summary>
+        /// <summary>A library holding the same functions, to which others may be added.</summary>
         public virtual FunctionLibrary copy()
         {
             ExecutableFunctionLibrary lib = new ExecutableFunctionLibrary(config);
-            foreach (UserFunction fn in functions.Values)
+            foreach (KeyValuePair<SymbolicName.F, UserFunction> e in functions)
             {
-                lib.addFunction(fn);
+                lib.functions[e.Key] = e.Value;
             }
             return lib;
         }

@@ -2,15 +2,15 @@ namespace Saxon.Hej.functions
 {
     using Saxon.Hej.om;
     using Saxon.Hej.type;
-    using Saxon.Hej.value;
+    using SequenceType = Saxon.Hej.value.SequenceType;
 
-    /// <summary>An anonymous function item of one argument whose result is computed by a delegate.</summary>
+    /// <summary>A function item of one argument, implemented by a delegate of that argument alone.</summary>
     public class SimpleUnaryFunction : CallableFunction
     {
         public delegate Sequence Lambda(Sequence arg);
 
-        public SimpleUnaryFunction(Lambda lambda, SequenceType argType, SequenceType resultType)
-            : base((context, args) => lambda(args[0]), new SpecificFunctionType(new[] { argType }, resultType))
+        public SimpleUnaryFunction(Lambda lambda, SequenceType argumentType, SequenceType resultType)
+            : base((context, arguments) => lambda(arguments[0]), new SpecificFunctionType(new[] { argumentType }, resultType))
         {
         }
     }

@@ -78,7 +78,7 @@ namespace Saxon.Hej.functions
             return readFile(config.getValidCharacterChecker(), reader, false);
         }
 
-        /// <summary>All the text of the reader, as <see cref="readFile"/> reads it without fallback.</summary>
+        /// <summary>All the text of the reader, as readFile without fallback: a character the checker rejects is an error.</summary>
         public static UnicodeString codepoints(IntPredicateProxy checker, TextReader reader) => readFile(checker, reader, false);
 
         /// <summary>

@@ -35,6 +35,7 @@ namespace Saxon.Hej.style
             packageData = config.makeStylesheetPackage();
             packageData.setHostLanguage(Saxon.Api.HostLanguage.XSLT, info.getXsltVersion());
             packageData.setRuleManager(new RuleManager(packageData, info));
+            packageData.setJustInTimeCompilation(info.isJustInTimeCompilation());
         }
 
         /// <summary>Compile a stylesheet that is a package of its own (using no others) into an executable.</summary>
@@ -50,6 +51,15 @@ namespace Saxon.Hej.style
         public Configuration getConfiguration() => config;
 
         public CompilerInfo getCompilerInfo() => compilerInfo;
+
+        /// <summary>Note that parts of the package declared streamable are to be run without streaming.</summary>
+        public void setFallbackToNonStreaming(bool fallback)
+        {
+            if (fallback)
+            {
+                packageData.setFallbackToNonStreaming();
+            }
+        }
 
         public StylesheetPackage getPackageData() => packageData;
 

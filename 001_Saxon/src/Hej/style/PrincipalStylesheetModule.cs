@@ -13,7 +13,7 @@ namespace Saxon.Hej.style
     /// (global variables, named templates, functions), and the steps that compile them into the
     /// package: preprocess (splice and index), validate, compile.
     /// </summary>
-    public class PrincipalStylesheetModule : StylesheetModule
+    public class PrincipalStylesheetModule : StylesheetModule, GlobalVariableManager
     {
         protected readonly List<ComponentDeclaration> topLevel = new List<ComponentDeclaration>();
         private readonly Dictionary<StructuredQName, ComponentDeclaration> globalVariableIndex = new Dictionary<StructuredQName, ComponentDeclaration>();
@@ -78,15 +78,23 @@ namespace Saxon.Hej.style
             }
         }
 
-        /// <summary>Bring in the schema components of xsl:import-schema declarations: only a schema-aware processor can.</summary>
+        /// <summary>Bring in the schema components of xsl:import-schema declarations: only a schema-aware processor can; the licence check says why this one cannot.</summary>
         protected internal virtual void importSchemata()
         {
             foreach (ComponentDeclaration decl in topLevel)
             {
-                StyleElement e = decl.getSourceElement();
-                if (e.getNodeName().hasURI(NamespaceUri.XSLT) && e.getLocalPart() == "import-schema")
+                if (decl.getSourceElement() is XSLImportSchema e)
                 {
-                    e.compileError("xsl:import-schema requires a schema-aware processor", "XTSE1650");
+                    string message = "xsl:import-schema requires a schema-aware processor";
+                    try
+                    {
+                        getConfiguration().checkLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION, "xsl:import-schema", getStylesheetPackage().getLocalLicenseId());
+                    }
+                    catch (LicenseException err)
+                    {
+                        message = err.Message;
+                    }
+                    e.compileError(message, "XTSE1650");
                 }
             }
         }
@@ -114,6 +122,14 @@ namespace Saxon.Hej.style
                 }
             }
             completeAttributeSets();
+            try
+            {
+                getStylesheetPackage().getDecimalFormatManager().checkConsistency();
+            }
+            catch (XPathException e)
+            {
+                compileError(e);
+            }
             getRuleManager().completeModes();
             getStylesheetPackage().setFunctionLibrary(getFunctionLibrary());
         }
@@ -147,6 +163,11 @@ namespace Saxon.Hej.style
         public virtual void addGlobalVariable(GlobalVariable variable)
         {
             getStylesheetPackage().addGlobalVariable(variable);
+        }
+
+        /// <summary>Check an attribute set declared streamable against the streamability rules; without streaming, it is simply not streamed.</summary>
+        protected internal virtual void checkStreamability(AttributeSet aSet)
+        {
         }
 
         /// <summary>A global variable already computing the same expression, or null (none are shared in this edition).</summary>
@@ -231,6 +252,28 @@ namespace Saxon.Hej.style
                 }
             }
             return null;
+        }
+
+        /// <summary>The components of a compiled package that a using package can see (public, final or abstract ones), with their visibilities.</summary>
+        public static List<(SymbolicName name, Visibility visibility)> getComponents(StylesheetPackage package)
+        {
+            List<(SymbolicName, Visibility)> list = new List<(SymbolicName, Visibility)>();
+            foreach (KeyValuePair<SymbolicName, Component> c in package.getComponentIndex())
+            {
+                list.Add((c.Key, c.Value.getVisibility()));
+            }
+            foreach (FunctionLibrary lib in package.getFunctionLibrary()?.getLibraryList() ?? new List<FunctionLibrary>())
+            {
+                if (lib is StylesheetFunctionLibrary s)
+                {
+                    foreach (KeyValuePair<SymbolicName.F, ComponentDeclaration> f in s.getStylesheetModule().functionIndex)
+                    {
+                        list.Add((f.Key, ((XSLFunction)f.Value.getSourceElement()).getVisibility()));
+                    }
+                }
+            }
+            list.RemoveAll(c => c.Item2 != Visibility.PUBLIC && c.Item2 != Visibility.FINAL && c.Item2 != Visibility.ABSTRACT);
+            return list;
         }
 
         private static bool accepted(List<XSLAccept> accepts, SymbolicName name)

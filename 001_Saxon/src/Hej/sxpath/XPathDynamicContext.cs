@@ -63,19 +63,13 @@ namespace Saxon.Hej.sxpath
         /// <summary>The XPath context that evaluation uses.</summary>
         public XPathContextMajor getXPathContextObject() => contextObject;
 
+        /// <summary>Set the resolver used for doc() and other resources in this evaluation.</summary>
+        public void setResourceResolver(JJ_ResourceResolver resolver) => contextObject.getController().setResourceResolver(resolver);
+
+        /// <summary>Set the finder used for collection() in this evaluation.</summary>
+        public void setCollectionFinder(CollectionFinder finder) => contextObject.getController().setCollectionFinder(finder);
+
         public ErrorReporter getErrorReporter() => contextObject.getController().getErrorReporter();
-
-        /// <summary>The resolver that doc() and other resource requests of the evaluation use.</summary>
-        public void setResourceResolver(JJ_ResourceResolver resolver)
-        {
-            contextObject.getController().setResourceResolver(resolver);
-        }
-
-        /// <summary>The finder that collection() uses in the evaluation.</summary>
-        public void setCollectionFinder(CollectionFinder finder)
-        {
-            contextObject.getController().setCollectionFinder(finder);
-        }
 
         /// <summary>Report XPDY0002 for the first of the declared variables that has no value.</summary>
         internal void checkExternalVariables(int numberOfExternalVariables)

@@ -20,11 +20,14 @@ namespace Saxon.Hej.trans
         private bool justInTimeCompilation;
         private string targetEdition;
         private bool assertionsEnabled;
+        private Saxon.Hej.expr.parser.CodeInjector codeInjector;
+        private Saxon.Hej.expr.parser.OptimizerOptions optimizerOptions;
 
         public CompilerInfo(Configuration config)
         {
             this.config = config;
             targetEdition = config.getEditionCode();
+            optimizerOptions = config.getOptimizerOptions();
         }
 
         /// <summary>A copy of another set of options.</summary>
@@ -39,6 +42,8 @@ namespace Saxon.Hej.trans
             justInTimeCompilation = info.justInTimeCompilation;
             targetEdition = info.targetEdition;
             assertionsEnabled = info.assertionsEnabled;
+            codeInjector = info.codeInjector;
+            optimizerOptions = info.optimizerOptions;
         }
 
         public Configuration getConfiguration() => config;
@@ -101,6 +106,22 @@ namespace Saxon.Hej.trans
         public void setAssertionsEnabled(bool enabled)
         {
             assertionsEnabled = enabled;
+        }
+
+        /// <summary>The tool (tracer, debugger) that processes the compiled code, or null.</summary>
+        public Saxon.Hej.expr.parser.CodeInjector getCodeInjector() => codeInjector;
+
+        /// <summary>The optimizations to apply to stylesheets compiled with these options (as far as the edition permits them).</summary>
+        public Saxon.Hej.expr.parser.OptimizerOptions getOptimizerOptions() => optimizerOptions;
+
+        public void setOptimizerOptions(Saxon.Hej.expr.parser.OptimizerOptions options)
+        {
+            optimizerOptions = options;
+        }
+
+        public void setCodeInjector(Saxon.Hej.expr.parser.CodeInjector injector)
+        {
+            codeInjector = injector;
         }
 
         public bool isJustInTimeCompilation() => justInTimeCompilation;

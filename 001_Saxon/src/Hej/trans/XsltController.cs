@@ -91,6 +91,8 @@ namespace Saxon.Hej.trans
             outputDestinations.Remove(uri);
         }
 
+        public void removeUnavailableOutputDestination(DocumentKey uri) => removeUnavailableOutputDestination(uri.ToString());
+
         /// <summary>
         /// Apply templates in the initial mode to the items of the source, building the principal
         /// result as a document sent to the receiver.
@@ -103,6 +105,7 @@ namespace Saxon.Hej.trans
             }
             ComplexContentOutputter output = openResult(@out);
             XPathContextMajor c = newXPathContext();
+            c.setCurrentOutputUri(getBaseOutputURI());
             c.trackFocus(source.iterate());
             c.setCurrentMode(initialMode);
             c.setCurrentComponent(initialMode);
@@ -116,6 +119,7 @@ namespace Saxon.Hej.trans
         {
             ComplexContentOutputter output = openResult(@out);
             XPathContextMajor c = newXPathContext();
+            c.setCurrentOutputUri(getBaseOutputURI());
             if (getGlobalContextItem() != null)
             {
                 c.setCurrentIterator(new tree.iter.ManualIterator(getGlobalContextItem()));

@@ -13,7 +13,7 @@ namespace Saxon.Eej.ee.schema {
     using Int64Value = Saxon.Hej.value.Int64Value;
     using NumericValue = Saxon.Hej.value.NumericValue;
     using StringValue = Saxon.Hej.value.StringValue;
-    using ObjectValue = Saxon.Hej.value.ObjectValue;
+    using Saxon.Hej.value;
     using EmptySequence = Saxon.Hej.value.EmptySequence;
 
 

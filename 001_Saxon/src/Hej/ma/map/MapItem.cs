@@ -22,8 +22,8 @@ namespace Saxon.Hej.ma.map
         /// <summary>The value bound to the key, or null if the map has no such entry.</summary>
         public abstract GroundedValue get(AtomicValue key);
 
-        /// <summary>The value for a string key, or null if there is none.</summary>
-        public GroundedValue getU(str.UnicodeString key) => get(new StringValue(key));
+        /// <summary>The value bound to the string key, or null if the map has no such entry.</summary>
+        public GroundedValue getU(UnicodeString key) => get(new StringValue(key));
 
         public abstract int size();
 
