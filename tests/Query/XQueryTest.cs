@@ -101,22 +101,12 @@ namespace Saxon.Tests.Query
             Assert.Equal("FOAR0001", Code(() => Run("declare function local:f($x) { $x div 0 }; local:f(1)")));
         }
 
-        /// <summary>load-xquery-module, as the 4.0 function set registers it.</summary>
-        private class LoadModule : BuiltInFunctionSet
-        {
-            public LoadModule()
-            {
-                register("load-xquery-module", 1, 2, e => e.populate(() => new LoadXqueryModule(), LoadXqueryModule.RESULT_TYPE, ONE, LATE)
-                    .arg(0, BuiltInAtomicType.STRING, ONE, null).arg(1, MapType.ANY_MAP_TYPE, OPT, null).setOptionDetails(LoadXqueryModule.makeOptionsParameter(40)));
-            }
-        }
-
         [Fact]
         public void LoadXqueryModuleFunction()
         {
             XPathEvaluator xpe = new XPathEvaluator(Config);
             FunctionLibraryList library = Config.makeStandardFunctionLibrary(31);
-            library.addFunctionLibrary(new LoadModule());
+            library.addFunctionLibrary(Saxon.Eej.functions.registry.XPath40FunctionSet.getInstance());
             xpe.getStaticContext().setFunctionLibrary(library);
             string Eval(string xpath)
             {
@@ -126,7 +116,7 @@ namespace Saxon.Tests.Query
             Assert.Equal("7 5", Eval("let $r := load-xquery-module('http://m', map { 'content': 'module namespace m = \"http://m\"; "
                 + "declare variable $m:x external; declare function m:f($a) { $a + $m:x };', 'variables': map { QName('http://m', 'x'): 5 } })"
                 + " return ($r?functions(QName('http://m', 'f'))(1)(2), $r?variables(QName('http://m', 'x')))"));
-            Assert.Equal("FOQM0002", Code(() => Eval("load-xquery-module('http://none')")));
+            Assert.Equal("FOQM0002", Code(() => Eval("load-xquery-module('http://none', map { })")));
             Assert.Equal("FOQM0003", Code(() => Eval("load-xquery-module('http://m', map { 'content': 'module namespace m = \"http://m\"; 1 +' })")));
         }
     }
