@@ -1763,8 +1763,8 @@ namespace Saxon.Hej.expr.parser
             {
                 nextToken();
                 StructuredQName qName = makeStructuredQName(name, env.getDefaultElementNamespace());
-                ItemType atomic = qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA)
-                    ? BuiltInAtomicType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : null;
+                ItemType atomic = !qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA) ? null : qName.getLocalPart() == "numeric" ? NumericType.getInstance()
+                    : BuiltInAtomicType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart()));
                 if (atomic == null)
                 {
                     grumble("Unknown atomic type " + name, "XPST0051");

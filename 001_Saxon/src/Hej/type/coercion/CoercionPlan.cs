@@ -14,7 +14,7 @@ namespace Saxon.Hej.type.coercion
 
         /// <summary>The plan for a required item type, by the rules of a language version (31, 40).</summary>
         public static CoercionPlan forItemType(ItemType requiredType, int version = 31) =>
-            requiredType.isPlainType() ? AtomicCoercionPlan.getInstance(version) : ItemCoercionPlan.INSTANCE;
+            requiredType.isPlainType() && requiredType is PlainType plain ? plain.getCoercionPlan(version) : ItemCoercionPlan.INSTANCE;
 
         private sealed class ItemCoercionPlan : CoercionPlan
         {
