@@ -160,6 +160,11 @@ namespace Saxon.Hej
             return makeStandardFunctionLibrary(31).getFunctionItem(new SymbolicName.F(name, arity), staticContextForSystemFunctions);
         }
 
+        private readonly functions.IntegratedFunctionLibrary integratedFunctionLibrary = new functions.IntegratedFunctionLibrary();
+
+        /// <summary>The integrated extension functions registered with this configuration (part of every standard function library).</summary>
+        public functions.IntegratedFunctionLibrary getIntegratedFunctionLibrary() => integratedFunctionLibrary;
+
         /// <summary>Adds the libraries that bind calls on external (host-language) functions; this edition has none.</summary>
         public virtual void addExtensionBinders(functions.FunctionLibraryList list)
         {
@@ -202,6 +207,7 @@ namespace Saxon.Hej
             list.addFunctionLibrary(getXPathFunctionSet(version));
             list.addFunctionLibrary(getBuiltInExtensionLibraryList(version));
             list.addFunctionLibrary(new functions.ConstructorFunctionLibrary(this));
+            list.addFunctionLibrary(integratedFunctionLibrary);
             addExtensionBinders(list);
             return list;
         }

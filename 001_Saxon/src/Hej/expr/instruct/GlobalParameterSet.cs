@@ -51,34 +51,38 @@ namespace Saxon.Hej.expr.instruct
 
         /// <summary>
         /// The value supplied for a parameter, checked against its required type: null if none was
-        /// supplied, XTTE0590 if it does not match. Untyped atomic values are first cast to the
-        /// required atomic type when conversion rules apply.
+        /// supplied, XTTE0590 if it does not match. With conversion rules, the value is first coerced
+        /// by the 3.1 coercion rules.
         /// </summary>
         public GroundedValue convertParameterValue(StructuredQName name, SequenceType requiredType, bool applyConversionRules, XPathContext context)
+        {
+            if (applyConversionRules)
+            {
+                return convertParameterValue(name, requiredType, 31, context);
+            }
+            GroundedValue val = get(name);
+            if (val != null && requiredType != null && !requiredType.matches(val, context.getConfiguration().getTypeHierarchy()))
+            {
+                throw new XPathException("The value supplied for parameter $" + name.getDisplayName()
+                    + " does not match the required type " + requiredType, "XTTE0590");
+            }
+            return val;
+        }
+
+        /// <summary>
+        /// The value supplied for a parameter coerced to its required type by the coercion rules of a language
+        /// version (31, 40): null if none was supplied, XTTE0590 if it cannot be coerced.
+        /// </summary>
+        public GroundedValue convertParameterValue(StructuredQName name, SequenceType requiredType, int version, XPathContext context)
         {
             GroundedValue val = get(name);
             if (val == null || requiredType == null)
             {
                 return val;
             }
-            type.TypeHierarchy th = context.getConfiguration().getTypeHierarchy();
-            if (applyConversionRules && requiredType.getPrimaryType() is type.AtomicType target)
-            {
-                List<Item> items = new List<Item>();
-                foreach (Item item in val.asIterable())
-                {
-                    items.Add(item is UntypedAtomicValue u
-                        ? type.Converter.convert(u, target, context.getConfiguration().getConversionRules())
-                        : item);
-                }
-                val = SequenceExtent.makeSequenceExtent(items);
-            }
-            if (!requiredType.matches(val, th))
-            {
-                throw new XPathException("The value supplied for parameter $" + name.getDisplayName()
-                    + " does not match the required type " + requiredType, "XTTE0590");
-            }
-            return val;
+            Configuration config = context.getConfiguration();
+            return type.coercion.CoercionRules.forVersion(config, version).coerce(val, requiredType, SequenceType.ANY_SEQUENCE, config,
+                () => new parser.RoleDiagnostic(parser.RoleDiagnostic.VARIABLE, name.getDisplayName(), 0, "XTTE0590"), parser.Loc.NONE).materialize();
         }
     }
 }

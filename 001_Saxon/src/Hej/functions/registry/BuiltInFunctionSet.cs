@@ -70,6 +70,21 @@ namespace Saxon.Hej.functions.registry
             }
         }
 
+        /// <summary>Removes entries: for "name#arity" that arity, for a bare name every arity.</summary>
+        protected void removeFunctions(params string[] names)
+        {
+            foreach (string name in names)
+            {
+                foreach (string key in new List<string>(functionTable.Keys))
+                {
+                    if (key == name || key.StartsWith(name + "#", StringComparison.Ordinal))
+                    {
+                        functionTable.Remove(key);
+                    }
+                }
+            }
+        }
+
         /// <summary>Adds (or replaces) the entry for one name and arity, filled in by the builder.</summary>
         public void register(string name, int arity, Action<Entry> builder)
         {

@@ -7,10 +7,10 @@ using Xunit;
 
 namespace Saxon.Tests.Api
 {
-    /// <summary>xsl:fork, xsl:where-populated with xsl:on-empty, mode warnings and the 4.0 for-each separator, through Saxon.Api.</summary>
-    public class XsltConditionalContentTest
+    /// <summary>xsl:fork, xsl:where-populated with xsl:on-empty, mode warnings, parameter coercion and the 4.0 for-each separator, through Saxon.Api.</summary>
+    public class XsltFeaturesApiTest
     {
-        private static string Run(string body, string version = "3.0", List<Error> errors = null)
+        private static string Run(string body, string version = "3.0", List<Error> errors = null, XdmValue param = null)
         {
             Processor p = new Processor();
             XsltCompiler c = p.NewXsltCompiler();
@@ -22,6 +22,10 @@ namespace Saxon.Tests.Api
                 "<xsl:stylesheet version='" + version + "' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" + body + "</xsl:stylesheet>")),
                 new Uri("file:///style.xsl")).Load();
             t.SetInputStream(new MemoryStream(Encoding.UTF8.GetBytes("<doc><x>a</x><x>b</x><y/></doc>")), new Uri("file:///in.xml"));
+            if (param != null)
+            {
+                t.SetParameter(new QName("", "p"), param);
+            }
             if (errors != null)
             {
                 t.ErrorReporter = errors.Add;
@@ -66,6 +70,16 @@ namespace Saxon.Tests.Api
                 "<xsl:mode on-multiple-match='fail'/><xsl:template match='/'><xsl:apply-templates select='doc/y'/></xsl:template>" +
                 "<xsl:template match='y' priority='2'>A</xsl:template><xsl:template match='doc/*' priority='2'>B</xsl:template>"));
             Assert.Equal("XTDE0540", fail.ErrorCode.LocalName);
+        }
+
+        [Fact]
+        public void StylesheetParametersAreCoercedToTheirTypes()
+        {
+            const string body = "<xsl:param name='p' as='xs:double' xmlns:xs='http://www.w3.org/2001/XMLSchema'/>" +
+                "<xsl:template match='/'><r><xsl:value-of select='$p instance of xs:double, $p' xmlns:xs='http://www.w3.org/2001/XMLSchema'/></r></xsl:template>";
+            Assert.Equal("<r>true 3</r>", Run(body, param: new XdmAtomicValue(3)));
+            Assert.Equal("<r>true 2.5</r>", Run(body, param: new XdmAtomicValue("2.5", new QName("http://www.w3.org/2001/XMLSchema", "untypedAtomic"))));
+            Assert.Equal("XTTE0590", Assert.Throws<SaxonApiException>(() => Run(body, param: new XdmAtomicValue("2.5"))).ErrorCode.LocalName);
         }
 
         [Fact]
