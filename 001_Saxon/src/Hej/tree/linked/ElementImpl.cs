@@ -63,9 +63,14 @@ namespace Saxon.Hej.tree.linked
 
         public AttributeMap attributes() => attributeMap;
 
-        internal void setAttributes(AttributeMap atts)
+        public override void setAttributes(AttributeMap atts)
         {
             attributeMap = atts;
+        }
+
+        public override void setTypeAnnotation(SchemaType type)
+        {
+            this.type = type;
         }
 
         public override void addAttribute(NodeName name, SimpleType attType, string value, int properties, bool inheritNamespaces)

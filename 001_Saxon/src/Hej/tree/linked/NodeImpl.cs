@@ -248,6 +248,14 @@ namespace Saxon.Hej.tree.linked
         {
         }
 
+        public virtual void setTypeAnnotation(SchemaType type)
+        {
+        }
+
+        public virtual void setAttributes(AttributeMap attributes)
+        {
+        }
+
         public Builder newBuilder() => new LinkedTreeBuilder(new PipelineConfiguration(getConfiguration()), Durability.LASTING);
 
         public override string ToString()

@@ -77,7 +77,7 @@ namespace Saxon.Hej.tree.wrapper
             return local.Length == 0 ? -1 : treeInfo.getConfiguration().getNamePool().allocateFingerprint(getNamespaceUri(), local);
         }
 
-        public SchemaType getSchemaType()
+        public virtual SchemaType getSchemaType()
         {
             switch (getNodeKind())
             {
