@@ -212,5 +212,37 @@ namespace Saxon.Tests.Xslt
             Assert.Equal("XTSE0340", Error("<xsl:template match='a+'/>").getErrorCodeQName().getLocalPart());
             Assert.Equal("XTSE1650", Error("<xsl:import-schema namespace='urn:s'/>").getErrorCodeQName().getLocalPart());
         }
+
+        private static string DynamicError(string body, string xml = "<doc/>") => Assert.Throws<XPathException>(() => Run(body, xml)).getErrorCodeQName().getLocalPart();
+
+        [Fact]
+        public void NodeConstructorsGroupingNumberingAndTheirDynamicErrors()
+        {
+            Assert.Equal("<x>c</x><y xmlns:n=\"urn:n\">t</y><p:e xmlns:p=\"urn:e\"><!--a- -b- --></p:e><?pi d? >?>|<g>1</g><g>23</g>|<g>1</g><g/><g>2</g><g>3</g>|5(iv|1,234)", Run(
+                "<xsl:template match='/'><xsl:for-each select='x'><xsl:copy copy-namespaces='no'>c</xsl:copy><xsl:copy-of select='y'/></xsl:for-each>" +
+                "<xsl:element name='p:e' namespace='urn:e'><xsl:comment>a--b-</xsl:comment></xsl:element><xsl:processing-instruction name='pi'>  d?&gt;</xsl:processing-instruction>|" +
+                "<xsl:for-each-group select='x/r/*' group-starting-with='h'><g><xsl:value-of select='current-group()' separator=''/></g></xsl:for-each-group>|" +
+                "<xsl:for-each-group select='x/r/*' group-adjacent='@c'><g><xsl:value-of select='current-group()' separator=''/></g></xsl:for-each-group>|" +
+                "<xsl:for-each select='x/r/p[3]'><xsl:number level='any' count='p|h'/></xsl:for-each> <xsl:number value='4, 1234' format='(i|1)' grouping-size='3' grouping-separator=','/></xsl:template>",
+                "<x xmlns:n='urn:n' a='1'><y>t</y><r><h c='x'/><p c='x'>1</p><h c='y'/><p c='x'>2</p><p c='y'>3</p></r></x>"));
+            Assert.Equal("XTDE0890", DynamicError("<xsl:template match='/'><xsl:processing-instruction name=\"{'xml'}\"/></xsl:template>"));
+            Assert.Equal("XTDE0820", DynamicError("<xsl:template match='/'><xsl:element name=\"{'1x'}\"/></xsl:template>"));
+            Assert.Equal("E1", DynamicError("<xsl:template match='/'><xsl:message terminate='yes' error-code='e:E1' xmlns:e='urn:e'>stop</xsl:message></xsl:template>"));
+            Assert.Equal("XTDE0980", DynamicError("<xsl:template match='/'><xsl:number value='-1'/></xsl:template>"));
+            Assert.Equal("XTDE2220", DynamicError("<xsl:template match='/'><xsl:merge><xsl:merge-source select='2, 1'><xsl:merge-key select='.'/></xsl:merge-source><xsl:merge-action/></xsl:merge></xsl:template>"));
+        }
+
+        [Fact]
+        public void TryRulesAccumulatorsKeysAndParametersAtTheirDynamicErrors()
+        {
+            Assert.Equal("caught|0 1 2", Run("<xsl:accumulator name='n' initial-value='0'><xsl:accumulator-rule match='i' select='$value + 1'/></xsl:accumulator><xsl:mode use-accumulators='n'/>" +
+                "<xsl:template match='/'><xsl:try>partial<xsl:value-of select='1 idiv 0'/><xsl:catch errors='*:XTDE0000'>wrong</xsl:catch><xsl:catch errors='*:FOAR0001'>caught</xsl:catch></xsl:try>|" +
+                "<xsl:value-of select='accumulator-before(\"n\"), doc/i/accumulator-before(\"n\")'/></xsl:template>", "<doc><i/><i/></doc>"));
+            Assert.Equal("FOAR0001", DynamicError("<xsl:template match='/'><xsl:try><xsl:value-of select='1 idiv 0'/><xsl:catch errors='*:XTDE0000'/></xsl:try></xsl:template>"));
+            Assert.Equal("XTDE1260", DynamicError("<xsl:template match='/'><xsl:value-of select=\"key(string(doc), 'x')\"/></xsl:template>", "<doc>nokey</doc>"));
+            Assert.Equal("XTDE3340", DynamicError("<xsl:template match='/'><xsl:value-of select='accumulator-after(string(doc))'/></xsl:template>", "<doc>none</doc>"));
+            Assert.Equal("XTDE0555", DynamicError("<xsl:mode on-no-match='fail'/>"));
+            Assert.Equal("XTDE0700", DynamicError("<xsl:template match='/'><xsl:param name='p' required='yes'/></xsl:template>"));
+        }
     }
 }

@@ -36,7 +36,9 @@ namespace Saxon.Hej.style
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
             Expression content = compileSequenceConstructor(exec, decl, false);
-            return new MessageInstr(select == null ? content : Block.makeBlock(new[] { select, content }), terminate, errorCode);
+            MessageInstr message = new MessageInstr(select == null ? content : Block.makeBlock(new[] { select, content }), terminate, errorCode);
+            message.setRetainedStaticContext(makeRetainedStaticContext());
+            return message;
         }
     }
 }
