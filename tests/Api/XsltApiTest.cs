@@ -65,34 +65,6 @@ namespace Saxon.Tests.Api
         }
 
         [Fact]
-        public void StylesheetFeaturesGiveTheRightOutput()
-        {
-            Processor p = new Processor();
-            XsltExecutable exec = Compile(p,
-                "<xsl:param name='title' select='1'/><xsl:variable name='total' select='count(//book)'/>" +
-                "<xsl:key name='by' match='book' use='@author'/><xsl:mode use-accumulators='n'/>" +
-                "<xsl:accumulator name='n' as='xs:integer' initial-value='0'><xsl:accumulator-rule match='book' select='$value + 1'/></xsl:accumulator>" +
-                "<xsl:function name='f:p' xmlns:f='urn:f' as='xs:decimal'><xsl:param name='b'/><xsl:sequence select='xs:decimal($b/@price)'/></xsl:function>" +
-                "<xsl:template match='/'><out t='{$title}' n='{$total}'><xsl:apply-templates select='lib'/><xsl:apply-templates select='lib/book' mode='toc'/>" +
-                "<xsl:call-template name='sum'><xsl:with-param name='books' select='//book'/></xsl:call-template>" +
-                "<xsl:for-each-group select='//book' group-by='@author'><xsl:sort select='current-grouping-key()' order='descending'/><g a='{current-grouping-key()}' n='{count(current-group())}'/></xsl:for-each-group>" +
-                "<k><xsl:value-of select=\"key('by', 'X')/@title\"/></k>" +
-                "<xsl:iterate select='//book'><xsl:param name='run' select='0'/><xsl:on-completion><run><xsl:value-of select='$run'/></run></xsl:on-completion>" +
-                "<xsl:next-iteration><xsl:with-param name='run' select='$run + f:p(.)' xmlns:f='urn:f'/></xsl:next-iteration></xsl:iterate>" +
-                "<xsl:try><xsl:value-of select='1 div 0'/><xsl:catch errors='*:FOAR0001'><caught/></xsl:catch></xsl:try>" +
-                "<acc><xsl:value-of select=\"//book[last()]/accumulator-after('n')\"/></acc></out></xsl:template>" +
-                "<xsl:template match='book' priority='2'><b><xsl:number/>:<xsl:value-of select='@title'/></b></xsl:template>" +
-                "<xsl:template match=\"book[@author = 'X']\" priority='1'><never/></xsl:template>" +
-                "<xsl:template match='book' mode='toc'><t><xsl:value-of select='upper-case(@title)'/></t></xsl:template>" +
-                "<xsl:template name='sum'><xsl:param name='books'/><sum><xsl:value-of select='sum($books/@price)'/></sum></xsl:template>");
-            XsltTransformer t = exec.Load();
-            t.SetInputStream(Text("<lib><book title='a' author='X' price='1.5'/><book title='b' author='Y' price='2'/>text<book title='c' author='X' price='3'/></lib>"), new Uri("file:///in.xml"));
-            t.SetParameter(new QName("", "title"), new XdmAtomicValue("Shelf"));
-            Assert.Equal("<out t=\"Shelf\" n=\"3\"><b>1:a</b><b>2:b</b>text<b>3:c</b><t>A</t><t>B</t><t>C</t><sum>6.5</sum>" +
-                "<g a=\"Y\" n=\"1\"/><g a=\"X\" n=\"2\"/><k>a c</k><run>6.5</run><caught/><acc>3</acc></out>", Run(p, t));
-        }
-
-        [Fact]
         public void GlobalParametersAreListedWithTheirTypes()
         {
             Dictionary<QName, ParameterDetails> ps = Compile(new Processor(),

@@ -1,0 +1,48 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Saxon.Tests.Example
+{
+    public class TransformExampleTest
+    {
+        private static (int code, string output, string error) Transform(params string[] args)
+        {
+            ProcessStartInfo psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Transform.dll"));
+            foreach (string a in args)
+            {
+                psi.ArgumentList.Add(a);
+            }
+            using Process p = Process.Start(psi);
+            string output = p.StandardOutput.ReadToEnd(), error = p.StandardError.ReadToEnd();
+            p.WaitForExit();
+            return (p.ExitCode, output, error);
+        }
+
+        private static string Sample(string name) => Path.Combine(AppContext.BaseDirectory, "sample", name);
+
+        [Fact]
+        public void TheExampleTransformsTheSampleWithParametersAndReportsStaticErrors()
+        {
+            (int code, string output, string error) = Transform(Sample("books.xsl"), Sample("books.xml"), "title=Shelf");
+            Assert.Equal(0, code);
+            Assert.Equal("<?xml version=\"1.0\" encoding=\"UTF-8\"?><catalogue title=\"Shelf\" books=\"3\"><book n=\"1\">Emma</book><book n=\"2\">Ulysses</book>on loan" +
+                "<book n=\"3\">Persuasion</book><toc><entry>EMMA</entry><entry>PERSUASION</entry><entry>ULYSSES</entry></toc><sum>6.5</sum>" +
+                "<author name=\"Joyce\" books=\"1\"/><author name=\"Austen\" books=\"2\"/><austen>Emma, Persuasion</austen><running>6.5</running><caught/><seen>3</seen></catalogue>", output);
+            Assert.Equal("", error);
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            string head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>\n<xsl:template name='xsl:initial-template'>\n";
+            File.WriteAllText(Path.Combine(dir, "syntax.xsl"), head + "<xsl:value-of select='1 +'/></xsl:template></xsl:stylesheet>");
+            File.WriteAllText(Path.Combine(dir, "undeclared.xsl"), head + "\n<xsl:value-of select='$nobody'/></xsl:template></xsl:stylesheet>");
+            (code, output, error) = Transform(Path.Combine(dir, "syntax.xsl"));
+            Assert.Equal(1, code);
+            Assert.StartsWith("Error XPST0003 at line 3 of file:", error);
+            (code, output, error) = Transform(Path.Combine(dir, "undeclared.xsl"));
+            Assert.Equal(1, code);
+            Assert.StartsWith("Error XPST0008 at line 4 of file:", error);
+            Directory.Delete(dir, true);
+        }
+    }
+}
