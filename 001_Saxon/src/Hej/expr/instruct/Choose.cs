@@ -12,7 +12,7 @@ namespace Saxon.Hej.expr.instruct
     /// order, and the action of the first whose effective boolean value is true is evaluated. If
     /// none is true the result is empty.
     /// </summary>
-    public class Choose : Instruction
+    public class Choose : Instruction, ConditionalInstruction
     {
         /// <summary>The role of an action: one of several alternatives, of which at most one is evaluated.</summary>
         public static readonly OperandRole CHOICE_ACTION = new OperandRole(OperandRole.IN_CHOICE_GROUP, OperandUsage.TRANSMISSION);
