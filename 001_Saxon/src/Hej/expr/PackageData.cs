@@ -18,6 +18,17 @@ namespace Saxon.Hej.expr
 
         public Configuration getConfiguration() => config;
 
+        private readonly System.Collections.Generic.Dictionary<string, type.Schema> importedSchemas = new System.Collections.Generic.Dictionary<string, type.Schema>();
+
+        /// <summary>The schema imported for a schema role ("" for the default role).</summary>
+        public void setImportedSchema(string role, type.Schema schema)
+        {
+            importedSchemas[role] = schema;
+        }
+
+        /// <summary>The schema imported for the default role, or null if none is.</summary>
+        public type.Schema getImportedSchema() => importedSchemas.TryGetValue("", out type.Schema s) ? s : null;
+
         /// <summary>Whether the package may be moved after compilation, so that its static base URI is not known until run time; packages made here are not.</summary>
         public bool isRelocatable() => false;
 
@@ -49,10 +60,13 @@ namespace Saxon.Hej.expr
         public int getHostLanguageVersion() => hostLanguageVersion;
 
         /// <summary>The accumulators declared in the package.</summary>
-        public accum.AccumulatorRegistry getAccumulatorRegistry() => accumulatorRegistry ??= new accum.AccumulatorRegistry();
+        public accum.AccumulatorRegistry getAccumulatorRegistry() => accumulatorRegistry ??= config.makeAccumulatorRegistry();
 
         /// <summary>The keys declared in the package.</summary>
         public trans.KeyManager getKeyManager() => keyManager ??= new trans.KeyManager(config, this);
+
+        /// <summary>The schema imported in the given role ("" for the default one), or null if none is.</summary>
+        public type.Schema getImportedSchema(string role) => importedSchemas.TryGetValue(role, out type.Schema s) ? s : null;
 
         public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
         {

@@ -1,6 +1,6 @@
 namespace Saxon.Hej.expr.instruct
 {
-    /// <summary>Marks an expression that evaluates one of several alternatives chosen by conditions (xsl:choose, switch).</summary>
+    /// <summary>Marks an expression that evaluates one of several actions chosen by a condition or a switch value.</summary>
     public interface ConditionalInstruction
     {
     }

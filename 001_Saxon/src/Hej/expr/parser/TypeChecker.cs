@@ -30,6 +30,10 @@ namespace Saxon.Hej.expr.parser
             {
                 throw staticError(Cardinality.allowsZero(suppliedCard) ? 0 : reqCard == StaticProperty.EMPTY ? 1 : 2, role(), supplied);
             }
+            if (!itemsFit && reqItemType == type.gnode.AnyGNodeType.getInstance() && !(suppliedItemType is AtomicType))
+            {
+                return CardinalityChecker.makeCardinalityChecker(new type.coercion.GNodeSequenceConverter(supplied, role), reqCard, role);
+            }
             if (!itemsFit && (reqItemType.isPlainType() || reqItemType is SpecificFunctionType))
             {
                 if (rel == Affinity.DISJOINT && suppliedItemType is AtomicType from && !mayConvert(from, reqItemType, th)
@@ -41,8 +45,9 @@ namespace Saxon.Hej.expr.parser
                     err.setIsStaticError(true);
                     throw err;
                 }
-                return CardinalityChecker.makeCardinalityChecker(
-                    new SequenceCoercer(supplied, req, type.coercion.CoercionPlan.forItemType(reqItemType), role), reqCard, role);
+                Expression coercer = reqItemType is SpecificFunctionType ft ? new FunctionSequenceCoercer(supplied, ft, role)
+                    : new SequenceCoercer(supplied, req, type.coercion.CoercionPlan.forItemType(reqItemType, visitor.getStaticContext()?.getXPathVersion() ?? 31), role);
+                return CardinalityChecker.makeCardinalityChecker(coercer, reqCard, role);
             }
             if (rel == Affinity.DISJOINT)
             {
