@@ -16,14 +16,14 @@ namespace Saxon.Hej.trans.packages
             foreach (string r in value.Split(','))
             {
                 string s = r.Trim();
-                int to = s.IndexOf("to", StringComparison.Ordinal);
+                string[] words = s.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
                 if (s == "*")
                 {
                     ranges.Add(v => true);
                 }
-                else if (to >= 0)
+                else if (words.Length == 2 && words[0] == "to" || words.Length == 3 && words[1] == "to")
                 {
-                    PackageVersion low = to == 0 ? null : new PackageVersion(s.Substring(0, to)), high = new PackageVersion(s.Substring(to + 2));
+                    PackageVersion low = words.Length == 2 ? null : new PackageVersion(words[0]), high = new PackageVersion(words[words.Length - 1]);
                     ranges.Add(v => (low == null || v.CompareTo(low) >= 0) && v.CompareTo(high) <= 0);
                 }
                 else if (s.EndsWith(".*"))
