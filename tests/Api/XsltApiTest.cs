@@ -192,6 +192,7 @@ namespace Saxon.Tests.Api
             t.ResultDocumentHandler = (href, baseUri) => sub;
             Assert.Equal("<r a=\"file:///out/main.xml\"><v>true</v><f>true</f></r>", Run(p, t));
             Assert.Equal("<s u=\"file:///out/sub.xml\"/>", sub.XdmNode.OuterXml);
+            Assert.Equal("XTDE1480", DynamicErrorCode("<xsl:template name='xsl:initial-template'><xsl:variable name='v'><xsl:result-document href='x.xml'/></xsl:variable><xsl:sequence select='$v'/></xsl:template>"));
         }
 
         [Fact]
