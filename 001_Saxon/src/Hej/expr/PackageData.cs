@@ -10,6 +10,7 @@ namespace Saxon.Hej.expr
         private int hostLanguageVersion = 30;
         private accum.AccumulatorRegistry accumulatorRegistry;
         private trans.KeyManager keyManager;
+        private trans.TypeAliasManager typeAliasManager;
         private System.Collections.Generic.Dictionary<string, type.Schema> importedSchemata;
 
         public PackageData(Configuration config)
@@ -62,6 +63,9 @@ namespace Saxon.Hej.expr
         {
             (importedSchemata ??= new System.Collections.Generic.Dictionary<string, type.Schema>())[role] = schema;
         }
+
+        /// <summary>The item-type aliases declared in the package.</summary>
+        public trans.TypeAliasManager obtainTypeAliasManager() => typeAliasManager ??= new trans.TypeAliasManager();
 
         public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
         {

@@ -57,6 +57,8 @@ namespace Saxon.Hej.functions
             return type == null ? null : new ConstructorFunction(type, staticContext.makeRetainedStaticContext());
         }
 
+        public bool isAvailable(SymbolicName.F functionName, Schema schema, int languageLevel) => getTargetType(functionName, null) != null;
+
         /// <summary>The library is immutable, so it is its own copy.</summary>
         public FunctionLibrary copy() => this;
 

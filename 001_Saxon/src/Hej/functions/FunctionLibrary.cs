@@ -17,6 +17,9 @@ namespace Saxon.Hej.functions
         /// <summary>The named function as a function item, or null if this library has no such function.</summary>
         FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext);
 
+        /// <summary>True if this library has a function of this name and arity (the schema gives any user-defined types).</summary>
+        bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel);
+
         /// <summary>A copy to which functions may be added independently of this one (the library itself if immutable).</summary>
         FunctionLibrary copy();
     }

@@ -45,6 +45,18 @@ namespace Saxon.Hej.functions
             return null;
         }
 
+        public bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel)
+        {
+            foreach (FunctionLibrary lib in libraryList)
+            {
+                if (lib.isAvailable(functionName, schema, languageLevel))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         /// <summary>A new list holding a copy of each library.</summary>
         public FunctionLibrary copy()
         {

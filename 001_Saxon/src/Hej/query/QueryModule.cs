@@ -103,6 +103,9 @@ namespace Saxon.Hej.query
 
         public PackageData getPackageData() => packageData;
 
+        /// <summary>The schema imported by the query, or null if none is.</summary>
+        public Schema getImportedSchema() => packageData.getImportedSchema("");
+
         /// <summary>The static query context the query is being compiled with.</summary>
         public StaticQueryContext getUserQueryContext() => userQueryContext;
 

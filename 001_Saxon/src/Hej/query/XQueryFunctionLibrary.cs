@@ -153,6 +153,9 @@ namespace Saxon.Hej.query
         public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) =>
             lookup(functionName, staticContext, null, null);
 
+        public bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel) =>
+            functions.ContainsKey(functionName);
+
         /// <summary>The library is shared by all modules of a query, so a copy is the library itself.</summary>
         public FunctionLibrary copy() => this;
 

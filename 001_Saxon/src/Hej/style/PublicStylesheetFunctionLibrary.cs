@@ -25,6 +25,9 @@ namespace Saxon.Hej.style
         public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) =>
             isPublic(functionName) ? baseLibrary.getFunctionItem(functionName, staticContext) : null;
 
+        public bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel) =>
+            isPublic(functionName) && baseLibrary.isAvailable(functionName, schema, languageLevel);
+
         public FunctionLibrary copy() => this;
     }
 }

@@ -34,6 +34,9 @@ namespace Saxon.Hej.style
 
         public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => (module.getFunction(functionName) ?? module.getUsedFunction(functionName))?.getCompiledFunction();
 
+        public bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel) =>
+            (module.getFunction(functionName) ?? module.getUsedFunction(functionName)) != null;
+
         public FunctionLibrary copy() => this;
     }
 }

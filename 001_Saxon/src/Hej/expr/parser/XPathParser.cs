@@ -1764,7 +1764,8 @@ namespace Saxon.Hej.expr.parser
                 nextToken();
                 StructuredQName qName = makeStructuredQName(name, env.getDefaultElementNamespace());
                 ItemType atomic = qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA)
-                    ? BuiltInAtomicType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : null;
+                    ? BuiltInAtomicType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart()))
+                    : env.getPackageData()?.obtainTypeAliasManager().getItemType(qName);
                 if (atomic == null)
                 {
                     grumble("Unknown atomic type " + name, "XPST0051");

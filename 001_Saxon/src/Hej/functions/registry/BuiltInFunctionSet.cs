@@ -150,6 +150,10 @@ namespace Saxon.Hej.functions.registry
             return f;
         }
 
+        public virtual bool isAvailable(SymbolicName.F functionName, Schema schema, int languageLevel) =>
+            functionName.getComponentName().getNamespaceUri().Equals(getNamespace())
+            && getFunctionDetails(functionName.getComponentName().getLocalPart(), functionName.getArity()) != null;
+
         /// <summary>The set is immutable once built, so it is its own copy.</summary>
         public virtual FunctionLibrary copy() => this;
 
