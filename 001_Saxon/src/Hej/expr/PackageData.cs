@@ -11,6 +11,7 @@ namespace Saxon.Hej.expr
         private accum.AccumulatorRegistry accumulatorRegistry;
         private trans.KeyManager keyManager;
         private trans.TypeAliasManager typeAliasManager;
+        private readonly System.Collections.Generic.List<instruct.GlobalVariable> globalVariables = new System.Collections.Generic.List<instruct.GlobalVariable>();
         private System.Collections.Generic.Dictionary<string, type.Schema> importedSchemata;
 
         public PackageData(Configuration config)
@@ -62,6 +63,14 @@ namespace Saxon.Hej.expr
         public void setImportedSchema(string role, type.Schema schema)
         {
             (importedSchemata ??= new System.Collections.Generic.Dictionary<string, type.Schema>())[role] = schema;
+        }
+
+        /// <summary>The global variables (and parameters) of the package, in order of declaration.</summary>
+        public System.Collections.Generic.List<instruct.GlobalVariable> getGlobalVariableList() => globalVariables;
+
+        public virtual void addGlobalVariable(instruct.GlobalVariable variable)
+        {
+            globalVariables.Add(variable);
         }
 
         /// <summary>The item-type aliases declared in the package.</summary>

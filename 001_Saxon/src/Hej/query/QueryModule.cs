@@ -336,6 +336,7 @@ namespace Saxon.Hej.query
             }
             variables[name] = variable;
             variableList.Add(variable);
+            packageData.addGlobalVariable(variable);
             if (variable is GlobalParam param)
             {
                 executable.registerGlobalParameter(param);

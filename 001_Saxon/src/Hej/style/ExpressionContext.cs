@@ -65,7 +65,9 @@ namespace Saxon.Hej.style
                 return implicitReference;
             }
             binding ??= element.getPrincipalStylesheetModule().getGlobalVariableBinding(qName);
-            if (binding == null && element.getPrincipalStylesheetModule().getUsedComponent(new SymbolicName(StandardNames.XSL_VARIABLE, qName))?.getActor()
+            SymbolicName sn = new SymbolicName(StandardNames.XSL_VARIABLE, qName);
+            PrincipalStylesheetModule psm = element.getPrincipalStylesheetModule();
+            if (binding == null && (psm.getStylesheetPackage().getComponent(sn) ?? psm.getUsedComponent(sn))?.getActor()
                 is expr.instruct.GlobalVariable used)
             {
                 return new GlobalVariableReference(used);

@@ -22,6 +22,7 @@ namespace Saxon.Hej.style
         private readonly Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)> attributeSets = new Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)>();
         private readonly Dictionary<NamespaceUri, (string prefix, NamespaceUri uri, int precedence)> namespaceAliases = new Dictionary<NamespaceUri, (string, NamespaceUri, int)>();
         private FunctionLibraryList functionLibrary;
+        private ExecutableFunctionLibrary queryFunctions;
         private readonly List<(StylesheetPackage package, List<XSLAccept> accepts)> usedPackages = new List<(StylesheetPackage, List<XSLAccept>)>();
         private readonly List<XSLAccept> exposes = new List<XSLAccept>();
 
@@ -155,6 +156,24 @@ namespace Saxon.Hej.style
         public virtual void addGlobalVariable(GlobalVariable variable)
         {
             getStylesheetPackage().addGlobalVariable(variable);
+        }
+
+        /// <summary>Add a global variable compiled elsewhere (that of a query module, for saxon:import-query) with the given visibility.</summary>
+        public void addGlobalVariable(GlobalVariable variable, Visibility visibility)
+        {
+            variable.makeDeclaringComponent(visibility, getStylesheetPackage());
+            addGlobalVariable(variable);
+        }
+
+        /// <summary>Make a function of a query module (imported by saxon:import-query) callable from the stylesheet.</summary>
+        public void declareXQueryFunction(query.XQueryFunction function)
+        {
+            if (queryFunctions == null)
+            {
+                queryFunctions = new ExecutableFunctionLibrary(getConfiguration());
+                getFunctionLibrary().addFunctionLibrary(queryFunctions);
+            }
+            queryFunctions.addFunction(function.getUserFunction());
         }
 
         /// <summary>Check an attribute set declared streamable against the streamability rules; without streaming, it is simply not streamed.</summary>

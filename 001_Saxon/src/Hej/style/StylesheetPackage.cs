@@ -18,7 +18,6 @@ namespace Saxon.Hej.style
         protected readonly Configuration config;
         private RuleManager ruleManager;
         private readonly Dictionary<SymbolicName, Component> componentIndex = new Dictionary<SymbolicName, Component>();
-        private readonly List<GlobalVariable> globalVariables = new List<GlobalVariable>();
         protected Properties defaultOutputProperties = new Properties();
         protected Dictionary<StructuredQName, Properties> namedOutputProperties = new Dictionary<StructuredQName, Properties>();
         private FunctionLibraryList functionLibrary;
@@ -52,9 +51,9 @@ namespace Saxon.Hej.style
 
         public IDictionary<SymbolicName, Component> getComponentIndex() => componentIndex;
 
-        public void addGlobalVariable(GlobalVariable variable)
+        public override void addGlobalVariable(GlobalVariable variable)
         {
-            globalVariables.Add(variable);
+            base.addGlobalVariable(variable);
             addComponent(variable.getDeclaringComponent());
         }
 
@@ -112,7 +111,7 @@ namespace Saxon.Hej.style
             pss.setFunctionLibrary(functionLibrary);
             pss.setPrimarySerializationProperties(defaultOutputProperties);
             pss.setSchemaAware(isSchemaAware());
-            foreach (GlobalVariable v in globalVariables)
+            foreach (GlobalVariable v in getGlobalVariableList())
             {
                 if (v is GlobalParam p && !p.isStaticParam())
                 {

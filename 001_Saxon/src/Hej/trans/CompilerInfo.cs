@@ -22,6 +22,7 @@ namespace Saxon.Hej.trans
         private bool assertionsEnabled;
         private Saxon.Hej.expr.parser.CodeInjector codeInjector;
         private Saxon.Hej.expr.parser.OptimizerOptions optimizerOptions;
+        private List<query.QueryLibrary> queryLibraries;
 
         public CompilerInfo(Configuration config)
         {
@@ -44,9 +45,18 @@ namespace Saxon.Hej.trans
             assertionsEnabled = info.assertionsEnabled;
             codeInjector = info.codeInjector;
             optimizerOptions = info.optimizerOptions;
+            queryLibraries = info.queryLibraries;
         }
 
         public Configuration getConfiguration() => config;
+
+        /// <summary>Separately compiled query library modules that saxon:import-query may use, or null if there are none.</summary>
+        public IEnumerable<query.QueryLibrary> getQueryLibraries() => queryLibraries;
+
+        public void addQueryLibrary(query.QueryLibrary library)
+        {
+            (queryLibraries ??= new List<query.QueryLibrary>()).Add(library);
+        }
 
         /// <summary>Where static errors and warnings go; by default a reporter made by the configuration.</summary>
         public ErrorReporter getErrorReporter() => errorReporter ??= config.makeErrorReporter();
