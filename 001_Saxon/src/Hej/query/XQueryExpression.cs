@@ -140,6 +140,15 @@ namespace Saxon.Hej.query
             output.close();
         }
 
+        /// <summary>Close the output stream of the result if it was opened here (the caller gave only a system ID).</summary>
+        protected void closeStreamIfNecessary(Saxon.Ejavax.xml.transform.stream.StreamResult result, bool mustClose)
+        {
+            if (mustClose)
+            {
+                result.getOutputStream()?.Close();
+            }
+        }
+
         /// <summary>Evaluate the body, writing its result to the destination.</summary>
         protected internal virtual void processQuery(Outputter dest, XPathContext context)
         {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Saxon.Api;
-using Saxon.Eej.ee.expr.elab;
 using Saxon.Eej.ee.stream;
 using Saxon.Eej.ee.stream.watch;
 using Saxon.Eej.ee.trans;
@@ -21,6 +20,7 @@ using Saxon.Ejava.lang;
 using Saxon.Ejavax.xml.transform;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Ejava.util;
+using TreeModel = Saxon.Hej.om.TreeModel;
 
 
 /**
