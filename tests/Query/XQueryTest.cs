@@ -129,5 +129,13 @@ namespace Saxon.Tests.Query
             Assert.Equal("FOQM0002", Code(() => Eval("load-xquery-module('http://none')")));
             Assert.Equal("FOQM0003", Code(() => Eval("load-xquery-module('http://m', map { 'content': 'module namespace m = \"http://m\"; 1 +' })")));
         }
+
+        [Fact]
+        public void UpdatingQueryRefusedWithoutLicence()
+        {
+            StaticQueryContext sqc = Config.newStaticQueryContext();
+            sqc.setUpdatingEnabled(true);
+            Assert.Contains("(XQuery Update) requires a licensed edition", Assert.Throws<LicenseException>(() => sqc.compileQuery("delete node /a")).Message);
+        }
     }
 }

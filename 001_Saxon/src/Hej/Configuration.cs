@@ -267,7 +267,7 @@ namespace Saxon.Hej
         {
             if (updating)
             {
-                throw new IllegalArgumentException("XQuery Update requires a licensed edition");
+                checkLicensedFeature(LicenseFeature.ENTERPRISE_XQUERY, "XQuery Update", -1);
             }
             if (language == "XP")
             {
