@@ -51,6 +51,7 @@ namespace Saxon.Hej.query
             codeInjector = c.codeInjector;
             languageVersion = c.languageVersion;
             updating = c.updating;
+            preLoadedSchema = c.preLoadedSchema;
         }
 
         public Configuration getConfiguration() => config;
@@ -140,6 +141,18 @@ namespace Saxon.Hej.query
         }
 
         public virtual bool isSchemaAware() => false;
+
+        private Schema preLoadedSchema;
+
+        /// <summary>Make the components of a schema available to "import schema" in queries: a licensed feature.</summary>
+        public void preLoadSchema(Schema schema)
+        {
+            config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XQUERY, "schema-aware query", -1);
+            preLoadedSchema = schema;
+        }
+
+        /// <summary>The schema made available by preLoadSchema, or null.</summary>
+        public Schema getPreLoadedSchema() => preLoadedSchema;
 
         /// <summary>Ask for the query to be streamed, which is a licensed feature.</summary>
         public virtual void setStreaming(bool option)

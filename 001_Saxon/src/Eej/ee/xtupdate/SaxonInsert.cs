@@ -1,7 +1,6 @@
 using System;
 using Saxon.Hej;
 using Saxon.Hej.expr;
-using Saxon.Hej.instruct;
 using Saxon.Hej.om;
 using Saxon.Hej.style;
 using Saxon.Hej.trans;
