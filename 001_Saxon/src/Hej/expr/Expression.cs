@@ -421,6 +421,17 @@ namespace Saxon.Hej.expr
             }
         }
 
+        /// <summary>Add the changes of this updating expression to the pending update list; one that is not updating is evaluated only for its errors.</summary>
+        public virtual void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
+        {
+            SequenceIterator iter = iterate(context);
+            while (iter.next() != null) { }
+        }
+
+        /// <summary>Add the changes of a subexpression to the pending update list, through its elaborator.</summary>
+        protected static void collectUpdates(Expression exp, XPathContext context, PendingUpdateList pul) =>
+            exp.makeElaborator().elaborateForUpdate()(context, pul);
+
         /// <summary>The elaborator for this expression; the default evaluates through iterate, evaluateItem and process.</summary>
         public virtual elab.Elaborator getElaborator() => new elab.FallbackElaborator();
 

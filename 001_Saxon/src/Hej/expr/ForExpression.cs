@@ -49,6 +49,16 @@ namespace Saxon.Hej.expr
             }
         }
 
+        public override void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
+        {
+            SequenceIterator iter = getSequence().iterate(context);
+            for (Item item; (item = iter.next()) != null;)
+            {
+                context.setLocalVariable(getLocalSlotNumber(), item);
+                collectUpdates(getAction(), context, pul);
+            }
+        }
+
         public override Expression copy(RebindingMap rebindings)
         {
             ForExpression copy = new ForExpression();

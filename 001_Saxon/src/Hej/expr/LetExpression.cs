@@ -84,6 +84,12 @@ namespace Saxon.Hej.expr
             getAction().process(output, context);
         }
 
+        public override void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
+        {
+            bind(context);
+            collectUpdates(getAction(), context, pul);
+        }
+
         public override Expression copy(RebindingMap rebindings)
         {
             LetExpression copy = new LetExpression();

@@ -62,6 +62,18 @@ namespace Saxon.Hej.expr
             return this;
         }
 
+        /// <summary>A call on a function declared %updating is an updating expression.</summary>
+        public override bool isUpdatingExpression() => function != null && function.getAnnotations().includes(query.Annotation.UPDATING);
+
+        /// <summary>Evaluate the body of the updating function for its changes, with the arguments in a new stack frame.</summary>
+        public override void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
+        {
+            Sequence[] args = evaluateArguments(context);
+            XPathContextMajor c = context.newCleanContext();
+            c.setStackFrame(function.getStackFrameMap() ?? new SlotManager(args.Length), args);
+            collectUpdates(function.getBody(), c, pul);
+        }
+
         public override Expression copy(RebindingMap rebindings)
         {
             Expression[] args = getArguments();

@@ -21,6 +21,13 @@ namespace Saxon.Hej.expr.elab
             };
         }
 
+        /// <summary>An updating expression adds its changes through its own evaluatePendingUpdates.</summary>
+        public override UpdateEvaluator elaborateForUpdate()
+        {
+            Expression expr = getExpression();
+            return expr.isUpdatingExpression() ? expr.evaluatePendingUpdates : base.elaborateForUpdate();
+        }
+
         public override ItemEvaluator elaborateForItem()
         {
             Expression expr = getExpression();

@@ -109,6 +109,15 @@ namespace Saxon.Hej.expr.flwor
             }
         }
 
+        public override void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
+        {
+            TuplePull tuples = makeTupleStream(context);
+            while (tuples.nextTuple(context))
+            {
+                collectUpdates(getReturnClause(), context, pul);
+            }
+        }
+
         public override Expression copy(RebindingMap rebindings)
         {
             List<Clause> copies = clauses.ConvertAll(c => c.copy(rebindings));

@@ -99,6 +99,14 @@ namespace Saxon.Hej.expr.instruct
             }
         }
 
+        public override void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
+        {
+            foreach (Operand o in operanda)
+            {
+                collectUpdates(o.getChildExpression(), context, pul);
+            }
+        }
+
         /// <summary>Push the results of the children in turn, leaving the tail call of the last one, if any.</summary>
         public override TailCall processLeavingTail(Outputter output, XPathContext context)
         {

@@ -139,6 +139,15 @@ namespace Saxon.Hej.expr.instruct
             choose(context)?.process(output, context);
         }
 
+        public override void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
+        {
+            Expression action = choose(context);
+            if (action != null)
+            {
+                collectUpdates(action, context, pul);
+            }
+        }
+
         public override TailCall processLeavingTail(Outputter output, XPathContext context)
         {
             Expression action = choose(context);

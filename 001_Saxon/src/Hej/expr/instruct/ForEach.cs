@@ -113,6 +113,15 @@ namespace Saxon.Hej.expr.instruct
             }
         }
 
+        public override void evaluatePendingUpdates(XPathContext context, PendingUpdateList pul)
+        {
+            XPathContextMajor c2 = makeContext(context);
+            while (c2.getCurrentIterator().next() != null)
+            {
+                collectUpdates(getAction(), c2, pul);
+            }
+        }
+
         public override SequenceIterator iterate(XPathContext context)
         {
             XPathContextMajor c2 = makeContext(context);
