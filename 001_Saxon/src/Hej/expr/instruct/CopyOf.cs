@@ -74,7 +74,7 @@ namespace Saxon.Hej.expr.instruct
             }
         }
 
-        /// <summary>Pulled, each node selected is copied to a new tree of its own (attributes and namespaces become parentless nodes).</summary>
+        /// <summary>Pulled, each node selected is copied to a new tree of its own, a mutable (linked) one if copied for update; attributes and namespaces become parentless nodes.</summary>
         public override SequenceIterator iterate(XPathContext context)
         {
             int options = (copyNamespaces ? CopyOptions.ALL_NAMESPACES : 0) | (validation == Validation.PRESERVE ? CopyOptions.TYPE_ANNOTATIONS : 0);
@@ -92,7 +92,8 @@ namespace Saxon.Hej.expr.instruct
                     o.setStringValue(node.getUnicodeStringValue());
                     return o;
                 }
-                Builder builder = context.getController().makeBuilder();
+                Builder builder = copyForUpdate ? TreeModel.LINKED_TREE.makeBuilder(context.getController().makePipelineConfiguration())
+                    : context.getController().makeBuilder();
                 builder.open();
                 node.copy(builder, options, getLocation());
                 builder.close();
