@@ -12,7 +12,6 @@ namespace Saxon.Hej.expr
         private trans.KeyManager keyManager;
         private trans.TypeAliasManager typeAliasManager;
         private readonly System.Collections.Generic.List<instruct.GlobalVariable> globalVariables = new System.Collections.Generic.List<instruct.GlobalVariable>();
-        private System.Collections.Generic.Dictionary<string, type.Schema> importedSchemata;
 
         public PackageData(Configuration config)
         {
@@ -20,6 +19,17 @@ namespace Saxon.Hej.expr
         }
 
         public Configuration getConfiguration() => config;
+
+        private readonly System.Collections.Generic.Dictionary<string, type.Schema> importedSchemas = new System.Collections.Generic.Dictionary<string, type.Schema>();
+
+        /// <summary>The schema imported for a schema role ("" for the default role).</summary>
+        public void setImportedSchema(string role, type.Schema schema)
+        {
+            importedSchemas[role] = schema;
+        }
+
+        /// <summary>The schema imported for the default role, or null if none is.</summary>
+        public type.Schema getImportedSchema() => importedSchemas.TryGetValue("", out type.Schema s) ? s : null;
 
         /// <summary>Whether the package may be moved after compilation, so that its static base URI is not known until run time; packages made here are not.</summary>
         public bool isRelocatable() => false;
@@ -58,12 +68,7 @@ namespace Saxon.Hej.expr
         public trans.KeyManager getKeyManager() => keyManager ??= new trans.KeyManager(config, this);
 
         /// <summary>The schema imported in the given role ("" for the default one), or null if none is.</summary>
-        public type.Schema getImportedSchema(string role) => importedSchemata != null && importedSchemata.TryGetValue(role, out type.Schema s) ? s : null;
-
-        public void setImportedSchema(string role, type.Schema schema)
-        {
-            (importedSchemata ??= new System.Collections.Generic.Dictionary<string, type.Schema>())[role] = schema;
-        }
+        public type.Schema getImportedSchema(string role) => importedSchemas.TryGetValue(role, out type.Schema s) ? s : null;
 
         /// <summary>The global variables (and parameters) of the package, in order of declaration.</summary>
         public System.Collections.Generic.List<instruct.GlobalVariable> getGlobalVariableList() => globalVariables;

@@ -16,6 +16,8 @@ namespace Saxon.Hej.expr
         private sort.GroupIterator currentGroupIterator;
         private sort.MergeGroupingIterator currentMergeGroupIterator;
         private Component currentComponent;
+        private str.UnicodeString[] currentRegexGroups;
+        private string currentOutputUri;
         private TailCallInfo tailCallInfo;
         private ContextOriginator origin;
 
@@ -53,6 +55,8 @@ namespace Saxon.Hej.expr
             c.currentGroupIterator = prev.getCurrentGroupIterator();
             c.currentMergeGroupIterator = prev.getCurrentMergeGroupIterator();
             c.currentComponent = prev.getCurrentComponent();
+            c.currentRegexGroups = prev.getCurrentRegexGroups();
+            c.currentOutputUri = prev.getCurrentOutputUri();
             return c;
         }
 
@@ -167,6 +171,21 @@ namespace Saxon.Hej.expr
         }
 
         public override Component getCurrentComponent() => currentComponent;
+
+        public override str.UnicodeString[] getCurrentRegexGroups() => currentRegexGroups;
+
+        public void setCurrentRegexGroups(str.UnicodeString[] groups)
+        {
+            currentRegexGroups = groups;
+        }
+
+        /// <summary>The current output URI set in this context, whatever the temporary output state.</summary>
+        internal string getOwnOutputUri() => currentOutputUri;
+
+        public void setCurrentOutputUri(string uri)
+        {
+            currentOutputUri = uri;
+        }
 
         public void setCurrentComponent(Component component)
         {

@@ -28,14 +28,14 @@ namespace Saxon.Hej.om
 
         void rename(NodeName newName, bool inheritNamespaces);
 
-        /// <summary>Mark the node (and, for an element, its ancestors) as no longer valid against its type.</summary>
-        void removeTypeAnnotation();
-
-        /// <summary>Set the type annotation of an element or attribute, as validation in place gives it.</summary>
+        /// <summary>Give an element or attribute a new type annotation (as in-situ validation does); other nodes keep theirs.</summary>
         void setTypeAnnotation(SchemaType type);
 
-        /// <summary>Replace all the attributes of an element.</summary>
+        /// <summary>Replace the attributes of an element; other nodes have none.</summary>
         void setAttributes(AttributeMap attributes);
+
+        /// <summary>Mark the node (and, for an element, its ancestors) as no longer valid against its type.</summary>
+        void removeTypeAnnotation();
 
         /// <summary>True if the node has been deleted from its tree.</summary>
         bool isDeleted();

@@ -70,6 +70,21 @@ namespace Saxon.Hej.functions.registry
             }
         }
 
+        /// <summary>Removes entries: for "name#arity" that arity, for a bare name every arity.</summary>
+        protected void removeFunctions(params string[] names)
+        {
+            foreach (string name in names)
+            {
+                foreach (string key in new List<string>(functionTable.Keys))
+                {
+                    if (key == name || key.StartsWith(name + "#", StringComparison.Ordinal))
+                    {
+                        functionTable.Remove(key);
+                    }
+                }
+            }
+        }
+
         /// <summary>Adds (or replaces) the entry for one name and arity, filled in by the builder.</summary>
         public void register(string name, int arity, Action<Entry> builder)
         {
@@ -150,9 +165,8 @@ namespace Saxon.Hej.functions.registry
             return f;
         }
 
-        public virtual bool isAvailable(SymbolicName.F functionName, Schema schema, int languageLevel) =>
-            functionName.getComponentName().getNamespaceUri().Equals(getNamespace())
-            && getFunctionDetails(functionName.getComponentName().getLocalPart(), functionName.getArity()) != null;
+        public virtual bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel) =>
+            functionName.getComponentName().getNamespaceUri().Equals(getNamespace()) && getFunctionDetails(functionName.getComponentName().getLocalPart(), functionName.getArity()) != null;
 
         /// <summary>The set is immutable once built, so it is its own copy.</summary>
         public virtual FunctionLibrary copy() => this;

@@ -2,19 +2,26 @@ namespace Saxon.Hej.type.coercion
 {
     using System.Collections.Generic;
     using Saxon.Hej.om;
-    using Saxon.Hej.trans;
     using Saxon.Hej.value;
 
     /// <summary>
-    /// The coercion of items to an atomic (plain) type: the item is atomized; untypedAtomic values are cast to
-    /// the required type; integers and decimals are promoted to float or double, floats to double, and anyURI
-    /// values to string; any other value not of the required type is a type error.
+    /// The coercion of items to an atomic type: the item is atomized; untypedAtomic values are cast to the
+    /// required type; integers and decimals are promoted to float or double, floats to double, and anyURI
+    /// values to string; any other value not of the required type is a type error. Subclasses convert in
+    /// other ways (<see cref="DerivedAtomicCoercionPlan"/>, <see cref="QNameCoercionPlan"/>, <see cref="UnionCoercionPlan"/>).
     /// </summary>
-    public sealed class AtomicCoercionPlan : CoercionPlan
+    public class AtomicCoercionPlan : CoercionPlan
     {
         private static readonly AtomicCoercionPlan INSTANCE = new AtomicCoercionPlan();
 
+        protected AtomicCoercionPlan()
+        {
+        }
+
         public static AtomicCoercionPlan getInstance() => INSTANCE;
+
+        /// <summary>The plan of a language version (31, 40): from 4.0 values are also relabeled to derived types.</summary>
+        public static AtomicCoercionPlan getInstance(int version) => version >= 40 ? DerivedAtomicCoercionPlan.getInstance() : INSTANCE;
 
         public override Sequence coerceItem(Item item, ItemType requiredType, CoercionRequest request)
         {
@@ -31,13 +38,12 @@ namespace Saxon.Hej.type.coercion
             return SequenceExtent.makeSequenceExtent(result);
         }
 
-        private static AtomicValue coerceAtomic(AtomicValue value, ItemType requiredType, CoercionRequest request)
+        private AtomicValue coerceAtomic(AtomicValue value, ItemType requiredType, CoercionRequest request) =>
+            requiredType.matches(value) ? value : convert(value, requiredType, request) ?? throw request.typeError(requiredType, value);
+
+        /// <summary>A value that is not an instance of the required type converted to it by the rules of this plan, or null if they allow none.</summary>
+        protected internal virtual AtomicValue convert(AtomicValue value, ItemType requiredType, CoercionRequest request)
         {
-            if (requiredType.matches(value))
-            {
-                return value;
-            }
-            ConversionRules rules = request.getConfiguration().getConversionRules();
             if (requiredType is AtomicType target)
             {
                 TypeHierarchy th = request.getConfiguration().getTypeHierarchy();
@@ -47,30 +53,10 @@ namespace Saxon.Hej.type.coercion
                     || (target == BuiltInAtomicType.FLOAT && th.isSubType(source, BuiltInAtomicType.DECIMAL))
                     || (target == BuiltInAtomicType.STRING && th.isSubType(source, BuiltInAtomicType.ANY_URI)))
                 {
-                    return Converter.convert(value, target, rules);
+                    return Converter.convert(value, target, request.getConfiguration().getConversionRules());
                 }
             }
-            else if (value.isUntypedAtomic() && requiredType is PlainType union)
-            {
-                // cast to a union type (such as xs:numeric): the first member type the value casts to
-                XPathException failure = null;
-                foreach (PlainType member in union.getPlainMemberTypes())
-                {
-                    try
-                    {
-                        if (member is AtomicType memberType)
-                        {
-                            return Converter.convert(value, memberType, rules);
-                        }
-                    }
-                    catch (XPathException e)
-                    {
-                        failure ??= e;
-                    }
-                }
-                throw failure ?? request.typeError(requiredType, value);
-            }
-            throw request.typeError(requiredType, value);
+            return null;
         }
     }
 }
