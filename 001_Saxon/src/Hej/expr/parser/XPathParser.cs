@@ -1775,7 +1775,8 @@ namespace Saxon.Hej.expr.parser
             {
                 nextToken();
                 StructuredQName qName = makeStructuredQName(name, env.getDefaultElementNamespace());
-                ItemType atomic = !qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA) ? null : qName.getLocalPart() == "numeric" ? NumericType.getInstance()
+                ItemType atomic = !qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA) ? env.getPackageData()?.obtainTypeAliasManager().getItemType(qName)
+                    : qName.getLocalPart() == "numeric" ? NumericType.getInstance()
                     : BuiltInAtomicType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart()));
                 if (atomic == null)
                 {
