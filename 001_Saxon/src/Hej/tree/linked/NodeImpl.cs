@@ -254,6 +254,7 @@ namespace Saxon.Hej.tree.linked
 
         public virtual void setAttributes(AttributeMap attributes)
         {
+            throw new UnsupportedOperationException("Only an element can have attributes");
         }
 
         public Builder newBuilder() => new LinkedTreeBuilder(new PipelineConfiguration(getConfiguration()), Durability.LASTING);
