@@ -245,6 +245,9 @@ namespace Saxon.Hej
         /// <summary>A new, empty stylesheet package.</summary>
         public virtual style.StylesheetPackage makeStylesheetPackage() => new style.StylesheetPackage(this);
 
+        /// <summary>A loader of exported (SEF) packages, of the kind this edition uses.</summary>
+        public virtual PackageLoaderHE makePackageLoader() => new PackageLoaderHE(this);
+
         /// <summary>Makes the iterators that track the focus in an executable; this edition has no multithreaded kind.</summary>
         public virtual global::System.Func<SequenceIterator, FocusTrackingIterator> getFocusTrackerFactory(expr.instruct.Executable exec, bool multithreaded) =>
             iter => new FocusTrackingIterator(iter);

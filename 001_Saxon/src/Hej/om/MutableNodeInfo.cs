@@ -28,6 +28,12 @@ namespace Saxon.Hej.om
 
         void rename(NodeName newName, bool inheritNamespaces);
 
+        /// <summary>Give an element or attribute a new type annotation (as in-situ validation does); other nodes keep theirs.</summary>
+        void setTypeAnnotation(SchemaType type);
+
+        /// <summary>Replace the attributes of an element; other nodes have none.</summary>
+        void setAttributes(AttributeMap attributes);
+
         /// <summary>Mark the node (and, for an element, its ancestors) as no longer valid against its type.</summary>
         void removeTypeAnnotation();
 

@@ -7,7 +7,6 @@ using Saxon.Ejava.util;
 using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.accum;
-using Saxon.Hej.expr.compat;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.expr.sort;

@@ -76,6 +76,11 @@ namespace Saxon.Hej.tree.linked
             update(getNodeName(), getInfo().getType(), stringValue.ToString());
         }
 
+        public override void setTypeAnnotation(SchemaType type)
+        {
+            update(getNodeName(), (SimpleType)type, getInfo().getValue());
+        }
+
         public override void removeTypeAnnotation()
         {
             update(getNodeName(), BuiltInAtomicType.UNTYPED_ATOMIC, getInfo().getValue());
