@@ -112,6 +112,12 @@ namespace Saxon.Hej
             errorReporter = reporter;
         }
 
+        /// <summary>Report a warning to the error reporter; execution goes on.</summary>
+        public void warning(string message, string errorCode, s9api.Location locator)
+        {
+            errorReporter.report(new XmlProcessingIncident(message, errorCode, locator).asWarning());
+        }
+
         /// <summary>Report an error that ends the execution, unless it has been reported already.</summary>
         public void reportFatalError(XPathException err)
         {

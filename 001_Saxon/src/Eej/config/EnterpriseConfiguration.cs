@@ -1215,10 +1215,6 @@ namespace Saxon.Eej.config
         }
 
         public override SlotManager makeSlotManager() {
-            // A debugger forces the base slot manager regardless of licence.
-            if (getDebugger() != null) {
-                return base.makeSlotManager();
-            }
             if (isLicensedFeature(LicenseFeature.SCHEMA_VALIDATION)) {
                 return new SlotManagerEE();
             } else {

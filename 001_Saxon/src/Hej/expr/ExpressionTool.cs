@@ -138,6 +138,32 @@ namespace Saxon.Hej.expr
         /// <summary>True if the expression may not stand where an updating expression is required: it is neither updating nor vacuous (empty or an error).</summary>
         public static bool isNotAllowedInUpdatingContext(Expression exp) => !exp.isUpdatingExpression() && !exp.isVacuousExpression();
 
+        /// <summary>Add to the list each user function called (directly) in the tree, once.</summary>
+        public static void gatherCalledFunctions(Expression exp, System.Collections.Generic.IList<instruct.UserFunction> list)
+        {
+            processExpressionTree(exp, null, (e, r) =>
+            {
+                if (e is UserFunctionCall call && call.getFunction() != null && !list.Contains(call.getFunction()))
+                {
+                    list.Add(call.getFunction());
+                }
+                return false;
+            });
+        }
+
+        /// <summary>
+        /// True if the tree uses the XSLT context that a function call resets (current template rule, current
+        /// group and grouping key, regex groups, current merge group), so that it cannot be moved inline.
+        /// </summary>
+        public static bool changesXsltContext(Expression exp)
+        {
+            return processExpressionTree(exp, null, (e, r) =>
+                e is instruct.ApplyTemplates || e is instruct.NextMatch || e is instruct.ApplyImports
+                || e is instruct.CurrentGroupCall || e is instruct.CurrentGroupingKeyCall || e.isCallOn(typeof(functions.CurrentGroup))
+                || e.isCallOn(typeof(functions.CurrentGroupingKey)) || e.isCallOn(typeof(functions.RegexGroup))
+                || e.isCallOn(typeof(functions.CurrentMergeGroup)) || e.isCallOn(typeof(functions.CurrentMergeKey)));
+        }
+
         /// <summary>The number of expressions in the tree rooted at the given one.</summary>
         public static int expressionSize(Expression exp)
         {

@@ -14,6 +14,9 @@ namespace Saxon.Hej.expr
         /// <summary>The key definitions (xsl:key) of the package.</summary>
         trans.KeyManager getKeyManager() => getPackageData().getKeyManager();
 
+        /// <summary>The schema imported into the package (import schema / xsl:import-schema), or null.</summary>
+        type.Schema getImportedSchema() => getPackageData()?.getImportedSchema();
+
         /// <summary>The static base URI, or null if unknown.</summary>
         string getStaticBaseURI();
 

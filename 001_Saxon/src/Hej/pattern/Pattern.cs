@@ -19,6 +19,15 @@ namespace Saxon.Hej.pattern
         public static bool patternContainsVariable(Pattern pattern) =>
             pattern != null && (pattern.getDependencies() & StaticProperty.DEPENDS_ON_LOCAL_VARIABLES) != 0;
 
+        /// <summary>Parse a match pattern in a static context, with the pattern parser the configuration supplies.</summary>
+        public static Pattern make(string pattern, StaticContext env, PackageData packageData)
+        {
+            Pattern p = (Pattern)env.getConfiguration().newExpressionParser("PATTERN", false, env)
+                .parse(pattern, 0, expr.parser.Tokenizer.END_OF_INPUT, env);
+            ExpressionTool.setDeepRetainedStaticContext(p, env.makeRetainedStaticContext());
+            return (Pattern)p.simplify();
+        }
+
         /// <summary>True if the item matches the pattern, the context supplying variables and the like.</summary>
         public abstract bool matches(Item item, XPathContext context);
 

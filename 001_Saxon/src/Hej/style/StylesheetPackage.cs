@@ -111,6 +111,7 @@ namespace Saxon.Hej.style
             pss.setFunctionLibrary(functionLibrary);
             pss.setPrimarySerializationProperties(defaultOutputProperties);
             pss.setSchemaAware(isSchemaAware());
+            pss.setCreatesSecondaryResult(createsSecondaryResultDocuments);
             foreach (GlobalVariable v in getGlobalVariableList())
             {
                 if (v is GlobalParam p && !p.isStaticParam())
@@ -118,6 +119,14 @@ namespace Saxon.Hej.style
                     pss.registerGlobalParameter(p);
                 }
             }
+        }
+
+        private bool createsSecondaryResultDocuments;
+
+        /// <summary>Note that the package has an xsl:result-document instruction.</summary>
+        public void setCreatesSecondaryResultDocuments(bool creates)
+        {
+            createsSecondaryResultDocuments = creates;
         }
 
         private string packageName;

@@ -20,6 +20,7 @@ namespace Saxon.Hej.style
         private Visibility? visibility;
         private UserFunction compiledFunction;
         private bool memoFunction;
+        private UserFunction.Determinism determinism = UserFunction.Determinism.ELIDABLE;
         private FunctionStreamability streamability = FunctionStreamability.UNCLASSIFIED;
 
         public override bool isDeclaration() => true;
@@ -81,6 +82,7 @@ namespace Saxon.Hej.style
             }
             compiledFunction = getConfiguration().newUserFunction(memoFunction, streamability);
             compiledFunction.setFunctionName(functionName);
+            compiledFunction.setDeterminism(determinism);
             compiledFunction.setParameterDefinitions(parameters.ToArray());
             string result = getAttributeValue(NamespaceUri.NULL, "as");
             try
@@ -120,6 +122,8 @@ namespace Saxon.Hej.style
                         {
                             invalidAttribute("new-each-time", "yes, no or maybe");
                         }
+                        determinism = value == "yes" || value == "true" ? UserFunction.Determinism.PROACTIVE
+                            : value == "maybe" ? UserFunction.Determinism.ELIDABLE : UserFunction.Determinism.DETERMINISTIC;
                         break;
                     case "streamability":
                         if (!global::System.Enum.TryParse(value.Replace('-', '_'), true, out streamability))

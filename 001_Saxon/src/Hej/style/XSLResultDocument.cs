@@ -56,6 +56,7 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
+            getPackageData().setCreatesSecondaryResultDocuments(true);
             Properties props = new Properties();
             Properties defined = getPackageData().getNamedOutputProperties(format);
             if (defined == null)

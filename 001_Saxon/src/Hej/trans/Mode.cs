@@ -36,6 +36,9 @@ namespace Saxon.Hej.trans
 
         public override SymbolicName getSymbolicName() => new SymbolicName(StandardNames.XSL_MODE, modeName);
 
+        /// <summary>The component declaring the mode (a mode's component is a Component.M).</summary>
+        public new Component.M getDeclaringComponent() => (Component.M)base.getDeclaringComponent();
+
         /// <summary>The rules applied to items that no template rule of the mode matches (on-no-match).</summary>
         public BuiltInRuleSet getBuiltInRuleSet() => builtInRuleSet;
 

@@ -80,6 +80,13 @@ namespace Saxon.Hej.value
             return count == 0 ? Cardinality.allowsZero(cardinality) : count > 1 || (cardinality & StaticProperty.ALLOWS_ONE) != 0;
         }
 
+        /// <summary>The type as an alpha code: the occurrence indicator ("1" for exactly one, "0" for empty) then the item type's code.</summary>
+        public string toAlphaCode()
+        {
+            string occ = cardinality == StaticProperty.EMPTY ? "0" : cardinality == StaticProperty.EXACTLY_ONE ? "1" : Cardinality.getOccurrenceIndicator(cardinality);
+            return cardinality == StaticProperty.EMPTY ? occ : occ + primaryType.getBasicAlphaCode();
+        }
+
         /// <summary>The sequence type in XPath syntax, e.g. <c>xs:string?</c> or <c>empty-sequence()</c>.</summary>
         public override string ToString()
         {

@@ -60,7 +60,7 @@ namespace Saxon.Impl.Parallel
 
                 if (invalidityHandlerForDoc is InvalidityReportGeneratorEE gen)
                 {
-                    reportDocs.add(((XdmDestination)gen.getDestination()).getXdmNode());
+                    reportDocs.add(new Saxon.Api.XdmNode(((XdmDestination)gen.getDestination()).getXdmNode()));
                 }
             });
         }

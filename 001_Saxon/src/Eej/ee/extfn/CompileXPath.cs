@@ -75,7 +75,7 @@ public class CompileXPath : SystemFunction {
         IndependentContext env = new IndependentContext(config);
         // Warnings are reported through the controller and prefixed with the expression text, so a
         // message can be traced back to its dynamic expression.
-        env.setWarningHandler((msg, locator) => {
+        env.setWarningHandler((msg, code, locator) => {
             String outerInstanceExprText = exprText;
             msg = "In dynamic expression {" + outerInstanceExprText + "}: " + msg;
             context.getController().warning(msg, null, null);

@@ -149,7 +149,7 @@ namespace Saxon.Eej.ee.trans
             if (body != null) {
                 ContextItemStaticInfoEE cisi = (ContextItemStaticInfoEE)getConfiguration().makeContextItemStaticInfo(AnyItemType.INSTANCE, Optionality.OPTIONAL);
                 cisi.setContainer(aSet);
-                Streamability rating = Streamability.getStreamability(body, cisi, reasons);
+                PostureAndSweep rating = Streamability.getStreamability(body, cisi, reasons);
                 // An attribute set is streamable only when its body is grounded; any other posture
                 // is reported with the collected reasons.
                 if (rating.getPosture() != Posture.GROUNDED) {

@@ -49,6 +49,16 @@ namespace Saxon.Hej.expr.instruct
             schemaAware = aware;
         }
 
+        private bool secondaryResult;
+
+        /// <summary>True if the executable can write secondary result documents (it has xsl:result-document).</summary>
+        public bool createsSecondaryResult() => secondaryResult;
+
+        public void setCreatesSecondaryResult(bool creates)
+        {
+            secondaryResult = creates;
+        }
+
         /// <summary>The serialization properties of the principal output (the unnamed xsl:output).</summary>
         public serialize.SerializationProperties getPrimarySerializationProperties() => primarySerializationProperties;
 

@@ -14,6 +14,8 @@ namespace Saxon.Hej.expr.instruct
     {
         private readonly ConcurrentDictionary<ArgumentsKey, GroundedValue> results = new ConcurrentDictionary<ArgumentsKey, GroundedValue>();
 
+        public override bool isMemoFunction() => true;
+
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             ArgumentsKey key = new ArgumentsKey(arguments.Select(a => a.materialize()).ToArray());

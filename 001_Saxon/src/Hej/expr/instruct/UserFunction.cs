@@ -42,6 +42,9 @@ namespace Saxon.Hej.expr.instruct
 
         public int getArity() => parameterDefinitions.Length;
 
+        /// <summary>The fewest arguments a call may supply: every parameter is required.</summary>
+        public int getMinimumArity() => parameterDefinitions.Length;
+
         public SequenceType getArgumentType(int n) => parameterDefinitions[n].getRequiredType();
 
         public SequenceType getResultType() => resultType;
@@ -63,6 +66,37 @@ namespace Saxon.Hej.expr.instruct
         public void setDeclaredStreamability(trans.FunctionStreamability streamability)
         {
             declaredStreamability = streamability;
+        }
+
+        /// <summary>Whether calls may create new nodes each time (xsl:function new-each-time): yes is PROACTIVE, maybe ELIDABLE, no DETERMINISTIC.</summary>
+        public enum Determinism { DETERMINISTIC, PROACTIVE, ELIDABLE }
+
+        private Determinism determinism = Determinism.PROACTIVE;
+        private Saxon.Ejava.util.Optional<bool> inlineable = Saxon.Ejava.util.Optional<bool>.empty();
+        private bool inlined;
+
+        public Determinism getDeterminism() => determinism;
+
+        public void setDeterminism(Determinism determinism)
+        {
+            this.determinism = determinism;
+        }
+
+        /// <summary>True if results of calls are kept and reused (a memo function).</summary>
+        public virtual bool isMemoFunction() => false;
+
+        /// <summary>Whether calls may be replaced by the body, once the optimizer has decided; empty before.</summary>
+        public Saxon.Ejava.util.Optional<bool> isInlineable() => inlineable;
+
+        public void setInlineable(bool inline)
+        {
+            inlineable = Saxon.Ejava.util.Optional<bool>.of(inline);
+        }
+
+        /// <summary>Note that a call on the function has been replaced by its body.</summary>
+        public void markAsInlined()
+        {
+            inlined = true;
         }
 
         /// <summary>Make the function ready to be called on a streamed argument; nothing to do unless a subclass can stream.</summary>

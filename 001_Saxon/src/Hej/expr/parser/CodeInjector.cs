@@ -10,5 +10,10 @@ namespace Saxon.Hej.expr.parser
         void process(instruct.TemplateRule rule)
         {
         }
+
+        /// <summary>Process a compiled query once its body is compiled; by default nothing is done.</summary>
+        void process(query.XQueryExpression query)
+        {
+        }
     }
 }
