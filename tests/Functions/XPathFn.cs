@@ -26,9 +26,13 @@ namespace Saxon.Tests.Functions
         }
 
         /// <summary>The string values of the result items joined by "|"; "()" for an empty result.</summary>
-        internal static string X(string xpath)
+        internal static string X(string xpath, Saxon.Hej.functions.FunctionLibrary library = null)
         {
             XPathEvaluator xpe = new XPathEvaluator(Config);
+            if (library != null)
+            {
+                xpe.getStaticContext().setFunctionLibrary(library);
+            }
             xpe.getStaticContext().setBaseURI("http://example.com/dir/doc.xml");
             xpe.getStaticContext().declareNamespace("p", NamespaceUri.of("urn:p"));
             XPathExpression exp = xpe.createExpression(xpath);
@@ -37,6 +41,15 @@ namespace Saxon.Tests.Functions
         }
 
         /// <summary>The error code of the XPathException that evaluating the expression throws.</summary>
-        internal static string Err(string xpath) => Assert.ThrowsAny<XPathException>(() => X(xpath)).getErrorCodeQName().getLocalPart();
+        internal static string Err(string xpath, Saxon.Hej.functions.FunctionLibrary library = null) =>
+            Assert.ThrowsAny<XPathException>(() => X(xpath, library)).getErrorCodeQName().getLocalPart();
+
+        /// <summary>The standard functions with another function set added.</summary>
+        internal static Saxon.Hej.functions.FunctionLibrary With(Saxon.Hej.functions.FunctionLibrary set)
+        {
+            Saxon.Hej.functions.FunctionLibraryList list = Config.makeStandardFunctionLibrary(31);
+            list.addFunctionLibrary(set);
+            return list;
+        }
     }
 }

@@ -39,12 +39,21 @@ namespace Saxon.Hej.expr
         public override elab.Elaborator getElaborator() => getTargetFunction().getElaborator();
 
         /// <summary>
-        /// Optimizes the arguments, then lets the function rewrite the call. A call whose arguments are all
-        /// literals is evaluated now, unless the function is marked LATE; if that fails the call is kept, so
+        /// Optimizes the arguments, then lets the function rewrite the call (first, if it is marked CTRL). A call whose
+        /// arguments are all literals is evaluated now, unless the function is marked LATE or CTRL; if that fails the call is kept, so
         /// the error is raised only if it is evaluated at run time.
         /// </summary>
         public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
+            int properties = getTargetFunction().getDetails().properties;
+            if ((properties & BuiltInFunctionSet.CTRL) != 0)
+            {
+                Expression first = getTargetFunction().makeOptimizedFunctionCall(visitor, contextInfo, getArguments());
+                if (first != null)
+                {
+                    return first.optimize(visitor, contextInfo);
+                }
+            }
             Expression e = base.optimize(visitor, contextInfo);
             if (e != this)
             {
@@ -55,7 +64,7 @@ namespace Saxon.Hej.expr
             {
                 return rewritten;
             }
-            if ((getTargetFunction().getDetails().properties & BuiltInFunctionSet.LATE) == 0 && getIntrinsicDependencies() == 0 && visitor.getStaticContext() != null)
+            if ((properties & (BuiltInFunctionSet.LATE | BuiltInFunctionSet.CTRL)) == 0 && getIntrinsicDependencies() == 0 && visitor.getStaticContext() != null)
             {
                 foreach (Expression arg in getArguments())
                 {

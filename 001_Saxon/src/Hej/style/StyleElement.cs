@@ -669,7 +669,7 @@ namespace Saxon.Hej.style
             {
                 if (child.getNodeKind() == Type.TEXT)
                 {
-                    if (!mayContainSequenceConstructor() && !(this is XSLText))
+                    if (!mayContainSequenceConstructor() && !(this is XSLText || this is XSLSelect))
                     {
                         compileError("No character data is allowed within " + getDisplayName(), "XTSE0010");
                     }

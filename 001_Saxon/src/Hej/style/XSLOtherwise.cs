@@ -5,17 +5,17 @@ namespace Saxon.Hej.style
     {
         protected internal override bool mayContainSequenceConstructor() => true;
 
-        protected internal override bool isPermittedChild(StyleElement parent) => parent is XSLChoose;
+        protected internal override bool isPermittedChild(StyleElement parent) => parent is XSLChoose || parent is XSLSwitch;
 
         public override void validate(ComponentDeclaration decl)
         {
-            if (!(getParent() is XSLChoose))
+            if (!(getParent() is XSLChoose || getParent() is XSLSwitch))
             {
-                compileError("xsl:otherwise must be a child of xsl:choose", "XTSE0010");
+                compileError("xsl:otherwise must be a child of xsl:choose or xsl:switch", "XTSE0010");
             }
             else if (getNextSibling() != null)
             {
-                compileError("xsl:otherwise must be the last child of xsl:choose", "XTSE0010");
+                compileError("xsl:otherwise must be the last child of " + ((StyleElement)getParent()).getDisplayName(), "XTSE0010");
             }
         }
     }

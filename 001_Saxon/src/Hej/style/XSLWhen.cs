@@ -2,14 +2,14 @@ namespace Saxon.Hej.style
 {
     using Saxon.Hej.expr;
 
-    /// <summary>xsl:when within xsl:choose: a test, and the content evaluated if it is the first true one.</summary>
+    /// <summary>xsl:when within xsl:choose (or xsl:switch): a test, and the content evaluated if it is the first true (or matching) one.</summary>
     public class XSLWhen : StyleElement
     {
         private Expression test;
 
         protected internal override bool mayContainSequenceConstructor() => true;
 
-        protected internal override bool isPermittedChild(StyleElement parent) => parent is XSLChoose;
+        protected internal override bool isPermittedChild(StyleElement parent) => parent is XSLChoose || parent is XSLSwitch;
 
         public Expression getCondition() => test;
 
@@ -24,9 +24,9 @@ namespace Saxon.Hej.style
 
         public override void validate(ComponentDeclaration decl)
         {
-            if (!(getParent() is XSLChoose))
+            if (!(getParent() is XSLChoose || getParent() is XSLSwitch))
             {
-                compileError("xsl:when must be a child of xsl:choose", "XTSE0010");
+                compileError("xsl:when must be a child of xsl:choose or xsl:switch", "XTSE0010");
             }
             test = typeCheck("test", test);
         }

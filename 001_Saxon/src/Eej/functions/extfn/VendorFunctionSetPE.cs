@@ -40,19 +40,17 @@ namespace Saxon.Eej.functions.extfn
     public class VendorFunctionSetPE : BuiltInFunctionSet
     {
 
-        /**
-        * The singular instance of this class
-        */
-
-
-        private static readonly VendorFunctionSetPE INSTANCE = new VendorFunctionSetPE();
-
         /// <summary>
         /// Shared predicate type for group-starting and the items-* and leading functions: one item
         /// in, one boolean out.
         /// </summary>
         private static readonly SpecificFunctionType predicate = new SpecificFunctionType(
                 new SequenceType[]{SequenceType.SINGLE_ITEM, SequenceType.SINGLE_BOOLEAN});
+
+        /**
+        * The singular instance of this class
+        */
+        private static readonly VendorFunctionSetPE INSTANCE = new VendorFunctionSetPE();
 
         /**
          * Get the singular instance of this function library (which is stateless, and therefore

@@ -42,6 +42,13 @@ namespace Saxon.Hej.functions.registry
         /// </summary>
         public const int SEQV = 1 << 14;
 
+        /// <summary>
+        /// Property: the function controls the compilation of its call (as saxon:unindexed marks its argument): its
+        /// makeOptimizedFunctionCall rewrite is applied before the arguments are optimized, and the call is never
+        /// evaluated early.
+        /// </summary>
+        public const int CTRL = 1 << 15;
+
         /// <summary>Argument usage flags, combined with the argument cardinality.</summary>
         public const int INS = 1 << 24;
         public const int ABS = 1 << 25;
