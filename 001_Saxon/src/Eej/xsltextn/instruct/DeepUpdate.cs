@@ -161,6 +161,18 @@ namespace Saxon.Eej.xsltextn.instruct
             }
         }
 
+        /// <summary>
+        /// The pedigree a labelled item's label records: its container (null for the root) and its key there, an
+        /// array's 1-based key becoming a 0-based index.
+        /// </summary>
+        private static Pedigree pedigreeOf(Item item)
+        {
+            MapItem label = item.getLabel();
+            LabeledItem container = label?.getU(LabelTool.PARENT_KEY)?.head() as LabeledItem;
+            AtomicValue key = label?.getU(LabelTool.KEY_KEY)?.head() as AtomicValue;
+            return container is ArrayItem ? new Pedigree(container, ((IntegerValue)key).asSubscript() - 1) : new Pedigree(container, key);
+        }
+
         /**
          * Diagnostic print of expression structure. The abstract expression tree
          * is written to the supplied output destination.
@@ -214,9 +226,9 @@ namespace Saxon.Eej.xsltextn.instruct
                     while ((root = rootFocus.next()) != null)
                     {
 
-                        // This map is keyed by object identity: an original or already-updated
-                        // container maps to its newest version, so several selections under the
-                        // same root build on each other.
+                        // This map is keyed by object identity: an original (unlabelled, as each
+                        // lookup labels it afresh) or already-updated container maps to its newest
+                        // version, so several selections under the same root build on each other.
                         IdentityHashMap<Item, Item> replacement = new IdentityHashMap<Item, Item>();
                         XPathContext selectContext = rootContext.newMinorContext();
 
@@ -259,7 +271,7 @@ namespace Saxon.Eej.xsltextn.instruct
                                 throw uxe.getXPathException();
                             }
 
-                            Pedigree sibling = null;
+                            Pedigree sibling = pedigreeOf(selected);
                             LabeledItem container = sibling.getContainer();
                             GroundedValue groundedValue = updated;
 
@@ -268,9 +280,9 @@ namespace Saxon.Eej.xsltextn.instruct
 
 
                                 Item updatedContainer = container;
-                                if (replacement.ContainsKey(container))
+                                if (replacement.ContainsKey(container.getSubject()))
                                 {
-                                    updatedContainer = MapUtils.Get<Item, Item>(replacement, container);
+                                    updatedContainer = MapUtils.Get<Item, Item>(replacement, container.getSubject());
                                 }
                                 if (updatedContainer is ArrayItem)
                                 {
@@ -282,10 +294,10 @@ namespace Saxon.Eej.xsltextn.instruct
                                 }
                                 // Both the original container and its latest version are mapped,
                                 // so a later lookup with either one finds the newest copy.
-                                MapUtils.Put<Item, Item>(replacement, container, (Item)groundedValue);
+                                MapUtils.Put<Item, Item>(replacement, container.getSubject(), (Item)groundedValue);
                                 MapUtils.Put<Item, Item>(replacement, updatedContainer, (Item)groundedValue);
 
-                                sibling = null;
+                                sibling = pedigreeOf(container);
                                 container = sibling.getContainer();
                             }
                             // After the walk up, the last value built is the new root, which is

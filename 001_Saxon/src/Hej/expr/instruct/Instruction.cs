@@ -20,6 +20,19 @@ namespace Saxon.Hej.expr.instruct
 
         public override ItemType getItemType() => AnyItemType.INSTANCE;
 
+        /// <summary>Push the result to the output: through the instruction's own elaborator, if it has one.</summary>
+        public override void process(@event.Outputter output, XPathContext context)
+        {
+            elab.Elaborator e = getElaborator();
+            if (e is elab.FallbackElaborator)
+            {
+                base.process(output, context);
+                return;
+            }
+            e.setExpression(this);
+            dispatchTailCall(e.elaborateForPush()(output, context));
+        }
+
         /// <summary>Push the result to the output, returning any tail call still to be run; the default leaves none.</summary>
         public virtual TailCall processLeavingTail(@event.Outputter output, XPathContext context)
         {
