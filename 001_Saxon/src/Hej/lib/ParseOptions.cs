@@ -30,11 +30,22 @@ namespace Saxon.Hej.lib
         private ValidationParams validationParams;
         private Schema schema;
         private ValidationStatisticsRecipient validationStatisticsRecipient;
+        private System.Collections.Generic.ISet<expr.accum.Accumulator> applicableAccumulators;
 
         private ParseOptions copy() => (ParseOptions)MemberwiseClone();
 
         /// <summary>A Validation code; DEFAULT if none was chosen.</summary>
         public int getSchemaValidationMode() => schemaValidation;
+
+        /// <summary>The accumulators applicable to the document parsed; null if all are.</summary>
+        public System.Collections.Generic.ISet<expr.accum.Accumulator> getApplicableAccumulators() => applicableAccumulators;
+
+        public ParseOptions withApplicableAccumulators(System.Collections.Generic.ISet<expr.accum.Accumulator> accumulators)
+        {
+            ParseOptions p = copy();
+            p.applicableAccumulators = accumulators;
+            return p;
+        }
 
         public ParseOptions withSchemaValidationMode(int mode)
         {

@@ -144,5 +144,15 @@ namespace Saxon.Hej.sxpath
         {
             requiredContextItemType = type;
         }
+
+        private bool contextItemParentless;
+
+        /// <summary>True if the context item, when a node, is known to have no parent.</summary>
+        public bool isContextItemParentless() => contextItemParentless;
+
+        public void setContextItemParentless(bool parentless)
+        {
+            contextItemParentless = parentless;
+        }
     }
 }

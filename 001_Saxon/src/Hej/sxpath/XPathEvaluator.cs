@@ -34,7 +34,9 @@ namespace Saxon.Hej.sxpath
         {
             Expression exp = ExpressionTool.make(expression, staticContext, 0, Tokenizer.END_OF_INPUT, null);
             ExpressionVisitor visitor = ExpressionVisitor.make(staticContext);
-            ContextItemStaticInfo cit = config.makeContextItemStaticInfo(staticContext.getRequiredContextItemType(), Optionality.OPTIONAL);
+            ContextItemStaticInfo cit = staticContext.isContextItemParentless()
+                ? new ContextItemStaticInfo(value.SequenceType.one(staticContext.getRequiredContextItemType()), Optionality.OPTIONAL, true)
+                : config.makeContextItemStaticInfo(staticContext.getRequiredContextItemType(), Optionality.OPTIONAL);
             exp = exp.typeCheck(visitor, cit);
             exp = exp.optimize(visitor, cit);
             exp = postProcess(exp, visitor, cit);

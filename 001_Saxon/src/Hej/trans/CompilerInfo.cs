@@ -44,6 +44,7 @@ namespace Saxon.Hej.trans
             assertionsEnabled = info.assertionsEnabled;
             codeInjector = info.codeInjector;
             optimizerOptions = info.optimizerOptions;
+            preLoadedSchemata = new Dictionary<string, type.Schema>(info.preLoadedSchemata);
         }
 
         public Configuration getConfiguration() => config;
@@ -140,16 +141,22 @@ namespace Saxon.Hej.trans
         }
 
         private readonly packages.PackageLibrary packageLibrary = new packages.PackageLibrary();
-        private type.Schema preloadedSchema;
+        private readonly Dictionary<string, type.Schema> preLoadedSchemata = new Dictionary<string, type.Schema>();
 
         /// <summary>The library packages that xsl:use-package declarations may name.</summary>
         public packages.PackageLibrary getPackageLibrary() => packageLibrary;
 
-        /// <summary>Make the components of a schema available to a schema-aware compilation: a licensed feature.</summary>
-        public void preLoadSchema(string targetNamespace, type.Schema schema)
+        /// <summary>Make the components of a schema available to a schema-aware compilation, for a schema role ("" by default): a licensed feature.</summary>
+        public void preLoadSchema(string role, type.Schema schema)
         {
             config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "schema-aware XSLT", -1);
-            preloadedSchema = schema;
+            preLoadedSchemata[role] = schema;
         }
+
+        /// <summary>The schema pre-loaded for a role, or null.</summary>
+        public type.Schema getPreLoadedSchema(string role) => preLoadedSchemata.TryGetValue(role, out type.Schema s) ? s : null;
+
+        /// <summary>The pre-loaded schemas, by role.</summary>
+        public IDictionary<string, type.Schema> getPreLoadedSchemata() => preLoadedSchemata;
     }
 }

@@ -105,6 +105,12 @@ namespace Saxon.Hej.trans
             return this;
         }
 
+        public XPathException withErrorCode(StructuredQName code)
+        {
+            setErrorCodeQName(code);
+            return this;
+        }
+
         /// <summary>Set the error code unless one is already set.</summary>
         public XPathException maybeWithErrorCode(string code)
         {

@@ -25,6 +25,12 @@ namespace Saxon.Hej.type
 
         bool includesTargetNamespace(NamespaceUri target);
 
+        /// <summary>
+        /// The type of a parentless attribute validated by its global declaration (validation STRICT or LAX):
+        /// xs:untypedAtomic if lax finds none. A ValidationException if the value is invalid, or if strict finds none.
+        /// </summary>
+        SimpleType validateAttribute(StructuredQName name, str.UnicodeString value, int validation);
+
         /// <summary>A receiver that validates a document sent to it (as the options say) and passes it on to the given receiver.</summary>
         Receiver getDocumentValidator(Receiver receiver, string systemId, ParseOptions validationOptions, Location initiatingLocation);
 

@@ -4,6 +4,7 @@ namespace Saxon.Hej.expr.instruct
     using Saxon.Hej.@event;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
+    using Saxon.Hej.trans;
     using Saxon.Hej.type;
     using Type = Saxon.Hej.type.Type;
 
@@ -53,6 +54,44 @@ namespace Saxon.Hej.expr.instruct
         public void setCopyAccumulators(bool copy)
         {
             copyAccumulators = copy;
+        }
+
+        /// <summary>
+        /// The type annotation of the copy of an attribute, as the validation of a copy asks: the type, if one is
+        /// given, which the value must be valid for (XTTE1555); else by the global declaration in the schema (STRICT
+        /// or LAX); untypedAtomic for STRIP, the attribute's own for PRESERVE.
+        /// </summary>
+        public static SchemaType validateAttribute(Schema schema, NodeInfo attribute, SimpleType type, int validation, XPathContext context)
+        {
+            if (type != null)
+            {
+                NamespaceResolver resolver = (NamespaceResolver)((NodeInfo)attribute.getParent())?.getAllNamespaces() ?? DummyNamespaceResolver.INSTANCE;
+                ValidationFailure failure = type.validateContent(attribute.getUnicodeStringValue(), resolver, context.getConfiguration().getConversionRules());
+                if (failure != null)
+                {
+                    throw new XPathException("Attribute " + attribute.getDisplayName() + " is not valid for the type " + type.getDescription()
+                        + ": " + failure.getMessage(), "XTTE1555");
+                }
+                return type;
+            }
+            switch (validation)
+            {
+                case Validation.PRESERVE:
+                    return attribute.getSchemaType();
+                case Validation.STRICT:
+                case Validation.LAX:
+                    if (schema != null)
+                    {
+                        return schema.validateAttribute(attribute.getQName(), attribute.getUnicodeStringValue(), validation);
+                    }
+                    if (validation == Validation.STRICT)
+                    {
+                        throw new XPathException("No schema is available to validate attribute " + attribute.getDisplayName(), "XTTE1510");
+                    }
+                    return BuiltInAtomicType.UNTYPED_ATOMIC;
+                default:
+                    return BuiltInAtomicType.UNTYPED_ATOMIC;
+            }
         }
 
         public override IEnumerable<Operand> operands() => operandList(selectOp);

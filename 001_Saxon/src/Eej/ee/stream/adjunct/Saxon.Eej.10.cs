@@ -117,7 +117,7 @@ namespace Saxon.Eej.ee.schema {
             // A non-empty map means an enclosing compositor has already registered element names,
             // and xs:all may not be nested.
             if (map.size() > 0) {
-                compiler.error("<xs:all> cannot appear within the content model of another compositor", (Saxon.Hej.type.SchemaComponent)this);
+                compiler.error("<xs:all> cannot appear within the content model of another compositor", this);
                 return false;
             }
             foreach (Saxon.Eej.ee.schema.Particle particle in this.getSimplifiedContentModel()) {
@@ -127,7 +127,7 @@ namespace Saxon.Eej.ee.schema {
                     if (map.get(fingerprint) == null) {
                         map.put(fingerprint, elementParticle.getDeclaration());
                     } else {
-                        compiler.error("Two elements with the same name " + Saxon.Hej.trans.Err.wrap(elementParticle.getName(), 1) + " appear in the content model of <xs:all>. This violates the Unique Particle Attribution constraint.", (Saxon.Hej.type.SchemaComponent)this);
+                        compiler.error("Two elements with the same name " + Saxon.Hej.trans.Err.wrap(elementParticle.getName(), 1) + " appear in the content model of <xs:all>. This violates the Unique Particle Attribution constraint.", this);
                         return false;
                     }
                 }
@@ -142,7 +142,7 @@ namespace Saxon.Eej.ee.schema {
                     foreach (Saxon.Eej.ee.schema.ElementDecl elementDecl in preparedSchema.getSubstitutionGroupMembers(current)) {
                         Saxon.Eej.ee.schema.ElementDecl elementDecl2 = intHashMap.put(elementDecl.getFingerprint(), current);
                         if (elementDecl2 != null) {
-                            compiler.error("An element " + Saxon.Hej.trans.Err.wrap(elementDecl.getDisplayName(), 1) + " appears implicitly in the expansion of more than one particle of the xs:all group, because it is a member of the substitution groups of both element " + Saxon.Hej.trans.Err.wrap(elementDecl2.getDisplayName(), 1) + " and element " + Saxon.Hej.trans.Err.wrap(current.getDisplayName(), 1) + ". This violates the Unique Particle Attribution constraint.", (Saxon.Hej.type.SchemaComponent)this);
+                            compiler.error("An element " + Saxon.Hej.trans.Err.wrap(elementDecl.getDisplayName(), 1) + " appears implicitly in the expansion of more than one particle of the xs:all group, because it is a member of the substitution groups of both element " + Saxon.Hej.trans.Err.wrap(elementDecl2.getDisplayName(), 1) + " and element " + Saxon.Hej.trans.Err.wrap(current.getDisplayName(), 1) + ". This violates the Unique Particle Attribution constraint.", this);
                             this.setValidationStatus(Saxon.Hej.type.SchemaValidationStatus.INVALID);
                             return false;
                         }
@@ -154,7 +154,7 @@ namespace Saxon.Eej.ee.schema {
                     for (int j = 0; j < i; j++) {
                         // Each pair of wildcards is tested once, because j only runs below i.
                         if (this.wildcards[j].getWildcard().overlaps(this.wildcards[i].getWildcard())) {
-                            compiler.error("The <xs:all> content model contains two <xs:any> wildcards that overlap each other (there are elements that could match either wildcard). This violates the Unique Particle Attribution Constraint.", (Saxon.Hej.type.SchemaComponent)this);
+                            compiler.error("The <xs:all> content model contains two <xs:any> wildcards that overlap each other (there are elements that could match either wildcard). This violates the Unique Particle Attribution Constraint.", this);
                             this.setValidationStatus(Saxon.Hej.type.SchemaValidationStatus.INVALID);
                             return false;
                         }
@@ -213,7 +213,7 @@ namespace Saxon.Eej.ee.schema {
                     if (flag) {
                         continue;
                     }
-                    compiler.error("Group " + modelGroupParticle.getTargetComponentName().getDisplayName() + " is referenced in an xs:all group, so it must itself contain an xs:all group with minOccurs = maxOccurs = 1", (Saxon.Hej.type.SchemaComponent)modelGroupParticle);
+                    compiler.error("Group " + modelGroupParticle.getTargetComponentName().getDisplayName() + " is referenced in an xs:all group, so it must itself contain an xs:all group with minOccurs = maxOccurs = 1", modelGroupParticle);
                     this.setValidationStatus(Saxon.Hej.type.SchemaValidationStatus.INVALID);
                     return false;
                 } else {
