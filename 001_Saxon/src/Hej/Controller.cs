@@ -209,6 +209,11 @@ namespace Saxon.Hej
             traceListener = listener;
         }
 
+        /// <summary>Tell the trace listener, if there is one, that a run starts; closeTraceEpisode tells it the run has finished.</summary>
+        public void openTraceEpisode() => traceListener?.open(this);
+
+        public void closeTraceEpisode() => traceListener?.close();
+
         /// <summary>True if the execution is traced: a trace listener is set.</summary>
         public bool isTracing() => traceListener != null;
 

@@ -8,6 +8,12 @@ namespace Saxon.Hej.lib
     /// <summary>Receives the events of a traced execution: the start and end of each traced construct, and of each item processed.</summary>
     public interface TraceListener
     {
+        /// <summary>An execution (a run of a query or transformation) starts; a listener that needs no notice ignores it.</summary>
+        void open(Controller controller) { }
+
+        /// <summary>The execution has finished.</summary>
+        void close() { }
+
         /// <summary>Evaluation of the construct starts; the properties describe it further (such as a trace label and value).</summary>
         void enter(Traceable info, IDictionary<string, object> properties, XPathContext context);
 
