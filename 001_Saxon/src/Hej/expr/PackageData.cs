@@ -10,6 +10,8 @@ namespace Saxon.Hej.expr
         private int hostLanguageVersion = 30;
         private accum.AccumulatorRegistry accumulatorRegistry;
         private trans.KeyManager keyManager;
+        private trans.TypeAliasManager typeAliasManager;
+        private readonly System.Collections.Generic.List<instruct.GlobalVariable> globalVariables = new System.Collections.Generic.List<instruct.GlobalVariable>();
 
         public PackageData(Configuration config)
         {
@@ -67,6 +69,17 @@ namespace Saxon.Hej.expr
 
         /// <summary>The schema imported in the given role ("" for the default one), or null if none is.</summary>
         public type.Schema getImportedSchema(string role) => importedSchemas.TryGetValue(role, out type.Schema s) ? s : null;
+
+        /// <summary>The global variables (and parameters) of the package, in order of declaration.</summary>
+        public System.Collections.Generic.List<instruct.GlobalVariable> getGlobalVariableList() => globalVariables;
+
+        public virtual void addGlobalVariable(instruct.GlobalVariable variable)
+        {
+            globalVariables.Add(variable);
+        }
+
+        /// <summary>The item-type aliases declared in the package.</summary>
+        public trans.TypeAliasManager obtainTypeAliasManager() => typeAliasManager ??= new trans.TypeAliasManager();
 
         public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
         {
