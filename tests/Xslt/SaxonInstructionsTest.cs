@@ -2,7 +2,9 @@ using System.Linq;
 using Saxon.Eej.xsltextn.instruct;
 using Saxon.Eej.xsltextn.style;
 using Saxon.Hej.expr;
+using Saxon.Hej.@event;
 using Saxon.Hej.expr.instruct;
+using Saxon.Hej.tree.iter;
 using Saxon.Hej.om;
 using Saxon.Hej.sxpath;
 using Saxon.Hej.trans;
@@ -23,11 +25,18 @@ namespace Saxon.Tests.Xslt
                 "<dtd:element name='p' content='(#PCDATA)'/><dtd:attlist element='p'><dtd:attribute name='id' type='ID' value='#IMPLIED'/></dtd:attlist>" +
                 "<dtd:entity name='e'>say \"hi\"</dtd:entity><dtd:entity name='g' system='g.gif' notation='gif'/><dtd:notation name='gif' public='-//G'/>" +
                 "</dtd:doctype>");
-            Expression doctype = new ValueOf(new SaxonDoctype.Declaration(X("/*")), true, false);
             Assert.Equal("<!DOCTYPE html PUBLIC \"-//P\" \"s.dtd\" [\n<!ELEMENT p (#PCDATA)>\n<!ATTLIST p\n  id ID #IMPLIED>\n" +
                 "<!ENTITY e 'say \"hi\"'>\n<!ENTITY g SYSTEM \"g.gif\" NDATA gif>\n<!NOTATION gif PUBLIC \"-//G\">\n]>\n<x/>",
-                RunBody(new Block(new[] { doctype, Element("x") }), dtd));
-            Assert.ThrowsAny<XPathException>(() => RunBody(new ValueOf(new SaxonDoctype.Declaration(X("/*/*[1]")), true, false), dtd));
+                Transform((c, r) => new Block(new Expression[] { new ValueOf(new SaxonDoctype.Declaration(X("/*")), true, false),
+                    new FixedElement(new NoNamespaceName("x"), null, true, Literal.makeEmptySequence()) }).process(new ComplexContentOutputter(r), Focus(c, dtd))));
+            Assert.ThrowsAny<XPathException>(() => new SaxonDoctype.Declaration(X("/*/*[1]")).evaluateItem(Focus(new XsltController(Config, new Executable(Config)), dtd)));
+        }
+
+        private static XPathContext Focus(XsltController c, Item item)
+        {
+            XPathContextMajor context = c.newXPathContext();
+            context.setCurrentIterator(new ManualIterator(item));
+            return context;
         }
 
         [Fact]

@@ -22,6 +22,7 @@ namespace Saxon.Hej.trans
         private bool assertionsEnabled;
         private Saxon.Hej.expr.parser.CodeInjector codeInjector;
         private Saxon.Hej.expr.parser.OptimizerOptions optimizerOptions;
+        private List<query.QueryLibrary> queryLibraries;
 
         public CompilerInfo(Configuration config)
         {
@@ -44,9 +45,19 @@ namespace Saxon.Hej.trans
             assertionsEnabled = info.assertionsEnabled;
             codeInjector = info.codeInjector;
             optimizerOptions = info.optimizerOptions;
+            preLoadedSchemata = new Dictionary<string, type.Schema>(info.preLoadedSchemata);
+            queryLibraries = info.queryLibraries;
         }
 
         public Configuration getConfiguration() => config;
+
+        /// <summary>Separately compiled query library modules that saxon:import-query may use, or null if there are none.</summary>
+        public IEnumerable<query.QueryLibrary> getQueryLibraries() => queryLibraries;
+
+        public void addQueryLibrary(query.QueryLibrary library)
+        {
+            (queryLibraries ??= new List<query.QueryLibrary>()).Add(library);
+        }
 
         /// <summary>Where static errors and warnings go; by default a reporter made by the configuration.</summary>
         public ErrorReporter getErrorReporter() => errorReporter ??= config.makeErrorReporter();
@@ -140,16 +151,22 @@ namespace Saxon.Hej.trans
         }
 
         private readonly packages.PackageLibrary packageLibrary = new packages.PackageLibrary();
-        private type.Schema preloadedSchema;
+        private readonly Dictionary<string, type.Schema> preLoadedSchemata = new Dictionary<string, type.Schema>();
 
         /// <summary>The library packages that xsl:use-package declarations may name.</summary>
         public packages.PackageLibrary getPackageLibrary() => packageLibrary;
 
-        /// <summary>Make the components of a schema available to a schema-aware compilation: a licensed feature.</summary>
-        public void preLoadSchema(string targetNamespace, type.Schema schema)
+        /// <summary>Make the components of a schema available to a schema-aware compilation, for a schema role ("" by default): a licensed feature.</summary>
+        public void preLoadSchema(string role, type.Schema schema)
         {
             config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "schema-aware XSLT", -1);
-            preloadedSchema = schema;
+            preLoadedSchemata[role] = schema;
         }
+
+        /// <summary>The schema pre-loaded for a role, or null.</summary>
+        public type.Schema getPreLoadedSchema(string role) => preLoadedSchemata.TryGetValue(role, out type.Schema s) ? s : null;
+
+        /// <summary>The pre-loaded schemas, by role.</summary>
+        public IDictionary<string, type.Schema> getPreLoadedSchemata() => preLoadedSchemata;
     }
 }

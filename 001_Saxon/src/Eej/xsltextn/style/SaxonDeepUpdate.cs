@@ -7,41 +7,41 @@ using Saxon.Hej.style;
 namespace Saxon.Eej.xsltextn.style
 {
     /// <summary>
-    /// saxon:deep-update root="R" select="S" action="A": the maps or arrays R with each item S selects (within R)
-    /// replaced by the value of A (with that item as context item).
+    /// saxon:deep-update: a copy of the map or array given by root in which each map or array that select
+    /// chooses within it is replaced by the value of action, evaluated with that map or array as context item.
     /// </summary>
     public class SaxonDeepUpdate : ExtensionInstruction
     {
-        private Expression root, select, action;
+        private Expression root;
+        private Expression select;
+        private Expression action;
 
         protected internal override void prepareAttributes()
         {
             foreach (AttributeInfo att in attributes())
             {
-                string local = att.getNodeName().hasURI(NamespaceUri.NULL) ? att.getNodeName().getLocalPart() : null;
-                switch (local)
+                NodeName name = att.getNodeName();
+                switch (name.hasURI(NamespaceUri.NULL) ? name.getLocalPart() : null)
                 {
                     case "root": root = makeExpression(att.getValue(), att); break;
                     case "select": select = makeExpression(att.getValue(), att); break;
                     case "action": action = makeExpression(att.getValue(), att); break;
-                    default: checkUnknownAttribute(att.getNodeName()); break;
+                    default: checkUnknownAttribute(name); break;
                 }
             }
-            foreach ((string name, Expression exp) in new[] { ("root", root), ("select", select), ("action", action) })
-            {
-                if (exp == null)
-                {
-                    reportAbsence(name);
-                }
-            }
+            if (root == null) reportAbsence("root");
+            if (select == null) reportAbsence("select");
+            if (action == null) reportAbsence("action");
         }
 
         public override void validate(ComponentDeclaration decl)
         {
             getConfiguration().checkLicensedFeature(
-                Configuration.LicenseFeature.PROFESSIONAL_EDITION, "saxon:deep-update", getPackageData().getLocalLicenseId());
+                Configuration.LicenseFeature.ENTERPRISE_XSLT, "saxon:deep-update", getPackageData().getLocalLicenseId());
             checkEmpty();
             root = typeCheck("root", root);
+            select = typeCheck("select", select);
+            action = typeCheck("action", action);
         }
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl) => new DeepUpdate(root, select, action);

@@ -76,15 +76,15 @@ namespace Saxon.Hej.tree.linked
             update(getNodeName(), getInfo().getType(), stringValue.ToString());
         }
 
+        public override void setTypeAnnotation(SchemaType type)
+        {
+            update(getNodeName(), (SimpleType)type, getInfo().getValue());
+        }
+
         public override void removeTypeAnnotation()
         {
             update(getNodeName(), BuiltInAtomicType.UNTYPED_ATOMIC, getInfo().getValue());
             element.removeTypeAnnotation();
-        }
-
-        public override void setTypeAnnotation(SchemaType type)
-        {
-            update(getNodeName(), (SimpleType)type, getInfo().getValue());
         }
 
         public override NodeImpl getNextSibling() => null;
