@@ -393,7 +393,26 @@ namespace Saxon.Hej
         }
 
         /// <summary>A new slot manager, for the local variables of an expression or function.</summary>
-        public virtual expr.SlotManager makeSlotManager() => new expr.SlotManager();
+        public virtual expr.SlotManager makeSlotManager() => debugger == null ? new expr.SlotManager() : debugger.makeSlotManager();
+
+        private expr.instruct.Debugger debugger;
+
+        /// <summary>The debugger attached to the configuration, which then supplies the slot managers; null if none.</summary>
+        public expr.instruct.Debugger getDebugger() => debugger;
+
+        public void setDebugger(expr.instruct.Debugger debugger)
+        {
+            this.debugger = debugger;
+        }
+
+        /// <summary>The schema of the built-in types only; an edition that validates puts its own in place.</summary>
+        protected internal type.Schema minimalSchema = new type.MinimalSchema();
+
+        /// <summary>The schema holding no user-defined components.</summary>
+        public type.Schema emptySchema() => minimalSchema;
+
+        /// <summary>A loader for packages exported from this edition.</summary>
+        public virtual trans.PackageLoaderHE makePackageLoader() => new trans.PackageLoaderHE(this);
 
 
         /// <summary>Share the licence state of another configuration; there is none to share here.</summary>

@@ -31,6 +31,14 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "axisStep";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("ax", AxisInfo.axisName[axis]);
+            @out.emitAttribute("nt", test == null ? "node()" : test.getItemType().toExportString());
+            @out.endElement();
+        }
+
         /// <summary>
         /// Checks the static context item: absent (XPDY0002) or known not to be a node (XPTY0020) is a
         /// static error, and a step that can select nothing from the known node kind is an empty sequence.

@@ -34,6 +34,14 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "CheckCardinality";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("card", requiredCardinality.ToString());
+            getBaseExpression().export(@out);
+            @out.endElement();
+        }
+
         protected internal override int computeCardinality()
         {
             int c = getBaseExpression().getCardinality() & requiredCardinality;

@@ -74,6 +74,23 @@ namespace Saxon.Hej.expr
             this.bindings = bindings;
         }
 
+        /// <summary>
+        /// Write the component in exported form: a co element with its number (given in the map on first export) and
+        /// visibility, holding its actor.
+        /// </summary>
+        public void export(trace.ExpressionPresenter presenter, IDictionary<Component, int> componentIdMap, IDictionary<style.StylesheetPackage, int> packageIdMap)
+        {
+            if (!componentIdMap.TryGetValue(this, out int id))
+            {
+                componentIdMap[this] = id = componentIdMap.Count;
+            }
+            presenter.startElement("co");
+            presenter.emitAttribute("id", id.ToString());
+            presenter.emitAttribute("vis", visibility.ToString().ToLowerInvariant());
+            actor.export(presenter);
+            presenter.endElement();
+        }
+
         public override string ToString() => actor.getSymbolicName().ToString();
     }
 }

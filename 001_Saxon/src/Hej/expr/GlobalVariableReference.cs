@@ -21,6 +21,8 @@ namespace Saxon.Hej.expr
 
         public int getBindingSlot() => bindingSlot;
 
+        public override string getExpressionName() => "gVarRef";
+
         public void setBindingSlot(int slot)
         {
             bindingSlot = slot;

@@ -28,6 +28,14 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "treatAs";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("as", requiredItemType.toExportString());
+            getBaseExpression().export(@out);
+            @out.endElement();
+        }
+
         public override ItemType getItemType() => requiredItemType;
 
         public override int getImplementationMethod() => EVALUATE_METHOD | ITERATE_METHOD;

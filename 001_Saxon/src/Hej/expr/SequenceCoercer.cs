@@ -34,6 +34,14 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "coerce";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("as", requiredType.toExportString());
+            getBaseExpression().export(@out);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "Coercer";
 
         public override ItemType getItemType() => requiredType.getPrimaryType();

@@ -61,6 +61,17 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "ufCall";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", getFunctionName());
+            foreach (Expression arg in getArguments())
+            {
+                arg.export(@out);
+            }
+            @out.endElement();
+        }
+
         public override ItemType getItemType() => function?.getResultType().getPrimaryType() ?? AnyItemType.INSTANCE;
 
         protected internal override int computeCardinality() => function?.getResultType().getCardinality() ?? StaticProperty.ALLOWS_ZERO_OR_MORE;

@@ -36,5 +36,19 @@ namespace Saxon.Hej.om
         }
 
         public ProxyReceiver makeStripper(Receiver next) => new Stripper(this, next);
+
+        /// <summary>Export each rule as a strip element: its name test, p="1" for a preserve rule, precedence and priority.</summary>
+        public void export(Saxon.Hej.trace.ExpressionPresenter presenter)
+        {
+            foreach (var r in rules)
+            {
+                presenter.startElement("strip");
+                presenter.emitAttribute("test", r.test.ToString());
+                presenter.emitAttribute("p", r.preserve ? "1" : "0");
+                presenter.emitAttribute("prec", r.precedence.ToString());
+                presenter.emitAttribute("prio", r.priority.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                presenter.endElement();
+            }
+        }
     }
 }

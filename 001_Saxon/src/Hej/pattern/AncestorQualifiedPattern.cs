@@ -78,5 +78,14 @@ namespace Saxon.Hej.pattern
 
         public override string toShortString() =>
             getUpperPattern().toShortString() + (upwardsAxis == AxisInfo.PARENT ? "/" : "//") + getBasePattern().toShortString();
-    }
+    
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement("p.withUpper", this);
+            @out.emitAttribute("axis", AxisInfo.axisName[upwardsAxis]);
+            getBasePattern().export(@out);
+            getUpperPattern().export(@out);
+            @out.endElement();
+        }
+}
 }

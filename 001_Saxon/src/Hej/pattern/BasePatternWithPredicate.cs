@@ -60,5 +60,13 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => getBasePattern().GetHashCode() ^ getPredicate().GetHashCode();
 
         public override string toShortString() => getBasePattern().toShortString() + "[" + getPredicate().toShortString() + "]";
-    }
+    
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement("p.withPredicate", this);
+            getBasePattern().export(@out);
+            getPredicate().export(@out);
+            @out.endElement();
+        }
+}
 }

@@ -63,5 +63,13 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => nodeTest.GetHashCode() ^ (position << 16);
 
         public override string toShortString() => nodeTest + "[" + position + "]";
-    }
+    
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement("p.simPos", this);
+            @out.emitAttribute("test", nodeTest.getItemType().toExportString());
+            @out.emitAttribute("pos", position.ToString());
+            @out.endElement();
+        }
+}
 }

@@ -35,5 +35,14 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => getOperatorName().GetHashCode() ^ getLHS().GetHashCode() ^ (getRHS().GetHashCode() << 1);
 
         public override string toShortString() => getLHS().toShortString() + " " + getOperatorName() + " " + getRHS().toShortString();
-    }
+    
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement("p.venn", this);
+            @out.emitAttribute("op", getOperatorName());
+            getLHS().export(@out);
+            getRHS().export(@out);
+            @out.endElement();
+        }
+}
 }

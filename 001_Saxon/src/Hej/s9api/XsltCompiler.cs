@@ -129,13 +129,19 @@ namespace Saxon.Hej.s9api
             }
         }
 
-        /// <summary>
-        /// Load a library package from an exported (SEF) file. Reading that form needs the package
-        /// loader, which this build does not have, so the request is refused.
-        /// </summary>
+        /// <summary>Load a library package from an exported (SEF) file, written by XsltPackage's save.</summary>
         public XsltPackage loadLibraryPackage(Uri location)
         {
-            throw new SaxonApiException("Cannot load the exported package " + location + ": no package loader is available");
+            try
+            {
+                Compilation compilation = new Compilation(processor.getUnderlyingConfiguration(), compilerInfo);
+                processor.getUnderlyingConfiguration().makePackageLoader().loadPackage(new Saxon.Ejavax.xml.transform.stream.StreamSource(location.ToString()), compilation.getPackageData());
+                return new XsltPackage(processor, compilation);
+            }
+            catch (XPathException e)
+            {
+                throw new SaxonApiException(e);
+            }
         }
     }
 }

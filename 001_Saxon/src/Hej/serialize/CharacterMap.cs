@@ -48,6 +48,22 @@ namespace Saxon.Hej.serialize
 
         public StructuredQName getName() => name;
 
+        /// <summary>Export as a charMap element with an m element (character code, replacement string) for each mapping.</summary>
+        public void export(trace.ExpressionPresenter presenter)
+        {
+            presenter.startElement("charMap");
+            presenter.emitAttribute("name", name);
+            for (z.IntIterator it = charMap.keyIterator(); it.hasNext();)
+            {
+                int c = it.next();
+                presenter.startElement("m");
+                presenter.emitAttribute("c", c.ToString());
+                presenter.emitAttribute("s", charMap.get(c));
+                presenter.endElement();
+            }
+            presenter.endElement();
+        }
+
         /// <summary>
         /// Replaces the mapped characters of a string. With insertNulls, each replacement is
         /// enclosed in zero characters, which tell the emitter not to escape it.

@@ -111,6 +111,7 @@ namespace Saxon.Hej.style
             pss.setFunctionLibrary(functionLibrary);
             pss.setPrimarySerializationProperties(defaultOutputProperties);
             pss.setSchemaAware(isSchemaAware());
+            pss.setCreatesSecondaryResult(createsSecondaryResultDocuments);
             foreach (GlobalVariable v in getGlobalVariableList())
             {
                 if (v is GlobalParam p && !p.isStaticParam())
@@ -118,6 +119,14 @@ namespace Saxon.Hej.style
                     pss.registerGlobalParameter(p);
                 }
             }
+        }
+
+        private bool createsSecondaryResultDocuments;
+
+        /// <summary>Note that the package contains xsl:result-document.</summary>
+        public void setCreatesSecondaryResultDocuments(bool creates)
+        {
+            createsSecondaryResultDocuments = creates;
         }
 
         private string packageName;
@@ -138,24 +147,67 @@ namespace Saxon.Hej.style
             packageVersion = version;
         }
 
-        /// <summary>Write the package in exported form: its name and version, then each component with its compiled body.</summary>
+        /// <summary>
+        /// Write the package in exported form, then close the presenter: a package element (name, versions, default
+        /// mode) holding its components (each a co element), modes with their template rules, keys, output
+        /// definitions, character maps, whitespace stripping rules and decimal formats.
+        /// </summary>
         public virtual void export(trace.ExpressionPresenter presenter)
         {
+            presenter.setDefaultNamespace(NamespaceUri.SAXON_XSLT_EXPORT);
+            trace.ExpressionPresenter.ExportOptions options = presenter.getOptions();
+            options.componentMap = new Dictionary<Component, int>();
+            options.packageMap = new Dictionary<StylesheetPackage, int> { [this] = 0 };
             presenter.startElement("package");
-            if (packageName != null)
+            presenter.emitAttribute("id", "0");
+            presenter.emitAttribute("name", packageName);
+            presenter.emitAttribute("packageVersion", packageVersion?.ToString());
+            presenter.emitAttribute("version", getHostLanguageVersion().ToString());
+            presenter.emitAttribute("defaultMode", defaultMode);
+            presenter.emitAttribute("stripType", stripsTypeAnnotations ? "1" : null);
+            List<Component> components = new List<Component>(componentIndex.Values);
+            components.Add(ruleManager.getUnnamedMode().getDeclaringComponent());
+            foreach (Mode m in ruleManager.getAllNamedModes())
             {
-                presenter.emitAttribute("name", packageName);
+                components.Add(m.getDeclaringComponent());
             }
-            if (packageVersion != null)
+            foreach (Component c in components)
             {
-                presenter.emitAttribute("packageVersion", packageVersion.ToString());
+                c.export(presenter, options.componentMap, options.packageMap);
             }
-            foreach (Component c in componentIndex.Values)
+            getKeyManager().exportKeys(presenter, options.componentMap);
+            foreach (expr.accum.Accumulator acc in getAccumulatorRegistry().getAllAccumulators())
             {
-                presenter.startElement("co");
-                presenter.emitAttribute("id", c.getActor().getSymbolicName().ToString());
-                presenter.emitAttribute("vis", c.getVisibility().ToString().ToLowerInvariant());
-                c.getActor().getBody()?.export(presenter);
+                acc.export(presenter, options.componentMap);
+            }
+            exportOutput(presenter, null, defaultOutputProperties);
+            foreach (KeyValuePair<StructuredQName, Properties> e in namedOutputProperties)
+            {
+                exportOutput(presenter, e.Key, e.Value);
+            }
+            foreach (serialize.CharacterMap map in characterMapIndex)
+            {
+                map.export(presenter);
+            }
+            stripperRules?.export(presenter);
+            decimalFormatManager.getDefaultDecimalFormat().export(null, presenter);
+            foreach (StructuredQName name in decimalFormatManager.getDecimalFormatNames())
+            {
+                decimalFormatManager.getNamedDecimalFormat(name).export(name, presenter);
+            }
+            presenter.endElement();
+            presenter.close();
+        }
+
+        private static void exportOutput(trace.ExpressionPresenter presenter, StructuredQName name, Properties properties)
+        {
+            presenter.startElement("output");
+            presenter.emitAttribute("name", name);
+            foreach (string p in properties.stringPropertyNames())
+            {
+                presenter.startElement("property");
+                presenter.emitAttribute("name", p);
+                presenter.emitAttribute("value", properties.getProperty(p));
                 presenter.endElement();
             }
             presenter.endElement();

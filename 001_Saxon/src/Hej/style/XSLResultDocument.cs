@@ -67,6 +67,7 @@ namespace Saxon.Hej.style
                 props.putAll(defined);
             }
             props.putAll(localProperties);
+            getPackageData().setCreatesSecondaryResultDocuments(true);
             return new ResultDocument(href ?? new StringLiteral(""), compileSequenceConstructor(exec, decl, false),
                 new SerializationProperties(props, getPackageData().getCharacterMapIndex()));
         }

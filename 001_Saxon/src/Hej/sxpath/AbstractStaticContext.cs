@@ -18,7 +18,7 @@ namespace Saxon.Hej.sxpath
         public delegate void WarningHandler(string message, string errorCode, Location locator);
 
         private readonly Configuration config;
-        private readonly PackageData packageData;
+        private PackageData packageData;
         private string baseURI;
         private string defaultCollationName = NamespaceConstant.CODEPOINT_COLLATION_URI;
         private NamespaceUri defaultFunctionNamespace = NamespaceUri.FN;
@@ -39,6 +39,12 @@ namespace Saxon.Hej.sxpath
         public Configuration getConfiguration() => config;
 
         public PackageData getPackageData() => packageData;
+
+        /// <summary>Make the code compiled in this context part of the given package (whose keys, decimal formats, ... it uses).</summary>
+        public void setPackageData(PackageData packageData)
+        {
+            this.packageData = packageData;
+        }
 
         /// <summary>Whether the expressions may use schema types: a property of the package.</summary>
         public void setSchemaAware(bool aware)

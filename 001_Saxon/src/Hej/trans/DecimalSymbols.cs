@@ -34,6 +34,21 @@ namespace Saxon.Hej.trans
         public string getInfinity() => infinity;
         public string getNaN() => nan;
 
+        private static readonly string[] symbolNames = { "decimal-separator", "grouping-separator", "digit", "minus-sign", "percent",
+            "per-mille", "zero-digit", "exponent-separator", "pattern-separator", "infinity", "NaN" };
+
+        /// <summary>Export as a decimalFormat element (named, unless it is the default one) with each property as an attribute.</summary>
+        public void export(om.StructuredQName name, trace.ExpressionPresenter presenter)
+        {
+            presenter.startElement("decimalFormat");
+            presenter.emitAttribute("name", name);
+            foreach (string symbol in symbolNames)
+            {
+                presenter.emitAttribute(symbol, getSymbol(symbol));
+            }
+            presenter.endElement();
+        }
+
         /// <summary>The value of a property, by the name of its xsl:decimal-format attribute.</summary>
         public string getSymbol(string name) => name switch
         {

@@ -35,6 +35,25 @@ namespace Saxon.Hej.trans
         }
 
         /// <summary>The key of the given name, or null.</summary>
+        /// <summary>Export each key definition: a key element (name, collation, flags c composite, r range) holding its match pattern and use expression.</summary>
+        public void exportKeys(trace.ExpressionPresenter presenter, IDictionary<Component, int> componentIdMap)
+        {
+            foreach (KeyDefinitionSet set in keySets.Values)
+            {
+                foreach (KeyDefinition k in set.getKeyDefinitions())
+                {
+                    presenter.startElement("key");
+                    presenter.emitAttribute("name", set.getKeyName());
+                    presenter.emitAttribute("coll", k.getCollationName());
+                    presenter.emitAttribute("slots", k.getStackFrameMap().getNumberOfVariables().ToString());
+                    presenter.emitAttribute("flags", (k.isComposite() ? "c" : "") + (k.isRangeKey() ? "r" : "") + (set.isReusable() ? "u" : ""));
+                    k.getMatch().export(presenter);
+                    k.getUse().export(presenter);
+                    presenter.endElement();
+                }
+            }
+        }
+
         public KeyDefinitionSet getKeyDefinitionSet(StructuredQName keyName) => keySets.TryGetValue(keyName, out KeyDefinitionSet s) ? s : null;
 
         /// <summary>A reusable key with a single declaration with the same pattern, use expression and collation, or null.</summary>

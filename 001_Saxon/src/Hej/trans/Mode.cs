@@ -160,7 +160,7 @@ namespace Saxon.Hej.trans
             }
         }
 
-        public void export(ExpressionPresenter presenter)
+        public override void export(ExpressionPresenter presenter)
         {
             presenter.startElement("mode");
             if (!isUnnamedMode())

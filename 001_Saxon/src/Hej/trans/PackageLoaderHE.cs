@@ -5,10 +5,11 @@ namespace Saxon.Hej.trans
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.accum;
     using Saxon.Hej.expr.instruct;
-    using Saxon.Hej.expr.parser;
     using Saxon.Hej.expr.sort;
     using Saxon.Hej.functions;
+    using Saxon.Hej.expr.parser;
     using Saxon.Hej.om;
+    using Saxon.Hej.pattern;
     using Saxon.Hej.style;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
@@ -38,6 +39,537 @@ namespace Saxon.Hej.trans
         public PackageLoaderHE(Configuration config)
         {
             this.config = config;
+            env = new sxpath.IndependentContext(config);
+            env.declareNamespace("xs", NamespaceUri.SCHEMA);
+            env.declareNamespace("fn", NamespaceUri.FN);
+        }
+
+        // The static context of the code read, the local variables in scope while reading it, and the actors of the
+        // package (made before any body is read, so that references to them can be bound as they are read).
+        private readonly sxpath.IndependentContext env;
+        private readonly List<LocalBinding> localBindings = new List<LocalBinding>();
+        private readonly Dictionary<SymbolicName, Actor> actors = new Dictionary<SymbolicName, Actor>();
+        private FunctionLibraryList functionLibrary;
+
+        /// <summary>Read a package exported by StylesheetPackage.export into the (new, empty) package given.</summary>
+        public void loadPackage(Ejavax.xml.transform.Source source, StylesheetPackage pack)
+        {
+            tree.tiny.TinyBuilder builder = new tree.tiny.TinyBuilder(config.makePipelineConfiguration());
+            @event.Sender.send(source, builder, null);
+            NodeInfo packageElement = null;
+            foreach (NodeInfo e in childElements(builder.getCurrentRoot()))
+            {
+                packageElement = e;
+            }
+            if (packageElement == null || packageElement.getLocalPart() != "package")
+            {
+                throw new XPathException("The exported package has no package element", "SXPK0002");
+            }
+            loadPackageElement(packageElement, pack);
+        }
+
+        private void loadPackageElement(NodeInfo element, StylesheetPackage pack)
+        {
+            readSchemaNamespaces(element);
+            packStack.Push(pack);
+            topLevelPackage ??= pack;
+            env.setPackageData(pack);
+            pack.setPackageName(element.getAttributeValue(NamespaceUri.NULL, "name"));
+            string packageVersion = element.getAttributeValue(NamespaceUri.NULL, "packageVersion");
+            pack.setPackageVersion(packageVersion == null ? null : new packages.PackageVersion(packageVersion));
+            int version = getIntegerAttribute(element, "version");
+            pack.setHostLanguage(Saxon.Api.HostLanguage.XSLT, version);
+            pack.setDefaultMode(getQNameAttribute(element, "defaultMode"));
+            pack.setStripsTypeAnnotations(element.getAttributeValue(NamespaceUri.NULL, "stripType") == "1");
+            functionLibrary = config.makeStandardFunctionLibrary(version >= 40 ? 40 : 31);
+            functionLibrary.addFunctionLibrary(config.getXSLTFunctionSet(version));
+            addVendorFunctionLibrary(functionLibrary, config);
+            ExecutableFunctionLibrary userFunctions = new ExecutableFunctionLibrary(config);
+            functionLibrary.addFunctionLibrary(userFunctions);
+            List<(NodeInfo actorElement, Actor actor)> bodies = new List<(NodeInfo, Actor)>();
+            foreach (NodeInfo co in childElements(element))
+            {
+                if (co.getLocalPart() != "co")
+                {
+                    continue;
+                }
+                NodeInfo a = getFirstChildElement(co);
+                Actor actor = makeActor(a, pack);
+                Visibility vis = Enum.Parse<Visibility>(co.getAttributeValue(NamespaceUri.NULL, "vis"), true);
+                Component c = actor.getDeclaringComponent() ?? actor.makeDeclaringComponent(vis, pack);
+                c.setVisibility(vis, VisibilityProvenance.EXPLICIT);
+                actor.setPackageData(pack);
+                actors[actor.getSymbolicName()] = actor;
+                if (actor is GlobalVariable gv)
+                {
+                    pack.addGlobalVariable(gv);
+                }
+                else if (!(actor is Mode))
+                {
+                    pack.addComponent(c);
+                }
+                if (actor is UserFunction uf)
+                {
+                    userFunctions.addFunction(uf);
+                }
+                bodies.Add((a, actor));
+            }
+            foreach ((NodeInfo a, Actor actor) in bodies)
+            {
+                readActor(a, actor);
+            }
+            foreach (NodeInfo e in childElements(element))
+            {
+                readPackagePart(e, pack);
+            }
+            runCompletionActions();
+            pack.getRuleManager().completeModes();
+            pack.setFunctionLibrary(functionLibrary);
+            packStack.Pop();
+        }
+
+        private static NodeInfo getFirstChildElement(NodeInfo element)
+        {
+            foreach (NodeInfo e in childElements(element))
+            {
+                return e;
+            }
+            return null;
+        }
+
+        /// <summary>The (empty) actor an exported actor element stands for.</summary>
+        private Actor makeActor(NodeInfo a, StylesheetPackage pack)
+        {
+            StructuredQName name = getQNameAttribute(a, "name");
+            switch (a.getLocalPart())
+            {
+                case "template":
+                    return new NamedTemplate(name);
+                case "function":
+                    UserFunction f = makeFunction(a.getAttributeValue(NamespaceUri.NULL, "flags") ?? "");
+                    f.setFunctionName(name);
+                    List<UserFunctionParameter> parameters = new List<UserFunctionParameter>();
+                    foreach (NodeInfo arg in childElements(a))
+                    {
+                        if (arg.getLocalPart() == "arg")
+                        {
+                            UserFunctionParameter p = new UserFunctionParameter();
+                            p.setVariableQName(getQNameAttribute(arg, "name"));
+                            p.setRequiredType(getSequenceTypeAttribute(arg, "as"));
+                            p.setSlotNumber(parameters.Count);
+                            parameters.Add(p);
+                        }
+                    }
+                    f.setParameterDefinitions(parameters.ToArray());
+                    f.setResultType(getSequenceTypeAttribute(a, "as"));
+                    return f;
+                case "globalVariable":
+                case "globalParam":
+                    GlobalVariable v = a.getLocalPart() == "globalParam" ? new GlobalParam() : new GlobalVariable();
+                    v.setVariableQName(name);
+                    v.setRequiredType(getSequenceTypeAttribute(a, "as"));
+                    if (v is GlobalParam gp)
+                    {
+                        string flags = a.getAttributeValue(NamespaceUri.NULL, "flags") ?? "";
+                        gp.setRequiredParam(flags.Contains('r'));
+                        gp.setStatic(flags.Contains('s'));
+                    }
+                    return v;
+                case "mode":
+                    return pack.getRuleManager().obtainMode(name, true).getActor();
+                default:
+                    throw new XPathException("Unknown component " + Err.wrap(a.getLocalPart()) + " in exported package", "SXPK0002");
+            }
+        }
+
+        /// <summary>Read the body of an actor (or a mode's template rules), with the actor's stack frame.</summary>
+        private void readActor(NodeInfo a, Actor actor)
+        {
+            localBindings.Clear();
+            if (actor is UserFunction uf)
+            {
+                localBindings.AddRange(uf.getParameterDefinitions());
+            }
+            if (actor is SimpleMode mode)
+            {
+                foreach (NodeInfo r in childElements(a))
+                {
+                    localBindings.Clear();
+                    TemplateRule tr = config.makeTemplateRule();
+                    Pattern p = (Pattern)getExpressionWithRole(r, "match");
+                    NodeInfo t = getSecondChildElement(r);
+                    tr.setMatchPattern(p);
+                    tr.setMode(mode);
+                    tr.setStackFrameMap(new SlotManager(getIntegerAttribute(t, "slots")));
+                    tr.setBody(readBody(t));
+                    mode.addRule(p, tr, getIntegerAttribute(r, "prec"), getIntegerAttribute(r, "minPrec"),
+                        double.Parse(r.getAttributeValue(NamespaceUri.NULL, "prio"), global::System.Globalization.CultureInfo.InvariantCulture),
+                        getIntegerAttribute(r, "seq"), Math.Max(0, getIntegerAttribute(r, "part")));
+                }
+                return;
+            }
+            actor.setStackFrameMap(new SlotManager(getIntegerAttribute(a, "slots")));
+            Expression body = readBody(a);
+            if (actor is NamedTemplate nt)
+            {
+                nt.setRequiredType(getSequenceTypeAttribute(a, "as"));
+            }
+            if (actor is GlobalVariable gv)
+            {
+                gv.init(body, gv.getVariableQName());
+            }
+            actor.setBody(body);
+        }
+
+        private NodeInfo getSecondChildElement(NodeInfo element)
+        {
+            int n = 0;
+            foreach (NodeInfo e in childElements(element))
+            {
+                if (n++ == 1)
+                {
+                    return e;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The expression of the last child element (the body, after any arg elements), with the static context of loaded code.</summary>
+        private Expression readBody(NodeInfo actorElement)
+        {
+            NodeInfo last = null;
+            foreach (NodeInfo e in childElements(actorElement))
+            {
+                if (e.getLocalPart() != "arg")
+                {
+                    last = e;
+                }
+            }
+            if (last == null)
+            {
+                return null;
+            }
+            Expression body = loadExpression(last);
+            ExpressionTool.setDeepRetainedStaticContext(body, new RetainedStaticContext(env));
+            return body;
+        }
+
+        /// <summary>Read the parts of a package element that are not components: keys, outputs, character maps, whitespace rules, decimal formats.</summary>
+        private void readPackagePart(NodeInfo e, StylesheetPackage pack)
+        {
+            switch (e.getLocalPart())
+            {
+                case "co":
+                    break;
+                case "key":
+                    localBindings.Clear();
+                    Pattern match = (Pattern)getFirstChildExpression(e);
+                    Expression use = getSecondChildExpression(e);
+                    ExpressionTool.setDeepRetainedStaticContext(match, new RetainedStaticContext(env));
+                    ExpressionTool.setDeepRetainedStaticContext(use, new RetainedStaticContext(env));
+                    StructuredQName keyName = getQNameAttribute(e, "name");
+                    string coll = e.getAttributeValue(NamespaceUri.NULL, "coll");
+                    KeyDefinition kd = new KeyDefinition(new SymbolicName(StandardNames.XSL_KEY, keyName), match, use, coll, config.getCollation(coll));
+                    string flags = e.getAttributeValue(NamespaceUri.NULL, "flags") ?? "";
+                    kd.setComposite(flags.Contains('c'));
+                    kd.setRangeKey(flags.Contains('r'));
+                    kd.setPackageData(pack);
+                    kd.setStackFrameMap(new SlotManager(getIntegerAttribute(e, "slots")));
+                    pack.getKeyManager().addKeyDefinition(keyName, kd, flags.Contains('u'), config);
+                    break;
+                case "output":
+                    Saxon.Ejava.util.Properties props = pack.obtainNamedOutputProperties(getQNameAttribute(e, "name"));
+                    foreach (NodeInfo p in childElements(e))
+                    {
+                        props.setProperty(p.getAttributeValue(NamespaceUri.NULL, "name"), p.getAttributeValue(NamespaceUri.NULL, "value"));
+                    }
+                    break;
+                case "charMap":
+                    z.IntHashMap<string> map = new z.IntHashMap<string>();
+                    foreach (NodeInfo m in childElements(e))
+                    {
+                        map.put(getIntegerAttribute(m, "c"), m.getAttributeValue(NamespaceUri.NULL, "s"));
+                    }
+                    StructuredQName mapName = getQNameAttribute(e, "name");
+                    pack.getCharacterMapIndex().putCharacterMap(mapName, new serialize.CharacterMap(mapName, map));
+                    break;
+                case "strip":
+                    pack.addStripperRule(makeQNameTest(e.getAttributeValue(NamespaceUri.NULL, "test")), e.getAttributeValue(NamespaceUri.NULL, "p") == "1",
+                        getIntegerAttribute(e, "prec"), double.Parse(e.getAttributeValue(NamespaceUri.NULL, "prio"), global::System.Globalization.CultureInfo.InvariantCulture));
+                    break;
+                case "decimalFormat":
+                    StructuredQName dfName = getQNameAttribute(e, "name");
+                    DecimalSymbols symbols = dfName == null ? pack.getDecimalFormatManager().getDefaultDecimalFormat()
+                        : pack.getDecimalFormatManager().obtainNamedDecimalFormat(dfName);
+                    foreach (AttributeInfo att in e.attributes())
+                    {
+                        if (att.getNodeName().getLocalPart() != "name")
+                        {
+                            symbols.setSymbol(att.getNodeName().getLocalPart(), att.getValue(), 0);
+                        }
+                    }
+                    break;
+                default:
+                    throw new XPathException("Unknown element " + Err.wrap(e.getLocalPart()) + " in exported package", "SXPK0002");
+            }
+        }
+
+        /// <summary>The name test written (as *, *:local, Q{uri}*, Q{uri}local or local) in a whitespace rule.</summary>
+        private pattern.qname.QNameTest makeQNameTest(string test)
+        {
+            if (test == "*")
+            {
+                return pattern.qname.AnyQNameTest.getInstance();
+            }
+            if (test.StartsWith("*:"))
+            {
+                return new pattern.qname.LocalQNameTest(test.Substring(2));
+            }
+            if (test.StartsWith("Q{") && test.EndsWith("}*"))
+            {
+                return new pattern.qname.NamespaceQNameTest(NamespaceUri.of(test.Substring(2, test.Length - 4)));
+            }
+            return new pattern.qname.SpecificQNameTest(StructuredQName.fromEQName40(test), config.getNamePool());
+        }
+
+        /// <summary>The sequence type written in an attribute (in exported form); item()* if the attribute is absent.</summary>
+        public SequenceType getSequenceTypeAttribute(NodeInfo element, string name)
+        {
+            string value = element.getAttributeValue(NamespaceUri.NULL, name);
+            return value == null ? SequenceType.ANY_SEQUENCE : config.newExpressionParser("XP", false, env).parseSequenceType(value, env);
+        }
+
+        /// <summary>The node test written as an item type in an attribute.</summary>
+        public pattern.nodetest.NodeTest getNodeTestAttribute(NodeInfo element, string name) =>
+            (pattern.nodetest.NodeTest)getSequenceTypeAttribute(element, name).getPrimaryType();
+
+        /// <summary>The local variable of this name innermost in scope where the code being read is.</summary>
+        public LocalBinding getLocalBinding(StructuredQName name) =>
+            localBindings.FindLast(b => b.getVariableQName().Equals(name)) ?? throw new XPathException("Unbound local variable $" + name.getEQName() + " in exported package", "SXPK0002");
+
+        /// <summary>The expression of the nth child element of an assignation, read with its variable in scope (for the action).</summary>
+        private Expression readAssignation(Assignation a, NodeInfo element)
+        {
+            a.setVariableQName(getQNameAttribute(element, "var"));
+            a.setSlotNumber(getIntegerAttribute(element, "slot"));
+            a.setRequiredType(SequenceType.ANY_SEQUENCE);
+            a.setSequence(getFirstChildExpression(element));
+            localBindings.Add(a);
+            a.setAction(getSecondChildExpression(element));
+            localBindings.RemoveAt(localBindings.Count - 1);
+            return a;
+        }
+
+        /// <summary>The actor of the package with this symbolic name.</summary>
+        public Actor getActor(SymbolicName name) =>
+            actors.TryGetValue(name, out Actor a) ? a : throw new XPathException("No component " + name + " in exported package", "SXPK0002");
+
+        private List<Expression> childExpressions(NodeInfo element)
+        {
+            List<Expression> list = new List<Expression>();
+            foreach (NodeInfo child in childElements(element))
+            {
+                if (child.getLocalPart() != "withParam")
+                {
+                    list.Add(loadExpression(child));
+                }
+            }
+            return list;
+        }
+
+        private (WithParam[] actual, WithParam[] tunnel) readParameters(Expression parent, NodeInfo element)
+        {
+            List<WithParam> actual = new List<WithParam>(), tunnel = new List<WithParam>();
+            foreach (NodeInfo child in childElements(element))
+            {
+                if (child.getLocalPart() == "withParam")
+                {
+                    string flags = child.getAttributeValue(NamespaceUri.NULL, "flags") ?? "";
+                    WithParam w = new WithParam(getQNameAttribute(child, "name"), getFirstChildExpression(child), flags.Contains('t'));
+                    w.setSlotNumber(getIntegerAttribute(child, "slot"));
+                    w.setRequiredType(getSequenceTypeAttribute(child, "as"));
+                    w.setTypeChecked(flags.Contains('c'));
+                    (flags.Contains('t') ? tunnel : actual).Add(w);
+                }
+            }
+            return (actual.ToArray(), tunnel.ToArray());
+        }
+
+        private static string flags(NodeInfo element) => element.getAttributeValue(NamespaceUri.NULL, "flags") ?? "";
+
+        static PackageLoaderHE()
+        {
+            ExpressionLoader binary(Func<Expression, OperatorSymbol, Expression, Expression> make) => (l, e) =>
+                make(l.getFirstChildExpression(e), getOperator(e.getAttributeValue(NamespaceUri.NULL, "op")), l.getSecondChildExpression(e));
+            eMap["str"] = (l, e) => new StringLiteral(e.getAttributeValue(NamespaceUri.NULL, "val"));
+            eMap["atomic"] = (l, e) => Literal.makeLiteral(l.makeAtomicValue(e));
+            eMap["literal"] = (l, e) =>
+            {
+                List<Item> items = new List<Item>();
+                foreach (NodeInfo a in childElements(e))
+                {
+                    items.Add(a.getLocalPart() == "str" ? new StringValue(a.getAttributeValue(NamespaceUri.NULL, "val")) : l.makeAtomicValue(a));
+                }
+                return Literal.makeLiteral(SequenceExtent.makeSequenceExtent(items));
+            };
+            eMap["dot"] = (l, e) => new ContextItemExpression();
+            eMap["root"] = (l, e) => new RootExpression();
+            eMap["axisStep"] = (l, e) => new AxisExpression(AxisInfo.getAxisNumber(e.getAttributeValue(NamespaceUri.NULL, "ax")), l.getNodeTestAttribute(e, "nt"));
+            eMap["pathExpression"] = (l, e) => new SlashExpression(l.getFirstChildExpression(e), l.getSecondChildExpression(e));
+            eMap["filter"] = (l, e) => new FilterExpression(l.getFirstChildExpression(e), l.getSecondChildExpression(e));
+            eMap["docOrder"] = (l, e) => new DocumentSorter(l.getFirstChildExpression(e));
+            eMap["data"] = (l, e) => new Atomizer(l.getFirstChildExpression(e), null);
+            eMap["varRef"] = (l, e) => new LocalVariableReference(l.getLocalBinding(l.getQNameAttribute(e, "name")));
+            eMap["gVarRef"] = (l, e) =>
+            {
+                StructuredQName name = l.getQNameAttribute(e, "name");
+                GlobalVariable v = (GlobalVariable)(l.actors.TryGetValue(new SymbolicName(StandardNames.XSL_VARIABLE, name), out Actor a) ? a
+                    : l.getActor(new SymbolicName(StandardNames.XSL_PARAM, name)));
+                return new GlobalVariableReference(v);
+            };
+            eMap["let"] = (l, e) => l.readAssignation(new LetExpression(), e);
+            eMap["for"] = (l, e) => l.readAssignation(new ForExpression(), e);
+            eMap["some"] = (l, e) => l.readAssignation(new QuantifiedExpression(), e);
+            eMap["every"] = (l, e) =>
+            {
+                QuantifiedExpression q = new QuantifiedExpression();
+                q.setOperator(QuantifiedExpression.Qualifier.EVERY);
+                return l.readAssignation(q, e);
+            };
+            eMap["sequence"] = (l, e) => new Block(l.childExpressions(e).ToArray());
+            eMap["choose"] = (l, e) =>
+            {
+                List<Expression> parts = l.childExpressions(e);
+                Expression[] conditions = new Expression[parts.Count / 2], actions = new Expression[parts.Count / 2];
+                for (int i = 0; i < conditions.Length; i++)
+                {
+                    conditions[i] = parts[2 * i];
+                    actions[i] = parts[2 * i + 1];
+                }
+                return new Choose(conditions, actions);
+            };
+            eMap["sysFuncCall"] = (l, e) =>
+            {
+                Expression[] args = l.childExpressions(e).ToArray();
+                StructuredQName name = l.getQNameAttribute(e, "name");
+                SystemFunction f = l.functionLibrary.getFunctionItem(new SymbolicName.F(name, args.Length), l.env) as SystemFunction
+                    ?? throw new XPathException("Unknown function " + name.getEQName() + "#" + args.Length + " in exported package", "SXPK0002");
+                return f.makeFunctionCall(args);
+            };
+            eMap["ufCall"] = (l, e) =>
+            {
+                UserFunctionCall call = new UserFunctionCall();
+                call.setArguments(l.childExpressions(e).ToArray());
+                call.setFunctionName(l.getQNameAttribute(e, "name"));
+                call.setFunction((UserFunction)l.getActor(new SymbolicName.F(call.getFunctionName(), call.getArity())));
+                return call;
+            };
+            eMap["arithmetic"] = binary((a, op, b) => new ArithmeticExpression(a, op, b));
+            eMap["valueComparison"] = binary((a, op, b) => new ValueComparison(a, op, b));
+            eMap["GeneralComparison"] = binary((a, op, b) => new GeneralComparison20(a, op, b));
+            eMap["range"] = binary((a, op, b) => new RangeExpression(a, b));
+            eMap["and"] = binary((a, op, b) => new AndExpression(a, b));
+            eMap["or"] = binary((a, op, b) => new OrExpression(a, b));
+            foreach (string venn in new[] { "union", "intersect", "except" })
+            {
+                eMap[venn] = binary((a, op, b) => new VennExpression(a, op, b));
+            }
+            eMap["CheckCardinality"] = (l, e) => CardinalityChecker.makeCardinalityChecker(l.getFirstChildExpression(e), l.getIntegerAttribute(e, "card"),
+                () => new RoleDiagnostic(RoleDiagnostic.TYPE_OP, "exported expression", 0));
+            eMap["treatAs"] = (l, e) => new ItemChecker(l.getFirstChildExpression(e), l.getSequenceTypeAttribute(e, "as").getPrimaryType(),
+                () => new RoleDiagnostic(RoleDiagnostic.TYPE_OP, "exported expression", 0));
+            eMap["coerce"] = (l, e) => l.config.getTypeChecker(false).staticTypeCheck(l.getFirstChildExpression(e), l.getSequenceTypeAttribute(e, "as"),
+                () => new RoleDiagnostic(RoleDiagnostic.TYPE_OP, "exported expression", 0), ExpressionVisitor.make(l.env));
+            eMap["valueOf"] = (l, e) => new ValueOf(l.getFirstChildExpression(e), flags(e).Contains('d'), flags(e).Contains('e'));
+            eMap["elem"] = (l, e) =>
+            {
+                StructuredQName name = l.getQNameAttribute(e, "name");
+                return new FixedElement(new FingerprintedQName(e.getAttributeValue(NamespaceUri.NULL, "prefix") ?? "", name.getNamespaceUri(), name.getLocalPart()),
+                    fromExportedNamespaces(e.getAttributeValue(NamespaceUri.NULL, "ns") ?? ""), flags(e).Contains('i'), l.getFirstChildExpression(e));
+            };
+            eMap["att"] = (l, e) =>
+            {
+                StructuredQName name = l.getQNameAttribute(e, "name");
+                return new FixedAttribute(new FingerprintedQName(e.getAttributeValue(NamespaceUri.NULL, "prefix") ?? "", name.getNamespaceUri(), name.getLocalPart()),
+                    l.getFirstChildExpression(e));
+            };
+            eMap["forEach"] = (l, e) => new ForEach(l.getFirstChildExpression(e), l.getSecondChildExpression(e));
+            eMap["applyTemplates"] = (l, e) =>
+            {
+                StructuredQName mode = l.getQNameAttribute(e, "mode");
+                ApplyTemplates at = new ApplyTemplates(l.getFirstChildExpression(e), flags(e).Contains('c'), flags(e).Contains('t'),
+                    l.packStack.Peek().getRuleManager().obtainMode(mode, true));
+                (WithParam[] actual, WithParam[] tunnel) = l.readParameters(at, e);
+                at.setActualParams(actual);
+                at.setTunnelParams(tunnel);
+                return at;
+            };
+            eMap["callTemplate"] = (l, e) =>
+            {
+                CallTemplate ct = new CallTemplate((NamedTemplate)l.getActor(new SymbolicName(StandardNames.XSL_TEMPLATE, l.getQNameAttribute(e, "name"))),
+                    flags(e).Contains('t'));
+                (WithParam[] actual, WithParam[] tunnel) = l.readParameters(ct, e);
+                ct.setActualParameters(actual, tunnel);
+                return ct;
+            };
+            eMap["param"] = (l, e) =>
+            {
+                LocalParam p = new LocalParam();
+                p.setVariableQName(l.getQNameAttribute(e, "name"));
+                p.setSlotNumber(l.getIntegerAttribute(e, "slot"));
+                p.setRequiredType(l.getSequenceTypeAttribute(e, "as"));
+                p.setTunnel(flags(e).Contains('t'));
+                p.setRequiredParam(flags(e).Contains('r'));
+                Expression select = l.getFirstChildExpression(e);
+                if (select != null)
+                {
+                    p.setSelectExpression(select);
+                }
+                l.localBindings.Add(p);
+                return p;
+            };
+            eMap["sort"] = (l, e) => new SortExpression(l.getFirstChildExpression(e), (SortKeyDefinitionList)l.getSecondChildExpression(e));
+            eMap["sortKeys"] = (l, e) => new SortKeyDefinitionList(l.childExpressions(e).ConvertAll(k => (SortKeyDefinition)k).ToArray());
+            eMap["sortKey"] = (l, e) =>
+            {
+                SortKeyDefinition key = new SortKeyDefinition(l.getFirstChildExpression(e));
+                key.setEmptyLeast(!flags(e).Contains('g'));
+                foreach (NodeInfo a in childElements(e))
+                {
+                    if (a.getAttributeValue(NamespaceUri.NULL, "role") is string role)
+                    {
+                        key.setAttribute(role, l.loadExpression(a));
+                    }
+                }
+                return key;
+            };
+            eMap["p.nodeTest"] = (l, e) => new NodeTestPattern(l.getNodeTestAttribute(e, "test"));
+            eMap["p.withPredicate"] = (l, e) => new BasePatternWithPredicate((Pattern)l.getFirstChildExpression(e), l.getSecondChildExpression(e));
+            eMap["p.withUpper"] = (l, e) => new AncestorQualifiedPattern((Pattern)l.getFirstChildExpression(e), (Pattern)l.getSecondChildExpression(e),
+                AxisInfo.getAxisNumber(e.getAttributeValue(NamespaceUri.NULL, "axis")));
+            eMap["p.itemType"] = (l, e) => new ItemTypePattern(l.getSequenceTypeAttribute(e, "type").getPrimaryType());
+            eMap["p.nodeSet"] = (l, e) => new NodeSetPattern(l.getFirstChildExpression(e));
+            eMap["p.simPos"] = (l, e) => new SimplePositionalPattern(l.getNodeTestAttribute(e, "test"), l.getIntegerAttribute(e, "pos"));
+            eMap["p.anchor"] = (l, e) => AnchorPattern.getInstance();
+            eMap["p.venn"] = (l, e) =>
+            {
+                Pattern a = (Pattern)l.getFirstChildExpression(e), b = (Pattern)l.getSecondChildExpression(e);
+                switch (e.getAttributeValue(NamespaceUri.NULL, "op"))
+                {
+                    case "union": return new UnionPattern(a, b);
+                    case "intersect": return new IntersectPattern(a, b);
+                    default: return new ExceptPattern(a, b);
+                }
+            };
+        }
+
+        /// <summary>The atomic value of an exported atomic element (its value, and its type as an EQName).</summary>
+        private AtomicValue makeAtomicValue(NodeInfo e)
+        {
+            StructuredQName type = getQNameAttribute(e, "type");
+            BuiltInAtomicType t = BuiltInAtomicType.getSchemaType(StandardNames.getFingerprint(type.getNamespaceUri(), type.getLocalPart()))
+                ?? throw new XPathException("Unknown type " + type.getEQName() + " in exported package", "SXPK0002");
+            return t.getStringConverter(config.getConversionRules()).convertString(str.StringView.of(e.getAttributeValue(NamespaceUri.NULL, "val"))).asAtomic();
         }
 
         public Configuration getConfiguration() => config;

@@ -85,5 +85,10 @@ namespace Saxon.Hej.value
         {
             return cardinality == StaticProperty.EMPTY ? "empty-sequence()" : primaryType + Cardinality.getOccurrenceIndicator(cardinality);
         }
+
+        /// <summary>The sequence type as written in exported code: item types by EQName (a function type in parentheses).</summary>
+        public string toExportString() => cardinality == StaticProperty.EMPTY ? "empty-sequence()"
+            : (primaryType is FunctionItemType && Cardinality.getOccurrenceIndicator(cardinality).Length > 0
+                ? "(" + primaryType.toExportString() + ")" : primaryType.toExportString()) + Cardinality.getOccurrenceIndicator(cardinality);
     }
 }

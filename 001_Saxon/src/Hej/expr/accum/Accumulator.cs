@@ -99,7 +99,10 @@ namespace Saxon.Hej.expr.accum
             this.tracing = tracing;
         }
 
-        public void export(ExpressionPresenter @out)
+        /// <summary>Export the accumulator as part of a package (the component numbers are not needed to read it back).</summary>
+        public void export(ExpressionPresenter @out, System.Collections.Generic.IDictionary<Component, int> componentIdMap) => export(@out);
+
+        public override void export(ExpressionPresenter @out)
         {
             @out.startElement("accumulator");
             @out.emitAttribute("name", accumulatorName);

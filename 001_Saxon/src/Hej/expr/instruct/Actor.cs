@@ -80,6 +80,17 @@ namespace Saxon.Hej.expr.instruct
             slotManager = map;
         }
 
+        /// <summary>Write the actor in exported form: by default an element named after its kind, with its name and body.</summary>
+        public virtual void export(trace.ExpressionPresenter presenter)
+        {
+            SymbolicName name = getSymbolicName();
+            presenter.startElement(om.StandardNames.getStructuredQName(name.getComponentKind())?.getLocalPart() ?? "actor");
+            presenter.emitAttribute("name", name.getComponentName());
+            presenter.emitAttribute("slots", slotManager.getNumberOfVariables().ToString());
+            body?.export(presenter);
+            presenter.endElement();
+        }
+
         /// <summary>True if the component can be written to an exported package.</summary>
         public virtual bool isExportable() => true;
 

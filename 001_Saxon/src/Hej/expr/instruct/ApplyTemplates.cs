@@ -30,6 +30,19 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "applyTemplates";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            if (!useCurrentMode && !mode.getActor().isUnnamedMode())
+            {
+                @out.emitAttribute("mode", mode.getActor().getModeName());
+            }
+            @out.emitAttribute("flags", (useCurrentMode ? "c" : "") + (useTailRecursion ? "t" : ""));
+            getSelectExpression().export(@out);
+            WithParam.exportParameters(actualParams, tunnelParams, @out);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "ApplyTemplates";
 
         public Expression getSelectExpression() => selectOp.getChildExpression();

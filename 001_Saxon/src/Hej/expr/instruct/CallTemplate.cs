@@ -21,6 +21,15 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "callTemplate";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", template.getTemplateName());
+            @out.emitAttribute("flags", useTailRecursion ? "t" : "");
+            WithParam.exportParameters(actualParams, tunnelParams, @out);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "CallTemplate";
 
         public WithParam[] getActualParams() => actualParams;

@@ -42,6 +42,16 @@ namespace Saxon.Hej.expr.instruct
             hostLanguage = language;
         }
 
+        private bool secondaryResult;
+
+        /// <summary>True if the program may write secondary result documents (xsl:result-document).</summary>
+        public bool createsSecondaryResult() => secondaryResult;
+
+        public void setCreatesSecondaryResult(bool creates)
+        {
+            secondaryResult = creates;
+        }
+
         public bool isSchemaAware() => schemaAware;
 
         public void setSchemaAware(bool aware)

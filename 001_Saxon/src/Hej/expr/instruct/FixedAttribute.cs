@@ -14,6 +14,15 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "att";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", attributeName.getStructuredQName().getEQName());
+            @out.emitAttribute("prefix", attributeName.getPrefix());
+            getSelect().export(@out);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "SimpleNodeConstructor";
 
         public NodeName getAttributeName() => attributeName;

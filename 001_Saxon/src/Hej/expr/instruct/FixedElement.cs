@@ -19,6 +19,17 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "elem";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", elementName.getStructuredQName().getEQName());
+            @out.emitAttribute("prefix", elementName.getPrefix());
+            @out.emitAttribute("ns", Saxon.Hej.trace.ExpressionPresenter.getNamespacesAsString(namespaceBindings, true));
+            @out.emitAttribute("flags", bequeathNamespacesToChildren ? "i" : "");
+            getContentExpression().export(@out);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "ElementCreator";
 
         public NodeName getFixedElementName() => elementName;

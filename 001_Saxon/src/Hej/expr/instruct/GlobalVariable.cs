@@ -142,11 +142,12 @@ namespace Saxon.Hej.expr.instruct
             }
         }
 
-        public void export(ExpressionPresenter presenter)
+        public override void export(ExpressionPresenter presenter)
         {
             presenter.startElement(this is GlobalParam ? "globalParam" : "globalVariable");
             presenter.emitAttribute("name", variableQName);
-            presenter.emitAttribute("as", getRequiredType().ToString());
+            presenter.emitAttribute("as", getRequiredType().toExportString());
+            presenter.emitAttribute("flags", (this is GlobalParam p && p.isRequiredParam() ? "r" : "") + (this is GlobalParam q && q.isStaticParam() ? "s" : ""));
             presenter.emitAttribute("slots", getStackFrameMap().getNumberOfVariables().ToString());
             body?.export(presenter);
             presenter.endElement();

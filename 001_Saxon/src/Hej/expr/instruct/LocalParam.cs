@@ -24,6 +24,17 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "param";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", variableQName);
+            @out.emitAttribute("slot", slotNumber.ToString());
+            @out.emitAttribute("as", getRequiredType().toExportString());
+            @out.emitAttribute("flags", (tunnel ? "t" : "") + (required ? "r" : ""));
+            getSelectExpression()?.export(@out);
+            @out.endElement();
+        }
+
         public StructuredQName getVariableQName() => variableQName;
 
         public void setVariableQName(StructuredQName name)

@@ -82,10 +82,11 @@ namespace Saxon.Hej.expr.instruct
             return Instruction.processLeavingTail(body, output, c2);
         }
 
-        public void export(ExpressionPresenter presenter)
+        public override void export(ExpressionPresenter presenter)
         {
             presenter.startElement("template");
             presenter.emitAttribute("name", templateName);
+            presenter.emitAttribute("as", requiredType?.toExportString());
             presenter.emitAttribute("slots", getStackFrameMap().getNumberOfVariables().ToString());
             body.export(presenter);
             presenter.endElement();

@@ -101,6 +101,25 @@ namespace Saxon.Hej.expr.instruct
             return ExpressionTool.eagerEvaluate(body, c);
         }
 
+        /// <summary>Export as a function element with its name, result type, parameters (each an arg element) and body; flag m for a memo function.</summary>
+        public override void export(trace.ExpressionPresenter presenter)
+        {
+            presenter.startElement("function");
+            presenter.emitAttribute("name", functionName);
+            presenter.emitAttribute("as", resultType.toExportString());
+            presenter.emitAttribute("slots", getStackFrameMap().getNumberOfVariables().ToString());
+            presenter.emitAttribute("flags", this is MemoFunction ? "m" : "");
+            foreach (UserFunctionParameter p in parameterDefinitions)
+            {
+                presenter.startElement("arg");
+                presenter.emitAttribute("name", p.getVariableQName());
+                presenter.emitAttribute("as", p.getRequiredType().toExportString());
+                presenter.endElement();
+            }
+            body.export(presenter);
+            presenter.endElement();
+        }
+
         public bool isMap() => false;
 
         public bool isArray() => false;

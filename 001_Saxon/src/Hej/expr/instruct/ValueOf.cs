@@ -20,6 +20,14 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "valueOf";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("flags", (disableOutputEscaping ? "d" : "") + (noNodeIfEmpty ? "e" : ""));
+            getSelect().export(@out);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "SimpleNodeConstructor";
 
         public override int getNodeKind() => Type.TEXT;

@@ -1,6 +1,7 @@
 namespace Saxon.Hej.expr.instruct
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.om;
     using Saxon.Hej.value;
 
@@ -57,6 +58,21 @@ namespace Saxon.Hej.expr.instruct
         }
 
         public bool isTunnelParam() => tunnel;
+
+        /// <summary>Export the parameters of a call: each a withParam element naming the parameter, holding its value.</summary>
+        public static void exportParameters(WithParam[] actual, WithParam[] tunnel, Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            foreach (WithParam p in actual.Concat(tunnel))
+            {
+                @out.startElement("withParam");
+                @out.emitAttribute("name", p.variableQName);
+                @out.emitAttribute("slot", p.slotNumber.ToString());
+                @out.emitAttribute("as", p.requiredType.toExportString());
+                @out.emitAttribute("flags", (p.tunnel ? "t" : "") + (p.typeChecked ? "c" : ""));
+                p.getSelectExpression().export(@out);
+                @out.endElement();
+            }
+        }
 
         public void setTunnel(bool tunnel)
         {

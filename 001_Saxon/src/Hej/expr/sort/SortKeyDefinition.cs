@@ -145,6 +145,28 @@ namespace Saxon.Hej.expr.sort
 
         public override string getExpressionName() => "sortKey";
 
+        private static readonly string[] attributeRoles = { "order", "dataType", "caseOrder", "lang", "collation", "stable" };
+
+        /// <summary>Export the key expression, then each attribute given (with its name as role); flag g for empty greatest.</summary>
+        public override void export(trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("flags", emptyLeast ? "" : "g");
+            getSortKey().export(@out);
+            for (int i = 0; i < attributes.Length; i++)
+            {
+                if (attributes[i].getChildExpression() != null)
+                {
+                    @out.setChildRole(attributeRoles[i]);
+                    attributes[i].getChildExpression().export(@out);
+                }
+            }
+            @out.endElement();
+        }
+
+        /// <summary>Set an attribute by the role it is exported with.</summary>
+        public void setAttribute(string role, Expression value) => attributes[System.Array.IndexOf(attributeRoles, role)].setChildExpression(value);
+
         /// <summary>
         /// Orders key values, null (empty) and NaN before all others (empty least) or after all others, empty
         /// outermost; other values by the base comparer, or as strings by the collation for data-type "text".

@@ -98,6 +98,7 @@ namespace Saxon.Hej.trans.rules
         {
             @out.startElement("templateRule");
             @out.emitAttribute("prec", precedence.ToString());
+            @out.emitAttribute("minPrec", minImportPrecedence.ToString());
             @out.emitAttribute("prio", priority.ToString(System.Globalization.CultureInfo.InvariantCulture));
             @out.emitAttribute("seq", sequence.ToString());
             if (part != 0)

@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Text;
+using Saxon.Api;
+using Xunit;
+
+namespace Saxon.Tests.Api
+{
+    /// <summary>A package saved in exported form and loaded again runs as the compiled one does.</summary>
+    public class PackageSaveLoadTest
+    {
+        private static Stream Text(string s) => new MemoryStream(Encoding.UTF8.GetBytes(s));
+
+        private static string Run(Processor p, XsltExecutable exec)
+        {
+            XsltTransformer t = exec.Load();
+            t.SetInputStream(Text("<doc> <item v='2'/><item/> <item v='5' a='1'/></doc>"), new Uri("file:///in.xml"));
+            t.SetParameter(new QName("", "p"), new XdmAtomicValue("Q"));
+            StringWriter sw = new StringWriter();
+            t.Run(p.NewSerializer(sw));
+            return sw.ToString();
+        }
+
+        [Fact]
+        public void SavedPackageLoadsAndRuns()
+        {
+            Processor p = new Processor();
+            XsltPackage pack = p.NewXsltCompiler().CompilePackage(Text(
+                "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:f='urn:f' xmlns:xs='http://www.w3.org/2001/XMLSchema' exclude-result-prefixes='f xs'>" +
+                "<xsl:param name='p' select=\"'P'\"/><xsl:variable name='g' select='count(//item)'/><xsl:key name='k' match='item' use='@v'/>" +
+                "<xsl:strip-space elements='*'/><xsl:output omit-xml-declaration='yes'/><xsl:decimal-format name='d' decimal-separator=',' grouping-separator='.'/>" +
+                "<xsl:function name='f:double' as='xs:double'><xsl:param name='x'/><xsl:sequence select='$x * 2'/></xsl:function>" +
+                "<xsl:template match='/'><out n='{$g}' k='{count(key(\"k\", \"5\"))}'><xsl:apply-templates select='//item'/>" +
+                "<xsl:call-template name='t'><xsl:with-param name='w' select='7'/></xsl:call-template>" +
+                "<xsl:apply-templates select='doc' mode='m'/><xsl:value-of select=\"format-number(1.5, '0,0', 'd')\"/></out></xsl:template>" +
+                "<xsl:template match='item[@v] | other'><i><xsl:value-of select='f:double(@v)'/></i></xsl:template>" +
+                "<xsl:template match='doc/item' priority='-1'/>" +
+                "<xsl:template match='doc' mode='m'><xsl:variable name='l' select='item[last()]'/><m><xsl:for-each select='$l/@*'>" +
+                "<xsl:sort select='name()' order='descending'/><xsl:value-of select='name()'/></xsl:for-each></m></xsl:template>" +
+                "<xsl:template name='t'><xsl:param name='w'/><xsl:for-each select='1 to 2'><xsl:if test='. = 2'><xsl:value-of select='$p, $w'/></xsl:if></xsl:for-each></xsl:template>" +
+                "</xsl:stylesheet>"));
+            string path = Path.Combine(Path.GetTempPath(), "saved-" + Guid.NewGuid() + ".sef");
+            try
+            {
+                using (FileStream fs = File.Create(path))
+                {
+                    pack.Save(fs);
+                }
+                string expected = "<out n=\"3\" k=\"1\"><i>4</i><i>10</i>Q 7<m>va</m>1,5</out>";
+                Assert.Equal(expected, Run(p, pack.Link()));
+                Assert.Equal(expected, Run(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
+                File.WriteAllText(path, "<package xmlns='http://ns.weldelia.com/xslt/export' version='30'><co id='0' vis='private'><nothing/></co></package>");
+                Assert.Throws<SaxonApiException>(() => p.NewXsltCompiler().LoadLibraryPackage(new Uri(path)));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
