@@ -56,8 +56,8 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            getPackageData().setCreatesSecondaryResultDocuments(true);
             Properties props = new Properties();
+
             Properties defined = getPackageData().getNamedOutputProperties(format);
             if (defined == null)
             {
@@ -68,6 +68,7 @@ namespace Saxon.Hej.style
                 props.putAll(defined);
             }
             props.putAll(localProperties);
+            getPackageData().setCreatesSecondaryResultDocuments(true);
             return new ResultDocument(href ?? new StringLiteral(""), compileSequenceConstructor(exec, decl, false),
                 new SerializationProperties(props, getPackageData().getCharacterMapIndex()));
         }

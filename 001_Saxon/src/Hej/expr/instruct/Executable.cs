@@ -42,21 +42,21 @@ namespace Saxon.Hej.expr.instruct
             hostLanguage = language;
         }
 
-        public bool isSchemaAware() => schemaAware;
-
-        public void setSchemaAware(bool aware)
-        {
-            schemaAware = aware;
-        }
-
         private bool secondaryResult;
 
-        /// <summary>True if the executable can write secondary result documents (it has xsl:result-document).</summary>
+        /// <summary>True if the program may write secondary result documents (xsl:result-document).</summary>
         public bool createsSecondaryResult() => secondaryResult;
 
         public void setCreatesSecondaryResult(bool creates)
         {
             secondaryResult = creates;
+        }
+
+        public bool isSchemaAware() => schemaAware;
+
+        public void setSchemaAware(bool aware)
+        {
+            schemaAware = aware;
         }
 
         /// <summary>The serialization properties of the principal output (the unnamed xsl:output).</summary>
