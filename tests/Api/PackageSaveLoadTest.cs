@@ -28,7 +28,7 @@ namespace Saxon.Tests.Api
             XsltPackage pack = p.NewXsltCompiler().CompilePackage(Text(
                 "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:f='urn:f' xmlns:xs='http://www.w3.org/2001/XMLSchema' exclude-result-prefixes='f xs'>" +
                 "<xsl:param name='p' select=\"'P'\"/><xsl:variable name='g' select='count(//item)'/><xsl:key name='k' match='item' use='@v'/>" +
-                "<xsl:strip-space elements='*'/><xsl:output omit-xml-declaration='yes'/><xsl:decimal-format name='d' decimal-separator=',' grouping-separator='.'/>" +
+                "<xsl:strip-space elements='*'/><xsl:global-context-item as='document-node()'/><xsl:output omit-xml-declaration='yes'/><xsl:decimal-format name='d' decimal-separator=',' grouping-separator='.'/>" +
                 "<xsl:function name='f:double' as='xs:double'><xsl:param name='x'/><xsl:sequence select='$x * 2'/></xsl:function>" +
                 "<xsl:template match='/'><out n='{$g}' k='{count(key(\"k\", \"5\"))}'><xsl:apply-templates select='//item'/>" +
                 "<xsl:call-template name='t'><xsl:with-param name='w' select='7'/></xsl:call-template>" +

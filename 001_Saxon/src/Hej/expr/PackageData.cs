@@ -31,6 +31,9 @@ namespace Saxon.Hej.expr
         /// <summary>The schema imported for the default role, or null if none is.</summary>
         public type.Schema getImportedSchema() => importedSchemas.TryGetValue("", out type.Schema s) ? s : null;
 
+        /// <summary>The schemas the package imports, by role ("" for the schema of the package itself).</summary>
+        public System.Collections.Generic.IDictionary<string, type.Schema> getImportedSchemata() => importedSchemas;
+
         /// <summary>Whether the package may be moved after compilation, so that its static base URI is not known until run time; packages made here are not.</summary>
         public bool isRelocatable() => false;
 

@@ -80,8 +80,10 @@ namespace Saxon.Hej.style
                 {
                     principalModule = makeStyleNodeFactory().newPrincipalModule(pack);
                     pack.processAttributes();
+                    packageData.setImplicitPackage(pack.getLocalPart() != "package");
                     if (pack.getLocalPart() == "package")
                     {
+                        packageData.setDeclaredModes(pack.getAttributeValue(NamespaceUri.NULL, "declared-modes")?.Trim() is null or "yes" or "true" or "1");
                         packageData.setPackageName(pack.getAttributeValue(NamespaceUri.NULL, "name"));
                         packageData.setPackageVersion(new trans.packages.PackageVersion(pack.getAttributeValue(NamespaceUri.NULL, "package-version") ?? "1"));
                     }

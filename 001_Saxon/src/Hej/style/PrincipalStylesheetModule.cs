@@ -240,6 +240,8 @@ namespace Saxon.Hej.style
         public void addUsedPackage(StylesheetPackage package, List<XSLAccept> accepts)
         {
             usedPackages.Add((package, accepts));
+            getStylesheetPackage().addUsedPackage(package,
+                System.Linq.Enumerable.Where(package.getComponentIndex().Values, c => !accepted(accepts, c.getActor().getSymbolicName())));
         }
 
         /// <summary>A public (or final) component of a used package that its xsl:accept elements do not hide, or null.</summary>

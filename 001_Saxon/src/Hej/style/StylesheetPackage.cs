@@ -22,7 +22,7 @@ namespace Saxon.Hej.style
         protected Dictionary<StructuredQName, Properties> namedOutputProperties = new Dictionary<StructuredQName, Properties>();
         private FunctionLibraryList functionLibrary;
         private StructuredQName defaultMode;
-        private SelectedElementsSpaceStrippingRule stripperRules;
+        protected SelectedElementsSpaceStrippingRule stripperRules;
         private readonly serialize.CharacterMapIndex characterMapIndex = new serialize.CharacterMapIndex();
         private readonly DecimalFormatManager decimalFormatManager = new DecimalFormatManager();
 
@@ -122,6 +122,57 @@ namespace Saxon.Hej.style
         }
 
         private bool createsSecondaryResultDocuments;
+        private bool declaredModes;
+        private bool implicitPackage = true;
+        private readonly List<StylesheetPackage> usedPackages = new List<StylesheetPackage>();
+
+        /// <summary>What the package requires of the global context item (xsl:global-context-item), or null.</summary>
+        protected GlobalContextRequirement globalContextRequirement;
+
+        /// <summary>The components of used packages that their xsl:accept elements hide from this package.</summary>
+        protected readonly List<Component> hiddenComponents = new List<Component>();
+
+        /// <summary>The components of used packages that xsl:override declarations of this package replace, by name.</summary>
+        protected readonly Dictionary<SymbolicName, Component> overriddenComponents = new Dictionary<SymbolicName, Component>();
+
+        /// <summary>True if every mode the package uses must be declared (declared-modes="yes" on xsl:package).</summary>
+        public bool isDeclaredModes() => declaredModes;
+
+        public void setDeclaredModes(bool declared)
+        {
+            declaredModes = declared;
+        }
+
+        /// <summary>True if the principal module is an xsl:stylesheet or xsl:transform rather than an xsl:package.</summary>
+        public bool isImplicitPackage() => implicitPackage;
+
+        public void setImplicitPackage(bool isImplicit)
+        {
+            implicitPackage = isImplicit;
+        }
+
+        /// <summary>The packages this one uses (xsl:use-package).</summary>
+        public IEnumerable<StylesheetPackage> getUsedPackages() => usedPackages;
+
+        /// <summary>Note a package used, with those of its components that the using package does not see.</summary>
+        public void addUsedPackage(StylesheetPackage package, IEnumerable<Component> hidden)
+        {
+            usedPackages.Add(package);
+            hiddenComponents.AddRange(hidden);
+        }
+
+        /// <summary>Note a component of a used package that an xsl:override declaration replaces.</summary>
+        public void addOverriddenComponent(Component overridden)
+        {
+            overriddenComponents[overridden.getActor().getSymbolicName()] = overridden;
+        }
+
+        public GlobalContextRequirement getGlobalContextRequirement() => globalContextRequirement;
+
+        public void setGlobalContextRequirement(GlobalContextRequirement requirement)
+        {
+            globalContextRequirement = requirement;
+        }
 
         /// <summary>Note that the package contains xsl:result-document.</summary>
         public void setCreatesSecondaryResultDocuments(bool creates)
@@ -165,6 +216,7 @@ namespace Saxon.Hej.style
             presenter.emitAttribute("version", getHostLanguageVersion().ToString());
             presenter.emitAttribute("defaultMode", defaultMode);
             presenter.emitAttribute("stripType", stripsTypeAnnotations ? "1" : null);
+            globalContextRequirement?.export(presenter);
             List<Component> components = new List<Component>(componentIndex.Values);
             components.Add(ruleManager.getUnnamedMode().getDeclaringComponent());
             foreach (Mode m in ruleManager.getAllNamedModes())

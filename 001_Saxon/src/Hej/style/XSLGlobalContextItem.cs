@@ -5,6 +5,8 @@ namespace Saxon.Hej.style
     /// <summary>xsl:global-context-item: the type of the global context item and whether it must be supplied (checked here for form only).</summary>
     public class XSLGlobalContextItem : StyleElement
     {
+        private readonly expr.instruct.GlobalContextRequirement requirement = new expr.instruct.GlobalContextRequirement();
+
         public override bool isDeclaration() => true;
 
         protected internal override void prepareAttributes()
@@ -17,7 +19,7 @@ namespace Saxon.Hej.style
                 {
                     try
                     {
-                        makeSequenceType(att.getValue());
+                        requirement.setRequiredItemType(makeSequenceType(att.getValue()).getPrimaryType());
                     }
                     catch (trans.XPathException e)
                     {
@@ -30,6 +32,7 @@ namespace Saxon.Hej.style
                     {
                         invalidAttribute("use", "required, optional or absent");
                     }
+                    requirement.setExternal(att.getValue().Trim() != "absent");
                 }
                 else
                 {
@@ -42,6 +45,11 @@ namespace Saxon.Hej.style
         {
             checkTopLevel("XTSE0010", false);
             checkEmpty();
+        }
+
+        public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
+        {
+            getPackageData().setGlobalContextRequirement(requirement);
         }
     }
 }

@@ -53,7 +53,10 @@ namespace Saxon.Hej.style
                 {
                     foreach (NodeInfo d in child.children())
                     {
-                        checkOverride(d as StyleElement, components);
+                        if (checkOverride(d as StyleElement, components) is SymbolicName overridden && found.getComponent(overridden) is Saxon.Hej.expr.Component c)
+                        {
+                            getPackageData().addOverriddenComponent(c);
+                        }
                     }
                 }
             }
@@ -61,14 +64,14 @@ namespace Saxon.Hej.style
         }
 
         /// <summary>An overriding named component must override a component of the used package (XTSE3058) that is public or abstract (XTSE3060).</summary>
-        private static void checkOverride(StyleElement d, List<(SymbolicName name, Visibility visibility)> components)
+        private static SymbolicName checkOverride(StyleElement d, List<(SymbolicName name, Visibility visibility)> components)
         {
             string name = d?.getAttributeValue(NamespaceUri.NULL, "name");
             int kind = d is XSLFunction ? StandardNames.XSL_FUNCTION : d is XSLTemplate ? StandardNames.XSL_TEMPLATE : d is XSLGeneralVariable ? StandardNames.XSL_VARIABLE
                 : d is XSLAttributeSet ? StandardNames.XSL_ATTRIBUTE_SET : -1;
             if (name == null || kind < 0)
             {
-                return;
+                return null;
             }
             StructuredQName qName = d.makeQName(name, "XTSE0280", "name");
             int arity = 0;
@@ -86,6 +89,7 @@ namespace Saxon.Hej.style
             {
                 d.compileError("The component " + qName.getDisplayName() + " of the used package is " + target.visibility.ToString().ToLowerInvariant() + " and cannot be overridden", "XTSE3060");
             }
+            return target.name;
         }
 
         protected internal override void prepareAttributes()

@@ -261,6 +261,13 @@ namespace Saxon.Hej.trans
             {
                 case "co":
                     break;
+                case "glob":
+                    GlobalContextRequirement gcr = new GlobalContextRequirement();
+                    gcr.setRequiredItemType(getSequenceTypeAttribute(e, "type").getPrimaryType());
+                    gcr.setExternal(!(e.getAttributeValue(NamespaceUri.NULL, "flags") ?? "").Contains('a'));
+                    gcr.setDefaultValue(getFirstChildExpression(e));
+                    pack.setGlobalContextRequirement(gcr);
+                    break;
                 case "key":
                     localBindings.Clear();
                     Pattern match = (Pattern)getFirstChildExpression(e);

@@ -34,5 +34,15 @@ namespace Saxon.Hej.expr.instruct
         {
             defaultValue = value;
         }
+
+        /// <summary>Export as a glob element: the required item type, and flag a if no context item may be supplied.</summary>
+        public void export(trace.ExpressionPresenter presenter)
+        {
+            presenter.startElement("glob");
+            presenter.emitAttribute("type", requiredItemType.toExportString());
+            presenter.emitAttribute("flags", external ? "" : "a");
+            defaultValue?.export(presenter);
+            presenter.endElement();
+        }
     }
 }
