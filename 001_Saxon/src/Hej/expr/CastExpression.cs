@@ -14,6 +14,9 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "cast";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("as", getTargetType().getEQName()), ("flags", allowsEmpty() ? "e" : "")}, ("arg", getBaseExpression()));
+
         public override ItemType getItemType() => getTargetType();
 
         protected internal override int computeCardinality() => allowsEmpty() ? StaticProperty.ALLOWS_ZERO_OR_ONE : StaticProperty.EXACTLY_ONE;

@@ -14,6 +14,9 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "castable";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("as", getTargetType().getEQName()), ("flags", allowsEmpty() ? "e" : "")}, ("arg", getBaseExpression()));
+
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;

@@ -52,6 +52,26 @@ namespace Saxon.Hej.expr
         }
 
         /// <summary>The direct subexpressions, each with its role. The default is none.</summary>
+        /// <summary>Export as an element named after the expression, with the given attributes and the operands present, each with its role.</summary>
+        protected void exportElement(Saxon.Hej.trace.ExpressionPresenter @out, (string name, string value)[] attributes, params (string role, Expression child)[] children)
+        {
+            @out.startElement(getExpressionName(), this);
+            foreach ((string name, string value) in attributes)
+            {
+                @out.emitAttribute(name, value);
+            }
+            foreach ((string role, Expression child) in children)
+            {
+                if (child != null)
+                {
+                    @out.setChildRole(role);
+                    child.export(@out);
+                }
+            }
+            @out.endElement();
+        }
+
+        /// <summary>The direct subexpressions, each with its role. The default is none.</summary>
         public virtual IEnumerable<Operand> operands() => new List<Operand>();
 
         protected IEnumerable<Operand> operandList(params Operand[] a) => new List<Operand>(a);

@@ -26,6 +26,9 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "instance";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("of", SequenceType.makeSequenceType(targetType, targetCardinality).toExportString())}, ("arg", getBaseExpression()));
+
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;

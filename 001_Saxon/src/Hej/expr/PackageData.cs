@@ -9,13 +9,15 @@ namespace Saxon.Hej.expr
         private Saxon.Api.HostLanguage hostLanguage = Saxon.Api.HostLanguage.XSLT;
         private int hostLanguageVersion = 30;
         private accum.AccumulatorRegistry accumulatorRegistry;
-        private trans.KeyManager keyManager;
+        /// <summary>The keys (xsl:key) of the package.</summary>
+        protected trans.KeyManager keyManager;
         private trans.TypeAliasManager typeAliasManager;
         private readonly System.Collections.Generic.List<instruct.GlobalVariable> globalVariables = new System.Collections.Generic.List<instruct.GlobalVariable>();
 
         public PackageData(Configuration config)
         {
             this.config = config;
+            keyManager = new trans.KeyManager(config, this);
         }
 
         public Configuration getConfiguration() => config;
@@ -68,7 +70,7 @@ namespace Saxon.Hej.expr
         public accum.AccumulatorRegistry getAccumulatorRegistry() => accumulatorRegistry ??= config.makeAccumulatorRegistry();
 
         /// <summary>The keys declared in the package.</summary>
-        public trans.KeyManager getKeyManager() => keyManager ??= new trans.KeyManager(config, this);
+        public trans.KeyManager getKeyManager() => keyManager;
 
         /// <summary>The schema imported in the given role ("" for the default one), or null if none is.</summary>
         public type.Schema getImportedSchema(string role) => importedSchemas.TryGetValue(role, out type.Schema s) ? s : null;

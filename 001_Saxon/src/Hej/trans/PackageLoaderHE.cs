@@ -346,6 +346,9 @@ namespace Saxon.Hej.trans
             return value == null ? SequenceType.ANY_SEQUENCE : config.newExpressionParser("XP", false, env).parseSequenceType(value, env);
         }
 
+        /// <summary>The atomic type named (by EQName) in an attribute.</summary>
+        public AtomicType getAtomicTypeAttribute(NodeInfo element, string name) => (AtomicType)getSequenceTypeAttribute(element, name).getPrimaryType();
+
         /// <summary>The node test written as an item type in an attribute.</summary>
         public pattern.nodetest.NodeTest getNodeTestAttribute(NodeInfo element, string name) =>
             (pattern.nodetest.NodeTest)getSequenceTypeAttribute(element, name).getPrimaryType();
@@ -550,6 +553,69 @@ namespace Saxon.Hej.trans
                 }
                 return key;
             };
+            eMap["comment"] = (l, e) => new Comment(l.getFirstChildExpression(e));
+            eMap["procInst"] = (l, e) => new ProcessingInstruction(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "select"));
+            eMap["copyOf"] = (l, e) => new CopyOf(l.getFirstChildExpression(e), flags(e).Contains('c'), l.getIntegerAttribute(e, "validation"), null, flags(e).Contains('d'));
+            eMap["copy"] = (l, e) => new Copy(l.getExpressionWithRole(e, "select"), flags(e).Contains('c'), flags(e).Contains('i'), l.getExpressionWithRole(e, "content"));
+            eMap["compElem"] = (l, e) => new ComputedElement(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "namespace"), flags(e).Contains('i'),
+                l.getExpressionWithRole(e, "content"));
+            eMap["compAtt"] = (l, e) => new ComputedAttribute(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "namespace"), l.getExpressionWithRole(e, "select"));
+            eMap["minus"] = (l, e) => new NegateExpression(l.getFirstChildExpression(e));
+            eMap["cast"] = (l, e) => new CastExpression(l.getFirstChildExpression(e), l.getAtomicTypeAttribute(e, "as"), flags(e).Contains('e'));
+            eMap["castable"] = (l, e) => new CastableExpression(l.getFirstChildExpression(e), l.getAtomicTypeAttribute(e, "as"), flags(e).Contains('e'));
+            eMap["instance"] = (l, e) => new InstanceOfExpression(l.getFirstChildExpression(e), l.getSequenceTypeAttribute(e, "of"));
+            eMap["message"] = (l, e) => new MessageInstr(l.getExpressionWithRole(e, "select"), l.getExpressionWithRole(e, "terminate"), l.getExpressionWithRole(e, "error"));
+            eMap["iterate"] = (l, e) =>
+            {
+                Expression select = l.getExpressionWithRole(e, "select"), init = l.getExpressionWithRole(e, "init");
+                return new IterateInstr(select, init, l.getExpressionWithRole(e, "action"), l.getExpressionWithRole(e, "completion"));
+            };
+            eMap["nextIteration"] = (l, e) =>
+            {
+                NextIteration n = new NextIteration();
+                n.setParameters(l.readParameters(n, e).actual);
+                return n;
+            };
+            eMap["forEachGroup"] = (l, e) =>
+            {
+                string coll = e.getAttributeValue(NamespaceUri.NULL, "coll");
+                ForEachGroup g = new ForEachGroup(l.getExpressionWithRole(e, "select"), l.getExpressionWithRole(e, "action"), l.getIntegerAttribute(e, "algorithm"),
+                    l.getExpressionWithRole(e, "key"), coll == null ? null : l.config.getCollation(coll), l.getExpressionWithRole(e, "collation"));
+                g.setComposite(flags(e).Contains('c'));
+                if (l.getExpressionWithRole(e, "sortKeys") is SortKeyDefinitionList keys)
+                {
+                    g.setSortKeyDefinitions(keys);
+                }
+                return g;
+            };
+            eMap["currentGroup"] = (l, e) => new CurrentGroupCall();
+            eMap["currentGroupingKey"] = (l, e) => new CurrentGroupingKeyCall();
+            eMap["errorInfo"] = (l, e) => new DynamicErrorInfo(e.getAttributeValue(NamespaceUri.NULL, "field"));
+            eMap["try"] = (l, e) =>
+            {
+                TryCatch t = new TryCatch(l.getFirstChildExpression(e));
+                foreach (NodeInfo c in childElements(e))
+                {
+                    if (c.getLocalPart() == "catch")
+                    {
+                        t.addCatchExpression(l.makeQNameTest(c.getAttributeValue(NamespaceUri.NULL, "errors")), l.getFirstChildExpression(c));
+                    }
+                }
+                return t;
+            };
+            eMap["numSeqFormat"] = (l, e) => new NumberSequenceFormatter(l.getExpressionWithRole(e, "value"), l.getExpressionWithRole(e, "format"),
+                l.getExpressionWithRole(e, "groupSize"), l.getExpressionWithRole(e, "groupSeparator"), l.getExpressionWithRole(e, "letterValue"), l.getExpressionWithRole(e, "ordinal"));
+            foreach (string name in new[] { "applyImports", "nextMatch" })
+            {
+                eMap[name] = (l, e) =>
+                {
+                    ApplyImports a = e.getLocalPart() == "nextMatch" ? new NextMatch() : new ApplyImports();
+                    (WithParam[] actual, WithParam[] tunnel) = l.readParameters(a, e);
+                    a.setActualParams(actual);
+                    a.setTunnelParams(tunnel);
+                    return a;
+                };
+            }
             eMap["p.nodeTest"] = (l, e) => new NodeTestPattern(l.getNodeTestAttribute(e, "test"));
             eMap["p.withPredicate"] = (l, e) => new BasePatternWithPredicate((Pattern)l.getFirstChildExpression(e), l.getSecondChildExpression(e));
             eMap["p.withUpper"] = (l, e) => new AncestorQualifiedPattern((Pattern)l.getFirstChildExpression(e), (Pattern)l.getSecondChildExpression(e),

@@ -17,6 +17,13 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "applyImports";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            WithParam.exportParameters(actualParams, tunnelParams, @out);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "ApplyImports";
 
         public WithParam[] getActualParams() => actualParams;

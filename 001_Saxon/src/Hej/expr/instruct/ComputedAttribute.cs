@@ -19,6 +19,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "compAtt";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {}, ("name", getNameExp()), ("namespace", getNamespaceExp()), ("select", getSelect()));
+
         public override string getStreamerName() => "SimpleNodeConstructor";
 
         public Expression getNameExp() => nameOp.getChildExpression();

@@ -21,6 +21,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "compElem";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("flags", bequeathNamespacesToChildren ? "i" : "")}, ("name", getNameExp()), ("namespace", getNamespaceExp()), ("content", getContentExpression()));
+
         public override string getStreamerName() => "ElementCreator";
 
         public Expression getNameExp() => nameOp.getChildExpression();

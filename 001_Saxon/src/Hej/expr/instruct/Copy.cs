@@ -27,6 +27,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "copy";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("flags", (copyNamespaces ? "c" : "") + (bequeathNamespacesToChildren ? "i" : ""))}, ("select", getSelect()), ("content", getContentExpression()));
+
         public override string getStreamerName() => "Copy";
 
         public Expression getSelect() => selectOp?.getChildExpression();

@@ -96,6 +96,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override IEnumerable<Operand> operands() => operandList(selectOp);
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("flags", (copyNamespaces ? "c" : "") + (rejectDuplicateAttributes ? "d" : "")), ("validation", validation.ToString())}, ("select", selectOp.getChildExpression()));
+
         public override bool mayCreateNewNodes() => !getSelect().getItemType().getUType().intersection(UType.XNODE).Equals(UType.VOID);
 
         public override ItemType getItemType() => getSelect().getItemType();

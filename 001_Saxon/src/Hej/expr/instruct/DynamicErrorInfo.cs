@@ -21,6 +21,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "errorInfo";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("field", field)});
+
         public override ItemType getItemType() => field switch
         {
             "code" => BuiltInAtomicType.QNAME,

@@ -49,6 +49,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "forEachGroup";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("algorithm", algorithm.ToString()), ("coll", collator?.getCollationURI()), ("flags", composite ? "c" : "")}, ("select", getSelectExpression()), ("action", getActionExpression()), ("key", getGroupingKey()), ("collation", collationOp?.getChildExpression()), ("sortKeys", sortKeysOp?.getChildExpression()));
+
         public override string getStreamerName() => "ForEachGroup";
 
         public Expression getSelectExpression() => selectOp.getChildExpression();

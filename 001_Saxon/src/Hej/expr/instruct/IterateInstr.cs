@@ -40,6 +40,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override IEnumerable<Operand> operands() => operandList(selectOp, initiallyOp, actionOp, onCompletionOp);
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {}, ("select", selectOp.getChildExpression()), ("init", initiallyOp.getChildExpression()), ("action", actionOp.getChildExpression()), ("completion", onCompletionOp.getChildExpression()));
+
         public override bool mayCreateNewNodes() =>
             (getActionExpression().getSpecialProperties() & getOnCompletion().getSpecialProperties() & StaticProperty.NO_NODES_NEWLY_CREATED) == 0;
 

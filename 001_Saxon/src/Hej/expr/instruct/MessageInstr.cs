@@ -32,6 +32,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override IEnumerable<Operand> operands() => operandList(selectOp, terminateOp, errorCodeOp);
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {}, ("select", getSelect()), ("terminate", terminateOp.getChildExpression()), ("error", errorCodeOp.getChildExpression()));
+
         protected internal override int computeCardinality() => StaticProperty.EMPTY;
 
         public override void process(Outputter output, XPathContext context)

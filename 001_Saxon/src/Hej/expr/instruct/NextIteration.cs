@@ -11,6 +11,13 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "nextIteration";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            WithParam.exportParameters(actualParams, WithParam.EMPTY_ARRAY, @out);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "NextIteration";
 
         public WithParam[] getParameters() => actualParams;

@@ -37,6 +37,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "numSeqFormat";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {}, ("value", valueOp.getChildExpression()), ("format", formatOp?.getChildExpression()), ("groupSize", groupSizeOp?.getChildExpression()), ("groupSeparator", groupSeparatorOp?.getChildExpression()), ("letterValue", letterValueOp?.getChildExpression()), ("ordinal", ordinalOp?.getChildExpression()));
+
         public override IEnumerable<Operand> operands() =>
             operandSparseList(valueOp, formatOp, groupSizeOp, groupSeparatorOp, letterValueOp, ordinalOp);
 

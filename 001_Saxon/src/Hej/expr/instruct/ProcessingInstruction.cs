@@ -24,6 +24,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "procInst";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {}, ("name", getNameExp()), ("select", getSelect()));
+
         public override string getStreamerName() => "SimpleNodeConstructor";
 
         public override int getNodeKind() => Type.PROCESSING_INSTRUCTION;

@@ -33,6 +33,21 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "try";
 
+        /// <summary>Export the try expression, then each catch clause as a catch element with its error name test.</summary>
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            getTryExpr().export(@out);
+            foreach (CatchClause c in catchClauses)
+            {
+                @out.startElement("catch");
+                @out.emitAttribute("errors", c.nameTest.ToString());
+                c.catchOp.getChildExpression().export(@out);
+                @out.endElement();
+            }
+            @out.endElement();
+        }
+
         public void addCatchExpression(QNameTest test, Expression catchExpr)
         {
             catchClauses.Add(new CatchClause { nameTest = test, catchOp = new Operand(this, catchExpr, Choose.CHOICE_ACTION) });
