@@ -50,6 +50,27 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void WithoutLicenceQueriesRunAndUpdatesAreRefused()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", dir);
+            try
+            {
+                Saxon.Hej.Configuration config = new Processor(true).JProcessor.getUnderlyingConfiguration();
+                Saxon.Hej.query.StaticQueryContext sqc = config.newStaticQueryContext();
+                Saxon.Hej.query.XQueryExpression q = sqc.compileQuery("string-join(for $i in 1 to 3 return $i * 2, ',')");
+                Assert.Equal("2,4,6", q.iterator(new Saxon.Hej.query.DynamicQueryContext(config)).next().getStringValue());
+                sqc.setUpdatingEnabled(true);
+                Assert.Contains("XQuery Update requires", Assert.ThrowsAny<Exception>(() => sqc.compileQuery("delete node /a")).Message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", null);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void LicenceFileWhoseSignatureDoesNotVerifyIsRefusedAsInvalid()
         {
             string file = Path.GetTempFileName();

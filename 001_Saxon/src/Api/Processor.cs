@@ -19,12 +19,12 @@ namespace Saxon.Api
         /// <summary>
         /// A processor of the licensed edition (true) or of the open edition (false). The licensed edition runs
         /// every job of the open one; each licensed feature is refused with a licence error unless a licence
-        /// grants it. The licensed configuration class is found by name, as it is brought into the build apart.
+        /// grants it.
         /// </summary>
         public Processor(bool licensedEdition)
         {
             config = licensedEdition
-                ? (Configuration)global::System.Activator.CreateInstance(typeof(Configuration).Assembly.GetType("Saxon.Eej.config.EnterpriseConfiguration", true))
+                ? new Saxon.Eej.config.EnterpriseConfiguration()
                 : new Configuration();
             jProcessor = new Saxon.Hej.s9api.Processor(config);
         }
