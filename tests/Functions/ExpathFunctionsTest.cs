@@ -1,34 +1,15 @@
 using System;
 using System.IO;
-using System.Linq;
-using Saxon.Eej.functions.extfn;
-using Saxon.Hej;
-using Saxon.Hej.functions;
-using Saxon.Hej.om;
-using Saxon.Hej.sxpath;
-using Saxon.Hej.trans;
 using Xunit;
 
 namespace Saxon.Tests.Functions
 {
-    /// <summary>The EXPath file and binary modules, in a function library as a configuration that offers them makes it.</summary>
+    /// <summary>The EXPath file and binary modules, in the standard function library of a configuration that offers them.</summary>
     public class ExpathFunctionsTest
     {
-        private static string X(string xpath)
-        {
-            Configuration config = new Configuration();
-            XPathEvaluator xpe = new XPathEvaluator(config);
-            FunctionLibraryList library = config.makeStandardFunctionLibrary(31);
-            library.addFunctionLibrary(EXPathBinaryFunctionSet.getInstance());
-            library.addFunctionLibrary(EXPathFileFunctionSet.getInstance());
-            xpe.getStaticContext().setFunctionLibrary(library);
-            xpe.getStaticContext().declareNamespace("file", NamespaceUri.EXPATH_FILE);
-            xpe.getStaticContext().declareNamespace("bin", NamespaceUri.EXPATH_BINARY);
-            XPathExpression exp = xpe.createExpression(xpath);
-            return string.Join("|", exp.evaluate(exp.createDynamicContext(null)).Select(i => i.getStringValue()));
-        }
+        private static string X(string xpath) => Behind.X(xpath, level: 31);
 
-        private static string Err(string xpath) => Assert.ThrowsAny<XPathException>(() => X(xpath)).getErrorCodeQName().getLocalPart();
+        private static string Err(string xpath) => Behind.Err(xpath, level: 31);
 
         [Fact]
         public void FileFunctionsWriteReadListAndDelete()

@@ -1,4 +1,3 @@
-using Saxon.Eej.functions.extfn;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
@@ -10,7 +9,7 @@ using static Saxon.Tests.Functions.XPathFn;
 
 namespace Saxon.Tests.Functions
 {
-    /// <summary>saxon:deep-equal with flags, the EXSLT common functions, and the CTRL function property.</summary>
+    /// <summary>saxon:deep-equal with flags (behind the licence check), the EXSLT common functions, and the CTRL function property.</summary>
     public class ExtensionFunctionSetsTest
     {
         private const string S = "Q{http://saxon.sf.net/}";
@@ -18,22 +17,21 @@ namespace Saxon.Tests.Functions
         [Fact]
         public void SaxonDeepEqualFlagsSetTheComparisonOptions()
         {
-            FunctionLibrary pe = With(VendorFunctionSetPE.getInstance());
-            Assert.Equal("true|true|false|true|true|false", X(
+            Assert.Equal("true|true|false|true|true|false", Behind.X(
                 $"let $a := parse-xml('<a><!--c--><?p x?> <b/></a>'), $b := parse-xml('<a><b/></a>') return (" +
                 $"{S}deep-equal($a, parse-xml('<a> <b/></a>'), (), ''), {S}deep-equal($a, $b, (), 'w'), {S}deep-equal($a, $b, (), 'cw'), " +
                 $"{S}deep-equal($a, parse-xml('<a><!--c--> <b/></a>'), (), 'c'), " +
                 $"{S}deep-equal('A', 'a', 'http://www.w3.org/2013/collation/UCA?strength=primary', ''), " +
-                $"{S}deep-equal(parse-xml('<a xmlns:p=\"urn:p\"/>'), parse-xml('<a/>'), (), 'i'))", pe));
-            Assert.Equal("SXDE0001", Err($"{S}deep-equal(1, 1, (), 'z')", pe));
+                $"{S}deep-equal(parse-xml('<a xmlns:p=\"urn:p\"/>'), parse-xml('<a/>'), (), 'i'))", true, 31));
+            Assert.Equal("SXDE0001", Behind.Err($"{S}deep-equal(1, 1, (), 'z')", true, 31));
         }
 
         [Fact]
         public void ExsltObjectTypeAndNodeSet()
         {
-            Assert.Equal("string|number|boolean|node-set|external|external|node-set|x", X(
-                "for $v in ('a', 1.5, true(), //*:b, xs:date('2000-01-01'), map{}) return Q{http://exslt.org/common}object-type($v), Q{http://exslt.org/common}object-type(()), " +
-                "Q{http://exslt.org/common}node-set(//*:b)", With(ExsltCommonFunctionSet.getInstance())));
+            Assert.Equal("string|number|boolean|node-set|external|external|node-set|x", Behind.X(
+                "for $v in ('a', 1.5, true(), parse-xml('<b/>'), xs:date('2000-01-01'), map{}) return Q{http://exslt.org/common}object-type($v), Q{http://exslt.org/common}object-type(()), " +
+                "Q{http://exslt.org/common}node-set(parse-xml('<b>x</b>')/b)", level: 31));
         }
 
         private class Probe : SystemFunction
@@ -62,7 +60,7 @@ namespace Saxon.Tests.Functions
         {
             Assert.Equal("3", X("probe(1 + 2)", With(new ProbeSet())));
             Assert.IsType<ArithmeticExpression>(Probe.seen);
-            Assert.Equal("x", X($"{S}unindexed(//*:b[. = 'x'])", With(VendorFunctionSetPE.getInstance())));
+            Assert.Equal("x", Behind.X($"{S}unindexed(parse-xml('<a><b>x</b></a>')//b[. = 'x'])", true, 31));
         }
     }
 }

@@ -10,8 +10,6 @@ using Saxon.Hej.ma.jnode;
 using Saxon.Hej.ma.map;
 using Saxon.Hej.om;
 using Saxon.Hej.str;
-using Saxon.Eej.functions.registry;
-using Saxon.Hej.sxpath;
 using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Saxon.Hej.type.gnode;
@@ -22,29 +20,11 @@ namespace Tests.Functions
 {
     public class Functions40Test
     {
-        private static readonly Configuration Config = new Configuration();
+        private static readonly Configuration Config = Saxon.Tests.Functions.Behind.Config;
         private static readonly XPathContext Context = new Controller(Config).newXPathContext();
 
-        private static readonly FunctionLibraryList Functions = new FunctionLibraryList();
-
-        static Functions40Test()
-        {
-            Functions.addFunctionLibrary(XPath40FunctionSet.getInstance());
-            Functions.addFunctionLibrary(Config.getBuiltInExtensionLibraryList(40));
-            Functions.addFunctionLibrary(new ConstructorFunctionLibrary(Config));
-        }
-
         /// <summary>The string values of the result, comma-separated, of an expression evaluated at language level 4.0.</summary>
-        private static string X(string xpath)
-        {
-            var env = new IndependentContext(Config);
-            env.setXPathLanguageLevel(40);
-            env.setFunctionLibrary(Functions);
-            var evaluator = new XPathEvaluator(Config);
-            evaluator.setStaticContext(env);
-            XPathExpression exp = evaluator.createExpression(xpath);
-            return string.Join(",", exp.evaluate(exp.createDynamicContext(null)).Select(i => i.getStringValue()));
-        }
+        private static string X(string xpath) => string.Join(",", Saxon.Tests.Functions.Behind.Items(xpath).Select(i => i.getStringValue()));
 
         private static string XError(string xpath) => Error(() => X(xpath));
 
@@ -94,6 +74,7 @@ namespace Tests.Functions
             Assert.Equal("a,b,a,b,a,b,A", X("replicate(('a','b'), 3), char(65)"));
             Assert.Equal("XPTY0004", XError("replicate('a', -1)"));
             Assert.Equal("a,b", X("take-while(('a','b','c'), function($x) { $x lt 'c' })"));
+            Assert.Equal("2,2,1", X("partition(1 to 5, function($a, $b, $p) { count($a) eq 2 }) ! array:size(.)"));
 
             Assert.Equal("a,b,c", X("take-while(('a','b','c','d','e'), function($x, $p) { $x lt 'd' })"));
             Assert.Equal("c,d,e", X("subsequence-where(('a','b','c','d','e'), function($x, $p) { $x eq 'c' })"));
@@ -164,6 +145,8 @@ namespace Tests.Functions
             Assert.Equal("http://example.com:8080/a%20b/c?q=x%20y&q=z#f%23g", X("build-uri(map { 'scheme': 'http', 'host': 'example.com', "
                 + "'port': 8080, 'path-segments': ('', 'a b', 'c'), 'query-parameters': map { 'q': ('x y', 'z') }, 'fragment': 'f#g' })"));
             Assert.Equal("https://u@h", X("build-uri(map { 'scheme': 'https', 'userinfo': 'u', 'host': 'h', 'port': '443' }, map { 'omit-default-ports': 1 eq 1 })"));
+            Assert.Equal("https,u,ex.com,8080,/a%20b/c,,a b,c,2,f,C:/a b/c.txt", X("parse-uri('https://u@ex.com:8080/a%20b/c?x=1&y=2#f') ! (?scheme, ?userinfo, ?host, ?port, ?path, " +
+                "?path-segments, ?query-parameters?y, ?fragment), parse-uri('file:///C:/a%20b/c.txt')?filepath"));
             Assert.Equal("mailto:a@b.org,file:///C:/x?a=1", X("build-uri(map { 'scheme': 'mailto', 'path': 'a@b.org' }), build-uri(map { 'scheme': 'file', 'path': '/C:/x', 'query': 'a=1' })"));
 
             string file = System.IO.Path.GetTempFileName();
@@ -235,8 +218,9 @@ namespace Tests.Functions
         [Fact]
         public void HashesAndParsesCsvAndHtml()
         {
-            Assert.Equal("900150983CD24FB0D6963F7D28E17F72", X("hash('abc')"));
-            Assert.Equal("6437B3AC38465133FFB63B75273A8DB548C558465D79DB03FD359C6CD5BD9D85,352441C2", X("hash('abc', 'blake3'), hash('abc', ' crc-32 ')"));
+            Assert.Equal("900150983CD24FB0D6963F7D28E17F72,A9993E364706816ABA3E25717850C26C9CD0D89D," +
+                "BA7816BF8F01CFEA414140DE5DAE2223B00361A396177A9CB410FF61F20015AD,6437B3AC38465133FFB63B75273A8DB548C558465D79DB03FD359C6CD5BD9D85,352441C2",
+                X("hash('abc'), hash('abc', 'sha-1'), hash('abc', 'SHA-256'), hash(xs:hexBinary('616263'), 'blake3'), hash('abc', ' crc-32 ')"));
             Assert.Equal("FOHA0001", XError("hash('abc', 'no-such-digest')"));
 
             const string csv = "'name,note\r\nBob,\"says \"\"hi\"\"\"\n\nAl\n'";
@@ -252,6 +236,9 @@ namespace Tests.Functions
             string file = System.IO.Path.GetTempFileName();
             System.IO.File.WriteAllText(file, "<title>T</title><p class=a>Hi<svg><circle r=1></svg>");
             Assert.Equal("T,a,http://www.w3.org/2000/svg", X("html-doc('" + new System.Uri(file) + "') ! (//*:title, //*:p/@class, namespace-uri(//*:circle))"));
+            Assert.Equal("a,Hi there,http://www.w3.org/1999/xhtml,x", X("parse-html('<p class=a>Hi <b>there</b>') ! (//*:p/@class, string(//*:p), namespace-uri(*)), " +
+                "string(parse-html(xs:hexBinary('3C703E783C2F703E'))//*:p)"));
+            Assert.Equal("FODC0011", XError("parse-html('<p>x</q>', map{'fail-on-error': true()})"));
         }
 
         [Fact]

@@ -3,7 +3,7 @@ using static Saxon.Tests.Functions.XPathFn;
 
 namespace Saxon.Tests.Functions
 {
-    /// <summary>The saxon: functions that the base configuration offers.</summary>
+    /// <summary>The saxon: functions that the base configuration offers, and behind the licence check those of the licensed editions.</summary>
     public class VendorFunctionsTest
     {
         [Fact]
@@ -16,6 +16,26 @@ namespace Saxon.Tests.Functions
             Assert.Equal("FORG0001", Err("Q{http://saxon.sf.net/}map-untyped-contains(map{2:1}, xs:untypedAtomic('b'))"));
             // the licensed vendor functions are not in this edition's set
             Assert.Equal("XPST0017", Err("Q{http://saxon.sf.net/}evaluate('1')"));
+        }
+
+        [Fact]
+        public void EvaluateParseAndSerialize()
+        {
+            Assert.Equal("42|ab|5|x|http://x/y.xml", Behind.X("saxon:evaluate('$p1 * 2', 21), saxon:evaluate('$p1 || $p2', 'a', 'b'), " +
+                "saxon:eval(saxon:expression('$p1 + 1'), 4), saxon:parse('<a><b>x</b></a>')//b, base-uri(saxon:parse('<a/>', map{'base-uri': 'http://x/y.xml'}))", true));
+            Assert.Equal("<a><b>x</b></a>|x|<a>\n   <b/>\n</a>", Behind.X("saxon:parse('<a><b>x</b></a>')/a ! (saxon:serialize(., 'xml') => substring-after('?>'), saxon:serialize(., 'text')), " +
+                "saxon:serialize(saxon:parse('<a><b/></a>')/a, saxon:parse('<xsl:output xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" indent=\"yes\" omit-xml-declaration=\"yes\"/>')/*)", true));
+            Assert.Equal("XPST0003", Behind.Err("saxon:evaluate('1 +')", true));
+        }
+
+        [Fact]
+        public void NodeConstructorsMakeParentlessNodes()
+        {
+            Assert.Equal("<e a=\"v\">t<!--c--><?pi d?></e>|true|<e>x</e>|q:a=v urn:q|p urn:p|http://saxon.sf.net/ a 1", Behind.X(
+                "saxon:new-element('e', (saxon:new-attribute('a', 'v'), saxon:new-text('t'), saxon:new-comment('c'), saxon:new-processing-instruction('pi', 'd'))) ! (serialize(.), empty(..)), " +
+                "saxon:new-document(saxon:new-element('e', 'x')) ! serialize(.), saxon:new-attribute(QName('urn:q', 'q:a'), 'v') ! (name() || '=' || . || ' ' || namespace-uri()), " +
+                "saxon:new-namespace('p', 'urn:p') ! (name() || ' ' || .), saxon:new-element('saxon:e', ('a', 1)) ! (namespace-uri() || ' ' || .)", true));
+            Assert.Equal("FONS0004", Behind.Err("saxon:new-element('q:e', ())", true));
         }
     }
 }

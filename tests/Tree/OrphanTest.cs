@@ -12,7 +12,7 @@ namespace Saxon.Tests.Tree
 {
     public class OrphanTest
     {
-        private static readonly XPathContext Context = new Controller(new Configuration()).newXPathContext();
+        private static readonly XPathContext Context = new Controller(Saxon.Tests.Functions.Behind.Config).newXPathContext();
 
         private static string Code(System.Action a) => Assert.ThrowsAny<XPathException>(a).getErrorCodeQName().getLocalPart();
 

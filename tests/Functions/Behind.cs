@@ -1,0 +1,46 @@
+using System.Linq;
+using Saxon.Eej.config;
+using Saxon.Eej.ee.extfn;
+using Saxon.Hej.functions;
+using Saxon.Hej.om;
+using Saxon.Hej.sxpath;
+using Saxon.Hej.trans;
+using Xunit;
+
+namespace Saxon.Tests.Functions
+{
+    /// <summary>
+    /// XPath on an EnterpriseConfiguration without a licence, with its own standard function library at a language level;
+    /// with saxon: true, behind the licence check: the saxon: set that getVendorFunctionSet gives once licensed (VendorFunctionSetEE) comes first.
+    /// </summary>
+    internal static class Behind
+    {
+        internal static readonly EnterpriseConfiguration Config = new EnterpriseConfiguration();
+
+        internal static string X(string xpath, bool saxon = false, int level = 40) => string.Join("|", Items(xpath, saxon, level).Select(i => i.getStringValue()));
+
+        internal static System.Collections.Generic.IList<Item> Items(string xpath, bool saxon = false, int level = 40)
+        {
+            FunctionLibraryList library = new FunctionLibraryList();
+            if (saxon)
+            {
+                library.addFunctionLibrary(VendorFunctionSetEE.getInstance());
+            }
+            library.addFunctionLibrary(Config.makeStandardFunctionLibrary(level));
+            IndependentContext env = new IndependentContext(Config);
+            env.setXPathLanguageLevel(level);
+            env.setFunctionLibrary(library);
+            env.declareNamespace("saxon", NamespaceUri.SAXON);
+            env.declareNamespace("file", NamespaceUri.EXPATH_FILE);
+            env.declareNamespace("bin", NamespaceUri.EXPATH_BINARY);
+            XPathEvaluator xpe = new XPathEvaluator(Config);
+            xpe.setStaticContext(env);
+            XPathExpression exp = xpe.createExpression(xpath);
+            return exp.evaluate(exp.createDynamicContext(null));
+        }
+
+        /// <summary>The error code of the XPathException that evaluating the expression throws.</summary>
+        internal static string Err(string xpath, bool saxon = false, int level = 40) =>
+            Assert.ThrowsAny<XPathException>(() => X(xpath, saxon, level)).getErrorCodeQName().getLocalPart();
+    }
+}
