@@ -21,6 +21,8 @@ namespace Saxon.Tests.Functions
         [Fact]
         public void EvaluateParseAndSerialize()
         {
+            // refused at the gate through the configuration's own library
+            Assert.Contains("A license is needed to use saxon:evaluate#1", Assert.Throws<Saxon.Hej.trans.LicenseException>(() => Behind.X("saxon:evaluate('1')")).Message);
             Assert.Equal("42|ab|5|x|http://x/y.xml", Behind.X("saxon:evaluate('$p1 * 2', 21), saxon:evaluate('$p1 || $p2', 'a', 'b'), " +
                 "saxon:eval(saxon:expression('$p1 + 1'), 4), saxon:parse('<a><b>x</b></a>')//b, base-uri(saxon:parse('<a/>', map{'base-uri': 'http://x/y.xml'}))", true));
             Assert.Equal("<a><b>x</b></a>|x|<a>\n   <b/>\n</a>", Behind.X("saxon:parse('<a><b>x</b></a>')/a ! (saxon:serialize(., 'xml') => substring-after('?>'), saxon:serialize(., 'text')), " +
