@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Saxon.Tests.Licence
 {
-    /// <summary>The licensed edition with no licence: out of the build until EnterpriseConfiguration is in it (see Tests.csproj).</summary>
+    /// <summary>The licensed edition (EnterpriseConfiguration) with no licence.</summary>
     public class LicensedProcessorTest
     {
         private static string Run(Processor p, string body)
