@@ -10,6 +10,7 @@ namespace Saxon.Tests.Example
         private static (int code, string output, string error) Transform(params string[] args)
         {
             ProcessStartInfo psi = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
+            psi.Environment["SAXON_LICENSE_DIR"] = Directory.CreateTempSubdirectory().FullName;
             psi.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Transform.dll"));
             foreach (string a in args)
             {
@@ -32,6 +33,7 @@ namespace Saxon.Tests.Example
                 "<book n=\"3\">Persuasion</book><toc><entry>EMMA</entry><entry>PERSUASION</entry><entry>ULYSSES</entry></toc><sum>6.5</sum>" +
                 "<author name=\"Joyce\" books=\"1\"/><author name=\"Austen\" books=\"2\"/><austen>Emma, Persuasion</austen><running>6.5</running><caught/><seen>3</seen></catalogue>", output);
             Assert.Equal("", error);
+            Assert.Equal((0, output, ""), Transform("-licensed", Sample("books.xsl"), Sample("books.xml"), "title=Shelf"));
             string dir = Directory.CreateTempSubdirectory().FullName;
             string head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>\n<xsl:template name='xsl:initial-template'>\n";
             File.WriteAllText(Path.Combine(dir, "syntax.xsl"), head + "<xsl:value-of select='1 +'/></xsl:template></xsl:stylesheet>");
