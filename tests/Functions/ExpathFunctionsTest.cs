@@ -28,6 +28,7 @@ namespace Saxon.Tests.Functions
                 Assert.Equal("a.txt", X("file:list(" + d + ", false(), 'a*')"));
                 Assert.Equal("false", X("file:delete(" + d + " || 'a.txt'), file:exists(" + d + " || 'a.txt')"));
                 Assert.Equal("not-found", Err("file:read-text(" + d + " || 'a.txt')"));
+                Assert.Equal("not-found", Err("file:copy(" + d + " || 'a.txt', " + d + " || 'c.txt')"));
             }
             finally
             {

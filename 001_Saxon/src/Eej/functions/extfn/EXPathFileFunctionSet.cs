@@ -878,7 +878,7 @@ namespace Saxon.Eej.functions.extfn
 
             public override Sequence call(XPathContext context, Sequence[] arguments) {
                 checkAllowedProtocols(context);
-                File source = EXPathFileFunctionSet.toFile(arguments[0].head().getStringValue());
+                File source = EXPathFileFunctionSet.toExistingFile(arguments[0].head().getStringValue());
                 File target = EXPathFileFunctionSet.toFile(arguments[1].head().getStringValue());
                 // A source directory copied into an existing directory is placed under its own
                 // name. A source directory copied to a missing target becomes that target.
