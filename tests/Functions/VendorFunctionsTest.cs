@@ -23,8 +23,9 @@ namespace Saxon.Tests.Functions
         {
             // refused at the gate through the configuration's own library
             Assert.Contains("A license is needed to use saxon:evaluate#1", Assert.Throws<Saxon.Hej.trans.LicenseException>(() => Behind.X("saxon:evaluate('1')")).Message);
-            Assert.Equal("42|ab|5|x|http://x/y.xml", Behind.X("saxon:evaluate('$p1 * 2', 21), saxon:evaluate('$p1 || $p2', 'a', 'b'), " +
-                "saxon:eval(saxon:expression('$p1 + 1'), 4), saxon:parse('<a><b>x</b></a>')//b, base-uri(saxon:parse('<a/>', map{'base-uri': 'http://x/y.xml'}))", true));
+            Assert.Equal("42|ab|5|x|http://x/y.xml|true", Behind.X("saxon:evaluate('$p1 * 2', 21), saxon:evaluate('$p1 || $p2', 'a', 'b'), " +
+                "saxon:eval(saxon:expression('$p1 + 1'), 4), saxon:parse('<a><b>x</b></a>')//b, base-uri(saxon:parse('<a/>', map{'base-uri': 'http://x/y.xml'})), " +
+                "saxon:timestamp() instance of xs:dateTimeStamp", true));
             Assert.Equal("<a><b>x</b></a>|x|<a>\n   <b/>\n</a>", Behind.X("saxon:parse('<a><b>x</b></a>')/a ! (saxon:serialize(., 'xml') => substring-after('?>'), saxon:serialize(., 'text')), " +
                 "saxon:serialize(saxon:parse('<a><b/></a>')/a, saxon:parse('<xsl:output xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" indent=\"yes\" omit-xml-declaration=\"yes\"/>')/*)", true));
             Assert.Equal("XPST0003", Behind.Err("saxon:evaluate('1 +')", true));

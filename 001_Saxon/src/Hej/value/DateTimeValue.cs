@@ -55,12 +55,12 @@ namespace Saxon.Hej.value
             return context == null ? now() : context.getCurrentDateTime();
         }
 
-        /// <summary>The current date and time, in the local timezone.</summary>
+        /// <summary>The current date and time, in the local timezone (so an xs:dateTimeStamp).</summary>
         public static DateTimeValue now()
         {
             DateTimeOffset n = DateTimeOffset.Now;
             return new DateTimeValue(n.Year, n.Month, n.Day, n.Hour, n.Minute, n.Second,
-                (int)(n.Ticks % TimeSpan.TicksPerSecond) * 100, (int)n.Offset.TotalMinutes);
+                (int)(n.Ticks % TimeSpan.TicksPerSecond) * 100, (int)n.Offset.TotalMinutes) { typeLabel = BuiltInAtomicType.DATE_TIME_STAMP };
         }
 
         internal static DateTimeValue fromLocalSeconds(long seconds, int nanos, int tz)
