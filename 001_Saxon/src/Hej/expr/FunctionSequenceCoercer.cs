@@ -31,6 +31,14 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "fnCoercer";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("as", requiredItemType.toExportString());
+            getBaseExpression().export(@out);
+            @out.endElement();
+        }
+
         public override ItemType getItemType() => requiredItemType;
 
         protected internal override int computeCardinality() => getBaseExpression().getCardinality();

@@ -30,6 +30,18 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "inlineFn";
 
+        /// <summary>Export the function (as a function element, its captured variables being its last parameters), then the captured values.</summary>
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            function.export(@out);
+            foreach (Operand o in captured)
+            {
+                o.getChildExpression().export(@out);
+            }
+            @out.endElement();
+        }
+
         private int getDeclaredArity() => function.getArity() - captured.getNumberOfOperands();
 
         public override ItemType getItemType()

@@ -47,7 +47,7 @@ namespace Saxon.Hej.expr
         /// <summary>Export the value: one atomic value as its own element, anything else as a sequence of them.</summary>
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
-            if (value is AtomicValue av)
+            if (value is AtomicValue av && !(value is FunctionItem))
             {
                 exportAtomicValue(av, @out);
                 return;
@@ -56,11 +56,29 @@ namespace Saxon.Hej.expr
             @out.emitAttribute("count", value.getLength().ToString());
             foreach (Item item in value.asIterable())
             {
-                if (!(item is AtomicValue a))
+                if (item is AtomicValue a)
+                {
+                    exportAtomicValue(a, @out);
+                }
+                else if (item is instruct.UserFunction uf && uf.getFunctionName() != null)
+                {
+                    @out.startElement("ufRef");
+                    @out.emitAttribute("name", uf.getFunctionName());
+                    @out.emitAttribute("arity", uf.getArity().ToString());
+                    @out.endElement();
+                }
+                else if (item is functions.SystemFunction sf)
+                {
+                    sf.export(@out);
+                }
+                else if (item is FunctionItem f && (f.isMap() || f.isArray()))
+                {
+                    f.export(@out);
+                }
+                else
                 {
                     throw new UncheckedXPathException(new XPathException("Cannot export a literal holding " + Err.depictSequence(value)));
                 }
-                exportAtomicValue(a, @out);
             }
             @out.endElement();
         }

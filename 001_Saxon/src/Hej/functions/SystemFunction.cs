@@ -48,6 +48,15 @@ namespace Saxon.Hej.functions
 
         public override StructuredQName getFunctionName() => details.name;
 
+        /// <summary>Export the function item (in a literal) as an fnRef element with its name and arity.</summary>
+        public void export(trace.ExpressionPresenter @out)
+        {
+            @out.startElement("fnRef");
+            @out.emitAttribute("name", getFunctionName());
+            @out.emitAttribute("arity", getArity().ToString());
+            @out.endElement();
+        }
+
         /// <summary>The name and arity, e.g. fn:concat#3.</summary>
         public override string getDescription() => details.name.getDisplayName() + "#" + arity;
 

@@ -47,6 +47,14 @@ namespace Saxon.Hej.functions
 
         public override string getExpressionName() => "ufRef";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", name.getComponentName());
+            @out.emitAttribute("arity", name.getArity().ToString());
+            @out.endElement();
+        }
+
         public override ItemType getItemType() => function?.getFunctionItemType() ?? (ItemType)AnyFunctionType.INSTANCE;
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;

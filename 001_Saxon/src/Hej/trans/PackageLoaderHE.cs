@@ -177,6 +177,10 @@ namespace Saxon.Hej.trans
                     return v;
                 case "mode":
                     return pack.getRuleManager().obtainMode(name, true).getActor();
+                case "attribute-set":
+                    AttributeSet set = new AttributeSet();
+                    set.setName(name);
+                    return set;
                 default:
                     throw new XPathException("Unknown component " + Err.wrap(a.getLocalPart()) + " in exported package", "SXPK0002");
             }
@@ -346,6 +350,9 @@ namespace Saxon.Hej.trans
             return value == null ? SequenceType.ANY_SEQUENCE : config.newExpressionParser("XP", false, env).parseSequenceType(value, env);
         }
 
+        /// <summary>The user function named (with its arity) by the attributes of an element.</summary>
+        private UserFunction getUserFunction(NodeInfo e) => (UserFunction)getActor(new SymbolicName.F(getQNameAttribute(e, "name"), getIntegerAttribute(e, "arity")));
+
         /// <summary>The atomic type named (by EQName) in an attribute.</summary>
         public AtomicType getAtomicTypeAttribute(NodeInfo element, string name) => (AtomicType)getSequenceTypeAttribute(element, name).getPrimaryType();
 
@@ -418,10 +425,90 @@ namespace Saxon.Hej.trans
                 List<Item> items = new List<Item>();
                 foreach (NodeInfo a in childElements(e))
                 {
-                    items.Add(a.getLocalPart() == "str" ? new StringValue(a.getAttributeValue(NamespaceUri.NULL, "val")) : l.makeAtomicValue(a));
+                    Expression x = l.loadExpression(a);
+                    items.AddRange(x is functions.UserFunctionReference ? new Item[] { l.getUserFunction(a) } : ((Literal)x).getGroundedValue().asIterable());
                 }
                 return Literal.makeLiteral(SequenceExtent.makeSequenceExtent(items));
             };
+            eMap["mapItem"] = (l, e) =>
+            {
+                List<Expression> parts = l.childExpressions(e);
+                ma.map.MapItem map = new ma.map.EmptyMap(l.packStack.Peek().getHostLanguageVersion() >= 40 ? 40 : 31);
+                for (int i = 0; i + 1 < parts.Count; i += 2)
+                {
+                    map = map.put((AtomicValue)((Literal)parts[i]).getGroundedValue(), ((Literal)parts[i + 1]).getGroundedValue());
+                }
+                return Literal.makeLiteral(map);
+            };
+            eMap["arrayItem"] = (l, e) => Literal.makeLiteral(new ma.arrays.SimpleArrayItem(l.childExpressions(e).ConvertAll(m => ((Literal)m).getGroundedValue())));
+            eMap["fnRef"] = (l, e) => Literal.makeLiteral((GroundedValue)(l.functionLibrary.getFunctionItem(
+                new SymbolicName.F(l.getQNameAttribute(e, "name"), l.getIntegerAttribute(e, "arity")), l.env)
+                ?? throw new XPathException("Unknown function " + e.getAttributeValue(NamespaceUri.NULL, "name") + " in exported package", "SXPK0002")));
+            eMap["ufRef"] = (l, e) => new functions.UserFunctionReference(l.getUserFunction(e));
+            eMap["fnCoercer"] = (l, e) => new FunctionSequenceCoercer(l.getFirstChildExpression(e), (SpecificFunctionType)l.getSequenceTypeAttribute(e, "as").getPrimaryType(),
+                () => new RoleDiagnostic(RoleDiagnostic.TYPE_OP, "exported expression", 0));
+            eMap["dynamicCall"] = (l, e) =>
+            {
+                List<Expression> c = l.childExpressions(e);
+                return new DynamicFunctionCall(c[0], c.GetRange(1, c.Count - 1).ToArray());
+            };
+            eMap["partialApply"] = (l, e) =>
+            {
+                List<Expression> c = new List<Expression>();
+                foreach (NodeInfo a in childElements(e))
+                {
+                    c.Add(a.getLocalPart() == "placeholder" ? null : l.loadExpression(a));
+                }
+                return new functions.hof.PartialApply(c[0], c.GetRange(1, c.Count - 1).ToArray());
+            };
+            eMap["inlineFn"] = (l, e) =>
+            {
+                NodeInfo f = getFirstChildElement(e);
+                UserFunction fn = (UserFunction)l.makeActor(f, l.packStack.Peek());
+                List<LocalBinding> outer = new List<LocalBinding>(l.localBindings);
+                l.readActor(f, fn);
+                l.localBindings.Clear();
+                l.localBindings.AddRange(outer);
+                List<Expression> captured = new List<Expression>();
+                foreach (NodeInfo c in childElements(e))
+                {
+                    if (!c.Equals(f))
+                    {
+                        captured.Add(l.loadExpression(c));
+                    }
+                }
+                return new InlineFunction(fn, captured.ToArray());
+            };
+            eMap["useAS"] = (l, e) =>
+            {
+                StructuredQName name = l.getQNameAttribute(e, "name");
+                return new UseAttributeSet(name, (AttributeSet)l.getActor(new SymbolicName(StandardNames.XSL_ATTRIBUTE_SET, name)));
+            };
+            eMap["namespace"] = (l, e) => new NamespaceConstructor(l.getSecondChildExpression(e), l.getFirstChildExpression(e));
+            eMap["analyzeString"] = (l, e) =>
+            {
+                List<Expression> c = l.childExpressions(e);
+                return new expr.instruct.AnalyzeString(c[0], c[1], c[2], c[3], c[4]);
+            };
+            eMap["wherePopulated"] = (l, e) => new WherePopulated(l.getFirstChildExpression(e));
+            eMap["onEmpty"] = (l, e) => new OnEmptyExpr(l.getFirstChildExpression(e));
+            eMap["onNonEmpty"] = (l, e) => new OnNonEmptyExpr(l.getFirstChildExpression(e));
+            eMap["condSeq"] = (l, e) => new ConditionalBlock(l.childExpressions(e).ToArray());
+            eMap["map"] = (l, e) =>
+            {
+                List<Expression> parts = l.childExpressions(e);
+                Expression[] keys = new Expression[parts.Count / 2], values = new Expression[parts.Count / 2];
+                for (int i = 0; i < keys.Length; i++)
+                {
+                    keys[i] = parts[2 * i];
+                    values[i] = parts[2 * i + 1];
+                }
+                return new ma.map.MapConstructor(keys, values);
+            };
+            eMap["arrayBlock"] = (l, e) => new ma.arrays.SquareArrayConstructor(l.childExpressions(e));
+            eMap["curlyArray"] = (l, e) => new ma.arrays.CurlyArrayConstructor(l.getFirstChildExpression(e));
+            eMap["lookup"] = (l, e) => new LookupExpression(l.getFirstChildExpression(e), l.getSecondChildExpression(e));
+            eMap["lookupAll"] = (l, e) => new LookupAllExpression(l.getFirstChildExpression(e));
             eMap["dot"] = (l, e) => new ContextItemExpression();
             eMap["root"] = (l, e) => new RootExpression();
             eMap["axisStep"] = (l, e) => new AxisExpression(AxisInfo.getAxisNumber(e.getAttributeValue(NamespaceUri.NULL, "ax")), l.getNodeTestAttribute(e, "nt"));
@@ -616,6 +703,22 @@ namespace Saxon.Hej.trans
                     return a;
                 };
             }
+            eMap["nodeNum"] = (l, e) => new NumberInstruction(l.getExpressionWithRole(e, "select"), l.getIntegerAttribute(e, "level"),
+                (Pattern)l.getExpressionWithRole(e, "count"), (Pattern)l.getExpressionWithRole(e, "from"), l.getExpressionWithRole(e, "startAt"));
+            eMap["doc"] = (l, e) => new DocumentInstr(flags(e).Contains('t'), l.getExpressionWithRole(e, "content"));
+            eMap["resultDoc"] = (l, e) =>
+            {
+                Saxon.Ejava.util.Properties props = new Saxon.Ejava.util.Properties();
+                foreach (NodeInfo p in childElements(e))
+                {
+                    if (p.getLocalPart() == "property")
+                    {
+                        props.setProperty(p.getAttributeValue(NamespaceUri.NULL, "name"), p.getAttributeValue(NamespaceUri.NULL, "value"));
+                    }
+                }
+                return new ResultDocument(l.getExpressionWithRole(e, "href"), l.getExpressionWithRole(e, "content"),
+                    new serialize.SerializationProperties(props, l.packStack.Peek().getCharacterMapIndex()));
+            };
             eMap["p.nodeTest"] = (l, e) => new NodeTestPattern(l.getNodeTestAttribute(e, "test"));
             eMap["p.withPredicate"] = (l, e) => new BasePatternWithPredicate((Pattern)l.getFirstChildExpression(e), l.getSecondChildExpression(e));
             eMap["p.withUpper"] = (l, e) => new AncestorQualifiedPattern((Pattern)l.getFirstChildExpression(e), (Pattern)l.getSecondChildExpression(e),

@@ -16,6 +16,9 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "doc";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] { ("flags", textOnly ? "t" : "") }, ("content", getContentExpression()));
+
         public override string getStreamerName() => "DocumentInstr";
 
         /// <summary>True if the content is known to consist of text nodes only.</summary>

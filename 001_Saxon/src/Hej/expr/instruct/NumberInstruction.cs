@@ -38,6 +38,10 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "nodeNum";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] { ("level", level.ToString()) }, ("select", selectOp?.getChildExpression()),
+                ("startAt", startAtOp?.getChildExpression()), ("count", count), ("from", from));
+
         public Expression getSelect() => selectOp?.getChildExpression();
 
         public int getLevel() => level;

@@ -27,6 +27,25 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "resultDoc";
 
+        /// <summary>Export the href and content, then each serialization property as a property element.</summary>
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.setChildRole("href");
+            hrefOp.getChildExpression().export(@out);
+            @out.setChildRole("content");
+            contentOp.getChildExpression().export(@out);
+            Saxon.Ejava.util.Properties props = serializationProperties.getProperties();
+            foreach (string name in props.stringPropertyNames())
+            {
+                @out.startElement("property");
+                @out.emitAttribute("name", name);
+                @out.emitAttribute("value", props.getProperty(name));
+                @out.endElement();
+            }
+            @out.endElement();
+        }
+
         /// <summary>
         /// Add to the properties the serialization parameters written as attributes of an xsl:output element
         /// (other than its name): lists of element names and a prefixed method become Clark names, and an

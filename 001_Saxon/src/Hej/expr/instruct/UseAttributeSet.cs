@@ -21,6 +21,13 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "useAS";
 
+        public override void export(trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", targetName);
+            @out.endElement();
+        }
+
         public override string getStreamerName() => "UseAttributeSet";
 
         public StructuredQName getTargetAttributeSetName() => targetName;

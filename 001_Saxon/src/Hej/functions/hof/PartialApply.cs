@@ -47,6 +47,26 @@ namespace Saxon.Hej.functions.hof
 
         public override string getExpressionName() => "partialApply";
 
+        /// <summary>Export the target, then each argument in order, a placeholder as an empty placeholder element.</summary>
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            target.getChildExpression().export(@out);
+            foreach (Operand a in boundArgs)
+            {
+                if (a == null)
+                {
+                    @out.startElement("placeholder");
+                    @out.endElement();
+                }
+                else
+                {
+                    a.getChildExpression().export(@out);
+                }
+            }
+            @out.endElement();
+        }
+
         public override ItemType getItemType() => AnyFunctionType.getInstance();
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;

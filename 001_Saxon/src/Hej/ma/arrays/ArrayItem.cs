@@ -31,6 +31,17 @@ namespace Saxon.Hej.ma.arrays
 
         public abstract IEnumerable<GroundedValue> members();
 
+        /// <summary>Export the array (in a literal) as an arrayItem element holding each member as a literal.</summary>
+        public void export(trace.ExpressionPresenter @out)
+        {
+            @out.startElement("arrayItem");
+            foreach (GroundedValue member in members())
+            {
+                expr.Literal.makeLiteral(member).export(@out);
+            }
+            @out.endElement();
+        }
+
         public abstract ArrayItem append(GroundedValue newMember);
 
         public abstract ArrayItem concat(ArrayItem other);

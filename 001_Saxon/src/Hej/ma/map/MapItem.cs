@@ -33,6 +33,18 @@ namespace Saxon.Hej.ma.map
 
         public abstract IEnumerable<KeyValuePair> keyValuePairs();
 
+        /// <summary>Export the map (in a literal) as a mapItem element holding each key followed by its value.</summary>
+        public void export(trace.ExpressionPresenter @out)
+        {
+            @out.startElement("mapItem");
+            foreach (KeyValuePair pair in keyValuePairs())
+            {
+                expr.Literal.exportAtomicValue(pair.key, @out);
+                expr.Literal.makeLiteral(pair.value).export(@out);
+            }
+            @out.endElement();
+        }
+
         /// <summary>A map with the given entry added, replacing any entry with the same key.</summary>
         public abstract MapItem put(AtomicValue key, GroundedValue value);
 
