@@ -228,10 +228,6 @@ namespace Saxon.Hej.style
                 c.export(presenter, options.componentMap, options.packageMap);
             }
             getKeyManager().exportKeys(presenter, options.componentMap);
-            foreach (expr.accum.Accumulator acc in getAccumulatorRegistry().getAllAccumulators())
-            {
-                acc.export(presenter, options.componentMap);
-            }
             exportOutput(presenter, null, defaultOutputProperties);
             foreach (KeyValuePair<StructuredQName, Properties> e in namedOutputProperties)
             {

@@ -177,6 +177,16 @@ namespace Saxon.Hej.trans
                     return v;
                 case "mode":
                     return pack.getRuleManager().obtainMode(name, true).getActor();
+                case "accumulator":
+                    Accumulator acc = new Accumulator();
+                    acc.setAccumulatorName(name);
+                    acc.setType(getSequenceTypeAttribute(a, "as"));
+                    acc.setUniversallyApplicable(flags(a).Contains('u'));
+                    acc.setDeclaredStreamable(flags(a).Contains('s'));
+                    acc.setPreDescentRules(new SimpleMode(name));
+                    acc.setPostDescentRules(new SimpleMode(name));
+                    pack.getAccumulatorRegistry().addAccumulator(acc);
+                    return acc;
                 case "attribute-set":
                     AttributeSet set = new AttributeSet();
                     set.setName(name);
@@ -194,22 +204,40 @@ namespace Saxon.Hej.trans
             {
                 localBindings.AddRange(uf.getParameterDefinitions());
             }
+            if (actor is Accumulator acc)
+            {
+                acc.setSlotManagerForInitialValueExpression(new SlotManager(getIntegerAttribute(a, "slots")));
+                Expression init = getExpressionWithRole(a, "init");
+                ExpressionTool.setDeepRetainedStaticContext(init, new RetainedStaticContext(env));
+                acc.setInitialValueExpression(init);
+                foreach (NodeInfo phase in childElements(a))
+                {
+                    if (phase.getLocalPart() == "pre" || phase.getLocalPart() == "post")
+                    {
+                        readRules(phase, phase.getLocalPart() == "pre" ? acc.getPreDescentRules() : acc.getPostDescentRules(), null);
+                    }
+                }
+                acc.getPreDescentRules().allocateAllPatternSlots();
+                acc.getPostDescentRules().allocateAllPatternSlots();
+                return;
+            }
             if (actor is SimpleMode mode)
             {
-                foreach (NodeInfo r in childElements(a))
+                string useAcc = a.getAttributeValue(NamespaceUri.NULL, "useAcc");
+                if (useAcc != null)
                 {
-                    localBindings.Clear();
-                    TemplateRule tr = config.makeTemplateRule();
-                    Pattern p = (Pattern)getExpressionWithRole(r, "match");
-                    NodeInfo t = getSecondChildElement(r);
-                    tr.setMatchPattern(p);
-                    tr.setMode(mode);
-                    tr.setStackFrameMap(new SlotManager(getIntegerAttribute(t, "slots")));
-                    tr.setBody(readBody(t));
-                    mode.addRule(p, tr, getIntegerAttribute(r, "prec"), getIntegerAttribute(r, "minPrec"),
-                        double.Parse(r.getAttributeValue(NamespaceUri.NULL, "prio"), global::System.Globalization.CultureInfo.InvariantCulture),
-                        getIntegerAttribute(r, "seq"), Math.Max(0, getIntegerAttribute(r, "part")));
+                    addCompletionAction(() =>
+                    {
+                        HashSet<Accumulator> accs = new HashSet<Accumulator>();
+                        foreach (string n in useAcc.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                        {
+                            accs.Add(packStack.Count > 0 ? packStack.Peek().getAccumulatorRegistry().getAccumulator(StructuredQName.fromEQName40(n))
+                                : topLevelPackage.getAccumulatorRegistry().getAccumulator(StructuredQName.fromEQName40(n)));
+                        }
+                        mode.setAccumulators(accs);
+                    });
                 }
+                readRules(a, mode, mode);
                 return;
             }
             actor.setStackFrameMap(new SlotManager(getIntegerAttribute(a, "slots")));
@@ -223,6 +251,43 @@ namespace Saxon.Hej.trans
                 gv.init(body, gv.getVariableQName());
             }
             actor.setBody(body);
+        }
+
+        /// <summary>
+        /// Add to a mode the rules exported in an element: each a templateRule with its ranking and match pattern, and as its
+        /// action a template (of a mode of templates) or an accRule (of the rules of an accumulator, with $value in slot 0).
+        /// </summary>
+        private void readRules(NodeInfo element, SimpleMode mode, Mode templateMode)
+        {
+            foreach (NodeInfo r in childElements(element))
+            {
+                localBindings.Clear();
+                Pattern p = (Pattern)getExpressionWithRole(r, "match");
+                ExpressionTool.setDeepRetainedStaticContext(p, new RetainedStaticContext(env));
+                NodeInfo t = getSecondChildElement(r);
+                rules.RuleTarget target;
+                if (templateMode != null)
+                {
+                    TemplateRule tr = config.makeTemplateRule();
+                    tr.setMatchPattern(p);
+                    tr.setMode(templateMode);
+                    tr.setStackFrameMap(new SlotManager(getIntegerAttribute(t, "slots")));
+                    tr.setBody(readBody(t));
+                    target = tr;
+                }
+                else
+                {
+                    LocalVariableBinding value = new LocalVariableBinding(new StructuredQName("", NamespaceUri.NULL, "value"), SequenceType.ANY_SEQUENCE);
+                    value.setSlotNumber(0);
+                    localBindings.Add(value);
+                    AccumulatorRule rule = new AccumulatorRule(readBody(t), new SlotManager(getIntegerAttribute(t, "slots")), flags(t).Contains('p'));
+                    rule.setCapturing(flags(t).Contains('c'));
+                    target = rule;
+                }
+                mode.addRule(p, target, getIntegerAttribute(r, "prec"), getIntegerAttribute(r, "minPrec"),
+                    double.Parse(r.getAttributeValue(NamespaceUri.NULL, "prio"), global::System.Globalization.CultureInfo.InvariantCulture),
+                    getIntegerAttribute(r, "seq"), Math.Max(0, getIntegerAttribute(r, "part")));
+            }
         }
 
         private NodeInfo getSecondChildElement(NodeInfo element)
@@ -718,6 +783,15 @@ namespace Saxon.Hej.trans
                 }
                 return new ResultDocument(l.getExpressionWithRole(e, "href"), l.getExpressionWithRole(e, "content"),
                     new serialize.SerializationProperties(props, l.packStack.Peek().getCharacterMapIndex()));
+            };
+            eMap["break"] = (l, e) => new BreakInstr(l.getFirstChildExpression(e));
+            eMap["fork"] = (l, e) => new Fork(l.childExpressions(e).ToArray());
+            eMap["evaluate"] = (l, e) =>
+            {
+                EvaluateInstr ev = new EvaluateInstr(l.getExpressionWithRole(e, "xpath"), l.getSequenceTypeAttribute(e, "as"), l.getExpressionWithRole(e, "cxt"),
+                    l.getExpressionWithRole(e, "baseUri"), l.getExpressionWithRole(e, "nsCxt"), l.getExpressionWithRole(e, "wp"), l.getExpressionWithRole(e, "sa"), l.functionLibrary);
+                ev.setActualParameters(l.readParameters(ev, e).actual);
+                return ev;
             };
             eMap["p.nodeTest"] = (l, e) => new NodeTestPattern(l.getNodeTestAttribute(e, "test"));
             eMap["p.withPredicate"] = (l, e) => new BasePatternWithPredicate((Pattern)l.getFirstChildExpression(e), l.getSecondChildExpression(e));

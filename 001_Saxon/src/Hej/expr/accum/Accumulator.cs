@@ -106,8 +106,9 @@ namespace Saxon.Hej.expr.accum
         {
             @out.startElement("accumulator");
             @out.emitAttribute("name", accumulatorName);
-            @out.emitAttribute("as", type.ToString());
+            @out.emitAttribute("as", type.toExportString());
             @out.emitAttribute("slots", slotManagerForInitialValueExpression.getNumberOfVariables().ToString());
+            @out.emitAttribute("flags", (universallyApplicable ? "u" : "") + (declaredStreamable ? "s" : ""));
             @out.setChildRole("init");
             initialValueExpression.export(@out);
             @out.startElement("pre");

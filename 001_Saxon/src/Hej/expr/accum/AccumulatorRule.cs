@@ -36,9 +36,14 @@ namespace Saxon.Hej.expr.accum
             this.capturing = capturing;
         }
 
+        /// <summary>Export as an accRule element (the slots of its frame, flags p post-descent, c capturing) holding the new-value expression.</summary>
         public void export(ExpressionPresenter @out)
         {
+            @out.startElement("accRule");
+            @out.emitAttribute("slots", stackFrameMap.getNumberOfVariables().ToString());
+            @out.emitAttribute("flags", (postDescent ? "p" : "") + (capturing ? "c" : ""));
             newValueExpression.export(@out);
+            @out.endElement();
         }
 
         public void registerRule(Rule rule)

@@ -146,13 +146,22 @@ namespace Saxon.Hej.expr.instruct
             return e;
         }
 
+        /// <summary>Export the required type, each operand present with its role, and the parameters.</summary>
         public override void export(trace.ExpressionPresenter @out)
         {
             @out.startElement("evaluate", this);
-            foreach (Operand o in operands())
+            @out.emitAttribute("as", requiredType.toExportString());
+            string[] roles = { "xpath", "cxt", "baseUri", "nsCxt", "wp", "sa" };
+            Operand[] ops = { xpathOp, contextItemOp, baseUriOp, namespaceContextOp, withParamsOp, schemaAwareOp };
+            for (int i = 0; i < ops.Length; i++)
             {
-                o.getChildExpression().export(@out);
+                if (ops[i] != null)
+                {
+                    @out.setChildRole(roles[i]);
+                    ops[i].getChildExpression().export(@out);
+                }
             }
+            WithParam.exportParameters(actualParams, WithParam.EMPTY_ARRAY, @out);
             @out.endElement();
         }
     }
