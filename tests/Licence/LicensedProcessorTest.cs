@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Saxon.Tests.Licence
 {
-    /// <summary>The licensed edition with no licence: out of the build until EnterpriseConfiguration is in it (see Tests.csproj).</summary>
+    /// <summary>The licensed edition (EnterpriseConfiguration) with no licence.</summary>
     public class LicensedProcessorTest
     {
         private static string Run(Processor p, string body)
@@ -41,6 +41,27 @@ namespace Saxon.Tests.Licence
                 Assert.Contains("A license is needed to use xsl:import-schema", message);
                 e = Assert.Throws<LicenseException>(() => LicenceGateTest.Compile(p, "<xsl:template name='main'><xsl:value-of select='saxon:current-mode-name()'/></xsl:template>"));
                 Assert.Contains("A license is needed to use saxon:current-mode-name#0", e.Message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", null);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void WithoutLicenceQueriesRunAndUpdatesAreRefused()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", dir);
+            try
+            {
+                Saxon.Hej.Configuration config = new Processor(true).JProcessor.getUnderlyingConfiguration();
+                Saxon.Hej.query.StaticQueryContext sqc = config.newStaticQueryContext();
+                Saxon.Hej.query.XQueryExpression q = sqc.compileQuery("string-join(for $i in 1 to 3 return $i * 2, ',')");
+                Assert.Equal("2,4,6", q.iterator(new Saxon.Hej.query.DynamicQueryContext(config)).next().getStringValue());
+                sqc.setUpdatingEnabled(true);
+                Assert.Contains("XQuery Update requires", Assert.ThrowsAny<Exception>(() => sqc.compileQuery("delete node /a")).Message);
             }
             finally
             {

@@ -57,6 +57,7 @@ namespace Saxon.Hej.style
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
             Properties props = new Properties();
+
             Properties defined = getPackageData().getNamedOutputProperties(format);
             if (defined == null)
             {
