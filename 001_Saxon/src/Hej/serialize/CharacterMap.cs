@@ -31,6 +31,11 @@ namespace Saxon.Hej.serialize
         {
         }
 
+        /// <summary>A named character map combining the maps given.</summary>
+        public CharacterMap(StructuredQName name, IEnumerable<CharacterMap> list) : this(name, merge(list))
+        {
+        }
+
         private static IntHashMap<string> merge(IEnumerable<CharacterMap> list)
         {
             IntHashMap<string> merged = new IntHashMap<string>();

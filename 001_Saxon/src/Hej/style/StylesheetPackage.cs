@@ -109,7 +109,7 @@ namespace Saxon.Hej.style
         {
             pss.setTopLevelPackage(this);
             pss.setFunctionLibrary(functionLibrary);
-            pss.setPrimarySerializationProperties(defaultOutputProperties);
+            pss.setPrimarySerializationProperties(new serialize.SerializationProperties(defaultOutputProperties, characterMapIndex));
             pss.setSchemaAware(isSchemaAware());
             pss.setCreatesSecondaryResult(createsSecondaryResultDocuments);
             foreach (GlobalVariable v in getGlobalVariableList())
@@ -253,9 +253,10 @@ namespace Saxon.Hej.style
             presenter.emitAttribute("name", name);
             foreach (string p in properties.stringPropertyNames())
             {
+                // Names in Clark notation, {uri}local, are written as EQNames, as are the character map names of use-character-maps.
                 presenter.startElement("property");
-                presenter.emitAttribute("name", p);
-                presenter.emitAttribute("value", properties.getProperty(p));
+                presenter.emitAttribute("name", p.StartsWith("{") ? "Q" + p : p);
+                presenter.emitAttribute("value", p == "use-character-maps" ? properties.getProperty(p).Replace("{", "Q{") : properties.getProperty(p));
                 presenter.endElement();
             }
             presenter.endElement();

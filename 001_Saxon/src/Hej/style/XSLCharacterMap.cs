@@ -73,7 +73,7 @@ namespace Saxon.Hej.style
                 }
             }
             maps.Add(new CharacterMap(mapName, own));
-            getPackageData().getCharacterMapIndex().putCharacterMap(mapName, new CharacterMap(maps));
+            getPackageData().getCharacterMapIndex().putCharacterMap(mapName, new CharacterMap(mapName, maps));
         }
     }
 }

@@ -357,7 +357,8 @@ namespace Saxon.Hej.trans
                     Saxon.Ejava.util.Properties props = pack.obtainNamedOutputProperties(getQNameAttribute(e, "name"));
                     foreach (NodeInfo p in childElements(e))
                     {
-                        props.setProperty(p.getAttributeValue(NamespaceUri.NULL, "name"), p.getAttributeValue(NamespaceUri.NULL, "value"));
+                        string name = p.getAttributeValue(NamespaceUri.NULL, "name"), value = p.getAttributeValue(NamespaceUri.NULL, "value");
+                        props.setProperty(name.StartsWith("Q{") ? name.Substring(1) : name, name == "use-character-maps" ? value.Replace("Q{", "{") : value);
                     }
                     break;
                 case "charMap":

@@ -67,6 +67,12 @@ namespace Saxon.Hej.expr.instruct
             primarySerializationProperties = new serialize.SerializationProperties(properties);
         }
 
+        /// <summary>Set the serialization properties of the principal output, with the character maps they may name.</summary>
+        public void setPrimarySerializationProperties(serialize.SerializationProperties properties)
+        {
+            primarySerializationProperties = properties;
+        }
+
         public FunctionLibraryList getFunctionLibrary() => functionLibrary;
 
         public void setFunctionLibrary(FunctionLibraryList library)
