@@ -794,6 +794,13 @@ namespace Saxon.Hej.trans
                 ev.setActualParameters(l.readParameters(ev, e).actual);
                 return ev;
             };
+            eMap["sourceDoc"] = (l, e) =>
+            {
+                SourceDocument inst = new SourceDocument(l.getExpressionWithRole(e, "href"), l.getExpressionWithRole(e, "body"), l.config.getParseOptions()
+                    .withSchemaValidationMode(l.getIntegerAttribute(e, "validation")).withDTDValidationMode(l.getIntegerAttribute(e, "dtd")));
+                processAccumulatorList(l, inst, e.getAttributeValue(NamespaceUri.NULL, "useAcc"));
+                return inst;
+            };
             eMap["p.nodeTest"] = (l, e) => new NodeTestPattern(l.getNodeTestAttribute(e, "test"));
             eMap["p.withPredicate"] = (l, e) => new BasePatternWithPredicate((Pattern)l.getFirstChildExpression(e), l.getSecondChildExpression(e));
             eMap["p.withUpper"] = (l, e) => new AncestorQualifiedPattern((Pattern)l.getFirstChildExpression(e), (Pattern)l.getSecondChildExpression(e),

@@ -32,6 +32,23 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>The name of the element under which the instruction is exported.</summary>
         public virtual string getExportTag() => "sourceDoc";
 
+        /// <summary>Export the href and body with their roles, the validation modes, and the accumulators applied (useAcc).</summary>
+        public override void export(trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExportTag(), this);
+            @out.emitAttribute("validation", parseOptions.getSchemaValidationMode().ToString());
+            @out.emitAttribute("dtd", parseOptions.getDTDValidationMode().ToString());
+            if (accumulators != null && accumulators.Count > 0)
+            {
+                @out.emitAttribute("useAcc", string.Join(" ", System.Linq.Enumerable.Select(accumulators, a => a.getAccumulatorName().getEQName())));
+            }
+            @out.setChildRole("href");
+            getHref().export(@out);
+            @out.setChildRole("body");
+            getBody().export(@out);
+            @out.endElement();
+        }
+
         public Expression getHref() => hrefOp.getChildExpression();
 
         public Expression getBody() => bodyOp.getChildExpression();
