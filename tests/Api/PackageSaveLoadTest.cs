@@ -25,6 +25,9 @@ namespace Saxon.Tests.Api
         public void SavedPackageLoadsAndRuns()
         {
             Processor p = new Processor();
+            string dir = Path.Combine(Path.GetTempPath(), "saved-" + Guid.NewGuid());
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "data.xml"), "<d>D</d>");
             XsltPackage pack = p.NewXsltCompiler().CompilePackage(Text(
                 "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:f='urn:f' xmlns:xs='http://www.w3.org/2001/XMLSchema' exclude-result-prefixes='f xs'>" +
                 "<xsl:param name='p' select=\"'P'\"/><xsl:variable name='g' select='count(//item)'/><xsl:key name='k' match='item' use='@v'/>" +
@@ -32,21 +35,21 @@ namespace Saxon.Tests.Api
                 "<xsl:function name='f:double' as='xs:double'><xsl:param name='x'/><xsl:sequence select='$x * 2'/></xsl:function>" +
                 "<xsl:template match='/'><out n='{$g}' k='{count(key(\"k\", \"5\"))}'><xsl:apply-templates select='//item'/>" +
                 "<xsl:call-template name='t'><xsl:with-param name='w' select='7'/></xsl:call-template>" +
-                "<xsl:apply-templates select='doc' mode='m'/><xsl:value-of select=\"format-number(1.5, '0,0', 'd')\"/>§</out></xsl:template>" +
+                "<xsl:apply-templates select='doc' mode='m'/><xsl:value-of select=\"format-number(1.5, '0,0', 'd')\"/>§<xsl:value-of select=\"doc('data.xml'), namespace-uri-from-QName(xs:QName('f:x'))\"/></out></xsl:template>" +
                 "<xsl:template match='item[@v] | other'><i><xsl:value-of select='f:double(@v)'/></i></xsl:template>" +
                 "<xsl:template match='doc/item' priority='-1'/>" +
                 "<xsl:template match='doc' mode='m'><xsl:variable name='l' select='item[last()]'/><m><xsl:for-each select='$l/@*'>" +
                 "<xsl:sort select='name()' order='descending'/><xsl:value-of select='name()'/></xsl:for-each></m></xsl:template>" +
                 "<xsl:template name='t'><xsl:param name='w'/><xsl:for-each select='1 to 2'><xsl:if test='. = 2'><xsl:value-of select='$p, $w'/></xsl:if></xsl:for-each></xsl:template>" +
-                "</xsl:stylesheet>"));
-            string path = Path.Combine(Path.GetTempPath(), "saved-" + Guid.NewGuid() + ".sef");
+                "</xsl:stylesheet>"), new Uri(Path.Combine(dir, "style.xsl")));
+            string path = Path.Combine(dir, "saved.sef");
             try
             {
                 using (FileStream fs = File.Create(path))
                 {
                     pack.Save(fs);
                 }
-                string expected = "<out n=\"3\" k=\"1\"><i>4</i><i>10</i>Q 7<m>va</m>1,5SS</out>";
+                string expected = "<out n=\"3\" k=\"1\"><i>4</i><i>10</i>Q 7<m>va</m>1,5SSD urn:f</out>";
                 Assert.Equal(expected, Run(p, pack.Link()));
                 Assert.Equal(expected, Run(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
                 File.WriteAllText(path, "<package xmlns='http://ns.weldelia.com/xslt/export' version='30'><co id='0' vis='private'><nothing/></co></package>");
@@ -54,7 +57,7 @@ namespace Saxon.Tests.Api
             }
             finally
             {
-                File.Delete(path);
+                Directory.Delete(dir, true);
             }
         }
     }

@@ -124,8 +124,33 @@ namespace Saxon.Hej.trace
             nextRole = role;
         }
 
-        /// <summary>Open an element for an expression; returns the new depth.</summary>
-        public int startElement(string name, Expression expr) => startElement(name);
+        // The retained static context in force at each open element.
+        private readonly Stack<RetainedStaticContext> contexts = new Stack<RetainedStaticContext>();
+
+        /// <summary>
+        /// Open an element for an expression; returns the new depth. Where the expression's retained static context
+        /// differs from the one in force, its base URI, namespaces (as getNamespacesAsString writes them), default
+        /// collation and default element namespace are written as the attributes baseUri, ns, dColl and dElem.
+        /// </summary>
+        public int startElement(string name, Expression expr)
+        {
+            int d = startElement(name);
+            RetainedStaticContext rsc = expr?.getLocalRetainedStaticContext();
+            RetainedStaticContext current = contexts.Pop();
+            if (rsc != null && (current == null || contextString(rsc) != contextString(current)))
+            {
+                emitAttribute("baseUri", rsc.getStaticBaseUriString());
+                emitAttribute("ns", getNamespacesAsString(NamespaceMap.fromNamespaceResolver(rsc), false));
+                emitAttribute("dColl", rsc.getDefaultCollationName());
+                emitAttribute("dElem", rsc.getDefaultElementNamespace()?.ToString());
+                current = rsc;
+            }
+            contexts.Push(current);
+            return d;
+        }
+
+        private static string contextString(RetainedStaticContext rsc) => rsc.getStaticBaseUriString() + "|" + rsc.getDefaultCollationName() + "|"
+            + rsc.getDefaultElementNamespace() + "|" + getNamespacesAsString(NamespaceMap.fromNamespaceResolver(rsc), false);
 
         /// <summary>Open an element; returns the new depth.</summary>
         public int startElement(string name)
@@ -137,6 +162,7 @@ namespace Saxon.Hej.trace
                 cco.@namespace("", defaultNamespace, ReceiverOption.NONE);
             }
             addToChecksum(name);
+            contexts.Push(contexts.Count == 0 ? null : contexts.Peek());
             if (nextRole != null)
             {
                 emitAttribute("role", nextRole);
@@ -171,6 +197,7 @@ namespace Saxon.Hej.trace
         /// <summary>Close the innermost open element; returns the remaining depth.</summary>
         public int endElement()
         {
+            contexts.Pop();
             cco.endElement();
             addToChecksum("/");
             return --depth;

@@ -617,6 +617,7 @@ namespace Saxon.Hej.trans
                 StructuredQName name = l.getQNameAttribute(e, "name");
                 SystemFunction f = l.functionLibrary.getFunctionItem(new SymbolicName.F(name, args.Length), l.env) as SystemFunction
                     ?? throw new XPathException("Unknown function " + name.getEQName() + "#" + args.Length + " in exported package", "SXPK0002");
+                f.setRetainedStaticContext(l.getRetainedStaticContext());
                 return f.makeFunctionCall(args);
             };
             eMap["ufCall"] = (l, e) =>
@@ -648,7 +649,7 @@ namespace Saxon.Hej.trans
             {
                 StructuredQName name = l.getQNameAttribute(e, "name");
                 return new FixedElement(new FingerprintedQName(e.getAttributeValue(NamespaceUri.NULL, "prefix") ?? "", name.getNamespaceUri(), name.getLocalPart()),
-                    fromExportedNamespaces(e.getAttributeValue(NamespaceUri.NULL, "ns") ?? ""), flags(e).Contains('i'), l.getFirstChildExpression(e));
+                    fromExportedNamespaces(e.getAttributeValue(NamespaceUri.NULL, "nsmap") ?? ""), flags(e).Contains('i'), l.getFirstChildExpression(e));
             };
             eMap["att"] = (l, e) =>
             {
@@ -879,8 +880,35 @@ namespace Saxon.Hej.trans
             {
                 throw new XPathException("Unknown element " + Err.wrap(element.getLocalPart()) + " in exported package");
             }
-            return reader(this, element);
+            string ns = element.getAttributeValue(NamespaceUri.NULL, "ns");
+            if (ns == null)
+            {
+                return reader(this, element);
+            }
+            // The retained static context written where it changes (by ExpressionPresenter.startElement) applies to the subtree.
+            sxpath.IndependentContext ic = new sxpath.IndependentContext(config);
+            ic.setNamespaceResolver(fromExportedNamespaces(ns).put("xml", NamespaceUri.XML));
+            ic.setBaseURI(element.getAttributeValue(NamespaceUri.NULL, "baseUri"));
+            ic.setDefaultCollationName(element.getAttributeValue(NamespaceUri.NULL, "dColl") ?? lib.NamespaceConstant.CODEPOINT_COLLATION_URI);
+            ic.setDefaultElementNamespace(NamespaceUri.of(element.getAttributeValue(NamespaceUri.NULL, "dElem") ?? ""));
+            ic.setPackageData(packStack.Count > 0 ? packStack.Peek() : null);
+            contexts.Push(new RetainedStaticContext(ic));
+            try
+            {
+                Expression exp = reader(this, element);
+                ExpressionTool.setDeepRetainedStaticContext(exp, contexts.Peek());
+                return exp;
+            }
+            finally
+            {
+                contexts.Pop();
+            }
         }
+
+        private readonly Stack<RetainedStaticContext> contexts = new Stack<RetainedStaticContext>();
+
+        /// <summary>The retained static context in force where the code being read is.</summary>
+        public RetainedStaticContext getRetainedStaticContext() => contexts.Count > 0 ? contexts.Peek() : new RetainedStaticContext(env);
 
         private static IEnumerable<NodeInfo> childElements(NodeInfo element)
         {

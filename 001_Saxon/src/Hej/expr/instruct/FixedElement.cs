@@ -24,7 +24,7 @@ namespace Saxon.Hej.expr.instruct
             @out.startElement(getExpressionName(), this);
             @out.emitAttribute("name", elementName.getStructuredQName().getEQName());
             @out.emitAttribute("prefix", elementName.getPrefix());
-            @out.emitAttribute("ns", Saxon.Hej.trace.ExpressionPresenter.getNamespacesAsString(namespaceBindings, true));
+            @out.emitAttribute("nsmap", Saxon.Hej.trace.ExpressionPresenter.getNamespacesAsString(namespaceBindings, true));
             @out.emitAttribute("flags", bequeathNamespacesToChildren ? "i" : "");
             getContentExpression().export(@out);
             @out.endElement();
