@@ -35,15 +35,16 @@ namespace Saxon.Hej
             baseOutputURI = uri;
         }
 
-        public Controller(Configuration config)
+        /// <summary>A controller with a new empty executable.</summary>
+        public Controller(Configuration config) : this(config, new expr.instruct.Executable(config))
         {
-            this.config = config;
-            errorReporter = config.makeErrorReporter();
         }
 
         /// <summary>A controller for running the given compiled program.</summary>
-        public Controller(Configuration config, expr.instruct.Executable executable) : this(config)
+        public Controller(Configuration config, expr.instruct.Executable executable)
         {
+            this.config = config;
+            errorReporter = config.makeErrorReporter();
             this.executable = executable;
         }
 

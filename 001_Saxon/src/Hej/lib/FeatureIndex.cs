@@ -54,7 +54,7 @@ namespace Saxon.Hej.lib
         private static readonly Dictionary<string, object> DEFAULTS = new Dictionary<string, object> {
             { "XSD_VERSION", "1.1" }, { "XML_VERSION", "1.0" }, { "ALLOWED_PROTOCOLS", "all" }, { "STREAMABILITY", "off" },
             { "LICENSE_FILE_LOCATION", "" }, { "XPATH_VERSION_FOR_XSD", 20 }, { "XPATH_VERSION_FOR_XSLT", 31 },
-            { "THRESHOLD_FOR_FUNCTION_INLINING", 100 }, { "RECOVERY_POLICY", 0 }, { "SCHEMA_VALIDATION", 0 }, { "TREE_MODEL", 1 }
+            { "THRESHOLD_FOR_FUNCTION_INLINING", 100 }, { "RECOVERY_POLICY", 0 }, { "SCHEMA_VALIDATION", Validation.STRIP }, { "TREE_MODEL", 1 }
         };
 
         static FeatureIndex()

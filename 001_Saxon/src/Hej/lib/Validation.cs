@@ -5,19 +5,19 @@ namespace Saxon.Hej.lib
     /// <summary>The codes of the schema validation modes, and their names as written in exported packages.</summary>
     public static class Validation
     {
-        /// <summary>No validation, and existing type annotations are dropped: the configuration's default mode.</summary>
-        public const int STRIP = 0;
+        /// <summary>No mode chosen locally: the mode inherited from the caller or the configuration applies.</summary>
+        public const int DEFAULT = 0;
         public const int STRICT = 1;
         public const int LAX = 2;
         public const int PRESERVE = 3;
-        /// <summary>No mode chosen locally: the mode inherited from the caller or the configuration applies.</summary>
-        public const int DEFAULT = 4;
+        /// <summary>No validation, and existing type annotations are dropped: the configuration's default mode.</summary>
+        public const int STRIP = 4;
         /// <summary>The XQuery name of STRIP.</summary>
         public const int SKIP = STRIP;
         /// <summary>Validation against a named type rather than by element declarations.</summary>
         public const int BY_TYPE = 8;
 
-        private static readonly string[] names = { "strip", "strict", "lax", "preserve", "default" };
+        private static readonly string[] names = { "default", "strict", "lax", "preserve", "strip" };
 
         /// <summary>The name of a mode: "strict", "lax", "preserve", "strip", "type" or "default".</summary>
         public static string describe(int validation)

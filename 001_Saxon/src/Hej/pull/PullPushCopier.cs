@@ -3,11 +3,12 @@ namespace Saxon.Hej.pull
     using System.Collections.Generic;
     using Saxon.Hej.@event;
     using Saxon.Hej.om;
+    using Saxon.Hej.trans;
     using Saxon.Hej.type;
 
     /// <summary>
     /// Pulls every event from a <see cref="PullProvider"/> and pushes it to a <see cref="Receiver"/>,
-    /// giving each element the namespaces in scope on it.
+    /// giving each element the namespaces in scope on it; an error raised downstream takes the location of its event.
     /// </summary>
     public class PullPushCopier
     {
@@ -64,6 +65,12 @@ namespace Saxon.Hej.pull
                     }
                 }
                 output.close();
+            }
+            catch (XPathException e)
+            {
+                // An error raised downstream without a location is placed at the event that raised it
+                e.maybeSetLocation(input.getSourceLocator());
+                throw;
             }
             finally
             {

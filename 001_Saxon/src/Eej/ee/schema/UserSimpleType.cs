@@ -601,9 +601,9 @@ namespace Saxon.Eej.ee.schema
 
         public override void elaborate(SchemaCompiler compiler)
         {
-            // Only validated types are elaborated. The base is elaborated first so that its facets
+            // A type is elaborated once. The base is elaborated first so that its facets
             // are converted and merged before this type's facets are compared against them.
-            if (getValidationStatus() == SchemaValidationStatus.VALIDATED)
+            if (getValidationStatus() != SchemaValidationStatus.VALIDATED)
             {
                 if (getBaseType() is UserSchemaComponent)
                 {

@@ -1,0 +1,157 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Saxon.Eej.config;
+using Saxon.Eej.ee.s9api;
+using Saxon.Eej.ee.schema;
+using Saxon.Ejavax.xml.transform.stream;
+using Saxon.Hej.lib;
+using Saxon.Hej.om;
+using Saxon.Hej.s9api;
+using Saxon.Hej.trans;
+using Saxon.Hej.type;
+using Xunit;
+using SaxonApiException = Saxon.Api.SaxonApiException;
+
+namespace Saxon.Tests.Schema
+{
+    /// <summary>
+    /// Schema processing behind its gate: the tests start from XsdCompilerEE, which
+    /// EnterpriseConfiguration.makeXsdCompiler makes once licensed. Schema documents in XSD form stay refused
+    /// at SchemaNodeFactory's check, and SchemaCompiler's import at PreparedSchema.addSchema's, so the schema
+    /// is given as its component model and read by SchemaModelLoader (XsdCompiler.importComponents).
+    /// The unlicensed refusal of SchemaAware and xsl:import-schema is tested in tests/Licence/LicensedProcessorTest.
+    /// </summary>
+    public class SchemaTest
+    {
+        private class Collector : InvalidityHandler
+        {
+            public readonly List<ValidationFailure> Failures = new List<ValidationFailure>();
+            public void startReporting(string systemId) { }
+            public void reportInvalidity(Invalidity failure) { Failures.Add((ValidationFailure)failure); }
+            public Sequence endReporting() { return null; }
+        }
+
+        // An XSD 1.1 schema as its component model: simple types sku (pattern) and qty (range), an attribute
+        // group, itemT and refT, orderT with a repeated choice of item and ref and an assertion, and the global
+        // element order with a key on item/@id and a keyref from ref/@to.
+        private const string Scm = @"<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'>
+  <scm:simpleType id='S1' name='sku' variety='atomic' base='#string'><scm:pattern value='[A-Z]{2}[0-9]{3}'/></scm:simpleType>
+  <scm:simpleType id='S2' name='qty' variety='atomic' base='#integer'>
+    <scm:minInclusive value='1'/><scm:maxInclusive value='100'/></scm:simpleType>
+  <scm:attribute id='A1' name='id' type='S1'/>
+  <scm:attribute id='A2' name='qty' type='S2'/>
+  <scm:attribute id='A3' name='to' type='S1'/>
+  <scm:attributeGroup id='G1' name='ids'><scm:attributeUse required='true' ref='A1'/></scm:attributeGroup>
+  <scm:complexType id='C1' name='itemT' base='#anyType' derivationMethod='restriction' variety='empty'>
+    <scm:attributeUse required='true' ref='A1'/><scm:attributeUse ref='A2'/></scm:complexType>
+  <scm:complexType id='C2' name='refT' base='#anyType' derivationMethod='restriction' variety='empty'>
+    <scm:attributeUse required='true' ref='A3'/></scm:complexType>
+  <scm:complexType id='C3' name='orderT' base='#anyType' derivationMethod='restriction' variety='element-only'>
+    <scm:modelGroupParticle minOccurs='1' maxOccurs='unbounded'>
+      <scm:choice><scm:elementParticle ref='E2'/><scm:elementParticle ref='E3'/></scm:choice></scm:modelGroupParticle>
+    <scm:assertion test='count(ref) le count(item)' nsContext=''/>
+    <scm:finiteStateMachine>
+      <scm:state nr='0'><scm:edge term='E2' to='1'/><scm:edge term='E3' to='1'/></scm:state>
+      <scm:state nr='1' final='true'><scm:edge term='E2' to='1'/><scm:edge term='E3' to='1'/></scm:state>
+    </scm:finiteStateMachine></scm:complexType>
+  <scm:element id='E1' name='order' global='true' type='C3'>
+    <scm:identityConstraint ref='K1'/><scm:identityConstraint ref='K2'/></scm:element>
+  <scm:element id='E2' name='item' type='C1'/>
+  <scm:element id='E3' name='ref' type='C2'/>
+  <scm:key id='K1' name='itemKey'><scm:selector xpath='item' nsContext=''/><scm:field xpath='@id' nsContext=''/></scm:key>
+  <scm:keyref id='K2' name='refKey' key='K1'><scm:selector xpath='ref' nsContext=''/><scm:field xpath='@to' nsContext=''/></scm:keyref>
+</scm:schema>";
+
+        private static StreamSource Src(string text, string uri) => new StreamSource(new StringReader(text), uri);
+
+        private static XsdCompilerEE Compiler() => new XsdCompilerEE(new Processor(new EnterpriseConfiguration()));
+
+        private static List<ValidationFailure> Validate(string doc, XdmDestination d = null)
+        {
+            SchemaValidator v = Compiler().importComponents(Src(Scm, "file:///s.scm")).newValidator();
+            Collector c = new Collector();
+            v.setInvalidityHandler(c);
+            if (d != null) v.setDestination(d);
+            try
+            {
+                v.validate(Src(doc, "file:///i.xml"));
+            }
+            catch (SaxonApiException e)
+            {
+                Assert.Contains("validation errors were reported", e.Message);
+            }
+            return c.Failures;
+        }
+
+        [Fact]
+        public void SchemaDocumentsAreRefusedAtTheInnerChecksWithoutALicence()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", dir);
+            try
+            {
+                string xsd = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='a'/></xs:schema>";
+                Assert.Contains("A license is needed to use schema processing",
+                    Assert.ThrowsAny<Exception>(() => Compiler().compile(Src(xsd, "file:///s.xsd"))).Message);
+                Assert.Contains("A license is needed to use schema processing",
+                    Assert.ThrowsAny<Exception>(() => Compiler().compile(Src(Scm, "file:///s.scm"))).Message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", null);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void SchemaWithTypesFacetsGroupsChoiceKeysAndAssertionCompiles()
+        {
+            PreparedSchema s = (PreparedSchema)Compiler().importComponents(Src(Scm, "file:///s.scm")).getUnderlyingSchema();
+            ElementDecl order = (ElementDecl)s.getElementDecl(new StructuredQName("", NamespaceUri.NULL, "order"));
+            UserComplexType orderT = (UserComplexType)order.getType();
+            Assert.Equal("orderT", orderT.getName());
+            Assert.IsType<ChoiceModelGroup>(orderT.getParticle().getTerm());
+            Assert.Single(orderT.getAssertions());
+            Assert.Equal(2, order.getIdentityConstraints().Count);
+            Assert.NotNull(s.getAttributeGroup(new StructuredQName("", NamespaceUri.NULL, "ids")));
+            UserAtomicType qty = (UserAtomicType)s.getSchemaType(new StructuredQName("", NamespaceUri.NULL, "qty"));
+            Assert.NotNull(qty.getFacet(typeof(MaxInclusiveFacet)));
+            Assert.Null(qty.validateContent(Saxon.Hej.str.StringView.of("7"), null, s.getConfiguration().getConversionRules()));
+        }
+
+        [Fact]
+        public void ValidInstanceValidatesAndItsNodesCarryTheirTypes()
+        {
+            XdmDestination d = new XdmDestination();
+            Assert.Empty(Validate("<order><item id='AB123' qty='5'/><ref to='AB123'/></order>", d));
+            NodeInfo order = d.getXdmNode().children().First();
+            NodeInfo item = order.children().First();
+            Assert.Equal("orderT", order.getSchemaType().getName());
+            Assert.Equal("itemT", item.getSchemaType().getName());
+            Assert.Equal("qty", item.attributes().get(NamespaceUri.NULL, "qty").getType().getName());
+        }
+
+        [Fact]
+        public void InvalidInstanceIsReportedAsValidationFailures()
+        {
+            List<ValidationFailure> f = Validate("<order>\n<item id='AB123' qty='500'/>\n<ref to='ZZ999'/>\n<ref to='AB123'/>\n</order>");
+            Assert.Equal(3, f.Count);
+            Assert.Equal(("cvc-complex-type", "/order[1]/item[1]/@qty", 2), (f[0].getConstraintName(), f[0].getPath().ToString(), f[0].getLineNumber()));
+            Assert.Contains("maxInclusive", f[0].getMessage());
+            Assert.Equal(("cvc-identity-constraint", "4.3"), (f[1].getConstraintName(), f[1].getConstraintClauseNumber()));
+            Assert.Contains("ZZ999", f[1].getMessage());
+            Assert.Equal(("sec-cvc-assertion", "/order[1]", 1), (f[2].getConstraintName(), f[2].getPath().ToString(), f[2].getLineNumber()));
+        }
+
+        [Fact]
+        public void SchemaErrorIsReportedWithItsLine()
+        {
+            string bad = Scm.Replace("<scm:maxInclusive value='100'/>", "<scm:maxLength value='many'/>");
+            SaxonApiException e = Assert.Throws<SaxonApiException>(() => Compiler().importComponents(Src(bad, "file:///s.scm")));
+            Assert.Contains("Value of maxLength facet \"many\" is not an integer", e.Message);
+            Assert.Equal(4, e.LineNumber);
+        }
+    }
+}
