@@ -177,6 +177,20 @@ namespace Saxon.Hej.trans
                     return v;
                 case "mode":
                     return pack.getRuleManager().obtainMode(name, true).getActor();
+                case "accumulator":
+                    Accumulator acc = new Accumulator();
+                    acc.setAccumulatorName(name);
+                    acc.setType(getSequenceTypeAttribute(a, "as"));
+                    acc.setUniversallyApplicable(flags(a).Contains('u'));
+                    acc.setDeclaredStreamable(flags(a).Contains('s'));
+                    acc.setPreDescentRules(new SimpleMode(name));
+                    acc.setPostDescentRules(new SimpleMode(name));
+                    pack.getAccumulatorRegistry().addAccumulator(acc);
+                    return acc;
+                case "attribute-set":
+                    AttributeSet set = new AttributeSet();
+                    set.setName(name);
+                    return set;
                 default:
                     throw new XPathException("Unknown component " + Err.wrap(a.getLocalPart()) + " in exported package", "SXPK0002");
             }
@@ -190,22 +204,40 @@ namespace Saxon.Hej.trans
             {
                 localBindings.AddRange(uf.getParameterDefinitions());
             }
+            if (actor is Accumulator acc)
+            {
+                acc.setSlotManagerForInitialValueExpression(new SlotManager(getIntegerAttribute(a, "slots")));
+                Expression init = getExpressionWithRole(a, "init");
+                ExpressionTool.setDeepRetainedStaticContext(init, new RetainedStaticContext(env));
+                acc.setInitialValueExpression(init);
+                foreach (NodeInfo phase in childElements(a))
+                {
+                    if (phase.getLocalPart() == "pre" || phase.getLocalPart() == "post")
+                    {
+                        readRules(phase, phase.getLocalPart() == "pre" ? acc.getPreDescentRules() : acc.getPostDescentRules(), null);
+                    }
+                }
+                acc.getPreDescentRules().allocateAllPatternSlots();
+                acc.getPostDescentRules().allocateAllPatternSlots();
+                return;
+            }
             if (actor is SimpleMode mode)
             {
-                foreach (NodeInfo r in childElements(a))
+                string useAcc = a.getAttributeValue(NamespaceUri.NULL, "useAcc");
+                if (useAcc != null)
                 {
-                    localBindings.Clear();
-                    TemplateRule tr = config.makeTemplateRule();
-                    Pattern p = (Pattern)getExpressionWithRole(r, "match");
-                    NodeInfo t = getSecondChildElement(r);
-                    tr.setMatchPattern(p);
-                    tr.setMode(mode);
-                    tr.setStackFrameMap(new SlotManager(getIntegerAttribute(t, "slots")));
-                    tr.setBody(readBody(t));
-                    mode.addRule(p, tr, getIntegerAttribute(r, "prec"), getIntegerAttribute(r, "minPrec"),
-                        double.Parse(r.getAttributeValue(NamespaceUri.NULL, "prio"), global::System.Globalization.CultureInfo.InvariantCulture),
-                        getIntegerAttribute(r, "seq"), Math.Max(0, getIntegerAttribute(r, "part")));
+                    addCompletionAction(() =>
+                    {
+                        HashSet<Accumulator> accs = new HashSet<Accumulator>();
+                        foreach (string n in useAcc.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+                        {
+                            accs.Add(packStack.Count > 0 ? packStack.Peek().getAccumulatorRegistry().getAccumulator(StructuredQName.fromEQName40(n))
+                                : topLevelPackage.getAccumulatorRegistry().getAccumulator(StructuredQName.fromEQName40(n)));
+                        }
+                        mode.setAccumulators(accs);
+                    });
                 }
+                readRules(a, mode, mode);
                 return;
             }
             actor.setStackFrameMap(new SlotManager(getIntegerAttribute(a, "slots")));
@@ -219,6 +251,43 @@ namespace Saxon.Hej.trans
                 gv.init(body, gv.getVariableQName());
             }
             actor.setBody(body);
+        }
+
+        /// <summary>
+        /// Add to a mode the rules exported in an element: each a templateRule with its ranking and match pattern, and as its
+        /// action a template (of a mode of templates) or an accRule (of the rules of an accumulator, with $value in slot 0).
+        /// </summary>
+        private void readRules(NodeInfo element, SimpleMode mode, Mode templateMode)
+        {
+            foreach (NodeInfo r in childElements(element))
+            {
+                localBindings.Clear();
+                Pattern p = (Pattern)getExpressionWithRole(r, "match");
+                ExpressionTool.setDeepRetainedStaticContext(p, new RetainedStaticContext(env));
+                NodeInfo t = getSecondChildElement(r);
+                rules.RuleTarget target;
+                if (templateMode != null)
+                {
+                    TemplateRule tr = config.makeTemplateRule();
+                    tr.setMatchPattern(p);
+                    tr.setMode(templateMode);
+                    tr.setStackFrameMap(new SlotManager(getIntegerAttribute(t, "slots")));
+                    tr.setBody(readBody(t));
+                    target = tr;
+                }
+                else
+                {
+                    LocalVariableBinding value = new LocalVariableBinding(new StructuredQName("", NamespaceUri.NULL, "value"), SequenceType.ANY_SEQUENCE);
+                    value.setSlotNumber(0);
+                    localBindings.Add(value);
+                    AccumulatorRule rule = new AccumulatorRule(readBody(t), new SlotManager(getIntegerAttribute(t, "slots")), flags(t).Contains('p'));
+                    rule.setCapturing(flags(t).Contains('c'));
+                    target = rule;
+                }
+                mode.addRule(p, target, getIntegerAttribute(r, "prec"), getIntegerAttribute(r, "minPrec"),
+                    double.Parse(r.getAttributeValue(NamespaceUri.NULL, "prio"), global::System.Globalization.CultureInfo.InvariantCulture),
+                    getIntegerAttribute(r, "seq"), Math.Max(0, getIntegerAttribute(r, "part")));
+            }
         }
 
         private NodeInfo getSecondChildElement(NodeInfo element)
@@ -288,7 +357,8 @@ namespace Saxon.Hej.trans
                     Saxon.Ejava.util.Properties props = pack.obtainNamedOutputProperties(getQNameAttribute(e, "name"));
                     foreach (NodeInfo p in childElements(e))
                     {
-                        props.setProperty(p.getAttributeValue(NamespaceUri.NULL, "name"), p.getAttributeValue(NamespaceUri.NULL, "value"));
+                        string name = p.getAttributeValue(NamespaceUri.NULL, "name"), value = p.getAttributeValue(NamespaceUri.NULL, "value");
+                        props.setProperty(name.StartsWith("Q{") ? name.Substring(1) : name, name == "use-character-maps" ? value.Replace("Q{", "{") : value);
                     }
                     break;
                 case "charMap":
@@ -345,6 +415,9 @@ namespace Saxon.Hej.trans
             string value = element.getAttributeValue(NamespaceUri.NULL, name);
             return value == null ? SequenceType.ANY_SEQUENCE : config.newExpressionParser("XP", false, env).parseSequenceType(value, env);
         }
+
+        /// <summary>The user function named (with its arity) by the attributes of an element.</summary>
+        private UserFunction getUserFunction(NodeInfo e) => (UserFunction)getActor(new SymbolicName.F(getQNameAttribute(e, "name"), getIntegerAttribute(e, "arity")));
 
         /// <summary>The atomic type named (by EQName) in an attribute.</summary>
         public AtomicType getAtomicTypeAttribute(NodeInfo element, string name) => (AtomicType)getSequenceTypeAttribute(element, name).getPrimaryType();
@@ -418,10 +491,90 @@ namespace Saxon.Hej.trans
                 List<Item> items = new List<Item>();
                 foreach (NodeInfo a in childElements(e))
                 {
-                    items.Add(a.getLocalPart() == "str" ? new StringValue(a.getAttributeValue(NamespaceUri.NULL, "val")) : l.makeAtomicValue(a));
+                    Expression x = l.loadExpression(a);
+                    items.AddRange(x is functions.UserFunctionReference ? new Item[] { l.getUserFunction(a) } : ((Literal)x).getGroundedValue().asIterable());
                 }
                 return Literal.makeLiteral(SequenceExtent.makeSequenceExtent(items));
             };
+            eMap["mapItem"] = (l, e) =>
+            {
+                List<Expression> parts = l.childExpressions(e);
+                ma.map.MapItem map = new ma.map.EmptyMap(l.packStack.Peek().getHostLanguageVersion() >= 40 ? 40 : 31);
+                for (int i = 0; i + 1 < parts.Count; i += 2)
+                {
+                    map = map.put((AtomicValue)((Literal)parts[i]).getGroundedValue(), ((Literal)parts[i + 1]).getGroundedValue());
+                }
+                return Literal.makeLiteral(map);
+            };
+            eMap["arrayItem"] = (l, e) => Literal.makeLiteral(new ma.arrays.SimpleArrayItem(l.childExpressions(e).ConvertAll(m => ((Literal)m).getGroundedValue())));
+            eMap["fnRef"] = (l, e) => Literal.makeLiteral((GroundedValue)(l.functionLibrary.getFunctionItem(
+                new SymbolicName.F(l.getQNameAttribute(e, "name"), l.getIntegerAttribute(e, "arity")), l.env)
+                ?? throw new XPathException("Unknown function " + e.getAttributeValue(NamespaceUri.NULL, "name") + " in exported package", "SXPK0002")));
+            eMap["ufRef"] = (l, e) => new functions.UserFunctionReference(l.getUserFunction(e));
+            eMap["fnCoercer"] = (l, e) => new FunctionSequenceCoercer(l.getFirstChildExpression(e), (SpecificFunctionType)l.getSequenceTypeAttribute(e, "as").getPrimaryType(),
+                () => new RoleDiagnostic(RoleDiagnostic.TYPE_OP, "exported expression", 0));
+            eMap["dynamicCall"] = (l, e) =>
+            {
+                List<Expression> c = l.childExpressions(e);
+                return new DynamicFunctionCall(c[0], c.GetRange(1, c.Count - 1).ToArray());
+            };
+            eMap["partialApply"] = (l, e) =>
+            {
+                List<Expression> c = new List<Expression>();
+                foreach (NodeInfo a in childElements(e))
+                {
+                    c.Add(a.getLocalPart() == "placeholder" ? null : l.loadExpression(a));
+                }
+                return new functions.hof.PartialApply(c[0], c.GetRange(1, c.Count - 1).ToArray());
+            };
+            eMap["inlineFn"] = (l, e) =>
+            {
+                NodeInfo f = getFirstChildElement(e);
+                UserFunction fn = (UserFunction)l.makeActor(f, l.packStack.Peek());
+                List<LocalBinding> outer = new List<LocalBinding>(l.localBindings);
+                l.readActor(f, fn);
+                l.localBindings.Clear();
+                l.localBindings.AddRange(outer);
+                List<Expression> captured = new List<Expression>();
+                foreach (NodeInfo c in childElements(e))
+                {
+                    if (!c.Equals(f))
+                    {
+                        captured.Add(l.loadExpression(c));
+                    }
+                }
+                return new InlineFunction(fn, captured.ToArray());
+            };
+            eMap["useAS"] = (l, e) =>
+            {
+                StructuredQName name = l.getQNameAttribute(e, "name");
+                return new UseAttributeSet(name, (AttributeSet)l.getActor(new SymbolicName(StandardNames.XSL_ATTRIBUTE_SET, name)));
+            };
+            eMap["namespace"] = (l, e) => new NamespaceConstructor(l.getSecondChildExpression(e), l.getFirstChildExpression(e));
+            eMap["analyzeString"] = (l, e) =>
+            {
+                List<Expression> c = l.childExpressions(e);
+                return new expr.instruct.AnalyzeString(c[0], c[1], c[2], c[3], c[4]);
+            };
+            eMap["wherePopulated"] = (l, e) => new WherePopulated(l.getFirstChildExpression(e));
+            eMap["onEmpty"] = (l, e) => new OnEmptyExpr(l.getFirstChildExpression(e));
+            eMap["onNonEmpty"] = (l, e) => new OnNonEmptyExpr(l.getFirstChildExpression(e));
+            eMap["condSeq"] = (l, e) => new ConditionalBlock(l.childExpressions(e).ToArray());
+            eMap["map"] = (l, e) =>
+            {
+                List<Expression> parts = l.childExpressions(e);
+                Expression[] keys = new Expression[parts.Count / 2], values = new Expression[parts.Count / 2];
+                for (int i = 0; i < keys.Length; i++)
+                {
+                    keys[i] = parts[2 * i];
+                    values[i] = parts[2 * i + 1];
+                }
+                return new ma.map.MapConstructor(keys, values);
+            };
+            eMap["arrayBlock"] = (l, e) => new ma.arrays.SquareArrayConstructor(l.childExpressions(e));
+            eMap["curlyArray"] = (l, e) => new ma.arrays.CurlyArrayConstructor(l.getFirstChildExpression(e));
+            eMap["lookup"] = (l, e) => new LookupExpression(l.getFirstChildExpression(e), l.getSecondChildExpression(e));
+            eMap["lookupAll"] = (l, e) => new LookupAllExpression(l.getFirstChildExpression(e));
             eMap["dot"] = (l, e) => new ContextItemExpression();
             eMap["root"] = (l, e) => new RootExpression();
             eMap["axisStep"] = (l, e) => new AxisExpression(AxisInfo.getAxisNumber(e.getAttributeValue(NamespaceUri.NULL, "ax")), l.getNodeTestAttribute(e, "nt"));
@@ -464,6 +617,7 @@ namespace Saxon.Hej.trans
                 StructuredQName name = l.getQNameAttribute(e, "name");
                 SystemFunction f = l.functionLibrary.getFunctionItem(new SymbolicName.F(name, args.Length), l.env) as SystemFunction
                     ?? throw new XPathException("Unknown function " + name.getEQName() + "#" + args.Length + " in exported package", "SXPK0002");
+                f.setRetainedStaticContext(l.getRetainedStaticContext());
                 return f.makeFunctionCall(args);
             };
             eMap["ufCall"] = (l, e) =>
@@ -495,7 +649,7 @@ namespace Saxon.Hej.trans
             {
                 StructuredQName name = l.getQNameAttribute(e, "name");
                 return new FixedElement(new FingerprintedQName(e.getAttributeValue(NamespaceUri.NULL, "prefix") ?? "", name.getNamespaceUri(), name.getLocalPart()),
-                    fromExportedNamespaces(e.getAttributeValue(NamespaceUri.NULL, "ns") ?? ""), flags(e).Contains('i'), l.getFirstChildExpression(e));
+                    fromExportedNamespaces(e.getAttributeValue(NamespaceUri.NULL, "nsmap") ?? ""), flags(e).Contains('i'), l.getFirstChildExpression(e));
             };
             eMap["att"] = (l, e) =>
             {
@@ -616,6 +770,38 @@ namespace Saxon.Hej.trans
                     return a;
                 };
             }
+            eMap["nodeNum"] = (l, e) => new NumberInstruction(l.getExpressionWithRole(e, "select"), l.getIntegerAttribute(e, "level"),
+                (Pattern)l.getExpressionWithRole(e, "count"), (Pattern)l.getExpressionWithRole(e, "from"), l.getExpressionWithRole(e, "startAt"));
+            eMap["doc"] = (l, e) => new DocumentInstr(flags(e).Contains('t'), l.getExpressionWithRole(e, "content"));
+            eMap["resultDoc"] = (l, e) =>
+            {
+                Saxon.Ejava.util.Properties props = new Saxon.Ejava.util.Properties();
+                foreach (NodeInfo p in childElements(e))
+                {
+                    if (p.getLocalPart() == "property")
+                    {
+                        props.setProperty(p.getAttributeValue(NamespaceUri.NULL, "name"), p.getAttributeValue(NamespaceUri.NULL, "value"));
+                    }
+                }
+                return new ResultDocument(l.getExpressionWithRole(e, "href"), l.getExpressionWithRole(e, "content"),
+                    new serialize.SerializationProperties(props, l.packStack.Peek().getCharacterMapIndex()));
+            };
+            eMap["break"] = (l, e) => new BreakInstr(l.getFirstChildExpression(e));
+            eMap["fork"] = (l, e) => new Fork(l.childExpressions(e).ToArray());
+            eMap["evaluate"] = (l, e) =>
+            {
+                EvaluateInstr ev = new EvaluateInstr(l.getExpressionWithRole(e, "xpath"), l.getSequenceTypeAttribute(e, "as"), l.getExpressionWithRole(e, "cxt"),
+                    l.getExpressionWithRole(e, "baseUri"), l.getExpressionWithRole(e, "nsCxt"), l.getExpressionWithRole(e, "wp"), l.getExpressionWithRole(e, "sa"), l.functionLibrary);
+                ev.setActualParameters(l.readParameters(ev, e).actual);
+                return ev;
+            };
+            eMap["sourceDoc"] = (l, e) =>
+            {
+                SourceDocument inst = new SourceDocument(l.getExpressionWithRole(e, "href"), l.getExpressionWithRole(e, "body"), l.config.getParseOptions()
+                    .withSchemaValidationMode(l.getIntegerAttribute(e, "validation")).withDTDValidationMode(l.getIntegerAttribute(e, "dtd")));
+                processAccumulatorList(l, inst, e.getAttributeValue(NamespaceUri.NULL, "useAcc"));
+                return inst;
+            };
             eMap["p.nodeTest"] = (l, e) => new NodeTestPattern(l.getNodeTestAttribute(e, "test"));
             eMap["p.withPredicate"] = (l, e) => new BasePatternWithPredicate((Pattern)l.getFirstChildExpression(e), l.getSecondChildExpression(e));
             eMap["p.withUpper"] = (l, e) => new AncestorQualifiedPattern((Pattern)l.getFirstChildExpression(e), (Pattern)l.getSecondChildExpression(e),
@@ -694,8 +880,35 @@ namespace Saxon.Hej.trans
             {
                 throw new XPathException("Unknown element " + Err.wrap(element.getLocalPart()) + " in exported package");
             }
-            return reader(this, element);
+            string ns = element.getAttributeValue(NamespaceUri.NULL, "ns");
+            if (ns == null)
+            {
+                return reader(this, element);
+            }
+            // The retained static context written where it changes (by ExpressionPresenter.startElement) applies to the subtree.
+            sxpath.IndependentContext ic = new sxpath.IndependentContext(config);
+            ic.setNamespaceResolver(fromExportedNamespaces(ns).put("xml", NamespaceUri.XML));
+            ic.setBaseURI(element.getAttributeValue(NamespaceUri.NULL, "baseUri"));
+            ic.setDefaultCollationName(element.getAttributeValue(NamespaceUri.NULL, "dColl") ?? lib.NamespaceConstant.CODEPOINT_COLLATION_URI);
+            ic.setDefaultElementNamespace(NamespaceUri.of(element.getAttributeValue(NamespaceUri.NULL, "dElem") ?? ""));
+            ic.setPackageData(packStack.Count > 0 ? packStack.Peek() : null);
+            contexts.Push(new RetainedStaticContext(ic));
+            try
+            {
+                Expression exp = reader(this, element);
+                ExpressionTool.setDeepRetainedStaticContext(exp, contexts.Peek());
+                return exp;
+            }
+            finally
+            {
+                contexts.Pop();
+            }
         }
+
+        private readonly Stack<RetainedStaticContext> contexts = new Stack<RetainedStaticContext>();
+
+        /// <summary>The retained static context in force where the code being read is.</summary>
+        public RetainedStaticContext getRetainedStaticContext() => contexts.Count > 0 ? contexts.Peek() : new RetainedStaticContext(env);
 
         private static IEnumerable<NodeInfo> childElements(NodeInfo element)
         {
