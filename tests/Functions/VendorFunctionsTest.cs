@@ -1,3 +1,7 @@
+using System.IO;
+using Saxon.Eej.ee.s9api;
+using Saxon.Ejavax.xml.transform.stream;
+using Saxon.Hej.s9api;
 using Xunit;
 using static Saxon.Tests.Functions.XPathFn;
 
@@ -39,6 +43,20 @@ namespace Saxon.Tests.Functions
                 "saxon:new-document(saxon:new-element('e', 'x')) ! serialize(.), saxon:new-attribute(QName('urn:q', 'q:a'), 'v') ! (name() || '=' || . || ' ' || namespace-uri()), " +
                 "saxon:new-namespace('p', 'urn:p') ! (name() || ' ' || .), saxon:new-element('saxon:e', ('a', 1)) ! (namespace-uri() || ' ' || .)", true));
             Assert.Equal("FONS0004", Behind.Err("saxon:new-element('q:e', ())", true));
+        }
+
+        [Fact]
+        public void SchemaValidateAndTypeWithAnImportedSchema()
+        {
+            // the schema as its component model, read by the compiler that the configuration makes once licensed
+            Saxon.Hej.type.Schema schema = new XsdCompilerEE(new Processor(Behind.Config)).importComponents(new StreamSource(new StringReader(
+                "<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'><scm:simpleType id='S1' name='small' variety='atomic' base='#integer'>" +
+                "<scm:maxInclusive value='9'/></scm:simpleType><scm:element id='E1' name='n' global='true' type='S1'/></scm:schema>"), "file:///s.scm")).getUnderlyingSchema();
+            Assert.Equal("n|small|true|true|small|false|/n[1]|false", Behind.X("saxon:schema()('element declarations') ! .('name'), " +
+                "saxon:schema('element declaration', QName('', 'n'))('type definition')('name'), " +
+                "saxon:validate(parse-xml('<n>5</n>')/n) ! (?valid, data(?node) instance of xs:integer, saxon:type(?node)('name')), " +
+                "saxon:validate(parse-xml('<n>50</n>')) ! (?valid, ?errors?path), saxon:validate(parse-xml('<m/>'))?valid", true, schema: schema));
+            Assert.Equal("XPTY0004", Behind.Err("saxon:validate(parse-xml('<n/>'), map{'type': 1})", true, schema: schema));
         }
     }
 }

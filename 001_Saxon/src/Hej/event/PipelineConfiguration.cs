@@ -86,7 +86,8 @@ namespace Saxon.Hej.@event
             public object notifyElementNode(om.NodeInfo element) => function(element);
         }
 
-        public bool isRecoverFromValidationErrors() => recoverFromValidationErrors;
+        /// <summary>Whether validation goes on after errors (set here, or asked by the pipeline's parse options).</summary>
+        public bool isRecoverFromValidationErrors() => recoverFromValidationErrors || parseOptions.isContinueAfterValidationErrors();
 
         public void setRecoverFromValidationErrors(bool recover)
         {

@@ -325,7 +325,7 @@ namespace Saxon.Hej.tree.util
 
         /// <summary>
         /// Send a node, with its subtree, to a receiver as events. Each element copied is notified to the
-        /// pipeline's copy informee, if there is one, and the location it returns is that of the element's
+        /// pipeline's copy informee, if there is one, and the location it returns (if any) is that of the element's
         /// start tag. A parentless attribute or namespace node is appended as an item.
         /// </summary>
         public static void copy(NodeInfo node, Receiver @out, int copyOptions, Location locationId)
@@ -351,7 +351,7 @@ namespace Saxon.Hej.tree.util
                         }
                     }
                     CopyInformee informee = @out.getPipelineConfiguration()?.getCopyInformee();
-                    Location location = informee == null ? locationId : (Location)informee.notifyElementNode(node);
+                    Location location = informee == null ? locationId : (Location)informee.notifyElementNode(node) ?? locationId;
                     @out.startElement(name, typed ? node.getSchemaType() : Untyped.INSTANCE, SmallAttributeMap.of(atts), namespaces, location, ReceiverOption.NONE);
                     copyChildren(node, @out, copyOptions, locationId);
                     @out.endElement();
