@@ -150,20 +150,35 @@ namespace Saxon.Hej.expr
         /// <summary>True if this is a static call on a built-in function implemented by the given class (or a subclass).</summary>
         public virtual bool isCallOn(global::System.Type function) => false;
 
-        /// <summary>Report XUST0001 if an operand is an updating expression where none is allowed.</summary>
+        /// <summary>
+        /// Report XUST0001 if an operand is an updating expression where none is allowed, or if, among the operands
+        /// that may be updating (<see cref="mayBeUpdating"/>), one is updating and another neither updating nor vacuous.
+        /// </summary>
         public virtual void checkForUpdatingSubexpressions()
         {
+            Expression updating = null, simple = null;
             foreach (Operand o in operands())
             {
                 Expression sub = o.getChildExpression();
                 sub.checkForUpdatingSubexpressions();
                 if (sub.isUpdatingExpression())
                 {
-                    throw new XPathException("Updating expression appears in a context where it is not permitted",
+                    updating = mayBeUpdating(o) ? sub : throw new XPathException("Updating expression appears in a context where it is not permitted",
                         "XUST0001", sub.getLocation());
                 }
+                else if (mayBeUpdating(o) && !sub.isVacuousExpression())
+                {
+                    simple = sub;
+                }
+            }
+            if (updating != null && simple != null)
+            {
+                throw new XPathException("Updating and non-updating expressions are mixed", "XUST0001", simple.getLocation());
             }
         }
+
+        /// <summary>Whether the operand may be an updating expression: a branch, a return clause, an item of a sequence; by default not.</summary>
+        protected virtual bool mayBeUpdating(Operand operand) => false;
 
         public virtual bool allowExtractingCommonSubexpressions() => true;
 

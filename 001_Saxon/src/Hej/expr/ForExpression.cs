@@ -17,6 +17,8 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "for";
 
+        protected override bool mayBeUpdating(Operand operand) => operand == getActionOp();
+
         public override string getStreamerName() => "ForExpression";
 
         /// <summary>The type of the variable: one item of the declared item type.</summary>

@@ -21,6 +21,10 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "let";
 
+        protected override bool mayBeUpdating(Operand operand) => operand == getActionOp();
+
+        public override bool isVacuousExpression() => getAction().isVacuousExpression();
+
         /// <summary>Require the value to be computed before the action is evaluated (it is used on another thread).</summary>
         public void setNeedsEagerEvaluation(bool eager)
         {

@@ -410,6 +410,11 @@ namespace Saxon.Hej.query
                 {
                     continue;
                 }
+                v.getBody().checkForUpdatingSubexpressions();
+                if (v.getBody().isUpdatingExpression())
+                {
+                    throw new XPathException("The value of a variable must not be an updating expression", "XUST0001", v.getBody().getLocation());
+                }
                 Expression exp = v.getBody().simplify().typeCheck(visitor, cit);
                 exp = new TypeChecker().staticTypeCheck(exp, v.getRequiredType(),
                     () => new RoleDiagnostic(RoleDiagnostic.VARIABLE, v.getVariableQName().getDisplayName(), 0), visitor);

@@ -112,6 +112,12 @@ namespace Saxon.Hej.query
                 return;
             }
             compiled = true;
+            body.checkForUpdatingSubexpressions();
+            if (isUpdating() ? ExpressionTool.isNotAllowedInUpdatingContext(body) : body.isUpdatingExpression())
+            {
+                throw isUpdating() ? new XPathException("The body of an updating function must be an updating expression", "XUST0002", location)
+                    : new XPathException("The body of a function not declared updating must not be an updating expression", "XUST0001", location);
+            }
             ExpressionVisitor visitor = ExpressionVisitor.make(staticContext);
             ContextItemStaticInfo noFocus = new ContextItemStaticInfo(ErrorType.getInstance(), Optionality.ABSENT);
             Expression exp = body.simplify().typeCheck(visitor, noFocus);

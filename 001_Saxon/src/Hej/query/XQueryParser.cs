@@ -69,6 +69,7 @@ namespace Saxon.Hej.query
                 ExpressionTool.setDeepRetainedStaticContext(body, mainModule.makeRetainedStaticContext());
                 Executable exec = mainModule.getExecutable();
                 exec.fixupQueryModules(mainModule);
+                body.checkForUpdatingSubexpressions();
                 ExpressionVisitor visitor = ExpressionVisitor.make(mainModule);
                 GlobalContextRequirement gcr = exec.getGlobalContextRequirement();
                 if (gcr?.getDefaultValue() != null)

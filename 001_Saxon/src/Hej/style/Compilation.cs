@@ -102,7 +102,7 @@ namespace Saxon.Hej.style
             return principalModule;
         }
 
-        public StyleNodeFactory makeStyleNodeFactory() => config.makeStyleNodeFactory(this);
+        public virtual StyleNodeFactory makeStyleNodeFactory() => config.makeStyleNodeFactory(this);
 
         /// <summary>
         /// Read a stylesheet module into a tree of style elements and preprocess it. Returns its

@@ -33,6 +33,7 @@ namespace Saxon.Hej.style
             NamespaceUri uri = elementName.getNamespaceUri();
             StyleElement e;
             bool unknownXslt = false;
+            string refusal = parent is XSLModuleRoot && !uri.Equals(NamespaceUri.XSLT) ? licenceRefusal(elementName) : null;
             if (parent is DataElement || parent is XSLImportSchema)
             {
                 e = new DataElement();
@@ -46,14 +47,18 @@ namespace Saxon.Hej.style
             }
             else
             {
-                e = parent is XSLModuleRoot ? new DataElement() : new LiteralResultElement();
+                e = refusal != null ? new AbsentExtensionElement() : parent is XSLModuleRoot ? new DataElement() : new LiteralResultElement();
             }
             e.setCompilation(compilation);
             e.setNamespaceMap(namespaces);
             e.initialise(elementName, elementType, attlist, parent, sequence);
             e.setLocation(location.getSystemId(), location.getLineNumber(), location.getColumnNumber());
             e.processStandardAttributes(uri.Equals(NamespaceUri.XSLT) ? NamespaceUri.NULL : NamespaceUri.XSLT);
-            if (unknownXslt)
+            if (refusal != null)
+            {
+                e.setValidationError(new XmlProcessingIncident(refusal), StyleElement.OnFailure.REPORT_ALWAYS);
+            }
+            else if (unknownXslt)
             {
                 e.setValidationError(new XmlProcessingIncident("Unknown XSLT element: " + elementName.getLocalPart(), "XTSE0010"),
                     e.forwardsCompatibleModeIsEnabled() ? StyleElement.OnFailure.REPORT_DYNAMICALLY_UNLESS_FALLBACK_AVAILABLE : StyleElement.OnFailure.REPORT_ALWAYS);
@@ -71,6 +76,27 @@ namespace Saxon.Hej.style
                 e = absent;
             }
             return e;
+        }
+
+        /// <summary>
+        /// The licence message refusing a top-level extension element that the configuration has only with a licence
+        /// (a licensed edition's factory would make it); null if the configuration has no such element.
+        /// </summary>
+        private string licenceRefusal(NodeName name)
+        {
+            if (!config.isExtensionElementAvailable(name.getStructuredQName()))
+            {
+                return null;
+            }
+            try
+            {
+                config.checkLicensedFeature(Configuration.LicenseFeature.PROFESSIONAL_EDITION, name.getDisplayName(), compilation.getPackageData().getLocalLicenseId());
+                return null;
+            }
+            catch (LicenseException e)
+            {
+                return e.Message;
+            }
         }
 
         public TextImpl makeTextNode(NodeInfo parent, UnicodeString content) => new TextImpl(content);

@@ -33,7 +33,7 @@ namespace Saxon.Hej.style
                 else if (child is StyleElement se && !(se is DataElement))
                 {
                     seenOther = true;
-                    if (!se.isDeclaration() && se.validationError == null)
+                    if ((se.isInXsltNamespace() || se.isInstruction()) && !se.isDeclaration() && se.validationError == null)
                     {
                         se.compileError("Element " + se.getDisplayName() + " must not appear at the top level of a stylesheet", "XTSE0010");
                     }

@@ -111,6 +111,7 @@ namespace Saxon.Eej.ee.update
         {
             // The modify clause must be updating (or () or error()), and the return clause must
             // not be, as XUST0002 and XUST0001 require.
+            foreach (Operand o in operands()) o.getChildExpression().checkForUpdatingSubexpressions();
             if (ExpressionTool.isNotAllowedInUpdatingContext(getUpdateExp()))
             {
                 throw new XPathException("Expression in modify clause must be an updating expression (or () or error())",

@@ -46,6 +46,8 @@ namespace Saxon.Hej.expr.flwor
 
         public Expression getReturnClause() => returnOp.getChildExpression();
 
+        protected override bool mayBeUpdating(Operand operand) => operand == returnOp;
+
         public override IEnumerable<Operand> operands()
         {
             List<Operand> list = new List<Operand>();

@@ -49,6 +49,8 @@ namespace Saxon.Hej.expr.instruct
 
         public override IEnumerable<Operand> operands() => operanda;
 
+        protected override bool mayBeUpdating(Operand operand) => true;
+
         public override int getImplementationMethod() => ITERATE_METHOD | PROCESS_METHOD;
 
         public override ItemType getItemType()

@@ -44,6 +44,8 @@ namespace Saxon.Hej.expr.instruct
 
         public IEnumerable<Operand> conditions() => conditionOps;
 
+        protected override bool mayBeUpdating(Operand operand) => System.Array.IndexOf(actionOps, operand) >= 0;
+
         /// <summary>Evaluators of the effective boolean values of the conditions, in order.</summary>
         public elab.BooleanEvaluator[] getConditionEvaluators()
         {

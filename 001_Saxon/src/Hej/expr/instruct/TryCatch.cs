@@ -57,6 +57,8 @@ namespace Saxon.Hej.expr.instruct
 
         public List<CatchClause> getCatchClauses() => catchClauses;
 
+        protected override bool mayBeUpdating(Operand operand) => true;
+
         public override IEnumerable<Operand> operands()
         {
             List<Operand> list = new List<Operand> { tryOp };
