@@ -20,7 +20,8 @@ namespace Saxon.Tests.Schema
     /// Schema processing behind its gate: the tests start from XsdCompilerEE, which
     /// EnterpriseConfiguration.makeXsdCompiler makes once licensed. Schema documents in XSD form stay refused
     /// at SchemaNodeFactory's check, and SchemaCompiler's import at PreparedSchema.addSchema's, so the schema
-    /// is given as its component model and read by SchemaModelLoader (XsdCompiler.importComponents).
+    /// is given as its component model, read by SchemaModelLoader (XsdCompiler.importComponents), then
+    /// checked and compiled by XsdCompiler.combine.
     /// The unlicensed refusal of SchemaAware and xsl:import-schema is tested in tests/Licence/LicensedProcessorTest.
     /// </summary>
     public class SchemaTest
@@ -51,11 +52,7 @@ namespace Saxon.Tests.Schema
   <scm:complexType id='C3' name='orderT' base='#anyType' derivationMethod='restriction' variety='element-only'>
     <scm:modelGroupParticle minOccurs='1' maxOccurs='unbounded'>
       <scm:choice><scm:elementParticle ref='E2'/><scm:elementParticle ref='E3'/></scm:choice></scm:modelGroupParticle>
-    <scm:assertion test='count(ref) le count(item)' nsContext=''/>
-    <scm:finiteStateMachine>
-      <scm:state nr='0'><scm:edge term='E2' to='1'/><scm:edge term='E3' to='1'/></scm:state>
-      <scm:state nr='1' final='true'><scm:edge term='E2' to='1'/><scm:edge term='E3' to='1'/></scm:state>
-    </scm:finiteStateMachine></scm:complexType>
+    <scm:assertion test='count(ref) le count(item)' nsContext=''/></scm:complexType>
   <scm:element id='E1' name='order' global='true' type='C3'>
     <scm:identityConstraint ref='K1'/><scm:identityConstraint ref='K2'/></scm:element>
   <scm:element id='E2' name='item' type='C1'/>
@@ -68,9 +65,16 @@ namespace Saxon.Tests.Schema
 
         private static XsdCompilerEE Compiler() => new XsdCompilerEE(new Processor(new EnterpriseConfiguration()));
 
+        // The components are read, then checked and compiled (content models into automata) as a schema.
+        private static XsdSchema Compile()
+        {
+            XsdCompilerEE c = Compiler();
+            return c.combine(c.importComponents(Src(Scm, "file:///s.scm")));
+        }
+
         private static List<ValidationFailure> Validate(string doc, XdmDestination d = null)
         {
-            SchemaValidator v = Compiler().importComponents(Src(Scm, "file:///s.scm")).newValidator();
+            SchemaValidator v = Compile().newValidator();
             Collector c = new Collector();
             v.setInvalidityHandler(c);
             if (d != null) v.setDestination(d);
@@ -108,7 +112,7 @@ namespace Saxon.Tests.Schema
         [Fact]
         public void SchemaWithTypesFacetsGroupsChoiceKeysAndAssertionCompiles()
         {
-            PreparedSchema s = (PreparedSchema)Compiler().importComponents(Src(Scm, "file:///s.scm")).getUnderlyingSchema();
+            PreparedSchema s = (PreparedSchema)Compile().getUnderlyingSchema();
             ElementDecl order = (ElementDecl)s.getElementDecl(new StructuredQName("", NamespaceUri.NULL, "order"));
             UserComplexType orderT = (UserComplexType)order.getType();
             Assert.Equal("orderT", orderT.getName());
@@ -136,13 +140,14 @@ namespace Saxon.Tests.Schema
         [Fact]
         public void InvalidInstanceIsReportedAsValidationFailures()
         {
-            List<ValidationFailure> f = Validate("<order>\n<item id='AB123' qty='500'/>\n<ref to='ZZ999'/>\n<ref to='AB123'/>\n</order>");
-            Assert.Equal(3, f.Count);
-            Assert.Equal(("cvc-complex-type", "/order[1]/item[1]/@qty", 2), (f[0].getConstraintName(), f[0].getPath().ToString(), f[0].getLineNumber()));
+            List<ValidationFailure> f = Validate("<order>\n<item id='AB123' qty='500'/>\n<ref to='ZZ999'/>\n<ref to='AB123'/>\n<foo/></order>");
+            Assert.Equal(4, f.Count);
+            Assert.Equal(("cvc-complex-type.3", "/order[1]/item[1]/@qty", 2), (f[0].getConstraintReference(), f[0].getPath().ToString(), f[0].getLineNumber()));
             Assert.Contains("maxInclusive", f[0].getMessage());
-            Assert.Equal(("cvc-identity-constraint", "4.3"), (f[1].getConstraintName(), f[1].getConstraintClauseNumber()));
-            Assert.Contains("ZZ999", f[1].getMessage());
-            Assert.Equal(("sec-cvc-assertion", "/order[1]", 1), (f[2].getConstraintName(), f[2].getPath().ToString(), f[2].getLineNumber()));
+            Assert.Equal(("cvc-complex-type.2.4", "/order[1]/foo[1]", 5), (f[1].getConstraintReference(), f[1].getPath().ToString(), f[1].getLineNumber()));
+            Assert.Equal("cvc-identity-constraint.4.3", f[2].getConstraintReference());
+            Assert.Contains("No referenced value found for keyRef \"refKey\": ZZ999", f[2].getMessage());
+            Assert.Equal(("sec-cvc-assertion.0", "/order[1]", 1), (f[3].getConstraintReference(), f[3].getPath().ToString(), f[3].getLineNumber()));
         }
 
         [Fact]
