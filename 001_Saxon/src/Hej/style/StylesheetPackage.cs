@@ -109,7 +109,7 @@ namespace Saxon.Hej.style
         {
             pss.setTopLevelPackage(this);
             pss.setFunctionLibrary(functionLibrary);
-            pss.setPrimarySerializationProperties(defaultOutputProperties);
+            pss.setPrimarySerializationProperties(new serialize.SerializationProperties(defaultOutputProperties, characterMapIndex));
             pss.setSchemaAware(isSchemaAware());
             pss.setCreatesSecondaryResult(createsSecondaryResultDocuments);
             foreach (GlobalVariable v in getGlobalVariableList())
@@ -228,10 +228,6 @@ namespace Saxon.Hej.style
                 c.export(presenter, options.componentMap, options.packageMap);
             }
             getKeyManager().exportKeys(presenter, options.componentMap);
-            foreach (expr.accum.Accumulator acc in getAccumulatorRegistry().getAllAccumulators())
-            {
-                acc.export(presenter, options.componentMap);
-            }
             exportOutput(presenter, null, defaultOutputProperties);
             foreach (KeyValuePair<StructuredQName, Properties> e in namedOutputProperties)
             {
@@ -257,9 +253,10 @@ namespace Saxon.Hej.style
             presenter.emitAttribute("name", name);
             foreach (string p in properties.stringPropertyNames())
             {
+                // Names in Clark notation, {uri}local, are written as EQNames, as are the character map names of use-character-maps.
                 presenter.startElement("property");
-                presenter.emitAttribute("name", p);
-                presenter.emitAttribute("value", properties.getProperty(p));
+                presenter.emitAttribute("name", p.StartsWith("{") ? "Q" + p : p);
+                presenter.emitAttribute("value", p == "use-character-maps" ? properties.getProperty(p).Replace("{", "Q{") : properties.getProperty(p));
                 presenter.endElement();
             }
             presenter.endElement();
