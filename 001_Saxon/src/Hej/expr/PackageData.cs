@@ -30,8 +30,8 @@ namespace Saxon.Hej.expr
             importedSchemas[role] = schema;
         }
 
-        /// <summary>The schema imported for the default role, or null if none is.</summary>
-        public type.Schema getImportedSchema() => importedSchemas.TryGetValue("", out type.Schema s) ? s : null;
+        /// <summary>The schema imported for the default role; the configuration's empty schema if none is.</summary>
+        public type.Schema getImportedSchema() => importedSchemas.TryGetValue("", out type.Schema s) ? s : config.emptySchema();
 
         /// <summary>The schemas the package imports, by role ("" for the schema of the package itself).</summary>
         public System.Collections.Generic.IDictionary<string, type.Schema> getImportedSchemata() => importedSchemas;

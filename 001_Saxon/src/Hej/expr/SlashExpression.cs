@@ -13,7 +13,7 @@ namespace Saxon.Hej.expr
     /// the focus. A node result is delivered in document order without duplicates; a non-node result
     /// in sequence order; a mixture is XPTY0018. Every item of E1 must be a node (XPTY0019).
     /// </summary>
-    public class SlashExpression : Expression
+    public class SlashExpression : Expression, ContextSwitchingExpression
     {
         public override string getStreamerName() => "SlashExpression";
 

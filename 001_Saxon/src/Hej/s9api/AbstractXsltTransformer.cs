@@ -81,11 +81,14 @@ namespace Saxon.Hej.s9api
         }
 
         /// <summary>The receiver that applies the stylesheet's xsl:strip-space rules to a source document on its way to the builder.</summary>
-        internal Receiver stripping(Builder builder)
+        internal Receiver stripping(Receiver builder)
         {
             SpaceStrippingRule rule = getExecutable().getTopLevelPackage().getStripperRules();
             return rule == NoElementsSpaceStrippingRule.INSTANCE ? builder : new Stripper(rule, builder);
         }
+
+        /// <summary>True if templates applied to the source are applied as it is read: it is not a node, and the initial mode is streamable.</summary>
+        protected bool isStreamed(Source source) => !(source is NodeInfo) && controller.getInitialMode()?.getActor().isDeclaredStreamable() == true;
 
         /// <summary>
         /// Run a transformation whose principal result goes to the destination, which is closed

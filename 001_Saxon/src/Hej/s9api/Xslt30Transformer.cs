@@ -80,6 +80,12 @@ namespace Saxon.Hej.s9api
         {
             run(destination, @out =>
             {
+                if (isStreamed(source))
+                {
+                    prepare();
+                    controller.applyStreamingTemplates(source, stripping, @out);
+                    return;
+                }
                 NodeInfo doc = buildSource(source);
                 if (controller.getGlobalContextItem() == null)
                 {

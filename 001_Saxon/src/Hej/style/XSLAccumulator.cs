@@ -60,7 +60,7 @@ namespace Saxon.Hej.style
                             compileErrorInAttribute(e, "as");
                         }
                         break;
-                    case "streamable": processBooleanAttribute("streamable", att.getValue()); break;
+                    case "streamable": accumulator?.setDeclaredStreamable(processBooleanAttribute("streamable", att.getValue())); break;
                     default: checkUnknownAttribute(n); break;
                 }
             }

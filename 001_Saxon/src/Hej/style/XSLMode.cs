@@ -19,7 +19,8 @@ namespace Saxon.Hej.style
         {
             string name = getAttributeValue(NamespaceUri.NULL, "name");
             modeName = name == null ? Mode.UNNAMED_MODE_NAME : makeQName(name, "XTSE0280", "name");
-            top.getRuleManager().obtainMode(modeName, true);
+            string streamable = Whitespace.trim(getAttributeValue(NamespaceUri.NULL, "streamable"));
+            top.getRuleManager().obtainMode(modeName, true).getActor().setStreamable(streamable == "yes" || streamable == "true" || streamable == "1");
         }
 
         protected internal override void prepareAttributes()

@@ -275,6 +275,7 @@ namespace Saxon.Hej.style
                 {
                     Mode mode = rm.obtainMode(m, true).getActor();
                     tr.setMode(mode);
+                    tr.setDeclaredStreamable(tr.isDeclaredStreamable() || mode.isDeclaredStreamable());
                     rm.registerRule(match, tr, (SimpleMode)mode, module.getPrecedence(), module.getMinImportPrecedence(), hasPriority ? priority : (double?)null);
                 }
                 if (deferred)

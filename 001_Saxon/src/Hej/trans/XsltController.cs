@@ -114,6 +114,23 @@ namespace Saxon.Hej.trans
             closeResult(output);
         }
 
+        /// <summary>
+        /// Apply templates in the initial mode, a streamable one, to the document read from the source
+        /// as it is read, through the receiver the configuration makes for streamed template rules;
+        /// the stripper, if any, filters the events on their way.
+        /// </summary>
+        public void applyStreamingTemplates(Ejavax.xml.transform.Source source, System.Func<Receiver, Receiver> stripper, Receiver @out)
+        {
+            ComplexContentOutputter output = openResult(@out);
+            XPathContextMajor c = newXPathContext();
+            c.setCurrentOutputUri(getBaseOutputURI());
+            c.setCurrentMode(initialMode);
+            c.setCurrentComponent(initialMode);
+            Receiver streamer = getConfiguration().makeStreamingTransformer(initialMode.getActor(), initialTemplateParams, initialTemplateTunnelParams, output, c);
+            Sender.send(source, stripper(streamer), getConfiguration().getParseOptions());
+            closeResult(output);
+        }
+
         /// <summary>Call a named template as the initial template, with the global context item (if any) as its context item.</summary>
         public void callTemplate(NamedTemplate template, Receiver @out)
         {

@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Text;
+using Saxon.Api;
+using Saxon.Hej.trans;
+using Saxon.Tests.Licence;
+using Xunit;
+
+namespace Saxon.Tests.Streaming
+{
+    public class StreamingTest
+    {
+        private const string Doc = "<doc><item n='1'>a</item><item n='2'>b</item><other>c</other><item n='3'>d</item></doc>";
+
+        [Fact]
+        public void WithoutLicenceStreamableModeIsRefusedAndSourceDocumentRunsUnstreamed()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", dir);
+            try
+            {
+                Processor p = new Processor(true);
+                Xslt30Transformer t = LicenceGateTest.Compile(p, "<xsl:mode streamable='yes'/><xsl:template match='item'><i/></xsl:template>").Load30();
+                LicenseException e = Assert.Throws<LicenseException>(() =>
+                    t.ApplyTemplates(new MemoryStream(Encoding.UTF8.GetBytes(Doc)), new Uri("file:///in.xml"), p.NewSerializer(new StringWriter())));
+                Assert.Contains("A license is needed to use streaming", e.Message);
+                string source = "<xsl:template name='main'><xsl:source-document href='" + WriteDoc(dir) + "' streamable='{0}'><r><xsl:value-of select='doc/item'/></r></xsl:source-document></xsl:template>";
+                Assert.EndsWith(">a b d</r>", Run(p, string.Format(source, "yes")));
+                Assert.Equal(Run(p, string.Format(source, "no")), Run(p, string.Format(source, "yes")));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", null);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        private static string WriteDoc(string dir)
+        {
+            string path = Path.Combine(dir, "in.xml");
+            File.WriteAllText(path, Doc);
+            return new Uri(path).ToString();
+        }
+
+        private static string Run(Processor p, string body)
+        {
+            StringWriter sw = new StringWriter();
+            Serializer s = p.NewSerializer(sw);
+            s.SetOutputProperty(new QName("", "omit-xml-declaration"), "yes");
+            Xslt30Transformer t = LicenceGateTest.Compile(p, body).Load30();
+            t.CallTemplate(new QName("", "main"), s);
+            return sw.ToString();
+        }
+
+        [Fact]
+        public void ForEachValueOfStreamsAsUnstreamed()
+        {
+            var (s, u) = StreamHarness.Run("<xsl:template name='main'><xsl:source-document href='x.xml' streamable='yes'><r><xsl:for-each select='doc/item'><i n='{@n}'><xsl:value-of select='.'/></i></xsl:for-each></r></xsl:source-document></xsl:template>", Doc);
+            Assert.Equal(u, s);
+        }
+    }
+}
