@@ -17,6 +17,7 @@ using Saxon.Hej.trans;
 using Saxon.Hej.tree.iter;
 using Saxon.Hej.tree.tiny;
 using Saxon.Hej.type;
+using Xunit;
 
 namespace Saxon.Tests.Streaming
 {
@@ -61,13 +62,14 @@ namespace Saxon.Tests.Streaming
             PreparedStylesheet pss = Compile(config, stylesheetBody);
             Expression body = SourceDocumentOf(pss).getBody();
             List<string> reasons = new List<string>();
-            Analyse(body, reasons);
+            Assert.Equal(Posture.GROUNDED, Analyse(body, reasons).getPosture());
             Inversion inversion = Inversion.invertExpression(body, false);
             string streamed = Evaluate(pss, (output, context) =>
             {
                 WatchManager wm = new WatchManager(context.getController().makePipelineConfiguration());
                 wm.setXPathContext(context);
                 wm.setOutputter(output);
+                AccumulatorRegistryEE.registerSelectedAccumulators(wm, new HashSet<Saxon.Hej.expr.accum.Accumulator>(pss.getTopLevelPackage().getAccumulatorRegistry().getAllAccumulators()));
                 wm.addWatch(new StreamWatch(inversion, wm, context.newContext()), true);
                 Sender.send(new StreamSource(new StringReader(xml), "file:///in.xml"), new ContentDetector(wm), config.getParseOptions());
             });

@@ -5,7 +5,8 @@ namespace Saxon.Hej.expr
 
     /// <summary>
     /// Marks the operand of an expression that consumes a streamed input when that operand is
-    /// evaluated by a feed of its own. Evaluated in the ordinary way it is its operand.
+    /// evaluated by a feed of its own: its value is then the one the feed buffered and left on the
+    /// stack frame. Evaluated in the ordinary way it is its operand.
     /// </summary>
     public sealed class ConsumingOperand : UnaryExpression
     {
@@ -19,11 +20,13 @@ namespace Saxon.Hej.expr
 
         public override int getImplementationMethod() => getBaseExpression().getImplementationMethod();
 
-        public override Item evaluateItem(XPathContext context) => getBaseExpression().evaluateItem(context);
+        public override Item evaluateItem(XPathContext context) =>
+            context.getStackFrame().popDynamicValue() is Sequence buffered ? buffered.head() : getBaseExpression().evaluateItem(context);
 
-        public override SequenceIterator iterate(XPathContext context) => getBaseExpression().iterate(context);
+        public override SequenceIterator iterate(XPathContext context) =>
+            context.getStackFrame().popDynamicValue()?.iterate() ?? getBaseExpression().iterate(context);
 
-        public override void process(Outputter output, XPathContext context) => getBaseExpression().process(output, context);
+        public override void process(Outputter output, XPathContext context) => SequenceTool.supply(iterate(context), output.append);
 
         public override Expression copy(RebindingMap rebindings)
         {

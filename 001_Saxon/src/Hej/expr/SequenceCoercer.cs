@@ -30,7 +30,8 @@ namespace Saxon.Hej.expr
 
         public SequenceType getRequiredType() => requiredType;
 
-        protected override OperandRole getOperandRole() => OperandRole.NAVIGATE;
+        /// <summary>An atomizing plan absorbs the nodes of its operand; any other passes its items on.</summary>
+        protected override OperandRole getOperandRole() => new OperandRole(0, plan is AtomicCoercionPlan ? OperandUsage.ABSORPTION : OperandUsage.TRANSMISSION);
 
         public override string getExpressionName() => "coerce";
 

@@ -36,8 +36,8 @@ namespace Saxon.Hej.expr
             dynamicStack.Push(value);
         }
 
-        /// <summary>Take the value most recently pushed with pushDynamicValue.</summary>
-        public Sequence popDynamicValue() => dynamicStack.Pop();
+        /// <summary>Take the value most recently pushed with pushDynamicValue; null if none is held.</summary>
+        public Sequence popDynamicValue() => dynamicStack?.Count > 0 ? dynamicStack.Pop() : null;
 
         /// <summary>A frame with the same map and a separate copy of the values.</summary>
         public StackFrame copy()

@@ -21,7 +21,7 @@ namespace Saxon.Hej.expr.instruct
 
         public CopyOf(Expression select, bool copyNamespaces, int validation, SchemaType schemaType, bool rejectDuplicateAttributes)
         {
-            selectOp = new Operand(this, select, OperandRole.NAVIGATE);
+            selectOp = new Operand(this, select, new OperandRole(0, OperandUsage.ABSORPTION));
             this.copyNamespaces = copyNamespaces;
             this.validation = validation;
             this.schemaType = schemaType;

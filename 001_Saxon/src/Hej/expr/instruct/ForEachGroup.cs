@@ -45,6 +45,23 @@ namespace Saxon.Hej.expr.instruct
             collationOp = collationNameExpression == null ? null : new Operand(this, collationNameExpression, OperandRole.SINGLE_ATOMIC);
             this.algorithm = algorithm;
             this.collator = collator;
+            fixupGroupReferences(this, action, false);
+        }
+
+        /// <summary>Tie the current-group() calls in an expression of the action to this instruction (not those in the action of a nested grouping), noting those evaluated repeatedly.</summary>
+        private static void fixupGroupReferences(ForEachGroup fe, Expression exp, bool repeated)
+        {
+            if (exp is CurrentGroupCall call)
+            {
+                call.setControllingInstruction(fe, repeated);
+            }
+            foreach (Operand o in exp.operands())
+            {
+                if (!(exp is ForEachGroup) || o.getChildExpression() == ((ForEachGroup)exp).getSelectExpression())
+                {
+                    fixupGroupReferences(fe, o.getChildExpression(), repeated || o.isHigherOrder());
+                }
+            }
         }
 
         public override string getExpressionName() => "forEachGroup";
