@@ -60,5 +60,37 @@ namespace Saxon.Tests.Api
                 Directory.Delete(dir, true);
             }
         }
-    }
+    
+        [Fact]
+        public void LoadedLibraryPackageIsUsedByAnotherPackage()
+        {
+            Processor p = new Processor();
+            const string ns = "version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:l='urn:l'";
+            XsltPackage lib = p.NewXsltCompiler().CompilePackage(Text("<xsl:package name='urn:lib' package-version='1.2' " + ns + ">" +
+                "<xsl:function name='l:twice' visibility='public'><xsl:param name='x'/><xsl:sequence select='$x * 2'/></xsl:function>" +
+                "<xsl:template name='l:hello' visibility='public'>hi</xsl:template></xsl:package>"));
+            string path = Path.Combine(Path.GetTempPath(), "lib-" + Guid.NewGuid() + ".sef");
+            try
+            {
+                using (FileStream fs = File.Create(path))
+                {
+                    lib.Save(fs);
+                }
+                XsltCompiler c = p.NewXsltCompiler();
+                c.ImportPackage(c.LoadLibraryPackage(new Uri(path)));
+                XsltTransformer t = c.Compile(Text("<xsl:stylesheet exclude-result-prefixes='l' " + ns + "><xsl:use-package name='urn:lib' package-version='1.2'/>" +
+                    "<xsl:template name='main'><r><xsl:value-of select='l:twice(21)'/><xsl:call-template name='l:hello'/></r></xsl:template></xsl:stylesheet>")).Load();
+                t.InitialTemplate = new QName("", "main");
+                StringWriter sw = new StringWriter();
+                Serializer s = p.NewSerializer(sw);
+                s.SetOutputProperty(new QName("", "omit-xml-declaration"), "yes");
+                t.Run(s);
+                Assert.Equal("<r>42hi</r>", sw.ToString());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+}
 }

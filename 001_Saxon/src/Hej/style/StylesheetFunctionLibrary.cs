@@ -20,22 +20,29 @@ namespace Saxon.Hej.style
 
         public Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<string> reasons)
         {
-            XSLFunction fn = module.getFunction(functionName) ?? module.getUsedFunction(functionName);
+            expr.instruct.UserFunction fn = getFunction(functionName);
             if (fn == null || keywords != null && keywords.Count > 0)
             {
                 return null;
             }
             UserFunctionCall call = new UserFunctionCall();
             call.setFunctionName(functionName.getComponentName());
-            call.setFunction(fn.getCompiledFunction());
+            call.setFunction(fn);
             call.setArguments(staticArgs);
             return call;
         }
 
-        public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => (module.getFunction(functionName) ?? module.getUsedFunction(functionName))?.getCompiledFunction();
+        /// <summary>
+        /// The function of the package, or a visible one of a used package: one compiled from its xsl:function, or a
+        /// function component of a package loaded from its exported form.
+        /// </summary>
+        private expr.instruct.UserFunction getFunction(SymbolicName.F functionName) =>
+            (module.getFunction(functionName) ?? module.getUsedFunction(functionName))?.getCompiledFunction()
+            ?? module.getUsedComponent(functionName)?.getActor() as expr.instruct.UserFunction;
 
-        public bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel) =>
-            (module.getFunction(functionName) ?? module.getUsedFunction(functionName)) != null;
+        public FunctionItem getFunctionItem(SymbolicName.F functionName, StaticContext staticContext) => getFunction(functionName);
+
+        public bool isAvailable(SymbolicName.F functionName, type.Schema schema, int languageLevel) => getFunction(functionName) != null;
 
         public FunctionLibrary copy() => this;
     }
