@@ -60,7 +60,7 @@ namespace Saxon.Tests.Api
                 Directory.Delete(dir, true);
             }
         }
-    
+
         [Fact]
         public void LoadedLibraryPackageIsUsedByAnotherPackage()
         {
@@ -78,19 +78,30 @@ namespace Saxon.Tests.Api
                 }
                 XsltCompiler c = p.NewXsltCompiler();
                 c.ImportPackage(c.LoadLibraryPackage(new Uri(path)));
-                XsltTransformer t = c.Compile(Text("<xsl:stylesheet exclude-result-prefixes='l' " + ns + "><xsl:use-package name='urn:lib' package-version='1.2'/>" +
-                    "<xsl:template name='main'><r><xsl:value-of select='l:twice(21)'/><xsl:call-template name='l:hello'/></r></xsl:template></xsl:stylesheet>")).Load();
-                t.InitialTemplate = new QName("", "main");
-                StringWriter sw = new StringWriter();
-                Serializer s = p.NewSerializer(sw);
-                s.SetOutputProperty(new QName("", "omit-xml-declaration"), "yes");
-                t.Run(s);
-                Assert.Equal("<r>42hi</r>", sw.ToString());
+                XsltPackage main = c.CompilePackage(Text("<xsl:stylesheet exclude-result-prefixes='l' " + ns + "><xsl:use-package name='urn:lib' package-version='1.2'/>" +
+                    "<xsl:template name='main'><r><xsl:value-of select='l:twice(21)'/><xsl:call-template name='l:hello'/></r></xsl:template></xsl:stylesheet>"));
+                Assert.Equal("<r>42hi</r>", RunMain(p, main.Link()));
+                using (FileStream fs = File.Create(path))
+                {
+                    main.Save(fs);
+                }
+                Assert.Equal("<r>42hi</r>", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
             }
             finally
             {
                 File.Delete(path);
             }
+        }
+
+        private static string RunMain(Processor p, XsltExecutable exec)
+        {
+            XsltTransformer t = exec.Load();
+            t.InitialTemplate = new QName("", "main");
+            StringWriter sw = new StringWriter();
+            Serializer s = p.NewSerializer(sw);
+            s.SetOutputProperty(new QName("", "omit-xml-declaration"), "yes");
+            t.Run(s);
+            return sw.ToString();
         }
 }
 }

@@ -209,13 +209,28 @@ namespace Saxon.Hej.style
             trace.ExpressionPresenter.ExportOptions options = presenter.getOptions();
             options.componentMap = new Dictionary<Component, int>();
             options.packageMap = new Dictionary<StylesheetPackage, int> { [this] = 0 };
+            exportPackage(presenter, options);
+            presenter.close();
+        }
+
+        /// <summary>Write the package element; each package it uses is written (once) within the first package element that uses it.</summary>
+        private void exportPackage(trace.ExpressionPresenter presenter, trace.ExpressionPresenter.ExportOptions options)
+        {
             presenter.startElement("package");
-            presenter.emitAttribute("id", "0");
+            presenter.emitAttribute("id", options.packageMap[this].ToString());
             presenter.emitAttribute("name", packageName);
             presenter.emitAttribute("packageVersion", packageVersion?.ToString());
             presenter.emitAttribute("version", getHostLanguageVersion().ToString());
             presenter.emitAttribute("defaultMode", defaultMode);
             presenter.emitAttribute("stripType", stripsTypeAnnotations ? "1" : null);
+            foreach (StylesheetPackage used in usedPackages)
+            {
+                if (!options.packageMap.ContainsKey(used))
+                {
+                    options.packageMap[used] = options.packageMap.Count;
+                    used.exportPackage(presenter, options);
+                }
+            }
             globalContextRequirement?.export(presenter);
             List<Component> components = new List<Component>(componentIndex.Values);
             components.Add(ruleManager.getUnnamedMode().getDeclaringComponent());
@@ -244,7 +259,6 @@ namespace Saxon.Hej.style
                 decimalFormatManager.getNamedDecimalFormat(name).export(name, presenter);
             }
             presenter.endElement();
-            presenter.close();
         }
 
         private static void exportOutput(trace.ExpressionPresenter presenter, StructuredQName name, Properties properties)

@@ -71,8 +71,19 @@ namespace Saxon.Hej.trans
         private void loadPackageElement(NodeInfo element, StylesheetPackage pack)
         {
             readSchemaNamespaces(element);
-            packStack.Push(pack);
             topLevelPackage ??= pack;
+            foreach (NodeInfo e in childElements(element))
+            {
+                if (e.getLocalPart() == "package")
+                {
+                    // A used package is read first, so that references to its components can be bound.
+                    StylesheetPackage used = config.makeStylesheetPackage();
+                    used.setRuleManager(new RuleManager(used, config.getDefaultXsltCompilerInfo()));
+                    loadPackageElement(e, used);
+                    pack.addUsedPackage(used, new List<Component>());
+                }
+            }
+            packStack.Push(pack);
             env.setPackageData(pack);
             pack.setPackageName(element.getAttributeValue(NamespaceUri.NULL, "name"));
             string packageVersion = element.getAttributeValue(NamespaceUri.NULL, "packageVersion");
@@ -329,6 +340,7 @@ namespace Saxon.Hej.trans
             switch (e.getLocalPart())
             {
                 case "co":
+                case "package":
                     break;
                 case "glob":
                     GlobalContextRequirement gcr = new GlobalContextRequirement();
