@@ -103,5 +103,5 @@ namespace Saxon.Tests.Api
             t.Run(s);
             return sw.ToString();
         }
-}
+    }
 }
