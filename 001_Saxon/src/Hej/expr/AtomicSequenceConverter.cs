@@ -56,6 +56,9 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "convert";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("to", requiredItemType.getEQName())}, ("arg", getBaseExpression()));
+
         public override ItemType getItemType() => requiredItemType;
 
         protected internal override int computeSpecialProperties() => StaticProperty.NOT_UNTYPED_ATOMIC;

@@ -21,6 +21,9 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "compareToString";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("op", BinaryExpression.operatorName(@operator)), ("val", comparand.ToString())}, ("arg", getBaseExpression()));
+
         public override bool effectiveBooleanValue(XPathContext context)
         {
             Item item = getBaseExpression().evaluateItem(context);

@@ -22,6 +22,10 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "error";
 
+        /// <summary>Export the error: its message and code (an EQName).</summary>
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] { ("message", exception.getMessage()), ("code", exception.getErrorCodeQName()?.getEQName()) });
+
         public override bool isVacuousExpression() => true;
 
         public override ItemType getItemType() => AnyItemType.getInstance();

@@ -27,6 +27,9 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "atomizeSingleton";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("flags", allowEmpty ? "e" : "")}, ("arg", getBaseExpression()));
+
         public override ItemType getItemType() => getBaseExpression().getItemType().getAtomizedItemType();
 
         protected internal override int computeCardinality() => allowEmpty ? StaticProperty.ALLOWS_ZERO_OR_ONE : StaticProperty.EXACTLY_ONE;

@@ -20,6 +20,9 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "supplied";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("slot", slotNumber.ToString())});
+
         public override ItemType getItemType() => AnyItemType.INSTANCE;
 
         protected internal override int computeCardinality() => StaticProperty.ALLOWS_ZERO_OR_MORE;

@@ -18,6 +18,9 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "tail";
 
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] { ("start", start.ToString()) }, ("arg", getBaseExpression()));
+
         public int getStart() => start;
 
         protected internal override int computeCardinality() =>

@@ -814,6 +814,32 @@ namespace Saxon.Hej.trans
                 processAccumulatorList(l, inst, e.getAttributeValue(NamespaceUri.NULL, "useAcc"));
                 return inst;
             };
+            eMap["atomizeSingleton"] = (l, e) => new SingletonAtomizer(l.getFirstChildExpression(e), null, flags(e).Contains('e'));
+            eMap["compareToInt"] = (l, e) => new CompareToIntegerConstant(l.getFirstChildExpression(e), getOperator(e.getAttributeValue(NamespaceUri.NULL, "op")),
+                long.Parse(e.getAttributeValue(NamespaceUri.NULL, "val"), global::System.Globalization.CultureInfo.InvariantCulture));
+            eMap["compareToString"] = (l, e) => new CompareToStringConstant(l.getFirstChildExpression(e), getOperator(e.getAttributeValue(NamespaceUri.NULL, "op")),
+                str.StringView.of(e.getAttributeValue(NamespaceUri.NULL, "val")));
+            eMap["convert"] = (l, e) => new AtomicSequenceConverter(l.getFirstChildExpression(e), l.getAtomicTypeAttribute(e, "to"));
+            eMap["convertUntyped"] = (l, e) => new UntypedSequenceConverter(l.getFirstChildExpression(e), l.getAtomicTypeAttribute(e, "to"));
+            eMap["supplied"] = (l, e) => new SuppliedParameterReference(l.getIntegerAttribute(e, "slot"));
+            eMap["first"] = (l, e) => FirstItemExpression.makeFirstItemExpression(l.getFirstChildExpression(e));
+            eMap["lastOf"] = (l, e) => new LastItemExpression(l.getFirstChildExpression(e));
+            eMap["tail"] = (l, e) => new TailExpression(l.getFirstChildExpression(e), l.getIntegerAttribute(e, "start"));
+            eMap["subscript"] = (l, e) => new SubscriptExpression(l.getFirstChildExpression(e), l.getSecondChildExpression(e));
+            eMap["nodeComparison"] = binary((a, op, b) => new IdentityComparison(a, op, b));
+            eMap["homCheck"] = (l, e) => new HomogeneityChecker(l.getFirstChildExpression(e));
+            eMap["emptyTextNodeRemover"] = (l, e) => new EmptyTextNodeRemover(l.getFirstChildExpression(e));
+            eMap["mergeAdj"] = (l, e) => new AdjacentTextNodeMerger(l.getFirstChildExpression(e));
+            eMap["consume"] = (l, e) => new ConsumingOperand(l.getFirstChildExpression(e));
+            eMap["conditionalSort"] = (l, e) => new ConditionalSorter(l.getFirstChildExpression(e), (DocumentSorter)l.getSecondChildExpression(e));
+            eMap["gnodeConverter"] = (l, e) => new type.coercion.GNodeSequenceConverter(l.getFirstChildExpression(e), () => new RoleDiagnostic(RoleDiagnostic.TYPE_OP, "exported expression", 0));
+            eMap["defaultedArgument"] = (l, e) => new DefaultedArgumentExpression(l.getFirstChildExpression(e));
+            eMap["trace"] = (l, e) => new trace.TraceExpression(l.getFirstChildExpression(e));
+            eMap["error"] = (l, e) =>
+            {
+                StructuredQName code = l.getQNameAttribute(e, "code");
+                return new ErrorExpression(new XmlProcessingIncident(e.getAttributeValue(NamespaceUri.NULL, "message") ?? "", code?.getLocalPart() ?? "XPST0000"));
+            };
             eMap["p.nodeTest"] = (l, e) => new NodeTestPattern(l.getNodeTestAttribute(e, "test"));
             eMap["p.withPredicate"] = (l, e) => new BasePatternWithPredicate((Pattern)l.getFirstChildExpression(e), l.getSecondChildExpression(e));
             eMap["p.withUpper"] = (l, e) => new AncestorQualifiedPattern((Pattern)l.getFirstChildExpression(e), (Pattern)l.getSecondChildExpression(e),
