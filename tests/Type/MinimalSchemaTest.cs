@@ -14,7 +14,7 @@ namespace Saxon.Tests.Type
         public void HoldsOnlyTheBuiltInTypesAndValidatesNothing()
         {
             Configuration config = new Configuration();
-            Schema schema = config.emptySchema();
+            Saxon.Hej.type.Schema schema = config.emptySchema();
             Assert.IsType<MinimalSchema>(schema);
             Assert.Same(BuiltInAtomicType.INTEGER, schema.getSchemaType(new StructuredQName("xs", NamespaceUri.SCHEMA, "integer")));
             StructuredQName a = new StructuredQName("", NamespaceUri.NULL, "a");
