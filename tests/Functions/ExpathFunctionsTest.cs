@@ -26,8 +26,11 @@ namespace Saxon.Tests.Functions
                     "file:size(" + d + " || 'a.txt'), file:exists(" + d + " || 'a.txt'), file:is-dir(" + d + " || 'a.txt'), file:is-dir(" + d + " || 'sub')"));
                 Assert.Equal("a.txt|b.txt|sub" + Path.DirectorySeparatorChar, X("sort(file:list(" + d + "))"));
                 Assert.Equal("a.txt", X("file:list(" + d + ", false(), 'a*')"));
+                string uri = "'" + new Uri(Path.Combine(dir, "a.txt")) + "'";
+                Assert.Equal("true", Behind.X("saxon:read-binary-resource(" + uri + ") eq file:read-binary(" + d + " || 'a.txt')", true, 31));
                 Assert.Equal("false", X("file:delete(" + d + " || 'a.txt'), file:exists(" + d + " || 'a.txt')"));
                 Assert.Equal("not-found", Err("file:read-text(" + d + " || 'a.txt')"));
+                Assert.Equal("SXJE0053", Behind.Err("saxon:read-binary-resource(" + uri + ")", true, 31));
                 Assert.Equal("not-found", Err("file:copy(" + d + " || 'a.txt', " + d + " || 'c.txt')"));
             }
             finally

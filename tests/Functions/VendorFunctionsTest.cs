@@ -46,6 +46,28 @@ namespace Saxon.Tests.Functions
         }
 
         [Fact]
+        public void SplitGroupGenerateAndSearchSequences()
+        {
+            Assert.Equal("4 5 6|5 6|1 2 3|1 2 3 4|0 2 2 1|1 2|1 2 3 4 5|2|8|AbC", Behind.X("let $p := function($x) { $x gt 3 }, $j := string-join(?, ' ') return (" +
+                "$j(saxon:items-from(1 to 6, $p)), $j(saxon:items-after(1 to 6, $p)), $j(saxon:items-before(1 to 6, $p)), $j(saxon:items-until(1 to 6, $p)), " +
+                "$j(saxon:group-starting((1, 2, 5, 6, 9), function($x) { $x mod 2 = 1 }) ! array:size(.)), $j(saxon:leading((1, 2, 3, 7), function($x) { $x lt 3 })), " +
+                "$j(saxon:generate-sequence(1, function($x, $i) { if ($x lt 5) then $x + 1 else () })), " +
+                "saxon:map-search([map{'a': 1}, map{'b': map{'a': 2}}], 'a', function($v) { $v gt 1 })?value, " +
+                "saxon:compose((function($x) { $x + 1 }, function($x) { $x * 2 }))(3), saxon:replace-with('abc', '[ac]', upper-case#1))", true));
+            Assert.Equal("XPTY0004", Behind.Err("saxon:items-from(1, function($x) { 'a' })", true));
+        }
+
+        [Fact]
+        public void CompileStylesheetAndTransform()
+        {
+            const string head = "parse-xml('<xsl:stylesheet version=\"3.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">";
+            Assert.Equal("<r n=\"2\">0</r>|<r n=\"0\">v</r>", Behind.X("let $s := saxon:compile-stylesheet(" + head +
+                "<xsl:param name=\"p\" select=\"0\"/><xsl:template match=\"/\"><r n=\"{count(//b)}\"><xsl:value-of select=\"$p\"/></r></xsl:template></xsl:stylesheet>')) " +
+                "return (saxon:transform($s, parse-xml('<a><b/><b/></a>')), saxon:transform($s, parse-xml('<a/>'), map{QName('', 'p'): 'v'})) ! serialize(.)", true));
+            Assert.Equal("XPST0003", Behind.Err("saxon:compile-stylesheet(" + head + "<xsl:template match=\"/\"><xsl:value-of select=\"1 +\"/></xsl:template></xsl:stylesheet>'))", true));
+        }
+
+        [Fact]
         public void SchemaValidateAndTypeWithAnImportedSchema()
         {
             // the schema as its component model, read by the compiler that the configuration makes once licensed

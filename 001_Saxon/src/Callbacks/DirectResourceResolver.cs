@@ -23,7 +23,7 @@ namespace Saxon.Callbacks
         }
 
         /// <summary>The opened resource, or null if the request holds no URI that can be made absolute.</summary>
-        /// <exception cref="XPathException">with no error code (the caller adds the one its function defines), if the resource cannot be read</exception>
+        /// <exception cref="XPathException">with no error code (the caller adds the one its function defines) and a FileNotFoundException as cause, if the resource cannot be read</exception>
         public Source resolve(JJ_ResourceRequest request)
         {
             Uri absolute = makeAbsolute(request.uri, request.baseUri);
@@ -37,7 +37,7 @@ namespace Saxon.Callbacks
             }
             catch (IOException e)
             {
-                throw new XPathException("Cannot read " + absolute.AbsoluteUri + ": " + e.Message);
+                throw new XPathException("Cannot read " + absolute.AbsoluteUri + ": " + e.Message, new Saxon.Ejava.io.FileNotFoundException(e.Message));
             }
         }
 

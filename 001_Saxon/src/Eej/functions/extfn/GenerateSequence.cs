@@ -65,8 +65,8 @@ namespace Saxon.Eej.functions.extfn
             public Item next() {
                 Item result = current;
                 // The next item is computed eagerly as soon as the current one is returned, so the
-                // action runs one step ahead of consumption.
-                current = stepper.Invoke(current);
+                // action runs one step ahead of consumption; once it gives none, the sequence has ended.
+                current = result == null ? null : stepper.Invoke(current);
                 return result;
             }
 
