@@ -1,8 +1,12 @@
+using System.IO;
+using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.functions;
 using Saxon.Hej.functions.registry;
 using Saxon.Hej.om;
+using Saxon.Hej.style;
+using Saxon.Hej.trans;
 using Saxon.Hej.type;
 using Xunit;
 using static Saxon.Tests.Functions.XPathFn;
@@ -61,6 +65,31 @@ namespace Saxon.Tests.Functions
             Assert.Equal("3", X("probe(1 + 2)", With(new ProbeSet())));
             Assert.IsType<ArithmeticExpression>(Probe.seen);
             Assert.Equal("x", Behind.X($"{S}unindexed(parse-xml('<a><b>x</b></a>')//b[. = 'x'])", true, 31));
+        }
+    
+
+        [Fact]
+        public void UseWhenSeesThe40FunctionsOnlyInXslt40()
+        {
+            string Run(int version)
+            {
+                CompilerInfo info = new CompilerInfo(Behind.Config);
+                info.setXsltVersion(version);
+                Saxon.Hej.PreparedStylesheet pss = Compilation.compileSingletonPackage(Behind.Config, info, new StreamSource(new StringReader(
+                    "<xsl:stylesheet version='4.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'>" +
+                    "<a xsl:use-when=\"function-available('parse-uri', 1)\"/><b xsl:use-when=\"function-available('concat')\"/></xsl:template></xsl:stylesheet>"), "file:///s.xsl"));
+                return Saxon.Tests.Xslt.XsltTestSupport.Transform((c, r) => c.applyTemplates(Saxon.Tests.Xslt.XsltTestSupport.Doc("<d/>"), r), pss.newController());
+            }
+            Assert.Equal("<a/><b/>|<b/>", Run(40) + "|" + Run(30));
+        }
+
+        [Fact]
+        public void JavascriptCallsBindAsIxslCallsThatOnlyTheBrowserRuns()
+        {
+            FunctionLibraryList library = new FunctionLibraryList();
+            library.addFunctionLibrary(new Saxon.Eej.ee.extfn.js.JSFunctionLibrary());
+            library.addFunctionLibrary(Saxon.Eej.ee.extfn.js.IXSLFunctionSet.getInstance());
+            Assert.Contains("ixsl:window is available only in SaxonJS", Assert.ThrowsAny<XPathException>(() => X("Q{http://weldelia.com/ns/globalJS}alert('x')", With(library))).Message);
         }
     }
 }

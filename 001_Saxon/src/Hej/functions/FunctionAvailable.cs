@@ -27,8 +27,9 @@ namespace Saxon.Hej.functions
             FunctionLibrary library = (getRetainedStaticContext().getPackageData() as StylesheetPackage)?.getFunctionLibrary();
             if (library == null)
             {
-                FunctionLibraryList list = config.makeStandardFunctionLibrary(31);
-                list.addFunctionLibrary(config.getXSLTFunctionSet(30));
+                bool v40 = getRetainedStaticContext().getPackageData()?.getHostLanguageVersion() >= 40;
+                FunctionLibraryList list = config.makeStandardFunctionLibrary(v40 ? 40 : 31);
+                list.addFunctionLibrary(config.getXSLTFunctionSet(v40 ? 40 : 30));
                 library = list;
             }
             IndependentContext env = new IndependentContext(config);

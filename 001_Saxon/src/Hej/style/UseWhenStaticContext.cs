@@ -24,6 +24,7 @@ namespace Saxon.Hej.style
             setDefaultElementNamespace(element.getDefaultXPathNamespace());
             setContainingLocation(element.allocateLocation());
             setXPathLanguageLevel(compilation.getCompilerInfo().getXsltVersion() >= 40 ? 40 : 31);
+            getPackageData().setHostLanguage(Saxon.Api.HostLanguage.XSLT, compilation.getCompilerInfo().getXsltVersion());
             FunctionLibraryList library = compilation.getConfiguration().makeStandardFunctionLibrary(getXPathVersion());
             library.addFunctionLibrary(compilation.getConfiguration().getUseWhenFunctionLibrary(compilation.getCompilerInfo().getXsltVersion()));
             setFunctionLibrary(library);
