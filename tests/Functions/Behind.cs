@@ -17,11 +17,11 @@ namespace Saxon.Tests.Functions
     {
         internal static readonly EnterpriseConfiguration Config = new EnterpriseConfiguration();
 
-        internal static string X(string xpath, bool saxon = false, int level = 40, Saxon.Hej.type.Schema schema = null) =>
-            string.Join("|", Items(xpath, saxon, level, schema).Select(i => i.getStringValue()));
+        internal static string X(string xpath, bool saxon = false, int level = 40, System.Action<IndependentContext> setup = null) =>
+            string.Join("|", Items(xpath, saxon, level, setup).Select(i => i.getStringValue()));
 
-        /// <summary>The result items; a schema given is the one imported into the static context.</summary>
-        internal static System.Collections.Generic.IList<Item> Items(string xpath, bool saxon = false, int level = 40, Saxon.Hej.type.Schema schema = null)
+        /// <summary>The result items; setup, if given, adjusts the static context (e.g. its package data).</summary>
+        internal static System.Collections.Generic.IList<Item> Items(string xpath, bool saxon = false, int level = 40, System.Action<IndependentContext> setup = null)
         {
             FunctionLibraryList library = new FunctionLibraryList();
             if (saxon)
@@ -32,10 +32,10 @@ namespace Saxon.Tests.Functions
             IndependentContext env = new IndependentContext(Config);
             env.setXPathLanguageLevel(level);
             env.setFunctionLibrary(library);
-            env.getPackageData().setImportedSchema("", schema);
             env.declareNamespace("saxon", NamespaceUri.SAXON);
             env.declareNamespace("file", NamespaceUri.EXPATH_FILE);
             env.declareNamespace("bin", NamespaceUri.EXPATH_BINARY);
+            setup?.Invoke(env);
             XPathEvaluator xpe = new XPathEvaluator(Config);
             xpe.setStaticContext(env);
             XPathExpression exp = xpe.createExpression(xpath);
@@ -43,7 +43,7 @@ namespace Saxon.Tests.Functions
         }
 
         /// <summary>The error code of the XPathException that evaluating the expression throws.</summary>
-        internal static string Err(string xpath, bool saxon = false, int level = 40, Saxon.Hej.type.Schema schema = null) =>
-            Assert.ThrowsAny<XPathException>(() => X(xpath, saxon, level, schema)).getErrorCodeQName().getLocalPart();
+        internal static string Err(string xpath, bool saxon = false, int level = 40, System.Action<IndependentContext> setup = null) =>
+            Assert.ThrowsAny<XPathException>(() => X(xpath, saxon, level, setup)).getErrorCodeQName().getLocalPart();
     }
 }

@@ -1,4 +1,7 @@
 using System.IO;
+using System.Linq;
+using Saxon.Hej.functions;
+using Saxon.Hej.style;
 using Saxon.Eej.ee.s9api;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej.s9api;
@@ -68,6 +71,19 @@ namespace Saxon.Tests.Functions
         }
 
         [Fact]
+        public void CompileXPathExportsTheExpressionTree()
+        {
+            // called, as the stylesheet compiler calls it, from a stylesheet package with the standard functions
+            StylesheetPackage pack = new StylesheetPackage(Behind.Config);
+            pack.setFunctionLibrary(new FunctionLibraryList());
+            pack.getFunctionLibrary().addFunctionLibrary(Behind.Config.getXPathFunctionSet(31));
+            Assert.Equal("arithmetic|+|Q{http://www.w3.org/2005/xpath-functions}count|Q{}v|?A", Behind.X("saxon:compile-XPath('count(//x) + $v', map{}, " +
+                "map{'v': ('v', 3, 'xs:integer')}) ! (local-name(?expr), ?expr/@op, ?expr/*[1]/@name, ?expr/*[2]/@name, ?type)", true, setup: e => e.setPackageData(pack)));
+            Assert.Equal("XTDE3160|XTDE3160", string.Join("|", new[] { "string(", "Q{urn:f}f()" }.Select(x =>
+                Behind.Err("saxon:compile-XPath('" + x + "', map{}, map{})", true, setup: e => e.setPackageData(pack)))));
+        }
+
+        [Fact]
         public void SchemaValidateAndTypeWithAnImportedSchema()
         {
             // the schema as its component model, read by the compiler that the configuration makes once licensed
@@ -77,8 +93,8 @@ namespace Saxon.Tests.Functions
             Assert.Equal("n|small|true|true|small|false|/n[1]|false", Behind.X("saxon:schema()('element declarations') ! .('name'), " +
                 "saxon:schema('element declaration', QName('', 'n'))('type definition')('name'), " +
                 "saxon:validate(parse-xml('<n>5</n>')/n) ! (?valid, data(?node) instance of xs:integer, saxon:type(?node)('name')), " +
-                "saxon:validate(parse-xml('<n>50</n>')) ! (?valid, ?errors?path), saxon:validate(parse-xml('<m/>'))?valid", true, schema: schema));
-            Assert.Equal("XPTY0004", Behind.Err("saxon:validate(parse-xml('<n/>'), map{'type': 1})", true, schema: schema));
+                "saxon:validate(parse-xml('<n>50</n>')) ! (?valid, ?errors?path), saxon:validate(parse-xml('<m/>'))?valid", true, setup: e => e.getPackageData().setImportedSchema("", schema)));
+            Assert.Equal("XPTY0004", Behind.Err("saxon:validate(parse-xml('<n/>'), map{'type': 1})", true, setup: e => e.getPackageData().setImportedSchema("", schema)));
         }
     }
 }

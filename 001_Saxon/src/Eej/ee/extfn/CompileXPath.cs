@@ -435,8 +435,10 @@ public class CompileXPath : SystemFunction {
         /// </summary>
         public override Expression bind(SymbolicName.F functionName, Expression[] staticArgs, IDictionary<StructuredQName, int> keywords, StaticContext env, IList<String> reasons)
         {
-            // An unknown name leaves fd null, and the next use of fd throws.
             UserFunction fd = MapUtils.Get(lib, functionName);
+            if (fd == null) {
+                return null;
+            }
             UserFunctionParameter[] params2 = new UserFunctionParameter[staticArgs.Length];
             int i = 0;
             foreach (Expression arg in staticArgs)
