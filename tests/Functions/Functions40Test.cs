@@ -242,6 +242,25 @@ namespace Tests.Functions
         }
 
         [Fact]
+        public void XsdValidatorValidatesAgainstTheImportedSchema()
+        {
+            Assert.Contains("fn:xsd-validator requires", Assert.ThrowsAny<XPathException>(() => X("xsd-validator()")).Message);
+            // behind the check: the validator function that the licensed configuration gives
+            var env = new Saxon.Hej.sxpath.IndependentContext(Config);
+            env.getPackageData().setImportedSchema("", Saxon.Tests.Functions.Behind.SmallSchema);
+            SystemFunction f = Config.getXsdValidatorFunction(Saxon.Eej.functions.registry.XPath40FunctionSet.getInstance().getFunctionDetails("xsd-validator", 1), 1);
+            f.setRetainedStaticContext(new RetainedStaticContext(env));
+            var validate = (FunctionItem)Eval(f, Map(("use-imported-schema", BooleanValue.TRUE))).head();
+            string Validate(string xml)
+            {
+                var r = (MapItem)validate.call(Context, new Sequence[] { Saxon.Tests.Functions.Behind.Items("parse-xml('" + xml + "')/*")[0] }).head();
+                return r.get(new StringValue("is-valid")).getStringValue() + " " + r.get(new StringValue("error-details")).getLength() + " " +
+                    ((NodeInfo)r.get(new StringValue("typed-node"))?.head())?.getSchemaType().getName();
+            }
+            Assert.Equal("true 0 small|false 1 small|false 1 ", Validate("<n>5</n>") + "|" + Validate("<n>50</n>") + "|" + Validate("<m/>"));
+        }
+
+        [Fact]
         public void NavigatesXmlNodes()
         {
             const string doc = "parse-xml('<a xmlns:p=\"urn:p\" i=\"0\"><b i=\"1\"><c i=\"2\"/></b><d i=\"3\"/><e i=\"4\"/></a>')";

@@ -2,9 +2,6 @@ using System.IO;
 using System.Linq;
 using Saxon.Hej.functions;
 using Saxon.Hej.style;
-using Saxon.Eej.ee.s9api;
-using Saxon.Ejavax.xml.transform.stream;
-using Saxon.Hej.s9api;
 using Xunit;
 using static Saxon.Tests.Functions.XPathFn;
 
@@ -86,10 +83,7 @@ namespace Saxon.Tests.Functions
         [Fact]
         public void SchemaValidateAndTypeWithAnImportedSchema()
         {
-            // the schema as its component model, read by the compiler that the configuration makes once licensed
-            Saxon.Hej.type.Schema schema = new XsdCompilerEE(new Processor(Behind.Config)).importComponents(new StreamSource(new StringReader(
-                "<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'><scm:simpleType id='S1' name='small' variety='atomic' base='#integer'>" +
-                "<scm:maxInclusive value='9'/></scm:simpleType><scm:element id='E1' name='n' global='true' type='S1'/></scm:schema>"), "file:///s.scm")).getUnderlyingSchema();
+            Saxon.Hej.type.Schema schema = Behind.SmallSchema;
             Assert.Equal("n|small|true|true|small|false|/n[1]|false", Behind.X("saxon:schema()('element declarations') ! .('name'), " +
                 "saxon:schema('element declaration', QName('', 'n'))('type definition')('name'), " +
                 "saxon:validate(parse-xml('<n>5</n>')/n) ! (?valid, data(?node) instance of xs:integer, saxon:type(?node)('name')), " +
