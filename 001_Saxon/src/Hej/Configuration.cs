@@ -479,7 +479,7 @@ namespace Saxon.Hej
         /// <summary>The XQuery Update functions; updates need a licensed edition.</summary>
         public virtual functions.registry.BuiltInFunctionSet getXQueryUpdateFunctionSet(int version)
         {
-            needEnterpriseEdition();
+            checkLicensedFeature(LicenseFeature.ENTERPRISE_XQUERY, "XQuery Update", -1);
             return null;
         }
 

@@ -169,6 +169,10 @@ namespace Saxon.Hej.query
         {
             languageVersion = version;
             functionLibraryList = config.makeStandardFunctionLibrary(version);
+            if (isUpdating())
+            {
+                functionLibraryList.addFunctionLibrary(config.getXQueryUpdateFunctionSet(version));
+            }
             FunctionLibrary extensions = userQueryContext.getExtensionFunctionLibrary();
             if (extensions != null)
             {

@@ -4,5 +4,8 @@ namespace Saxon.Hej.type
     public interface AtomicMetadata
     {
         AtomicType getType();
+
+        /// <summary>The label of the value (see Item.getLabel), or null.</summary>
+        ma.map.MapItem getLabel();
     }
 }

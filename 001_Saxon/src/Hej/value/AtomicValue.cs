@@ -61,6 +61,9 @@ namespace Saxon.Hej.value
         /// <summary>The metadata attached by <see cref="withMetadata"/>, or null.</summary>
         public AtomicMetadata getMetadata() => metadata;
 
+        /// <summary>The label that the metadata carries, or null.</summary>
+        public ma.map.MapItem getLabel() => metadata?.getLabel();
+
         /// <summary>A copy of the value with the metadata attached, labeled with the type the metadata gives.</summary>
         public AtomicValue withMetadata(AtomicMetadata metadata)
         {
