@@ -109,7 +109,7 @@ namespace Saxon.Hej.style
         {
             pss.setTopLevelPackage(this);
             pss.setFunctionLibrary(functionLibrary);
-            pss.setPrimarySerializationProperties(defaultOutputProperties);
+            pss.setPrimarySerializationProperties(new serialize.SerializationProperties(defaultOutputProperties, characterMapIndex));
             pss.setSchemaAware(isSchemaAware());
             pss.setCreatesSecondaryResult(createsSecondaryResultDocuments);
             foreach (GlobalVariable v in getGlobalVariableList())
@@ -209,13 +209,28 @@ namespace Saxon.Hej.style
             trace.ExpressionPresenter.ExportOptions options = presenter.getOptions();
             options.componentMap = new Dictionary<Component, int>();
             options.packageMap = new Dictionary<StylesheetPackage, int> { [this] = 0 };
+            exportPackage(presenter, options);
+            presenter.close();
+        }
+
+        /// <summary>Write the package element; each package it uses is written (once) within the first package element that uses it.</summary>
+        private void exportPackage(trace.ExpressionPresenter presenter, trace.ExpressionPresenter.ExportOptions options)
+        {
             presenter.startElement("package");
-            presenter.emitAttribute("id", "0");
+            presenter.emitAttribute("id", options.packageMap[this].ToString());
             presenter.emitAttribute("name", packageName);
             presenter.emitAttribute("packageVersion", packageVersion?.ToString());
             presenter.emitAttribute("version", getHostLanguageVersion().ToString());
             presenter.emitAttribute("defaultMode", defaultMode);
             presenter.emitAttribute("stripType", stripsTypeAnnotations ? "1" : null);
+            foreach (StylesheetPackage used in usedPackages)
+            {
+                if (!options.packageMap.ContainsKey(used))
+                {
+                    options.packageMap[used] = options.packageMap.Count;
+                    used.exportPackage(presenter, options);
+                }
+            }
             globalContextRequirement?.export(presenter);
             List<Component> components = new List<Component>(componentIndex.Values);
             components.Add(ruleManager.getUnnamedMode().getDeclaringComponent());
@@ -228,10 +243,6 @@ namespace Saxon.Hej.style
                 c.export(presenter, options.componentMap, options.packageMap);
             }
             getKeyManager().exportKeys(presenter, options.componentMap);
-            foreach (expr.accum.Accumulator acc in getAccumulatorRegistry().getAllAccumulators())
-            {
-                acc.export(presenter, options.componentMap);
-            }
             exportOutput(presenter, null, defaultOutputProperties);
             foreach (KeyValuePair<StructuredQName, Properties> e in namedOutputProperties)
             {
@@ -248,7 +259,6 @@ namespace Saxon.Hej.style
                 decimalFormatManager.getNamedDecimalFormat(name).export(name, presenter);
             }
             presenter.endElement();
-            presenter.close();
         }
 
         private static void exportOutput(trace.ExpressionPresenter presenter, StructuredQName name, Properties properties)
@@ -257,9 +267,10 @@ namespace Saxon.Hej.style
             presenter.emitAttribute("name", name);
             foreach (string p in properties.stringPropertyNames())
             {
+                // Names in Clark notation, {uri}local, are written as EQNames, as are the character map names of use-character-maps.
                 presenter.startElement("property");
-                presenter.emitAttribute("name", p);
-                presenter.emitAttribute("value", properties.getProperty(p));
+                presenter.emitAttribute("name", p.StartsWith("{") ? "Q" + p : p);
+                presenter.emitAttribute("value", p == "use-character-maps" ? properties.getProperty(p).Replace("{", "Q{") : properties.getProperty(p));
                 presenter.endElement();
             }
             presenter.endElement();
