@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Saxon.Api;
@@ -7,6 +8,7 @@ using Saxon.Eej.ee.config;
 using Saxon.Eej.ee.extfn;
 using Saxon.Eej.ee.optim;
 using Saxon.Eej.ee.update;
+using Saxon.Eej.ee.xtupdate;
 using Saxon.Ejava.util;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej.@event;
@@ -34,7 +36,7 @@ namespace Saxon.Tests.Query
     {
         private static readonly EnterpriseConfiguration Config = new EnterpriseConfiguration();
 
-        private const string Head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:saxon='http://saxon.sf.net/'>";
+        private const string Head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:saxon='http://saxon.sf.net/' extension-element-prefixes='saxon'>";
 
         /// <summary>What the licensed configuration's newExpressionParser and makeXQueryExpression make: the EE parser extension and XQueryExpressionEE.</summary>
         private static XQueryExpression Compile(string query, bool updating = false)
@@ -109,6 +111,27 @@ namespace Saxon.Tests.Query
             }
         }
 
+        /// <summary>
+        /// Compiles the stylesheet, whose saxon element's own licence check (in validate) refuses it with the message naming refused;
+        /// then compiles, behind that check, the first T of the style tree, its attributes prepared as validation would, and runs it on doc.
+        /// </summary>
+        private static Item RunBehind<T>(string body, string refused, NodeInfo doc, out Compilation c) where T : StyleElement
+        {
+            CompilationEE ce = new CompilationEE();
+            c = ce;
+            Assert.Contains("A license is needed to use " + refused, Assert.Throws<LicenseException>(() =>
+                ce.compilePackage(new StreamSource(new StringReader(Head + body + "</xsl:stylesheet>"), "file:///s.xsl"))).Message);
+            IEnumerable<NodeInfo> Descendants(NodeInfo n) => n.children().SelectMany(k => Descendants(k).Prepend(k));
+            List<StyleElement> all = Descendants(c.getPrincipalStylesheetModule().getRootElement()).OfType<StyleElement>().ToList();
+            all.ForEach(e => e.processAttributes());
+            T element = all.OfType<T>().First();
+            Expression exp = element.compile(c, null);
+            exp.setRetainedStaticContext(element.makeRetainedStaticContext());
+            XPathContextMajor context = new XsltController(Config, new Executable(Config)).newXPathContext();
+            context.setCurrentIterator(new ManualIterator(doc));
+            return exp.iterate(context).next();
+        }
+
         [Fact]
         public void ImportQueryMakesTheModuleFunctionsCallableFromTheStylesheet()
         {
@@ -117,13 +140,10 @@ namespace Saxon.Tests.Query
                 + " declare function m:add($x) { $x + $m:ten + m:one() }; declare %private function m:one() { 1 };");
             try
             {
-                CompilationEE c = new CompilationEE();
                 // indexing loads the module and declares its functions; the element's own check then refuses it, in validate
-                Assert.Contains("A license is needed to use saxon:import-query", Assert.Throws<LicenseException>(() => c.compilePackage(new StreamSource(
-                    new StringReader(Head + "<saxon:import-query href='" + new Uri(module) + "' namespace='http://m'/></xsl:stylesheet>"), "file:///s.xsl"))).Message);
-                FunctionLibrary library = c.getPrincipalStylesheetModule().getFunctionLibrary();
-                Assert.Equal("16", Eval(library, "m:add(5)"));
-                Assert.Equal("XPST0017", Assert.ThrowsAny<XPathException>(() => Eval(library, "m:one()")).getErrorCodeQName().getLocalPart());
+                Assert.Equal("16", RunBehind<XSLSequence>("<saxon:import-query href='" + new Uri(module) + "' namespace='http://m'/>"
+                    + "<xsl:template name='main' xmlns:m='http://m'><xsl:sequence select='m:add(5)'/></xsl:template>", "saxon:import-query", null, out Compilation c).getStringValue());
+                Assert.Equal("XPST0017", Assert.ThrowsAny<XPathException>(() => Eval(c.getPrincipalStylesheetModule().getFunctionLibrary(), "m:one()")).getErrorCodeQName().getLocalPart());
             }
             finally
             {
@@ -181,20 +201,12 @@ namespace Saxon.Tests.Query
             }
         }
 
-        /// <summary>saxon:update with saxon:change and saxon:delete, as those elements compile (their own checks, in validate, refuse them in a stylesheet).</summary>
         [Fact]
         public void SaxonUpdateChangesACopy()
         {
-            Expression X(string xpath) => new XPathEvaluator(Config).createExpression(xpath).getInternalExpression();
             NodeInfo doc = Doc("<r><a x='1'>t</a><b/><c><d/></c></r>");
-            CopyOf copy = new CopyOf(X("/r"), true, Validation.STRIP, null, false);
-            copy.setCopyForUpdate(true);
-            Expression update = new ForEach(copy, new CopyModifyExpression(new Block(new Expression[] {
-                new ReplaceValueExpression(X("a/@x"), X("'2'")), new DeleteExpression(X("b")) }), new ContextItemExpression(), Validation.STRIP));
-            update.setRetainedStaticContext(new RetainedStaticContext(new IndependentContext(Config)));
-            XPathContextMajor context = new XsltController(Config, new Executable(Config)).newXPathContext();
-            context.setCurrentIterator(new ManualIterator(doc));
-            Assert.Equal("<r><a x=\"2\">t</a><c><d/></c></r>", Serialize((NodeInfo)update.iterate(context).next()));
+            Assert.Equal("<r><a x=\"2\">t</a><c><d/></c></r>", Serialize((NodeInfo)RunBehind<SaxonUpdate>("<xsl:template match='/'><saxon:update select='r'>"
+                + "<saxon:change select='a/@x' to=\"'2'\"/><saxon:delete select='b'/></saxon:update></xsl:template>", "saxon:modify", doc, out _)));
             Assert.Equal("<r><a x=\"1\">t</a><b/><c><d/></c></r>", Serialize(doc));
         }
     }
