@@ -15,7 +15,6 @@ using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
 using Saxon.Hej.functions;
-using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.query;
 using Saxon.Hej.style;
