@@ -61,6 +61,7 @@ namespace Saxon.Tests.Streaming
             EnterpriseConfiguration config = new EnterpriseConfiguration();
             PreparedStylesheet pss = Compile(config, stylesheetBody);
             Expression body = SourceDocumentOf(pss).getBody();
+            AnalyseRules(pss);
             List<string> reasons = new List<string>();
             Assert.Equal(Posture.GROUNDED, Analyse(body, reasons).getPosture());
             Inversion inversion = Inversion.invertExpression(body, false);
@@ -81,6 +82,52 @@ namespace Saxon.Tests.Streaming
                 XPathContextMajor c = context.newContext();
                 c.setCurrentIterator(new ManualIterator(doc));
                 body.process(output, c);
+            });
+            return (streamed, unstreamed);
+        }
+
+        /// <summary>Analyse each rule of the default mode as TemplateRuleEE does once licensed; all must be grounded.</summary>
+        private static Component.M AnalyseRules(PreparedStylesheet pss)
+        {
+            Component.M mode = pss.getDefaultInitialMode();
+            mode.getActor().processRules(r =>
+            {
+                TemplateRule t = (TemplateRule)r.getAction();
+                ContextItemStaticInfoEE info = new ContextItemStaticInfoEE(t.getMatchPattern().getItemType());
+                info.setContextPostureStriding();
+                Assert.Equal(Posture.GROUNDED, Streamability.getStreamability(t.getBody(), info, new List<string>()).getPosture());
+            });
+            return mode;
+        }
+
+        /// <summary>
+        /// Apply the template rules of the default mode to the document, streamed (through what
+        /// EnterpriseConfiguration.makeStreamingTransformer makes once licensed, after the streamability
+        /// analysis of each rule as TemplateRuleEE does it) and unstreamed.
+        /// </summary>
+        internal static (string streamed, string unstreamed) RunTemplates(string stylesheetBody, string xml)
+        {
+            EnterpriseConfiguration config = new EnterpriseConfiguration();
+            PreparedStylesheet pss = Compile(config, stylesheetBody);
+            Component.M mode = AnalyseRules(pss);
+            string streamed = Evaluate(pss, (output, context) =>
+            {
+                WatchManager wm = new WatchManager(context.getController().makePipelineConfiguration());
+                wm.setXPathContext(context);
+                wm.setOutputter(output);
+                ApplyTemplatesAction action = new ApplyTemplatesAction(null, new DecomposingFeed(output, context), context);
+                action.setMode(mode);
+                action.setWatchManager(wm);
+                wm.addWatch(new Trigger(new Saxon.Hej.pattern.ItemTypePattern(Saxon.Hej.type.gnode.NodeKindType.DOCUMENT), action, context), true);
+                Sender.send(new StreamSource(new StringReader(xml), "file:///in.xml"), new ContentDetector(wm), config.getParseOptions());
+            });
+            string unstreamed = Evaluate(pss, (output, context) =>
+            {
+                TinyBuilder b = new TinyBuilder(config.makePipelineConfiguration());
+                Sender.send(new StreamSource(new StringReader(xml), "file:///in.xml"), b, config.getParseOptions());
+                context.trackFocus(b.getCurrentRoot().iterate());
+                context.setCurrentMode(mode);
+                Expression.dispatchTailCall(mode.getActor().applyTemplates(null, null, null, output, context, Saxon.Hej.expr.parser.Loc.NONE));
             });
             return (streamed, unstreamed);
         }

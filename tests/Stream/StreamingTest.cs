@@ -52,15 +52,24 @@ namespace Saxon.Tests.Streaming
             return sw.ToString();
         }
 
+        [Fact]
+        public void TemplateRulesStreamAsUnstreamed()
+        {
+            var (s, u) = StreamHarness.RunTemplates("<xsl:mode streamable='yes' on-no-match='shallow-skip'/><xsl:template match='item'><i n='{@n}'/></xsl:template>", Doc);
+            Assert.Equal(u, s);
+        }
+
         [Theory]
         [InlineData("<xsl:for-each select='doc/item'><i n='{@n}'><xsl:value-of select='.'/></i></xsl:for-each>")]
         [InlineData("<xsl:for-each select='doc/*'><xsl:sequence select='copy-of(.)'/></xsl:for-each>")]
         [InlineData("<xsl:fork><xsl:sequence><c><xsl:value-of select='count(doc/item)'/></c></xsl:sequence><xsl:sequence><s><xsl:value-of select='sum(doc/item/@n)'/></s></xsl:sequence></xsl:fork>")]
         [InlineData("<xsl:for-each-group select='doc/*' group-adjacent='local-name()'><g k='{current-grouping-key()}' n='{count(current-group())}'/></xsl:for-each-group>")]
+        [InlineData("<xsl:apply-templates select='doc/item'/>")]
         [InlineData("<xsl:for-each select='doc/item'><i c='{accumulator-before(\"c\")}'/></xsl:for-each><n><xsl:value-of select='accumulator-after(\"c\")'/></n>")]
         public void StreamedBodyGivesTheUnstreamedResult(string body)
         {
             var (s, u) = StreamHarness.Run("<xsl:accumulator name='c' initial-value='0' streamable='yes'><xsl:accumulator-rule match='item' select='$value + 1'/></xsl:accumulator>"
+                + "<xsl:mode streamable='yes'/><xsl:template match='item'><t n='{@n}'/></xsl:template>"
                 + "<xsl:template name='main'><xsl:source-document href='x.xml' streamable='yes' use-accumulators='c'><r>" + body + "</r></xsl:source-document></xsl:template>", Doc);
             Assert.Equal(u, s);
         }

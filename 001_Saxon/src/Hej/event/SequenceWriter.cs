@@ -9,7 +9,7 @@ namespace Saxon.Hej.@event
     /// <summary>
     /// A receiver that delivers each item of the sequence it receives to write(). Items arrive
     /// either by append, or as events describing a parentless node, which is built as a tree (with
-    /// the tree model set) and written once complete.
+    /// the tree model set, else the controller's) and written once complete.
     /// </summary>
     public abstract class SequenceWriter : SequenceReceiver
     {
@@ -33,11 +33,8 @@ namespace Saxon.Hej.@event
 
         private void startTree()
         {
-            if (treeModel == null)
-            {
-                throw new XPathException("No tree model has been set for building the nodes of this sequence");
-            }
-            builder = treeModel.makeBuilder(getPipelineConfiguration());
+            TreeModel model = treeModel ?? getPipelineConfiguration().getController()?.getModel() ?? TreeModel.TINY_TREE;
+            builder = model.makeBuilder(getPipelineConfiguration());
             builder.setSystemId(getSystemId());
             builder.open();
         }

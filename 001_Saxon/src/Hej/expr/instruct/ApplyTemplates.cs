@@ -22,7 +22,7 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>Apply templates to the items selected, in the given mode, or in the current mode if useCurrentMode.</summary>
         public ApplyTemplates(Expression select, bool useCurrentMode, bool useTailRecursion, Component.M mode)
         {
-            selectOp = new Operand(this, select, OperandRole.NAVIGATE);
+            selectOp = new Operand(this, select, new OperandRole(0, OperandUsage.ABSORPTION));
             this.useCurrentMode = useCurrentMode;
             this.useTailRecursion = useTailRecursion;
             this.mode = mode;
