@@ -30,8 +30,9 @@ namespace Saxon.Tests.Streaming
     {
         private const string Head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:xs='http://www.w3.org/2001/XMLSchema'>";
 
-        internal static PreparedStylesheet Compile(Configuration config, string body) =>
-            Compilation.compileSingletonPackage(config, new CompilerInfo(config), new StreamSource(new StringReader(Head + body + "</xsl:stylesheet>"), "file:///s.xsl"));
+        internal static StreamSource Source(string body) => new StreamSource(new StringReader(Head + body + "</xsl:stylesheet>"), "file:///s.xsl");
+
+        internal static PreparedStylesheet Compile(Configuration config, string body) => Compilation.compileSingletonPackage(config, new CompilerInfo(config), Source(body));
 
         /// <summary>The body of the first xsl:source-document of template main.</summary>
         internal static SourceDocument SourceDocumentOf(PreparedStylesheet pss)

@@ -1,7 +1,12 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Collections.Generic;
 using Saxon.Api;
+using Saxon.Eej.config;
+using Saxon.Eej.ee.optim;
+using Saxon.Hej.om;
+using Saxon.Hej.style;
 using Saxon.Hej.trans;
 using Saxon.Tests.Licence;
 using Xunit;
@@ -57,6 +62,28 @@ namespace Saxon.Tests.Streaming
         {
             var (s, u) = StreamHarness.RunTemplates("<xsl:mode streamable='yes' on-no-match='shallow-skip'/><xsl:template match='item'><i n='{@n}'/></xsl:template>", Doc);
             Assert.Equal(u, s);
+        }
+
+        [Fact]
+        public void UnstreamableFunctionIsReportedWithXTSE3430AndTheReason()
+        {
+            EnterpriseConfiguration config = new EnterpriseConfiguration();
+            CompilerInfo info = new CompilerInfo(config);
+            Recorder r = new Recorder();
+            info.setErrorReporter(r);
+            Compilation c = new Compilation(config, info);
+            XSLFunction fn = c.compilePackage(StreamHarness.Source("<xsl:function name='f:f' streamability='absorbing' xmlns:f='urn:f'><xsl:param name='n' as='node()'/>"
+                + "<xsl:sequence select='count($n/following::*)'/></xsl:function>")).getFunction(new SymbolicName.F(new StructuredQName("f", NamespaceUri.of("urn:f"), "f"), 1));
+            new OptimizerEE(config).assessFunctionStreamability(fn, fn.getCompiledFunction());
+            Saxon.Hej.s9api.XmlProcessingError e = Assert.Single(r.errors);
+            Assert.Equal("XTSE3430", e.getErrorCodeQName().getLocalPart());
+            Assert.Contains("following", e.getMessage());
+        }
+
+        private class Recorder : Saxon.Hej.lib.ErrorReporter
+        {
+            public readonly List<Saxon.Hej.s9api.XmlProcessingError> errors = new List<Saxon.Hej.s9api.XmlProcessingError>();
+            public void report(Saxon.Hej.s9api.XmlProcessingError error) => errors.Add(error);
         }
 
         [Theory]

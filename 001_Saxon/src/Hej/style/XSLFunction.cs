@@ -53,6 +53,7 @@ namespace Saxon.Hej.style
             {
                 compileError("The name of a stylesheet function must not be in a reserved namespace", "XTSE0080");
             }
+            processAttributes();
             List<UserFunctionParameter> parameters = new List<UserFunctionParameter>();
             foreach (NodeInfo child in children())
             {
@@ -62,6 +63,10 @@ namespace Saxon.Hej.style
                     UserFunctionParameter ufp = new UserFunctionParameter();
                     ufp.setVariableQName(p.getVariableQName());
                     ufp.setSlotNumber(parameters.Count);
+                    if (parameters.Count == 0)
+                    {
+                        ufp.setFunctionStreamability(streamability);
+                    }
                     string asType = p.getAttributeValue(NamespaceUri.NULL, "as");
                     if (asType != null)
                     {
@@ -83,6 +88,7 @@ namespace Saxon.Hej.style
             compiledFunction = getConfiguration().newUserFunction(memoFunction, streamability);
             compiledFunction.setFunctionName(functionName);
             compiledFunction.setDeterminism(determinism);
+            compiledFunction.setDeclaredStreamability(streamability);
             compiledFunction.setParameterDefinitions(parameters.ToArray());
             string result = getAttributeValue(NamespaceUri.NULL, "as");
             try
@@ -170,6 +176,7 @@ namespace Saxon.Hej.style
             compiledFunction.setBody(body);
             compiledFunction.setStackFrameMap(frame);
             compiledFunction.setPackageData(getPackageData());
+            getConfiguration().obtainOptimizer(compilation.getCompilerInfo().getOptimizerOptions()).assessFunctionStreamability(this, compiledFunction);
             getPackageData().addComponent(compiledFunction.makeDeclaringComponent(getVisibility(), getPackageData()));
         }
     }
