@@ -25,10 +25,14 @@ namespace Saxon.Tests.Streaming
             try
             {
                 Processor p = new Processor(true);
-                Xslt30Transformer t = LicenceGateTest.Compile(p, "<xsl:mode streamable='yes'/><xsl:template match='item'><i/></xsl:template>").Load30();
-                LicenseException e = Assert.Throws<LicenseException>(() =>
-                    t.ApplyTemplates(new MemoryStream(Encoding.UTF8.GetBytes(Doc)), new Uri("file:///in.xml"), p.NewSerializer(new StringWriter())));
-                Assert.Contains("A license is needed to use streaming", e.Message);
+                XsltExecutable x = LicenceGateTest.Compile(p, "<xsl:mode streamable='yes'/><xsl:template match='item'><i/></xsl:template>");
+                XsltTransformer t = x.Load();
+                t.SetInputStream(new MemoryStream(Encoding.UTF8.GetBytes(Doc)), new Uri("file:///in.xml"));
+                foreach (Action run in new Action[] { () => x.Load30().ApplyTemplates(new MemoryStream(Encoding.UTF8.GetBytes(Doc)), new Uri("file:///in.xml"), p.NewSerializer(new StringWriter())),
+                    () => t.Run(p.NewSerializer(new StringWriter())) })
+                {
+                    Assert.Contains("A license is needed to use streaming", Assert.Throws<LicenseException>(run).Message);
+                }
                 string source = "<xsl:template name='main'><xsl:source-document href='" + WriteDoc(dir) + "' streamable='{0}'><r><xsl:value-of select='doc/item'/></r></xsl:source-document></xsl:template>";
                 Assert.EndsWith(">a b d</r>", Run(p, string.Format(source, "yes")));
                 Assert.Equal(Run(p, string.Format(source, "no")), Run(p, string.Format(source, "yes")));

@@ -70,6 +70,12 @@ namespace Saxon.Hej.s9api
             }
             run(destination, @out =>
             {
+                if (source != null && initialTemplate == null && isStreamed(source))
+                {
+                    controller.initializeController(parameters);
+                    controller.applyStreamingTemplates(source, stripping, @out);
+                    return;
+                }
                 if (source != null)
                 {
                     initialContextNode = new XdmNode(buildSource(source));
