@@ -81,7 +81,7 @@ namespace Saxon.Tests.Streaming
             new OptimizerEE(config).assessFunctionStreamability(fn, fn.getCompiledFunction());
             Saxon.Hej.s9api.XmlProcessingError e = Assert.Single(r.errors);
             Assert.Equal("XTSE3430", e.getErrorCodeQName().getLocalPart());
-            Assert.Contains("following", e.getMessage());
+            Assert.Contains("Cannot use the following axis", e.getMessage());
         }
 
         private class Recorder : Saxon.Hej.lib.ErrorReporter
