@@ -56,7 +56,7 @@ namespace Saxon.Tests.Schema
   <scm:element id='E1' name='order' global='true' type='C3'>
     <scm:identityConstraint ref='K1'/><scm:identityConstraint ref='K2'/></scm:element>
   <scm:element id='E2' name='item' type='C1'/>
-  <scm:element id='E3' name='ref' type='C2'/>
+  <scm:element id='E3' name='ref' type='C2' nillable='true'/>
   <scm:key id='K1' name='itemKey'><scm:selector xpath='item' nsContext=''/><scm:field xpath='@id' nsContext=''/></scm:key>
   <scm:keyref id='K2' name='refKey' key='K1'><scm:selector xpath='ref' nsContext=''/><scm:field xpath='@to' nsContext=''/></scm:keyref>
 </scm:schema>";
@@ -129,12 +129,14 @@ namespace Saxon.Tests.Schema
         public void ValidInstanceValidatesAndItsNodesCarryTheirTypes()
         {
             XdmDestination d = new XdmDestination();
-            Assert.Empty(Validate("<order><item id='AB123' qty='5'/><ref to='AB123'/></order>", d));
+            Assert.Empty(Validate("<order xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'><item id='AB123' qty='5'/><ref to='AB123' xsi:nil='true'/></order>", d));
             NodeInfo order = d.getXdmNode().children().First();
             NodeInfo item = order.children().First();
             Assert.Equal("orderT", order.getSchemaType().getName());
             Assert.Equal("itemT", item.getSchemaType().getName());
             Assert.Equal("qty", item.attributes().get(NamespaceUri.NULL, "qty").getType().getName());
+            Assert.True(order.children().Last().isNilled());
+            Assert.False(item.isNilled());
         }
 
         [Fact]

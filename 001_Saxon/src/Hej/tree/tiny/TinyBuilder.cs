@@ -152,6 +152,10 @@ namespace Saxon.Hej.tree.tiny
             int ns = inherited >= 0 && namespaces.Equals(tree.namespaceMaps[inherited]) ? inherited : tree.addNamespaceMap(namespaces);
             int nr = addNode(Type.ELEMENT, -1, ns, tree.makeNameCode(elemName));
             tree.setTypeAnnotation(nr, type);
+            if ((properties & ReceiverOption.NILLED_ELEMENT) != 0)
+            {
+                tree.setNilled(nr);
+            }
             foreach (AttributeInfo att in attributes)
             {
                 tree.addAttribute(nr, tree.makeNameCode(att.getNodeName()), att.getType(), att.getValue(),

@@ -13,6 +13,8 @@ namespace Saxon.Hej.tree.tiny
 
         private int nextAttributeOfThis(int a) => a + 1 < tree.numberOfAttributes && tree.attParent[a + 1] == nodeNr ? a + 1 : -1;
 
+        public override bool isNilled() => tree.isNilled(nodeNr);
+
         public override string getAttributeValue(NamespaceUri uri, string local)
         {
             int fp = tree.getNamePool().getFingerprint(uri, local);

@@ -90,6 +90,8 @@ namespace Saxon.Hej.tree.tiny
 
         public virtual bool isIdref() => false;
 
+        public virtual bool isNilled() => false;
+
         public virtual void generateId(StringBuilder buffer)
         {
             buffer.append("d" + tree.getDocumentNumber() + "n" + nodeNr);

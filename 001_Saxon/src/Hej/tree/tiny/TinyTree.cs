@@ -176,6 +176,16 @@ namespace Saxon.Hej.tree.tiny
             typeArray[nodeNr] = type;
         }
 
+        private HashSet<int> nilledElements;
+
+        /// <summary>Record that an element is nilled (validated with xsi:nil="true").</summary>
+        public void setNilled(int nodeNr)
+        {
+            (nilledElements ??= new HashSet<int>()).Add(nodeNr);
+        }
+
+        public bool isNilled(int nodeNr) => nilledElements != null && nilledElements.Contains(nodeNr);
+
         /// <summary>The type annotations of the nodes, by node number (null entries for untyped ones); null if no node is typed.</summary>
         public SchemaType[] getTypeArray() => typeArray;
 
