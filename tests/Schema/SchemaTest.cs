@@ -35,8 +35,8 @@ namespace Saxon.Tests.Schema
         }
 
         // An XSD 1.1 schema as its component model: simple types sku (pattern) and qty (range), an attribute
-        // group, itemT and refT, orderT with a repeated choice of item and ref and an assertion, and the global
-        // element order with a key on item/@id and a keyref from ref/@to.
+        // group, itemT and refT, orderT with a repeated choice of item and ref and an assertion, the global elements
+        // item and order, order with a key on item/@id and a keyref from ref/@to (ref is nillable).
         private const string Scm = @"<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'>
   <scm:simpleType id='S1' name='sku' variety='atomic' base='#string'><scm:pattern value='[A-Z]{2}[0-9]{3}'/></scm:simpleType>
   <scm:simpleType id='S2' name='qty' variety='atomic' base='#integer'>
@@ -55,7 +55,7 @@ namespace Saxon.Tests.Schema
     <scm:assertion test='count(ref) le count(item)' nsContext=''/></scm:complexType>
   <scm:element id='E1' name='order' global='true' type='C3'>
     <scm:identityConstraint ref='K1'/><scm:identityConstraint ref='K2'/></scm:element>
-  <scm:element id='E2' name='item' type='C1'/>
+  <scm:element id='E2' name='item' global='true' type='C1'/>
   <scm:element id='E3' name='ref' type='C2' nillable='true'/>
   <scm:key id='K1' name='itemKey'><scm:selector xpath='item' nsContext=''/><scm:field xpath='@id' nsContext=''/></scm:key>
   <scm:keyref id='K2' name='refKey' key='K1'><scm:selector xpath='ref' nsContext=''/><scm:field xpath='@to' nsContext=''/></scm:keyref>
@@ -119,6 +119,7 @@ namespace Saxon.Tests.Schema
             Assert.IsType<ChoiceModelGroup>(orderT.getParticle().getTerm());
             Assert.Single(orderT.getAssertions());
             Assert.Equal(2, order.getIdentityConstraints().Count);
+            Assert.NotNull(s.getElementDecl(new StructuredQName("", NamespaceUri.NULL, "item")));
             Assert.NotNull(s.getAttributeGroup(new StructuredQName("", NamespaceUri.NULL, "ids")));
             UserAtomicType qty = (UserAtomicType)s.getSchemaType(new StructuredQName("", NamespaceUri.NULL, "qty"));
             Assert.NotNull(qty.getFacet(typeof(MaxInclusiveFacet)));
