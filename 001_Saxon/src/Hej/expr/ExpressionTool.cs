@@ -11,12 +11,16 @@ namespace Saxon.Hej.expr
         public const int ITERATE_METHOD = Expression.ITERATE_METHOD;
         public const int PROCESS_METHOD = Expression.PROCESS_METHOD;
 
-        /// <summary>Give the target the location of the source, unless the target has a known location of its own.</summary>
+        /// <summary>Give the target the location of the source, unless the target has a known location of its own, and its retained static context unless it has one of its own.</summary>
         public static void copyLocationInfo(Expression from, Expression to)
         {
             if (from != null && to != null && parser.Loc.isUnknown(to.getLocation()))
             {
                 to.setLocation(from.getLocation());
+            }
+            if (from != null && to != null && to.getLocalRetainedStaticContext() == null && from.getRetainedStaticContext() is RetainedStaticContext rsc)
+            {
+                to.setRetainedStaticContext(rsc);
             }
         }
 
@@ -208,13 +212,14 @@ namespace Saxon.Hej.expr
         /// <summary>
         /// The body of a component optimized: rewritten by the optimizer, with subexpressions that
         /// depend on nothing local moved into global variables of the package if extractGlobals is
-        /// set, and common subexpressions shared (each as far as the optimizer's options allow).
+        /// set, and common subexpressions shared (each as far as the optimizer's options allow). Without a
+        /// compilation (a function body being inlined), the configuration's optimizer is used and nothing is extracted.
         /// </summary>
         public static Expression optimizeComponentBody(Expression body, style.Compilation compilation, parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo cisi, bool extractGlobals)
         {
-            parser.Optimizer opt = compilation.getConfiguration().obtainOptimizer(compilation.getCompilerInfo().getOptimizerOptions());
+            parser.Optimizer opt = compilation?.obtainOptimizer() ?? visitor.getConfiguration().obtainOptimizer();
             body = body.optimize(visitor, cisi);
-            if (extractGlobals && opt.promoteExpressionsToGlobal(body, compilation.getPrincipalStylesheetModule(), visitor) is Expression promoted)
+            if (extractGlobals && compilation != null && opt.promoteExpressionsToGlobal(body, compilation.getPrincipalStylesheetModule(), visitor) is Expression promoted)
             {
                 body = promoted.optimize(visitor, cisi);
             }

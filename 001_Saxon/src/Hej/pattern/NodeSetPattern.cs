@@ -7,9 +7,10 @@ namespace Saxon.Hej.pattern
     using Saxon.Hej.type;
 
     /// <summary>
-    /// A pattern given by an expression selecting nodes (e.g. a variable reference, or a path rooted at
-    /// "/"): an item matches if it is among the nodes the expression selects, the expression being
-    /// evaluated with the item as context item (so a rooted path selects within the item's document).
+    /// A pattern given by an expression selecting nodes (a variable reference, a path starting with a
+    /// call such as id() or doc(), or a path from the document that the optimizer makes for a key): an
+    /// item matches if it is among the nodes the expression selects with the root of the item's tree
+    /// as context item.
     /// </summary>
     public class NodeSetPattern : Pattern
     {
@@ -26,9 +27,7 @@ namespace Saxon.Hej.pattern
 
         public override bool matches(Item item, XPathContext context)
         {
-            XPathContext c2 = context.newMinorContext();
-            c2.trackFocus(SingletonIterator.makeIterator(item)).next();
-            SequenceIterator iter = getSelectionExpression().iterate(c2);
+            SequenceIterator iter = select(item is NodeInfo node ? node.getRoot() : item, context);
             for (Item n; (n = iter.next()) != null;)
             {
                 if (n.Equals(item))
@@ -38,6 +37,28 @@ namespace Saxon.Hej.pattern
                 }
             }
             return false;
+        }
+
+        private SequenceIterator select(Item origin, XPathContext context)
+        {
+            XPathContext c2 = context.newMinorContext();
+            c2.trackFocus(SingletonIterator.makeIterator(origin)).next();
+            return getSelectionExpression().iterate(c2);
+        }
+
+        /// <summary>The nodes the pattern matches in the tree with the given root.</summary>
+        public HashSet<NodeInfo> selectNodes(NodeInfo root, XPathContext context)
+        {
+            HashSet<NodeInfo> nodes = new HashSet<NodeInfo>();
+            SequenceIterator iter = select(root, context);
+            for (Item n; (n = iter.next()) != null;)
+            {
+                if (n is NodeInfo node && node.getRoot().Equals(root))
+                {
+                    nodes.Add(node);
+                }
+            }
+            return nodes;
         }
 
         public override UType getUType() => getSelectionExpression().getItemType().getUType();

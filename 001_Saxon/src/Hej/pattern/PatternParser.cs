@@ -194,7 +194,7 @@ namespace Saxon.Hej.pattern
 
         /// <summary>
         /// The pattern for a step with its predicates. Predicates that may depend on the node's position among
-        /// its siblings are evaluated by selecting the step again from the node's parent.
+        /// its siblings are evaluated by selecting the step again from the node's parent (the node must be among them).
         /// </summary>
         private Pattern makeStepPattern(int axis, NodeTest test, List<Expression> predicates)
         {
@@ -218,7 +218,8 @@ namespace Saxon.Hej.pattern
             {
                 selection = new FilterExpression(selection, predicate);
             }
-            return new NodeSetPattern(new SlashExpression(new AxisExpression(AxisInfo.PARENT, null), selection));
+            return new BasePatternWithPredicate(p, new VennExpression(new ContextItemExpression(), OperatorSymbol.INTERSECT,
+                new SlashExpression(new AxisExpression(AxisInfo.PARENT, null), selection)));
         }
 
         /// <summary>True if the predicate's value is known to be a boolean or nodes, and it does not use position() or last().</summary>

@@ -104,6 +104,9 @@ namespace Saxon.Hej.style
 
         public virtual StyleNodeFactory makeStyleNodeFactory() => config.makeStyleNodeFactory(this);
 
+        /// <summary>The optimizer for this compilation: the configuration's, with the compiler's optimizer options.</summary>
+        public virtual expr.parser.Optimizer obtainOptimizer() => config.obtainOptimizer(compilerInfo.getOptimizerOptions());
+
         /// <summary>
         /// Read a stylesheet module into a tree of style elements and preprocess it. Returns its
         /// root (an xsl:stylesheet, a simplified stylesheet turned into one), or null after

@@ -4,11 +4,15 @@ namespace Saxon.Hej.style
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
 
-    /// <summary>xsl:for-each: the content is evaluated for each selected item (sorted by any xsl:sort children).</summary>
+    /// <summary>
+    /// xsl:for-each: the content is evaluated for each selected item (sorted by any xsl:sort children).
+    /// saxon:threads asks the optimizer for a multithreaded for-each (the base optimizer keeps it single-threaded).
+    /// </summary>
     public class XSLForEach : StyleElement
     {
         private Expression select;
         private Expression separator;
+        private Expression threads;
 
         public override bool isInstruction() => true;
 
@@ -29,6 +33,10 @@ namespace Saxon.Hej.style
                         separator = makeAttributeValueTemplate(att.getValue(), att);
                     }
                 }
+                else if (att.getNodeName().hasURI(NamespaceUri.SAXON) && att.getNodeName().getLocalPart() == "threads")
+                {
+                    threads = makeAttributeValueTemplate(att.getValue(), att);
+                }
                 else
                 {
                     checkUnknownAttribute(att.getNodeName());
@@ -45,13 +53,14 @@ namespace Saxon.Hej.style
             XSLForEachGroup.checkSortComesFirst(this);
             select = typeCheck("select", select);
             separator = typeCheck("separator", separator);
+            threads = typeCheck("threads", threads);
         }
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            ForEach forEach = new ForEach(XSLSort.makeSortedSequence(this, select, exec, decl), compileSequenceConstructor(exec, decl, false));
+            ForEach forEach = new ForEach(XSLSort.makeSortedSequence(this, select, exec, decl), compileSequenceConstructor(exec, decl, false), false, threads);
             forEach.setSeparatorExpression(separator);
-            return forEach;
+            return threads == null ? forEach : exec.obtainOptimizer().generateMultithreadedInstruction(forEach);
         }
     }
 }

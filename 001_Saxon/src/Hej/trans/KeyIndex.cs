@@ -29,12 +29,18 @@ namespace Saxon.Hej.trans
                 ? new SortedDictionary<AtomicMatchKey, object>(Comparer<AtomicMatchKey>.Create((a, b) =>
                     CodepointCollator.getInstance().compareStrings(a.asAtomic().getUnicodeStringValue(), b.asAtomic().getUnicodeStringValue())))
                 : (IDictionary<AtomicMatchKey, object>)new Dictionary<AtomicMatchKey, object>();
+            // a node-set pattern selects its nodes once, rather than being evaluated for each node
+            List<HashSet<NodeInfo>> selected = keySet.getKeyDefinitions().ConvertAll(kd =>
+                kd.getMatch() is pattern.NodeSetPattern p ? p.selectNodes(tree.getRootNode(), context) : null);
+            System.Func<int, NodeInfo, bool> matches = (i, n) =>
+                selected[i]?.Contains(n) ?? keySet.getKeyDefinitions()[i].getMatch().matches(n, context);
             SequenceIterator nodes = tree.getRootNode().iterateDescendantOrSelfAxis(null);
             for (NodeInfo node; (node = (NodeInfo)nodes.next()) != null;)
             {
-                foreach (KeyDefinition kd in keySet.getKeyDefinitions())
+                for (int i = 0; i < selected.Count; i++)
                 {
-                    if (kd.getMatch().matches(node, context))
+                    KeyDefinition kd = keySet.getKeyDefinitions()[i];
+                    if (matches(i, node))
                     {
                         addEntries(kd, node, context);
                     }
@@ -43,7 +49,7 @@ namespace Saxon.Hej.trans
                         SequenceIterator atts = node.iterateAttributeAxis(null);
                         for (NodeInfo att; (att = (NodeInfo)atts.next()) != null;)
                         {
-                            if (kd.getMatch().matches(att, context))
+                            if (matches(i, att))
                             {
                                 addEntries(kd, att, context);
                             }

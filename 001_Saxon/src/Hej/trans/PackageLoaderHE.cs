@@ -669,7 +669,9 @@ namespace Saxon.Hej.trans
                 return new FixedAttribute(new FingerprintedQName(e.getAttributeValue(NamespaceUri.NULL, "prefix") ?? "", name.getNamespaceUri(), name.getLocalPart()),
                     l.getFirstChildExpression(e));
             };
-            eMap["forEach"] = (l, e) => new ForEach(l.getFirstChildExpression(e), l.getSecondChildExpression(e));
+            eMap["forEach"] = (l, e) => l.getExpressionWithRole(e, "threads") is Expression threads
+                ? l.config.obtainOptimizer().generateMultithreadedInstruction(new ForEach(l.getFirstChildExpression(e), l.getSecondChildExpression(e), false, threads))
+                : new ForEach(l.getFirstChildExpression(e), l.getSecondChildExpression(e));
             eMap["applyTemplates"] = (l, e) =>
             {
                 StructuredQName mode = l.getQNameAttribute(e, "mode");

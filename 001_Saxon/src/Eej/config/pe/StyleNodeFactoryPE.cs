@@ -105,7 +105,7 @@ namespace Saxon.Eej.config.pe
                             " http://saxon.sf.net/" + " has not been declared in " +
                             "extension-element-prefixes", "SXWN9008", e).asWarning();
                 pipe.getErrorReporter().report(err);
-                e = new LiteralResultElement();
+                return base.makeElementNode(parent, elementName, elementType, isNilled, attlist, namespaces, pipe, location, sequence);
             }
             return e;
         }

@@ -84,7 +84,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
-            @out.startElement(getExpressionName(), this);
+            @out.startElement("forEach", this);
             getSelect().export(@out);
             getAction().export(@out);
             explainThreads(@out);

@@ -1,0 +1,67 @@
+using System.IO;
+using Saxon.Eej.config;
+using Saxon.Eej.ee.config;
+using Saxon.Eej.ee.optim;
+using Saxon.Ejavax.xml.transform.stream;
+using Saxon.Hej;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.om;
+using Saxon.Hej.serialize;
+using Saxon.Hej.style;
+using Saxon.Hej.trans;
+
+namespace Saxon.Tests.Licence
+{
+    /// <summary>
+    /// Starts behind the licence check: a compilation whose style nodes come from StyleNodeFactoryEE and whose
+    /// optimizer is OptimizerEE, each made as EnterpriseConfiguration makes them once licensed.
+    /// </summary>
+    internal static class Behind
+    {
+        internal static readonly EnterpriseConfiguration Config = new EnterpriseConfiguration();
+
+        private class CompilationEE : Compilation
+        {
+            public CompilationEE(Configuration config, CompilerInfo info) : base(config, info) { }
+
+            public override StyleNodeFactory makeStyleNodeFactory() => new StyleNodeFactoryEE(getConfiguration(), this);
+
+            public override Optimizer obtainOptimizer()
+            {
+                OptimizerEE opt = new OptimizerEE(getConfiguration());
+                opt.setOptimizerOptions(getCompilerInfo().getOptimizerOptions().intersect(OptimizerOptions.FULL_EE_OPTIMIZATION));
+                return opt;
+            }
+        }
+
+        internal static Compilation CompilePackage(string body, int version = 40)
+        {
+            CompilerInfo info = new CompilerInfo(Config);
+            info.setXsltVersion(version);
+            Compilation c = new CompilationEE(Config, info);
+            c.compilePackage(new StreamSource(new StringReader("<xsl:stylesheet version='" + version / 10 + ".0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' " +
+                "xmlns:saxon='http://saxon.sf.net/' xmlns:array='http://www.w3.org/2005/xpath-functions/array' exclude-result-prefixes='#all'>" + body + "</xsl:stylesheet>"), "file:///s.xsl"));
+            return c;
+        }
+
+        internal static PreparedStylesheet Link(Compilation c)
+        {
+            PreparedStylesheet pss = new PreparedStylesheet(c);
+            c.getPackageData().updatePreparedStylesheet(pss);
+            return pss;
+        }
+
+        internal static PreparedStylesheet Compile(string body, int version = 40) => Link(CompilePackage(body, version));
+
+        /// <summary>Call the template named main and serialize its result without an XML declaration.</summary>
+        internal static string Run(PreparedStylesheet pss)
+        {
+            StringWriter sw = new StringWriter();
+            SerializationProperties sp = new SerializationProperties();
+            sp.setProperty("omit-xml-declaration", "yes");
+            ((XsltController)pss.newController()).callTemplate(pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")),
+                Config.getSerializerFactory().getReceiver(new StreamResult(sw), sp, Config.makePipelineConfiguration()));
+            return sw.ToString();
+        }
+    }
+}

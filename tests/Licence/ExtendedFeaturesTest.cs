@@ -1,0 +1,201 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Saxon.Api;
+using Saxon.Eej.ee.optim;
+using Saxon.Eej.serialize;
+using Saxon.Eej.xsltextn.instruct;
+using Saxon.Ejava.util;
+using Saxon.Ejavax.xml.transform.stream;
+using Saxon.Hej.expr;
+using Saxon.Hej.expr.instruct;
+using Saxon.Hej.expr.parser;
+using Saxon.Hej.om;
+using Saxon.Hej.sxpath;
+using Saxon.Hej.trace;
+using Saxon.Hej.trans;
+using Xunit;
+using static Saxon.Tests.Licence.Behind;
+using static Saxon.Tests.Serialize.XMLEmitterTest;
+using Compilation = Saxon.Hej.style.Compilation;
+using CompilerInfo = Saxon.Hej.trans.CompilerInfo;
+using PreparedStylesheet = Saxon.Hej.PreparedStylesheet;
+
+namespace Saxon.Tests.Licence
+{
+    /// <summary>Extension instructions, serialization extras, the optimizer, multithreading and collations of the licensed edition.</summary>
+    public class ExtendedFeaturesTest
+    {
+        private static string RunLicensed(Processor p, string body)
+        {
+            StringWriter sw = new StringWriter();
+            Serializer s = p.NewSerializer(sw);
+            s.SetOutputProperty(new QName("", "omit-xml-declaration"), "yes");
+            XsltTransformer t = p.NewXsltCompiler().Compile(new MemoryStream(Encoding.UTF8.GetBytes("<xsl:stylesheet version='4.0' " +
+                "xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:saxon='http://saxon.sf.net/' extension-element-prefixes='saxon'>" +
+                "<xsl:template name='main'>" + body + "</xsl:template></xsl:stylesheet>")), new Uri("file:///s.xsl")).Load();
+            t.InitialTemplate = new QName("", "main");
+            t.Run(s);
+            return sw.ToString();
+        }
+
+        [Fact]
+        public void WithoutLicenceExtensionsAreRefusedOrFallBack()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", dir);
+            try
+            {
+                Processor p = new Processor(true);
+                Assert.Equal("w a 123", RunLicensed(p, "<saxon:while test='true()'><xsl:fallback>w </xsl:fallback></saxon:while>" +
+                    "<xsl:array select='1'><xsl:fallback>a </xsl:fallback></xsl:array><xsl:for-each select='1 to 3' saxon:threads='4'><xsl:value-of select='.'/></xsl:for-each>"));
+                Assert.Contains("saxon:while", Assert.Throws<SaxonApiException>(() => RunLicensed(p, "<saxon:while test='false()'/>")).Message);
+                Assert.Contains("array", Assert.Throws<SaxonApiException>(() => RunLicensed(p, "<xsl:array select='1'/>")).Message);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", null);
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
+        public void WhileDoAndAssignRunFromTheirInstructions()
+        {
+            // saxon:while, saxon:do and saxon:assign check the licence when validated, so the test starts from the instructions they compile to
+            PreparedStylesheet pss = Compile("<xsl:variable name='n' select='0' saxon:assignable='yes'/>" +
+                "<xsl:template name='main'><xsl:sequence select='$n lt 3'/><xsl:sequence select='$n + 1'/><xsl:value-of select='$n'/></xsl:template>", 30);
+            NamedTemplate main = pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main"));
+            Expression[] c = main.getBody().operands().Select(op => op.getChildExpression()).ToArray();
+            GlobalVariable n = (GlobalVariable)((VariableReference)((ValueComparison)c[0]).getLhsExpression()).getBinding();
+            Expression Copy(Expression e) => e.copy(new RebindingMap());
+            Expression Increment()
+            {
+                Assign a = new Assign(Copy(c[1]));
+                a.fixup(n);
+                return a;
+            }
+            Expression body = new Block(new Expression[] { new While(c[0], new Block(new[] { Copy(c[2]), Increment() })),
+                new DoInstr(new Block(new[] { Increment(), Copy(c[2]) })), Copy(c[2]) });
+            body.setRetainedStaticContext(main.getBody().getRetainedStaticContext());
+            main.setBody(body);
+            Assert.Equal("0124", Run(pss));
+            Assert.Throws<LicenseException>(() => Compile("<xsl:template name='main' extension-element-prefixes='saxon'><saxon:while test='false()'/></xsl:template>", 30));
+            Assert.Equal("<saxon:while xmlns:saxon=\"http://saxon.sf.net/\" test=\"false()\"/>", Run(Compile("<xsl:template name='main'><saxon:while test='false()'/></xsl:template>", 30)));
+        }
+
+        [Fact]
+        public void ArrayAndRecordInstructions()
+        {
+            Assert.Equal("3 2 20 2 1 2 3 | 1 x 3", Run(Compile("<xsl:template name='main'>" +
+                "<xsl:variable name='a' as='array(*)'><xsl:array for-each='1 to 3' select='., . * 10'/></xsl:variable>" +
+                "<xsl:variable name='b' as='array(*)'><xsl:array><xsl:array-member select='1, 2'/><xsl:sequence select='3'/></xsl:array></xsl:variable>" +
+                "<xsl:variable name='r' as='map(*)'><xsl:record a='1' b=\"'x'\"><xsl:map-entry key=\"'c'\" select='3'/></xsl:record></xsl:variable>" +
+                "<xsl:value-of select=\"array:size($a), $a(2), array:size($b), $b(1), $b(2), '|', $r?a, $r?b, $r?c\"/></xsl:template>")));
+        }
+
+        [Fact]
+        public void BinaryMethodsAndAttributeOrder()
+        {
+            // the PE serializer factory checks the licence before it makes these, so the test starts from the emitters and the sorter
+            MemoryStream bytes = new MemoryStream();
+            foreach (var (emitter, encoded) in new (Saxon.Hej.serialize.Emitter, string)[] {
+                (new Base64BinaryEmitter(new StreamResult(bytes), Config.makePipelineConfiguration()), "SGVs bG8="),
+                (new HexBinaryEmitter(new StreamResult(bytes), Config.makePipelineConfiguration()), "2c4A6f") })
+            {
+                emitter.open();
+                start(emitter, "b");
+                text(emitter, encoded);
+                emitter.endElement();
+                emitter.close();
+            }
+            Assert.Equal("Hello,Jo", Encoding.ASCII.GetString(bytes.ToArray()));
+            Properties order = new Properties();
+            order.setProperty("{http://saxon.sf.net/}attribute-order", "c * a");
+            Assert.Equal("<e c=\"3\" b=\"2\" d=\"4\" a=\"1\"/>", serialize("omit-xml-declaration=yes", r =>
+            {
+                AttributeSorter sorter = new AttributeSorter(r);
+                sorter.setOutputProperties(order);
+                start(sorter, "e", "a", "1", "d", "4", "b", "2", "c", "3");
+                sorter.endElement();
+            }));
+        }
+
+        [Fact]
+        public void ForEachWithThreadsGivesTheSameResult()
+        {
+            string forEach = "<xsl:template name='main'><xsl:for-each select='1 to 30'{0}><xsl:sort select='. mod 4'/><i n='{{., position(), last()}}'/></xsl:for-each></xsl:template>";
+            PreparedStylesheet threaded = Compile(string.Format(forEach, " saxon:threads='4'"), 30);
+            Assert.IsType<Saxon.Eej.ee.parallel.MultithreadedForEach>(threaded.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")).getBody());
+            Assert.Equal(Run(Compile(string.Format(forEach, ""), 30)), Run(threaded));
+        }
+
+        /// <summary>Asks OptimizerEE to turn the first path it can into a key lookup.</summary>
+        private class IndexingEvaluator : XPathEvaluator
+        {
+            public IndexingEvaluator() : base(Config) { }
+
+            internal Expression key;
+
+            protected internal override Expression postProcess(Expression exp, ExpressionVisitor visitor, ContextItemStaticInfo cit)
+            {
+                index(exp, new OptimizerEE(Config), visitor);
+                return exp;
+            }
+
+            private bool index(Expression e, OptimizerEE opt, ExpressionVisitor visitor)
+            {
+                foreach (Operand op in e.operands())
+                {
+                    if (op.getChildExpression() is SlashExpression path && (key = opt.convertPathExpressionToKey(path, visitor)) != null)
+                    {
+                        op.setChildExpression(key);
+                        return true;
+                    }
+                    if (index(op.getChildExpression(), opt, visitor))
+                    {
+                        return true;
+                    }
+                }
+                return false;
+            }
+        }
+
+        [Fact]
+        public void IndexedFilterGivesTheUnoptimisedResult()
+        {
+            NodeInfo doc = Saxon.Tests.Sxpath.XPathEvaluatorTest.Doc("<d><item id='a' v='1'/><g><item id='b' v='2'/><item id='a' v='3'/></g><item v='4'/></d>");
+            string query = "(for $x in ('b', 'a', 'z', 'b') return //item[@id = $x]) ! string(@v)";
+            string Eval(XPathExpression e) => string.Join(" ", e.evaluate(e.createDynamicContext(doc)).Select(i => i.getStringValue()));
+            IndexingEvaluator evaluator = new IndexingEvaluator();
+            XPathExpression indexed = evaluator.createExpression(query);
+            Assert.StartsWith("fn:key(", evaluator.key.ToString());
+            Assert.Equal("2 1 3 2", Eval(new XPathEvaluator(Config).createExpression(query)));
+            Assert.Equal("2 1 3 2", Eval(indexed));
+        }
+
+        [Fact]
+        public void IcuCollationUriSortsByItsParameters()
+        {
+            string uca = "http://www.w3.org/2013/collation/UCA?lang=sv;strength=primary;numeric=yes";
+            XPathExpression e = new XPathEvaluator(Config).createExpression(
+                $"string-join(sort(('ö', 'z', 'a10', 'a9', 'å', 'B'), '{uca}'), ' '), compare('b', 'B', '{uca}'), compare('b', 'B', '{uca.Replace("primary", "tertiary")}')");
+            Assert.Equal("a9 a10 B z å ö|0|-1", string.Join("|", e.evaluate(e.createDynamicContext()).Select(i => i.getStringValue())));
+        }
+
+        [Fact]
+        public void SavedPackageLoadsAndRuns()
+        {
+            Compilation compiled = CompilePackage("<xsl:template name='main'><xsl:variable name='a' as='array(*)'><xsl:array for-each='1 to 3' select='. * 2'/></xsl:variable>" +
+                "<xsl:for-each select='1 to 3' saxon:threads='2'><xsl:value-of select='$a(.)'/></xsl:for-each>" +
+                "<xsl:value-of select=\"map:keys(map{'k': 1})\" xmlns:map='http://www.w3.org/2005/xpath-functions/map'/></xsl:template>");
+            MemoryStream saved = new MemoryStream();
+            compiled.getPackageData().export(new ExpressionPresenter(Config, new StreamResult(saved), true));
+            Compilation loaded = new Compilation(Config, new CompilerInfo(Config));
+            Config.makePackageLoader().loadPackage(new StreamSource(new MemoryStream(saved.ToArray()), "file:///s.sef"), loaded.getPackageData());
+            Assert.Equal("246k", Run(Link(compiled)));
+            Assert.Equal("246k", Run(Link(loaded)));
+        }
+    }
+}
