@@ -13,13 +13,11 @@ using Saxon.Hej.expr.instruct;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;
 using Saxon.Hej.sxpath;
-using Saxon.Hej.trace;
 using Saxon.Hej.trans;
 using Xunit;
 using static Saxon.Tests.Licence.Behind;
 using static Saxon.Tests.Serialize.XMLEmitterTest;
 using Compilation = Saxon.Hej.style.Compilation;
-using CompilerInfo = Saxon.Hej.trans.CompilerInfo;
 using PreparedStylesheet = Saxon.Hej.PreparedStylesheet;
 
 namespace Saxon.Tests.Licence
@@ -27,14 +25,16 @@ namespace Saxon.Tests.Licence
     /// <summary>Extension instructions, serialization extras, the optimizer, multithreading and collations of the licensed edition.</summary>
     public class ExtendedFeaturesTest
     {
-        private static string RunLicensed(Processor p, string body)
+        private static string RunLicensed(Processor p, string body) => RunMain(p, p.NewXsltCompiler().Compile(new MemoryStream(Encoding.UTF8.GetBytes(
+            "<xsl:stylesheet version='4.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:saxon='http://saxon.sf.net/' extension-element-prefixes='saxon'>" +
+            "<xsl:template name='main'>" + body + "</xsl:template></xsl:stylesheet>")), new Uri("file:///s.xsl")));
+
+        private static string RunMain(Processor p, XsltExecutable exec)
         {
             StringWriter sw = new StringWriter();
             Serializer s = p.NewSerializer(sw);
             s.SetOutputProperty(new QName("", "omit-xml-declaration"), "yes");
-            XsltTransformer t = p.NewXsltCompiler().Compile(new MemoryStream(Encoding.UTF8.GetBytes("<xsl:stylesheet version='4.0' " +
-                "xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:saxon='http://saxon.sf.net/' extension-element-prefixes='saxon'>" +
-                "<xsl:template name='main'>" + body + "</xsl:template></xsl:stylesheet>")), new Uri("file:///s.xsl")).Load();
+            XsltTransformer t = exec.Load();
             t.InitialTemplate = new QName("", "main");
             t.Run(s);
             return sw.ToString();
@@ -190,12 +190,15 @@ namespace Saxon.Tests.Licence
             Compilation compiled = CompilePackage("<xsl:template name='main'><xsl:variable name='a' as='array(*)'><xsl:array for-each='1 to 3' select='. * 2'/></xsl:variable>" +
                 "<xsl:for-each select='1 to 3' saxon:threads='2'><xsl:value-of select='$a(.)'/></xsl:for-each>" +
                 "<xsl:value-of select=\"map:keys(map{'k': 1})\" xmlns:map='http://www.w3.org/2005/xpath-functions/map'/></xsl:template>");
-            MemoryStream saved = new MemoryStream();
-            compiled.getPackageData().export(new ExpressionPresenter(Config, new StreamResult(saved), true));
-            Compilation loaded = new Compilation(Config, new CompilerInfo(Config));
-            Config.makePackageLoader().loadPackage(new StreamSource(new MemoryStream(saved.ToArray()), "file:///s.sef"), loaded.getPackageData());
+            Processor p = new Processor(true);
+            string dir = Directory.CreateTempSubdirectory().FullName, path = Path.Combine(dir, "s.sef");
+            using (FileStream fs = File.Create(path))
+            {
+                new XsltPackage(p, new Saxon.Hej.s9api.XsltPackage(p.JProcessor, compiled)).Save(fs);
+            }
             Assert.Equal("246k", Run(Link(compiled)));
-            Assert.Equal("246k", Run(Link(loaded)));
+            Assert.Equal("246k", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
+            Directory.Delete(dir, true);
         }
     }
 }
