@@ -1,12 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
-using System.Collections.Generic;
 using Saxon.Api;
-using Saxon.Eej.config;
-using Saxon.Eej.ee.optim;
-using Saxon.Hej.om;
-using Saxon.Hej.style;
 using Saxon.Hej.trans;
 using Saxon.Tests.Licence;
 using Xunit;
@@ -71,23 +66,10 @@ namespace Saxon.Tests.Streaming
         [Fact]
         public void UnstreamableFunctionIsReportedWithXTSE3430AndTheReason()
         {
-            EnterpriseConfiguration config = new EnterpriseConfiguration();
-            CompilerInfo info = new CompilerInfo(config);
-            Recorder r = new Recorder();
-            info.setErrorReporter(r);
-            Compilation c = new Compilation(config, info);
-            XSLFunction fn = c.compilePackage(StreamHarness.Source("<xsl:function name='f:f' streamability='absorbing' xmlns:f='urn:f'><xsl:param name='n' as='node()'/>"
-                + "<xsl:sequence select='count($n/following::*)'/></xsl:function>")).getFunction(new SymbolicName.F(new StructuredQName("f", NamespaceUri.of("urn:f"), "f"), 1));
-            new OptimizerEE(config).assessFunctionStreamability(fn, fn.getCompiledFunction());
-            Saxon.Hej.s9api.XmlProcessingError e = Assert.Single(r.errors);
+            XPathException e = Assert.Throws<XPathException>(() => Behind.CompilePackage("<xsl:function name='f:f' streamability='absorbing' xmlns:f='urn:f'>"
+                + "<xsl:param name='n' as='node()'/><xsl:sequence select='count($n/following::*)'/></xsl:function>", 30));
             Assert.Equal("XTSE3430", e.getErrorCodeQName().getLocalPart());
-            Assert.Contains("Cannot use the following axis", e.getMessage());
-        }
-
-        private class Recorder : Saxon.Hej.lib.ErrorReporter
-        {
-            public readonly List<Saxon.Hej.s9api.XmlProcessingError> errors = new List<Saxon.Hej.s9api.XmlProcessingError>();
-            public void report(Saxon.Hej.s9api.XmlProcessingError error) => errors.Add(error);
+            Assert.Contains("Cannot use the following axis", e.Message);
         }
 
         [Theory]

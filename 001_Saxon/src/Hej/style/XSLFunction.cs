@@ -176,7 +176,7 @@ namespace Saxon.Hej.style
             compiledFunction.setBody(body);
             compiledFunction.setStackFrameMap(frame);
             compiledFunction.setPackageData(getPackageData());
-            getConfiguration().obtainOptimizer(compilation.getCompilerInfo().getOptimizerOptions()).assessFunctionStreamability(this, compiledFunction);
+            compilation.obtainOptimizer().assessFunctionStreamability(this, compiledFunction);
             getPackageData().addComponent(compiledFunction.makeDeclaringComponent(getVisibility(), getPackageData()));
         }
     }
