@@ -20,10 +20,14 @@ namespace Saxon.Tests.Streaming
             try
             {
                 Processor p = new Processor(true);
-                Xslt30Transformer t = LicenceGateTest.Compile(p, "<xsl:mode streamable='yes'/><xsl:template match='item'><i/></xsl:template>").Load30();
-                LicenseException e = Assert.Throws<LicenseException>(() =>
-                    t.ApplyTemplates(new MemoryStream(Encoding.UTF8.GetBytes(Doc)), new Uri("file:///in.xml"), p.NewSerializer(new StringWriter())));
-                Assert.Contains("A license is needed to use streaming", e.Message);
+                XsltExecutable x = LicenceGateTest.Compile(p, "<xsl:mode streamable='yes'/><xsl:template match='item'><i/></xsl:template>");
+                XsltTransformer t = x.Load();
+                t.SetInputStream(new MemoryStream(Encoding.UTF8.GetBytes(Doc)), new Uri("file:///in.xml"));
+                foreach (Action run in new Action[] { () => x.Load30().ApplyTemplates(new MemoryStream(Encoding.UTF8.GetBytes(Doc)), new Uri("file:///in.xml"), p.NewSerializer(new StringWriter())),
+                    () => t.Run(p.NewSerializer(new StringWriter())) })
+                {
+                    Assert.Contains("A license is needed to use streaming", Assert.Throws<LicenseException>(run).Message);
+                }
                 string source = "<xsl:template name='main'><xsl:source-document href='" + WriteDoc(dir) + "' streamable='{0}'><r><xsl:value-of select='doc/item'/></r></xsl:source-document></xsl:template>";
                 Assert.EndsWith(">a b d</r>", Run(p, string.Format(source, "yes")));
                 Assert.Equal(Run(p, string.Format(source, "no")), Run(p, string.Format(source, "yes")));
@@ -52,15 +56,33 @@ namespace Saxon.Tests.Streaming
             return sw.ToString();
         }
 
+        [Fact]
+        public void TemplateRulesStreamAsUnstreamed()
+        {
+            var (s, u) = StreamHarness.RunTemplates("<xsl:mode streamable='yes' on-no-match='shallow-skip'/><xsl:template match='item'><i n='{@n}'/></xsl:template>", Doc);
+            Assert.Equal(u, s);
+        }
+
+        [Fact]
+        public void UnstreamableFunctionIsReportedWithXTSE3430AndTheReason()
+        {
+            XPathException e = Assert.Throws<XPathException>(() => Behind.CompilePackage("<xsl:function name='f:f' streamability='absorbing' xmlns:f='urn:f'>"
+                + "<xsl:param name='n' as='node()'/><xsl:sequence select='count($n/following::*)'/></xsl:function>", 30));
+            Assert.Equal("XTSE3430", e.getErrorCodeQName().getLocalPart());
+            Assert.Contains("Cannot use the following axis", e.Message);
+        }
+
         [Theory]
         [InlineData("<xsl:for-each select='doc/item'><i n='{@n}'><xsl:value-of select='.'/></i></xsl:for-each>")]
         [InlineData("<xsl:for-each select='doc/*'><xsl:sequence select='copy-of(.)'/></xsl:for-each>")]
         [InlineData("<xsl:fork><xsl:sequence><c><xsl:value-of select='count(doc/item)'/></c></xsl:sequence><xsl:sequence><s><xsl:value-of select='sum(doc/item/@n)'/></s></xsl:sequence></xsl:fork>")]
         [InlineData("<xsl:for-each-group select='doc/*' group-adjacent='local-name()'><g k='{current-grouping-key()}' n='{count(current-group())}'/></xsl:for-each-group>")]
+        [InlineData("<xsl:apply-templates select='doc/item'/>")]
         [InlineData("<xsl:for-each select='doc/item'><i c='{accumulator-before(\"c\")}'/></xsl:for-each><n><xsl:value-of select='accumulator-after(\"c\")'/></n>")]
         public void StreamedBodyGivesTheUnstreamedResult(string body)
         {
             var (s, u) = StreamHarness.Run("<xsl:accumulator name='c' initial-value='0' streamable='yes'><xsl:accumulator-rule match='item' select='$value + 1'/></xsl:accumulator>"
+                + "<xsl:mode streamable='yes'/><xsl:template match='item'><t n='{@n}'/></xsl:template>"
                 + "<xsl:template name='main'><xsl:source-document href='x.xml' streamable='yes' use-accumulators='c'><r>" + body + "</r></xsl:source-document></xsl:template>", Doc);
             Assert.Equal(u, s);
         }
