@@ -34,11 +34,16 @@ namespace Saxon.Tests.Licence
             }
         }
 
-        internal static Compilation CompilePackage(string body, int version = 40)
+        internal static Compilation NewCompilation(int version = 40)
         {
             CompilerInfo info = new CompilerInfo(Config);
             info.setXsltVersion(version);
-            Compilation c = new CompilationEE(Config, info);
+            return new CompilationEE(Config, info);
+        }
+
+        internal static Compilation CompilePackage(string body, int version = 40)
+        {
+            Compilation c = NewCompilation(version);
             c.compilePackage(new StreamSource(new StringReader("<xsl:stylesheet version='" + version / 10 + ".0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' " +
                 "xmlns:saxon='http://saxon.sf.net/' xmlns:array='http://www.w3.org/2005/xpath-functions/array' exclude-result-prefixes='#all'>" + body + "</xsl:stylesheet>"), "file:///s.xsl"));
             return c;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Saxon.Api;
 using Saxon.Eej.config;
-using Saxon.Eej.ee.config;
 using Saxon.Eej.ee.extfn;
 using Saxon.Eej.ee.optim;
 using Saxon.Eej.ee.update;
@@ -33,7 +32,7 @@ namespace Saxon.Tests.Query
     /// </summary>
     public class LicensedQueryTest
     {
-        private static readonly EnterpriseConfiguration Config = new EnterpriseConfiguration();
+        private static readonly EnterpriseConfiguration Config = Behind.Config;
 
         private const string Head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:saxon='http://saxon.sf.net/' extension-element-prefixes='saxon'>";
 
@@ -82,14 +81,6 @@ namespace Saxon.Tests.Query
             return string.Join(" ", exp.evaluate(exp.createDynamicContext(null)).Select(i => i.getStringValue()));
         }
 
-        /// <summary>A compilation whose style node factory is the one EnterpriseConfiguration.makeStyleNodeFactory makes once licensed.</summary>
-        private class CompilationEE : Compilation
-        {
-            internal CompilationEE() : base(Config, new CompilerInfo(Config)) { }
-
-            public override StyleNodeFactory makeStyleNodeFactory() => new StyleNodeFactoryEE(getConfiguration(), this);
-        }
-
         [Fact]
         public void WithoutLicenceImportQueryAndQueryFunctionsAreRefused()
         {
@@ -116,8 +107,7 @@ namespace Saxon.Tests.Query
         /// </summary>
         private static Item RunBehind<T>(string body, string refused, NodeInfo doc, out Compilation c) where T : StyleElement
         {
-            CompilationEE ce = new CompilationEE();
-            c = ce;
+            Compilation ce = c = Behind.NewCompilation(30);
             Assert.Contains("A license is needed to use " + refused, Assert.Throws<LicenseException>(() =>
                 ce.compilePackage(new StreamSource(new StringReader(Head + body + "</xsl:stylesheet>"), "file:///s.xsl"))).Message);
             IEnumerable<NodeInfo> Descendants(NodeInfo n) => n.children().SelectMany(k => Descendants(k).Prepend(k));
