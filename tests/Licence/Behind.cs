@@ -34,9 +34,10 @@ namespace Saxon.Tests.Licence
             }
         }
 
-        internal static Compilation CompilePackage(string body, int version = 40)
+        internal static Compilation CompilePackage(string body, int version = 40, OptimizerOptions options = null)
         {
             CompilerInfo info = new CompilerInfo(Config);
+            info.setOptimizerOptions(options ?? info.getOptimizerOptions());
             info.setXsltVersion(version);
             Compilation c = new CompilationEE(Config, info);
             c.compilePackage(new StreamSource(new StringReader("<xsl:stylesheet version='" + version / 10 + ".0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' " +
@@ -51,7 +52,7 @@ namespace Saxon.Tests.Licence
             return pss;
         }
 
-        internal static PreparedStylesheet Compile(string body, int version = 40) => Link(CompilePackage(body, version));
+        internal static PreparedStylesheet Compile(string body, int version = 40, OptimizerOptions options = null) => Link(CompilePackage(body, version, options));
 
         /// <summary>Call the template named main and serialize its result without an XML declaration.</summary>
         internal static string Run(PreparedStylesheet pss)

@@ -132,47 +132,19 @@ namespace Saxon.Tests.Licence
         }
 
         /// <summary>Asks OptimizerEE to turn the first path it can into a key lookup.</summary>
-        private class IndexingEvaluator : XPathEvaluator
-        {
-            public IndexingEvaluator() : base(Config) { }
-
-            internal Expression key;
-
-            protected internal override Expression postProcess(Expression exp, ExpressionVisitor visitor, ContextItemStaticInfo cit)
-            {
-                index(exp, new OptimizerEE(Config), visitor);
-                return exp;
-            }
-
-            private bool index(Expression e, OptimizerEE opt, ExpressionVisitor visitor)
-            {
-                foreach (Operand op in e.operands())
-                {
-                    if (op.getChildExpression() is SlashExpression path && (key = opt.convertPathExpressionToKey(path, visitor)) != null)
-                    {
-                        op.setChildExpression(key);
-                        return true;
-                    }
-                    if (index(op.getChildExpression(), opt, visitor))
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
-        }
-
         [Fact]
         public void IndexedFilterGivesTheUnoptimisedResult()
         {
-            NodeInfo doc = Saxon.Tests.Sxpath.XPathEvaluatorTest.Doc("<d><item id='a' v='1'/><g><item id='b' v='2'/><item id='a' v='3'/></g><item v='4'/></d>");
-            string query = "(for $x in ('b', 'a', 'z', 'b') return //item[@id = $x]) ! string(@v)";
-            string Eval(XPathExpression e) => string.Join(" ", e.evaluate(e.createDynamicContext(doc)).Select(i => i.getStringValue()));
-            IndexingEvaluator evaluator = new IndexingEvaluator();
-            XPathExpression indexed = evaluator.createExpression(query);
-            Assert.StartsWith("fn:key(", evaluator.key.ToString());
-            Assert.Equal("2 1 3 2", Eval(new XPathEvaluator(Config).createExpression(query)));
-            Assert.Equal("2 1 3 2", Eval(indexed));
+            string body = "<xsl:template name='main'><xsl:variable name='d' as='document-node()'><xsl:document><d><item id='a' v='1'/><g><item id='b' v='2'/><item id='a' v='3'/></g><item v='4'/></d></xsl:document></xsl:variable>" +
+                "<xsl:variable name='all' select='$d//item'/><xsl:for-each select=\"'b', 'a', 'z', 'b'\"><xsl:variable name='x' select='.'/>" +
+                "<i><xsl:value-of select='$d//item[@id = $x]/@v, $all[@id = $x]/@v'/></i></xsl:for-each></xsl:template>";
+            PreparedStylesheet pss = Compile(body);
+            System.Collections.Generic.List<Expression> tree = new System.Collections.Generic.List<Expression>();
+            ExpressionTool.processExpressionTree(pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")).getBody(), null, (e, _) => { tree.Add(e); return false; });
+            Assert.Contains(tree, e => e.ToString().StartsWith("fn:key("));
+            Assert.Contains(tree, e => e is IndexedFilterExpression);
+            Assert.Equal("<i>2 2</i><i>1 3 1 3</i><i/><i>2 2</i>", Run(pss));
+            Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
         }
 
         [Fact]

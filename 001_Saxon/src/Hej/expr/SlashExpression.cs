@@ -121,10 +121,17 @@ namespace Saxon.Hej.expr
             return this;
         }
 
-        /// <summary>After optimizing the operands, a single-node start with an axis step becomes a SimpleStepExpression.</summary>
+        /// <summary>
+        /// After optimizing the operands, a path ending in a filter may become a key lookup (unless indexing is
+        /// disabled), and a single-node start with an axis step becomes a SimpleStepExpression.
+        /// </summary>
         public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
             optimizeChildren(visitor, contextInfo);
+            if (!doNotIndex && getLastStep() is FilterExpression && visitor.obtainOptimizer().convertPathExpressionToKey(this, visitor) is Expression key)
+            {
+                return key;
+            }
             if (!(this is SimpleStepExpression) && getActionExpression() is AxisExpression
                 && !Cardinality.allowsMany(getSelectExpression().getCardinality()))
             {

@@ -29,7 +29,8 @@ namespace Saxon.Hej.expr
 
         public OperatorSymbol getSingletonOperator() => @operator;
 
-        public AtomicComparer getAtomicComparer() => comparer;
+        /// <summary>The comparer set, else the one evaluation uses without it (codepoint collation, timezone supplied by provideContext).</summary>
+        public AtomicComparer getAtomicComparer() => comparer ?? new GenericAtomicComparer(null, LANGUAGE_VERSION, null);
 
         public void setAtomicComparer(AtomicComparer comparer)
         {

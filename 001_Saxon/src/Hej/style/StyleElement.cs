@@ -423,7 +423,12 @@ namespace Saxon.Hej.style
 
         public RetainedStaticContext makeRetainedStaticContext() => retainedStaticContext ??= new RetainedStaticContext(getStaticContext());
 
-        public ExpressionVisitor makeExpressionVisitor() => ExpressionVisitor.make(getStaticContext());
+        public ExpressionVisitor makeExpressionVisitor()
+        {
+            ExpressionVisitor visitor = ExpressionVisitor.make(getStaticContext());
+            visitor.setOptimizer(compilation?.obtainOptimizer());
+            return visitor;
+        }
 
         /// <summary>Parse an XPath expression written in an attribute (or text) of this element.</summary>
         public Expression makeExpression(string expression, AttributeInfo att)
@@ -542,6 +547,20 @@ namespace Saxon.Hej.style
             {
                 compileErrorInAttribute(e, name);
                 return exp;
+            }
+        }
+
+        /// <summary>Optimize the type-checked body of a template or function with the compilation's optimizer, reporting any static error it shows.</summary>
+        public Expression optimizeBody(Expression body)
+        {
+            try
+            {
+                return ExpressionTool.optimizeComponentBody(body, compilation, makeExpressionVisitor(), getConfiguration().getDefaultContextItemStaticInfo(), false);
+            }
+            catch (XPathException e)
+            {
+                compileError(e);
+                return body;
             }
         }
 

@@ -163,7 +163,7 @@ namespace Saxon.Hej.style
             body.setRetainedStaticContext(body.getLocalRetainedStaticContext() ?? makeRetainedStaticContext());
             string name = functionName.getDisplayName();
             body = staticTypeCheck(body, resultType, () => new RoleDiagnostic(RoleDiagnostic.FUNCTION_RESULT, name, 0, "XTTE0780"));
-            body = typeCheck("body", body);
+            body = optimizeBody(typeCheck("body", body));
             int arity = compiledFunction.getArity();
             SlotManager frame = new SlotManager(arity);
             allocateSlots(body, arity, frame);

@@ -235,7 +235,7 @@ namespace Saxon.Hej.style
                 string name = getDiagnosticId();
                 body = staticTypeCheck(body, requiredType, () => new RoleDiagnostic(RoleDiagnostic.TEMPLATE_RESULT, name, 0, "XTTE0505"));
             }
-            body = typeCheck("body", markTailCalls(body));
+            body = optimizeBody(typeCheck("body", markTailCalls(body)));
             SlotManager frame = new SlotManager();
             allocateSlots(body, 0, frame);
             if (compiledNamedTemplate != null && getPrincipalStylesheetModule().getNamedTemplate(templateName)?.getSourceElement() == this)

@@ -12,6 +12,7 @@ namespace Saxon.Hej.expr.parser
         private bool inliningFunctions;
         private bool suppressWarnings;
         private type.Schema schemaForTypeChecking;
+        private Optimizer optimizer;
 
         public ExpressionVisitor(Configuration config)
         {
@@ -27,6 +28,11 @@ namespace Saxon.Hej.expr.parser
         }
 
         public Configuration getConfiguration() => config;
+
+        /// <summary>The optimizer asked for rewrites: the one set (a stylesheet compilation's), else the configuration's.</summary>
+        public Optimizer obtainOptimizer() => optimizer ??= config.obtainOptimizer();
+
+        public void setOptimizer(Optimizer optimizer) => this.optimizer = optimizer;
 
         public StaticContext getStaticContext() => staticContext;
 
