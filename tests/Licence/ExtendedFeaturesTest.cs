@@ -132,18 +132,44 @@ namespace Saxon.Tests.Licence
         }
 
         /// <summary>Asks OptimizerEE to turn the first path it can into a key lookup.</summary>
+        /// <summary>The expressions of the compiled template named main.</summary>
+        private static System.Collections.Generic.List<Expression> MainTree(PreparedStylesheet pss)
+        {
+            System.Collections.Generic.List<Expression> tree = new System.Collections.Generic.List<Expression>();
+            ExpressionTool.processExpressionTree(pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")).getBody(), null, (e, _) => { tree.Add(e); return false; });
+            return tree;
+        }
+
         [Fact]
         public void IndexedFilterGivesTheUnoptimisedResult()
         {
-            string body = "<xsl:template name='main'><xsl:variable name='d' as='document-node()'><xsl:document><d><item id='a' v='1'/><g><item id='b' v='2'/><item id='a' v='3'/></g><item v='4'/></d></xsl:document></xsl:variable>" +
+            string doc = "<xsl:document><d><item id='a' v='1'/><g><item id='b' v='2'/><item id='a' v='3'/></g><item v='4'/></d></xsl:document>";
+            string body = "<xsl:variable name='gd' as='document-node()'>" + doc + "</xsl:variable><xsl:variable name='g' select='$gd//item'/>" +
+                "<xsl:template name='main'><xsl:variable name='d' as='document-node()'>" + doc + "</xsl:variable>" +
                 "<xsl:variable name='all' select='$d//item'/><xsl:for-each select=\"'b', 'a', 'z', 'b'\"><xsl:variable name='x' select='.'/>" +
-                "<i><xsl:value-of select='$d//item[@id = $x]/@v, $all[@id = $x]/@v'/></i></xsl:for-each></xsl:template>";
+                "<i><xsl:value-of select='$d//item[@id = $x]/@v, $all[@id = $x]/@v, $g[@id = $x]/@v'/></i></xsl:for-each></xsl:template>";
             PreparedStylesheet pss = Compile(body);
-            System.Collections.Generic.List<Expression> tree = new System.Collections.Generic.List<Expression>();
-            ExpressionTool.processExpressionTree(pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")).getBody(), null, (e, _) => { tree.Add(e); return false; });
-            Assert.Contains(tree, e => e.ToString().StartsWith("fn:key("));
-            Assert.Contains(tree, e => e is IndexedFilterExpression);
-            Assert.Equal("<i>2 2</i><i>1 3 1 3</i><i/><i>2 2</i>", Run(pss));
+            Assert.Contains(MainTree(pss), e => e.ToString().StartsWith("fn:key("));
+            Assert.Equal(2, MainTree(pss).Count(e => e is IndexedFilterExpression));
+            Assert.Equal("<i>2 2 2</i><i>1 3 1 3 1 3</i><i/><i>2 2 2</i>", Run(pss));
+            Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
+        }
+
+        [Fact]
+        public void OptimizerRewritesGiveTheUnoptimisedResult()
+        {
+            string body = "<xsl:function name='f:sq' xmlns:f='f'><xsl:param name='n'/><xsl:sequence select='$n * $n'/></xsl:function><xsl:template name='main'>" +
+                "<xsl:variable name='d' as='document-node()'><xsl:document><d><item id='a'/><g><item id='b'/><item id='c'/></g><item id='e'/><item id='q'/></d></xsl:document></xsl:variable>" +
+                "<xsl:for-each select='$d//item'><xsl:variable name='x' as='xs:string' select='string(@id)' xmlns:xs='http://www.w3.org/2001/XMLSchema'/><i><xsl:number select='.' level='any'/>" +
+                "<xsl:choose><xsl:when test=\"$x eq 'a'\">A</xsl:when><xsl:when test=\"$x eq 'b'\">B</xsl:when><xsl:when test=\"$x eq 'c'\">C</xsl:when><xsl:when test=\"$x eq 'e'\">E</xsl:when><xsl:otherwise>O</xsl:otherwise></xsl:choose>" +
+                "<xsl:value-of xmlns:f='f' select=\"f:sq(position()), $x eq 'p' or $x eq 'q' or $x eq 'b', count(../item) eq 2, string-length($x) eq 0\"/></i></xsl:for-each></xsl:template>";
+            PreparedStylesheet pss = Compile(body);
+            System.Collections.Generic.List<Expression> tree = MainTree(pss);
+            Assert.Contains(tree, e => e is SwitchExpression);
+            Assert.Contains(tree, e => e is GeneralEqualityEE);
+            Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
+            Assert.DoesNotContain(tree, e => e is UserFunctionCall);
+            Assert.Equal("<i>1A1 false false false</i><i>2B4 true true false</i><i>3C9 false true false</i><i>4E16 false false false</i><i>5O25 true false false</i>", Run(pss));
             Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
         }
 

@@ -59,7 +59,7 @@ namespace Saxon.Hej.expr
             {
                 return Literal.makeEmptySequence();
             }
-            return this;
+            return contextType is XNodeType ? visitor.obtainOptimizer().checkAxisExprAgainstSchema(this, visitor, contextInfo, true) : this;
         }
 
         private XPathException staticError(string message, string code)

@@ -110,6 +110,13 @@ namespace Saxon.Hej.expr
             return this;
         }
 
+        /// <summary>After optimizing the operands, the optimizer may rewrite the comparison (as a lookup of a constant sequence...).</summary>
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return visitor.obtainOptimizer().optimizeGeneralComparison(visitor, this, this is GeneralComparison10, contextInfo);
+        }
+
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;

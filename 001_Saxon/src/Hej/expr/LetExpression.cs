@@ -50,7 +50,8 @@ namespace Saxon.Hej.expr
             {
                 return new LazyValue(getSequence(), context);
             }
-            return ExpressionTool.eagerEvaluate(getSequence(), context);
+            return isIndexedVariable() ? context.getConfiguration().obtainOptimizer().makeIndexedValue(getSequence().iterate(context))
+                : ExpressionTool.eagerEvaluate(getSequence(), context);
         }
 
         private void bind(XPathContext context)

@@ -11,6 +11,13 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "or";
 
+        /// <summary>After optimizing the operands, the optimizer may merge equality tests on a common operand into one general comparison.</summary>
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return visitor.obtainOptimizer().tryGeneralComparison(visitor, contextInfo, this) ?? this;
+        }
+
         public override bool effectiveBooleanValue(XPathContext context)
         {
             return getLhsExpression().effectiveBooleanValue(context) || getRhsExpression().effectiveBooleanValue(context);

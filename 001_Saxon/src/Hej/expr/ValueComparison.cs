@@ -49,6 +49,13 @@ namespace Saxon.Hej.expr
             resultWhenEmpty = value;
         }
 
+        /// <summary>After optimizing the operands, the optimizer may rewrite the comparison (constant operands, count(), string-length()...).</summary>
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return visitor.obtainOptimizer().optimizeValueComparison(this, visitor, contextInfo);
+        }
+
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
 
         protected internal override int computeCardinality()

@@ -128,6 +128,13 @@ namespace Saxon.Hej.expr.instruct
             return null;
         }
 
+        /// <summary>After optimizing the operands, the optimizer may turn tests of one operand against constants into a switch.</summary>
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return visitor.obtainOptimizer().trySwitch(this, visitor) ?? this;
+        }
+
         public override Item evaluateItem(XPathContext context) => choose(context)?.evaluateItem(context);
 
         public override SequenceIterator iterate(XPathContext context)

@@ -127,7 +127,8 @@ namespace Saxon.Hej.expr.instruct
                 {
                     c2.setCurrentIterator(new ManualIterator(gci));
                 }
-                GroundedValue value = body == null ? EmptySequence.getInstance() : ExpressionTool.eagerEvaluate(body, c2);
+                GroundedValue value = body == null ? EmptySequence.getInstance()
+                    : indexed ? context.getConfiguration().obtainOptimizer().makeIndexedValue(body.iterate(c2)) : ExpressionTool.eagerEvaluate(body, c2);
                 if (requiredType != null && !requiredType.matches(value, context.getConfiguration().getTypeHierarchy()))
                 {
                     throw new XPathException("The value of variable $" + variableQName.getDisplayName()

@@ -64,6 +64,13 @@ namespace Saxon.Hej.expr.instruct
 
         public override int getIntrinsicDependencies() => selectOp == null ? StaticProperty.DEPENDS_ON_CONTEXT_ITEM : 0;
 
+        /// <summary>After optimizing the operands, the optimizer may replace the numbering by a faster equivalent.</summary>
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return visitor.obtainOptimizer().optimizeNumberInstruction(this, contextInfo) ?? this;
+        }
+
         public override SequenceIterator iterate(XPathContext context)
         {
             Item item = selectOp == null ? context.getContextItem() : getSelect().evaluateItem(context);

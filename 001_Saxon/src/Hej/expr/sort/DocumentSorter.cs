@@ -16,6 +16,13 @@ namespace Saxon.Hej.expr.sort
 
         protected internal override int computeSpecialProperties() => getBaseExpression().getSpecialProperties() | StaticProperty.ORDERED_NODESET;
 
+        /// <summary>After optimizing the operand, a sort of a path may be dropped or made conditional by the optimizer.</summary>
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return getBaseExpression() is SlashExpression path ? visitor.obtainOptimizer().makeConditionalDocumentSorter(this, path) : this;
+        }
+
         public override SequenceIterator iterate(XPathContext context) =>
             new DocumentOrderIterator(getBaseExpression().iterate(context), GlobalOrderComparer.getInstance());
 
