@@ -68,7 +68,7 @@ namespace Saxon.Tests.Licence
                 "<xsl:template name='main'><xsl:sequence select='$n lt 3'/><xsl:sequence select='$n + 1'/><xsl:value-of select='$n'/></xsl:template>", 30);
             NamedTemplate main = pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main"));
             Expression[] c = main.getBody().operands().Select(op => op.getChildExpression()).ToArray();
-            GlobalVariable n = (GlobalVariable)((VariableReference)((ValueComparison)c[0]).getLhsExpression()).getBinding();
+            GlobalVariable n = (GlobalVariable)((VariableReference)((Atomizer)((ValueComparison)c[0]).getLhsExpression()).getBaseExpression()).getBinding();
             Expression Copy(Expression e) => e.copy(new RebindingMap());
             Expression Increment()
             {
@@ -147,11 +147,11 @@ namespace Saxon.Tests.Licence
             string body = "<xsl:variable name='gd' as='document-node()'>" + doc + "</xsl:variable><xsl:variable name='g' select='$gd//item'/>" +
                 "<xsl:template name='main'><xsl:variable name='d' as='document-node()'>" + doc + "</xsl:variable>" +
                 "<xsl:variable name='all' select='$d//item'/><xsl:for-each select=\"'b', 'a', 'z', 'b'\"><xsl:variable name='x' select='.'/>" +
-                "<i><xsl:value-of select='$d//item[@id = $x]/@v, $all[@id = $x]/@v, $g[@id = $x]/@v'/></i></xsl:for-each></xsl:template>";
+                "<i><xsl:value-of select='$d//item[@id = $x]/@v, $all[@id = $x]/@v, $g[@id = $x]/@v, $d//item[@v = 3]/@id'/></i></xsl:for-each></xsl:template>";
             PreparedStylesheet pss = Compile(body);
             Assert.Contains(MainTree(pss), e => e.ToString().StartsWith("fn:key("));
             Assert.Equal(2, MainTree(pss).Count(e => e is IndexedFilterExpression));
-            Assert.Equal("<i>2 2 2</i><i>1 3 1 3 1 3</i><i/><i>2 2 2</i>", Run(pss));
+            Assert.Equal("<i>2 2 2 a</i><i>1 3 1 3 1 3 a</i><i>a</i><i>2 2 2 a</i>", Run(pss));
             Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
         }
 
@@ -162,14 +162,14 @@ namespace Saxon.Tests.Licence
                 "<xsl:variable name='d' as='document-node()'><xsl:document><d><item id='a'/><g><item id='b'/><item id='c'/></g><item id='e'/><item id='q'/></d></xsl:document></xsl:variable>" +
                 "<xsl:for-each select='$d//item'><xsl:variable name='x' as='xs:string' select='string(@id)' xmlns:xs='http://www.w3.org/2001/XMLSchema'/><i><xsl:number select='.' level='any'/>" +
                 "<xsl:choose><xsl:when test=\"$x eq 'a'\">A</xsl:when><xsl:when test=\"$x eq 'b'\">B</xsl:when><xsl:when test=\"$x eq 'c'\">C</xsl:when><xsl:when test=\"$x eq 'e'\">E</xsl:when><xsl:otherwise>O</xsl:otherwise></xsl:choose>" +
-                "<xsl:value-of xmlns:f='f' select=\"f:sq(position()), $x eq 'p' or $x eq 'q' or $x eq 'b', count(../item) eq 2, string-length($x) eq 0\"/></i></xsl:for-each></xsl:template>";
+                "<xsl:value-of xmlns:f='f' select=\"f:sq(position()), $x eq 'p' or $x eq 'q' or $x eq 'b', count(../item) eq 2, string-length($x) eq 0, $d//item[@id ne 'a'][1]/@id\"/></i></xsl:for-each></xsl:template>";
             PreparedStylesheet pss = Compile(body);
             System.Collections.Generic.List<Expression> tree = MainTree(pss);
             Assert.Contains(tree, e => e is SwitchExpression);
             Assert.Contains(tree, e => e is GeneralEqualityEE);
             Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
             Assert.DoesNotContain(tree, e => e is UserFunctionCall);
-            Assert.Equal("<i>1A1 false false false</i><i>2B4 true true false</i><i>3C9 false true false</i><i>4E16 false false false</i><i>5O25 true false false</i>", Run(pss));
+            Assert.Equal("<i>1A1 false false false b e</i><i>2B4 true true false b e</i><i>3C9 false true false b e</i><i>4E16 false false false b e</i><i>5O25 true false false b e</i>", Run(pss));
             Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
         }
 

@@ -64,14 +64,14 @@ namespace Saxon.Hej.expr
         public bool isPositional(TypeHierarchy th) => isFilterIsPositional();
 
         /// <summary>
-        /// After optimizing the operands, the optimizer may reorder the predicates and (unless indexing is
-        /// disabled) replace a filter on an indexable comparison by a key or index lookup.
+        /// After optimizing the operands, the optimizer may reorder the predicates of a non-positional filter and
+        /// (unless indexing is disabled) replace a filter on an indexable comparison by a key or index lookup.
         /// </summary>
         public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
             optimizeChildren(visitor, contextInfo);
             Optimizer opt = visitor.obtainOptimizer();
-            FilterExpression f = opt.reorderPredicates(this, visitor, contextInfo);
+            FilterExpression f = isFilterIsPositional() ? this : opt.reorderPredicates(this, visitor, contextInfo);
             f.setParentExpression(getParentExpression());
             int indexable = doNotIndex ? 0 : opt.isIndexableFilter(f.getFilter());
             return indexable == 0 ? f : opt.tryIndexedFilter(f, visitor, indexable > 0, contextInfo.getItemType().getPrimitiveType() == Type.DOCUMENT);

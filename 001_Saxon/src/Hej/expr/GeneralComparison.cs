@@ -219,7 +219,7 @@ namespace Saxon.Hej.expr
             return ValueComparison.compare(a0, op, a1, comparer, checkTypes);
         }
 
-        private static AtomicValue convertUntyped(AtomicValue untyped, AtomicValue other, ConversionRules rules)
+        internal static AtomicValue convertUntyped(AtomicValue untyped, AtomicValue other, ConversionRules rules)
         {
             if (other is NumericValue)
             {

@@ -49,6 +49,17 @@ namespace Saxon.Hej.expr
             resultWhenEmpty = value;
         }
 
+        /// <summary>Type-checks the operands and makes their atomization explicit.</summary>
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            typeCheckChildren(visitor, contextInfo);
+            foreach (Operand o in operands())
+            {
+                o.setChildExpression(Atomizer.makeAtomizer(o.getChildExpression(), null));
+            }
+            return this;
+        }
+
         /// <summary>After optimizing the operands, the optimizer may rewrite the comparison (constant operands, count(), string-length()...).</summary>
         public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {

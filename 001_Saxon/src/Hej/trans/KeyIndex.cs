@@ -18,6 +18,11 @@ namespace Saxon.Hej.trans
         private readonly StringCollator collation;
         private readonly int implicitTimezone;
         private readonly bool composite;
+        /// <summary>For a key made from a general comparison: the untyped key values, which compare as the type of a value sought (null otherwise).</summary>
+        private readonly List<(AtomicValue value, NodeInfo node)> untypedEntries;
+        private readonly type.BuiltInAtomicType indexedType;
+        private readonly Dictionary<type.BuiltInAtomicType, IDictionary<AtomicMatchKey, object>> converted = new Dictionary<type.BuiltInAtomicType, IDictionary<AtomicMatchKey, object>>();
+        private readonly type.ConversionRules rules;
 
         public KeyIndex(KeyDefinitionSet keySet, TreeInfo tree, XPathContext context)
         {
@@ -25,6 +30,9 @@ namespace Saxon.Hej.trans
             collation = first.getCollation() ?? CodepointCollator.getInstance();
             implicitTimezone = context.getImplicitTimezone();
             composite = keySet.isComposite();
+            untypedEntries = first.isConvertUntypedToOther() ? new List<(AtomicValue, NodeInfo)>() : null;
+            indexedType = first.getIndexedItemType();
+            rules = context.getConfiguration().getConversionRules();
             index = keySet.isRangeKey()
                 ? new SortedDictionary<AtomicMatchKey, object>(Comparer<AtomicMatchKey>.Create((a, b) =>
                     CodepointCollator.getInstance().compareStrings(a.asAtomic().getUnicodeStringValue(), b.asAtomic().getUnicodeStringValue())))
@@ -72,18 +80,22 @@ namespace Saxon.Hej.trans
             }
             if (composite)
             {
-                add(new CompositeKey(values.ConvertAll(getMatchKey)), node);
+                add(index, new CompositeKey(values.ConvertAll(getMatchKey)), node);
             }
             else
             {
                 foreach (AtomicValue v in values)
                 {
-                    add(getMatchKey(v), node);
+                    add(index, getMatchKey(v), node);
+                    if (v.isUntypedAtomic())
+                    {
+                        untypedEntries?.Add((v, node));
+                    }
                 }
             }
         }
 
-        private void add(AtomicMatchKey key, NodeInfo node)
+        private static void add(IDictionary<AtomicMatchKey, object> index, AtomicMatchKey key, NodeInfo node)
         {
             if (!index.TryGetValue(key, out object list))
             {
@@ -109,14 +121,72 @@ namespace Saxon.Hej.trans
                 return index.TryGetValue(new CompositeKey(new List<AtomicValue>(soughtValues).ConvertAll(getMatchKey)), out object l) ? (List<NodeInfo>)l : new List<NodeInfo>();
             }
             List<NodeInfo> result = new List<NodeInfo>();
+            int lists = 0;
             foreach (AtomicValue v in soughtValues)
             {
-                if (index.TryGetValue(getMatchKey(v), out object list))
+                foreach (object list in find(v))
                 {
                     result.AddRange((List<NodeInfo>)list);
+                    lists++;
                 }
             }
+            if (lists > 1)
+            {
+                result = new List<NodeInfo>(new HashSet<NodeInfo>(result));
+                result.Sort((a, b) => a.compareOrder(b));
+            }
             return result;
+        }
+
+        /// <summary>
+        /// The node lists for one value sought. Where untyped key values convert to the other type, a typed value
+        /// also finds the untyped values that convert to it, and an untyped value the typed keys it converts to.
+        /// </summary>
+        private IEnumerable<object> find(AtomicValue v)
+        {
+            if (index.TryGetValue(getMatchKey(v), out object list))
+            {
+                yield return list;
+            }
+            if (untypedEntries == null || v is StringValue && !v.isUntypedAtomic())
+            {
+                yield break;
+            }
+            AtomicValue c = null;
+            IDictionary<AtomicMatchKey, object> map = index;
+            if (!v.isUntypedAtomic())
+            {
+                if (!converted.TryGetValue(v.getPrimitiveType(), out map))
+                {
+                    converted[v.getPrimitiveType()] = map = new Dictionary<AtomicMatchKey, object>();
+                    foreach ((AtomicValue u, NodeInfo node) in untypedEntries)
+                    {
+                        try
+                        {
+                            add(map, getMatchKey(GeneralComparison.convertUntyped(u, v, rules)), node);
+                        }
+                        catch (XPathException)
+                        {
+                            // a value that cannot be converted matches nothing
+                        }
+                    }
+                }
+                c = v;
+            }
+            else if (indexedType != null && !type.BuiltInAtomicType.isStringLike(indexedType) && !indexedType.Equals(type.BuiltInAtomicType.ANY_ATOMIC))
+            {
+                try
+                {
+                    c = type.Converter.convert(v, type.NumericType.isNumericType(indexedType) ? type.BuiltInAtomicType.DOUBLE : indexedType, rules);
+                }
+                catch (XPathException)
+                {
+                }
+            }
+            if (c != null && map.TryGetValue(getMatchKey(c), out list))
+            {
+                yield return list;
+            }
         }
 
         /// <summary>The key of a composite key value: a CompositeAtomicKey that is also a match key.</summary>

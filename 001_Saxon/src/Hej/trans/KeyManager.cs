@@ -95,13 +95,7 @@ namespace Saxon.Hej.trans
         /// <summary>The nodes of the tree that have one of the values sought (or, for a composite key, all of them), in document order without duplicates.</summary>
         public SequenceIterator selectByKey(KeyDefinitionSet keySet, TreeInfo tree, IList<AtomicValue> soughtValues, XPathContext context)
         {
-            List<NodeInfo> nodes = obtainIndex(keySet, tree, context).get(soughtValues);
-            if (!keySet.isComposite() && soughtValues.Count > 1)
-            {
-                nodes = new List<NodeInfo>(new HashSet<NodeInfo>(nodes));
-                nodes.Sort((a, b) => a.compareOrder(b));
-            }
-            return new ListIterator.Of<NodeInfo>(nodes);
+            return new ListIterator.Of<NodeInfo>(obtainIndex(keySet, tree, context).get(soughtValues));
         }
     }
 }
