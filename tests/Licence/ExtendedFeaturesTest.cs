@@ -161,7 +161,7 @@ namespace Saxon.Tests.Licence
             string body = "<xsl:function name='f:sq' xmlns:f='f'><xsl:param name='n'/><xsl:sequence select='$n * $n'/></xsl:function><xsl:template name='main'>" +
                 "<xsl:variable name='d' as='document-node()'><xsl:document><d><item id='a'/><g><item id='b'/><item id='c'/></g><item id='e'/><item id='q'/></d></xsl:document></xsl:variable>" +
                 "<xsl:for-each select='$d//item'><xsl:variable name='x' as='xs:string' select='string(@id)' xmlns:xs='http://www.w3.org/2001/XMLSchema'/><i><xsl:number select='.' level='any'/>" +
-                "<xsl:choose><xsl:when test=\"$x eq 'a'\">A</xsl:when><xsl:when test=\"$x eq 'b'\">B</xsl:when><xsl:when test=\"$x eq 'c'\">C</xsl:when><xsl:when test=\"$x eq 'e'\">E</xsl:when><xsl:otherwise>O</xsl:otherwise></xsl:choose>" +
+                "<xsl:choose><xsl:when test=\"@id eq 'a'\">A</xsl:when><xsl:when test=\"@id eq 'b'\">B</xsl:when><xsl:when test=\"@id eq 'c'\">C</xsl:when><xsl:when test=\"@id eq 'e'\">E</xsl:when><xsl:otherwise>O</xsl:otherwise></xsl:choose>" +
                 "<xsl:value-of xmlns:f='f' select=\"f:sq(position()), $x eq 'p' or $x eq 'q' or $x eq 'b', count(../item) eq 2, string-length($x) eq 0, $d//item[@id ne 'a'][1]/@id\"/></i></xsl:for-each></xsl:template>";
             PreparedStylesheet pss = Compile(body);
             System.Collections.Generic.List<Expression> tree = MainTree(pss);
