@@ -550,7 +550,7 @@ namespace Saxon.Hej.style
             }
         }
 
-        /// <summary>Optimize the type-checked body of a template or function with the compilation's optimizer, reporting any static error it shows.</summary>
+        /// <summary>Optimize the type-checked body of a template, function or global variable with the compilation's optimizer, reporting any static error it shows.</summary>
         public Expression optimizeBody(Expression body)
         {
             try

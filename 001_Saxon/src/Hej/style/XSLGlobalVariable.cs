@@ -45,7 +45,7 @@ namespace Saxon.Hej.style
             GlobalVariable gv = getCompiledVariable();
             bool noDefault = this is XSLGlobalParam && select == null && !hasChildNodes() && getSourceBinding().getDeclaredType() != null;
             Expression value = getSourceBinding().getConstantValue() is om.GroundedValue v ? Literal.makeLiteral(v)
-                : noDefault ? null : compileValue(compilation, decl, "XTTE0570");
+                : noDefault ? null : optimizeBody(compileValue(compilation, decl, "XTTE0570"));
             gv.init(value, getVariableQName());
             gv.setRequiredType(getSourceBinding().getDeclaredType());
             gv.setAssignable(isAssignable());
