@@ -78,7 +78,6 @@ namespace Saxon.Hej.expr
 
         public override int getIntrinsicDependencies() => StaticProperty.DEPENDS_ON_USER_FUNCTIONS;
 
-        /// <summary>Type-check the arguments, then coerce each to the declared type of its parameter.</summary>
         /// <summary>After optimizing the arguments, the optimizer may replace the call by the function body.</summary>
         public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
@@ -86,6 +85,7 @@ namespace Saxon.Hej.expr
             return visitor.obtainOptimizer().tryInlineFunctionCall(this, visitor, contextInfo);
         }
 
+        /// <summary>Type-check the arguments, then coerce each to the declared type of its parameter.</summary>
         public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
             typeCheckChildren(visitor, contextInfo);
