@@ -34,16 +34,17 @@ namespace Saxon.Tests.Licence
             }
         }
 
-        internal static Compilation NewCompilation(int version = 40)
+        internal static Compilation NewCompilation(int version = 40, OptimizerOptions options = null)
         {
             CompilerInfo info = new CompilerInfo(Config);
+            info.setOptimizerOptions(options ?? info.getOptimizerOptions());
             info.setXsltVersion(version);
             return new CompilationEE(Config, info);
         }
 
-        internal static Compilation CompilePackage(string body, int version = 40)
+        internal static Compilation CompilePackage(string body, int version = 40, OptimizerOptions options = null)
         {
-            Compilation c = NewCompilation(version);
+            Compilation c = NewCompilation(version, options);
             c.compilePackage(new StreamSource(new StringReader("<xsl:stylesheet version='" + version / 10 + ".0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' " +
                 "xmlns:saxon='http://saxon.sf.net/' xmlns:array='http://www.w3.org/2005/xpath-functions/array' exclude-result-prefixes='#all'>" + body + "</xsl:stylesheet>"), "file:///s.xsl"));
             return c;
@@ -56,7 +57,7 @@ namespace Saxon.Tests.Licence
             return pss;
         }
 
-        internal static PreparedStylesheet Compile(string body, int version = 40) => Link(CompilePackage(body, version));
+        internal static PreparedStylesheet Compile(string body, int version = 40, OptimizerOptions options = null) => Link(CompilePackage(body, version, options));
 
         /// <summary>Call the template named main and serialize its result without an XML declaration.</summary>
         internal static string Run(PreparedStylesheet pss)

@@ -68,7 +68,7 @@ namespace Saxon.Tests.Licence
                 "<xsl:template name='main'><xsl:sequence select='$n lt 3'/><xsl:sequence select='$n + 1'/><xsl:value-of select='$n'/></xsl:template>", 30);
             NamedTemplate main = pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main"));
             Expression[] c = main.getBody().operands().Select(op => op.getChildExpression()).ToArray();
-            GlobalVariable n = (GlobalVariable)((VariableReference)((ValueComparison)c[0]).getLhsExpression()).getBinding();
+            GlobalVariable n = (GlobalVariable)((VariableReference)((Atomizer)((ValueComparison)c[0]).getLhsExpression()).getBaseExpression()).getBinding();
             Expression Copy(Expression e) => e.copy(new RebindingMap());
             Expression Increment()
             {
@@ -132,47 +132,45 @@ namespace Saxon.Tests.Licence
         }
 
         /// <summary>Asks OptimizerEE to turn the first path it can into a key lookup.</summary>
-        private class IndexingEvaluator : XPathEvaluator
+        /// <summary>The expressions of the compiled template named main.</summary>
+        private static System.Collections.Generic.List<Expression> MainTree(PreparedStylesheet pss)
         {
-            public IndexingEvaluator() : base(Config) { }
-
-            internal Expression key;
-
-            protected internal override Expression postProcess(Expression exp, ExpressionVisitor visitor, ContextItemStaticInfo cit)
-            {
-                index(exp, new OptimizerEE(Config), visitor);
-                return exp;
-            }
-
-            private bool index(Expression e, OptimizerEE opt, ExpressionVisitor visitor)
-            {
-                foreach (Operand op in e.operands())
-                {
-                    if (op.getChildExpression() is SlashExpression path && (key = opt.convertPathExpressionToKey(path, visitor)) != null)
-                    {
-                        op.setChildExpression(key);
-                        return true;
-                    }
-                    if (index(op.getChildExpression(), opt, visitor))
-                    {
-                        return true;
-                    }
-                }
-                return false;
-            }
+            System.Collections.Generic.List<Expression> tree = new System.Collections.Generic.List<Expression>();
+            ExpressionTool.processExpressionTree(pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")).getBody(), null, (e, _) => { tree.Add(e); return false; });
+            return tree;
         }
 
         [Fact]
         public void IndexedFilterGivesTheUnoptimisedResult()
         {
-            NodeInfo doc = Saxon.Tests.Sxpath.XPathEvaluatorTest.Doc("<d><item id='a' v='1'/><g><item id='b' v='2'/><item id='a' v='3'/></g><item v='4'/></d>");
-            string query = "(for $x in ('b', 'a', 'z', 'b') return //item[@id = $x]) ! string(@v)";
-            string Eval(XPathExpression e) => string.Join(" ", e.evaluate(e.createDynamicContext(doc)).Select(i => i.getStringValue()));
-            IndexingEvaluator evaluator = new IndexingEvaluator();
-            XPathExpression indexed = evaluator.createExpression(query);
-            Assert.StartsWith("fn:key(", evaluator.key.ToString());
-            Assert.Equal("2 1 3 2", Eval(new XPathEvaluator(Config).createExpression(query)));
-            Assert.Equal("2 1 3 2", Eval(indexed));
+            string doc = "<xsl:document><d><item id='a' v='1'/><g><item id='b' v='2'/><item id='a' v='3'/></g><item v='4'/></d></xsl:document>";
+            string body = "<xsl:variable name='gd' as='document-node()'>" + doc + "</xsl:variable><xsl:variable name='g' select='$gd//item'/>" +
+                "<xsl:template name='main'><xsl:variable name='d' as='document-node()'>" + doc + "</xsl:variable>" +
+                "<xsl:variable name='all' select='$d//item'/><xsl:for-each select=\"'b', 'a', 'z', 'b'\"><xsl:variable name='x' select='.'/>" +
+                "<i><xsl:value-of select='$d//item[@id = $x]/@v, $all[@id = $x]/@v, $g[@id = $x]/@v, $d//item[@v = 3]/@id'/></i></xsl:for-each></xsl:template>";
+            PreparedStylesheet pss = Compile(body);
+            Assert.Contains(MainTree(pss), e => e.ToString().StartsWith("fn:key("));
+            Assert.Equal(2, MainTree(pss).Count(e => e is IndexedFilterExpression));
+            Assert.Equal("<i>2 2 2 a</i><i>1 3 1 3 1 3 a</i><i>a</i><i>2 2 2 a</i>", Run(pss));
+            Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
+        }
+
+        [Fact]
+        public void OptimizerRewritesGiveTheUnoptimisedResult()
+        {
+            string body = "<xsl:function name='f:sq' xmlns:f='f'><xsl:param name='n'/><xsl:sequence select='$n * $n'/></xsl:function><xsl:template name='main'>" +
+                "<xsl:variable name='d' as='document-node()'><xsl:document><d><item id='a'/><g><item id='b'/><item id='c'/></g><item id='e'/><item id='q'/></d></xsl:document></xsl:variable>" +
+                "<xsl:for-each select='$d//item'><xsl:variable name='x' as='xs:string' select='string(@id)' xmlns:xs='http://www.w3.org/2001/XMLSchema'/><i><xsl:number select='.' level='any'/>" +
+                "<xsl:choose><xsl:when test=\"@id eq 'a'\">A</xsl:when><xsl:when test=\"@id eq 'b'\">B</xsl:when><xsl:when test=\"@id eq 'c'\">C</xsl:when><xsl:when test=\"@id eq 'e'\">E</xsl:when><xsl:otherwise>O</xsl:otherwise></xsl:choose>" +
+                "<xsl:value-of xmlns:f='f' select=\"f:sq(position()), $x eq 'p' or $x eq 'q' or $x eq 'b', count(../item) eq 2, string-length($x) eq 0, $d//item[@id ne 'a'][1]/@id\"/></i></xsl:for-each></xsl:template>";
+            PreparedStylesheet pss = Compile(body);
+            System.Collections.Generic.List<Expression> tree = MainTree(pss);
+            Assert.Contains(tree, e => e is SwitchExpression);
+            Assert.Contains(tree, e => e is GeneralEqualityEE);
+            Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
+            Assert.DoesNotContain(tree, e => e is UserFunctionCall);
+            Assert.Equal("<i>1A1 false false false b e</i><i>2B4 true true false b e</i><i>3C9 false true false b e</i><i>4E16 false false false b e</i><i>5O25 true false false b e</i>", Run(pss));
+            Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
         }
 
         [Fact]

@@ -60,7 +60,8 @@ namespace Saxon.Hej.expr
 
         public OperatorSymbol getSingletonOperator() => singletonOperator;
 
-        public AtomicComparer getAtomicComparer() => comparer;
+        /// <summary>The comparer set, else the one evaluation uses without it (codepoint collation, timezone supplied by provideContext).</summary>
+        public AtomicComparer getAtomicComparer() => comparer ?? new GenericAtomicComparer(null, ValueComparison.LANGUAGE_VERSION, null);
 
         public void setAtomicComparer(AtomicComparer comparer)
         {
@@ -107,6 +108,13 @@ namespace Saxon.Hej.expr
             }
             comparisonCardinality = many0 && many1 ? MANY_TO_MANY : many0 ? MANY_TO_ONE : ONE_TO_ONE;
             return this;
+        }
+
+        /// <summary>After optimizing the operands, the optimizer may rewrite the comparison (as a lookup of a constant sequence...).</summary>
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return visitor.obtainOptimizer().optimizeGeneralComparison(visitor, this, this is GeneralComparison10, contextInfo);
         }
 
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
@@ -211,7 +219,7 @@ namespace Saxon.Hej.expr
             return ValueComparison.compare(a0, op, a1, comparer, checkTypes);
         }
 
-        private static AtomicValue convertUntyped(AtomicValue untyped, AtomicValue other, ConversionRules rules)
+        internal static AtomicValue convertUntyped(AtomicValue untyped, AtomicValue other, ConversionRules rules)
         {
             if (other is NumericValue)
             {

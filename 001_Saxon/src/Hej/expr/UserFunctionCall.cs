@@ -78,6 +78,13 @@ namespace Saxon.Hej.expr
 
         public override int getIntrinsicDependencies() => StaticProperty.DEPENDS_ON_USER_FUNCTIONS;
 
+        /// <summary>After optimizing the arguments, the optimizer may replace the call by the function body.</summary>
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return visitor.obtainOptimizer().tryInlineFunctionCall(this, visitor, contextInfo);
+        }
+
         /// <summary>Type-check the arguments, then coerce each to the declared type of its parameter.</summary>
         public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {

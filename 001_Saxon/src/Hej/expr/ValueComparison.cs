@@ -29,7 +29,8 @@ namespace Saxon.Hej.expr
 
         public OperatorSymbol getSingletonOperator() => @operator;
 
-        public AtomicComparer getAtomicComparer() => comparer;
+        /// <summary>The comparer set, else the one evaluation uses without it (codepoint collation, timezone supplied by provideContext).</summary>
+        public AtomicComparer getAtomicComparer() => comparer ?? new GenericAtomicComparer(null, LANGUAGE_VERSION, null);
 
         public void setAtomicComparer(AtomicComparer comparer)
         {
@@ -46,6 +47,24 @@ namespace Saxon.Hej.expr
         public void setResultWhenEmpty(BooleanValue value)
         {
             resultWhenEmpty = value;
+        }
+
+        /// <summary>Type-checks the operands and makes their atomization explicit.</summary>
+        public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            typeCheckChildren(visitor, contextInfo);
+            foreach (Operand o in operands())
+            {
+                o.setChildExpression(Atomizer.makeAtomizer(o.getChildExpression(), null));
+            }
+            return this;
+        }
+
+        /// <summary>After optimizing the operands, the optimizer may rewrite the comparison (constant operands, count(), string-length()...).</summary>
+        public override Expression optimize(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return visitor.obtainOptimizer().optimizeValueComparison(this, visitor, contextInfo);
         }
 
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
