@@ -40,6 +40,28 @@ namespace Saxon.Tests.Functions
         }
 
         [Fact]
+        public void FileFunctionsOnlyWhereExternalFunctionsAreAllowed()
+        {
+            string Exists(bool allowed)
+            {
+                var config = new Saxon.Eej.config.EnterpriseConfiguration();
+                config.setConfigurationProperty(Saxon.Hej.lib.Feature<bool>.ALLOW_EXTERNAL_FUNCTIONS, allowed);
+                var xpe = new Saxon.Hej.sxpath.XPathEvaluator(config);
+                xpe.getStaticContext().declareNamespace("file", Saxon.Hej.om.NamespaceUri.EXPATH_FILE);
+                try
+                {
+                    var exp = xpe.createExpression("file:exists('.')");
+                    return exp.evaluate(exp.createDynamicContext(null))[0].getStringValue();
+                }
+                catch (Saxon.Hej.trans.XPathException e)
+                {
+                    return e.getErrorCodeQName().getLocalPart();
+                }
+            }
+            Assert.Equal("XPST0017|true", Exists(false) + "|" + Exists(true));
+        }
+
+        [Fact]
         public void BinaryFunctionsOnBytes()
         {
             Assert.Equal("0AFF|10|255|3|0AFF01|FF|0AF0|1|258|Hé|C3A9",
