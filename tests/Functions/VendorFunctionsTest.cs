@@ -46,6 +46,14 @@ namespace Saxon.Tests.Functions
         }
 
         [Fact]
+        public void NodeIdentityNamespacesAndTunnelParameters()
+        {
+            // no tunnel parameters outside a template: an empty map
+            Assert.Equal("0|true|false|p xml", Behind.X("map:size(saxon:tunnel-params()), let $d := parse-xml('<a/>') return (saxon:has-same-nodes(($d, $d/a), ($d, $d/a)), " +
+                "saxon:has-same-nodes(($d, $d/a), $d)), string-join(sort(map:keys(saxon:in-scope-namespaces(parse-xml('<a xmlns:p=\"urn:p\"/>')/*))), ' ')", true));
+        }
+
+        [Fact]
         public void SplitGroupGenerateAndSearchSequences()
         {
             Assert.Equal("4 5 6|5 6|1 2 3|1 2 3 4|0 2 2 1|1 2|1 2 3 4 5|2|8|AbC", Behind.X("let $p := function($x) { $x gt 3 }, $j := string-join(?, ' ') return (" +

@@ -1073,7 +1073,7 @@ namespace Saxon.Eej.functions.extfn
 
             public override Sequence call(XPathContext context, Sequence[] arguments)
             {
-                ParameterSet tunnelParams = context.getTunnelParameters();
+                ParameterSet tunnelParams = context.getTunnelParameters() ?? ParameterSet.EMPTY_PARAMETER_SET;
                 // Values are materialized before they are copied into the map so the map holds
                 // grounded sequences.
                 tunnelParams.materializeValues();
