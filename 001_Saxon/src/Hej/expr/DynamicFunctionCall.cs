@@ -81,7 +81,7 @@ namespace Saxon.Hej.expr
             Sequence[] values = new Sequence[arity];
             for (int i = 0; i < arity; i++)
             {
-                values[i] = ExpressionTool.eagerEvaluate(arguments.getOperandExpression(i), context);
+                values[i] = coerceArgument(f, i, ExpressionTool.eagerEvaluate(arguments.getOperandExpression(i), context), context, this);
             }
             try
             {

@@ -19,6 +19,7 @@ namespace Saxon.Hej.sxpath
 
         private readonly Configuration config;
         private PackageData packageData;
+        private bool ownPackageData = true;
         private string baseURI;
         private string defaultCollationName = NamespaceConstant.CODEPOINT_COLLATION_URI;
         private NamespaceUri defaultFunctionNamespace = NamespaceUri.FN;
@@ -44,6 +45,7 @@ namespace Saxon.Hej.sxpath
         public void setPackageData(PackageData packageData)
         {
             this.packageData = packageData;
+            ownPackageData = false;
         }
 
         /// <summary>Whether the expressions may use schema types: a property of the package.</summary>
@@ -82,10 +84,14 @@ namespace Saxon.Hej.sxpath
 
         public int getXPathVersion() => xpathLanguageLevel;
 
-        /// <summary>Sets the XPath language level, e.g. 31 or 40.</summary>
+        /// <summary>Sets the XPath language level, e.g. 31 or 40: that of the context's own package data too (which decides, e.g., the coercion rules of dynamic calls).</summary>
         public void setXPathLanguageLevel(int level)
         {
             xpathLanguageLevel = level;
+            if (ownPackageData)
+            {
+                packageData.setHostLanguage(packageData.getHostLanguage(), level);
+            }
         }
 
         public bool isInBackwardsCompatibleMode() => backwardsCompatible;
