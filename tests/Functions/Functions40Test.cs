@@ -228,7 +228,7 @@ namespace Tests.Functions
             Assert.Equal("a;b", X("csv-to-arrays('a;b', map { 'field-delimiter': '|' }) ! ?*"));
             Assert.Equal("FOCV0003", XError("csv-to-arrays('a', map { 'field-delimiter': ',', 'quote-character': ',' })"));
             Assert.Equal("FOCV0001", XError("csv-to-arrays('\"a')"));
-            Assert.Equal("name,note,says \"hi\",2", X("parse-csv(" + csv + ", map { 'header': 1 eq 1 }) ! (?columns, ?get(1, 'note'), ?column-index?note)"));
+            Assert.Equal("name,note,says \"hi\",says \"hi\",2", X("parse-csv(" + csv + ", map { 'header': 1 eq 1 }) ! (?columns, ?get(1, 'note'), ?get(1, 2), ?column-index?note)"));
             Assert.Equal("Bob,says \"hi\",,Al", X("csv-to-xml(" + csv + ", map { 'header': 1 eq 1, 'trim-rows': 1 eq 1 })/*:csv/*:rows/*:row/*:field[@column = 'name' or . = 'says \"hi\"']"));
             Assert.Equal("FOCV0004", XError("parse-csv('a', map { 'header': 1 eq 1 })?get(1, 'age')"));
             Assert.Equal("name,note", X("csv-to-xml(" + csv + ", map { 'header': 1 eq 1 })/*:csv/*:columns/*:column"));

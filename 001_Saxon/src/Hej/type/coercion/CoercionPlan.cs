@@ -12,9 +12,10 @@ namespace Saxon.Hej.type.coercion
         /// <summary>The item coerced to the required item type: zero or more items (atomization may give several).</summary>
         public abstract Sequence coerceItem(Item item, ItemType requiredType, CoercionRequest request);
 
-        /// <summary>The plan for a required item type, by the rules of a language version (31, 40).</summary>
+        /// <summary>The plan for a required item type, by the rules of a language version (31, 40); a choice of plain types is coerced as a union.</summary>
         public static CoercionPlan forItemType(ItemType requiredType, int version = 31) =>
-            requiredType.isPlainType() && requiredType is PlainType plain ? plain.getCoercionPlan(version) : ItemCoercionPlan.INSTANCE;
+            !requiredType.isPlainType() ? ItemCoercionPlan.INSTANCE : requiredType is PlainType plain ? plain.getCoercionPlan(version)
+            : requiredType is ChoiceType ? (version < 40 ? UnionCoercionPlan.INSTANCE31 : UnionCoercionPlan.INSTANCE40) : ItemCoercionPlan.INSTANCE;
 
         private sealed class ItemCoercionPlan : CoercionPlan
         {

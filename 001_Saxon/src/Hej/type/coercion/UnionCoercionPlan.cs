@@ -4,7 +4,7 @@ namespace Saxon.Hej.type.coercion
     using Saxon.Hej.value;
 
     /// <summary>
-    /// The coercion to a union of atomic types: an untypedAtomic value is cast to the first member type it can be
+    /// The coercion to a union (or choice) of atomic types: an untypedAtomic value is cast to the first member type it can be
     /// cast to; any other value is converted (promoted, and by the 4.0 rules relabeled) to the first member type
     /// the rules for that member allow.
     /// </summary>
@@ -23,7 +23,7 @@ namespace Saxon.Hej.type.coercion
         protected internal override AtomicValue convert(AtomicValue value, ItemType requiredType, CoercionRequest request)
         {
             XPathException failure = null;
-            foreach (PlainType member in ((PlainType)requiredType).getPlainMemberTypes())
+            foreach (ItemType member in requiredType is PlainType p ? p.getPlainMemberTypes() : ((ChoiceType)requiredType).getAlternatives())
             {
                 if (!(member is AtomicType m))
                 {
