@@ -61,6 +61,9 @@ namespace Saxon.Hej.expr.flwor
 
         public override string getExpressionName() => "FLWOR";
 
+        /// <summary>Its clauses bind variables that its operands may use, so no common subexpression is moved out above it.</summary>
+        public override bool allowExtractingCommonSubexpressions() => false;
+
         /// <summary>Type-check the clauses in order (against the declared types of their variables), then the return expression.</summary>
         public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
