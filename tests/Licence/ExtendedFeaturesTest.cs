@@ -162,14 +162,14 @@ namespace Saxon.Tests.Licence
                 "<xsl:variable name='d' as='document-node()'><xsl:document><d><item id='a'/><g><item id='b'/><item id='c'/></g><item id='e'/><item id='q'/></d></xsl:document></xsl:variable>" +
                 "<xsl:for-each select='$d//item'><xsl:variable name='x' as='xs:string' select='string(@id)' xmlns:xs='http://www.w3.org/2001/XMLSchema'/><i><xsl:number select='.' level='any'/>" +
                 "<xsl:choose><xsl:when test=\"@id eq 'a'\">A</xsl:when><xsl:when test=\"@id eq 'b'\">B</xsl:when><xsl:when test=\"@id eq 'c'\">C</xsl:when><xsl:when test=\"@id eq 'e'\">E</xsl:when><xsl:otherwise>O</xsl:otherwise></xsl:choose>" +
-                "<xsl:value-of xmlns:f='f' select=\"f:sq(position()), $x eq 'p' or $x eq 'q' or $x eq 'b', count(../item) eq 2, string-length($x) eq 0, $d//item[@id ne 'a'][1]/@id\"/></i></xsl:for-each></xsl:template>";
+                "<xsl:value-of xmlns:f='f' select=\"f:sq(position()), $x eq 'p' or $x eq 'q' or $x eq 'b', count(../item) eq 2, string-length($x) eq 0, $d//item[@id ne 'a'][1]/@id, for $y in $d//g/item return ($y/@id eq 'b' or $y/@id eq 'c' or $y/@id eq 'x')\"/></i></xsl:for-each></xsl:template>";
             PreparedStylesheet pss = Compile(body);
             System.Collections.Generic.List<Expression> tree = MainTree(pss);
             Assert.Contains(tree, e => e is SwitchExpression);
             Assert.Contains(tree, e => e is GeneralEqualityEE);
             Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
             Assert.DoesNotContain(tree, e => e is UserFunctionCall);
-            Assert.Equal("<i>1A1 false false false b e</i><i>2B4 true true false b e</i><i>3C9 false true false b e</i><i>4E16 false false false b e</i><i>5O25 true false false b e</i>", Run(pss));
+            Assert.Equal("<i>1A1 false false false b e true true</i><i>2B4 true true false b e true true</i><i>3C9 false true false b e true true</i><i>4E16 false false false b e true true</i><i>5O25 true false false b e true true</i>", Run(pss));
             Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
         }
 
