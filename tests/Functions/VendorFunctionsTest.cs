@@ -1,3 +1,10 @@
+using System.IO;
+using System.Linq;
+using Saxon.Hej.functions;
+using Saxon.Hej.style;
+using Saxon.Eej.ee.s9api;
+using Saxon.Ejavax.xml.transform.stream;
+using Saxon.Hej.s9api;
 using Xunit;
 using static Saxon.Tests.Functions.XPathFn;
 
@@ -39,6 +46,55 @@ namespace Saxon.Tests.Functions
                 "saxon:new-document(saxon:new-element('e', 'x')) ! serialize(.), saxon:new-attribute(QName('urn:q', 'q:a'), 'v') ! (name() || '=' || . || ' ' || namespace-uri()), " +
                 "saxon:new-namespace('p', 'urn:p') ! (name() || ' ' || .), saxon:new-element('saxon:e', ('a', 1)) ! (namespace-uri() || ' ' || .)", true));
             Assert.Equal("FONS0004", Behind.Err("saxon:new-element('q:e', ())", true));
+        }
+
+        [Fact]
+        public void SplitGroupGenerateAndSearchSequences()
+        {
+            Assert.Equal("4 5 6|5 6|1 2 3|1 2 3 4|0 2 2 1|1 2|1 2 3 4 5|2|8|AbC", Behind.X("let $p := function($x) { $x gt 3 }, $j := string-join(?, ' ') return (" +
+                "$j(saxon:items-from(1 to 6, $p)), $j(saxon:items-after(1 to 6, $p)), $j(saxon:items-before(1 to 6, $p)), $j(saxon:items-until(1 to 6, $p)), " +
+                "$j(saxon:group-starting((1, 2, 5, 6, 9), function($x) { $x mod 2 = 1 }) ! array:size(.)), $j(saxon:leading((1, 2, 3, 7), function($x) { $x lt 3 })), " +
+                "$j(saxon:generate-sequence(1, function($x, $i) { if ($x lt 5) then $x + 1 else () })), " +
+                "saxon:map-search([map{'a': 1}, map{'b': map{'a': 2}}], 'a', function($v) { $v gt 1 })?value, " +
+                "saxon:compose((function($x) { $x + 1 }, function($x) { $x * 2 }))(3), saxon:replace-with('abc', '[ac]', upper-case#1))", true));
+            Assert.Equal("XPTY0004", Behind.Err("saxon:items-from(1, function($x) { 'a' })", true));
+        }
+
+        [Fact]
+        public void CompileStylesheetAndTransform()
+        {
+            const string head = "parse-xml('<xsl:stylesheet version=\"3.0\" xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\">";
+            Assert.Equal("<r n=\"2\">0</r>|<r n=\"0\">v</r>", Behind.X("let $s := saxon:compile-stylesheet(" + head +
+                "<xsl:param name=\"p\" select=\"0\"/><xsl:template match=\"/\"><r n=\"{count(//b)}\"><xsl:value-of select=\"$p\"/></r></xsl:template></xsl:stylesheet>')) " +
+                "return (saxon:transform($s, parse-xml('<a><b/><b/></a>')), saxon:transform($s, parse-xml('<a/>'), map{QName('', 'p'): 'v'})) ! serialize(.)", true));
+            Assert.Equal("XPST0003", Behind.Err("saxon:compile-stylesheet(" + head + "<xsl:template match=\"/\"><xsl:value-of select=\"1 +\"/></xsl:template></xsl:stylesheet>'))", true));
+        }
+
+        [Fact]
+        public void CompileXPathExportsTheExpressionTree()
+        {
+            // called, as the stylesheet compiler calls it, from a stylesheet package with the standard functions
+            StylesheetPackage pack = new StylesheetPackage(Behind.Config);
+            pack.setFunctionLibrary(new FunctionLibraryList());
+            pack.getFunctionLibrary().addFunctionLibrary(Behind.Config.getXPathFunctionSet(31));
+            Assert.Equal("arithmetic|+|Q{http://www.w3.org/2005/xpath-functions}count|Q{}v|?A", Behind.X("saxon:compile-XPath('count(//x) + $v', map{}, " +
+                "map{'v': ('v', 3, 'xs:integer')}) ! (local-name(?expr), ?expr/@op, ?expr/*[1]/@name, ?expr/*[2]/@name, ?type)", true, setup: e => e.setPackageData(pack)));
+            Assert.Equal("XTDE3160|XTDE3160", string.Join("|", new[] { "string(", "Q{urn:f}f()" }.Select(x =>
+                Behind.Err("saxon:compile-XPath('" + x + "', map{}, map{})", true, setup: e => e.setPackageData(pack)))));
+        }
+
+        [Fact]
+        public void SchemaValidateAndTypeWithAnImportedSchema()
+        {
+            // the schema as its component model, read by the compiler that the configuration makes once licensed
+            Saxon.Hej.type.Schema schema = new XsdCompilerEE(new Processor(Behind.Config)).importComponents(new StreamSource(new StringReader(
+                "<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'><scm:simpleType id='S1' name='small' variety='atomic' base='#integer'>" +
+                "<scm:maxInclusive value='9'/></scm:simpleType><scm:element id='E1' name='n' global='true' type='S1'/></scm:schema>"), "file:///s.scm")).getUnderlyingSchema();
+            Assert.Equal("n|small|true|true|small|false|/n[1]|false", Behind.X("saxon:schema()('element declarations') ! .('name'), " +
+                "saxon:schema('element declaration', QName('', 'n'))('type definition')('name'), " +
+                "saxon:validate(parse-xml('<n>5</n>')/n) ! (?valid, data(?node) instance of xs:integer, saxon:type(?node)('name')), " +
+                "saxon:validate(parse-xml('<n>50</n>')) ! (?valid, ?errors?path), saxon:validate(parse-xml('<m/>'))?valid", true, setup: e => e.getPackageData().setImportedSchema("", schema)));
+            Assert.Equal("XPTY0004", Behind.Err("saxon:validate(parse-xml('<n/>'), map{'type': 1})", true, setup: e => e.getPackageData().setImportedSchema("", schema)));
         }
     }
 }
