@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -133,9 +134,9 @@ namespace Saxon.Tests.Licence
 
         /// <summary>Asks OptimizerEE to turn the first path it can into a key lookup.</summary>
         /// <summary>The expressions of the compiled template named main.</summary>
-        private static System.Collections.Generic.List<Expression> MainTree(PreparedStylesheet pss)
+        private static List<Expression> MainTree(PreparedStylesheet pss)
         {
-            System.Collections.Generic.List<Expression> tree = new System.Collections.Generic.List<Expression>();
+            List<Expression> tree = new List<Expression>();
             ExpressionTool.processExpressionTree(pss.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")).getBody(), null, (e, _) => { tree.Add(e); return false; });
             return tree;
         }
@@ -164,7 +165,7 @@ namespace Saxon.Tests.Licence
                 "<xsl:choose><xsl:when test=\"@id eq 'a'\">A</xsl:when><xsl:when test=\"@id eq 'b'\">B</xsl:when><xsl:when test=\"@id eq 'c'\">C</xsl:when><xsl:when test=\"@id eq 'e'\">E</xsl:when><xsl:otherwise>O</xsl:otherwise></xsl:choose>" +
                 "<xsl:value-of xmlns:f='f' select=\"f:sq(position()), $x eq 'p' or $x eq 'q' or $x eq 'b', count(../item) eq 2, string-length($x) eq 0, $d//item[@id ne 'a'][1]/@id, for $y in $d//g/item return ($y/@id eq 'b' or $y/@id eq 'c' or $y/@id eq 'x')\"/></i></xsl:for-each></xsl:template>";
             PreparedStylesheet pss = Compile(body);
-            System.Collections.Generic.List<Expression> tree = MainTree(pss);
+            List<Expression> tree = MainTree(pss);
             Assert.Contains(tree, e => e is SwitchExpression);
             Assert.Contains(tree, e => e is GeneralEqualityEE);
             Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
