@@ -378,7 +378,7 @@ namespace Saxon.Eej.ee.extfn
 
                         if (invalidity.getColumnNumber() != -1)
                         {
-                            err.put(new Twine8("colummn"),
+                            err.put(new Twine8("column"),
                                 new Int64Value((long)invalidity.getColumnNumber()));
                         }
 
