@@ -13,7 +13,7 @@ using static Saxon.Tests.Functions.XPathFn;
 
 namespace Saxon.Tests.Functions
 {
-    /// <summary>saxon:deep-equal with flags (behind the licence check), the EXSLT common functions, and the CTRL function property.</summary>
+    /// <summary>saxon:deep-equal with flags (behind the licence check), the EXSLT common functions, the CTRL function property, the use-when and Javascript libraries.</summary>
     public class ExtensionFunctionSetsTest
     {
         private const string S = "Q{http://saxon.sf.net/}";
@@ -66,7 +66,6 @@ namespace Saxon.Tests.Functions
             Assert.IsType<ArithmeticExpression>(Probe.seen);
             Assert.Equal("x", Behind.X($"{S}unindexed(parse-xml('<a><b>x</b></a>')//b[. = 'x'])", true, 31));
         }
-    
 
         [Fact]
         public void UseWhenSeesThe40FunctionsOnlyInXslt40()
