@@ -32,7 +32,9 @@ namespace Saxon.Tests.Functions
                 "saxon:timestamp() instance of xs:dateTimeStamp", true));
             Assert.Equal("<a><b>x</b></a>|x|<a>\n   <b/>\n</a>", Behind.X("saxon:parse('<a><b>x</b></a>')/a ! (saxon:serialize(., 'xml') => substring-after('?>'), saxon:serialize(., 'text')), " +
                 "saxon:serialize(saxon:parse('<a><b/></a>')/a, saxon:parse('<xsl:output xmlns:xsl=\"http://www.w3.org/1999/XSL/Transform\" indent=\"yes\" omit-xml-declaration=\"yes\"/>')/*)", true));
+            Assert.Equal("1|3", Behind.X("for $s in ('all', 'none') return count(saxon:parse('<a> <b/> </a>', map{'strip-space': $s})/a/node())", true));
             Assert.Equal("XPST0003", Behind.Err("saxon:evaluate('1 +')", true));
+            Assert.Equal("XPDY0002", Behind.Err("saxon:evaluate('$p1 + $p2', 1)", true));
         }
 
         [Fact]

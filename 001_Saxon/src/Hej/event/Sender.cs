@@ -10,7 +10,8 @@ namespace Saxon.Hej.@event
     {
         /// <summary>
         /// Deliver the source to the receiver, which is opened and closed. The receiver takes the
-        /// source's system ID when it has one; null options mean the configuration's parse options.
+        /// source's system ID when it has one; null options mean the configuration's parse options, whose rule
+        /// for stripping all or selected whitespace text nodes is applied unless the receiver is a stripper already.
         /// Other Sources (a StreamSource, say) are made active by the configuration's resolveSource.
         /// </summary>
         public static void send(Source source, Receiver receiver, ParseOptions options)
@@ -26,6 +27,11 @@ namespace Saxon.Hej.@event
             if (source.getSystemId() != null)
             {
                 receiver.setSystemId(source.getSystemId());
+            }
+            SpaceStrippingRule rule = options.getSpaceStrippingRule();
+            if ((rule is AllElementsSpaceStrippingRule || rule is SelectedElementsSpaceStrippingRule) && !(receiver is Stripper))
+            {
+                receiver = new Stripper(rule, receiver);
             }
             active.deliver(receiver, options);
         }

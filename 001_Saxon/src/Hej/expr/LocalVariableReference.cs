@@ -24,9 +24,11 @@ namespace Saxon.Hej.expr
 
         public override LocalBinding getBinding() => (LocalBinding)binding;
 
+        /// <summary>The value in the variable's slot; XPDY0002 if none has been supplied (a variable declared to an XPath context, left unbound).</summary>
         public override Sequence evaluateVariable(XPathContext c)
         {
-            return constantValue ?? c.evaluateLocalVariable(getBinding().getLocalSlotNumber());
+            return constantValue ?? c.evaluateLocalVariable(getBinding().getLocalSlotNumber())
+                ?? throw new trans.XPathException("No value has been supplied for the variable $" + getVariableName().getDisplayName(), "XPDY0002", c);
         }
 
         public override Expression copy(RebindingMap rebindings)
