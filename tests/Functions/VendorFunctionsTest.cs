@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using Saxon.Hej.functions;
 using Saxon.Hej.style;
@@ -53,6 +52,14 @@ namespace Saxon.Tests.Functions
             // no tunnel parameters outside a template: an empty map
             Assert.Equal("0|true|false|p xml", Behind.X("map:size(saxon:tunnel-params()), let $d := parse-xml('<a/>') return (saxon:has-same-nodes(($d, $d/a), ($d, $d/a)), " +
                 "saxon:has-same-nodes(($d, $d/a), $d)), string-join(sort(map:keys(saxon:in-scope-namespaces(parse-xml('<a xmlns:p=\"urn:p\"/>')/*))), ' ')", true));
+        }
+
+        [Fact]
+        public void BinaryAndStringConversions()
+        {
+            Assert.Equal("01FF|195|169|é|6Q==", Behind.X("saxon:octets-to-hexBinary((1, 255)), saxon:string-to-utf8('é'), " +
+                "saxon:base64Binary-to-string(xs:base64Binary('w6k='), 'UTF-8'), saxon:string-to-base64Binary('é', 'iso-8859-1')", true));
+            Assert.Contains("Unsupported encoding nosuch", Assert.ThrowsAny<Saxon.Hej.trans.XPathException>(() => Behind.X("saxon:string-to-hexBinary('a', 'nosuch')", true)).Message);
         }
 
         [Fact]

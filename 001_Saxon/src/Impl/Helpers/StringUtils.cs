@@ -6,7 +6,17 @@ namespace Saxon.Impl.Helpers
         /// <summary>True if the strings are equal ignoring case, char by char as Java's equalsIgnoreCase does.</summary>
         public static bool stringEqualsIgnoreCase(string a, string b) => string.Equals(a, b, global::System.StringComparison.OrdinalIgnoreCase);
 
-        /// <summary>The encoding of this name, as Java's Charset.forName; an unknown name is an ArgumentException.</summary>
-        public static global::System.Text.Encoding EncodingForName(string name) => global::System.Text.Encoding.GetEncoding(name);
+        /// <summary>The encoding of this name; an unknown name is an IOException, as Java's String.getBytes(charsetName) reports it.</summary>
+        public static global::System.Text.Encoding EncodingForName(string name)
+        {
+            try
+            {
+                return global::System.Text.Encoding.GetEncoding(name);
+            }
+            catch (global::System.ArgumentException)
+            {
+                throw new global::System.IO.IOException("Unsupported encoding " + name);
+            }
+        }
     }
 }
