@@ -63,13 +63,15 @@ namespace Saxon.Tests.Streaming
             Assert.Equal(u, s);
         }
 
-        [Fact]
-        public void UnstreamableFunctionIsReportedWithXTSE3430AndTheReason()
+        [Theory]
+        [InlineData("<xsl:function name='f:f' streamability='absorbing' xmlns:f='urn:f'><xsl:param name='n' as='node()'/><xsl:sequence select='count($n/following::*)'/></xsl:function>",
+            "Cannot use the following axis")]
+        [InlineData("<xsl:mode streamable='yes'/><xsl:template match='item'><i/></xsl:template>", "Streaming is disabled for this Saxon Configuration")]
+        public void UnstreamableFunctionOrTemplateRuleIsReportedWithXTSE3430AndTheReason(string body, string reason)
         {
-            XPathException e = Assert.Throws<XPathException>(() => Behind.CompilePackage("<xsl:function name='f:f' streamability='absorbing' xmlns:f='urn:f'>"
-                + "<xsl:param name='n' as='node()'/><xsl:sequence select='count($n/following::*)'/></xsl:function>", 30));
+            XPathException e = Assert.Throws<XPathException>(() => Behind.CompilePackage(body, 30));
             Assert.Equal("XTSE3430", e.getErrorCodeQName().getLocalPart());
-            Assert.Contains("Cannot use the following axis", e.Message);
+            Assert.Contains(reason, e.Message);
         }
 
         [Theory]

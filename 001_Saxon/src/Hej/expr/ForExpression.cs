@@ -26,6 +26,19 @@ namespace Saxon.Hej.expr
 
         public override ItemType getItemType() => getAction().getItemType();
 
+        /// <summary>Optimized for streaming, an action independent of the focus lets the optimizer map the sequence with the variable as context item.</summary>
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            Expression e = visitor.isOptimizeForStreaming() && !ExpressionTool.dependsOnFocus(getAction()) ? visitor.obtainOptimizer().optimizeForExpressionForStreaming(this) : this;
+            if (e == this)
+            {
+                return this;
+            }
+            ExpressionTool.copyLocationInfo(this, e);
+            return e.typeCheck(visitor, contextInfo).optimize(visitor, contextInfo);
+        }
+
         protected internal override int computeCardinality()
         {
             return Cardinality.multiply(getSequence().getCardinality(), getAction().getCardinality());

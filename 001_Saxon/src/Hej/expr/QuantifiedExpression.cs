@@ -38,6 +38,19 @@ namespace Saxon.Hej.expr
 
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
 
+        /// <summary>Optimized for streaming, a test independent of the focus lets the optimizer filter the sequence with the variable as context item.</summary>
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            Expression e = visitor.isOptimizeForStreaming() && !ExpressionTool.dependsOnFocus(getAction()) ? visitor.obtainOptimizer().optimizeQuantifiedExpressionForStreaming(this) ?? this : this;
+            if (e == this)
+            {
+                return this;
+            }
+            ExpressionTool.copyLocationInfo(this, e);
+            return e.typeCheck(visitor, contextInfo).optimize(visitor, contextInfo);
+        }
+
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
 
         protected internal override int computeSpecialProperties() => StaticProperty.NO_NODES_NEWLY_CREATED;

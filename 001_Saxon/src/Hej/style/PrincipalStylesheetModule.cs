@@ -1,6 +1,7 @@
 namespace Saxon.Hej.style
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.functions;
@@ -132,6 +133,12 @@ namespace Saxon.Hej.style
                 compileError(e);
             }
             getRuleManager().completeModes();
+            // With every global variable compiled, the optimizer may index those that node-set patterns select.
+            expr.parser.Optimizer opt = compilation.obtainOptimizer();
+            foreach (Mode m in getRuleManager().getAllNamedModes().Append(getRuleManager().getUnnamedMode()))
+            {
+                m.processRules(r => ExpressionTool.processExpressionTree(r.getPattern(), null, (e, o) => { if (e is pattern.NodeSetPattern p) opt.optimizeNodeSetPattern(p); return false; }));
+            }
             getStylesheetPackage().setFunctionLibrary(getFunctionLibrary());
         }
 

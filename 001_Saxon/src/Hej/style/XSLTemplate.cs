@@ -282,6 +282,10 @@ namespace Saxon.Hej.style
                 {
                     tr.prepareInitializer(compilation, decl);
                 }
+                else
+                {
+                    compilation.obtainOptimizer().checkStreamability(this, tr);
+                }
             }
         }
     }

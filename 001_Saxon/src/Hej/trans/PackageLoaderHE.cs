@@ -2,6 +2,7 @@ namespace Saxon.Hej.trans
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.accum;
     using Saxon.Hej.expr.instruct;
@@ -135,6 +136,11 @@ namespace Saxon.Hej.trans
             }
             runCompletionActions();
             pack.getRuleManager().completeModes();
+            // With all rules known, a streamable mode checks and inverts its reloaded template rules.
+            foreach (Mode m in pack.getRuleManager().getAllNamedModes().Append(pack.getRuleManager().getUnnamedMode()))
+            {
+                ((SimpleMode)m).prepareStreamability();
+            }
             pack.setFunctionLibrary(functionLibrary);
             packStack.Pop();
         }
