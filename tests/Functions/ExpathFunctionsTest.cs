@@ -32,6 +32,7 @@ namespace Saxon.Tests.Functions
                 Assert.Equal("not-found", Err("file:read-text(" + d + " || 'a.txt')"));
                 Assert.Equal("SXJE0053", Behind.Err("saxon:read-binary-resource(" + uri + ")", true, 31));
                 Assert.Equal("not-found", Err("file:copy(" + d + " || 'a.txt', " + d + " || 'c.txt')"));
+                Assert.Equal("no-dir", Err("file:copy(" + d + " || 'b.txt', " + d + " || 'no/c.txt')"));
             }
             finally
             {

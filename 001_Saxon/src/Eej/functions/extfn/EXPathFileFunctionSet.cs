@@ -567,7 +567,13 @@ namespace Saxon.Eej.functions.extfn
 	    }
 
 	    private static void copyFile(File sourceFile, File destFile) {
-            File.copyFile(sourceFile, destFile);
+            try {
+                File.copyFile(sourceFile, destFile);
+            } catch (DirectoryNotFoundException e) {
+                throw error("No directory exists for " + destFile.getPath(), e, ERROR_PATH_NOT_DIRECTORY);
+            } catch (IOException e) {
+                throw error("Cannot copy to " + destFile.getPath(), e, ERROR_IO);
+            }
 	    }
 
 	    /// <summary>
