@@ -13,6 +13,7 @@ namespace Saxon.Hej.style
         private Expression use;
         private string collationName;
         private bool composite;
+        private bool rangeKey;
 
         public override bool isDeclaration() => true;
 
@@ -23,6 +24,11 @@ namespace Saxon.Hej.style
             foreach (AttributeInfo att in attributes())
             {
                 NodeName n = att.getNodeName();
+                if (n.hasURI(NamespaceUri.SAXON) && n.getLocalPart() == "range-key")
+                {
+                    rangeKey = processBooleanAttribute("saxon:range-key", att.getValue());
+                    continue;
+                }
                 switch (n.hasURI(NamespaceUri.NULL) ? n.getLocalPart() : "")
                 {
                     case "name": keyName = makeQName(att.getValue(), "XTSE0280", "name"); break;
@@ -72,6 +78,7 @@ namespace Saxon.Hej.style
             }
             KeyDefinition keydef = new KeyDefinition(new SymbolicName(StandardNames.XSL_KEY, keyName), match, body, collation, collator);
             keydef.setComposite(composite);
+            keydef.setRangeKey(rangeKey);
             keydef.setPackageData(getPackageData());
             keydef.setSystemId(getSystemId());
             keydef.setLineNumber(getLineNumber());

@@ -260,6 +260,13 @@ namespace Saxon.Eej.functions.extfn
                     .arg(0, AnyItemType.INSTANCE, STAR | TRA, EMPTY)
                     .arg(1, predicate, ONE, EMPTY));
 
+            register("key-map", 4, (e) => e
+                    .populate(() => new KeyMap(), MapType.ANY_MAP_TYPE, ONE, LATE)
+                    .arg(0, BuiltInAtomicType.STRING, ONE, null)
+                    .arg(1, AnyXNodeType.getInstance(), ONE, null)
+                    .arg(2, BuiltInAtomicType.ANY_ATOMIC, OPT, null)
+                    .arg(3, BuiltInAtomicType.ANY_ATOMIC, OPT, null));
+
             register("leading", 1, (e) => e
                     .populate(() => new Leading(), AnyItemType.INSTANCE, STAR, 0)
                     .arg(0, AnyItemType.INSTANCE, STAR, EMPTY));
