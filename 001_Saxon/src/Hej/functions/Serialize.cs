@@ -18,7 +18,7 @@ namespace Saxon.Hej.functions
     using KeyValuePair = Saxon.Hej.ma.map.KeyValuePair;
 
     /// <summary>
-    /// fn:serialize($input, $options?): the input serialized to a string, after sequence normalization,
+    /// fn:serialize($input, $options?): the input serialized to a string, after sequence normalization (except for the json and adaptive methods),
     /// with the parameters of an output:serialization-parameters element or of a map (omit-xml-declaration
     /// defaults to yes).
     /// </summary>
@@ -56,11 +56,21 @@ namespace Saxon.Hej.functions
             {
                 props.setProperty("omit-xml-declaration", "yes");
             }
-            NodeInfo doc = normalize(arguments[0], props.getProperty("item-separator"), context);
             StringWriter writer = new StringWriter();
             Receiver r = factory.getReceiver(new StreamResult(writer), props, context.getController().makePipelineConfiguration());
             r.open();
-            doc.copy(r, CopyOptions.ALL_NAMESPACES, Loc.NONE);
+            string method = props.getProperty("method");
+            if (method == "json" || method == "adaptive")
+            {
+                foreach (Item item in arguments[0].materialize().asIterable())
+                {
+                    r.append(item);
+                }
+            }
+            else
+            {
+                normalize(arguments[0], props.getProperty("item-separator"), context).copy(r, CopyOptions.ALL_NAMESPACES, Loc.NONE);
+            }
             r.close();
             return new StringValue(writer.ToString());
         }

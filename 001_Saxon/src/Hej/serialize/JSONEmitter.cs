@@ -91,6 +91,12 @@ namespace Saxon.Hej.serialize
             }
         }
 
+        public void writeNull()
+        {
+            separate();
+            writer.write("null");
+        }
+
         public void startArray(bool oneLine) => open('[', oneLine);
 
         public void endArray() => close(']');

@@ -13,7 +13,7 @@ namespace Saxon.Hej.serialize
 
     /// <summary>
     /// Builds the serialization pipeline for a set of serialization parameters and a destination:
-    /// the emitter for the output method (xml, html, xhtml, text), with an indenter,
+    /// the emitter for the output method (xml, html, xhtml, text, json, adaptive), with an indenter,
     /// a Unicode normalizer and a character map expander in front of it as the parameters ask.
     /// Subclasses may supply other emitters and indenters, and further methods.
     /// </summary>
@@ -86,11 +86,16 @@ namespace Saxon.Hej.serialize
                         target = addTextOutputFilter(emitter, props);
                         break;
                     }
-                default:
-                    if (method == "json" || method == "adaptive")
+                case "json":
+                case "adaptive":
                     {
-                        throw new XPathException("The " + method + " serialization method is not available in this serializer");
+                        string order = props.getProperty("{http://saxon.sf.net/}property-order");
+                        Emitter emitter = method == "adaptive" ? new AdaptiveEmitter() : new JSONSerializer(order == null ? null : getPropertySorter(order));
+                        prepareEmitter(emitter, props, pipe, expanded, result);
+                        target = emitter;
+                        break;
                     }
+                default:
                     if (!method.StartsWith("Q{"))
                     {
                         throw new XPathException("Unknown serialization method " + method, "SEPM0016");
