@@ -134,9 +134,16 @@ namespace Saxon.Hej.query
             Receiver receiver = executable.getConfiguration().getSerializerFactory().getReceiver(result, props, controller.makePipelineConfiguration());
             ComplexContentOutputter output = new ComplexContentOutputter(receiver);
             output.open();
-            output.startDocument(ReceiverOption.NONE);
-            processQuery(output, context);
-            output.endDocument();
+            if (props.isBuildTree())
+            {
+                output.startDocument(ReceiverOption.NONE);
+                processQuery(output, context);
+                output.endDocument();
+            }
+            else
+            {
+                processQuery(output, context);
+            }
             output.close();
         }
 

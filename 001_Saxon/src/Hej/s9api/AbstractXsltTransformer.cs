@@ -7,6 +7,7 @@ namespace Saxon.Hej.s9api
     using Saxon.Hej.expr;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
+    using Saxon.Hej.serialize;
     using Saxon.Hej.trans;
 
     /// <summary>
@@ -91,7 +92,8 @@ namespace Saxon.Hej.s9api
         protected bool isStreamed(Source source) => !(source is NodeInfo) && controller.getInitialMode()?.getActor().isDeclaredStreamable() == true;
 
         /// <summary>
-        /// Run a transformation whose principal result goes to the destination, which is closed
+        /// Run a transformation whose principal result goes to the destination (raw if a serializer's
+        /// build-tree parameter, explicit or implied by the method, is off), which is closed
         /// afterwards; an engine error becomes a SaxonApiException.
         /// </summary>
         protected void run(Destination destination, Action<Receiver> body)
@@ -100,7 +102,9 @@ namespace Saxon.Hej.s9api
             {
                 PipelineConfiguration pipe = controller.makePipelineConfiguration();
                 pipe.setController(controller);
-                body(destination.getReceiver(pipe, controller.getExecutable().getPrimarySerializationProperties()));
+                SerializationProperties props = controller.getExecutable().getPrimarySerializationProperties();
+                controller.setBuildTree(!(destination is Serializer s) || s.combine(props).isBuildTree());
+                body(destination.getReceiver(pipe, props));
                 destination.closeAndNotify();
             }
             catch (XPathException e)

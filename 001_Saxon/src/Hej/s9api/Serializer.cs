@@ -53,14 +53,19 @@ namespace Saxon.Hej.s9api
             {
                 throw new Saxon.Api.SaxonApiException("No output has been set for the serializer");
             }
+            return processor.getUnderlyingConfiguration().getSerializerFactory().getReceiver(result, combine(@params), pipe);
+        }
+
+        /// <summary>The producer's serialization parameters (which may be null) overridden by those set here.</summary>
+        internal SerializationProperties combine(SerializationProperties @params)
+        {
             Properties merged = new Properties();
             if (@params != null)
             {
                 merged.putAll(@params.getProperties());
             }
             merged.putAll(properties);
-            SerializationProperties sp = new SerializationProperties(merged, @params?.getCharacterMapIndex());
-            return processor.getUnderlyingConfiguration().getSerializerFactory().getReceiver(result, sp, pipe);
+            return new SerializationProperties(merged, @params?.getCharacterMapIndex());
         }
 
         /// <summary>Nothing to release: the emitter flushes (or closes, for a file) its output when the events end.</summary>

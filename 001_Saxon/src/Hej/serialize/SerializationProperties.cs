@@ -34,6 +34,9 @@ namespace Saxon.Hej.serialize
 
         public CharacterMapIndex getCharacterMapIndex() => charMapIndex;
 
+        /// <summary>True if the result is built into a document before serialization: as build-tree says, else unless the method is json or adaptive.</summary>
+        public bool isBuildTree() => getProperty("build-tree") is string b ? b == "yes" : getProperty("method") is not ("json" or "adaptive");
+
         /// <summary>A receiver normalizing a sequence (with the item-separator, if there is one) before sending it to next.</summary>
         public SequenceNormalizer makeSequenceNormalizer(Receiver next) =>
             getProperty("item-separator") is string separator ? new SequenceNormalizer(next, separator) : new SequenceNormalizerWithSpaceSeparator(next);

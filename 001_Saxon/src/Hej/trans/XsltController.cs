@@ -25,6 +25,7 @@ namespace Saxon.Hej.trans
         private readonly HashSet<string> outputDestinations = new HashSet<string>();
         private readonly AccumulatorManager accumulatorManager = new AccumulatorManager();
         private ResultDocumentResolver resultDocumentResolver;
+        private bool buildTree = true;
 
         public XsltController(Configuration config, Executable executable) : base(config, executable)
         {
@@ -49,6 +50,12 @@ namespace Saxon.Hej.trans
             {
                 initialTemplateParams = parameters;
             }
+        }
+
+        /// <summary>Whether the principal result is built into a document (the default) or delivered as the raw sequence.</summary>
+        public void setBuildTree(bool buildTree)
+        {
+            this.buildTree = buildTree;
         }
 
         public Consumer<Message> getMessageHandler() => messageHandler;
@@ -95,7 +102,7 @@ namespace Saxon.Hej.trans
 
         /// <summary>
         /// Apply templates in the initial mode to the items of the source, building the principal
-        /// result as a document sent to the receiver.
+        /// result as a document (unless build-tree is off) sent to the receiver.
         /// </summary>
         public void applyTemplates(Sequence source, Receiver @out)
         {
@@ -146,17 +153,23 @@ namespace Saxon.Hej.trans
             closeResult(output);
         }
 
-        private static ComplexContentOutputter openResult(Receiver @out)
+        private ComplexContentOutputter openResult(Receiver @out)
         {
             ComplexContentOutputter output = new ComplexContentOutputter(@out);
             output.open();
-            output.startDocument(ReceiverOption.NONE);
+            if (buildTree)
+            {
+                output.startDocument(ReceiverOption.NONE);
+            }
             return output;
         }
 
-        private static void closeResult(ComplexContentOutputter output)
+        private void closeResult(ComplexContentOutputter output)
         {
-            output.endDocument();
+            if (buildTree)
+            {
+                output.endDocument();
+            }
             output.close();
         }
     }
