@@ -81,6 +81,19 @@ namespace Saxon.Tests.Query
         }
 
         [Fact]
+        public void DecimalFormatDeclarations()
+        {
+            Assert.Equal("1.234,5 (123) ~5 -Inf",
+                Run("declare default decimal-format decimal-separator = ',' grouping-separator = '.' infinity = 'Inf';"
+                    + " declare decimal-format local:p pattern-separator = '|' minus-sign = '~';"
+                    + " format-number(1234.5, '#.##0,0'), format-number(-123, '0|(0)', 'local:p'), format-number(-5, '0', 'local:p'),"
+                    + " format-number(-1 div 0e0, '0')"));
+            Assert.Equal("XQST0097", Code(() => Compile("declare default decimal-format percent = 'pc'; 1")));
+            Assert.Equal("XQST0098", Code(() => Compile("declare decimal-format local:d digit = '.'; 1")));
+            Assert.Equal("XQST0111", Code(() => Compile("declare default decimal-format NaN = 'x'; declare default decimal-format digit = '!'; 1")));
+        }
+
+        [Fact]
         public void ExternalVariableAndContextItem()
         {
             XQueryExpression q = Compile("declare variable $x as xs:integer external; declare variable $y external := 2; $x * $y, string(.)");

@@ -86,6 +86,11 @@ namespace Saxon.Hej.expr
         /// <summary>The item-type aliases declared in the package.</summary>
         public trans.TypeAliasManager obtainTypeAliasManager() => typeAliasManager ??= new trans.TypeAliasManager();
 
+        protected readonly trans.DecimalFormatManager decimalFormatManager = new trans.DecimalFormatManager();
+
+        /// <summary>The decimal formats of the package (xsl:decimal-format) or query (declare decimal-format).</summary>
+        public trans.DecimalFormatManager getDecimalFormatManager() => decimalFormatManager;
+
         public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
         {
             accumulatorRegistry = registry;

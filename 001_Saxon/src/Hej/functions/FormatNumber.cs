@@ -20,10 +20,10 @@ namespace Saxon.Hej.functions
             return StringValue.makeStringValue(formatNumber(number, picture, getDecimalSymbols(arguments.Length > 2 ? arguments[2].head() : null)));
         }
 
-        /// <summary>The decimal format of the package (xsl:decimal-format) with the given lexical QName or EQName, or the default one for null; FODF1280 if unknown.</summary>
+        /// <summary>The decimal format of the package or query with the given lexical QName or EQName, or the default one for null; FODF1280 if unknown.</summary>
         private DecimalSymbols getDecimalSymbols(Item name)
         {
-            DecimalFormatManager dfm = (getRetainedStaticContext()?.getPackageData() as style.StylesheetPackage)?.getDecimalFormatManager();
+            DecimalFormatManager dfm = getRetainedStaticContext()?.getPackageData()?.getDecimalFormatManager();
             if (name == null)
             {
                 return dfm?.getDefaultDecimalFormat() ?? new DecimalSymbols();

@@ -182,7 +182,7 @@ namespace Saxon.Hej.query
                     string what = t.peekAhead().ToString();
                     switch (what)
                     {
-                        case "namespace": case "default": case "boundary-space": case "base-uri": case "construction": case "ordering": case "copy-namespaces":
+                        case "namespace": case "default": case "boundary-space": case "base-uri": case "construction": case "ordering": case "copy-namespaces": case "decimal-format":
                             checkFirstPart(secondPart, offset);
                             nextToken();
                             parseSetter(what, offset);
@@ -271,6 +271,9 @@ namespace Saxon.Hej.query
                     setOnce(what, "XQST0032", offset);
                     module.setBaseURI(resolveURI(readURILiteral(), offset));
                     return;
+                case "decimal-format":
+                    parseDecimalFormat(makeStructuredQName(readName(), NamespaceUri.NULL), offset);
+                    return;
             }
             bool element = tryKeyword("element");
             if (element || tryKeyword("function"))
@@ -297,12 +300,56 @@ namespace Saxon.Hej.query
                 }
                 module.setDefaultCollationName(collation);
             }
+            else if (tryKeyword("decimal-format"))
+            {
+                parseDecimalFormat(null, offset);
+            }
             else
             {
                 readKeyword("order");
                 readKeyword("empty");
                 setOnce("default order", "XQST0069", offset);
                 module.setEmptyLeast(!readChoice("greatest", "least"));
+            }
+        }
+
+        /// <summary>The properties of a decimal format declaration, of the default format for a null name.</summary>
+        private void parseDecimalFormat(StructuredQName name, int offset)
+        {
+            setOnce("decimal-format " + (name?.getEQName() ?? "#default"), "XQST0111", offset);
+            DecimalFormatManager dfm = module.getPackageData().getDecimalFormatManager();
+            DecimalSymbols symbols = name == null ? dfm.getDefaultDecimalFormat() : dfm.obtainNamedDecimalFormat(name);
+            HashSet<string> seen = new HashSet<string>();
+            while (t.currentToken is Token.NameToken)
+            {
+                int at = t.currentTokenStartOffset;
+                string property = readNCName();
+                readToken(Token.EQUALS);
+                string value = readStringLiteral();
+                if (Array.IndexOf(DecimalSymbols.propertyNames, property) < 0 || !seen.Add(property))
+                {
+                    grumble("Unknown or repeated decimal format property " + property, seen.Contains(property) ? "XQST0114" : "XPST0003", at);
+                }
+                try
+                {
+                    if (!DecimalSymbols.isValidSymbol(property, value))
+                    {
+                        throw new XPathException("The " + property + " of a decimal format must be a single character");
+                    }
+                    symbols.setSymbol(property, value, 0);
+                }
+                catch (XPathException e)
+                {
+                    grumble(e.Message, "XQST0097", at);
+                }
+            }
+            try
+            {
+                symbols.checkConsistency(name?.getDisplayName() ?? "#default");
+            }
+            catch (XPathException e)
+            {
+                grumble(e.Message, "XQST0098", offset);
             }
         }
 

@@ -24,7 +24,6 @@ namespace Saxon.Hej.style
         private StructuredQName defaultMode;
         protected SelectedElementsSpaceStrippingRule stripperRules;
         private readonly serialize.CharacterMapIndex characterMapIndex = new serialize.CharacterMapIndex();
-        private readonly DecimalFormatManager decimalFormatManager = new DecimalFormatManager();
 
         public StylesheetPackage(Configuration config) : base(config)
         {
@@ -100,9 +99,6 @@ namespace Saxon.Hej.style
 
         /// <summary>The character maps (xsl:character-map) of the package.</summary>
         public serialize.CharacterMapIndex getCharacterMapIndex() => characterMapIndex;
-
-        /// <summary>The decimal formats (xsl:decimal-format) of the package.</summary>
-        public DecimalFormatManager getDecimalFormatManager() => decimalFormatManager;
 
         /// <summary>Make the executable ready to run this package: its global parameters, library and output properties.</summary>
         public virtual void updatePreparedStylesheet(PreparedStylesheet pss)

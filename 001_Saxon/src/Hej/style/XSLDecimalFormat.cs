@@ -5,11 +5,6 @@ namespace Saxon.Hej.style
     /// <summary>xsl:decimal-format: the symbols format-number uses, for the default format or a named one.</summary>
     public class XSLDecimalFormat : StyleElement
     {
-        private static readonly string[] symbolAttributes = {
-            "decimal-separator", "grouping-separator", "infinity", "minus-sign", "NaN", "percent", "per-mille", "zero-digit", "digit",
-            "pattern-separator", "exponent-separator"
-        };
-
         public override bool isDeclaration() => true;
 
         protected internal override void prepareAttributes()
@@ -22,10 +17,9 @@ namespace Saxon.Hej.style
                 {
                     makeQName(att.getValue(), "XTSE0280", "name");
                 }
-                else if (System.Array.IndexOf(symbolAttributes, f) >= 0)
+                else if (System.Array.IndexOf(trans.DecimalSymbols.propertyNames, f) >= 0)
                 {
-                    string v = att.getValue();
-                    if (f != "infinity" && f != "NaN" && !(v.Length == 1 || v.Length == 2 && char.IsSurrogatePair(v, 0)))
+                    if (!trans.DecimalSymbols.isValidSymbol(f, att.getValue()))
                     {
                         invalidAttribute(f, "a single character");
                     }
@@ -48,7 +42,7 @@ namespace Saxon.Hej.style
             string name = getAttributeValue(NamespaceUri.NULL, "name");
             trans.DecimalFormatManager dfm = getPackageData().getDecimalFormatManager();
             trans.DecimalSymbols symbols = name == null ? dfm.getDefaultDecimalFormat() : dfm.obtainNamedDecimalFormat(makeQName(name, "XTSE0280", "name"));
-            foreach (string f in symbolAttributes)
+            foreach (string f in trans.DecimalSymbols.propertyNames)
             {
                 if (getAttributeValue(NamespaceUri.NULL, f) is string v)
                 {

@@ -9,6 +9,15 @@ namespace Saxon.Hej.trans
     /// </summary>
     public class DecimalSymbols
     {
+        public static readonly string[] propertyNames = {
+            "decimal-separator", "grouping-separator", "infinity", "minus-sign", "NaN", "percent", "per-mille", "zero-digit", "digit",
+            "pattern-separator", "exponent-separator"
+        };
+
+        /// <summary>False if the property takes a single character and the value is not one.</summary>
+        public static bool isValidSymbol(string name, string value) =>
+            name == "infinity" || name == "NaN" || value.Length == 1 || value.Length == 2 && char.IsSurrogatePair(value, 0);
+
         private int decimalSeparator = '.';
         private int groupingSeparator = ',';
         private int digit = '#';
