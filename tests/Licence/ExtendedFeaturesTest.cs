@@ -199,5 +199,33 @@ namespace Saxon.Tests.Licence
             Assert.Equal("246k", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void SavedStreamableModeIsStreamableWhenLoaded()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName, path = Path.Combine(dir, "s.sef");
+            Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", dir);
+            try
+            {
+                Processor p = new Processor(true);
+                XsltPackage pack = p.NewXsltCompiler().CompilePackage(new MemoryStream(Encoding.UTF8.GetBytes("<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                    "<xsl:mode streamable='yes'/><xsl:template match='item'><i/></xsl:template></xsl:stylesheet>")), new Uri("file:///s.xsl"));
+                using (FileStream fs = File.Create(path))
+                {
+                    pack.Save(fs);
+                }
+                foreach (XsltExecutable x in new[] { pack.Link(), p.NewXsltCompiler().LoadExecutablePackage(new Uri(path)) })
+                {
+                    XsltTransformer t = x.Load();
+                    t.SetInputStream(new MemoryStream(Encoding.UTF8.GetBytes("<doc><item/></doc>")), new Uri("file:///in.xml"));
+                    Assert.Contains("A license is needed to use streaming", Assert.Throws<LicenseException>(() => t.Run(p.NewSerializer(new StringWriter()))).Message);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", null);
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -171,6 +171,10 @@ namespace Saxon.Hej.trans
                 presenter.emitAttribute("name", modeName);
             }
             presenter.emitAttribute("onNo", builtInRuleSet.getName());
+            if (streamable)
+            {
+                presenter.emitAttribute("flags", "s");
+            }
             exportUseAccumulators(presenter);
             explainTemplateRules(presenter);
             presenter.endElement();

@@ -193,7 +193,9 @@ namespace Saxon.Hej.trans
                     }
                     return v;
                 case "mode":
-                    return pack.getRuleManager().obtainMode(name, true).getActor();
+                    Mode mode = pack.getRuleManager().obtainMode(name, true).getActor();
+                    mode.setStreamable(flags(a).Contains('s'));
+                    return mode;
                 case "accumulator":
                     Accumulator acc = new Accumulator();
                     acc.setAccumulatorName(name);
@@ -288,6 +290,7 @@ namespace Saxon.Hej.trans
                     TemplateRule tr = config.makeTemplateRule();
                     tr.setMatchPattern(p);
                     tr.setMode(templateMode);
+                    tr.setDeclaredStreamable(templateMode.isDeclaredStreamable());
                     tr.setStackFrameMap(new SlotManager(getIntegerAttribute(t, "slots")));
                     tr.setBody(readBody(t));
                     target = tr;
