@@ -58,5 +58,25 @@ namespace Saxon.Tests.Serialize
             Assert.Equal("<a>\u00E9\u20AC</a>", File.ReadAllText(file));
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void RawXsltResultIsNormalizedForTheXmlMethod()
+        {
+            Saxon.Api.Processor p = new Saxon.Api.Processor();
+            string Run(string body)
+            {
+                Saxon.Api.Xslt30Transformer t = p.NewXsltCompiler().Compile(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                    "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:output method='xml' build-tree='no' omit-xml-declaration='yes'/>" +
+                    "<xsl:template name='xsl:initial-template'>" + body + "</xsl:template></xsl:stylesheet>")), new System.Uri("file:///s.xsl")).Load30();
+                StringWriter sw = new StringWriter();
+                t.CallTemplate(null, p.NewSerializer(sw));
+                return sw.ToString();
+            }
+            Assert.Equal("1 2<a/>", Run("<xsl:sequence select='1, 2'/><a/>"));
+            foreach (string attribute in new[] { "<xsl:attribute name='b'>1</xsl:attribute>", "<xsl:variable name='e'><a b='1'/></xsl:variable><xsl:sequence select='$e/*/@b'/>" })
+            {
+                Assert.Equal("SENR0001", Assert.Throws<Saxon.Api.SaxonApiException>(() => Run(attribute)).ErrorCode.LocalName);
+            }
+        }
     }
 }

@@ -153,6 +153,17 @@ namespace Saxon.Hej.@event
         /// <summary>Add an attribute to the element being started, replacing any earlier attribute of the same name.</summary>
         public void attribute(NodeName attName, SimpleType typeCode, string value, Location location, int properties)
         {
+            if (pendingStartTag == null && isElement.Count == 0)
+            {
+                // an item of a raw result (no document is being built)
+                tree.util.Orphan o = new tree.util.Orphan(getPipelineConfiguration().getConfiguration());
+                o.setNodeKind(ATTRIBUTE_NODE);
+                o.setNodeName(attName);
+                o.setStringValue(StringView.of(value));
+                o.setTypeAnnotation(typeCode);
+                nextReceiver.append(o, location, properties);
+                return;
+            }
             if (pendingStartTag == null)
             {
                 throw noParent("an attribute node");

@@ -122,7 +122,8 @@ namespace Saxon.Hej.serialize
                 normalizer.setUnderlyingReceiver(target);
                 target = normalizer;
             }
-            return target;
+            // A raw result sequence (build-tree off) is normalized before the xml, html, xhtml and text methods
+            return !parameters.isBuildTree() && method is "xml" or "html" or "xhtml" or "text" ? parameters.makeSequenceNormalizer(target) : target;
         }
 
         private static Receiver addMetaTagAdjuster(Receiver next, Properties props, bool xhtml)
