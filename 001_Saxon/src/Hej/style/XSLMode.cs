@@ -34,16 +34,7 @@ namespace Saxon.Hej.style
                     case "name":
                         break;
                     case "on-no-match":
-                        onNoMatch = value switch
-                        {
-                            "text-only-copy" => TextOnlyCopyRuleSet.getInstance(),
-                            "shallow-copy" => ShallowCopyRuleSet.getInstance(),
-                            "deep-copy" => DeepCopyRuleSet.getInstance(),
-                            "shallow-skip" => ShallowSkipRuleSet.getInstance(),
-                            "deep-skip" => DeepSkipRuleSet.getInstance(),
-                            "fail" => FailRuleSet.getInstance(),
-                            _ => null
-                        };
+                        onNoMatch = BuiltInRuleSet.forName(value);
                         if (onNoMatch == null)
                         {
                             invalidAttribute("on-no-match", "text-only-copy, shallow-copy, deep-copy, shallow-skip, deep-skip or fail");

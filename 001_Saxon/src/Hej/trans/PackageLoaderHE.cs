@@ -195,6 +195,7 @@ namespace Saxon.Hej.trans
                 case "mode":
                     Mode mode = pack.getRuleManager().obtainMode(name, true).getActor();
                     mode.setStreamable(flags(a).Contains('s'));
+                    mode.setBuiltInRuleSet(rules.BuiltInRuleSet.forName(a.getAttributeValue(NamespaceUri.NULL, "onNo") ?? "text-only-copy"));
                     return mode;
                 case "accumulator":
                     Accumulator acc = new Accumulator();

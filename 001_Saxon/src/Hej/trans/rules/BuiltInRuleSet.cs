@@ -22,6 +22,18 @@ namespace Saxon.Hej.trans.rules
         /// <summary>The value of on-no-match that selects this rule set.</summary>
         public abstract string getName();
 
+        /// <summary>The rule set that an on-no-match value selects, or null for an unknown value.</summary>
+        public static BuiltInRuleSet forName(string name) => name switch
+        {
+            "text-only-copy" => TextOnlyCopyRuleSet.getInstance(),
+            "shallow-copy" => ShallowCopyRuleSet.getInstance(),
+            "deep-copy" => DeepCopyRuleSet.getInstance(),
+            "shallow-skip" => ShallowSkipRuleSet.getInstance(),
+            "deep-skip" => DeepSkipRuleSet.getInstance(),
+            "fail" => FailRuleSet.getInstance(),
+            _ => null
+        };
+
         /// <summary>The message for an item that no template rule of the current mode matches.</summary>
         protected internal static string describeNoMatch(Item item, XPathContext context) =>
             "No user-defined template rule matches " + (item is NodeInfo node ? "the node " + tree.util.Navigator.getPath(node) : "the item " + Err.depict(item))
