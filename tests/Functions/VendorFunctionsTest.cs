@@ -89,7 +89,7 @@ namespace Saxon.Tests.Functions
         {
             // the keys of a stylesheet package compiled behind the check; only saxon:range-key='yes' makes a range key
             StylesheetPackage pack = Saxon.Tests.Licence.Behind.CompilePackage(
-                "<xsl:key name='r' match='b' use='string(@v)' saxon:range-key='yes'/><xsl:key name='k' match='b' use='@v'/>").getPackageData();
+                "<xsl:key name='r' match='b' use='@v' saxon:range-key='yes'/><xsl:key name='k' match='b' use='@v'/>").getPackageData();
             const string doc = "parse-xml('<a><b v=\"a\"/><b v=\"c\"/><b v=\"e\"/><b v=\"c\"/><b v=\"g\"/></a>')";
             Assert.Equal("c e|2|0|a c e g", Behind.X("let $m := saxon:key-map('r', " + doc + ", 'b', 'f') return (string-join(map:keys($m), ' '), count($m('c')), " +
                 "count($m('a')), string-join(map:keys(saxon:key-map('r', " + doc + ", (), ())), ' '))", true, setup: e => e.setPackageData(pack)));

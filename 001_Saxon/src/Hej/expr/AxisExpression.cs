@@ -59,7 +59,17 @@ namespace Saxon.Hej.expr
             {
                 return Literal.makeEmptySequence();
             }
-            return contextType is XNodeType ? visitor.obtainOptimizer().checkAxisExprAgainstSchema(this, visitor, contextInfo, true) : this;
+            Expression result = contextType is XNodeType ? visitor.obtainOptimizer().checkAxisExprAgainstSchema(this, visitor, contextInfo, true) : this;
+            // without a schema, attributes are untyped, and so are elements unless XQuery constructs them as xs:anyType
+            StaticContext env = visitor.getStaticContext();
+            if (env?.getPackageData() is PackageData pd && !pd.isSchemaAware() && pd.getImportedSchemata().Count == 0 && getItemType() is XNodeType t
+                && (t.getPrimitiveType() == Type.ELEMENT ? t.getContentType() == AnyType.INSTANCE && (env as query.QueryModule)?.getConstructionMode() != lib.Validation.PRESERVE
+                    : t.getPrimitiveType() == Type.ATTRIBUTE && t.getContentType() == AnySimpleType.INSTANCE))
+            {
+                itemType = new NamedXNodeType(t.getPrimitiveType(), t.getQNameTest(), t.getPrimitiveType() == Type.ELEMENT ? Untyped.INSTANCE
+                    : (SchemaType)BuiltInAtomicType.UNTYPED_ATOMIC, t.isNillable() && t.getPrimitiveType() == Type.ELEMENT, env.getConfiguration());
+            }
+            return result;
         }
 
         private XPathException staticError(string message, string code)

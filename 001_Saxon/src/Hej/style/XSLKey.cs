@@ -60,7 +60,7 @@ namespace Saxon.Hej.style
             {
                 compileError("An xsl:key element must have either a use attribute or content", "XTSE1205");
             }
-            use = typeCheck("use", use);
+            use = typeCheck("use", use == null ? null : Atomizer.makeAtomizer(use, null));
             match = (Pattern)typeCheck("match", match);
         }
 
