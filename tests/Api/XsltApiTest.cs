@@ -217,6 +217,21 @@ namespace Saxon.Tests.Api
             Assert.Equal("XTSE3040", Code("*", "<xsl:accept component='template' names='fin' visibility='public'/>"));
         }
 
+        [Fact]
+        public void OverridesBindReferencesWithinTheUsedPackage()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            c.ImportPackage(c.CompilePackage(Text("<xsl:package name='urn:o' package-version='1.0' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:l='urn:l'>" +
+                "<xsl:function name='l:f' visibility='public'><xsl:sequence select=\"'lib-f'\"/></xsl:function><xsl:function name='l:a' visibility='abstract'/>" +
+                "<xsl:template name='t' visibility='public'>lib-t</xsl:template>" +
+                "<xsl:template name='main-of-lib' visibility='public'><xsl:value-of select='l:f(), l:a()'/>,<xsl:call-template name='t'/></xsl:template></xsl:package>"), new Uri("file:///o.xsl")));
+            string Use(string overrides) => RunWith(p, c, "<xsl:use-package name='urn:o' xmlns:l='urn:l'><xsl:override><xsl:function name='l:a'>abs</xsl:function>" + overrides +
+                "</xsl:override></xsl:use-package><xsl:template name='xsl:initial-template'><xsl:call-template name='main-of-lib'/></xsl:template>");
+            Assert.Equal("lib-f abs,lib-t", Use(""));
+            Assert.Equal("over-f abs,over-t", Use("<xsl:function name='l:f' xmlns:l='urn:l'>over-f</xsl:function><xsl:template name='t'>over-t</xsl:template>"));
+        }
+
         private static string RunWith(Processor p, XsltCompiler c, string body)
         {
             XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();

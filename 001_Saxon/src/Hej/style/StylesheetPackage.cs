@@ -167,6 +167,32 @@ namespace Saxon.Hej.style
             overriddenComponents[overridden.getActor().getSymbolicName()] = overridden;
         }
 
+        private readonly Dictionary<Actor, Component> usedComponentCopies = new Dictionary<Actor, Component>();
+
+        /// <summary>The copy in this package of a used package's component with the given actor, or null.</summary>
+        public Component getUsedComponentCopy(Actor actor) => usedComponentCopies.TryGetValue(actor, out Component c) ? c : null;
+
+        /// <summary>
+        /// Copy the components of a used package (its own and those it copied in turn) into this package, their
+        /// bindings re-targeted to the overriding components of this package or else to the other copies.
+        /// </summary>
+        public void copyUsedComponents(StylesheetPackage used)
+        {
+            Dictionary<Component, Component> copies = new Dictionary<Component, Component>();
+            foreach (Component c in System.Linq.Enumerable.Concat(used.componentIndex.Values, used.usedComponentCopies.Values))
+            {
+                copies[c] = Component.makeComponent(c.getActor(), c.getVisibility(), c.getVisibilityProvenance(), this, c.getDeclaringPackage());
+                copies[c].setBaseComponent(c);
+            }
+            foreach (Component copy in copies.Values)
+            {
+                copy.setComponentBindings(copy.getBaseComponent().getComponentBindings().ConvertAll(b => new ComponentBinding(b.getSymbolicName(),
+                    overriddenComponents.TryGetValue(b.getSymbolicName(), out Component o) && o == b.getTarget() ? getComponent(b.getSymbolicName())
+                    : copies.TryGetValue(b.getTarget(), out Component t) ? t : b.getTarget())));
+                usedComponentCopies[copy.getActor()] = copy;
+            }
+        }
+
         public GlobalContextRequirement getGlobalContextRequirement() => globalContextRequirement;
 
         public void setGlobalContextRequirement(GlobalContextRequirement requirement)

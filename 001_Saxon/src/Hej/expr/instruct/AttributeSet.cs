@@ -31,7 +31,7 @@ namespace Saxon.Hej.expr.instruct
         {
             XPathContextMajor c2 = context.newContext();
             c2.openStackFrame(getStackFrameMap());
-            c2.setCurrentComponent(getDeclaringComponent());
+            c2.setCurrentComponent(getInvokedComponent(context));
             body?.process(output, c2);
         }
     }

@@ -120,7 +120,7 @@ namespace Saxon.Hej.expr.instruct
             try
             {
                 XPathContextMajor c2 = context.newCleanContext();
-                c2.setCurrentComponent(getDeclaringComponent());
+                c2.setCurrentComponent(getInvokedComponent(context));
                 c2.openStackFrame(getStackFrameMap());
                 Item gci = context.getController().getGlobalContextItem();
                 if (gci != null)

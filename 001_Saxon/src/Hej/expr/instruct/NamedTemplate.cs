@@ -78,7 +78,7 @@ namespace Saxon.Hej.expr.instruct
             c2.openStackFrame(getStackFrameMap());
             c2.setLocalParameters(parameters);
             c2.setTunnelParameters(tunnelParameters);
-            c2.setCurrentComponent(getDeclaringComponent());
+            c2.setCurrentComponent(getInvokedComponent(context));
             return Instruction.processLeavingTail(body, output, c2);
         }
 

@@ -130,7 +130,7 @@ namespace Saxon.Hej.expr.instruct
             c.setStackFrame(getStackFrameMap(), (Sequence[])arguments.Clone());
             if (getDeclaringComponent() != null)
             {
-                c.setCurrentComponent(getDeclaringComponent());
+                c.setCurrentComponent(getInvokedComponent(context));
             }
             return ExpressionTool.eagerEvaluate(body, c);
         }
