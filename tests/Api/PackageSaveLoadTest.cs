@@ -30,12 +30,12 @@ namespace Saxon.Tests.Api
             File.WriteAllText(Path.Combine(dir, "data.xml"), "<d>D</d>");
             XsltPackage pack = p.NewXsltCompiler().CompilePackage(Text(
                 "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:f='urn:f' xmlns:xs='http://www.w3.org/2001/XMLSchema' exclude-result-prefixes='f xs'>" +
-                "<xsl:param name='p' select=\"'P'\"/><xsl:variable name='g' select='count(//item)'/><xsl:key name='k' match='item' use='@v'/>" +
+                "<xsl:param name='p' select=\"'P'\"/><xsl:variable name='g' select='count(//item)'/><xsl:key name='k' match='item' use='@v'/><xsl:mode name='s' on-no-match='shallow-copy'/>" +
                 "<xsl:strip-space elements='*'/><xsl:global-context-item as='document-node()'/><xsl:output omit-xml-declaration='yes' use-character-maps='c'/><xsl:character-map name='c'><xsl:output-character character='§' string='SS'/></xsl:character-map><xsl:decimal-format name='d' decimal-separator=',' grouping-separator='.'/>" +
                 "<xsl:function name='f:double' as='xs:double'><xsl:param name='x'/><xsl:sequence select='$x * 2'/></xsl:function>" +
                 "<xsl:template match='/'><out n='{$g}' k='{count(key(\"k\", \"5\"))}'><xsl:apply-templates select='//item'/>" +
                 "<xsl:call-template name='t'><xsl:with-param name='w' select='7'/></xsl:call-template>" +
-                "<xsl:apply-templates select='doc' mode='m'/><xsl:value-of select=\"format-number(1.5, '0,0', 'd')\"/>§<xsl:value-of select=\"doc('data.xml'), namespace-uri-from-QName(xs:QName('f:x'))\"/></out></xsl:template>" +
+                "<xsl:apply-templates select='doc' mode='m'/><xsl:apply-templates select='doc/item[3]' mode='s'/><xsl:value-of select=\"format-number(1.5, '0,0', 'd')\"/>§<xsl:value-of select=\"doc('data.xml'), namespace-uri-from-QName(xs:QName('f:x'))\"/></out></xsl:template>" +
                 "<xsl:template match='item[@v] | other'><i><xsl:value-of select='f:double(@v)'/></i></xsl:template>" +
                 "<xsl:template match='doc/item' priority='-1'/>" +
                 "<xsl:template match='doc' mode='m'><xsl:variable name='l' select='item[last()]'/><m><xsl:for-each select='$l/@*'>" +
@@ -49,7 +49,7 @@ namespace Saxon.Tests.Api
                 {
                     pack.Save(fs);
                 }
-                string expected = "<out n=\"3\" k=\"1\"><i>4</i><i>10</i>Q 7<m>va</m>1,5SSD urn:f</out>";
+                string expected = "<out n=\"3\" k=\"1\"><i>4</i><i>10</i>Q 7<m>va</m><item v=\"5\" a=\"1\"/>1,5SSD urn:f</out>";
                 Assert.Equal(expected, Run(p, pack.Link()));
                 Assert.Equal(expected, Run(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
                 File.WriteAllText(path, "<package xmlns='http://ns.weldelia.com/xslt/export' version='30'><co id='0' vis='private'><nothing/></co></package>");
