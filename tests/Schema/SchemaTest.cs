@@ -96,6 +96,8 @@ namespace Saxon.Tests.Schema
             Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", dir);
             try
             {
+                // the processor asks the configuration for its schema compiler, which it makes only once licensed
+                Assert.Contains("requires a licensed", Assert.ThrowsAny<Exception>(() => new Processor(new EnterpriseConfiguration()).newXsdCompiler()).Message);
                 string xsd = "<xs:schema xmlns:xs='http://www.w3.org/2001/XMLSchema'><xs:element name='a'/></xs:schema>";
                 Assert.Contains("A license is needed to use schema processing",
                     Assert.ThrowsAny<Exception>(() => Compiler().compile(Src(xsd, "file:///s.xsd"))).Message);

@@ -24,5 +24,8 @@ namespace Saxon.Hej.s9api
 
         /// <summary>A new serializer with no destination set yet.</summary>
         public Serializer newSerializer() => new Serializer(this);
+
+        /// <summary>A new schema compiler, which the configuration makes; schema processing needs a licensed edition.</summary>
+        public XsdCompiler newXsdCompiler() => config.makeXsdCompiler(this);
     }
 }
