@@ -100,9 +100,19 @@ namespace Saxon.Hej.style
         /// <summary>The character maps (xsl:character-map) of the package.</summary>
         public serialize.CharacterMapIndex getCharacterMapIndex() => characterMapIndex;
 
-        /// <summary>Make the executable ready to run this package: its global parameters, library and output properties.</summary>
+        /// <summary>
+        /// Make the executable ready to run this package: its global parameters, library and output properties. An abstract component
+        /// of the package, or of a package it uses, that is neither overridden nor hidden is XTSE3080.
+        /// </summary>
         public virtual void updatePreparedStylesheet(PreparedStylesheet pss)
         {
+            foreach (Component c in System.Linq.Enumerable.Concat(componentIndex.Values, System.Linq.Enumerable.SelectMany(usedPackages, u => u.componentIndex.Values)))
+            {
+                if (c.getVisibility() == Visibility.ABSTRACT && !overriddenComponents.ContainsValue(c) && !hiddenComponents.Contains(c))
+                {
+                    throw new XPathException("The abstract component " + c + " has not been overridden", "XTSE3080");
+                }
+            }
             pss.setTopLevelPackage(this);
             pss.setFunctionLibrary(functionLibrary);
             pss.setPrimarySerializationProperties(new serialize.SerializationProperties(defaultOutputProperties, characterMapIndex));

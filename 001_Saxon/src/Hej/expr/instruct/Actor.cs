@@ -60,9 +60,18 @@ namespace Saxon.Hej.expr.instruct
 
         public Component getDeclaringComponent() => declaringComponent;
 
-        /// <summary>The component that code running in the context invokes: the copy of the declaring component in the package of the current component, if that package uses this actor's package, else the declaring component.</summary>
-        public Component getInvokedComponent(XPathContext context) =>
-            (context.getCurrentComponent()?.getContainingPackage() as style.StylesheetPackage)?.getUsedComponentCopy(this) ?? declaringComponent;
+        /// <summary>
+        /// The component that code running in the context invokes: the copy of the declaring component in the package of the current
+        /// component, if that package uses this actor's package, else the declaring component. An abstract one was not overridden: XTDE3052.
+        /// </summary>
+        public Component getInvokedComponent(XPathContext context)
+        {
+            if (declaringComponent?.getVisibility() == Visibility.ABSTRACT)
+            {
+                throw new XPathException("The abstract component " + getSymbolicName() + " has not been overridden", "XTDE3052");
+            }
+            return (context.getCurrentComponent()?.getContainingPackage() as style.StylesheetPackage)?.getUsedComponentCopy(this) ?? declaringComponent;
+        }
 
         public void setDeclaringComponent(Component component)
         {
