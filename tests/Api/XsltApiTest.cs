@@ -225,11 +225,13 @@ namespace Saxon.Tests.Api
             c.ImportPackage(c.CompilePackage(Text("<xsl:package name='urn:o' package-version='1.0' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:l='urn:l'>" +
                 "<xsl:function name='l:f' visibility='public'><xsl:sequence select=\"'lib-f'\"/></xsl:function><xsl:function name='l:a' visibility='abstract'/>" +
                 "<xsl:template name='t' visibility='public'>lib-t</xsl:template>" +
-                "<xsl:template name='main-of-lib' visibility='public'><xsl:value-of select='l:f(), l:a()'/>,<xsl:call-template name='t'/></xsl:template></xsl:package>"), new Uri("file:///o.xsl")));
+                "<xsl:mode name='m' visibility='public'/><xsl:template match='.' mode='m'>L<xsl:value-of select='.'/></xsl:template>" +
+                "<xsl:template name='main-of-lib' visibility='public'><xsl:value-of select='l:f(), l:a()'/>,<xsl:call-template name='t'/><xsl:apply-templates select='1, 2' mode='m'/></xsl:template></xsl:package>"), new Uri("file:///o.xsl")));
             string Use(string overrides, string a = "<xsl:override><xsl:function name='l:a'>abs</xsl:function>") => RunWith(p, c, "<xsl:use-package name='urn:o' xmlns:l='urn:l'>" + a + overrides +
                 "</xsl:override></xsl:use-package><xsl:template name='xsl:initial-template'><xsl:call-template name='main-of-lib'/></xsl:template>");
-            Assert.Equal("lib-f abs,lib-t", Use(""));
-            Assert.Equal("over-f abs,over-t", Use("<xsl:function name='l:f' xmlns:l='urn:l'>over-f</xsl:function><xsl:template name='t'>over-t</xsl:template>"));
+            Assert.Equal("lib-f abs,lib-tL1L2", Use(""));
+            Assert.Equal("over-f abs,over-tL1O", Use("<xsl:function name='l:f' xmlns:l='urn:l'>over-f</xsl:function><xsl:template name='t'>over-t</xsl:template>" +
+                "<xsl:template match='.[. = 2]' mode='m'>O</xsl:template>"));
             string Code(string a) => Assert.Throws<SaxonApiException>(() => Use("", a)).ErrorCode.LocalName;
             Assert.Equal("XTSE3080 XTDE3052", Code("<xsl:override>") + " " + Code("<xsl:accept component='function' names='l:a' visibility='hidden'/><xsl:override>"));
         }

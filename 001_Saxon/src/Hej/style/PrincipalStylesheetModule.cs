@@ -132,6 +132,21 @@ namespace Saxon.Hej.style
             {
                 compileError(e);
             }
+            // A public mode of a used package that this package has template rules for (xsl:override) takes the used mode's rules below its own.
+            foreach ((StylesheetPackage used, _) in usedPackages)
+            {
+                foreach (Mode m in used.getRuleManager().getAllNamedModes())
+                {
+                    if (m.getDeclaringComponent().getVisibility() == Visibility.PUBLIC && getRuleManager().obtainMode(m.getModeName(), false)?.getActor() is SimpleMode own)
+                    {
+                        int shift = 0;
+                        m.processRules(r => shift = System.Math.Max(shift, r.getPrecedence() + 1));
+                        m.processRules(r => own.addRule(r.getPattern(), r.getAction(), r.getPrecedence() - shift, r.getMinImportPrecedence() - shift, r.getPriority(), r.getSequence(), r.getPartNumber()));
+                        own.setBuiltInRuleSet(m.getBuiltInRuleSet());
+                        getStylesheetPackage().addOverriddenComponent(m.getDeclaringComponent());
+                    }
+                }
+            }
             getRuleManager().completeModes();
             // With every global variable compiled, the optimizer may index those that node-set patterns select.
             expr.parser.Optimizer opt = compilation.obtainOptimizer();

@@ -193,7 +193,8 @@ namespace Saxon.Hej.style
             foreach (Component copy in copies.Values)
             {
                 copy.setComponentBindings(copy.getBaseComponent().getComponentBindings().ConvertAll(b => new ComponentBinding(b.getSymbolicName(),
-                    overriddenComponents.TryGetValue(b.getSymbolicName(), out Component o) && o == b.getTarget() ? getComponent(b.getSymbolicName())
+                    overriddenComponents.TryGetValue(b.getSymbolicName(), out Component o) && o == b.getTarget()
+                    ? getComponent(b.getSymbolicName()) ?? ruleManager.obtainMode(b.getSymbolicName().getComponentName(), false)
                     : copies.TryGetValue(b.getTarget(), out Component t) ? t : b.getTarget())));
                 usedComponentCopies[copy.getActor()] = copy;
             }

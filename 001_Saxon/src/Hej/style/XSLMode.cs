@@ -12,6 +12,7 @@ namespace Saxon.Hej.style
         private BuiltInRuleSet onNoMatch;
         private string useAccumulators;
         private bool warningOnNoMatch, failOnMultipleMatch, warningOnMultipleMatch;
+        private Visibility? visibility;
 
         public override bool isDeclaration() => true;
 
@@ -65,7 +66,7 @@ namespace Saxon.Hej.style
                         useAccumulators = value;
                         break;
                     case "visibility":
-                        interpretVisibilityValue(value, false);
+                        visibility = interpretVisibilityValue(value, false);
                         break;
                     default:
                         checkUnknownAttribute(name);
@@ -89,6 +90,7 @@ namespace Saxon.Hej.style
                 mode.setBuiltInRuleSet(warningOnNoMatch ? new RuleSetWithWarnings(rules) : rules);
             }
             mode.setMultipleMatchPolicy(failOnMultipleMatch, warningOnMultipleMatch);
+            mode.getDeclaringComponent().setVisibility(getPrincipalStylesheetModule().getVisibility(StandardNames.XSL_MODE, modeName, visibility), visibility == null ? VisibilityProvenance.DEFAULTED : VisibilityProvenance.EXPLICIT);
             if (useAccumulators != null)
             {
                 mode.setAccumulators(getAccumulators(useAccumulators));
