@@ -111,6 +111,16 @@ namespace Saxon.Tests.Functions
         }
 
         [Fact]
+        public void ImportedSchemaTypesAndDeclarationsAreNamedInXPath()
+        {
+            System.Action<Saxon.Hej.sxpath.IndependentContext> schema = e => e.getPackageData().setImportedSchema("", Behind.SmallSchema);
+            Assert.Equal("true|false|true|false|true", Behind.X("('5' cast as small) instance of small, '12' castable as small, " +
+                "saxon:validate(parse-xml('<n>5</n>')/n)?node instance of schema-element(n), parse-xml('<n>5</n>')/n instance of schema-element(n), " +
+                "saxon:validate(parse-xml('<n>5</n>')/n)?node instance of element(*, small)", true, setup: schema));
+            Assert.Equal("XPST0008", Behind.Err("1 instance of schema-element(m)", true, setup: schema));
+        }
+
+        [Fact]
         public void SchemaValidateAndTypeWithAnImportedSchema()
         {
             Saxon.Hej.type.Schema schema = Behind.SmallSchema;

@@ -25,6 +25,10 @@ namespace Saxon.Hej.type
 
         public bool includesTargetNamespace(NamespaceUri target) => target.Equals(NamespaceUri.SCHEMA);
 
+        public gnode.GNodeType makeSchemaElementTest(int fingerprint) => throw new SchemaException("No element declaration found for the required element name");
+
+        public gnode.GNodeType makeSchemaAttributeTest(int fingerprint) => throw new SchemaException("No attribute declaration found for the required attribute name");
+
         /// <summary>There is no attribute declaration: strict validation fails, lax validation gives xs:untypedAtomic.</summary>
         public SimpleType validateAttribute(StructuredQName name, UnicodeString value, int validation)
         {

@@ -25,6 +25,12 @@ namespace Saxon.Hej.type
 
         bool includesTargetNamespace(NamespaceUri target);
 
+        /// <summary>schema-element(N) for the global element declaration with this fingerprint; a SchemaException if there is none.</summary>
+        gnode.GNodeType makeSchemaElementTest(int fingerprint);
+
+        /// <summary>schema-attribute(N) for the global attribute declaration with this fingerprint; a SchemaException if there is none.</summary>
+        gnode.GNodeType makeSchemaAttributeTest(int fingerprint);
+
         /// <summary>
         /// The type of a parentless attribute validated by its global declaration (validation STRICT or LAX):
         /// xs:untypedAtomic if lax finds none. A ValidationException if the value is invalid, or if strict finds none.

@@ -990,7 +990,7 @@ namespace Saxon.Hej.expr.parser
             string name = readNameNoAdvance();
             StructuredQName qName = makeStructuredQName(name, env.getDefaultElementNamespace());
             SchemaType type = qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA)
-                ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : null;
+                ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : env.getImportedSchema()?.getSchemaType(qName);
             if (type != null && (type == BuiltInAtomicType.ANY_ATOMIC || type == BuiltInAtomicType.NOTATION || type == AnySimpleType.INSTANCE))
             {
                 grumble("Cannot cast to the abstract type " + name, "XPST0080");
@@ -1775,7 +1775,7 @@ namespace Saxon.Hej.expr.parser
             {
                 nextToken();
                 StructuredQName qName = makeStructuredQName(name, env.getDefaultElementNamespace());
-                ItemType atomic = !qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA) ? env.getPackageData()?.obtainTypeAliasManager().getItemType(qName)
+                ItemType atomic = !qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA) ? env.getPackageData()?.obtainTypeAliasManager().getItemType(qName) ?? env.getImportedSchema()?.getSchemaType(qName) as ItemType
                     : qName.getLocalPart() == "numeric" ? NumericType.getInstance()
                     : BuiltInAtomicType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart()));
                 if (atomic == null)
@@ -1823,8 +1823,23 @@ namespace Saxon.Hej.expr.parser
                     break;
                 case "schema-element":
                 case "schema-attribute":
-                    grumble("No schema declaration is available for " + name + "(" + t.currentName() + ")", "XPST0008");
-                    return null;
+                    {
+                        bool elem = name == "schema-element";
+                        string declName = readNameNoAdvance();
+                        StructuredQName declQName = makeStructuredQName(declName, elem ? env.getDefaultElementNamespace() : NamespaceUri.NULL);
+                        int fp = env.getConfiguration().getNamePool().allocateFingerprint(declQName.getNamespaceUri(), declQName.getLocalPart());
+                        try
+                        {
+                            result = elem ? env.getImportedSchema().makeSchemaElementTest(fp) : env.getImportedSchema().makeSchemaAttributeTest(fp);
+                        }
+                        catch (SchemaException)
+                        {
+                            grumble("No schema declaration is available for " + name + "(" + declName + ")", "XPST0008");
+                            return null;
+                        }
+                        nextToken();
+                        break;
+                    }
                 case "document-node":
                     result = NodeKindType.DOCUMENT;
                     if (t.currentToken != Token.RPAREN)
@@ -1903,7 +1918,7 @@ namespace Saxon.Hej.expr.parser
             string typeName = readNameNoAdvance();
             StructuredQName qName = makeStructuredQName(typeName, env.getDefaultElementNamespace());
             SchemaType contentType = qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA)
-                ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : null;
+                ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : env.getImportedSchema()?.getSchemaType(qName);
             if (contentType == null)
             {
                 grumble("Unknown type " + typeName, "XPST0008");
