@@ -34,17 +34,22 @@ namespace Saxon.Tests.Licence
             }
         }
 
-        internal static Compilation NewCompilation(int version = 40, OptimizerOptions options = null)
+        /// <summary>A compilation; with a schema, schema-aware, the schema preloaded as CompilerInfo.preLoadSchema leaves it once licensed.</summary>
+        internal static Compilation NewCompilation(int version = 40, OptimizerOptions options = null, Saxon.Hej.type.Schema schema = null)
         {
             CompilerInfo info = new CompilerInfo(Config);
+            if (schema != null)
+            {
+                info.getPreLoadedSchemata()[""] = schema;
+            }
             info.setOptimizerOptions(options ?? info.getOptimizerOptions());
             info.setXsltVersion(version);
             return new CompilationEE(Config, info);
         }
 
-        internal static Compilation CompilePackage(string body, int version = 40, OptimizerOptions options = null)
+        internal static Compilation CompilePackage(string body, int version = 40, OptimizerOptions options = null, Saxon.Hej.type.Schema schema = null)
         {
-            Compilation c = NewCompilation(version, options);
+            Compilation c = NewCompilation(version, options, schema);
             c.compilePackage(new StreamSource(new StringReader("<xsl:stylesheet version='" + version / 10 + ".0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' " +
                 "xmlns:saxon='http://saxon.sf.net/' xmlns:array='http://www.w3.org/2005/xpath-functions/array' exclude-result-prefixes='#all'>" + body + "</xsl:stylesheet>"), "file:///s.xsl"));
             return c;

@@ -163,5 +163,26 @@ namespace Saxon.Tests.Schema
             Assert.Contains("Value of maxLength facet \"many\" is not an integer", e.Message);
             Assert.Equal(4, e.LineNumber);
         }
+
+        // validation and type on the instructions, behind the gate: a compilation made schema-aware by the schema it preloads
+        // (as XsltCompiler.Schema does once licensed); without one they stay refused.
+        [Fact]
+        public void InstructionsValidateInSchemaAwareCompilation()
+        {
+            Saxon.Hej.type.Schema small = Saxon.Tests.Functions.Behind.MakeSmallSchema(Saxon.Tests.Licence.Behind.Config);
+            string Run(string body) => Saxon.Tests.Licence.Behind.Run(Saxon.Tests.Licence.Behind.Link(Saxon.Tests.Licence.Behind.CompilePackage(
+                "<xsl:template name='main'><xsl:variable name='m'><n>50</n></xsl:variable>" + body + "</xsl:template>", schema: small)));
+            string Code(System.Action a) => Assert.ThrowsAny<XPathException>(a).getErrorCodeQName().getLocalPart();
+            Assert.Equal("<r>true true false</r>", Run("<xsl:variable name='e' as='element()'><xsl:element name='n' validation='strict'>5</xsl:element></xsl:variable>" +
+                "<xsl:variable name='l' as='element()'><n xsl:type='small'>7</n></xsl:variable><xsl:variable name='u' as='element()'><n>7</n></xsl:variable>" +
+                "<r><xsl:value-of select='$e instance of element(*, small), $l instance of element(n, small), $u instance of element(*, small)'/></r>"));
+            Assert.Equal("XTTE1510", Code(() => Run("<xsl:copy-of select='$m/n' validation='strict'/>")));
+            Assert.Equal("XTTE1540", Code(() => Run("<xsl:variable name='c' as='element()'><xsl:copy-of select='$m/n' type='small'/></xsl:variable>")));
+            Assert.Equal("XTTE1510", Code(() => Run("<xsl:document validation='strict'><xsl:sequence select='$m/n'/></xsl:document>")));
+            Assert.Equal("XTTE1540", Code(() => Run("<r><xsl:attribute name='a' type='small' select='50'/></r>")));
+            Assert.Equal("XTSE1520", Code(() => Saxon.Tests.Licence.Behind.CompilePackage("<xsl:template name='main'><n xsl:type='big'/></xsl:template>", schema: small)));
+            Assert.Equal("XTSE1505", Code(() => Saxon.Tests.Licence.Behind.CompilePackage("<xsl:template name='main'><xsl:element name='n' type='small' validation='lax'/></xsl:template>", schema: small)));
+            Assert.Equal("XTSE1660", Code(() => Saxon.Tests.Licence.Behind.CompilePackage("<xsl:template name='main'><xsl:element name='n' validation='strict'/></xsl:template>")));
+        }
     }
 }

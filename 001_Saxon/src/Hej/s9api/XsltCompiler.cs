@@ -15,7 +15,6 @@ namespace Saxon.Hej.s9api
     {
         private readonly Processor processor;
         private readonly CompilerInfo compilerInfo;
-        private bool schemaAware;
         private bool fastCompilation;
         private bool relocatable;
 
@@ -47,16 +46,9 @@ namespace Saxon.Hej.s9api
         public string getDefaultCollation() => compilerInfo.getDefaultCollation() ?? NamespaceConstant.CODEPOINT_COLLATION_URI;
 
         /// <summary>Ask for schema-aware compilation, a licensed feature that the base edition refuses.</summary>
-        public void setSchemaAware(bool aware)
-        {
-            if (aware)
-            {
-                processor.getUnderlyingConfiguration().checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "schema-aware XSLT", -1);
-            }
-            schemaAware = aware;
-        }
+        public void setSchemaAware(bool aware) => compilerInfo.setSchemaAware(aware);
 
-        public bool isSchemaAware() => schemaAware;
+        public bool isSchemaAware() => compilerInfo.isSchemaAware();
 
         /// <summary>Say whether xsl:assert instructions are compiled to be checked; by default they are ignored.</summary>
         public void setAssertionsEnabled(bool enabled) => compilerInfo.setAssertionsEnabled(enabled);

@@ -36,6 +36,7 @@ namespace Saxon.Hej.style
             packageData.setHostLanguage(Saxon.Api.HostLanguage.XSLT, info.getXsltVersion());
             packageData.setRuleManager(new RuleManager(packageData, info));
             packageData.setJustInTimeCompilation(info.isJustInTimeCompilation());
+            packageData.setSchemaAware(info.isSchemaAware());
         }
 
         /// <summary>Compile a stylesheet that is a package of its own (using no others) into an executable.</summary>

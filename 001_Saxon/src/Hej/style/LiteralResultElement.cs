@@ -19,6 +19,9 @@ namespace Saxon.Hej.style
     {
         private readonly List<(NodeName, Expression)> attributeList = new List<(NodeName, Expression)>();
         private bool inheritNamespaces = true;
+        private string validationAtt, typeAtt;
+        private int validation;
+        private SchemaType schemaType;
         private List<StructuredQName> attributeSets;
 
         public override bool isInstruction() => true;
@@ -46,15 +49,8 @@ namespace Saxon.Hej.style
                         case "inherit-namespaces":
                             inheritNamespaces = processBooleanAttribute(name.getDisplayName(), att.getValue());
                             break;
-                        case "validation":
-                            if (Whitespace.trim(att.getValue()) is "strict" or "lax")
-                            {
-                                compileError("Schema validation requires a schema-aware processor", "XTSE1660");
-                            }
-                            break;
-                        case "type":
-                            compileError("The xsl:type attribute requires a schema-aware processor", "XTSE1660");
-                            break;
+                        case "validation": validationAtt = att.getValue(); break;
+                        case "type": typeAtt = att.getValue(); break;
                         case "version": case "exclude-result-prefixes": case "extension-element-prefixes": case "xpath-default-namespace":
                         case "default-collation": case "use-when": case "expand-text": case "default-mode": case "default-validation":
                             break;
@@ -69,6 +65,7 @@ namespace Saxon.Hej.style
                     attributeList.Add((name, value.IndexOf('{') >= 0 || value.IndexOf('}') >= 0 ? makeAttributeValueTemplate(value, att) : new StringLiteral(value)));
                 }
             }
+            validation = XSLElement.validationAction(this, validationAtt, typeAtt, out schemaType);
         }
 
         public override void validate(ComponentDeclaration decl)
@@ -107,7 +104,9 @@ namespace Saxon.Hej.style
                 content.Add(fa);
             }
             content.Add(compileSequenceConstructor(exec, decl, false));
-            return new FixedElement(aliased(getNodeName(), false), active, inheritNamespaces, Block.makeBlock(content));
+            FixedElement fe = new FixedElement(aliased(getNodeName(), false), active, inheritNamespaces, Block.makeBlock(content));
+            fe.setValidationAction(validation, schemaType);
+            return fe;
         }
 
         /// <summary>The name, in the namespace (and with the prefix) of its namespace alias if it has one.</summary>

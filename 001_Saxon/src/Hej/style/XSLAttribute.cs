@@ -3,10 +3,15 @@ namespace Saxon.Hej.style
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
+    using Saxon.Hej.type;
 
     /// <summary>xsl:attribute: an attribute node, with a fixed name (resolved now) or a computed one (name and namespace attribute value templates).</summary>
     public class XSLAttribute : StyleElement
     {
+        private string validationAtt, typeAtt;
+        private int validation;
+        private SimpleType schemaType;
+
         private string nameText;
         private Expression name, ns, select, separator;
 
@@ -27,10 +32,16 @@ namespace Saxon.Hej.style
                     case "namespace": ns = makeAttributeValueTemplate(att.getValue(), att); break;
                     case "select": select = makeExpression(att.getValue(), att); break;
                     case "separator": separator = makeAttributeValueTemplate(att.getValue(), att); break;
-                    case "validation": XSLElement.checkValidation(this, att.getValue()); break;
-                    case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
+                    case "validation": validationAtt = att.getValue(); break;
+                    case "type": typeAtt = att.getValue(); break;
                     default: checkUnknownAttribute(n); break;
                 }
+            }
+            validation = XSLElement.validationAction(this, validationAtt, typeAtt, out SchemaType t);
+            schemaType = t as SimpleType;
+            if (t != null && schemaType == null)
+            {
+                compileError("The type of an attribute must be a simple type", "XTSE1530");
             }
             if (name == null)
             {
@@ -55,9 +66,12 @@ namespace Saxon.Hej.style
                     compileError("An attribute cannot be named xmlns", "XTDE0855");
                 }
                 StructuredQName qn = makeQName(lexical, "XTDE0850", "name");
-                return new FixedAttribute(new FingerprintedQName(qn.getPrefix(), qn.getNamespaceUri(), qn.getLocalPart()), value);
+                FixedAttribute fa = new FixedAttribute(new FingerprintedQName(qn.getPrefix(), qn.getNamespaceUri(), qn.getLocalPart()), value);
+                fa.setValidationAction(validation, schemaType);
+                return fa;
             }
             ComputedAttribute ca = new ComputedAttribute(name, ns, value);
+            ca.setValidationAction(validation, schemaType);
             ca.setRetainedStaticContext(makeRetainedStaticContext());
             return ca;
         }

@@ -4,6 +4,7 @@ namespace Saxon.Hej.style
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
+    using Saxon.Hej.type;
     using Saxon.Hej.value;
 
     /// <summary>xsl:copy: a shallow copy of the context item (or the item selected), with the content given.</summary>
@@ -13,6 +14,9 @@ namespace Saxon.Hej.style
         private bool copyNamespaces = true;
         private bool inheritNamespaces = true;
         private List<StructuredQName> attributeSets = new List<StructuredQName>();
+        private string validationAtt, typeAtt;
+        private int validation;
+        private SchemaType schemaType;
 
         public override bool isInstruction() => true;
 
@@ -34,11 +38,12 @@ namespace Saxon.Hej.style
                             attributeSets.Add(makeQName(s, "XTSE0710", "use-attribute-sets"));
                         }
                         break;
-                    case "validation": XSLElement.checkValidation(this, att.getValue()); break;
-                    case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
+                    case "validation": validationAtt = att.getValue(); break;
+                    case "type": typeAtt = att.getValue(); break;
                     default: checkUnknownAttribute(n); break;
                 }
             }
+            validation = XSLElement.validationAction(this, validationAtt, typeAtt, out schemaType);
         }
 
         public override void validate(ComponentDeclaration decl)
@@ -50,7 +55,9 @@ namespace Saxon.Hej.style
         {
             List<Expression> content = XSLAttributeSet.makeUseAttributeSets(this, attributeSets);
             content.Add(compileSequenceConstructor(exec, decl, false));
-            return new Copy(select, copyNamespaces, inheritNamespaces, Block.makeBlock(content));
+            Copy c = new Copy(select, copyNamespaces, inheritNamespaces, Block.makeBlock(content));
+            c.setValidationAction(validation, schemaType);
+            return c;
         }
     }
 }

@@ -4,6 +4,7 @@ namespace Saxon.Hej.style
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.lib;
     using Saxon.Hej.om;
+    using Saxon.Hej.type;
 
     /// <summary>xsl:copy-of: deep copies of the nodes selected (other items as they are).</summary>
     public class XSLCopyOf : StyleElement
@@ -11,6 +12,9 @@ namespace Saxon.Hej.style
         private Expression select;
         private bool copyNamespaces = true;
         private bool copyAccumulators;
+        private string validationAtt, typeAtt;
+        private int validation;
+        private SchemaType schemaType;
 
         public override bool isInstruction() => true;
 
@@ -24,11 +28,12 @@ namespace Saxon.Hej.style
                     case "select": select = makeExpression(att.getValue(), att); break;
                     case "copy-namespaces": copyNamespaces = processBooleanAttribute("copy-namespaces", att.getValue()); break;
                     case "copy-accumulators": copyAccumulators = processBooleanAttribute("copy-accumulators", att.getValue()); break;
-                    case "validation": XSLElement.checkValidation(this, att.getValue()); break;
-                    case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
+                    case "validation": validationAtt = att.getValue(); break;
+                    case "type": typeAtt = att.getValue(); break;
                     default: checkUnknownAttribute(n); break;
                 }
             }
+            validation = XSLElement.validationAction(this, validationAtt, typeAtt, out schemaType);
             if (select == null)
             {
                 reportAbsence("select");
@@ -43,7 +48,7 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
-            CopyOf c = new CopyOf(select, copyNamespaces, Validation.STRIP, null, false);
+            CopyOf c = new CopyOf(select, copyNamespaces, validation, schemaType, false);
             c.setCopyAccumulators(copyAccumulators);
             return c;
         }

@@ -3,7 +3,9 @@ namespace Saxon.Hej.style
     using System.Collections.Generic;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
+    using Saxon.Hej.lib;
     using Saxon.Hej.om;
+    using Saxon.Hej.type;
     using Saxon.Hej.value;
 
     /// <summary>xsl:element: an element node, with a fixed name (resolved now, with the default namespace) or a computed one.</summary>
@@ -13,23 +15,56 @@ namespace Saxon.Hej.style
         private Expression name, ns;
         private bool inheritNamespaces = true;
         private List<StructuredQName> attributeSets = new List<StructuredQName>();
+        private string validationAtt, typeAtt;
+        private int validation;
+        private SchemaType schemaType;
 
         public override bool isInstruction() => true;
 
         protected internal override bool mayContainSequenceConstructor() => true;
 
-        /// <summary>Check a validation attribute: only strip and preserve are possible without a schema.</summary>
-        public static void checkValidation(StyleElement element, string value)
+        /// <summary>
+        /// The validation action of the validation and type attributes (each null if absent), and the type named, from
+        /// the imported schema (XTSE1520 if unknown). Not both (XTSE1505); only strip and preserve unless the compilation
+        /// is schema-aware (XTSE1660).
+        /// </summary>
+        public static int validationAction(StyleElement element, string validation, string type, out SchemaType schemaType)
         {
-            string v = Whitespace.trim(value);
-            if (v == "strict" || v == "lax")
+            schemaType = null;
+            PackageData pd = element.getPackageData();
+            bool aware = pd.isSchemaAware() || pd.getImportedSchemata().Count != 0;
+            string v = Whitespace.trim(validation) ?? "strip";
+            if (v is "strict" or "lax" && !aware)
             {
                 element.compileError("Schema validation requires a schema-aware processor", "XTSE1660");
             }
-            else if (v != "strip" && v != "preserve")
+            else if (v is not ("strict" or "lax" or "strip" or "preserve"))
             {
                 element.invalidAttribute("validation", "strict, lax, preserve or strip");
+                v = "strip";
             }
+            if (type == null)
+            {
+                return Validation.getCode(v);
+            }
+            if (!aware)
+            {
+                element.compileError("The type attribute requires a schema-aware processor", "XTSE1660");
+                return Validation.STRIP;
+            }
+            if (validation != null)
+            {
+                element.compileError("The validation and type attributes must not both be present", "XTSE1505");
+            }
+            StructuredQName qn = element.makeQName(Whitespace.trim(type), "XTSE1520", "type");
+            schemaType = qn.hasURI(NamespaceUri.SCHEMA) ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qn.getLocalPart()))
+                : pd.getImportedSchema().getSchemaType(qn);
+            if (schemaType == null)
+            {
+                element.compileError("Unknown type " + type, "XTSE1520");
+                return Validation.STRIP;
+            }
+            return Validation.BY_TYPE;
         }
 
         protected internal override void prepareAttributes()
@@ -48,11 +83,12 @@ namespace Saxon.Hej.style
                             attributeSets.Add(makeQName(s, "XTSE0710", "use-attribute-sets"));
                         }
                         break;
-                    case "validation": checkValidation(this, att.getValue()); break;
-                    case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
+                    case "validation": validationAtt = att.getValue(); break;
+                    case "type": typeAtt = att.getValue(); break;
                     default: checkUnknownAttribute(n); break;
                 }
             }
+            validation = validationAction(this, validationAtt, typeAtt, out schemaType);
             if (name == null)
             {
                 reportAbsence("name");
@@ -76,9 +112,12 @@ namespace Saxon.Hej.style
                     compileError("Invalid element name " + nameText + ": " + e.Message, "XTDE0820");
                     return null;
                 }
-                return new FixedElement(new FingerprintedQName(qn.getPrefix(), qn.getNamespaceUri(), qn.getLocalPart()), NamespaceMap.emptyMap(), inheritNamespaces, body);
+                FixedElement fe = new FixedElement(new FingerprintedQName(qn.getPrefix(), qn.getNamespaceUri(), qn.getLocalPart()), NamespaceMap.emptyMap(), inheritNamespaces, body);
+                fe.setValidationAction(validation, schemaType);
+                return fe;
             }
             ComputedElement ce = new ComputedElement(name, ns, inheritNamespaces, body);
+            ce.setValidationAction(validation, schemaType);
             ce.setRetainedStaticContext(makeRetainedStaticContext());
             return ce;
         }

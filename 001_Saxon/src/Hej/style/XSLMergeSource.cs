@@ -4,6 +4,7 @@ namespace Saxon.Hej.style
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.expr.sort;
     using Saxon.Hej.om;
+    using Saxon.Hej.type;
 
     /// <summary>xsl:merge-source: the items to merge (select, from each item of for-each-item or each document of for-each-source), with their xsl:merge-key keys.</summary>
     public class XSLMergeSource : StyleElement
@@ -11,6 +12,9 @@ namespace Saxon.Hej.style
         private string sourceName;
         private Expression forEachItem, forEachSource, select;
         private bool sortBeforeMerge;
+        private string validationAtt, typeAtt;
+        private int validation;
+        private SchemaType schemaType;
 
         protected internal override bool isPermittedChild(StyleElement parent) => parent is XSLMerge;
 
@@ -28,11 +32,12 @@ namespace Saxon.Hej.style
                     case "sort-before-merge": sortBeforeMerge = processBooleanAttribute("sort-before-merge", att.getValue()); break;
                     case "streamable": processBooleanAttribute("streamable", att.getValue()); break;
                     case "use-accumulators": break;
-                    case "validation": XSLElement.checkValidation(this, att.getValue()); break;
-                    case "type": compileError("The type attribute requires a schema-aware processor", "XTSE1660"); break;
+                    case "validation": validationAtt = att.getValue(); break;
+                    case "type": typeAtt = att.getValue(); break;
                     default: checkUnknownAttribute(n); break;
                 }
             }
+            validation = XSLElement.validationAction(this, validationAtt, typeAtt, out schemaType);
             if (select == null)
             {
                 reportAbsence("select");
@@ -70,6 +75,8 @@ namespace Saxon.Hej.style
             Expression rows = sortBeforeMerge ? new SortExpression(select, (SortKeyDefinitionList)keys.copy(new RebindingMap())) : select;
             MergeInstr.MergeSource source = new MergeInstr.MergeSource(sourceName, forEachItem, forEachSource, rows, keys, getBaseURI());
             source.location = allocateLocation();
+            source.validation = validation;
+            source.schemaType = schemaType;
             return source;
         }
     }

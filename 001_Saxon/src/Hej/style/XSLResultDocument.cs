@@ -5,6 +5,7 @@ namespace Saxon.Hej.style
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
     using Saxon.Hej.serialize;
+    using Saxon.Hej.type;
 
     /// <summary>xsl:result-document: a secondary result document, with the serialization properties of its output definition (format) and attributes.</summary>
     public class XSLResultDocument : StyleElement
@@ -12,6 +13,9 @@ namespace Saxon.Hej.style
         private Expression href;
         private StructuredQName format;
         private readonly Properties localProperties = new Properties();
+        private string validationAtt, typeAtt;
+        private int validation;
+        private SchemaType schemaType;
 
         public override bool isInstruction() => true;
 
@@ -33,11 +37,11 @@ namespace Saxon.Hej.style
                 }
                 else if (f == "validation")
                 {
-                    XSLElement.checkValidation(this, att.getValue());
+                    validationAtt = att.getValue();
                 }
                 else if (f == "type")
                 {
-                    compileError("The type attribute requires a schema-aware processor", "XTSE1660");
+                    typeAtt = att.getValue();
                 }
                 else if (XSLOutput.isSerializationProperty(f))
                 {
@@ -52,6 +56,7 @@ namespace Saxon.Hej.style
                     checkUnknownAttribute(n);
                 }
             }
+            validation = XSLElement.validationAction(this, validationAtt, typeAtt, out schemaType);
         }
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
@@ -69,8 +74,10 @@ namespace Saxon.Hej.style
             }
             props.putAll(localProperties);
             getPackageData().setCreatesSecondaryResultDocuments(true);
-            return new ResultDocument(href ?? new StringLiteral(""), compileSequenceConstructor(exec, decl, false),
+            ResultDocument rd = new ResultDocument(href ?? new StringLiteral(""), compileSequenceConstructor(exec, decl, false),
                 new SerializationProperties(props, getPackageData().getCharacterMapIndex()));
+            rd.setValidationAction(validation, schemaType);
+            return rd;
         }
     }
 }

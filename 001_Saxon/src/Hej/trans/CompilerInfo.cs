@@ -47,6 +47,7 @@ namespace Saxon.Hej.trans
             optimizerOptions = info.optimizerOptions;
             preLoadedSchemata = new Dictionary<string, type.Schema>(info.preLoadedSchemata);
             queryLibraries = info.queryLibraries;
+            schemaAware = info.schemaAware;
         }
 
         public Configuration getConfiguration() => config;
@@ -162,6 +163,20 @@ namespace Saxon.Hej.trans
             config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "schema-aware XSLT", -1);
             preLoadedSchemata[role] = schema;
         }
+
+        private bool schemaAware;
+
+        /// <summary>Ask for a schema-aware compilation: a licensed feature.</summary>
+        public void setSchemaAware(bool aware)
+        {
+            if (aware)
+            {
+                config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "schema-aware XSLT", -1);
+            }
+            schemaAware = aware;
+        }
+
+        public bool isSchemaAware() => schemaAware;
 
         /// <summary>The schema pre-loaded for a role, or null.</summary>
         public type.Schema getPreLoadedSchema(string role) => preLoadedSchemata.TryGetValue(role, out type.Schema s) ? s : null;

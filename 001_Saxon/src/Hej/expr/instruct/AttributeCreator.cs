@@ -39,14 +39,31 @@ namespace Saxon.Hej.expr.instruct
 
         public override void processValue(UnicodeString value, Outputter output, XPathContext context)
         {
-            output.attribute(evaluateNodeName(context), schemaType ?? BuiltInAtomicType.UNTYPED_ATOMIC, value.ToString(), getLocation(), options);
+            NodeName name = evaluateNodeName(context);
+            output.attribute(name, validate(name, value, context), value.ToString(), getLocation(), options);
         }
 
         public override Item evaluateItem(XPathContext context)
         {
             tree.util.Orphan o = (tree.util.Orphan)base.evaluateItem(context);
-            o.setTypeAnnotation(schemaType ?? BuiltInAtomicType.UNTYPED_ATOMIC);
+            o.setTypeAnnotation(validate(NameOfNode.makeName(o), o.getUnicodeStringValue(), context));
             return o;
+        }
+
+        /// <summary>The type annotation of the attribute: its type, which the value must be valid for (XTTE1540), or by the schema's declaration (strict or lax validation).</summary>
+        private SimpleType validate(NodeName name, UnicodeString value, XPathContext context)
+        {
+            if (schemaType != null)
+            {
+                ValidationFailure failure = schemaType.validateContent(value, getRetainedStaticContext(), context.getConfiguration().getConversionRules());
+                if (failure != null)
+                {
+                    throw new trans.XPathException("Attribute " + name.getDisplayName() + " is not valid for the type " + schemaType.getDescription() + ": " + failure.getMessage(), "XTTE1540", getLocation());
+                }
+                return schemaType;
+            }
+            return validationAction is Validation.STRICT or Validation.LAX
+                ? getRetainedStaticContext().getImportedSchema().validateAttribute(name.getStructuredQName(), value, validationAction) : BuiltInAtomicType.UNTYPED_ATOMIC;
         }
     }
 }

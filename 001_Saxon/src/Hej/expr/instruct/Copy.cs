@@ -78,9 +78,17 @@ namespace Saxon.Hej.expr.instruct
             }
             if (!(item is NodeInfo node) || (node.getNodeKind() != Type.ELEMENT && node.getNodeKind() != Type.DOCUMENT))
             {
+                if (item is NodeInfo a && a.getNodeKind() == Type.ATTRIBUTE && getValidationAction() is lib.Validation.STRICT or lib.Validation.LAX or lib.Validation.BY_TYPE)
+                {
+                    output.attribute(NameOfNode.makeName(a), (SimpleType)CopyOf.validateAttribute(getRetainedStaticContext().getImportedSchema(), a, getSchemaType() as SimpleType,
+                        getValidationAction(), context), a.getStringValue(), getLocation(), ReceiverOption.NONE);
+                    return;
+                }
                 output.append(item, getLocation(), ReceiverOption.ALL_NAMESPACES);
                 return;
             }
+            output = validating(output, this, getValidationAction(), getSchemaType(),
+                node.getNodeKind() == Type.DOCUMENT ? null : getElementName(context, node).getStructuredQName(), node.getBaseURI());
             if (node.getNodeKind() == Type.DOCUMENT)
             {
                 output.startDocument(ReceiverOption.NONE);

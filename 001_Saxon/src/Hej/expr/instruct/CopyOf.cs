@@ -112,14 +112,32 @@ namespace Saxon.Hej.expr.instruct
             SequenceIterator iter = getSelect().iterate(context);
             for (Item item; (item = iter.next()) != null;)
             {
+                if (isValidating() && item is NodeInfo node && node.getNodeKind() is Type.ELEMENT or Type.DOCUMENT or Type.ATTRIBUTE)
+                {
+                    if (node.getNodeKind() == Type.ATTRIBUTE)
+                    {
+                        output.attribute(NameOfNode.makeName(node), (SimpleType)validateAttribute(getRetainedStaticContext().getImportedSchema(), node, schemaType as SimpleType, validation, context),
+                            node.getStringValue(), getLocation(), props);
+                    }
+                    else
+                    {
+                        node.copy(validating(output, node), CopyOptions.TYPE_ANNOTATIONS | (copyNamespaces ? CopyOptions.ALL_NAMESPACES : 0), getLocation());
+                    }
+                    continue;
+                }
                 output.append(item, getLocation(), props);
             }
         }
 
+        private bool isValidating() => validation is Validation.STRICT or Validation.LAX or Validation.BY_TYPE;
+
+        private Outputter validating(Outputter output, NodeInfo node) =>
+            ParentNodeConstructor.validating(output, this, validation, schemaType, node.getNodeKind() == Type.ELEMENT ? node.getQName() : null, node.getBaseURI());
+
         /// <summary>Pulled, each node selected is copied to a new tree of its own, a mutable (linked) one if copied for update; attributes and namespaces become parentless nodes.</summary>
         public override SequenceIterator iterate(XPathContext context)
         {
-            int options = (copyNamespaces ? CopyOptions.ALL_NAMESPACES : 0) | (validation == Validation.PRESERVE ? CopyOptions.TYPE_ANNOTATIONS : 0);
+            int options = (copyNamespaces ? CopyOptions.ALL_NAMESPACES : 0) | (validation == Validation.PRESERVE || isValidating() ? CopyOptions.TYPE_ANNOTATIONS : 0);
             return new ItemMappingIterator(getSelect().iterate(context), ItemMapper.of(item =>
             {
                 if (!(item is NodeInfo node))
@@ -132,12 +150,16 @@ namespace Saxon.Hej.expr.instruct
                     o.setNodeKind((short)node.getNodeKind());
                     o.setNodeName(NameOfNode.makeName(node));
                     o.setStringValue(node.getUnicodeStringValue());
+                    if (isValidating() && node.getNodeKind() == Type.ATTRIBUTE)
+                    {
+                        o.setTypeAnnotation(validateAttribute(getRetainedStaticContext().getImportedSchema(), node, schemaType as SimpleType, validation, context));
+                    }
                     return o;
                 }
                 Builder builder = copyForUpdate ? TreeModel.LINKED_TREE.makeBuilder(context.getController().makePipelineConfiguration())
                     : context.getController().makeBuilder();
                 builder.open();
-                node.copy(builder, options, getLocation());
+                node.copy(isValidating() ? validating(new ComplexContentOutputter(builder), node) : builder, options, getLocation());
                 builder.close();
                 return builder.getCurrentRoot();
             }));

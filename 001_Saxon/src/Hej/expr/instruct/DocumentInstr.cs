@@ -28,6 +28,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override void process(Outputter output, XPathContext context)
         {
+            output = validating(output, this, getValidationAction(), getSchemaType(), null, getStaticBaseURIString());
             output.startDocument(ReceiverOption.NONE);
             getContentExpression().process(output, context);
             output.endDocument();

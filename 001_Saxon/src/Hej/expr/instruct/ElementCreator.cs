@@ -55,6 +55,7 @@ namespace Saxon.Hej.expr.instruct
         public override void process(Outputter output, XPathContext context)
         {
             NodeName name = getElementName(context, null);
+            output = validating(output, this, getValidationAction(), getSchemaType(), name.getStructuredQName(), null);
             output.startElement(name, getTypeAnnotation(), getLocation(),
                 bequeathNamespacesToChildren ? ReceiverOption.NONE : ReceiverOption.DISINHERIT_NAMESPACES);
             outputNamespaceNodes(output, name, null);

@@ -153,7 +153,8 @@ namespace Saxon.Hej.expr.instruct
                 for (Item a; (a = iter.next()) != null;)
                 {
                     anchors.Add(source.getForEachItem() != null ? a
-                        : SourceDocument.readDocument(a.getStringValue(), source.baseURI, new ParseOptions(), context, getLocation()));
+                        : SourceDocument.readDocument(a.getStringValue(), source.baseURI, new ParseOptions().withSchemaValidationMode(source.validation)
+                            .withTopLevelType(source.schemaType).withSchema(getRetainedStaticContext()?.getImportedSchema()), context, getLocation()));
                 }
             }
             else

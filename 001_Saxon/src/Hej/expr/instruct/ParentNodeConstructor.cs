@@ -63,6 +63,22 @@ namespace Saxon.Hej.expr.instruct
             return schemaType == null ? options : options.withTopLevelType(schemaType);
         }
 
+        /// <summary>
+        /// The output, behind a validator of the element named (of a document if element is null), when the validation
+        /// is strict, lax or by type, against the schema imported by the instruction.
+        /// </summary>
+        public static @event.Outputter validating(@event.Outputter output, Expression instr, int validation, SchemaType type, om.StructuredQName element, string systemId)
+        {
+            if (validation != Validation.STRICT && validation != Validation.LAX && validation != Validation.BY_TYPE)
+            {
+                return output;
+            }
+            Schema schema = instr.getRetainedStaticContext().getImportedSchema();
+            ParseOptions options = new ParseOptions().withSchemaValidationMode(validation).withTopLevelType(type);
+            return new @event.ComplexContentOutputter(element == null ? schema.getDocumentValidator(output, systemId, options, instr.getLocation())
+                : schema.getElementValidator(output, options.withTopLevelElement(element), instr.getLocation()));
+        }
+
         /// <summary>True if the type annotations of copied nodes are kept (validation="preserve").</summary>
         public bool isPreservingTypes() => validation == Validation.PRESERVE;
 

@@ -16,6 +16,8 @@ namespace Saxon.Hej.expr.instruct
         private readonly Operand hrefOp;
         private readonly Operand contentOp;
         private readonly SerializationProperties serializationProperties;
+        private int validation = lib.Validation.STRIP;
+        private type.SchemaType schemaType;
 
         /// <summary>A secondary result; href null or "" means the base output URI itself.</summary>
         public ResultDocument(Expression href, Expression content, SerializationProperties serializationProperties)
@@ -87,6 +89,13 @@ namespace Saxon.Hej.expr.instruct
 
         public SerializationProperties getSerializationProperties() => serializationProperties;
 
+        /// <summary>The validation mode of the result document, and the type to validate it against, if any.</summary>
+        public void setValidationAction(int action, type.SchemaType type)
+        {
+            validation = action;
+            schemaType = type;
+        }
+
         public override IEnumerable<Operand> operands() => operandList(hrefOp, contentOp);
 
         protected internal override int computeCardinality() => StaticProperty.EMPTY;
@@ -127,7 +136,7 @@ namespace Saxon.Hej.expr.instruct
             controller.checkUniqueOutputDestination(uri);
             Receiver r = controller.getResultDocumentResolver()?.resolve(context, href, baseUri, serializationProperties)
                 ?? context.getConfiguration().getSerializerFactory().getReceiver(new StreamResult(uri), serializationProperties, controller.makePipelineConfiguration());
-            ComplexContentOutputter cco = new ComplexContentOutputter(r);
+            Outputter cco = ParentNodeConstructor.validating(new ComplexContentOutputter(r), this, validation, schemaType, null, uri);
             cco.open();
             cco.startDocument(ReceiverOption.NONE);
             return cco;
@@ -136,6 +145,7 @@ namespace Saxon.Hej.expr.instruct
         public override Expression copy(RebindingMap rebindings)
         {
             ResultDocument d = new ResultDocument(getHref().copy(rebindings), getContentExpression().copy(rebindings), serializationProperties);
+            d.setValidationAction(validation, schemaType);
             ExpressionTool.copyLocationInfo(this, d);
             return d;
         }

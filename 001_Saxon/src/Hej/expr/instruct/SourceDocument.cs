@@ -95,9 +95,11 @@ namespace Saxon.Hej.expr.instruct
                 ?? throw new XPathException("Cannot read the document at " + uri, "FODC0002", location);
             Builder builder = context.getController().makeBuilder();
             builder.setSystemId(uri);
-            builder.open();
-            source.deliver(builder, options);
-            builder.close();
+            Receiver dest = options.getSchemaValidationMode() is Validation.STRICT or Validation.LAX or Validation.BY_TYPE
+                ? context.getConfiguration().addValidatorToPipeline(options, uri, builder) : builder;
+            dest.open();
+            source.deliver(dest, options);
+            dest.close();
             return builder.getCurrentRoot();
         }
 
