@@ -147,6 +147,7 @@ namespace Tests.Functions
             Assert.Equal("https://u@h", X("build-uri(map { 'scheme': 'https', 'userinfo': 'u', 'host': 'h', 'port': '443' }, map { 'omit-default-ports': 1 eq 1 })"));
             Assert.Equal("https,u,ex.com,8080,/a%20b/c,,a b,c,2,f,C:/a b/c.txt", X("parse-uri('https://u@ex.com:8080/a%20b/c?x=1&y=2#f') ! (?scheme, ?userinfo, ?host, ?port, ?path, " +
                 "?path-segments, ?query-parameters?y, ?fragment), parse-uri('file:///C:/a%20b/c.txt')?filepath"));
+            Assert.Equal("true,false", X("parse-uri('http://a/b') instance of fn:uri-structure-record, map{'port': 1.5} instance of fn:uri-structure-record"));
             Assert.Equal("mailto:a@b.org,file:///C:/x?a=1", X("build-uri(map { 'scheme': 'mailto', 'path': 'a@b.org' }), build-uri(map { 'scheme': 'file', 'path': '/C:/x', 'query': 'a=1' })"));
 
             string file = System.IO.Path.GetTempFileName();

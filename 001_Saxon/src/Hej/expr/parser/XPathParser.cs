@@ -1776,6 +1776,7 @@ namespace Saxon.Hej.expr.parser
                 nextToken();
                 StructuredQName qName = makeStructuredQName(name, env.getDefaultElementNamespace());
                 ItemType atomic = !qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA) ? env.getPackageData()?.obtainTypeAliasManager().getItemType(qName) ?? env.getImportedSchema()?.getSchemaType(qName) as ItemType
+                        ?? (qName.hasURI(NamespaceUri.FN) ? env.getConfiguration().getBuiltInRecordType(qName.getLocalPart()) : null)
                     : qName.getLocalPart() == "numeric" ? NumericType.getInstance()
                     : BuiltInAtomicType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart()));
                 if (atomic == null)
