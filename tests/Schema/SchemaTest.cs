@@ -176,6 +176,9 @@ namespace Saxon.Tests.Schema
             Assert.Equal("<r>true true false</r>", Run("<xsl:variable name='e' as='element()'><xsl:element name='n' validation='strict'>5</xsl:element></xsl:variable>" +
                 "<xsl:variable name='l' as='element()'><n xsl:type='small'>7</n></xsl:variable><xsl:variable name='u' as='element()'><n>7</n></xsl:variable>" +
                 "<r><xsl:value-of select='$e instance of element(*, small), $l instance of element(n, small), $u instance of element(*, small)'/></r>"));
+            Assert.Equal("<r>true false</r>", Run("<xsl:variable name='e' as='element()'><xsl:element name='n' validation='strict'>5</xsl:element></xsl:variable>" +
+                "<xsl:variable name='p' as='element()' default-validation='preserve'><xsl:copy-of select='$e'/></xsl:variable><xsl:variable name='s' as='element()'><xsl:copy-of select='$e'/></xsl:variable>" +
+                "<r><xsl:value-of select='$p instance of element(*, small), $s instance of element(*, small)'/></r>"));
             Assert.Equal("XTTE1510", Code(() => Run("<xsl:copy-of select='$m/n' validation='strict'/>")));
             Assert.Equal("XTTE1540", Code(() => Run("<xsl:variable name='c' as='element()'><xsl:copy-of select='$m/n' type='small'/></xsl:variable>")));
             Assert.Equal("XTTE1510", Code(() => Run("<xsl:document validation='strict'><xsl:sequence select='$m/n'/></xsl:document>")));

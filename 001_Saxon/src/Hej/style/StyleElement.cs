@@ -42,6 +42,7 @@ namespace Saxon.Hej.style
         protected int version = -1;
         protected NamespaceUri defaultXPathNamespace;
         protected string defaultCollationName;
+        private string defaultValidation;
         private int expandText = -1;
         protected StructuredQName defaultMode;
         private ExpressionContext staticContext;
@@ -89,7 +90,7 @@ namespace Saxon.Hej.style
 
         /// <summary>
         /// Read the standard attributes (version, exclude-result-prefixes, extension-element-prefixes,
-        /// xpath-default-namespace, default-collation, expand-text, default-mode): unprefixed on XSLT
+        /// xpath-default-namespace, default-collation, default-validation, expand-text, default-mode): unprefixed on XSLT
         /// elements, in the XSLT namespace (the argument) on others.
         /// </summary>
         public void processStandardAttributes(NamespaceUri ns)
@@ -121,6 +122,13 @@ namespace Saxon.Hej.style
                             break;
                         case "default-collation":
                             defaultCollationName = chooseCollation(value);
+                            break;
+                        case "default-validation":
+                            defaultValidation = Whitespace.trim(value);
+                            if (defaultValidation is not ("preserve" or "strip"))
+                            {
+                                invalidAttribute(name.getDisplayName(), "preserve or strip");
+                            }
                             break;
                         case "expand-text":
                             expandText = processBooleanAttribute(name.getDisplayName(), value) ? 1 : 0;
@@ -215,6 +223,19 @@ namespace Saxon.Hej.style
                 }
             }
             return NamespaceUri.NULL;
+        }
+
+        /// <summary>The default-validation in force (preserve or strip) for instructions with neither validation nor type.</summary>
+        public string getDefaultValidation()
+        {
+            foreach (StyleElement s in ancestorsOrSelf())
+            {
+                if (s.defaultValidation != null)
+                {
+                    return s.defaultValidation;
+                }
+            }
+            return "strip";
         }
 
         public string getDefaultCollationName()

@@ -33,7 +33,7 @@ namespace Saxon.Hej.style
             schemaType = null;
             PackageData pd = element.getPackageData();
             bool aware = pd.isSchemaAware() || pd.getImportedSchemata().Count != 0;
-            string v = Whitespace.trim(validation) ?? "strip";
+            string v = Whitespace.trim(validation) ?? (type == null ? element.getDefaultValidation() : "strip");
             if (v is "strict" or "lax" && !aware)
             {
                 element.compileError("Schema validation requires a schema-aware processor", "XTSE1660");
