@@ -26,8 +26,6 @@ namespace Saxon.Api
 
         public void SetOutputWriter(TextWriter writer) => serializer.setOutputWriter(writer);
 
-        public void SetOutputFile(string path) => serializer.setOutputFile(path);
-
         public Destination UnderlyingDestination => serializer;
 
         public void OnClose(System.Action action) => serializer.onClose(new Saxon.Hej.s9api.Action(action.Invoke));

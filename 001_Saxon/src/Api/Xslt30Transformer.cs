@@ -49,10 +49,6 @@ namespace Saxon.Api
             set => transformer.setBaseOutputURI(value?.ToString());
         }
 
-        /// <summary>Set the parameters of the initial template, or of the template rules first applied.</summary>
-        public void SetInitialTemplateParameters(IDictionary<QName, XdmValue> parameters, bool tunnel) =>
-            transformer.setInitialTemplateParameters(parameters, tunnel);
-
         /// <summary>Apply templates to each item of the selection, in the initial mode.</summary>
         public void ApplyTemplates(XdmValue selection, IDestination destination) =>
             transformer.applyTemplates(selection, destination.UnderlyingDestination);

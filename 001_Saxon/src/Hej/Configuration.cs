@@ -400,11 +400,6 @@ namespace Saxon.Hej
         /// <summary>The debugger attached to the configuration, which then supplies the slot managers; null if none.</summary>
         public expr.instruct.Debugger getDebugger() => debugger;
 
-        public void setDebugger(expr.instruct.Debugger debugger)
-        {
-            this.debugger = debugger;
-        }
-
         /// <summary>The schema of the built-in types only; an edition that validates puts its own in place.</summary>
         protected internal type.Schema minimalSchema = new type.MinimalSchema();
 

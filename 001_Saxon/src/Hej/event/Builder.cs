@@ -92,8 +92,6 @@ namespace Saxon.Hej.@event
             open_ = false;
         }
 
-        public bool isOpen() => open_;
-
         public abstract void startDocument(int properties);
         public abstract void endDocument();
         public abstract void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties);

@@ -24,8 +24,6 @@ namespace Saxon.Hej.@event
         /// <summary>Deliver one item of the sequence.</summary>
         public abstract void write(Item item);
 
-        public TreeModel getTreeModel() => treeModel;
-
         public void setTreeModel(TreeModel treeModel)
         {
             this.treeModel = treeModel;

@@ -24,8 +24,6 @@ namespace Saxon.Hej.expr
             this.calculator = calculator;
         }
 
-        public Calculator getCalculator() => calculator;
-
         public override string getExpressionName() => "arithmetic";
 
         public override ItemType getItemType()

@@ -21,23 +21,9 @@ namespace Saxon.Hej.expr
         /// <summary>The role of the first (0) or second (1) operand; by default a single atomic value.</summary>
         protected virtual OperandRole getOperandRole(int arg) => OperandRole.SINGLE_ATOMIC;
 
-        public Operand getLhs() => lhs;
-
-        public Operand getRhs() => rhs;
-
         public Expression getLhsExpression() => lhs.getChildExpression();
 
         public Expression getRhsExpression() => rhs.getChildExpression();
-
-        public void setLhsExpression(Expression child)
-        {
-            lhs.setChildExpression(child);
-        }
-
-        public void setRhsExpression(Expression child)
-        {
-            rhs.setChildExpression(child);
-        }
 
         public OperatorSymbol getOperator() => @operator;
 

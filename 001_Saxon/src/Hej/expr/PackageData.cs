@@ -91,9 +91,5 @@ namespace Saxon.Hej.expr
         /// <summary>The decimal formats of the package (xsl:decimal-format) or query (declare decimal-format).</summary>
         public trans.DecimalFormatManager getDecimalFormatManager() => decimalFormatManager;
 
-        public void setAccumulatorRegistry(accum.AccumulatorRegistry registry)
-        {
-            accumulatorRegistry = registry;
-        }
     }
 }

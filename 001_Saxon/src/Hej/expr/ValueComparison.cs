@@ -44,11 +44,6 @@ namespace Saxon.Hej.expr
         /// <summary>The result when an operand is empty: null (the empty sequence), or a fixed boolean.</summary>
         public BooleanValue getResultWhenEmpty() => resultWhenEmpty;
 
-        public void setResultWhenEmpty(BooleanValue value)
-        {
-            resultWhenEmpty = value;
-        }
-
         /// <summary>Type-checks the operands and makes their atomization explicit.</summary>
         public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {

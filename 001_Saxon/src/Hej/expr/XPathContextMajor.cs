@@ -75,9 +75,6 @@ namespace Saxon.Hej.expr
 
         public override XPathContextMajor getMajorContext() => this;
 
-        /// <summary>The construct that created this context (a dynamic call, saxon:evaluate, ...), or null.</summary>
-        public ContextOriginator getOrigin() => origin;
-
         public void setOrigin(ContextOriginator origin)
         {
             this.origin = origin;

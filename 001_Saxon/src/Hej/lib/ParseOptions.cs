@@ -37,9 +37,6 @@ namespace Saxon.Hej.lib
         /// <summary>A Validation code; DEFAULT if none was chosen.</summary>
         public int getSchemaValidationMode() => schemaValidation;
 
-        /// <summary>The accumulators applicable to the document parsed; null if all are.</summary>
-        public System.Collections.Generic.ISet<expr.accum.Accumulator> getApplicableAccumulators() => applicableAccumulators;
-
         public ParseOptions withApplicableAccumulators(System.Collections.Generic.ISet<expr.accum.Accumulator> accumulators)
         {
             ParseOptions p = copy();

@@ -14,8 +14,6 @@ namespace Saxon.Hej.pull
             this.provider = provider;
         }
 
-        public PullProvider getPullProvider() => provider;
-
         public string getSystemId() => systemId;
 
         public void setSystemId(string systemId)

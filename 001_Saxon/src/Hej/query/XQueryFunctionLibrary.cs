@@ -79,8 +79,6 @@ namespace Saxon.Hej.query
             }
         }
 
-        public IEnumerable<XQueryFunction> getFunctionDefinitions() => functions.Values;
-
         /// <summary>
         /// The function that a call or reference names: the declared one, or (for a name in a namespace where
         /// functions may be declared) one that a later declaration will define. Null if the caller cannot see it.

@@ -28,8 +28,6 @@ namespace Saxon.Hej.s9api
             properties.setProperty(name, processor.getUnderlyingConfiguration().getSerializerFactory().checkOutputProperty(name, value));
         }
 
-        public string getOutputProperty(string name) => properties.getProperty(name);
-
         public void setOutputStream(Stream stream)
         {
             result = new StreamResult(stream);

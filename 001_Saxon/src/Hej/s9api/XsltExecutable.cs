@@ -39,8 +39,6 @@ namespace Saxon.Hej.s9api
             return result;
         }
 
-        public PreparedStylesheet getUnderlyingCompiledStylesheet() => stylesheet;
-
         /// <summary>Write the compiled form of the stylesheet (its package in exported form) as XML to the destination.</summary>
         public void explain(Destination destination)
         {

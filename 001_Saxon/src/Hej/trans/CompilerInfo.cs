@@ -55,11 +55,6 @@ namespace Saxon.Hej.trans
         /// <summary>Separately compiled query library modules that saxon:import-query may use, or null if there are none.</summary>
         public IEnumerable<query.QueryLibrary> getQueryLibraries() => queryLibraries;
 
-        public void addQueryLibrary(query.QueryLibrary library)
-        {
-            (queryLibraries ??= new List<query.QueryLibrary>()).Add(library);
-        }
-
         /// <summary>Where static errors and warnings go; by default a reporter made by the configuration.</summary>
         public ErrorReporter getErrorReporter() => errorReporter ??= config.makeErrorReporter();
 

@@ -58,9 +58,6 @@ namespace Saxon.Hej.trans
             convertUntypedToOther = convert;
         }
 
-        /// <summary>True if values of different types never match (value comparison semantics).</summary>
-        public bool isStrictComparison() => strictComparison;
-
         public void setStrictComparison(bool strict)
         {
             strictComparison = strict;

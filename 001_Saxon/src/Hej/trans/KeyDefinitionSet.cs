@@ -35,8 +35,6 @@ namespace Saxon.Hej.trans
 
         public StructuredQName getKeyName() => keyName;
 
-        public int getKeySetNumber() => keySetNumber;
-
         public List<KeyDefinition> getKeyDefinitions() => keyDefinitions;
 
         public string getCollationName() => collationName;

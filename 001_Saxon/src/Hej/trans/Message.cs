@@ -26,8 +26,6 @@ namespace Saxon.Hej.trans
 
         public StructuredQName getErrorCode() => errorCode;
 
-        public bool isTerminate() => terminate;
-
         public Location getLocation() => location;
 
         public override string ToString() => getStringValue();

@@ -16,12 +16,6 @@ namespace Saxon.Hej.type
 
         public StringToDouble getStringToDoubleConverter() => stringToDouble;
 
-        /// <summary>Choose the lexical rules for xs:double (XSD 1.0 rejects "+INF").</summary>
-        public void setStringToDoubleConverter(StringToDouble converter)
-        {
-            stringToDouble = converter;
-        }
-
         public void copyTo(ConversionRules target)
         {
             target.stringToDouble = stringToDouble;

@@ -58,9 +58,6 @@ namespace Saxon.Hej.value
 
         private AtomicMetadata metadata;
 
-        /// <summary>The metadata attached by <see cref="withMetadata"/>, or null.</summary>
-        public AtomicMetadata getMetadata() => metadata;
-
         /// <summary>The label that the metadata carries, or null.</summary>
         public ma.map.MapItem getLabel() => metadata?.getLabel();
 

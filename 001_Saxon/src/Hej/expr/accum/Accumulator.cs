@@ -94,11 +94,6 @@ namespace Saxon.Hej.expr.accum
         /// <summary>True if the values computed are to be written to the log (saxon:trace).</summary>
         public bool isTracing() => tracing;
 
-        public void setTracing(bool tracing)
-        {
-            this.tracing = tracing;
-        }
-
         /// <summary>Export the accumulator as part of a package (the component numbers are not needed to read it back).</summary>
         public void export(ExpressionPresenter @out, System.Collections.Generic.IDictionary<Component, int> componentIdMap) => export(@out);
 

@@ -46,8 +46,6 @@ namespace Saxon.Hej.expr.instruct
             copyForUpdate = forUpdate;
         }
 
-        public bool isCopyForUpdate() => copyForUpdate;
-
         /// <summary>True if the copies keep the accumulator values of the nodes copied (copy-accumulators="yes").</summary>
         public bool isCopyAccumulators() => copyAccumulators;
 

@@ -21,9 +21,6 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getStreamerName() => "DocumentInstr";
 
-        /// <summary>True if the content is known to consist of text nodes only.</summary>
-        public bool isTextOnly() => textOnly;
-
         public override ItemType getItemType() => NodeKindType.DOCUMENT;
 
         public override void process(Outputter output, XPathContext context)

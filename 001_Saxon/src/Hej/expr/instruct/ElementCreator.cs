@@ -20,13 +20,6 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>True if the element's namespaces are inherited by the children (inherit-namespaces="yes").</summary>
         public bool isBequeathNamespacesToChildren() => bequeathNamespacesToChildren;
 
-        public void setBequeathNamespacesToChildren(bool inherit)
-        {
-            bequeathNamespacesToChildren = inherit;
-        }
-
-        public bool isInheritNamespacesFromParent() => inheritNamespacesFromParent;
-
         /// <summary>The name of the element; copiedNode is the node being copied, for xsl:copy.</summary>
         public abstract NodeName getElementName(XPathContext context, NodeInfo copiedNode);
 

@@ -88,9 +88,6 @@ namespace Saxon.Hej.expr.instruct
 
         public IDictionary<StructuredQName, GlobalParam> getGlobalParameters() => globalParams;
 
-        /// <summary>The global parameter with the given name, or null.</summary>
-        public GlobalParam getGlobalParameter(StructuredQName name) => globalParams.TryGetValue(name, out GlobalParam p) ? p : null;
-
         private GlobalContextRequirement globalContextRequirement;
         private readonly Dictionary<NamespaceUri, List<query.QueryModule>> queryLibraryModules = new Dictionary<NamespaceUri, List<query.QueryModule>>();
 

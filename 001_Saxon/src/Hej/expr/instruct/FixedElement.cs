@@ -34,8 +34,6 @@ namespace Saxon.Hej.expr.instruct
 
         public NodeName getFixedElementName() => elementName;
 
-        public NamespaceMap getActiveNamespaces() => namespaceBindings;
-
         public override NodeName getElementName(XPathContext context, NodeInfo copiedNode) => elementName;
 
         public override void outputNamespaceNodes(Outputter output, NodeName nameCode, NodeInfo copiedNode)

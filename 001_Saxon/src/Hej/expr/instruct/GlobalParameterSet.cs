@@ -40,10 +40,6 @@ namespace Saxon.Hej.expr.instruct
 
         public bool containsKey(StructuredQName name) => parameters.ContainsKey(name);
 
-        public ICollection<StructuredQName> getKeys() => parameters.Keys;
-
-        public int getNumberOfKeys() => parameters.Count;
-
         public void clear()
         {
             parameters.Clear();

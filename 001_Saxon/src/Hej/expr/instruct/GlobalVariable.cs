@@ -85,9 +85,6 @@ namespace Saxon.Hej.expr.instruct
 
         public bool isIndexedVariable() => indexed;
 
-        /// <summary>The variable this one is a copy of (in an importing query module), or null.</summary>
-        public GlobalVariable getOriginalVariable() => originalVariable;
-
         public void setOriginalVariable(GlobalVariable original)
         {
             originalVariable = original;
@@ -103,8 +100,6 @@ namespace Saxon.Hej.expr.instruct
         {
             references.Add(reference);
         }
-
-        public List<BindingReference> getReferences() => references;
 
         /// <summary>The value of the variable, computing it if this is the first reference in the execution.</summary>
         public virtual Sequence evaluateVariable(XPathContext context)

@@ -27,11 +27,6 @@ namespace Saxon.Hej.expr.instruct
 
         public StructuredQName getTemplateName() => templateName;
 
-        public void setTemplateName(StructuredQName name)
-        {
-            templateName = name;
-        }
-
         public SequenceType getRequiredType() => requiredType;
 
         public void setRequiredType(SequenceType type)

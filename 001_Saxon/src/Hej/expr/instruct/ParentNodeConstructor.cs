@@ -19,11 +19,6 @@ namespace Saxon.Hej.expr.instruct
 
         public Expression getContentExpression() => contentOp.getChildExpression();
 
-        public void setContentExpression(Expression content)
-        {
-            contentOp.setChildExpression(content);
-        }
-
         public override IEnumerable<Operand> operands() => operandList(contentOp);
 
         public override bool mayCreateNewNodes() => true;

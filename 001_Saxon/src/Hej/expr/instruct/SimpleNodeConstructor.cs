@@ -25,11 +25,6 @@ namespace Saxon.Hej.expr.instruct
 
         public Expression getSelect() => selectOp.getChildExpression();
 
-        public void setSelect(Expression select)
-        {
-            selectOp.setChildExpression(select);
-        }
-
         public override IEnumerable<Operand> operands() => operandList(selectOp);
 
         public override bool mayCreateNewNodes() => true;

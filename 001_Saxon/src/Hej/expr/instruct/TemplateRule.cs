@@ -83,9 +83,6 @@ namespace Saxon.Hej.expr.instruct
             rules.Add(rule);
         }
 
-        /// <summary>The rules of modes that have this template as their action.</summary>
-        public List<Rule> getRules() => rules;
-
         public void setLocation(Location location)
         {
             this.location = location;

@@ -34,8 +34,6 @@ namespace Saxon.Hej.expr.instruct
 
         public bool isDisableOutputEscaping() => disableOutputEscaping;
 
-        public bool isNoNodeIfEmpty() => noNodeIfEmpty;
-
         protected internal override int computeCardinality() => noNodeIfEmpty ? StaticProperty.ALLOWS_ZERO_OR_ONE : StaticProperty.EXACTLY_ONE;
 
         public override void processValue(UnicodeString value, Outputter output, XPathContext context)

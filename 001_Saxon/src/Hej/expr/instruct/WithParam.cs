@@ -39,8 +39,6 @@ namespace Saxon.Hej.expr.instruct
             pendingSelect = null;
         }
 
-        public Operand getSelectOperand() => selectOp;
-
         public Expression getSelectExpression() => selectOp?.getChildExpression() ?? pendingSelect;
 
         public StructuredQName getVariableQName() => variableQName;

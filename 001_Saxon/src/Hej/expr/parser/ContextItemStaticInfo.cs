@@ -39,8 +39,6 @@ namespace Saxon.Hej.expr.parser
         /// <summary>Whether the context item is required, or may be absent.</summary>
         public Optionality getOptionality() => optionality;
 
-        public bool isParentless() => parentless;
-
         /// <summary>The expression that sets the focus for the expression being checked, if known.</summary>
         public Expression getContextSettingExpression() => contextSettingExpression;
 

@@ -60,11 +60,6 @@ namespace Saxon.Hej.expr.parser
         /// <summary>True while the expression being optimized is a match pattern.</summary>
         public bool isOptimizeForPatternMatching() => optimizeForPatternMatching;
 
-        public void setOptimizeForPatternMatching(bool optimizeForPatternMatching)
-        {
-            this.optimizeForPatternMatching = optimizeForPatternMatching;
-        }
-
         public bool isInliningFunctions() => inliningFunctions;
 
         public void setInliningFunctions(bool inliningFunctions)

@@ -481,7 +481,13 @@ namespace Saxon.Hej.expr.parser
                 declareRangeVariable(clause);
                 clauses.Add(clause);
             } while (t.currentToken == Token.COMMA);
-            readKeyword("return");
+            return finishRangeClauses(clauses, "return", offset);
+        }
+
+        /// <summary>The expression after the keyword, as the action of the range clauses nested from the last one out.</summary>
+        private Expression finishRangeClauses(List<Assignation> clauses, string keyword, int offset)
+        {
+            readKeyword(keyword);
             Expression action = parseExprSingle();
             for (int i = clauses.Count - 1; i >= 0; i--)
             {
@@ -769,7 +775,7 @@ namespace Saxon.Hej.expr.parser
         {
             int offset = t.currentTokenStartOffset;
             int op = isKeyword("some") ? QuantifiedExpression.Qualifier.SOME : QuantifiedExpression.Qualifier.EVERY;
-            List<QuantifiedExpression> clauses = new List<QuantifiedExpression>();
+            List<Assignation> clauses = new List<Assignation>();
             do
             {
                 nextToken();
@@ -788,16 +794,7 @@ namespace Saxon.Hej.expr.parser
                 declareRangeVariable(q);
                 clauses.Add(q);
             } while (t.currentToken == Token.COMMA);
-            readKeyword("satisfies");
-            Expression action = parseExprSingle();
-            for (int i = clauses.Count - 1; i >= 0; i--)
-            {
-                clauses[i].setAction(action);
-                action = clauses[i];
-                undeclareRangeVariable();
-            }
-            setLocation(action, offset);
-            return makeTracer(action, null);
+            return finishRangeClauses(clauses, "satisfies", offset);
         }
 
         /// <summary>if (E) then A else B; in XPath 4.0 the else branch may be left out, and a braced form is allowed.</summary>

@@ -19,8 +19,6 @@ namespace Saxon.Hej.ma.map
             this.valueType = valueType;
         }
 
-        public PlainType getKeyType() => keyType;
-
         public SequenceType getValueType() => valueType;
 
         public Genre getGenre() => Genre.MAP;

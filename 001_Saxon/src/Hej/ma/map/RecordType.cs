@@ -68,8 +68,6 @@ namespace Saxon.Hej.ma.map
 
         public static RecordType nonExtensible(params Field[] fields) => new RecordType(fields, false);
 
-        public bool isExtensible() => extensible;
-
         public Genre getGenre() => Genre.MAP;
 
         public UType getUType() => UType.MAP;

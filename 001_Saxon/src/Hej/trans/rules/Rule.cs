@@ -63,8 +63,6 @@ namespace Saxon.Hej.trans.rules
             this.next = next;
         }
 
-        public int getRank() => rank;
-
         public void setRank(int rank)
         {
             this.rank = rank;
@@ -72,11 +70,6 @@ namespace Saxon.Hej.trans.rules
 
         /// <summary>True if the pattern matches every item that can reach this rule's chain, so it need not be tested.</summary>
         public bool isAlwaysMatches() => alwaysMatches;
-
-        public void setAlwaysMatches(bool matches)
-        {
-            alwaysMatches = matches;
-        }
 
         /// <summary>Compare ranks (precedence, then priority, as the mode ranked them): positive if this rule ranks higher.</summary>
         public int compareRank(Rule other) => rank.CompareTo(other.rank);

@@ -19,11 +19,6 @@ namespace Saxon.Hej.trans.rules
 
         public Rule head() => first;
 
-        public void setHead(Rule head)
-        {
-            first = head;
-        }
-
         public bool hasOptimizationData() => optimizationData != null;
 
         public int getLength()

@@ -16,8 +16,6 @@ namespace Saxon.Hej.trans.rules
             this.baseRuleSet = baseRuleSet;
         }
 
-        public BuiltInRuleSet getBaseRuleSet() => baseRuleSet;
-
         public override void process(Item item, ParameterSet parameters, ParameterSet tunnelParams,
             Outputter output, XPathContext context, Location locationId)
         {
