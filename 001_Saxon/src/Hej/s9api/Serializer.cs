@@ -39,12 +39,6 @@ namespace Saxon.Hej.s9api
             result = new StreamResult(writer);
         }
 
-        /// <summary>Write to a file, created or replaced, and closed at the end.</summary>
-        public void setOutputFile(string path)
-        {
-            result = new StreamResult(new System.Uri(Path.GetFullPath(path)).AbsoluteUri);
-        }
-
         public override Receiver getReceiver(PipelineConfiguration pipe, SerializationProperties @params)
         {
             if (result == null)
