@@ -40,6 +40,8 @@ namespace Saxon.Eej.ee.update {
 
         public override NodeInfo getTargetNode() => targetNode;
 
+        public NodeInfo[] getNewContent() => content;
+
         public override int getApplyPhase() => 3;
     }
 }
