@@ -981,13 +981,16 @@ namespace Saxon.Hej.expr.parser
             return exp;
         }
 
+        /// <summary>The built-in type, or the type of the imported schema, with this name; null if there is none.</summary>
+        private SchemaType schemaType(StructuredQName qName) => qName.hasURI(NamespaceUri.SCHEMA)
+            ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : env.getImportedSchema()?.getSchemaType(qName);
+
         /// <summary>cast as / castable as a SingleType: an atomic type name, optionally followed by "?".</summary>
         private Expression makeCast(Expression operand, bool castable)
         {
             string name = readNameNoAdvance();
             StructuredQName qName = makeStructuredQName(name, env.getDefaultElementNamespace());
-            SchemaType type = qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA)
-                ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : env.getImportedSchema()?.getSchemaType(qName);
+            SchemaType type = schemaType(qName);
             if (type != null && (type == BuiltInAtomicType.ANY_ATOMIC || type == BuiltInAtomicType.NOTATION || type == AnySimpleType.INSTANCE))
             {
                 grumble("Cannot cast to the abstract type " + name, "XPST0080");
@@ -1915,8 +1918,7 @@ namespace Saxon.Hej.expr.parser
             nextToken();
             string typeName = readNameNoAdvance();
             StructuredQName qName = makeStructuredQName(typeName, env.getDefaultElementNamespace());
-            SchemaType contentType = qName.getNamespaceUri().Equals(NamespaceUri.SCHEMA)
-                ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : env.getImportedSchema()?.getSchemaType(qName);
+            SchemaType contentType = schemaType(qName);
             if (contentType == null)
             {
                 grumble("Unknown type " + typeName, "XPST0008");
