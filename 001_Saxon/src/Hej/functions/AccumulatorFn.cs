@@ -19,15 +19,7 @@ namespace Saxon.Hej.functions
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             string name = arguments[0].head().getStringValue();
-            StructuredQName qName;
-            try
-            {
-                qName = StructuredQName.fromLexicalQName(name, false, 1, getRetainedStaticContext());
-            }
-            catch (XPathException)
-            {
-                throw new XPathException("Invalid accumulator name " + Err.wrap(name), "XTDE3340", context);
-            }
+            StructuredQName qName = qNameArg(name, false, "accumulator", "XTDE3340", context);
             Accumulator acc = getRetainedStaticContext().getPackageData().getAccumulatorRegistry().getAccumulator(qName);
             if (acc == null)
             {

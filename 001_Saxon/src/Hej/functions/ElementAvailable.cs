@@ -2,7 +2,6 @@ namespace Saxon.Hej.functions
 {
     using Saxon.Hej.expr;
     using Saxon.Hej.om;
-    using Saxon.Hej.trans;
     using Saxon.Hej.value;
 
     /// <summary>element-available($name): whether the name is that of an XSLT instruction (or extension instruction) this processor implements.</summary>
@@ -11,15 +10,7 @@ namespace Saxon.Hej.functions
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             string name = arguments[0].head().getStringValue();
-            StructuredQName qName;
-            try
-            {
-                qName = StructuredQName.fromLexicalQName(name, true, 1, getRetainedStaticContext());
-            }
-            catch (XPathException)
-            {
-                throw new XPathException("Invalid element name " + Err.wrap(name), "XTDE1440", context);
-            }
+            StructuredQName qName = qNameArg(name, true, "element", "XTDE1440", context);
             return BooleanValue.get(context.getConfiguration().makeStyleNodeFactory(null).isElementAvailable(qName.getNamespaceUri(), qName.getLocalPart(), true));
         }
     }

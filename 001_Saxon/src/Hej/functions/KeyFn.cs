@@ -37,15 +37,7 @@ namespace Saxon.Hej.functions
             {
                 return select(internalManager, internalKeySet, (NodeInfo)arguments[2].head(), arguments[1], context);
             }
-            StructuredQName qName;
-            try
-            {
-                qName = StructuredQName.fromLexicalQName(name, false, 1, getRetainedStaticContext());
-            }
-            catch (XPathException)
-            {
-                throw new XPathException("Invalid key name " + Err.wrap(name), "XTDE1260", context);
-            }
+            StructuredQName qName = qNameArg(name, false, "key", "XTDE1260", context);
             KeyManager manager = getRetainedStaticContext().getPackageData().getKeyManager();
             KeyDefinitionSet keySet = manager.getKeyDefinitionSet(qName)
                 ?? throw new XPathException("No key named " + name + " has been declared", "XTDE1260", context);

@@ -152,6 +152,20 @@ namespace Saxon.Hej.functions
             return item.getUnicodeStringValue();
         }
 
+        /// <summary>The QName that a name argument of an XSLT function gives, read in the static context.</summary>
+        /// <exception cref="trans.XPathException">the given code if the name is not a valid lexical QName or EQName</exception>
+        protected StructuredQName qNameArg(string name, bool useDefault, string what, string code, XPathContext context)
+        {
+            try
+            {
+                return StructuredQName.fromLexicalQName(name, useDefault, 1, getRetainedStaticContext());
+            }
+            catch (trans.XPathException)
+            {
+                throw new trans.XPathException("Invalid " + what + " name " + trans.Err.wrap(name), code, context);
+            }
+        }
+
         /// <summary>The built-in function of this name and arity, bound to the static context; null if there is none.</summary>
         public static SystemFunction makeFunction(string name, RetainedStaticContext rsc, int arity)
         {

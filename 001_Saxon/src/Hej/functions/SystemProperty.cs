@@ -2,7 +2,6 @@ namespace Saxon.Hej.functions
 {
     using Saxon.Hej.expr;
     using Saxon.Hej.om;
-    using Saxon.Hej.trans;
     using Saxon.Hej.value;
 
     /// <summary>system-property($name): the value of a property of the processor in the XSLT namespace, or "" for any other name.</summary>
@@ -19,15 +18,7 @@ namespace Saxon.Hej.functions
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             string name = arguments[0].head().getStringValue();
-            StructuredQName qName;
-            try
-            {
-                qName = StructuredQName.fromLexicalQName(name, false, 1, getRetainedStaticContext());
-            }
-            catch (XPathException)
-            {
-                throw new XPathException("Invalid system property name " + Err.wrap(name), "XTDE1390", context);
-            }
+            StructuredQName qName = qNameArg(name, false, "system property", "XTDE1390", context);
             return new StringValue(qName.hasURI(NamespaceUri.XSLT) ? getProperty(qName.getLocalPart(), context.getConfiguration()) : "");
         }
 

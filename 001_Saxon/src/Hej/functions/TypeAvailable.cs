@@ -2,7 +2,6 @@ namespace Saxon.Hej.functions
 {
     using Saxon.Hej.expr;
     using Saxon.Hej.om;
-    using Saxon.Hej.trans;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
 
@@ -12,15 +11,7 @@ namespace Saxon.Hej.functions
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             string name = arguments[0].head().getStringValue();
-            StructuredQName qName;
-            try
-            {
-                qName = StructuredQName.fromLexicalQName(name, true, 1, getRetainedStaticContext());
-            }
-            catch (XPathException)
-            {
-                throw new XPathException("Invalid type name " + Err.wrap(name), "XTDE1428", context);
-            }
+            StructuredQName qName = qNameArg(name, true, "type", "XTDE1428", context);
             int fp = StandardNames.getFingerprint(qName.getNamespaceUri(), qName.getLocalPart());
             return BooleanValue.get(fp != -1 && BuiltInType.getSchemaType(fp) != null);
         }
