@@ -46,52 +46,34 @@ namespace Saxon.Hej.@event
 
         private bool holding() => pending != null && level == 1;
 
-        public override void startDocument(int properties)
+        /// <summary>Where an event inside a start tag goes: to the held-back start, if there is one.</summary>
+        private Outputter target() => holding() ? pending : getNextOutputter();
+
+        /// <summary>The start of a document or element: a top-level one is held back until its first child.</summary>
+        private void start(System.Action<Outputter> send)
         {
             if (level++ == 0)
             {
                 pending = new OutputterEventBuffer();
-                pending.startDocument(properties);
+                send(pending);
             }
             else
             {
                 release();
-                base.startDocument(properties);
+                send(getNextOutputter());
             }
         }
+
+        public override void startDocument(int properties) => start(o => o.startDocument(properties));
 
         public override void endDocument()
         {
             endContainer(base.endDocument);
         }
 
-        public override void startElement(NodeName elemName, SchemaType typeCode, Location location, int properties)
-        {
-            if (level++ == 0)
-            {
-                pending = new OutputterEventBuffer();
-                pending.startElement(elemName, typeCode, location, properties);
-            }
-            else
-            {
-                release();
-                base.startElement(elemName, typeCode, location, properties);
-            }
-        }
+        public override void startElement(NodeName elemName, SchemaType typeCode, Location location, int properties) => start(o => o.startElement(elemName, typeCode, location, properties));
 
-        public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties)
-        {
-            if (level++ == 0)
-            {
-                pending = new OutputterEventBuffer();
-                pending.startElement(elemName, type, attributes, namespaces, location, properties);
-            }
-            else
-            {
-                release();
-                base.startElement(elemName, type, attributes, namespaces, location, properties);
-            }
-        }
+        public override void startElement(NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties) => start(o => o.startElement(elemName, type, attributes, namespaces, location, properties));
 
         public override void endElement()
         {
@@ -111,29 +93,9 @@ namespace Saxon.Hej.@event
             }
         }
 
-        public override void @namespace(string prefix, NamespaceUri namespaceUri, int properties)
-        {
-            if (holding())
-            {
-                pending.@namespace(prefix, namespaceUri, properties);
-            }
-            else
-            {
-                base.@namespace(prefix, namespaceUri, properties);
-            }
-        }
+        public override void @namespace(string prefix, NamespaceUri namespaceUri, int properties) => target().@namespace(prefix, namespaceUri, properties);
 
-        public override void namespaces(NamespaceBindingSet bindings, int properties)
-        {
-            if (holding())
-            {
-                pending.namespaces(bindings, properties);
-            }
-            else
-            {
-                base.namespaces(bindings, properties);
-            }
-        }
+        public override void namespaces(NamespaceBindingSet bindings, int properties) => target().namespaces(bindings, properties);
 
         public override void attribute(NodeName attName, SimpleType typeCode, string value, Location location, int properties)
         {
@@ -147,17 +109,7 @@ namespace Saxon.Hej.@event
             }
         }
 
-        public override void startContent()
-        {
-            if (holding())
-            {
-                pending.startContent();
-            }
-            else
-            {
-                base.startContent();
-            }
-        }
+        public override void startContent() => target().startContent();
 
         public override void characters(UnicodeString chars, Location location, int properties)
         {
