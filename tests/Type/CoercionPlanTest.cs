@@ -1,25 +1,10 @@
-using System.Linq;
-using Saxon.Hej;
-using Saxon.Hej.sxpath;
-using Saxon.Hej.trans;
 using Xunit;
+using static Saxon.Tests.Functions.XPathFn;
 
 namespace Saxon.Tests.Type
 {
     public class CoercionPlanTest
     {
-        private static readonly Configuration Config = new Configuration();
-
-        private static string X(string xpath)
-        {
-            XPathEvaluator xpe = new XPathEvaluator(Config);
-            XPathExpression exp = xpe.createExpression(xpath);
-            return string.Join("|", exp.evaluate(exp.createDynamicContext(null)).Select(i => i.getStringValue()));
-        }
-
-        private static string Err(string xpath) =>
-            Assert.ThrowsAny<XPathException>(() => X(xpath)).getErrorCodeQName().getLocalPart();
-
         [Fact]
         public void CoercionToUnionAndNamespaceSensitiveTypes()
         {
