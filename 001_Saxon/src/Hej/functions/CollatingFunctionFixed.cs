@@ -2,6 +2,7 @@ namespace Saxon.Hej.functions
 {
     using Saxon.Hej.expr;
     using Saxon.Hej.lib;
+    using Saxon.Hej.om;
     using Saxon.Hej.trans;
 
     /// <summary>A system function whose collation is known statically: the default collation of its static context.</summary>
@@ -23,6 +24,15 @@ namespace Saxon.Hej.functions
                 stringCollator = collator;
             }
             return stringCollator;
+        }
+
+        /// <summary>The collation named by argument i if there is one and it is not empty, else the default collation.</summary>
+        /// <exception cref="XPathException">FOCH0002 if the collation is unknown</exception>
+        public StringCollator collatorArgument(Sequence[] arguments, int i, XPathContext context)
+        {
+            Item name = arguments.Length > i ? arguments[i].head() : null;
+            return name == null ? getStringCollator() : context.getConfiguration().getCollation(name.getStringValue())
+                ?? throw new XPathException("Unknown collation " + name.getStringValue(), "FOCH0002", context);
         }
 
         /// <summary>The collation as a substring matcher, for the functions that look for one string in another.</summary>

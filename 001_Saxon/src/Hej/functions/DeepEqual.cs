@@ -101,8 +101,7 @@ namespace Saxon.Hej.functions
             {
                 Item third = arguments.Length > 2 ? arguments[2].head() : null;
                 options = third is MapItem map ? new DeepEqualOptions(map, context, 40, getStringCollator())
-                    : new DeepEqualOptions(EmptyMap.INSTANCE_40, context, 40, third == null ? getStringCollator()
-                        : context.getConfiguration().getCollation(third.getStringValue()) ?? throw new XPathException("Unknown collation " + third.getStringValue(), "FOCH0002", context));
+                    : new DeepEqualOptions(EmptyMap.INSTANCE_40, context, 40, collatorArgument(arguments, 2, context));
             }
             return BooleanValue.get(deepEqual(arguments[0].iterate(), arguments[1].iterate(), context, options));
         }

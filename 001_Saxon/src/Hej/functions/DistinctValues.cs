@@ -11,20 +11,9 @@ namespace Saxon.Hej.functions
     /// <summary>fn:distinct-values($values, $collation?): the first of each group of equal values, NaN counting as equal to NaN.</summary>
     public class DistinctValues : CollatingFunctionFixed
     {
-        internal static StringCollator collatorArgument(XPathContext context, Sequence arg)
-        {
-            string name = arg.head().getStringValue();
-            StringCollator collator = context.getConfiguration().getCollation(name);
-            if (collator == null)
-            {
-                throw new XPathException("Unknown collation " + name, "FOCH0002");
-            }
-            return collator;
-        }
-
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            StringCollator collator = arguments.Length > 1 ? collatorArgument(context, arguments[1]) : getStringCollator();
+            StringCollator collator = collatorArgument(arguments, 1, context);
             int timezone = context.getImplicitTimezone();
             HashSet<AtomicMatchKey> seen = new HashSet<AtomicMatchKey>();
             List<Item> result = new List<Item>();

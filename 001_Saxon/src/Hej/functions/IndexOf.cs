@@ -19,9 +19,7 @@ namespace Saxon.Hej.functions
 
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
-            AtomicComparer comparer = arguments.Length > 2
-                ? new GenericAtomicComparer(DistinctValues.collatorArgument(context, arguments[2]), ValueComparison.LANGUAGE_VERSION, context)
-                : getAtomicComparer(context);
+            AtomicComparer comparer = new GenericAtomicComparer(collatorArgument(arguments, 2, context), ValueComparison.LANGUAGE_VERSION, context);
             AtomicValue search = (AtomicValue)arguments[1].head();
             List<Item> result = new List<Item>();
             SequenceIterator iter = arguments[0].iterate();

@@ -20,19 +20,7 @@ namespace Saxon.Hej.functions.hof
         {
             FunctionItem key = arguments.Length > 2 ? (FunctionItem)arguments[2].head() : null;
             List<Item> items = new List<Item>(arguments[0].materialize().asIterable());
-            return SequenceExtent.makeSequenceExtent(sort(items, key, collator(arguments, context), context));
-        }
-
-        /// <summary>The collation named by argument 1 if there is one and it is not empty (FOCH0002 if unknown), else the default collation.</summary>
-        public StringCollator collator(Sequence[] arguments, XPathContext context)
-        {
-            Item name = arguments.Length > 1 ? arguments[1].head() : null;
-            if (name == null)
-            {
-                return getStringCollator();
-            }
-            return context.getConfiguration().getCollation(name.getStringValue())
-                ?? throw new XPathException("Unknown collation " + name.getStringValue(), "FOCH0002");
+            return SequenceExtent.makeSequenceExtent(sort(items, key, collatorArgument(arguments, 1, context), context));
         }
 
         /// <summary>

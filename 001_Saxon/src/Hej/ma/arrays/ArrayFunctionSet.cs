@@ -272,7 +272,7 @@ namespace Saxon.Hej.ma.arrays
             {
                 FunctionItem key = arguments.Length > 2 ? (FunctionItem)arguments[2].head() : null;
                 List<GroundedValue> members = new List<GroundedValue>(((ArrayItem)arguments[0].head()).members());
-                return new SimpleArrayItem(sort(members, key, collator(arguments, context), context));
+                return new SimpleArrayItem(sort(members, key, collatorArgument(arguments, 1, context), context));
             }
         }
 
