@@ -48,11 +48,7 @@ namespace Saxon.Hej.ma.json
 
         private XPathException invalid(string message) => new XPathException("xml-to-json: " + message, "FOJS0006", context);
 
-        private static bool? parseBoolean(string s)
-        {
-            s = Whitespace.trim(s);
-            return s == "true" || s == "1" ? true : s == "false" || s == "0" ? (bool?)false : null;
-        }
+        private static bool? parseBoolean(string s) => BooleanValue.fromString(StringView.of(s)) is BooleanValue b ? b.getBooleanValue() : null;
 
         public override void startDocument(int properties)
         {
