@@ -29,28 +29,15 @@ namespace Saxon.Hej.type.coercion
 
         public override int getImplementationMethod() => ITERATE_METHOD;
 
-        public override SequenceIterator iterate(XPathContext context) => new ItemMappingIterator(getBaseExpression().iterate(context), new Converter(this, context.getConfiguration()));
+        public override SequenceIterator iterate(XPathContext context) => new ItemMappingIterator(getBaseExpression().iterate(context), ItemMapper.of(item =>
+            item is GNode ? item : item is MapOrArray m ? RootJNode.obtainRootJNode(m)
+                : throw new CoercionRequest(value.SequenceType.SINGLE_GNODE, context.getConfiguration(), role, getLocation()).typeError(AnyGNodeType.getInstance(), item)));
 
         public override Expression copy(RebindingMap rebindings)
         {
             GNodeSequenceConverter c = new GNodeSequenceConverter(getBaseExpression().copy(rebindings), role);
             ExpressionTool.copyLocationInfo(this, c);
             return c;
-        }
-
-        private sealed class Converter : ItemMappingFunction
-        {
-            private readonly GNodeSequenceConverter exp;
-            private readonly Configuration config;
-
-            internal Converter(GNodeSequenceConverter exp, Configuration config)
-            {
-                this.exp = exp;
-                this.config = config;
-            }
-
-            public Item mapItem(Item item) => item is GNode ? item : item is MapOrArray m ? RootJNode.obtainRootJNode(m)
-                : throw new CoercionRequest(value.SequenceType.SINGLE_GNODE, config, exp.role, exp.getLocation()).typeError(AnyGNodeType.getInstance(), item);
         }
     }
 }
