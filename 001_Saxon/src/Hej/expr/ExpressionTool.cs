@@ -69,7 +69,6 @@ namespace Saxon.Hej.expr
         /// if it starts with a node, the value's own EBV for a single atomic value, and FORG0006
         /// otherwise. Reads no more items than it needs.
         /// </summary>
-
         public static bool effectiveBooleanValue(SequenceIterator iterator)
         {
             Item first = iterator.next();
@@ -208,7 +207,6 @@ namespace Saxon.Hej.expr
             return null;
         }
 
-        /// <summary>The nearest ancestor that sets the focus for the given expression (its operand holding the expression sets a new focus), or null.</summary>
         /// <summary>
         /// The body of a component optimized: rewritten by the optimizer, with subexpressions that
         /// depend on nothing local moved into global variables of the package if extractGlobals is
@@ -226,6 +224,7 @@ namespace Saxon.Hej.expr
             return opt.eliminateCommonSubexpressions(body);
         }
 
+        /// <summary>The nearest ancestor that sets the focus for the given expression (its operand holding the expression sets a new focus), or null.</summary>
         public static Expression getFocusSettingContainer(Expression exp)
         {
             for (Expression child = exp, parent = exp.getParentExpression(); parent != null; child = parent, parent = parent.getParentExpression())
