@@ -51,7 +51,6 @@ namespace Saxon.Hej.expr
             @out.endElement();
         }
 
-        /// <summary>The direct subexpressions, each with its role. The default is none.</summary>
         /// <summary>Export as an element named after the expression, with the given attributes and the operands present, each with its role.</summary>
         protected void exportElement(Saxon.Hej.trace.ExpressionPresenter @out, (string name, string value)[] attributes, params (string role, Expression child)[] children)
         {
