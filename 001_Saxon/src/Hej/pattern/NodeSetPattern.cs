@@ -80,12 +80,12 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => 0x73108728 ^ getSelectionExpression().GetHashCode();
 
         public override string toShortString() => getSelectionExpression().toShortString();
-    
+
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement("p.nodeSet", this);
             getSelectionExpression().export(@out);
             @out.endElement();
         }
-}
+    }
 }
