@@ -78,7 +78,7 @@ namespace Saxon.Hej.pattern
 
         public override string toShortString() =>
             getUpperPattern().toShortString() + (upwardsAxis == AxisInfo.PARENT ? "/" : "//") + getBasePattern().toShortString();
-    
+
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement("p.withUpper", this);
@@ -87,5 +87,5 @@ namespace Saxon.Hej.pattern
             getUpperPattern().export(@out);
             @out.endElement();
         }
-}
+    }
 }

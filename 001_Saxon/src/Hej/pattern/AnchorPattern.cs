@@ -31,11 +31,11 @@ namespace Saxon.Hej.pattern
         public override Expression copy(RebindingMap rebindings) => this;
 
         public override string toShortString() => ".";
-    
+
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement("p.anchor", this);
             @out.endElement();
         }
-}
+    }
 }

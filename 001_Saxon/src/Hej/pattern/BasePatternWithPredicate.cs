@@ -60,7 +60,7 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => getBasePattern().GetHashCode() ^ getPredicate().GetHashCode();
 
         public override string toShortString() => getBasePattern().toShortString() + "[" + getPredicate().toShortString() + "]";
-    
+
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement("p.withPredicate", this);
@@ -68,5 +68,5 @@ namespace Saxon.Hej.pattern
             getPredicate().export(@out);
             @out.endElement();
         }
-}
+    }
 }

@@ -35,12 +35,12 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => 0x3c1a5b9e ^ itemType.GetHashCode();
 
         public override string toShortString() => ".[. instance of " + itemType + "]";
-    
+
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement("p.itemType", this);
             @out.emitAttribute("type", itemType.toExportString());
             @out.endElement();
         }
-}
+    }
 }

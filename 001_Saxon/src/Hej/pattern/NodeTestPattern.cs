@@ -41,12 +41,12 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => 0x7aeffea8 ^ nodeTest.GetHashCode();
 
         public override string toShortString() => nodeTest.ToString();
-    
+
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement("p.nodeTest", this);
             @out.emitAttribute("test", nodeTest.getItemType().toExportString());
             @out.endElement();
         }
-}
+    }
 }

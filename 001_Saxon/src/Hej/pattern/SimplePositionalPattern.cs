@@ -63,7 +63,7 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => nodeTest.GetHashCode() ^ (position << 16);
 
         public override string toShortString() => nodeTest + "[" + position + "]";
-    
+
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement("p.simPos", this);
@@ -71,5 +71,5 @@ namespace Saxon.Hej.pattern
             @out.emitAttribute("pos", position.ToString());
             @out.endElement();
         }
-}
+    }
 }

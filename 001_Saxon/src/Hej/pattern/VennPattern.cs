@@ -35,7 +35,7 @@ namespace Saxon.Hej.pattern
         protected internal override int computeHashCode() => getOperatorName().GetHashCode() ^ getLHS().GetHashCode() ^ (getRHS().GetHashCode() << 1);
 
         public override string toShortString() => getLHS().toShortString() + " " + getOperatorName() + " " + getRHS().toShortString();
-    
+
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
         {
             @out.startElement("p.venn", this);
@@ -44,5 +44,5 @@ namespace Saxon.Hej.pattern
             getRHS().export(@out);
             @out.endElement();
         }
-}
+    }
 }
