@@ -50,7 +50,7 @@ namespace Saxon.Hej.expr
         public override SequenceIterator iterate(XPathContext context)
         {
             CoercionRequest request = new CoercionRequest(SequenceType.one(requiredItemType), context.getConfiguration(), role, getLocation());
-            return new ItemMappingIterator(getBaseExpression().iterate(context), new Coercion(requiredItemType, request));
+            return new ItemMappingIterator(getBaseExpression().iterate(context), ItemMapper.of(item => coerce(item, requiredItemType, request)));
         }
 
         public override Expression copy(RebindingMap rebindings)
@@ -69,20 +69,6 @@ namespace Saxon.Hej.expr
                 return f.getArity() == arity && required.matches(f) ? f : new CoercedFunction(f, required, request);
             }
             throw request.typeError(required, item);
-        }
-
-        private sealed class Coercion : ItemMappingFunction
-        {
-            private readonly SpecificFunctionType required;
-            private readonly CoercionRequest request;
-
-            internal Coercion(SpecificFunctionType required, CoercionRequest request)
-            {
-                this.required = required;
-                this.request = request;
-            }
-
-            public Item mapItem(Item item) => coerce(item, required, request);
         }
 
         /// <summary>A function item seen through a function type: the result of function coercion.</summary>

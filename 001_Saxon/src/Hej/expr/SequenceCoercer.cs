@@ -59,19 +59,7 @@ namespace Saxon.Hej.expr
         {
             CoercionRequest request = new CoercionRequest(requiredType, context.getConfiguration(), role, getLocation());
             ItemType required = requiredType.getPrimaryType();
-            return new MappingIterator(getBaseExpression().iterate(context), new Mapper(item => plan.coerceItem(item, required, request).iterate()));
-        }
-
-        private sealed class Mapper : MappingFunction
-        {
-            private readonly global::System.Func<Item, SequenceIterator> f;
-
-            internal Mapper(global::System.Func<Item, SequenceIterator> f)
-            {
-                this.f = f;
-            }
-
-            public SequenceIterator map(Item item) => f(item);
+            return new MappingIterator(getBaseExpression().iterate(context), new SequenceMapper.Lambda(item => plan.coerceItem(item, required, request).iterate()));
         }
 
         public override Expression copy(RebindingMap rebindings)
