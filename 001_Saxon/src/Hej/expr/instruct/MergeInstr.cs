@@ -172,7 +172,7 @@ namespace Saxon.Hej.expr.instruct
                 for (Item row; (row = rows.next()) != null;)
                 {
                     ItemWithMergeKeys r = ((ObjectValue<ItemWithMergeKeys>)row).getObject();
-                    if (previous != null && compare(previous, r.keys, comparers) > 0)
+                    if (previous != null && SortKeyDefinitionList.compareKeys(previous, r.keys, comparers) > 0)
                     {
                         throw new XPathException("The input to merge source " + source.getSourceName() + " is not in merge key order", "XTDE2220", getLocation());
                     }
@@ -182,19 +182,6 @@ namespace Saxon.Hej.expr.instruct
                     previous = r.keys;
                 }
             }
-        }
-
-        private static int compare(AtomicValue[] a, AtomicValue[] b, AtomicComparer[] comparers)
-        {
-            for (int i = 0; i < comparers.Length; i++)
-            {
-                int c = comparers[i].compareAtomicValues(a[i], b[i]);
-                if (c != 0)
-                {
-                    return c;
-                }
-            }
-            return 0;
         }
 
         /// <summary>The groups of the merged sequence.</summary>
@@ -212,7 +199,7 @@ namespace Saxon.Hej.expr.instruct
             AtomicValue[] previous = null;
             foreach (int i in SortKeyDefinitionList.sortOrder(keyValues, comparers))
             {
-                bool start = previous == null || compare(previous, keyValues[i], comparers) != 0;
+                bool start = previous == null || SortKeyDefinitionList.compareKeys(previous, keyValues[i], comparers) != 0;
                 groups.add(items[i], names[i], new AtomicArray(System.Array.FindAll(keyValues[i], v => v != null)), start);
                 previous = keyValues[i];
             }

@@ -58,15 +58,8 @@ namespace Saxon.Hej.expr.sort
             {
                 System.Array.Sort(order, (x, y) =>
                 {
-                    for (int k = 0; k < comparers.Length; k++)
-                    {
-                        int c = comparers[k].compareAtomicValues(keyValues[x][k], keyValues[y][k]);
-                        if (c != 0)
-                        {
-                            return c;
-                        }
-                    }
-                    return x.CompareTo(y);
+                    int c = compareKeys(keyValues[x], keyValues[y], comparers);
+                    return c != 0 ? c : x.CompareTo(y);
                 });
             }
             catch (System.InvalidOperationException e) when (e.InnerException is Saxon.Hej.trans.XPathException)
@@ -74,6 +67,20 @@ namespace Saxon.Hej.expr.sort
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
             return order;
+        }
+
+        /// <summary>Compare two entries' key values key by key, major key first.</summary>
+        public static int compareKeys(AtomicValue[] a, AtomicValue[] b, AtomicComparer[] comparers)
+        {
+            for (int i = 0; i < comparers.Length; i++)
+            {
+                int c = comparers[i].compareAtomicValues(a[i], b[i]);
+                if (c != 0)
+                {
+                    return c;
+                }
+            }
+            return 0;
         }
 
         public override ItemType getItemType() => BuiltInAtomicType.ANY_ATOMIC;
