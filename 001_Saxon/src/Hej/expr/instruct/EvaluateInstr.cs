@@ -46,14 +46,7 @@ namespace Saxon.Hej.expr.instruct
 
         public override IEnumerable<Operand> operands()
         {
-            List<Operand> list = new List<Operand>();
-            foreach (Operand o in new[] { xpathOp, contextItemOp, baseUriOp, namespaceContextOp, withParamsOp, schemaAwareOp })
-            {
-                if (o != null)
-                {
-                    list.Add(o);
-                }
-            }
+            List<Operand> list = new List<Operand>(operandSparseList(xpathOp, contextItemOp, baseUriOp, namespaceContextOp, withParamsOp, schemaAwareOp));
             WithParam.gatherOperands(this, actualParams, list);
             return list;
         }
