@@ -44,15 +44,8 @@ namespace Saxon.Hej.expr
 
         private int getDeclaredArity() => function.getArity() - captured.getNumberOfOperands();
 
-        public override ItemType getItemType()
-        {
-            SequenceType[] args = new SequenceType[getDeclaredArity()];
-            for (int i = 0; i < args.Length; i++)
-            {
-                args[i] = function.getArgumentType(i);
-            }
-            return new SpecificFunctionType(args, function.getResultType());
-        }
+        public override ItemType getItemType() => new SpecificFunctionType(
+            System.Array.ConvertAll(function.getParameterDefinitions()[..getDeclaredArity()], p => p.getRequiredType()), function.getResultType());
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
 
@@ -123,12 +116,7 @@ namespace Saxon.Hej.expr
 
         public override Expression copy(RebindingMap rebindings)
         {
-            Expression[] values = captured.getExpressions();
-            for (int i = 0; i < values.Length; i++)
-            {
-                values[i] = values[i].copy(rebindings);
-            }
-            InlineFunction f = new InlineFunction(function, values);
+            InlineFunction f = new InlineFunction(function, System.Array.ConvertAll(captured.getExpressions(), e => e.copy(rebindings)));
             ExpressionTool.copyLocationInfo(this, f);
             return f;
         }

@@ -34,15 +34,7 @@ namespace Saxon.Hej.expr
         public int getNumberOfOperands() => operandArray.Length;
 
         /// <summary>The child expressions, in order.</summary>
-        public Expression[] getExpressions()
-        {
-            Expression[] result = new Expression[operandArray.Length];
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = operandArray[i].getChildExpression();
-            }
-            return result;
-        }
+        public Expression[] getExpressions() => System.Array.ConvertAll(operandArray, o => o.getChildExpression());
 
         public IEnumerator<Operand> GetEnumerator() => ((IEnumerable<Operand>)operandArray).GetEnumerator();
 

@@ -107,15 +107,8 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>The retained static context of the body.</summary>
         public RetainedStaticContext getRetainedStaticContext() => body?.getRetainedStaticContext();
 
-        public FunctionItemType getFunctionItemType()
-        {
-            SequenceType[] args = new SequenceType[parameterDefinitions.Length];
-            for (int i = 0; i < args.Length; i++)
-            {
-                args[i] = parameterDefinitions[i].getRequiredType();
-            }
-            return new SpecificFunctionType(args, resultType);
-        }
+        public FunctionItemType getFunctionItemType() =>
+            new SpecificFunctionType(System.Array.ConvertAll(parameterDefinitions, p => p.getRequiredType()), resultType);
 
         public string getDescription() =>
             (functionName == null ? "anonymous function" : functionName.getDisplayName()) + "#" + getArity();
