@@ -95,12 +95,7 @@ namespace Saxon.Hej.expr
 
         public override Expression copy(RebindingMap rebindings)
         {
-            Expression[] args = arguments.getExpressions();
-            for (int i = 0; i < args.Length; i++)
-            {
-                args[i] = args[i].copy(rebindings);
-            }
-            DynamicFunctionCall c = new DynamicFunctionCall(getTarget().copy(rebindings), args);
+            DynamicFunctionCall c = new DynamicFunctionCall(getTarget().copy(rebindings), System.Array.ConvertAll(arguments.getExpressions(), a => a.copy(rebindings)));
             ExpressionTool.copyLocationInfo(this, c);
             return c;
         }
