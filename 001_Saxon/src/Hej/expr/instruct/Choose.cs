@@ -47,15 +47,8 @@ namespace Saxon.Hej.expr.instruct
         protected override bool mayBeUpdating(Operand operand) => System.Array.IndexOf(actionOps, operand) >= 0;
 
         /// <summary>Evaluators of the effective boolean values of the conditions, in order.</summary>
-        public elab.BooleanEvaluator[] getConditionEvaluators()
-        {
-            elab.BooleanEvaluator[] result = new elab.BooleanEvaluator[conditionOps.Length];
-            for (int i = 0; i < result.Length; i++)
-            {
-                result[i] = conditionOps[i].getChildExpression().makeElaborator().elaborateForBoolean();
-            }
-            return result;
-        }
+        public elab.BooleanEvaluator[] getConditionEvaluators() =>
+            System.Array.ConvertAll(conditionOps, o => o.getChildExpression().makeElaborator().elaborateForBoolean());
 
         /// <summary>The operands in the order condition 1, action 1, condition 2, action 2, ...</summary>
         public override IEnumerable<Operand> operands()

@@ -39,11 +39,7 @@ namespace Saxon.Hej.expr.parser
                 if (rel == Affinity.DISJOINT && suppliedItemType is AtomicType from && !mayConvert(from, reqItemType, th)
                     && (!Cardinality.allowsZero(suppliedCard) || !Cardinality.allowsZero(reqCard)))
                 {
-                    RoleDiagnostic r = role();
-                    XPathException err = new XPathException(r.composeErrorMessage(reqItemType, suppliedItemType), r.getErrorCode(), supplied.getLocation());
-                    err.setIsTypeError(true);
-                    err.setIsStaticError(true);
-                    throw err;
+                    throw itemTypeError(role(), reqItemType, suppliedItemType, supplied);
                 }
                 Expression coercer = reqItemType is SpecificFunctionType ft ? new FunctionSequenceCoercer(supplied, ft, role)
                     : new SequenceCoercer(supplied, req, type.coercion.CoercionPlan.forItemType(reqItemType, visitor.getStaticContext()?.getXPathVersion() ?? 31), role);
@@ -53,11 +49,7 @@ namespace Saxon.Hej.expr.parser
             {
                 if (!Cardinality.allowsZero(suppliedCard) || !Cardinality.allowsZero(reqCard))
                 {
-                    RoleDiagnostic r = role();
-                    XPathException err = new XPathException(r.composeErrorMessage(reqItemType, suppliedItemType), r.getErrorCode(), supplied.getLocation());
-                    err.setIsTypeError(true);
-                    err.setIsStaticError(true);
-                    throw err;
+                    throw itemTypeError(role(), reqItemType, suppliedItemType, supplied);
                 }
                 return CardinalityChecker.makeCardinalityChecker(supplied, StaticProperty.EMPTY, role);
             }
@@ -72,6 +64,15 @@ namespace Saxon.Hej.expr.parser
             return from == BuiltInAtomicType.UNTYPED_ATOMIC || from == BuiltInAtomicType.ANY_ATOMIC
                 || (numeric && (to == BuiltInAtomicType.DOUBLE || to == BuiltInAtomicType.FLOAT))
                 || (to == BuiltInAtomicType.STRING && th.isSubType(from, BuiltInAtomicType.ANY_URI));
+        }
+
+        /// <summary>The static type error for a supplied item type that the required one excludes.</summary>
+        private static XPathException itemTypeError(RoleDiagnostic r, ItemType required, ItemType suppliedType, Expression supplied)
+        {
+            XPathException err = new XPathException(r.composeErrorMessage(required, suppliedType), r.getErrorCode(), supplied.getLocation());
+            err.setIsTypeError(true);
+            err.setIsStaticError(true);
+            return err;
         }
 
         /// <summary>The static error for a supplied cardinality that no allowed length meets: empty (0), non-empty (1), or more than one (2).</summary>
