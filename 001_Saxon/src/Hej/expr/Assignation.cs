@@ -142,6 +142,22 @@ namespace Saxon.Hej.expr
             return this;
         }
 
+        /// <summary>
+        /// Optimize the operands; when optimizing for streaming, an action independent of the focus lets the optimizer
+        /// rewrite the expression (null or the expression itself: no rewrite), the rewrite then being checked and optimized.
+        /// </summary>
+        protected Expression optimizeWithStreamingRewrite(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo, System.Func<Optimizer, Expression> rewrite)
+        {
+            optimizeChildren(visitor, contextInfo);
+            Expression e = visitor.isOptimizeForStreaming() && !ExpressionTool.dependsOnFocus(getAction()) ? rewrite(visitor.obtainOptimizer()) ?? this : this;
+            if (e == this)
+            {
+                return this;
+            }
+            ExpressionTool.copyLocationInfo(this, e);
+            return e.typeCheck(visitor, contextInfo).optimize(visitor, contextInfo);
+        }
+
         /// <summary>Copy the name, type and sequence to a new binding, then the action with references rebound to it.</summary>
         protected void copyTo(Assignation copy, RebindingMap rebindings)
         {

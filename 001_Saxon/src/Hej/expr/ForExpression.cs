@@ -27,17 +27,8 @@ namespace Saxon.Hej.expr
         public override ItemType getItemType() => getAction().getItemType();
 
         /// <summary>Optimized for streaming, an action independent of the focus lets the optimizer map the sequence with the variable as context item.</summary>
-        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
-        {
-            optimizeChildren(visitor, contextInfo);
-            Expression e = visitor.isOptimizeForStreaming() && !ExpressionTool.dependsOnFocus(getAction()) ? visitor.obtainOptimizer().optimizeForExpressionForStreaming(this) : this;
-            if (e == this)
-            {
-                return this;
-            }
-            ExpressionTool.copyLocationInfo(this, e);
-            return e.typeCheck(visitor, contextInfo).optimize(visitor, contextInfo);
-        }
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo) =>
+            optimizeWithStreamingRewrite(visitor, contextInfo, opt => opt.optimizeForExpressionForStreaming(this));
 
         protected internal override int computeCardinality()
         {

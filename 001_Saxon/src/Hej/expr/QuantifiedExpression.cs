@@ -39,17 +39,8 @@ namespace Saxon.Hej.expr
         public override ItemType getItemType() => BuiltInAtomicType.BOOLEAN;
 
         /// <summary>Optimized for streaming, a test independent of the focus lets the optimizer filter the sequence with the variable as context item.</summary>
-        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
-        {
-            optimizeChildren(visitor, contextInfo);
-            Expression e = visitor.isOptimizeForStreaming() && !ExpressionTool.dependsOnFocus(getAction()) ? visitor.obtainOptimizer().optimizeQuantifiedExpressionForStreaming(this) ?? this : this;
-            if (e == this)
-            {
-                return this;
-            }
-            ExpressionTool.copyLocationInfo(this, e);
-            return e.typeCheck(visitor, contextInfo).optimize(visitor, contextInfo);
-        }
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo) =>
+            optimizeWithStreamingRewrite(visitor, contextInfo, opt => opt.optimizeQuantifiedExpressionForStreaming(this));
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
 
