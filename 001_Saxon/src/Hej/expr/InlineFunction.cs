@@ -1,6 +1,7 @@
 namespace Saxon.Hej.expr
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.functions.hof;
@@ -106,12 +107,7 @@ namespace Saxon.Hej.expr
             {
                 bound[declared + i] = ExpressionTool.eagerEvaluate(captured.getOperandExpression(i), context);
             }
-            int[] slots = new int[declared];
-            for (int i = 0; i < declared; i++)
-            {
-                slots[i] = i;
-            }
-            return new CurriedFunction(function, bound, slots);
+            return new CurriedFunction(function, bound, Enumerable.Range(0, declared).ToArray());
         }
 
         public override Expression copy(RebindingMap rebindings)

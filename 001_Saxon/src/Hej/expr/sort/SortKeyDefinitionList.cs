@@ -2,6 +2,7 @@ namespace Saxon.Hej.expr.sort
 {
     using System.Collections;
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.om;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
@@ -49,11 +50,7 @@ namespace Saxon.Hej.expr.sort
         /// </summary>
         public static int[] sortOrder(IList<AtomicValue[]> keyValues, AtomicComparer[] comparers)
         {
-            int[] order = new int[keyValues.Count];
-            for (int i = 0; i < order.Length; i++)
-            {
-                order[i] = i;
-            }
+            int[] order = Enumerable.Range(0, keyValues.Count).ToArray();
             try
             {
                 System.Array.Sort(order, (x, y) =>
