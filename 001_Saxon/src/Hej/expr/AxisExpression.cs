@@ -31,13 +31,8 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "axisStep";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("ax", AxisInfo.axisName[axis]);
-            @out.emitAttribute("nt", test == null ? "node()" : test.getItemType().toExportString());
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("ax", AxisInfo.axisName[axis]), ("nt", test == null ? "node()" : test.getItemType().toExportString())});
 
         /// <summary>
         /// Checks the static context item: absent (XPDY0002) or known not to be a node (XPTY0020) is a

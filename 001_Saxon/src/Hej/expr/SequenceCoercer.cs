@@ -35,13 +35,8 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "coerce";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("as", requiredType.toExportString());
-            getBaseExpression().export(@out);
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("as", requiredType.toExportString())}, (null, getBaseExpression()));
 
         public override string getStreamerName() => "Coercer";
 

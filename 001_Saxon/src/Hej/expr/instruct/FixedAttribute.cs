@@ -14,14 +14,8 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "att";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("name", attributeName.getStructuredQName().getEQName());
-            @out.emitAttribute("prefix", attributeName.getPrefix());
-            getSelect().export(@out);
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) => exportElement(@out,
+            new (string, string)[] {("name", attributeName.getStructuredQName().getEQName()), ("prefix", attributeName.getPrefix())}, (null, getSelect()));
 
         public override string getStreamerName() => "SimpleNodeConstructor";
 

@@ -19,16 +19,10 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "elem";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("name", elementName.getStructuredQName().getEQName());
-            @out.emitAttribute("prefix", elementName.getPrefix());
-            @out.emitAttribute("nsmap", Saxon.Hej.trace.ExpressionPresenter.getNamespacesAsString(namespaceBindings, true));
-            @out.emitAttribute("flags", bequeathNamespacesToChildren ? "i" : "");
-            getContentExpression().export(@out);
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) => exportElement(@out, new (string, string)[] {
+            ("name", elementName.getStructuredQName().getEQName()), ("prefix", elementName.getPrefix()),
+            ("nsmap", Saxon.Hej.trace.ExpressionPresenter.getNamespacesAsString(namespaceBindings, true)), ("flags", bequeathNamespacesToChildren ? "i" : "")},
+            (null, getContentExpression()));
 
         public override string getStreamerName() => "ElementCreator";
 

@@ -20,13 +20,8 @@ namespace Saxon.Hej.expr.instruct
 
         public override string getExpressionName() => "valueOf";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("flags", (disableOutputEscaping ? "d" : "") + (noNodeIfEmpty ? "e" : ""));
-            getSelect().export(@out);
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("flags", (disableOutputEscaping ? "d" : "") + (noNodeIfEmpty ? "e" : ""))}, (null, getSelect()));
 
         public override string getStreamerName() => "SimpleNodeConstructor";
 
