@@ -34,13 +34,8 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "CheckCardinality";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("card", requiredCardinality.ToString());
-            getBaseExpression().export(@out);
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("card", requiredCardinality.ToString())}, (null, getBaseExpression()));
 
         protected internal override int computeCardinality()
         {

@@ -28,13 +28,8 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "treatAs";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("as", requiredItemType.toExportString());
-            getBaseExpression().export(@out);
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
+            exportElement(@out, new (string, string)[] {("as", requiredItemType.toExportString())}, (null, getBaseExpression()));
 
         public override ItemType getItemType() => requiredItemType;
 
