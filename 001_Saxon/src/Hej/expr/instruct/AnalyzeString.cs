@@ -115,15 +115,5 @@ namespace Saxon.Hej.expr.instruct
             ExpressionTool.copyLocationInfo(this, a);
             return a;
         }
-
-        public override void export(trace.ExpressionPresenter @out)
-        {
-            @out.startElement("analyzeString", this);
-            foreach (Operand o in operands())
-            {
-                o.getChildExpression().export(@out);
-            }
-            @out.endElement();
-        }
     }
 }
