@@ -38,6 +38,18 @@ namespace Saxon.Hej.expr
             operanda[n].setChildExpression(child);
         }
 
+        /// <summary>Export as an element named after the expression, with the function name and the arguments.</summary>
+        protected void exportCall(Saxon.Hej.trace.ExpressionPresenter @out)
+        {
+            @out.startElement(getExpressionName(), this);
+            @out.emitAttribute("name", getFunctionName());
+            foreach (Operand arg in operanda)
+            {
+                arg.getChildExpression().export(@out);
+            }
+            @out.endElement();
+        }
+
         public Expression[] getArguments()
         {
             Expression[] args = new Expression[operanda.Length];

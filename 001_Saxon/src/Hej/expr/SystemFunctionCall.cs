@@ -18,16 +18,7 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "sysFuncCall";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("name", getTargetFunction().getFunctionName());
-            foreach (Expression arg in getArguments())
-            {
-                arg.export(@out);
-            }
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) => exportCall(@out);
 
         public override bool isCallOn(System.Type function) => function.IsInstanceOfType(getTargetFunction());
 

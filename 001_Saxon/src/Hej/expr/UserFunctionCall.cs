@@ -61,16 +61,7 @@ namespace Saxon.Hej.expr
 
         public override string getExpressionName() => "ufCall";
 
-        public override void export(Saxon.Hej.trace.ExpressionPresenter @out)
-        {
-            @out.startElement(getExpressionName(), this);
-            @out.emitAttribute("name", getFunctionName());
-            foreach (Expression arg in getArguments())
-            {
-                arg.export(@out);
-            }
-            @out.endElement();
-        }
+        public override void export(Saxon.Hej.trace.ExpressionPresenter @out) => exportCall(@out);
 
         public override ItemType getItemType() => function?.getResultType().getPrimaryType() ?? AnyItemType.INSTANCE;
 
