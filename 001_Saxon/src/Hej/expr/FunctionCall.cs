@@ -50,6 +50,9 @@ namespace Saxon.Hej.expr
             @out.endElement();
         }
 
+        /// <summary>Copies of the arguments, for a copy of the call.</summary>
+        protected Expression[] copyArguments(RebindingMap rebindings) => System.Array.ConvertAll(operanda, o => o.getChildExpression().copy(rebindings));
+
         public Expression[] getArguments()
         {
             Expression[] args = new Expression[operanda.Length];

@@ -47,11 +47,7 @@ namespace Saxon.Hej.expr
 
         public override Expression copy(RebindingMap rebindings)
         {
-            Expression[] args = getArguments();
-            for (int i = 0; i < args.Length; i++)
-            {
-                args[i] = args[i].copy(rebindings);
-            }
+            Expression[] args = copyArguments(rebindings);
             StaticFunctionCall c = new StaticFunctionCall(target, args);
             ExpressionTool.copyLocationInfo(this, c);
             return c;

@@ -103,11 +103,7 @@ namespace Saxon.Hej.expr
 
         public override Expression copy(RebindingMap rebindings)
         {
-            Expression[] args = getArguments();
-            for (int i = 0; i < args.Length; i++)
-            {
-                args[i] = args[i].copy(rebindings);
-            }
+            Expression[] args = copyArguments(rebindings);
             UserFunctionCall c = new UserFunctionCall();
             c.name = name;
             c.function = function;
