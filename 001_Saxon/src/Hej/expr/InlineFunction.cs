@@ -1,6 +1,7 @@
 namespace Saxon.Hej.expr
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.expr.parser;
     using Saxon.Hej.functions.hof;
@@ -44,15 +45,8 @@ namespace Saxon.Hej.expr
 
         private int getDeclaredArity() => function.getArity() - captured.getNumberOfOperands();
 
-        public override ItemType getItemType()
-        {
-            SequenceType[] args = new SequenceType[getDeclaredArity()];
-            for (int i = 0; i < args.Length; i++)
-            {
-                args[i] = function.getArgumentType(i);
-            }
-            return new SpecificFunctionType(args, function.getResultType());
-        }
+        public override ItemType getItemType() => new SpecificFunctionType(
+            System.Array.ConvertAll(function.getParameterDefinitions()[..getDeclaredArity()], p => p.getRequiredType()), function.getResultType());
 
         protected internal override int computeCardinality() => StaticProperty.EXACTLY_ONE;
 
@@ -113,22 +107,12 @@ namespace Saxon.Hej.expr
             {
                 bound[declared + i] = ExpressionTool.eagerEvaluate(captured.getOperandExpression(i), context);
             }
-            int[] slots = new int[declared];
-            for (int i = 0; i < declared; i++)
-            {
-                slots[i] = i;
-            }
-            return new CurriedFunction(function, bound, slots);
+            return new CurriedFunction(function, bound, Enumerable.Range(0, declared).ToArray());
         }
 
         public override Expression copy(RebindingMap rebindings)
         {
-            Expression[] values = captured.getExpressions();
-            for (int i = 0; i < values.Length; i++)
-            {
-                values[i] = values[i].copy(rebindings);
-            }
-            InlineFunction f = new InlineFunction(function, values);
+            InlineFunction f = new InlineFunction(function, System.Array.ConvertAll(captured.getExpressions(), e => e.copy(rebindings)));
             ExpressionTool.copyLocationInfo(this, f);
             return f;
         }

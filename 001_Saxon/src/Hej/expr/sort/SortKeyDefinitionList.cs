@@ -2,6 +2,7 @@ namespace Saxon.Hej.expr.sort
 {
     using System.Collections;
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.om;
     using Saxon.Hej.type;
     using Saxon.Hej.value;
@@ -49,24 +50,13 @@ namespace Saxon.Hej.expr.sort
         /// </summary>
         public static int[] sortOrder(IList<AtomicValue[]> keyValues, AtomicComparer[] comparers)
         {
-            int[] order = new int[keyValues.Count];
-            for (int i = 0; i < order.Length; i++)
-            {
-                order[i] = i;
-            }
+            int[] order = Enumerable.Range(0, keyValues.Count).ToArray();
             try
             {
                 System.Array.Sort(order, (x, y) =>
                 {
-                    for (int k = 0; k < comparers.Length; k++)
-                    {
-                        int c = comparers[k].compareAtomicValues(keyValues[x][k], keyValues[y][k]);
-                        if (c != 0)
-                        {
-                            return c;
-                        }
-                    }
-                    return x.CompareTo(y);
+                    int c = compareKeys(keyValues[x], keyValues[y], comparers);
+                    return c != 0 ? c : x.CompareTo(y);
                 });
             }
             catch (System.InvalidOperationException e) when (e.InnerException is Saxon.Hej.trans.XPathException)
@@ -74,6 +64,20 @@ namespace Saxon.Hej.expr.sort
                 System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
             }
             return order;
+        }
+
+        /// <summary>Compare two entries' key values key by key, major key first.</summary>
+        public static int compareKeys(AtomicValue[] a, AtomicValue[] b, AtomicComparer[] comparers)
+        {
+            for (int i = 0; i < comparers.Length; i++)
+            {
+                int c = comparers[i].compareAtomicValues(a[i], b[i]);
+                if (c != 0)
+                {
+                    return c;
+                }
+            }
+            return 0;
         }
 
         public override ItemType getItemType() => BuiltInAtomicType.ANY_ATOMIC;
