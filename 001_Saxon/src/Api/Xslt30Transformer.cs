@@ -28,31 +28,6 @@ namespace Saxon.Api
         /// <summary>Supply the values of the stylesheet parameters, once, before the first transformation.</summary>
         public void SetStylesheetParameters(IDictionary<QName, XdmValue> parameters) => transformer.setStylesheetParameters(parameters);
 
-        /// <summary>The context item for evaluating global variables.</summary>
-        public XdmItem GlobalContextItem
-        {
-            get => transformer.getGlobalContextItem();
-            set => transformer.setGlobalContextItem(value);
-        }
-
-        /// <summary>The mode in which templates are applied; null for the stylesheet's default mode.</summary>
-        public QName InitialMode
-        {
-            get => transformer.getInitialMode();
-            set => transformer.setInitialMode(value);
-        }
-
-        /// <summary>The base URI against which xsl:result-document hrefs are resolved.</summary>
-        public Uri BaseOutputUri
-        {
-            get => transformer.getBaseOutputURI() == null ? null : new Uri(transformer.getBaseOutputURI());
-            set => transformer.setBaseOutputURI(value?.ToString());
-        }
-
-        /// <summary>Apply templates to each item of the selection, in the initial mode.</summary>
-        public void ApplyTemplates(XdmValue selection, IDestination destination) =>
-            transformer.applyTemplates(selection, destination.UnderlyingDestination);
-
         /// <summary>Apply templates to the document read from the stream, which is also the global context item unless one is set.</summary>
         public void ApplyTemplates(Stream input, Uri baseUri, IDestination destination) =>
             transformer.applyTemplates(new StreamSource(input, baseUri.ToString()), destination.UnderlyingDestination);

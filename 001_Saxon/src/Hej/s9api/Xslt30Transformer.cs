@@ -46,35 +46,6 @@ namespace Saxon.Hej.s9api
             parametersSet = true;
         }
 
-        /// <summary>Set the item used as the context item when global variables are evaluated.</summary>
-        public void setGlobalContextItem(XdmItem item)
-        {
-            controller.setGlobalContextItem((Item)item?.value);
-        }
-
-        public XdmItem getGlobalContextItem() => controller.getGlobalContextItem() == null ? null : XdmItem.WrapItem(controller.getGlobalContextItem());
-
-        /// <summary>Set the parameters passed to the initial template, or to the template rules first applied.</summary>
-        public void setInitialTemplateParameters(IDictionary<QName, Saxon.Api.XdmValue> parameters, bool tunnel)
-        {
-            ParameterSet set = new ParameterSet();
-            foreach (KeyValuePair<QName, Saxon.Api.XdmValue> p in parameters)
-            {
-                set.put(p.Key.GetStructuredQName(), p.Value.Unwrap(), false);
-            }
-            controller.setInitialTemplateParameters(set, tunnel);
-        }
-
-        /// <summary>Apply templates in the initial mode to the items of the selection.</summary>
-        public void applyTemplates(Saxon.Api.XdmValue selection, Destination destination)
-        {
-            run(destination, @out =>
-            {
-                prepare();
-                controller.applyTemplates(selection.Unwrap(), @out);
-            });
-        }
-
         /// <summary>Apply templates to a source document, which also becomes the global context item unless one is set.</summary>
         public void applyTemplates(Source source, Destination destination)
         {
