@@ -57,11 +57,7 @@ namespace Saxon.Hej.trans
         {
             tree.tiny.TinyBuilder builder = new tree.tiny.TinyBuilder(config.makePipelineConfiguration());
             @event.Sender.send(source, builder, null);
-            NodeInfo packageElement = null;
-            foreach (NodeInfo e in childElements(builder.getCurrentRoot()))
-            {
-                packageElement = e;
-            }
+            NodeInfo packageElement = childElements(builder.getCurrentRoot()).LastOrDefault();
             if (packageElement == null || packageElement.getLocalPart() != "package")
             {
                 throw new XPathException("The exported package has no package element", "SXPK0002");
@@ -105,7 +101,7 @@ namespace Saxon.Hej.trans
                 {
                     continue;
                 }
-                NodeInfo a = getFirstChildElement(co);
+                NodeInfo a = childElements(co).FirstOrDefault();
                 Actor actor = makeActor(a, pack);
                 Visibility vis = Enum.Parse<Visibility>(co.getAttributeValue(NamespaceUri.NULL, "vis"), true);
                 Component c = actor.getDeclaringComponent() ?? actor.makeDeclaringComponent(vis, pack);
@@ -145,15 +141,6 @@ namespace Saxon.Hej.trans
             packStack.Pop();
         }
 
-        private static NodeInfo getFirstChildElement(NodeInfo element)
-        {
-            foreach (NodeInfo e in childElements(element))
-            {
-                return e;
-            }
-            return null;
-        }
-
         /// <summary>The (empty) actor an exported actor element stands for.</summary>
         private Actor makeActor(NodeInfo a, StylesheetPackage pack)
         {
@@ -163,7 +150,7 @@ namespace Saxon.Hej.trans
                 case "template":
                     return new NamedTemplate(name);
                 case "function":
-                    UserFunction f = makeFunction(a.getAttributeValue(NamespaceUri.NULL, "flags") ?? "");
+                    UserFunction f = makeFunction(flags(a));
                     f.setFunctionName(name);
                     List<UserFunctionParameter> parameters = new List<UserFunctionParameter>();
                     foreach (NodeInfo arg in childElements(a))
@@ -551,7 +538,7 @@ namespace Saxon.Hej.trans
             };
             eMap["inlineFn"] = (l, e) =>
             {
-                NodeInfo f = getFirstChildElement(e);
+                NodeInfo f = childElements(e).FirstOrDefault();
                 UserFunction fn = (UserFunction)l.makeActor(f, l.packStack.Peek());
                 List<LocalBinding> outer = new List<LocalBinding>(l.localBindings);
                 l.readActor(f, fn);
