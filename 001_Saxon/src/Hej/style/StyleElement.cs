@@ -2,6 +2,7 @@ namespace Saxon.Hej.style
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Ejava.util.function;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
@@ -196,131 +197,41 @@ namespace Saxon.Hej.style
         }
 
         /// <summary>The effective version of the element (10 times the number: 30 for 3.0), from the nearest version attribute.</summary>
-        public int getEffectiveVersion()
-        {
-            foreach (StyleElement s in ancestorsOrSelf())
-            {
-                if (s.version != -1)
-                {
-                    return s.version;
-                }
-            }
-            return 30;
-        }
+        public int getEffectiveVersion() =>
+            ancestorsOrSelf().Select(s => s.version).Where(v => v != -1).DefaultIfEmpty(30).First();
 
         public bool forwardsCompatibleModeIsEnabled() => getEffectiveVersion() > 30;
 
         public bool xPath10ModeIsEnabled() => getEffectiveVersion() < 20;
 
         /// <summary>The xpath-default-namespace in force: the default namespace for element names in expressions.</summary>
-        public NamespaceUri getDefaultXPathNamespace()
-        {
-            foreach (StyleElement s in ancestorsOrSelf())
-            {
-                if (s.defaultXPathNamespace != null)
-                {
-                    return s.defaultXPathNamespace;
-                }
-            }
-            return NamespaceUri.NULL;
-        }
+        public NamespaceUri getDefaultXPathNamespace() =>
+            ancestorsOrSelf().Select(s => s.defaultXPathNamespace).FirstOrDefault(v => v != null) ?? NamespaceUri.NULL;
 
         /// <summary>The default-validation in force (preserve or strip) for instructions with neither validation nor type.</summary>
-        public string getDefaultValidation()
-        {
-            foreach (StyleElement s in ancestorsOrSelf())
-            {
-                if (s.defaultValidation != null)
-                {
-                    return s.defaultValidation;
-                }
-            }
-            return "strip";
-        }
+        public string getDefaultValidation() =>
+            ancestorsOrSelf().Select(s => s.defaultValidation).FirstOrDefault(v => v != null) ?? "strip";
 
-        public string getDefaultCollationName()
-        {
-            foreach (StyleElement s in ancestorsOrSelf())
-            {
-                if (s.defaultCollationName != null)
-                {
-                    return s.defaultCollationName;
-                }
-            }
-            return getCompilation().getCompilerInfo().getDefaultCollation() ?? lib.NamespaceConstant.CODEPOINT_COLLATION_URI;
-        }
+        public string getDefaultCollationName() =>
+            ancestorsOrSelf().Select(s => s.defaultCollationName).FirstOrDefault(v => v != null) ?? getCompilation().getCompilerInfo().getDefaultCollation() ?? lib.NamespaceConstant.CODEPOINT_COLLATION_URI;
 
         /// <summary>True if text value templates are enabled (expand-text="yes" on the nearest ancestor that says).</summary>
-        public bool isExpandingText()
-        {
-            foreach (StyleElement s in ancestorsOrSelf())
-            {
-                if (s.expandText != -1)
-                {
-                    return s.expandText == 1;
-                }
-            }
-            return false;
-        }
+        public bool isExpandingText() =>
+            ancestorsOrSelf().Select(s => s.expandText).Where(v => v != -1).Select(v => v == 1).DefaultIfEmpty(false).First();
 
         /// <summary>The default mode of apply-templates and template declarations here (default-mode attribute), or the unnamed mode.</summary>
-        public StructuredQName getDefaultMode()
-        {
-            foreach (StyleElement s in ancestorsOrSelf())
-            {
-                if (s.defaultMode != null)
-                {
-                    return s.defaultMode;
-                }
-            }
-            return Mode.UNNAMED_MODE_NAME;
-        }
+        public StructuredQName getDefaultMode() =>
+            ancestorsOrSelf().Select(s => s.defaultMode).FirstOrDefault(v => v != null) ?? Mode.UNNAMED_MODE_NAME;
 
         /// <summary>True if the namespace is an extension namespace here (extension-element-prefixes of this element or an ancestor).</summary>
-        public bool isExtensionNamespace(NamespaceUri uri)
-        {
-            foreach (StyleElement s in ancestorsOrSelf())
-            {
-                if (s.extensionNamespaces != null && Array.IndexOf(s.extensionNamespaces, uri) >= 0)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        public bool isExtensionNamespace(NamespaceUri uri) =>
+            ancestorsOrSelf().Any(s => s.extensionNamespaces != null && Array.IndexOf(s.extensionNamespaces, uri) >= 0);
 
         /// <summary>True if the namespace is excluded from literal result elements here (by exclude-result-prefixes, or as the XSLT or an extension namespace).</summary>
-        public bool isExcludedNamespace(NamespaceUri uri)
-        {
-            if (uri.Equals(NamespaceUri.XSLT) || isExtensionNamespace(uri))
-            {
-                return true;
-            }
-            foreach (StyleElement s in ancestorsOrSelf())
-            {
-                if (s.excludeAll && s.namespaceDeclared(uri))
-                {
-                    return true;
-                }
-                if (s.excludedNamespaces != null && Array.IndexOf(s.excludedNamespaces, uri) >= 0)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
-
-        private bool namespaceDeclared(NamespaceUri uri)
-        {
-            foreach (NamespaceBinding b in getAllNamespaces())
-            {
-                if (b.getNamespaceUri().Equals(uri))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        public bool isExcludedNamespace(NamespaceUri uri) =>
+            uri.Equals(NamespaceUri.XSLT) || isExtensionNamespace(uri) || ancestorsOrSelf().Any(s =>
+                (s.excludeAll && s.getAllNamespaces().Any(b => b.getNamespaceUri().Equals(uri)))
+                || (s.excludedNamespaces != null && Array.IndexOf(s.excludedNamespaces, uri) >= 0));
 
         // ---- attributes ----
 
