@@ -640,17 +640,7 @@ namespace Saxon.Hej.style
         /// <summary>True if this element may appear as a child of the given parent other than as an instruction; by default only xsl:fallback may, where the parent allows it.</summary>
         protected internal virtual bool isPermittedChild(StyleElement parent) => this is XSLFallback && parent.mayContainFallback();
 
-        public bool hasFallbackChildren()
-        {
-            foreach (NodeInfo child in children())
-            {
-                if (child is XSLFallback)
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        public bool hasFallbackChildren() => children().Any(child => child is XSLFallback);
 
         /// <summary>Check that the element is a top-level declaration (a child of the module root), reporting the error code otherwise.</summary>
         public void checkTopLevel(string errorCode, bool allowOverride)
@@ -673,16 +663,9 @@ namespace Saxon.Hej.style
         /// <summary>Check that the element has no sequence constructor when it has a select attribute.</summary>
         protected internal void checkNoSelectAndContent(Expression select, string errorCode)
         {
-            if (select != null && hasChildNodes())
+            if (select != null && children().Any(child => !(child is XSLFallback)))
             {
-                foreach (NodeInfo child in children())
-                {
-                    if (!(child is XSLFallback))
-                    {
-                        compileError("An " + getDisplayName() + " element with a select attribute must be empty", errorCode);
-                        return;
-                    }
-                }
+                compileError("An " + getDisplayName() + " element with a select attribute must be empty", errorCode);
             }
         }
 
@@ -751,12 +734,7 @@ namespace Saxon.Hej.style
         /// </summary>
         public Expression compileSequenceConstructor(Compilation exec, ComponentDeclaration decl, bool includeParams)
         {
-            List<NodeImpl> kids = new List<NodeImpl>();
-            foreach (NodeInfo child in children())
-            {
-                kids.Add((NodeImpl)child);
-            }
-            return compileSequenceConstructor(exec, decl, kids, 0, includeParams);
+            return compileSequenceConstructor(exec, decl, children().Cast<NodeImpl>().ToList(), 0, includeParams);
         }
 
         private Expression compileSequenceConstructor(Compilation exec, ComponentDeclaration decl, List<NodeImpl> kids, int start, bool includeParams)
@@ -891,14 +869,7 @@ namespace Saxon.Hej.style
         /// </summary>
         protected internal Expression fallbackProcessing(Compilation exec, ComponentDeclaration decl)
         {
-            List<Expression> list = new List<Expression>();
-            foreach (NodeInfo child in children())
-            {
-                if (child is XSLFallback f)
-                {
-                    list.Add(f.compileSequenceConstructor(exec, decl, false));
-                }
-            }
+            List<Expression> list = children().OfType<XSLFallback>().Select(f => f.compileSequenceConstructor(exec, decl, false)).ToList();
             if (list.Count > 0)
             {
                 return list.Count == 1 ? list[0] : new Block(list.ToArray());
@@ -932,10 +903,7 @@ namespace Saxon.Hej.style
             compileError(message, "XTSE0010");
         }
 
-        protected internal void compileErrorInAttribute(string message, string errorCode, string attributeName)
-        {
-            compileError(new XPathException(message, errorCode, allocateLocation()));
-        }
+        protected internal void compileErrorInAttribute(string message, string errorCode, string attributeName) => compileError(message, errorCode);
 
         protected internal void compileErrorInAttribute(XPathException error, string attributeName)
         {
