@@ -642,6 +642,18 @@ namespace Saxon.Hej.style
 
         public bool hasFallbackChildren() => children().Any(child => child is XSLFallback);
 
+        /// <summary>Report XTSE0010, with the message, for each child that is not allowed.</summary>
+        protected internal void checkChildren(Func<NodeInfo, bool> allowed, string message)
+        {
+            foreach (NodeInfo child in children())
+            {
+                if (!allowed(child))
+                {
+                    compileError(message, "XTSE0010");
+                }
+            }
+        }
+
         /// <summary>Check that the element is a top-level declaration (a child of the module root), reporting the error code otherwise.</summary>
         public void checkTopLevel(string errorCode, bool allowOverride)
         {

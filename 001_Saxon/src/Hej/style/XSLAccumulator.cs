@@ -73,13 +73,7 @@ namespace Saxon.Hej.style
         public override void validate(ComponentDeclaration decl)
         {
             checkTopLevel("XTSE0010", false);
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLAccumulatorRule))
-                {
-                    compileError("Only xsl:accumulator-rule is allowed within xsl:accumulator", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLAccumulatorRule, "Only xsl:accumulator-rule is allowed within xsl:accumulator");
             initialValue = typeCheck("initial-value", initialValue);
         }
 

@@ -56,13 +56,7 @@ namespace Saxon.Hej.style
         public override void validate(ComponentDeclaration decl)
         {
             checkTopLevel("XTSE0010", true);
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLAttribute))
-                {
-                    compileError("Only xsl:attribute is allowed within xsl:attribute-set", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLAttribute, "Only xsl:attribute is allowed within xsl:attribute-set");
             if (usedSets.Contains(setName))
             {
                 compileError("Attribute set " + setName.getDisplayName() + " uses itself", "XTSE0720");

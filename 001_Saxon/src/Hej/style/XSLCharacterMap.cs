@@ -40,13 +40,7 @@ namespace Saxon.Hej.style
         public override void validate(ComponentDeclaration decl)
         {
             checkTopLevel("XTSE0010", false);
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLOutputCharacter))
-                {
-                    compileError("Only xsl:output-character is allowed within xsl:character-map", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLOutputCharacter, "Only xsl:output-character is allowed within xsl:character-map");
         }
 
         public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)

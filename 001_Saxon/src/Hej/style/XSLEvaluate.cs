@@ -52,13 +52,7 @@ namespace Saxon.Hej.style
 
         public override void validate(ComponentDeclaration decl)
         {
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLWithParam || child is XSLFallback))
-                {
-                    compileError("Only xsl:with-param and xsl:fallback are allowed within xsl:evaluate", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLWithParam || child is XSLFallback, "Only xsl:with-param and xsl:fallback are allowed within xsl:evaluate");
         }
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)

@@ -12,13 +12,7 @@ namespace Saxon.Hej.style
 
         public override void validate(ComponentDeclaration decl)
         {
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLSequence || child is XSLForEachGroup || child is XSLFallback))
-                {
-                    compileError("Only xsl:sequence, xsl:for-each-group and xsl:fallback are allowed within xsl:fork", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLSequence || child is XSLForEachGroup || child is XSLFallback, "Only xsl:sequence, xsl:for-each-group and xsl:fallback are allowed within xsl:fork");
         }
 
         protected internal override bool mayContainSequenceConstructor() => true;

@@ -54,13 +54,7 @@ namespace Saxon.Hej.style
             {
                 compileError("xsl:merge-source must be a child of xsl:merge", "XTSE0010");
             }
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLMergeKey))
-                {
-                    compileError("Only xsl:merge-key is allowed within xsl:merge-source", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLMergeKey, "Only xsl:merge-key is allowed within xsl:merge-source");
             select = typeCheck("select", select);
         }
 

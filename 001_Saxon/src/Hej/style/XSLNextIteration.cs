@@ -36,13 +36,7 @@ namespace Saxon.Hej.style
         public override void validate(ComponentDeclaration decl)
         {
             checkTailPosition(this);
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLWithParam || child is XSLFallback))
-                {
-                    compileError("Only xsl:with-param is allowed within xsl:next-iteration", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLWithParam || child is XSLFallback, "Only xsl:with-param is allowed within xsl:next-iteration");
         }
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)

@@ -107,13 +107,7 @@ namespace Saxon.Hej.style
         public override void validate(ComponentDeclaration decl)
         {
             checkTopLevel("XTSE0010", false);
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLAccept || child is XSLOverride))
-                {
-                    compileError("Only xsl:accept and xsl:override are allowed within xsl:use-package", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLAccept || child is XSLOverride, "Only xsl:accept and xsl:override are allowed within xsl:use-package");
         }
 
         /// <summary>Exclude the children from validation as part of this element: the declarations within xsl:override are validated as declarations of their own.</summary>
