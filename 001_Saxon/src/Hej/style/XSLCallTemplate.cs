@@ -1,5 +1,6 @@
 namespace Saxon.Hej.style
 {
+    using System.Linq;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
@@ -63,7 +64,7 @@ namespace Saxon.Hej.style
             }
             foreach (NodeInfo p in template.children())
             {
-                if (p is XSLLocalParam lp && lp.isRequiredParam() && !lp.isTunnelParam() && !passes(lp.getVariableQName(), false))
+                if (p is XSLLocalParam lp && lp.isRequiredParam() && !lp.isTunnelParam() && !passes(lp.getVariableQName()))
                 {
                     compileError("No value supplied for required parameter " + lp.getVariableQName().getDisplayName(), "XTSE0690");
                 }
@@ -77,29 +78,11 @@ namespace Saxon.Hej.style
             }
         }
 
-        private bool passes(StructuredQName name, bool tunnel)
-        {
-            foreach (NodeInfo w in children())
-            {
-                if (w is XSLWithParam wp && wp.isTunnelParam() == tunnel && wp.getVariableQName().Equals(name))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        private bool passes(StructuredQName name) =>
+            children().OfType<XSLWithParam>().Any(wp => !wp.isTunnelParam() && wp.getVariableQName().Equals(name));
 
-        private bool declares(StructuredQName name)
-        {
-            foreach (NodeInfo p in template.children())
-            {
-                if (p is XSLLocalParam lp && !lp.isTunnelParam() && lp.getVariableQName().Equals(name))
-                {
-                    return true;
-                }
-            }
-            return false;
-        }
+        private bool declares(StructuredQName name) =>
+            template.children().OfType<XSLLocalParam>().Any(lp => !lp.isTunnelParam() && lp.getVariableQName().Equals(name));
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
