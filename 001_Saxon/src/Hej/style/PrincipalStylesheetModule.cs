@@ -178,20 +178,25 @@ namespace Saxon.Hej.style
         /// <summary>Index a global variable or parameter: of two with the same name, the one of higher precedence wins; equal precedence is XTSE0630.</summary>
         public void indexVariableDeclaration(ComponentDeclaration decl)
         {
-            XSLGeneralVariable v = (XSLGeneralVariable)decl.getSourceElement();
-            StructuredQName name = v.getVariableQName();
-            if (globalVariableIndex.TryGetValue(name, out ComponentDeclaration other))
+            StructuredQName name = ((XSLGeneralVariable)decl.getSourceElement()).getVariableQName();
+            index(globalVariableIndex, name, decl, "Duplicate global variable/parameter declaration " + name.getDisplayName(), "XTSE0630");
+        }
+
+        /// <summary>Index a declaration under the key: of two, the one of higher precedence wins; equal precedence is the error given.</summary>
+        private static void index<K>(Dictionary<K, ComponentDeclaration> index, K key, ComponentDeclaration decl, string message, string errorCode)
+        {
+            if (index.TryGetValue(key, out ComponentDeclaration other))
             {
                 if (other.getPrecedence() == decl.getPrecedence())
                 {
-                    v.compileError("Duplicate global variable/parameter declaration " + name.getDisplayName(), "XTSE0630");
+                    decl.getSourceElement().compileError(message, errorCode);
                 }
                 if (other.getPrecedence() > decl.getPrecedence())
                 {
                     return;
                 }
             }
-            globalVariableIndex[name] = decl;
+            index[key] = decl;
         }
 
         /// <summary>The declaration of the global variable or parameter with this name, or null.</summary>
@@ -233,40 +238,14 @@ namespace Saxon.Hej.style
         // ---- named templates and functions ----
 
         /// <summary>Index a named template; of two with the same name, the higher precedence wins; equal precedence is XTSE0660.</summary>
-        public void indexNamedTemplate(ComponentDeclaration decl, StructuredQName name)
-        {
-            if (templateIndex.TryGetValue(name, out ComponentDeclaration other))
-            {
-                if (other.getPrecedence() == decl.getPrecedence())
-                {
-                    decl.getSourceElement().compileError("Duplicate named template " + name.getDisplayName(), "XTSE0660");
-                }
-                if (other.getPrecedence() > decl.getPrecedence())
-                {
-                    return;
-                }
-            }
-            templateIndex[name] = decl;
-        }
+        public void indexNamedTemplate(ComponentDeclaration decl, StructuredQName name) =>
+            index(templateIndex, name, decl, "Duplicate named template " + name.getDisplayName(), "XTSE0660");
 
         public ComponentDeclaration getNamedTemplate(StructuredQName name) => templateIndex.TryGetValue(name, out ComponentDeclaration d) ? d : null;
 
         /// <summary>Index a stylesheet function by name and arity; equal precedence is XTSE0770.</summary>
-        public void indexFunction(ComponentDeclaration decl, SymbolicName.F name)
-        {
-            if (functionIndex.TryGetValue(name, out ComponentDeclaration other))
-            {
-                if (other.getPrecedence() == decl.getPrecedence())
-                {
-                    decl.getSourceElement().compileError("Duplicate function declaration " + name, "XTSE0770");
-                }
-                if (other.getPrecedence() > decl.getPrecedence())
-                {
-                    return;
-                }
-            }
-            functionIndex[name] = decl;
-        }
+        public void indexFunction(ComponentDeclaration decl, SymbolicName.F name) =>
+            index(functionIndex, name, decl, "Duplicate function declaration " + name, "XTSE0770");
 
         /// <summary>The xsl:function with this name and arity, or null.</summary>
         public XSLFunction getFunction(SymbolicName.F name) => functionIndex.TryGetValue(name, out ComponentDeclaration d) ? (XSLFunction)d.getSourceElement() : null;
