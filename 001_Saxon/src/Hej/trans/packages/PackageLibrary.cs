@@ -1,6 +1,7 @@
 namespace Saxon.Hej.trans.packages
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.style;
 
     /// <summary>The compiled library packages available to the xsl:use-package declarations of a compilation.</summary>
@@ -25,17 +26,6 @@ namespace Saxon.Hej.trans.packages
         }
 
         /// <summary>The packages known under the name, whatever their versions.</summary>
-        public List<PackageDetails> findPackages(string name)
-        {
-            List<PackageDetails> found = new List<PackageDetails>();
-            foreach (PackageDetails d in packages.Values)
-            {
-                if (d.nameAndVersion.packageName == name)
-                {
-                    found.Add(d);
-                }
-            }
-            return found;
-        }
+        public List<PackageDetails> findPackages(string name) => packages.Values.Where(d => d.nameAndVersion.packageName == name).ToList();
     }
 }

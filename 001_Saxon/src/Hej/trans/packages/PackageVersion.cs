@@ -57,17 +57,7 @@ namespace Saxon.Hej.trans.packages
         private int part(int i) => i < parts.Length ? parts[i] : 0;
 
         /// <summary>True if the version's first integers are those of the prefix (as "1.2.*" requires).</summary>
-        public bool hasPrefix(PackageVersion prefix)
-        {
-            for (int i = 0; i < prefix.parts.Length; i++)
-            {
-                if (part(i) != prefix.parts[i])
-                {
-                    return false;
-                }
-            }
-            return true;
-        }
+        public bool hasPrefix(PackageVersion prefix) => Enumerable.Range(0, prefix.parts.Length).All(i => part(i) == prefix.parts[i]);
 
         public override string ToString() => string.Join(".", parts) + (suffix == null ? "" : "-" + suffix);
     }
