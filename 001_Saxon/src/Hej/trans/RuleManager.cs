@@ -1,6 +1,7 @@
 namespace Saxon.Hej.trans
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
@@ -51,15 +52,7 @@ namespace Saxon.Hej.trans
             return m;
         }
 
-        public ICollection<Mode> getAllNamedModes()
-        {
-            List<Mode> list = new List<Mode>();
-            foreach (Component.M m in modes.Values)
-            {
-                list.Add(m.getActor());
-            }
-            return list;
-        }
+        public ICollection<Mode> getAllNamedModes() => modes.Values.Select(m => m.getActor()).ToList();
 
         /// <summary>Add the rule(s) for a template rule to a mode; a null priority means the pattern's default priority.</summary>
         public void registerRule(Pattern pattern, TemplateRule template, SimpleMode mode, int precedence, int minImportPrecedence, double? priority)
@@ -85,24 +78,7 @@ namespace Saxon.Hej.trans
             omniRules.Add((pattern, template, precedence, minImportPrecedence, priority));
         }
 
-        private static IEnumerable<Pattern> flatten(Pattern p)
-        {
-            if (p is UnionPattern u)
-            {
-                foreach (Pattern q in flatten(u.getLHS()))
-                {
-                    yield return q;
-                }
-                foreach (Pattern q in flatten(u.getRHS()))
-                {
-                    yield return q;
-                }
-            }
-            else
-            {
-                yield return p;
-            }
-        }
+        private static IEnumerable<Pattern> flatten(Pattern p) => p is UnionPattern u ? flatten(u.getLHS()).Concat(flatten(u.getRHS())) : new[] { p };
 
         /// <summary>Once all rules are registered: add the mode="#all" rules to every mode, and rank the rules and allocate pattern slots in each.</summary>
         public void completeModes()
