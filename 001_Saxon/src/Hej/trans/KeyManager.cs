@@ -34,8 +34,7 @@ namespace Saxon.Hej.trans
             set.setReusable(set.isReusable() && reusable);
         }
 
-        /// <summary>The key of the given name, or null.</summary>
-        /// <summary>Export each key definition: a key element (name, collation, flags c composite, r range) holding its match pattern and use expression.</summary>
+        /// <summary>Export each key definition: a key element (name, collation, flags c composite, r range, u reusable) holding its match pattern and use expression.</summary>
         public void exportKeys(trace.ExpressionPresenter presenter, IDictionary<Component, int> componentIdMap)
         {
             foreach (KeyDefinitionSet set in keySets.Values)
@@ -54,6 +53,7 @@ namespace Saxon.Hej.trans
             }
         }
 
+        /// <summary>The key of the given name, or null.</summary>
         public KeyDefinitionSet getKeyDefinitionSet(StructuredQName keyName) => keySets.TryGetValue(keyName, out KeyDefinitionSet s) ? s : null;
 
         /// <summary>A reusable key with a single declaration with the same pattern, use expression and collation, or null.</summary>
