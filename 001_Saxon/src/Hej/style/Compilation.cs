@@ -1,6 +1,7 @@
 namespace Saxon.Hej.style
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Ejavax.xml.transform;
     using Saxon.Ejavax.xml.transform.stream;
     using Saxon.Hej.@event;
@@ -179,12 +180,7 @@ namespace Saxon.Hej.style
         /// </summary>
         private void preprocess(NodeImpl parent, bool preserveSpace)
         {
-            List<NodeImpl> kids = new List<NodeImpl>();
-            foreach (NodeInfo child in parent.children())
-            {
-                kids.Add((NodeImpl)child);
-            }
-            foreach (NodeImpl kid in kids)
+            foreach (NodeImpl kid in parent.children().Cast<NodeImpl>().ToList())
             {
                 int kind = kid.getNodeKind();
                 if (kind == type.Type.COMMENT || kind == type.Type.PROCESSING_INSTRUCTION
