@@ -1,6 +1,6 @@
 namespace Saxon.Hej.style
 {
-    using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.sort;
     using Saxon.Hej.om;
@@ -67,15 +67,8 @@ namespace Saxon.Hej.style
         /// <summary>The sort keys of the xsl:sort children of an element, or null if it has none.</summary>
         public static SortKeyDefinitionList makeSortKeys(StyleElement parent, Compilation exec, ComponentDeclaration decl)
         {
-            List<SortKeyDefinition> keys = new List<SortKeyDefinition>();
-            foreach (NodeInfo child in parent.children())
-            {
-                if (child is XSLSort s)
-                {
-                    keys.Add(s.getSortKeyDefinition(exec, decl));
-                }
-            }
-            return keys.Count == 0 ? null : new SortKeyDefinitionList(keys.ToArray());
+            SortKeyDefinition[] keys = parent.children().OfType<XSLSort>().Select(s => s.getSortKeyDefinition(exec, decl)).ToArray();
+            return keys.Length == 0 ? null : new SortKeyDefinitionList(keys);
         }
 
         /// <summary>The select expression sorted by the xsl:sort children of the element, or unchanged if it has none.</summary>

@@ -1,6 +1,6 @@
 namespace Saxon.Hej.style
 {
-    using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
     using Saxon.Hej.om;
@@ -48,15 +48,8 @@ namespace Saxon.Hej.style
         /// <summary>The compiled xsl:with-param children of an element, tunnel or not as asked.</summary>
         public static WithParam[] getWithParamInstructions(StyleElement parent, Compilation exec, ComponentDeclaration decl, bool tunnel)
         {
-            List<WithParam> list = new List<WithParam>();
-            foreach (NodeInfo child in parent.children())
-            {
-                if (child is XSLWithParam w && w.tunnel == tunnel)
-                {
-                    list.Add(w.compileWithParam(exec, decl));
-                }
-            }
-            return list.Count == 0 ? WithParam.EMPTY_ARRAY : list.ToArray();
+            WithParam[] list = parent.children().OfType<XSLWithParam>().Where(w => w.tunnel == tunnel).Select(w => w.compileWithParam(exec, decl)).ToArray();
+            return list.Length == 0 ? WithParam.EMPTY_ARRAY : list;
         }
     }
 }
