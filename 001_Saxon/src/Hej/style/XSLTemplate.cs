@@ -220,12 +220,9 @@ namespace Saxon.Hej.style
 
         public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
         {
-            if (templateName != null && getPrincipalStylesheetModule().getNamedTemplate(templateName)?.getSourceElement() != this)
+            if (match == null && templateName != null && getPrincipalStylesheetModule().getNamedTemplate(templateName)?.getSourceElement() != this)
             {
-                if (match == null)
-                {
-                    return;
-                }
+                return;
             }
             bool deferred = match != null && compiledNamedTemplate == null && getPackageData().isJustInTimeCompilation();
             Expression body = deferred ? Literal.makeEmptySequence() : compileSequenceConstructor(compilation, decl, true);
