@@ -1,5 +1,6 @@
 namespace Saxon.Hej.trans
 {
+    using System.Linq;
     using Saxon.Ejavax.xml.transform;
     using Saxon.Hej.@event;
     using Saxon.Hej.om;
@@ -21,11 +22,7 @@ namespace Saxon.Hej.trans
         {
             TinyBuilder builder = new TinyBuilder(config.makePipelineConfiguration());
             Sender.send(source, builder, config.getParseOptions());
-            NodeInfo root = null;
-            foreach (NodeInfo child in builder.getCurrentRoot().children())
-            {
-                root = child.getNodeKind() == Type.ELEMENT ? child : root;
-            }
+            NodeInfo root = builder.getCurrentRoot().children().LastOrDefault(child => child.getNodeKind() == Type.ELEMENT);
             if (root == null || root.getLocalPart() != "configuration" || root.getURI() != NAMESPACE)
             {
                 throw new XPathException("The outermost element of a configuration file must be configuration in namespace " + NAMESPACE);
