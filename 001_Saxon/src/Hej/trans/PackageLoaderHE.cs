@@ -271,7 +271,7 @@ namespace Saxon.Hej.trans
                 localBindings.Clear();
                 Pattern p = (Pattern)getExpressionWithRole(r, "match");
                 ExpressionTool.setDeepRetainedStaticContext(p, new RetainedStaticContext(env));
-                NodeInfo t = getSecondChildElement(r);
+                NodeInfo t = childElements(r).ElementAtOrDefault(1);
                 rules.RuleTarget target;
                 if (templateMode != null)
                 {
@@ -296,19 +296,6 @@ namespace Saxon.Hej.trans
                     double.Parse(r.getAttributeValue(NamespaceUri.NULL, "prio"), global::System.Globalization.CultureInfo.InvariantCulture),
                     getIntegerAttribute(r, "seq"), Math.Max(0, getIntegerAttribute(r, "part")));
             }
-        }
-
-        private NodeInfo getSecondChildElement(NodeInfo element)
-        {
-            int n = 0;
-            foreach (NodeInfo e in childElements(element))
-            {
-                if (n++ == 1)
-                {
-                    return e;
-                }
-            }
-            return null;
         }
 
         /// <summary>The expression of the last child element (the body, after any arg elements), with the static context of loaded code.</summary>
@@ -958,17 +945,8 @@ namespace Saxon.Hej.trans
             }
         }
 
-        private Expression getNthChildExpression(NodeInfo element, int n)
-        {
-            foreach (NodeInfo child in childElements(element))
-            {
-                if (n-- == 0)
-                {
-                    return loadExpression(child);
-                }
-            }
-            return null;
-        }
+        private Expression getNthChildExpression(NodeInfo element, int n) =>
+            childElements(element).ElementAtOrDefault(n) is NodeInfo child ? loadExpression(child) : null;
 
         /// <summary>The expression of the first child element, or null if there is none.</summary>
         public Expression getFirstChildExpression(NodeInfo element) => getNthChildExpression(element, 0);
@@ -976,17 +954,8 @@ namespace Saxon.Hej.trans
         public Expression getSecondChildExpression(NodeInfo element) => getNthChildExpression(element, 1);
 
         /// <summary>The expression of the child element whose role attribute is the given role, or null.</summary>
-        public Expression getExpressionWithRole(NodeInfo element, string role)
-        {
-            foreach (NodeInfo child in childElements(element))
-            {
-                if (role == child.getAttributeValue(NamespaceUri.NULL, "role"))
-                {
-                    return loadExpression(child);
-                }
-            }
-            return null;
-        }
+        public Expression getExpressionWithRole(NodeInfo element, string role) =>
+            childElements(element).FirstOrDefault(c => role == c.getAttributeValue(NamespaceUri.NULL, "role")) is NodeInfo child ? loadExpression(child) : null;
 
         /// <summary>The name held (as an EQName) in an attribute, or null if the attribute is absent.</summary>
         public StructuredQName getQNameAttribute(NodeInfo element, string name)
