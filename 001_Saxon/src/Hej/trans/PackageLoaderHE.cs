@@ -443,18 +443,8 @@ namespace Saxon.Hej.trans
         public Actor getActor(SymbolicName name) =>
             actors.TryGetValue(name, out Actor a) ? a : throw new XPathException("No component " + name + " in exported package", "SXPK0002");
 
-        private List<Expression> childExpressions(NodeInfo element)
-        {
-            List<Expression> list = new List<Expression>();
-            foreach (NodeInfo child in childElements(element))
-            {
-                if (child.getLocalPart() != "withParam")
-                {
-                    list.Add(loadExpression(child));
-                }
-            }
-            return list;
-        }
+        private List<Expression> childExpressions(NodeInfo element) =>
+            childElements(element).Where(child => child.getLocalPart() != "withParam").Select(loadExpression).ToList();
 
         private (WithParam[] actual, WithParam[] tunnel) readParameters(Expression parent, NodeInfo element)
         {
