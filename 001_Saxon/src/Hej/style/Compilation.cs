@@ -220,7 +220,7 @@ namespace Saxon.Hej.style
                     string space = se.getAttributeValue(NamespaceUri.XML, "space");
                     preprocess(se, space == null ? preserveSpace : Whitespace.trim(space) == "preserve");
                     if (se is XSLGeneralVariable v && parent is XSLModuleRoot && se.getAttributeValue(NamespaceUri.NULL, "static") is string st
-                        && (Whitespace.trim(st) == "yes" || Whitespace.trim(st) == "true" || Whitespace.trim(st) == "1"))
+                        && Whitespace.trim(st) is "yes" or "true" or "1")
                     {
                         processStaticVariable(v);
                     }

@@ -20,8 +20,7 @@ namespace Saxon.Hej.style
         {
             string name = getAttributeValue(NamespaceUri.NULL, "name");
             modeName = name == null ? Mode.UNNAMED_MODE_NAME : makeQName(name, "XTSE0280", "name");
-            string streamable = Whitespace.trim(getAttributeValue(NamespaceUri.NULL, "streamable"));
-            top.getRuleManager().obtainMode(modeName, true).getActor().setStreamable(streamable == "yes" || streamable == "true" || streamable == "1");
+            top.getRuleManager().obtainMode(modeName, true).getActor().setStreamable(Whitespace.trim(getAttributeValue(NamespaceUri.NULL, "streamable")) is "yes" or "true" or "1");
         }
 
         protected internal override void prepareAttributes()
