@@ -38,8 +38,6 @@ namespace Saxon.Hej.query
             parameters.put(name, value);
         }
 
-        public GlobalParameterSet getParameters() => parameters;
-
         public void setErrorReporter(ErrorReporter reporter)
         {
             errorReporter = reporter;

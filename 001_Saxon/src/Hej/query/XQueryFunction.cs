@@ -59,8 +59,6 @@ namespace Saxon.Hej.query
             this.body = body;
         }
 
-        public AnnotationList getAnnotations() => annotations;
-
         public void setAnnotations(AnnotationList list)
         {
             annotations = list;

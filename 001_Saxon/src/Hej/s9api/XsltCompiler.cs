@@ -24,8 +24,6 @@ namespace Saxon.Hej.s9api
             compilerInfo = new CompilerInfo(processor.getUnderlyingConfiguration());
         }
 
-        public Processor getProcessor() => processor;
-
         public CompilerInfo getUnderlyingCompilerInfo() => compilerInfo;
 
         public void setErrorReporter(Saxon.Hej.lib.ErrorReporter reporter) => compilerInfo.setErrorReporter(reporter);

@@ -20,8 +20,6 @@ namespace Saxon.Hej.s9api
             this.stylesheet = stylesheet;
         }
 
-        public Processor getProcessor() => processor;
-
         /// <summary>A transformer for one run in the XSLT 2.0 style.</summary>
         public XsltTransformer load() => new XsltTransformer(processor, stylesheet.newController());
 
@@ -34,7 +32,7 @@ namespace Saxon.Hej.s9api
             Dictionary<QName, ParameterDetails> result = new Dictionary<QName, ParameterDetails>();
             foreach (KeyValuePair<StructuredQName, GlobalParam> p in stylesheet.getGlobalParameters())
             {
-                result[new QName(p.Key)] = new ParameterDetails(p.Value.getRequiredType(), p.Value.isRequiredParam());
+                result[new QName(p.Key)] = new ParameterDetails(p.Value.getRequiredType());
             }
             return result;
         }
@@ -50,21 +48,17 @@ namespace Saxon.Hej.s9api
             destination.closeAndNotify();
         }
 
-        /// <summary>The declared type of a global parameter, and whether a value must be supplied.</summary>
+        /// <summary>The declared type of a global parameter.</summary>
         public class ParameterDetails
         {
             private readonly SequenceType type;
-            private readonly bool required;
 
-            public ParameterDetails(SequenceType type, bool required)
+            public ParameterDetails(SequenceType type)
             {
                 this.type = type;
-                this.required = required;
             }
 
             public SequenceType getUnderlyingDeclaredType() => type;
-
-            public bool isRequired() => required;
         }
     }
 }

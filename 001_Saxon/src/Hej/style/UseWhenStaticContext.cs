@@ -30,8 +30,6 @@ namespace Saxon.Hej.style
             setFunctionLibrary(library);
         }
 
-        public Compilation getCompilation() => compilation;
-
         public override NamespaceResolver getNamespaceResolver() => element.getAllNamespaces();
 
         /// <summary>The value of a static variable declared earlier, as a literal; XPST0008 for any other variable.</summary>
