@@ -19,8 +19,6 @@ namespace Saxon.Hej.query
         /// <summary>A list holding one annotation.</summary>
         public static AnnotationList singleton(Annotation annotation, Configuration config) => new AnnotationList(new List<Annotation> { annotation });
 
-        public bool isEmpty() => list.Count == 0;
-
         /// <summary>True if an annotation of this name is present.</summary>
         public bool includes(StructuredQName name) => list.Exists(a => a.getAnnotationQName().Equals(name));
 

@@ -30,8 +30,6 @@ namespace Saxon.Hej.query
             contextItem = value.head();
         }
 
-        public Item getContextItem() => contextItem;
-
         /// <summary>Supply the value of the external variable with the given name.</summary>
         public void setParameter(StructuredQName name, GroundedValue value)
         {

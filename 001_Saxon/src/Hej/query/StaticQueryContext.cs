@@ -108,11 +108,6 @@ namespace Saxon.Hej.query
 
         public ErrorReporter getErrorReporter() => errorReporter;
 
-        public void setCodeInjector(CodeInjector injector)
-        {
-            codeInjector = injector;
-        }
-
         public CodeInjector getCodeInjector() => codeInjector;
 
         /// <summary>The XQuery language level: 31 (3.1) unless set to 40; a version declaration in the query may ask for 4.0 too.</summary>
@@ -144,14 +139,7 @@ namespace Saxon.Hej.query
 
         private Schema preLoadedSchema;
 
-        /// <summary>Make the components of a schema available to "import schema" in queries: a licensed feature.</summary>
-        public void preLoadSchema(Schema schema)
-        {
-            config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XQUERY, "schema-aware query", -1);
-            preLoadedSchema = schema;
-        }
-
-        /// <summary>The schema made available by preLoadSchema, or null.</summary>
+        /// <summary>The schema made available to "import schema" in queries, or null.</summary>
         public Schema getPreLoadedSchema() => preLoadedSchema;
 
         /// <summary>Ask for the query to be streamed, which is a licensed feature.</summary>

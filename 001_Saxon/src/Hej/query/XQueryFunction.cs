@@ -52,8 +52,6 @@ namespace Saxon.Hej.query
             resultType = type;
         }
 
-        public Expression getBody() => body;
-
         public void setBody(Expression body)
         {
             this.body = body;

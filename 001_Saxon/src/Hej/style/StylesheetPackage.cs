@@ -200,8 +200,6 @@ namespace Saxon.Hej.style
             }
         }
 
-        public GlobalContextRequirement getGlobalContextRequirement() => globalContextRequirement;
-
         public void setGlobalContextRequirement(GlobalContextRequirement requirement)
         {
             globalContextRequirement = requirement;

@@ -15,8 +15,6 @@ namespace Saxon.Hej.style
 
         public override bool isDeclaration() => true;
 
-        public Accumulator getAccumulator() => accumulator;
-
         public SequenceType getDeclaredType() => type;
 
         public override void index(ComponentDeclaration decl, PrincipalStylesheetModule top)

@@ -126,11 +126,6 @@ namespace Saxon.Hej.trans
             optimizerOptions = options;
         }
 
-        public void setCodeInjector(Saxon.Hej.expr.parser.CodeInjector injector)
-        {
-            codeInjector = injector;
-        }
-
         public bool isJustInTimeCompilation() => justInTimeCompilation;
 
         public void setJustInTimeCompilation(bool jit)

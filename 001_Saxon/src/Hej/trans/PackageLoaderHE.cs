@@ -852,11 +852,6 @@ namespace Saxon.Hej.trans
 
         public StylesheetPackage getTopLevelPackage() => topLevelPackage;
 
-        public void setTopLevelPackage(StylesheetPackage package)
-        {
-            topLevelPackage = package;
-        }
-
         public void addCompletionAction(Action action)
         {
             completionActions.Add(action);
