@@ -305,11 +305,6 @@ namespace Saxon.Hej
         /// <summary>The options that this edition's optimizer may act on: in this edition, none.</summary>
         public virtual OptimizerOptions getPermittedOptimizerOptions() => new OptimizerOptions(0);
 
-        public void setOptimizerOptions(OptimizerOptions options)
-        {
-            optimizerOptions = options;
-        }
-
         /// <summary>The shared optimizer, with the options in force.</summary>
         public virtual Optimizer obtainOptimizer()
         {
