@@ -1,6 +1,7 @@
 namespace Saxon.Hej.style
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.om;
 
     /// <summary>
@@ -64,19 +65,8 @@ namespace Saxon.Hej.style
                 else if (child is StyleElement se && !(se is XSLImport))
                 {
                     topLevel.Add(new ComponentDeclaration(this, se));
-                    foreach (NodeInfo o in se.children())
-                    {
-                        if (o is XSLOverride)
-                        {
-                            foreach (NodeInfo d in o.children())
-                            {
-                                if (d is StyleElement overriding)
-                                {
-                                    topLevel.Add(new ComponentDeclaration(this, overriding));
-                                }
-                            }
-                        }
-                    }
+                    topLevel.AddRange(se.children().OfType<XSLOverride>().SelectMany(o => o.children().OfType<StyleElement>())
+                        .Select(overriding => new ComponentDeclaration(this, overriding)));
                 }
             }
         }
