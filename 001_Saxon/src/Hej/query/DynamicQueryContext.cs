@@ -30,15 +30,11 @@ namespace Saxon.Hej.query
             contextItem = value.head();
         }
 
-        public Item getContextItem() => contextItem;
-
         /// <summary>Supply the value of the external variable with the given name.</summary>
         public void setParameter(StructuredQName name, GroundedValue value)
         {
             parameters.put(name, value);
         }
-
-        public GlobalParameterSet getParameters() => parameters;
 
         public void setErrorReporter(ErrorReporter reporter)
         {

@@ -52,14 +52,10 @@ namespace Saxon.Hej.query
             resultType = type;
         }
 
-        public Expression getBody() => body;
-
         public void setBody(Expression body)
         {
             this.body = body;
         }
-
-        public AnnotationList getAnnotations() => annotations;
 
         public void setAnnotations(AnnotationList list)
         {

@@ -1,6 +1,7 @@
 namespace Saxon.Hej.style
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Ejavax.xml.transform;
     using Saxon.Ejavax.xml.transform.stream;
     using Saxon.Hej.@event;
@@ -179,12 +180,7 @@ namespace Saxon.Hej.style
         /// </summary>
         private void preprocess(NodeImpl parent, bool preserveSpace)
         {
-            List<NodeImpl> kids = new List<NodeImpl>();
-            foreach (NodeInfo child in parent.children())
-            {
-                kids.Add((NodeImpl)child);
-            }
-            foreach (NodeImpl kid in kids)
+            foreach (NodeImpl kid in parent.children().Cast<NodeImpl>().ToList())
             {
                 int kind = kid.getNodeKind();
                 if (kind == type.Type.COMMENT || kind == type.Type.PROCESSING_INSTRUCTION
@@ -224,7 +220,7 @@ namespace Saxon.Hej.style
                     string space = se.getAttributeValue(NamespaceUri.XML, "space");
                     preprocess(se, space == null ? preserveSpace : Whitespace.trim(space) == "preserve");
                     if (se is XSLGeneralVariable v && parent is XSLModuleRoot && se.getAttributeValue(NamespaceUri.NULL, "static") is string st
-                        && (Whitespace.trim(st) == "yes" || Whitespace.trim(st) == "true" || Whitespace.trim(st) == "1"))
+                        && Whitespace.trim(st) is "yes" or "true" or "1")
                     {
                         processStaticVariable(v);
                     }

@@ -15,8 +15,6 @@ namespace Saxon.Hej.style
 
         public override bool isDeclaration() => true;
 
-        public Accumulator getAccumulator() => accumulator;
-
         public SequenceType getDeclaredType() => type;
 
         public override void index(ComponentDeclaration decl, PrincipalStylesheetModule top)
@@ -73,13 +71,7 @@ namespace Saxon.Hej.style
         public override void validate(ComponentDeclaration decl)
         {
             checkTopLevel("XTSE0010", false);
-            foreach (NodeInfo child in children())
-            {
-                if (!(child is XSLAccumulatorRule))
-                {
-                    compileError("Only xsl:accumulator-rule is allowed within xsl:accumulator", "XTSE0010");
-                }
-            }
+            checkChildren(child => child is XSLAccumulatorRule, "Only xsl:accumulator-rule is allowed within xsl:accumulator");
             initialValue = typeCheck("initial-value", initialValue);
         }
 

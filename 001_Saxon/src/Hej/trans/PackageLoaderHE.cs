@@ -57,11 +57,7 @@ namespace Saxon.Hej.trans
         {
             tree.tiny.TinyBuilder builder = new tree.tiny.TinyBuilder(config.makePipelineConfiguration());
             @event.Sender.send(source, builder, null);
-            NodeInfo packageElement = null;
-            foreach (NodeInfo e in childElements(builder.getCurrentRoot()))
-            {
-                packageElement = e;
-            }
+            NodeInfo packageElement = childElements(builder.getCurrentRoot()).LastOrDefault();
             if (packageElement == null || packageElement.getLocalPart() != "package")
             {
                 throw new XPathException("The exported package has no package element", "SXPK0002");
@@ -105,7 +101,7 @@ namespace Saxon.Hej.trans
                 {
                     continue;
                 }
-                NodeInfo a = getFirstChildElement(co);
+                NodeInfo a = childElements(co).FirstOrDefault();
                 Actor actor = makeActor(a, pack);
                 Visibility vis = Enum.Parse<Visibility>(co.getAttributeValue(NamespaceUri.NULL, "vis"), true);
                 Component c = actor.getDeclaringComponent() ?? actor.makeDeclaringComponent(vis, pack);
@@ -145,15 +141,6 @@ namespace Saxon.Hej.trans
             packStack.Pop();
         }
 
-        private static NodeInfo getFirstChildElement(NodeInfo element)
-        {
-            foreach (NodeInfo e in childElements(element))
-            {
-                return e;
-            }
-            return null;
-        }
-
         /// <summary>The (empty) actor an exported actor element stands for.</summary>
         private Actor makeActor(NodeInfo a, StylesheetPackage pack)
         {
@@ -163,7 +150,7 @@ namespace Saxon.Hej.trans
                 case "template":
                     return new NamedTemplate(name);
                 case "function":
-                    UserFunction f = makeFunction(a.getAttributeValue(NamespaceUri.NULL, "flags") ?? "");
+                    UserFunction f = makeFunction(flags(a));
                     f.setFunctionName(name);
                     List<UserFunctionParameter> parameters = new List<UserFunctionParameter>();
                     foreach (NodeInfo arg in childElements(a))
@@ -284,7 +271,7 @@ namespace Saxon.Hej.trans
                 localBindings.Clear();
                 Pattern p = (Pattern)getExpressionWithRole(r, "match");
                 ExpressionTool.setDeepRetainedStaticContext(p, new RetainedStaticContext(env));
-                NodeInfo t = getSecondChildElement(r);
+                NodeInfo t = childElements(r).ElementAtOrDefault(1);
                 rules.RuleTarget target;
                 if (templateMode != null)
                 {
@@ -309,19 +296,6 @@ namespace Saxon.Hej.trans
                     double.Parse(r.getAttributeValue(NamespaceUri.NULL, "prio"), global::System.Globalization.CultureInfo.InvariantCulture),
                     getIntegerAttribute(r, "seq"), Math.Max(0, getIntegerAttribute(r, "part")));
             }
-        }
-
-        private NodeInfo getSecondChildElement(NodeInfo element)
-        {
-            int n = 0;
-            foreach (NodeInfo e in childElements(element))
-            {
-                if (n++ == 1)
-                {
-                    return e;
-                }
-            }
-            return null;
         }
 
         /// <summary>The expression of the last child element (the body, after any arg elements), with the static context of loaded code.</summary>
@@ -469,18 +443,8 @@ namespace Saxon.Hej.trans
         public Actor getActor(SymbolicName name) =>
             actors.TryGetValue(name, out Actor a) ? a : throw new XPathException("No component " + name + " in exported package", "SXPK0002");
 
-        private List<Expression> childExpressions(NodeInfo element)
-        {
-            List<Expression> list = new List<Expression>();
-            foreach (NodeInfo child in childElements(element))
-            {
-                if (child.getLocalPart() != "withParam")
-                {
-                    list.Add(loadExpression(child));
-                }
-            }
-            return list;
-        }
+        private List<Expression> childExpressions(NodeInfo element) =>
+            childElements(element).Where(child => child.getLocalPart() != "withParam").Select(loadExpression).ToList();
 
         private (WithParam[] actual, WithParam[] tunnel) readParameters(Expression parent, NodeInfo element)
         {
@@ -551,7 +515,7 @@ namespace Saxon.Hej.trans
             };
             eMap["inlineFn"] = (l, e) =>
             {
-                NodeInfo f = getFirstChildElement(e);
+                NodeInfo f = childElements(e).FirstOrDefault();
                 UserFunction fn = (UserFunction)l.makeActor(f, l.packStack.Peek());
                 List<LocalBinding> outer = new List<LocalBinding>(l.localBindings);
                 l.readActor(f, fn);
@@ -888,11 +852,6 @@ namespace Saxon.Hej.trans
 
         public StylesheetPackage getTopLevelPackage() => topLevelPackage;
 
-        public void setTopLevelPackage(StylesheetPackage package)
-        {
-            topLevelPackage = package;
-        }
-
         public void addCompletionAction(Action action)
         {
             completionActions.Add(action);
@@ -971,17 +930,8 @@ namespace Saxon.Hej.trans
             }
         }
 
-        private Expression getNthChildExpression(NodeInfo element, int n)
-        {
-            foreach (NodeInfo child in childElements(element))
-            {
-                if (n-- == 0)
-                {
-                    return loadExpression(child);
-                }
-            }
-            return null;
-        }
+        private Expression getNthChildExpression(NodeInfo element, int n) =>
+            childElements(element).ElementAtOrDefault(n) is NodeInfo child ? loadExpression(child) : null;
 
         /// <summary>The expression of the first child element, or null if there is none.</summary>
         public Expression getFirstChildExpression(NodeInfo element) => getNthChildExpression(element, 0);
@@ -989,17 +939,8 @@ namespace Saxon.Hej.trans
         public Expression getSecondChildExpression(NodeInfo element) => getNthChildExpression(element, 1);
 
         /// <summary>The expression of the child element whose role attribute is the given role, or null.</summary>
-        public Expression getExpressionWithRole(NodeInfo element, string role)
-        {
-            foreach (NodeInfo child in childElements(element))
-            {
-                if (role == child.getAttributeValue(NamespaceUri.NULL, "role"))
-                {
-                    return loadExpression(child);
-                }
-            }
-            return null;
-        }
+        public Expression getExpressionWithRole(NodeInfo element, string role) =>
+            childElements(element).FirstOrDefault(c => role == c.getAttributeValue(NamespaceUri.NULL, "role")) is NodeInfo child ? loadExpression(child) : null;
 
         /// <summary>The name held (as an EQName) in an attribute, or null if the attribute is absent.</summary>
         public StructuredQName getQNameAttribute(NodeInfo element, string name)
