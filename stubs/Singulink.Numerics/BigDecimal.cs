@@ -16,7 +16,6 @@ namespace Singulink.Numerics
         private const int DivisionPrecision = 50;
         private const int DoubleDigits = 17;
 
-        public static BigDecimal Zero => default;
         public static BigDecimal One => new BigDecimal(BigInteger.One, 0);
 
         public BigInteger Mantissa { get; }
@@ -85,10 +84,6 @@ namespace Singulink.Numerics
         /// <summary>The nearest double (infinity beyond its range).</summary>
         public static explicit operator double(BigDecimal value) =>
             double.Parse(value.ToExponentString(), NumberStyles.Float, CultureInfo.InvariantCulture);
-
-        /// <summary>Rounds to the 28-29 digits a decimal holds; throws OverflowException beyond its range.</summary>
-        public static explicit operator decimal(BigDecimal value) =>
-            decimal.Parse(value.ToExponentString(), NumberStyles.Float, CultureInfo.InvariantCulture);
 
         public static BigDecimal FromDouble(double value, FloatConversion conversion)
         {

@@ -47,7 +47,7 @@ namespace Saxon.Tests.Event
                 "open", "doc", "<p:e [q:x=1 p:y=2] {}", "text ab", "comment c", "pi pi", "text cd", "</>", "comment after", "/doc", "close"
             }, second.events);
 
-            // A first-commit filter built on ProxyReceiver: an asterisk after every tenth character.
+            // EvaluationNuisance, a filter built on ProxyReceiver: an asterisk after every tenth character.
             EventRecorder third = new EventRecorder(pipe);
             new EvaluationNuisance(third).characters(StringView.of("abcdefghijkl"), Loc.NONE, 0);
             Assert.Equal("text abcdefghij*kl", third.events[0]);

@@ -64,7 +64,7 @@ namespace Saxon.Tests.Expr
             Assert.False(Literal.makeLiteral(new StringValue("a")).isEqual(
                 Literal.makeLiteral(new StringValue("a", BuiltInAtomicType.UNTYPED_ATOMIC))));
 
-            // A first-commit characteristic keyed on an expression: equal when the expressions are.
+            // NumericComparisonOperand, a characteristic keyed on an expression: equal when the expressions are.
             NumericComparisonOperand n1 = new NumericComparisonOperand(Literal.makeLiteral(new Int64Value(3)));
             NumericComparisonOperand n2 = new NumericComparisonOperand(Literal.makeLiteral(new Int64Value(3)));
             Assert.Equal(n1, n2);

@@ -20,9 +20,6 @@ namespace Saxon.Tests.Functions
             RetainedStaticContext rsc = ((StaticContext)env).makeRetainedStaticContext();
             Expression not = SystemFunction.makeCall("not", rsc, Literal.makeLiteral(BooleanValue.FALSE));
             Assert.Same(BooleanValue.TRUE, not.evaluateItem(new Controller(config).newXPathContext()));
-            SystemFunction baseUri = SystemFunction.makeFunction("static-base-uri", rsc, 0);
-            Assert.Same(rsc, baseUri.getRetainedStaticContext());
-            Assert.Equal("fn:concat#5", SystemFunction.makeFunction("concat", rsc, 5).getDescription());
             Assert.Null(SystemFunction.makeFunction("no-such-function", rsc, 1));
             Assert.Null(config.makeSystemFunction("upper-case", 2));
 

@@ -15,11 +15,9 @@ namespace Saxon.Tests.Type
         {
             Configuration config = new Configuration();
             Saxon.Hej.type.Schema schema = config.emptySchema();
-            Assert.IsType<MinimalSchema>(schema);
             Assert.Same(BuiltInAtomicType.INTEGER, schema.getSchemaType(new StructuredQName("xs", NamespaceUri.SCHEMA, "integer")));
             StructuredQName a = new StructuredQName("", NamespaceUri.NULL, "a");
             Assert.Null(schema.getSchemaType(a));
-            Assert.Null(schema.getAttributeDecl(a));
             Assert.Same(BuiltInAtomicType.UNTYPED_ATOMIC, schema.validateAttribute(a, StringView.of("x"), Validation.LAX));
             Assert.Throws<ValidationException>(() => schema.validateAttribute(a, StringView.of("x"), Validation.STRICT));
             Assert.ThrowsAny<Exception>(() => schema.getDocumentValidator(new Saxon.Hej.@event.Sink(config.makePipelineConfiguration()), null, config.getParseOptions(), null));

@@ -82,7 +82,7 @@ namespace Saxon.Tests.Value
             Assert.Equal("2002-03-06-10:00", DateValue.parseDate("2002-03-07-07:00").adjustTimezone(-600).getStringValue());
             Assert.Equal("03:00:00+10:00", TimeValue.parseTime("10:00:00-07:00").adjustTimezone(600).getStringValue());
             Assert.Equal("FODT0003", Code(() => DateTimeValue.EPOCH.adjustTimezone(15 * 60)));
-            Assert.Equal(-0.5m, (decimal)DT("1969-12-31T23:59:59.5Z").secondsSinceEpoch());
+            Assert.Equal("-0.5", DT("1969-12-31T23:59:59.5Z").secondsSinceEpoch().ToString());
         }
 
         [Fact]

@@ -54,13 +54,13 @@ namespace Saxon.Tests.Value
             Assert.Equal("PT4H33M", d.multiply(2.1).getStringValue());
             Assert.Equal("PT1H1M54.285714286S", d.divide(2.1).getStringValue());
             Assert.Equal("PT0S", d.divide(double.NegativeInfinity).getStringValue());
-            Assert.Equal(2.5m, (decimal)DTD("PT5H").divide(DTD("PT2H")));
+            Assert.Equal("2.5", DTD("PT5H").divide(DTD("PT2H")).ToString());
             Assert.Equal("-P1DT1S", DTD("-P1D").add(DTD("-PT1S")).getStringValue());
             YearMonthDurationValue y = YMD("P2Y11M");
             Assert.Equal("P6Y9M", y.multiply(2.3).getStringValue());
             Assert.Equal("P1Y11M", y.divide(1.5).getStringValue());
             Assert.Equal("-P1Y5M", y.negate().multiply(0.5).getStringValue());
-            Assert.Equal(-2.5m, (decimal)YMD("P3Y4M").divide(YMD("-P1Y4M")));
+            Assert.Equal("-2.5", YMD("P3Y4M").divide(YMD("-P1Y4M")).ToString());
             Assert.Equal("FOCA0005", Code(() => d.multiply(double.NaN)));
             Assert.Equal("FODT0002", Code(() => d.divide(0)));
             Assert.Equal("FODT0002", Code(() => y.multiply(double.PositiveInfinity)));
