@@ -6,17 +6,16 @@ using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;
-using Saxon.Hej.str;
 using Saxon.Hej.trans;
-using Saxon.Hej.type;
 using Saxon.Hej.value;
+using Saxon.Impl.Dom;
 
 namespace Saxon.Impl.Helpers;
 
 /// <summary>
-/// Parses HTML by the HTML5 algorithm into a document node: HTML elements are in the XHTML
-/// namespace, SVG and MathML elements in theirs; attributes whose names are not XML names are
-/// dropped. With fail-on-error, a parse error is FODC0011.
+/// Parses HTML by the HTML5 algorithm into a document node, copied from the wrapped HTML document
+/// through the HTML5 converter: HTML elements are in the XHTML namespace, SVG and MathML elements
+/// in theirs. With fail-on-error, a parse error is FODC0011.
 /// </summary>
 public static class ParseHtml
 {
@@ -44,40 +43,10 @@ public static class ParseHtml
         }
         Builder builder = context.getController().makeBuilder();
         builder.setBaseURI(baseUri);
-        var o = new ComplexContentOutputter(builder);
-        o.open();
-        o.startDocument(0);
-        foreach (INode child in doc.ChildNodes) {
-            send(child, o);
-        }
-        o.endDocument();
-        o.close();
+        Receiver converter = new Saxon.Eej.functions.qt4.ParseHtml.Html5Converter(builder);
+        converter.open();
+        new HtmlDocumentWrapper(doc, baseUri, context.getConfiguration()).copy(converter, CopyOptions.ALL_NAMESPACES, Loc.NONE);
+        converter.close();
         return builder.getCurrentRoot();
-    }
-
-    private static void send(INode node, Outputter o) {
-        switch (node) {
-            case IElement e:
-                o.startElement(new FingerprintedQName("", NamespaceUri.of(e.NamespaceUri ?? ""), e.LocalName), Untyped.INSTANCE, Loc.NONE, 0);
-                foreach (IAttr a in e.Attributes) {
-                    if (NameChecker.isValidNCName(a.LocalName) && a.NamespaceUri != "http://www.w3.org/2000/xmlns/") {
-                        NodeName name = string.IsNullOrEmpty(a.NamespaceUri) ? new NoNamespaceName(a.LocalName)
-                            : new FingerprintedQName(a.Prefix ?? "", NamespaceUri.of(a.NamespaceUri), a.LocalName);
-                        o.attribute(name, BuiltInAtomicType.UNTYPED_ATOMIC, a.Value, Loc.NONE, 0);
-                    }
-                }
-                o.startContent();
-                foreach (INode child in e.ChildNodes) {
-                    send(child, o);
-                }
-                o.endElement();
-                break;
-            case IText t:
-                o.characters(StringView.tidy(t.Data), Loc.NONE, 0);
-                break;
-            case IComment c:
-                o.comment(StringView.tidy(c.Data), Loc.NONE, 0);
-                break;
-        }
     }
 }
