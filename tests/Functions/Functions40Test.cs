@@ -239,6 +239,7 @@ namespace Tests.Functions
             Assert.Equal("T,a,http://www.w3.org/2000/svg", X("html-doc('" + new System.Uri(file) + "') ! (//*:title, //*:p/@class, namespace-uri(//*:circle))"));
             Assert.Equal("a,Hi there,http://www.w3.org/1999/xhtml,x", X("parse-html('<p class=a>Hi <b>there</b>') ! (//*:p/@class, string(//*:p), namespace-uri(*)), " +
                 "string(parse-html(xs:hexBinary('3C703E783C2F703E'))//*:p)"));
+            Assert.Contains("xmlns:ns=\"http://www.w3.org/1999/xlink\" ns:href=\"u\"", X("serialize(parse-html('<svg><a xlink:href=u />')//*:a)"));
             Assert.Equal("FODC0011", XError("parse-html('<p>x</q>', map{'fail-on-error': true()})"));
         }
 

@@ -227,7 +227,7 @@ public class HtmlAttributeWrapper : AbstractNodeWrapper, SteppingNode, SiblingCo
 
     public override String getLocalPart()
     {
-        return htmlAttribute.Name;
+        return htmlAttribute.LocalName;
     }
 
     /**
@@ -262,7 +262,7 @@ public class HtmlAttributeWrapper : AbstractNodeWrapper, SteppingNode, SiblingCo
 
     public override String getPrefix()
     {
-        return "";
+        return htmlAttribute.Prefix ?? "";
     }
 
     /**
@@ -276,9 +276,7 @@ public class HtmlAttributeWrapper : AbstractNodeWrapper, SteppingNode, SiblingCo
 
     public override String getDisplayName()
     {
-        // Attributes are always reported without a prefix, so the display name is the bare local
-        // name.
-        return getLocalPart();
+        return htmlAttribute.Name;
     }
 
     /**

@@ -43,7 +43,7 @@ public static class ParseHtml
         }
         Builder builder = context.getController().makeBuilder();
         builder.setBaseURI(baseUri);
-        Receiver converter = new Saxon.Eej.functions.qt4.ParseHtml.Html5Converter(builder);
+        Receiver converter = new Saxon.Eej.functions.qt4.ParseHtml.Html5Converter(new ComplexContentOutputter(builder));
         converter.open();
         new HtmlDocumentWrapper(doc, baseUri, context.getConfiguration()).copy(converter, CopyOptions.ALL_NAMESPACES, Loc.NONE);
         converter.close();
