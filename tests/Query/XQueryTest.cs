@@ -134,6 +134,12 @@ namespace Saxon.Tests.Query
         }
 
         [Fact]
+        public void StringConstructors()
+        {
+            Assert.Equal("a|", Run("``[a]`` || '|' || ``[]``"));
+        }
+
+        [Fact]
         public void UpdatingQueryRefusedWithoutLicence()
         {
             StaticQueryContext sqc = Config.newStaticQueryContext();

@@ -1774,7 +1774,7 @@ namespace Saxon.Hej.query
             }
             pos += 3;
             parts.Add(new StringLiteral(sb.ToString()));
-            Expression result = systemCall("concat", parts.ToArray());
+            Expression result = parts.Count == 1 ? parts[0] : systemCall("concat", parts.ToArray());
             resume(pos, true);
             setLocation(result, start);
             return result;
