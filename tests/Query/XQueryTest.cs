@@ -140,6 +140,14 @@ namespace Saxon.Tests.Query
         }
 
         [Fact]
+        public void ConstructionErrorsHaveQueryCodes()
+        {
+            Assert.Equal("XQDY0025", Code(() => Run("element e {attribute a {1}, attribute a {2}}")));
+            Assert.Equal("XQTY0024", Code(() => Run("<e>{<c/>, attribute a {1}}</e>")));
+            Assert.Equal("XQDY0054", Code(() => Run("declare variable $a := $b + 1; declare variable $b := $a; $a")));
+        }
+
+        [Fact]
         public void UpdatingQueryRefusedWithoutLicence()
         {
             StaticQueryContext sqc = Config.newStaticQueryContext();

@@ -167,6 +167,7 @@ namespace Saxon.Hej
             PipelineConfiguration pipe = config.makePipelineConfiguration();
             pipe.setErrorReporter(errorReporter);
             pipe.setController(this);
+            pipe.setHostLanguage(executable.getHostLanguage());
             return pipe;
         }
 

@@ -38,6 +38,7 @@ namespace Saxon.Hej.@event
         public ComplexContentOutputter(Receiver next)
         {
             nextReceiver = next;
+            hostLanguage = next.getPipelineConfiguration()?.getHostLanguage() ?? hostLanguage;
         }
 
         public Receiver getReceiver() => nextReceiver;

@@ -1209,6 +1209,7 @@ namespace Saxon.Hej.query
                     Expression nameExp = named ? null : parseEnclosedExpression();
                     Expression body = parseEnclosedExpression();
                     result = makeComputedNode(keyword, name, nameExp, body, offset);
+                    (result as AttributeCreator)?.setOptions(@event.ReceiverOption.REJECT_DUPLICATES);
                     break;
                 case "validate":
                     if (!braced && !(ahead is Token.NameToken v && (v.getValue() == "lax" || v.getValue() == "strict" || v.getValue() == "type")))

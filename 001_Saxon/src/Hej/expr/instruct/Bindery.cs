@@ -22,12 +22,13 @@ namespace Saxon.Hej.expr.instruct
             values[binding] = value;
         }
 
-        /// <summary>Note that the variable's value is being computed; XTDE0640 if it already is (a circular definition).</summary>
+        /// <summary>Note that the variable's value is being computed; XTDE0640 (XQDY0054 in a query) if it already is (a circular definition).</summary>
         public void setExecuting(GlobalVariable binding)
         {
             if (!executing.Add(binding))
             {
-                throw new XPathException("Circular definition of global variable $" + binding.getVariableQName().getDisplayName(), "XTDE0640", binding);
+                throw new XPathException("Circular definition of global variable $" + binding.getVariableQName().getDisplayName(),
+                    binding.getPackageData().getHostLanguage() == Saxon.Api.HostLanguage.XSLT ? "XTDE0640" : "XQDY0054", binding);
             }
         }
 
