@@ -148,6 +148,13 @@ namespace Saxon.Tests.Query
         }
 
         [Fact]
+        public void CopyNamespacesDeclaration()
+        {
+            Assert.Equal("<w><x/></w>", Run("declare copy-namespaces no-preserve, inherit; <w>{<x xmlns:z='urn:z'/>}</w>"));
+            Assert.Equal("xml", Run("declare copy-namespaces preserve, no-inherit; in-scope-prefixes(<w xmlns:y='urn:y'>{<x/>}</w>/x)"));
+        }
+
+        [Fact]
         public void UpdatingQueryRefusedWithoutLicence()
         {
             StaticQueryContext sqc = Config.newStaticQueryContext();

@@ -1241,8 +1241,8 @@ namespace Saxon.Hej.query
             {
                 case "element":
                     ElementCreator element = name == null
-                        ? new ComputedElement(nameExp, null, module.isInheritNamespaces(), content)
-                        : new FixedElement(new FingerprintedQName(makeStructuredQName(name, module.getDefaultElementNamespace())), NamespaceMap.emptyMap(), module.isInheritNamespaces(), content);
+                        ? new ComputedElement(nameExp, null, module.isInheritNamespaces(), copied(content))
+                        : new FixedElement(new FingerprintedQName(makeStructuredQName(name, module.getDefaultElementNamespace())), NamespaceMap.emptyMap(), module.isInheritNamespaces(), copied(content));
                     element.setValidationAction(module.getConstructionMode(), null);
                     return element;
                 case "attribute":
@@ -1262,6 +1262,10 @@ namespace Saxon.Hej.query
                     return new NamespaceConstructor(nameExp ?? new StringLiteral(name), stringify(content, false, env));
             }
         }
+
+        /// <summary>The value of an enclosed expression in element content, copied with only the namespaces its nodes use under copy-namespaces no-preserve.</summary>
+        private Expression copied(Expression content) =>
+            module.isPreserveNamespaces() ? content : new CopyOf(content, false, module.getConstructionMode(), null, true);
 
         /// <summary>
         /// The string value of node content: the items of the atomized value, converted to strings, joined with single
@@ -1725,7 +1729,7 @@ namespace Saxon.Hej.query
                         content.Add(new ValueOf(new StringLiteral(""), false, false));
                     }
                     pos++;
-                    content.Add(parseEnclosedText());
+                    content.Add(copied(parseEnclosedText()));
                     lastEnclosed = true;
                 }
                 else if (c == '}')
