@@ -118,8 +118,9 @@ namespace Saxon.Tests.Query
         public void LoadXqueryModuleFunction()
         {
             XPathEvaluator xpe = new XPathEvaluator(Config);
-            FunctionLibraryList library = Config.makeStandardFunctionLibrary(31);
+            FunctionLibraryList library = new FunctionLibraryList();
             library.addFunctionLibrary(Saxon.Eej.functions.registry.XPath40FunctionSet.getInstance());
+            library.addFunctionLibrary(Config.makeStandardFunctionLibrary(31));
             xpe.getStaticContext().setFunctionLibrary(library);
             string Eval(string xpath)
             {
@@ -152,6 +153,15 @@ namespace Saxon.Tests.Query
         {
             Assert.Equal("<w><x/></w>", Run("declare copy-namespaces no-preserve, inherit; <w>{<x xmlns:z='urn:z'/>}</w>"));
             Assert.Equal("xml", Run("declare copy-namespaces preserve, no-inherit; in-scope-prefixes(<w xmlns:y='urn:y'>{<x/>}</w>/x)"));
+        }
+
+        [Fact]
+        public void LoadXqueryModuleFromQuery31()
+        {
+            Configuration config = new Configuration();
+            config.getDefaultStaticQueryContext().setModuleURIResolver(new Modules());
+            Assert.Equal("16", config.newStaticQueryContext().compileQuery("load-xquery-module('http://m', map { 'location-hints': 'm.xq' })"
+                + "?functions(QName('http://m', 'add'))(1)(5)").evaluate(new DynamicQueryContext(config)).Single().getStringValue());
         }
 
         [Fact]

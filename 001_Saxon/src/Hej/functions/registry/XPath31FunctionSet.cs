@@ -218,6 +218,8 @@ namespace Saxon.Hej.functions.registry
                     .arg(0, BuiltInAtomicType.STRING, OPT, EMPTY).arg(1, MapType.ANY_MAP_TYPE, ONE, null).setOptionDetails(JsonToXMLFn.makeOptionsParameter(31)));
                 register("xml-to-json", 1, 2, e => e.populate(() => new XMLToJsonFn(), BuiltInAtomicType.STRING, OPT, LATE)
                     .arg(0, AnyXNodeType.getInstance(), OPT | ABS, EMPTY).arg(1, MapType.ANY_MAP_TYPE, ONE, null).setOptionDetails(XMLToJsonFn.makeOptionsParameter(31)));
+                register("load-xquery-module", 1, 2, e => e.populate(() => new LoadXqueryModule(), LoadXqueryModule.RESULT_TYPE, ONE, LATE)
+                    .arg(0, BuiltInAtomicType.STRING, ONE, null).arg(1, MapType.ANY_MAP_TYPE, ONE, null).setOptionDetails(LoadXqueryModule.makeOptionsParameter(31)));
             }
 
             // == sequences ==
