@@ -118,8 +118,9 @@ namespace Saxon.Tests.Query
         public void LoadXqueryModuleFunction()
         {
             XPathEvaluator xpe = new XPathEvaluator(Config);
-            FunctionLibraryList library = Config.makeStandardFunctionLibrary(31);
+            FunctionLibraryList library = new FunctionLibraryList();
             library.addFunctionLibrary(Saxon.Eej.functions.registry.XPath40FunctionSet.getInstance());
+            library.addFunctionLibrary(Config.makeStandardFunctionLibrary(31));
             xpe.getStaticContext().setFunctionLibrary(library);
             string Eval(string xpath)
             {
@@ -131,6 +132,36 @@ namespace Saxon.Tests.Query
                 + " return ($r?functions(QName('http://m', 'f'))(1)(2), $r?variables(QName('http://m', 'x')))"));
             Assert.Equal("FOQM0002", Code(() => Eval("load-xquery-module('http://none', map { })")));
             Assert.Equal("FOQM0003", Code(() => Eval("load-xquery-module('http://m', map { 'content': 'module namespace m = \"http://m\"; 1 +' })")));
+        }
+
+        [Fact]
+        public void StringConstructors()
+        {
+            Assert.Equal("a|", Run("``[a]`` || '|' || ``[]``"));
+        }
+
+        [Fact]
+        public void ConstructionErrorsHaveQueryCodes()
+        {
+            Assert.Equal("XQDY0025", Code(() => Run("element e {attribute a {1}, attribute a {2}}")));
+            Assert.Equal("XQTY0024", Code(() => Run("<e>{<c/>, attribute a {1}}</e>")));
+            Assert.Equal("XQDY0054", Code(() => Run("declare variable $a := $b + 1; declare variable $b := $a; $a")));
+        }
+
+        [Fact]
+        public void CopyNamespacesDeclaration()
+        {
+            Assert.Equal("<w><x/></w>", Run("declare copy-namespaces no-preserve, inherit; <w>{<x xmlns:z='urn:z'/>}</w>"));
+            Assert.Equal("xml", Run("declare copy-namespaces preserve, no-inherit; in-scope-prefixes(<w xmlns:y='urn:y'>{<x/>}</w>/x)"));
+        }
+
+        [Fact]
+        public void LoadXqueryModuleFromQuery31()
+        {
+            Configuration config = new Configuration();
+            config.getDefaultStaticQueryContext().setModuleURIResolver(new Modules());
+            Assert.Equal("16", config.newStaticQueryContext().compileQuery("load-xquery-module('http://m', map { 'location-hints': 'm.xq' })"
+                + "?functions(QName('http://m', 'add'))(1)(5)").evaluate(new DynamicQueryContext(config)).Single().getStringValue());
         }
 
         [Fact]

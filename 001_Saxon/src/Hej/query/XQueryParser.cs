@@ -1209,6 +1209,7 @@ namespace Saxon.Hej.query
                     Expression nameExp = named ? null : parseEnclosedExpression();
                     Expression body = parseEnclosedExpression();
                     result = makeComputedNode(keyword, name, nameExp, body, offset);
+                    (result as AttributeCreator)?.setOptions(@event.ReceiverOption.REJECT_DUPLICATES);
                     break;
                 case "validate":
                     if (!braced && !(ahead is Token.NameToken v && (v.getValue() == "lax" || v.getValue() == "strict" || v.getValue() == "type")))
@@ -1240,8 +1241,8 @@ namespace Saxon.Hej.query
             {
                 case "element":
                     ElementCreator element = name == null
-                        ? new ComputedElement(nameExp, null, module.isInheritNamespaces(), content)
-                        : new FixedElement(new FingerprintedQName(makeStructuredQName(name, module.getDefaultElementNamespace())), NamespaceMap.emptyMap(), module.isInheritNamespaces(), content);
+                        ? new ComputedElement(nameExp, null, module.isInheritNamespaces(), copied(content))
+                        : new FixedElement(new FingerprintedQName(makeStructuredQName(name, module.getDefaultElementNamespace())), NamespaceMap.emptyMap(), module.isInheritNamespaces(), copied(content));
                     element.setValidationAction(module.getConstructionMode(), null);
                     return element;
                 case "attribute":
@@ -1261,6 +1262,10 @@ namespace Saxon.Hej.query
                     return new NamespaceConstructor(nameExp ?? new StringLiteral(name), stringify(content, false, env));
             }
         }
+
+        /// <summary>The value of an enclosed expression in element content, copied with only the namespaces its nodes use under copy-namespaces no-preserve.</summary>
+        private Expression copied(Expression content) =>
+            module.isPreserveNamespaces() ? content : new CopyOf(content, false, module.getConstructionMode(), null, true);
 
         /// <summary>
         /// The string value of node content: the items of the atomized value, converted to strings, joined with single
@@ -1724,7 +1729,7 @@ namespace Saxon.Hej.query
                         content.Add(new ValueOf(new StringLiteral(""), false, false));
                     }
                     pos++;
-                    content.Add(parseEnclosedText());
+                    content.Add(copied(parseEnclosedText()));
                     lastEnclosed = true;
                 }
                 else if (c == '}')
@@ -1774,7 +1779,7 @@ namespace Saxon.Hej.query
             }
             pos += 3;
             parts.Add(new StringLiteral(sb.ToString()));
-            Expression result = systemCall("concat", parts.ToArray());
+            Expression result = parts.Count == 1 ? parts[0] : systemCall("concat", parts.ToArray());
             resume(pos, true);
             setLocation(result, start);
             return result;
