@@ -236,6 +236,19 @@ namespace Saxon.Tests.Api
             Assert.Equal("XTSE3080 XTDE3052", Code("<xsl:override>") + " " + Code("<xsl:accept component='function' names='l:a' visibility='hidden'/><xsl:override>"));
         }
 
+        [Fact]
+        public void TemplateRulesOfTheUsedPackageApplyTheOverridingMode()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            c.ImportPackage(c.CompilePackage(Text("<xsl:package name='urn:r' package-version='1.0' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                "<xsl:mode name='m' visibility='public'/><xsl:template match='.' mode='m'>L<xsl:value-of select='.'/></xsl:template>" +
+                "<xsl:template match='.' mode='n'>N<xsl:apply-templates select='1, 2' mode='m'/></xsl:template>" +
+                "<xsl:template name='go' visibility='public'><xsl:apply-templates select='0' mode='n'/></xsl:template></xsl:package>"), new Uri("file:///r.xsl")));
+            Assert.Equal("NL1O", RunWith(p, c, "<xsl:use-package name='urn:r'><xsl:override><xsl:template match='.[. = 2]' mode='m'>O</xsl:template></xsl:override></xsl:use-package>" +
+                "<xsl:template name='xsl:initial-template'><xsl:call-template name='go'/></xsl:template>"));
+        }
+
         private static string RunWith(Processor p, XsltCompiler c, string body)
         {
             XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();

@@ -150,22 +150,17 @@ namespace Saxon.Hej.style
             getRuleManager().completeModes();
             // With every global variable compiled, the optimizer may index those that node-set patterns select.
             expr.parser.Optimizer opt = compilation.obtainOptimizer();
-            HashSet<Expression> ruleBodies = new HashSet<Expression>();
             foreach (Mode m in getRuleManager().getAllNamedModes().Append(getRuleManager().getUnnamedMode()))
             {
                 m.processRules(r => ExpressionTool.processExpressionTree(r.getPattern(), null, (e, o) => { if (e is pattern.NodeSetPattern p) opt.optimizeNodeSetPattern(p); return false; }));
-                m.processRules(r => ruleBodies.Add((r.getAction() as TemplateRule)?.getBody()));
             }
             StylesheetPackage pack = getStylesheetPackage();
             pack.setFunctionLibrary(getFunctionLibrary());
-            // In a package that others may use, the references from its components (not template rules) go through the
-            // components' bindings, which the copies made in a using package re-target to its overrides.
-            foreach (Component c in pack.isImplicitPackage() ? Enumerable.Empty<Component>() : pack.getComponentIndex().Values)
+            // In a package that others may use, the references from its components and template rules go through
+            // bindings, which the copies made in a using package re-target to its overrides.
+            if (!pack.isImplicitPackage())
             {
-                if (c.getActor().getBody() is Expression body && !ruleBodies.Contains(body))
-                {
-                    Actor.allocateBindingSlotsRecursive(pack, c.getActor(), body, c.getComponentBindings());
-                }
+                pack.allocateBindingSlots();
             }
             foreach ((StylesheetPackage used, _) in usedPackages)
             {

@@ -1,6 +1,7 @@
 namespace Saxon.Hej.style
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Ejava.util;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.instruct;
@@ -173,19 +174,51 @@ namespace Saxon.Hej.style
             overriddenComponents[overridden.getActor().getSymbolicName()] = overridden;
         }
 
+        /// <summary>
+        /// Give the references from the package's components and template rules binding slots: a template rule binds through
+        /// the component of its mode (a named template that is also a template rule, through the same bindings).
+        /// </summary>
+        public void allocateBindingSlots()
+        {
+            Dictionary<Expression, Component> ruleBodies = new Dictionary<Expression, Component>();
+            foreach (Mode m in ruleManager.getAllNamedModes().Append(ruleManager.getUnnamedMode()))
+            {
+                m.processRules(r => { if (r.getAction() is TemplateRule t) ruleBodies[t.getBody()] = t.getMode().getDeclaringComponent(); });
+            }
+            foreach (KeyValuePair<Expression, Component> r in ruleBodies)
+            {
+                Actor.allocateBindingSlotsRecursive(this, r.Value.getActor(), r.Key, r.Value.getComponentBindings());
+            }
+            foreach (Component c in componentIndex.Values)
+            {
+                if (c.getActor().getBody() is Expression body)
+                {
+                    if (ruleBodies.TryGetValue(body, out Component mode))
+                    {
+                        c.setComponentBindings(mode.getComponentBindings());
+                    }
+                    else
+                    {
+                        Actor.allocateBindingSlotsRecursive(this, c.getActor(), body, c.getComponentBindings());
+                    }
+                }
+            }
+        }
+
         private readonly Dictionary<Actor, Component> usedComponentCopies = new Dictionary<Actor, Component>();
 
         /// <summary>The copy in this package of a used package's component with the given actor, or null.</summary>
         public Component getUsedComponentCopy(Actor actor) => usedComponentCopies.TryGetValue(actor, out Component c) ? c : null;
 
         /// <summary>
-        /// Copy the components of a used package (its own and those it copied in turn) into this package, their
+        /// Copy the components of a used package (its own, its modes and those it copied in turn) into this package, their
         /// bindings re-targeted to the overriding components of this package or else to the other copies.
         /// </summary>
         public void copyUsedComponents(StylesheetPackage used)
         {
             Dictionary<Component, Component> copies = new Dictionary<Component, Component>();
-            foreach (Component c in System.Linq.Enumerable.Concat(used.componentIndex.Values, used.usedComponentCopies.Values))
+            foreach (Component c in System.Linq.Enumerable.Concat(used.componentIndex.Values, used.usedComponentCopies.Values)
+                .Concat(used.ruleManager.getAllNamedModes().Append(used.ruleManager.getUnnamedMode()).Select(m => m.getDeclaringComponent())))
             {
                 copies[c] = Component.makeComponent(c.getActor(), c.getVisibility(), c.getVisibilityProvenance(), this, c.getDeclaringPackage());
                 copies[c].setBaseComponent(c);

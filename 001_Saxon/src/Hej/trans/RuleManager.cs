@@ -75,6 +75,7 @@ namespace Saxon.Hej.trans
         /// <summary>Register a template rule with mode="#all": it is added to every mode when the modes are completed.</summary>
         public void registerRuleForAllModes(Pattern pattern, TemplateRule template, int precedence, int minImportPrecedence, double? priority)
         {
+            template.setMode(getUnnamedMode());
             omniRules.Add((pattern, template, precedence, minImportPrecedence, priority));
         }
 

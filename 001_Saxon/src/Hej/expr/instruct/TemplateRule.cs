@@ -94,8 +94,15 @@ namespace Saxon.Hej.expr.instruct
             Expression.dispatchTailCall(applyLeavingTail(output, context));
         }
 
-        /// <summary>Evaluate the body, returning any tail call left by its last instruction.</summary>
-        public TailCall applyLeavingTail(Outputter output, XPathContext context) => Instruction.processLeavingTail(body, output, context);
+        /// <summary>
+        /// Evaluate the body, returning any tail call left by its last instruction. It runs as its mode's component (the copy
+        /// in the package of the calling component, if there is one), through whose bindings its references go.
+        /// </summary>
+        public TailCall applyLeavingTail(Outputter output, XPathContextMajor context)
+        {
+            context.setCurrentComponent(mode.getInvokedComponent(context));
+            return Instruction.processLeavingTail(body, output, context);
+        }
 
         public void export(ExpressionPresenter presenter)
         {
