@@ -93,6 +93,33 @@ namespace Saxon.Tests.Api
             }
         }
 
+        [Fact]
+        public void LoadedLibraryPackageIsOverridden()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            XsltPackage lib = c.CompilePackage(Text("<xsl:package name='urn:o' package-version='1.0' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                "<xsl:template name='t' visibility='public'>lib-t</xsl:template><xsl:mode name='m' visibility='public'/><xsl:template match='.' mode='m'>L<xsl:value-of select='.'/></xsl:template>" +
+                "<xsl:template name='go' visibility='public'><xsl:call-template name='t'/><xsl:apply-templates select='1, 2' mode='m'/></xsl:template></xsl:package>"));
+            string path = Path.Combine(Path.GetTempPath(), "lib-" + Guid.NewGuid() + ".sef");
+            try
+            {
+                using (FileStream fs = File.Create(path))
+                {
+                    lib.Save(fs);
+                }
+                c.ImportPackage(c.LoadLibraryPackage(new Uri(path)));
+                XsltPackage main = c.CompilePackage(Text("<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:use-package name='urn:o'><xsl:override>" +
+                    "<xsl:template name='t'>over-t</xsl:template><xsl:template match='.[. = 2]' mode='m'>O</xsl:template></xsl:override></xsl:use-package>" +
+                    "<xsl:template name='main'><xsl:call-template name='go'/></xsl:template></xsl:stylesheet>"));
+                Assert.Equal("over-tL1O", RunMain(p, main.Link()));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         private static string RunMain(Processor p, XsltExecutable exec)
         {
             XsltTransformer t = exec.Load();

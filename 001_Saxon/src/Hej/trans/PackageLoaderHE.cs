@@ -132,6 +132,8 @@ namespace Saxon.Hej.trans
             }
             runCompletionActions();
             pack.getRuleManager().completeModes();
+            // References go through bindings, which a package using this one re-targets to its overrides (xsl:override).
+            pack.allocateBindingSlots();
             // With all rules known, a streamable mode checks and inverts its reloaded template rules.
             foreach (Mode m in pack.getRuleManager().getAllNamedModes().Append(pack.getRuleManager().getUnnamedMode()))
             {
