@@ -3,6 +3,7 @@ namespace Saxon.Impl.Helpers
     using System;
     using System.Collections.Generic;
     using System.Text;
+    using System.Text.RegularExpressions;
     using System.Xml;
     using System.Xml.Schema;
     using Saxon.Hej.@event;
@@ -38,6 +39,7 @@ namespace Saxon.Impl.Helpers
         private UnicodeString stringValue;
         private Location location = Loc.NONE;
         private List<NamespaceBinding> inScope;   // namespaces of a start element within a larger document
+        private readonly Dictionary<string, int> idAttributes = new Dictionary<string, int>();   // "element attribute" → IS_ID or IS_IDREF, from the ATTLIST declarations of the internal DTD subset
 
         /// <summary>The reader is positioned before the document, or on the node (such as an element) to start from.</summary>
         public DotNetPullProvider(XmlReader reader)
@@ -190,6 +192,7 @@ namespace Saxon.Impl.Helpers
                         return PullEvent.PROCESSING_INSTRUCTION;
                     case XmlNodeType.DocumentType:
                         DocTypeOk = true;
+                        readIdAttributes(reader.Value);
                         break;
                     case XmlNodeType.EntityReference:
                         resolveEntity();
@@ -292,13 +295,35 @@ namespace Saxon.Impl.Helpers
                     {
                         atts.Add(new AttributeInfo(makeName(reader.Prefix, reader.NamespaceURI, reader.LocalName),
                             BuiltInAtomicType.UNTYPED_ATOMIC, reader.Value, location,
-                            reader.IsDefault ? ReceiverOption.DEFAULTED_VALUE : ReceiverOption.NONE));
+                            (reader.IsDefault ? ReceiverOption.DEFAULTED_VALUE : ReceiverOption.NONE)
+                            | idAttributes.GetValueOrDefault(nodeName.getDisplayName() + " " + reader.Name)));
                     }
                 } while (reader.MoveToNextAttribute());
                 reader.MoveToElement();
             }
             attributes = atts.Count == 0 ? EmptyAttributeMap.INSTANCE : SmallAttributeMap.of(atts);
             namespaces = decls.ToArray();
+        }
+
+        /// <summary>
+        /// Note the attributes declared ID, IDREF or IDREFS in the internal DTD subset (the reader does not
+        /// tell the declared type of an attribute).
+        /// </summary>
+        private void readIdAttributes(string subset)
+        {
+            subset = Regex.Replace(subset, "<!--.*?-->", "", RegexOptions.Singleline);
+            foreach (Match list in Regex.Matches(subset, "<!ATTLIST\\s+(\\S+)((?:[^>\"']|\"[^\"]*\"|'[^']*')*)>"))
+            {
+                foreach (Match def in Regex.Matches(list.Groups[2].Value,
+                    "([^\\s(]+)\\s+(\\([^)]*\\)|NOTATION\\s*\\([^)]*\\)|\\S+)\\s+(?:#REQUIRED|#IMPLIED|(?:#FIXED\\s+)?(?:\"[^\"]*\"|'[^']*'))"))
+                {
+                    string type = def.Groups[2].Value;
+                    if (type == "ID" || type == "IDREF" || type == "IDREFS")
+                    {
+                        idAttributes[list.Groups[1].Value + " " + def.Groups[1].Value] = type == "ID" ? ReceiverOption.IS_ID : ReceiverOption.IS_IDREF;
+                    }
+                }
+            }
         }
 
         private static NodeName makeName(string prefix, string uri, string local)
