@@ -238,6 +238,7 @@ namespace Saxon.Hej.style
             v.readName();
             StructuredQName name = v.getVariableQName();
             GroundedValue value = v is XSLGlobalParam ? compilerInfo.getParameter(name) : null;
+            string code = value == null ? "XTTE0570" : "XTTE0590";
             if (value == null)
             {
                 string select = v.getAttributeValue(NamespaceUri.NULL, "select");
@@ -248,6 +249,12 @@ namespace Saxon.Hej.style
                 }
                 value = select == null ? (v.getAttributeValue(NamespaceUri.NULL, "as") == null ? (GroundedValue)StringValue.EMPTY_STRING : EmptySequence.INSTANCE)
                     : new UseWhenStaticContext(this, v).evaluate(select);
+            }
+            if (v.getAttributeValue(NamespaceUri.NULL, "as") is string asType)
+            {
+                value = type.coercion.CoercionRules.forVersion(config, compilerInfo.getXsltVersion() >= 40 ? 40 : 31).coerce(value, v.makeSequenceType(asType),
+                    SequenceType.ANY_SEQUENCE, config, () => new expr.parser.RoleDiagnostic(expr.parser.RoleDiagnostic.VARIABLE, name.getDisplayName(), 0, code),
+                    v.allocateLocation()).materialize();
             }
             v.getSourceBinding().setConstantValue(value);
             declareStaticVariable(name, value);
