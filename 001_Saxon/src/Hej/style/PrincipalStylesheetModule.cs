@@ -21,6 +21,7 @@ namespace Saxon.Hej.style
         private readonly Dictionary<StructuredQName, ComponentDeclaration> templateIndex = new Dictionary<StructuredQName, ComponentDeclaration>();
         private readonly Dictionary<SymbolicName.F, ComponentDeclaration> functionIndex = new Dictionary<SymbolicName.F, ComponentDeclaration>();
         private readonly Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)> attributeSets = new Dictionary<StructuredQName, (AttributeSet, List<ComponentDeclaration>)>();
+        private readonly Dictionary<StructuredQName, XSLCharacterMap> characterMaps = new Dictionary<StructuredQName, XSLCharacterMap>();
         private readonly Dictionary<NamespaceUri, (string prefix, NamespaceUri uri, int precedence)> namespaceAliases = new Dictionary<NamespaceUri, (string, NamespaceUri, int)>();
         private FunctionLibraryList functionLibrary;
         private ExecutableFunctionLibrary queryFunctions;
@@ -370,6 +371,14 @@ namespace Saxon.Hej.style
         /// <summary>The prefix and namespace that literal result elements in the namespace are output with, or null if it has no alias.</summary>
         public (string prefix, NamespaceUri uri)? getNamespaceAlias(NamespaceUri uri) =>
             namespaceAliases.TryGetValue(uri, out var a) ? (a.prefix, a.uri) : ((string, NamespaceUri)?)null;
+
+        // ---- character maps ----
+
+        /// <summary>Index a declaration of a character map; of two with one name, the later (of higher precedence) is kept.</summary>
+        public void indexCharacterMap(StructuredQName name, XSLCharacterMap map) => characterMaps[name] = map;
+
+        /// <summary>The declaration of the character map of the given name, or null.</summary>
+        public XSLCharacterMap getCharacterMapDeclaration(StructuredQName name) => characterMaps.GetValueOrDefault(name);
 
         // ---- attribute sets ----
 

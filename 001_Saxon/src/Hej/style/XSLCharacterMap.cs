@@ -11,6 +11,7 @@ namespace Saxon.Hej.style
     {
         private StructuredQName mapName;
         private readonly List<StructuredQName> used = new List<StructuredQName>();
+        private bool compiling, compiled;
 
         public override bool isDeclaration() => true;
 
@@ -41,23 +42,39 @@ namespace Saxon.Hej.style
         {
             checkTopLevel("XTSE0010", false);
             checkChildren(child => child is XSLOutputCharacter, "Only xsl:output-character is allowed within xsl:character-map");
+            if (mapName != null)
+            {
+                getPrincipalStylesheetModule().indexCharacterMap(mapName, this);
+            }
         }
 
         public override void compileDeclaration(Compilation compilation, ComponentDeclaration decl)
         {
+            if (compiled || getPrincipalStylesheetModule().getCharacterMapDeclaration(mapName) != this)
+            {
+                return;
+            }
+            compiling = true;
             List<CharacterMap> maps = new List<CharacterMap>();
             foreach (StructuredQName u in used)
             {
-                CharacterMap m = getPackageData().getCharacterMapIndex().getCharacterMap(u);
+                XSLCharacterMap m = getPrincipalStylesheetModule().getCharacterMapDeclaration(u);
                 if (m == null)
                 {
-                    compileError("Unknown character map " + u.getDisplayName() + " (it must be declared before it is used)", "XTSE1590");
+                    compileError("Unknown character map " + u.getDisplayName(), "XTSE1590");
+                }
+                else if (m.compiling)
+                {
+                    compileError("The character map " + u.getDisplayName() + " uses itself", "XTSE1600");
                 }
                 else
                 {
-                    maps.Add(m);
+                    m.compileDeclaration(compilation, decl);
+                    maps.Add(getPackageData().getCharacterMapIndex().getCharacterMap(u));
                 }
             }
+            compiling = false;
+            compiled = true;
             IntHashMap<string> own = new IntHashMap<string>(16);
             foreach (NodeInfo child in children())
             {
