@@ -252,7 +252,7 @@ namespace Saxon.Hej.@event
             NodeName name = elemName;
             pendingStartTag = null;
             isElement.Push(true);
-            inScope.Push(ns);
+            inScope.Push(ReceiverOption.contains(pendingProperties, ReceiverOption.DISINHERIT_NAMESPACES) ? NamespaceMap.emptyMap() : ns);
             nextReceiver.startElement(name, pendingType, SmallAttributeMap.of(atts), ns, pendingLocation,
                 pendingProperties | ReceiverOption.NAMESPACE_OK);
         }
