@@ -57,6 +57,10 @@ namespace Saxon.Hej.style
                 element.compileError("The validation and type attributes must not both be present", "XTSE1505");
             }
             StructuredQName qn = element.makeQName(Whitespace.trim(type), "XTSE1520", "type");
+            if (qn.getPrefix().Length == 0 && !Whitespace.trim(type).StartsWith("Q{"))
+            {
+                qn = new StructuredQName("", element.getDefaultXPathNamespace(), qn.getLocalPart());   // an unprefixed type name is in the xpath-default-namespace
+            }
             schemaType = qn.hasURI(NamespaceUri.SCHEMA) ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qn.getLocalPart()))
                 : pd.getImportedSchema().getSchemaType(qn);
             if (schemaType == null)
