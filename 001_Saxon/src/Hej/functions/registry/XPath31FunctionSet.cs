@@ -94,6 +94,7 @@ namespace Saxon.Hej.functions.registry
                 register("current-dateTime", 0, e => e.populate(() => new DynamicContextAccessor.CurrentDateTime(), BuiltInAtomicType.DATE_TIME_STAMP, ONE, LATE));
                 register("current-date", 0, e => e.populate(() => new DynamicContextAccessor.CurrentDate(), BuiltInAtomicType.DATE, ONE, LATE));
                 register("current-time", 0, e => e.populate(() => new DynamicContextAccessor.CurrentTime(), BuiltInAtomicType.TIME, ONE, LATE));
+                register("parse-ietf-date", 1, e => e.populate(() => new ParseIetfDate(), BuiltInAtomicType.DATE_TIME, OPT, 0).arg(0, xsString, OPT, EMPTY));
                 register("implicit-timezone", 0, e => e.populate(() => new DynamicContextAccessor.ImplicitTimezone(), BuiltInAtomicType.DAY_TIME_DURATION, ONE, LATE));
 
                 void registerAccessor(string name, ItemType argType, ItemType resultType, Ejava.util.function.Supplier<SystemFunction> factory)

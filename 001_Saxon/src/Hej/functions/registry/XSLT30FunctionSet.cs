@@ -41,6 +41,7 @@ namespace Saxon.Hej.functions.registry
             register("current-output-uri", 0, e => e.populate(() => new CurrentOutputUri(), BuiltInAtomicType.ANY_URI, OPT, LATE));
             register("regex-group", 1, e => e.populate(() => new RegexGroup(), xsString, ONE, LATE).arg(0, BuiltInAtomicType.INTEGER, ONE, null));
             register("snapshot", 0, 1, e => e.populate(() => new SnapshotFn(), anyItem, STAR, LATE).arg(0, anyItem, STAR, EMPTY));
+            register("stream-available", 1, e => e.populate(() => new StreamAvailable(), BuiltInAtomicType.BOOLEAN, ONE, LATE).arg(0, xsString, OPT, BooleanValue.FALSE));
             register("copy-of", 0, 1, e => e.populate(() => new CopyOfFn(), anyItem, STAR, LATE).arg(0, anyItem, STAR, EMPTY));
         }
 
