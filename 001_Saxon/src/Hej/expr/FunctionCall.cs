@@ -84,12 +84,26 @@ namespace Saxon.Hej.expr
 
         public override SequenceIterator iterate(XPathContext context)
         {
-            return getTargetFunction(context).call(context, evaluateArguments(context)).iterate();
+            try
+            {
+                return getTargetFunction(context).call(context, evaluateArguments(context)).iterate();
+            }
+            catch (XPathException e)
+            {
+                throw e.maybeWithLocation(getLocation());
+            }
         }
 
         public override Item evaluateItem(XPathContext context)
         {
-            return getTargetFunction(context).call(context, evaluateArguments(context)).head();
+            try
+            {
+                return getTargetFunction(context).call(context, evaluateArguments(context)).head();
+            }
+            catch (XPathException e)
+            {
+                throw e.maybeWithLocation(getLocation());
+            }
         }
 
         public override bool Equals(object obj)

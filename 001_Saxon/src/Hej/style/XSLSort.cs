@@ -54,6 +54,7 @@ namespace Saxon.Hej.style
         {
             Expression key = select ?? (hasChildNodes() ? compileSequenceConstructor(exec, decl, false) : new ContextItemExpression());
             SortKeyDefinition sk = new SortKeyDefinition(key);
+            sk.setLocation(allocateLocation());
             if (order != null) sk.setOrder(order);
             if (dataType != null) sk.setDataTypeExpression(dataType);
             if (caseOrder != null) sk.setCaseOrder(caseOrder);

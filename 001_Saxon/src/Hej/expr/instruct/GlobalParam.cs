@@ -35,8 +35,15 @@ namespace Saxon.Hej.expr.instruct
             {
                 return value;
             }
-            value = controller.getGlobalParameters().convertParameterValue(getVariableQName(), getRequiredType(),
-                controller.isApplyFunctionConversionRulesToExternalVariables(), context);
+            try
+            {
+                value = controller.getGlobalParameters().convertParameterValue(getVariableQName(), getRequiredType(),
+                    controller.isApplyFunctionConversionRulesToExternalVariables(), context);
+            }
+            catch (XPathException e)
+            {
+                throw e.maybeWithLocation(this);
+            }
             if (value != null)
             {
                 bindery.setGlobalVariable(this, value);

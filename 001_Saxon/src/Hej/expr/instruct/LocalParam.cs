@@ -113,7 +113,14 @@ namespace Saxon.Hej.expr.instruct
             {
                 GlobalParameterSet supplied = new GlobalParameterSet();
                 supplied.put(variableQName, context.evaluateLocalVariable(slotNumber).materialize());
-                context.setLocalVariable(slotNumber, supplied.convertParameterValue(variableQName, requiredType, true, context));
+                try
+                {
+                    context.setLocalVariable(slotNumber, supplied.convertParameterValue(variableQName, requiredType, true, context));
+                }
+                catch (XPathException e)
+                {
+                    throw e.maybeWithLocation(getLocation());
+                }
             }
         }
 

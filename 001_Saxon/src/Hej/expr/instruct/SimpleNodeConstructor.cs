@@ -51,7 +51,14 @@ namespace Saxon.Hej.expr.instruct
 
         public override void process(Outputter output, XPathContext context)
         {
-            processValue(evaluateContent(context), output, context);
+            try
+            {
+                processValue(evaluateContent(context), output, context);
+            }
+            catch (trans.XPathException e)
+            {
+                throw e.maybeWithLocation(getLocation());
+            }
         }
 
         public override Item evaluateItem(XPathContext context)
