@@ -127,6 +127,35 @@ namespace Saxon.Tests.Api
             Assert.False(c.SchemaAware);
         }
 
+        [Fact]
+        public void StaticParametersAreConvertedToTheirDeclaredType()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            c.SetParameter(new QName("", "n"), new XdmAtomicValue("5", new QName("http://www.w3.org/2001/XMLSchema", "untypedAtomic")));
+            Assert.Equal("true", RunWith(p, c, "<xsl:param name='n' static='yes' as='xs:integer'/><xsl:template name='xsl:initial-template'><xsl:value-of select='$n instance of xs:integer'/></xsl:template>"));
+            Assert.Equal("XTTE0570", Assert.Throws<SaxonApiException>(() => Compile(p, "<xsl:param name='sp' static='yes' as='xs:integer' select=\"'x'\"/>")).ErrorCode.LocalName);
+        }
+
+        [Fact]
+        public void DtdAttributesOfTypeIdAndIdrefAreFoundByIdAndIdref()
+        {
+            Processor p = new Processor();
+            XsltTransformer t = Compile(p, "<xsl:template match='/'><xsl:value-of select=\"count(id('a')), count(idref('a'))\"/></xsl:template>").Load();
+            t.SetInputStream(Text("<!DOCTYPE r [<!ATTLIST e id ID #IMPLIED ref IDREF #IMPLIED>]><r><e id='a'/><e ref='a'/></r>"), new Uri("file:///in.xml"));
+            Assert.Equal("1 1", Run(p, t));
+        }
+
+        [Fact]
+        public void CharacterMapsMayUseMapsDeclaredAfterThem()
+        {
+            Processor p = new Processor();
+            Assert.Equal("<r>XYz</r>", RunWith(p, p.NewXsltCompiler(), "<xsl:output use-character-maps='a'/>" +
+                "<xsl:character-map name='a' use-character-maps='b'><xsl:output-character character='x' string='X'/></xsl:character-map>" +
+                "<xsl:character-map name='b'><xsl:output-character character='y' string='Y'/></xsl:character-map><xsl:template name='xsl:initial-template'><r>xyz</r></xsl:template>"));
+            Assert.Equal("XTSE1600", Assert.Throws<SaxonApiException>(() => Compile(p, "<xsl:character-map name='c' use-character-maps='c'/>")).ErrorCode.LocalName);
+        }
+
         private static string RunInitial(string body)
         {
             Processor p = new Processor();

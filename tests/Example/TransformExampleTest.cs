@@ -46,5 +46,24 @@ namespace Saxon.Tests.Example
             Assert.StartsWith("Error XPST0008 at line 4 of file:", error);
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void DynamicErrorsAreReportedWithTheLineOfTheirInstruction()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName, xsl = Path.Combine(dir, "dynamic.xsl");
+            File.WriteAllText(xsl, "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:xs='http://www.w3.org/2001/XMLSchema'>\n" +
+                "<xsl:param name='n' as='xs:integer' select='0'/><xsl:param name='w'/>\n" +
+                "<xsl:template name='xsl:initial-template'><xsl:value-of select='$n'/>\n" +
+                "<xsl:if test=\"$w = '('\"><xsl:value-of select=\"replace('a', $w, 'b')\"/></xsl:if>\n" +
+                "<xsl:if test=\"$w = 'p'\"><xsl:call-template name='t'><xsl:with-param name='p' select=\"'x'\"/></xsl:call-template></xsl:if>\n" +
+                "<xsl:if test=\"$w = 'a'\"><r><c/><xsl:attribute name='a'/></r></xsl:if>\n" +
+                "<xsl:if test=\"$w = 's'\"><xsl:for-each select='1 to 2'><xsl:sort select='.' collation='http://unknown/'/></xsl:for-each></xsl:if></xsl:template>\n" +
+                "<xsl:template name='t'><xsl:param name='p' as='xs:integer'/></xsl:template></xsl:stylesheet>");
+            foreach ((string arg, string expected) in new[] { ("w=(", "FORX0002 at line 4"), ("w=p", "XTTE0590 at line 8"), ("w=a", "XTDE0410 at line 6"), ("w=s", "XTDE1035 at line 7"), ("n=abc", "FORG0001 at line 2") })
+            {
+                Assert.StartsWith("Error " + expected + " of file:", Transform(xsl, arg).error);
+            }
+            Directory.Delete(dir, true);
+        }
     }
 }

@@ -164,6 +164,15 @@ namespace Saxon.Tests.Schema
             Assert.Equal(4, e.LineNumber);
         }
 
+        [Fact]
+        public void UnprefixedTypeNamesOfTypeAttributesAreInTheXPathDefaultNamespace()
+        {
+            Saxon.Hej.type.Schema small = Saxon.Tests.Functions.Behind.MakeSmallSchema(Saxon.Tests.Licence.Behind.Config);
+            Assert.Equal("<r>true</r>", Saxon.Tests.Licence.Behind.Run(Saxon.Tests.Licence.Behind.Link(Saxon.Tests.Licence.Behind.CompilePackage(
+                "<xsl:template name='main'><r xsl:xpath-default-namespace='http://www.w3.org/2001/XMLSchema'><xsl:variable name='a' as='attribute()'>" +
+                "<xsl:attribute name='a' type='integer' select='3'/></xsl:variable><xsl:value-of select='data($a) instance of integer'/></r></xsl:template>", schema: small))));
+        }
+
         // validation and type on the instructions, behind the gate: a compilation made schema-aware by the schema it preloads
         // (as XsltCompiler.Schema does once licensed); without one they stay refused.
         [Fact]

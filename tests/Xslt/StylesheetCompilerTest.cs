@@ -213,6 +213,23 @@ namespace Saxon.Tests.Xslt
             Assert.Equal("XTSE1650", Error("<xsl:import-schema namespace='urn:s'/>").getErrorCodeQName().getLocalPart());
         }
 
+        [Fact]
+        public void InheritNamespacesNoKeepsTheNamespacesFromTheChildren()
+        {
+            Assert.Equal("1 2 1 1", Run("<xsl:template match='/'><xsl:variable name='t'><xsl:element name='p:a' namespace='urn:p' inherit-namespaces='no'><b/></xsl:element>" +
+                "<xsl:element name='p:a' namespace='urn:p'><b/></xsl:element><q:a xmlns:q='urn:q' xsl:inherit-namespaces='no'><xsl:element name='b'/></q:a></xsl:variable>" +
+                "<xsl:variable name='c'><xsl:for-each select='$t/*[2]'><xsl:copy inherit-namespaces='no'><b/></xsl:copy></xsl:for-each></xsl:variable>" +
+                "<xsl:value-of select='($t, $c)/*/count(b/namespace::*)'/></xsl:template>"));
+        }
+
+        [Fact]
+        public void ParseIetfDateAndStreamAvailableAreThere()
+        {
+            Assert.Equal("1994-06-06T07:29:35Z 2013-06-06T11:54:45-05:00 1994-06-06T07:29:00+05:00 false", Run("<xsl:template match='/'><xsl:value-of select=\"" +
+                "parse-ietf-date('Wed, 6 Jun 94 07:29:35 GMT'), parse-ietf-date('Wed Jun 06 11:54:45 EST 2013'), parse-ietf-date(' monday, 06-jun-1994 7:29 +0500 (EST)'), stream-available('file:///in.xml')\"/></xsl:template>"));
+            Assert.Equal("FORG0010", DynamicError("<xsl:template match='/'><xsl:value-of select=\"parse-ietf-date('31 Feb 2000 00:00')\"/></xsl:template>"));
+        }
+
         private static string DynamicError(string body, string xml = "<doc/>") => Assert.Throws<XPathException>(() => Run(body, xml)).getErrorCodeQName().getLocalPart();
 
         [Fact]
