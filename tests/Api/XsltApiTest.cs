@@ -236,6 +236,73 @@ namespace Saxon.Tests.Api
             Assert.Equal("XTSE3080 XTDE3052", Code("<xsl:override>") + " " + Code("<xsl:accept component='function' names='l:a' visibility='hidden'/><xsl:override>"));
         }
 
+        [Fact]
+        public void AnEmbeddedStylesheetElementIsCompiled()
+        {
+            Processor p = new Processor();
+            Saxon.Hej.tree.tiny.TinyBuilder builder = new Saxon.Hej.tree.tiny.TinyBuilder(p.Implementation.makePipelineConfiguration());
+            Saxon.Hej.@event.Sender.send(new Saxon.Ejavax.xml.transform.stream.StreamSource(new StringReader("<?xml-stylesheet href='#s1'?><doc>" +
+                Head.Replace("<xsl:stylesheet", "<xsl:stylesheet id='s1'") + "<xsl:template match='/'><r><xsl:value-of select='count(//data)'/></r></xsl:template></xsl:stylesheet><data/></doc>"), "file:///doc.xml"), builder, null);
+            XdmNode doc = (XdmNode)XdmValue.Wrap(builder.getCurrentRoot());
+            XsltTransformer t = p.NewXsltCompiler().CompileAssociatedStylesheet(doc).Load();
+            t.InitialContextNode = doc;
+            Assert.Equal("<r>1</r>", Run(p, t));
+        }
+
+        [Fact]
+        public void ExplainWritesTheCompiledStylesheet()
+        {
+            Processor p = new Processor();
+            StringWriter sw = new StringWriter();
+            Compile(p, "<xsl:template name='main'><r/></xsl:template>").Explain(p.NewSerializer(sw));
+            Assert.Contains("<package", sw.ToString());
+            Assert.Contains("main", sw.ToString());
+        }
+
+        [Fact]
+        public void OnCloseActionsRunWhenTheTransformerIsClosed()
+        {
+            Processor p = new Processor();
+            XsltTransformer t = Compile(p, "<xsl:template name='main'><r/></xsl:template>").Load();
+            t.InitialTemplate = new QName("", "main");
+            int closed = 0;
+            t.OnClose(() => closed++);
+            t.Run(new XdmDestination());
+            t.Close();
+            Assert.Equal(1, closed);
+        }
+
+        [Fact]
+        public void AModuleResolverReturningNullLeavesTheDefaultResolution()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xsl");
+            File.WriteAllText(path, Head + "<xsl:template name='main'><r/></xsl:template></xsl:stylesheet>");
+            try
+            {
+                Processor p = new Processor();
+                XsltCompiler c = p.NewXsltCompiler();
+                c.StylesheetModuleResolver = r => null;
+                XsltTransformer t = c.Compile(new Uri(path)).Load();
+                t.InitialTemplate = new QName("", "main");
+                Assert.Equal("<r/>", Run(p, t));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void StylesheetsAreNotParsedWithTheSourceDocumentOptions()
+        {
+            Processor p = new Processor();
+            p.SetConfigurationProperty(Feature.STRIP_WHITESPACE, "all");
+            p.SetConfigurationProperty(Feature.DTD_VALIDATION, true);
+            XsltTransformer t = Compile(p, "<xsl:template name='main'>[<xsl:text> </xsl:text>]</xsl:template>").Load();
+            t.InitialTemplate = new QName("", "main");
+            Assert.Equal("[ ]", Run(p, t));
+        }
+
         private static string RunWith(Processor p, XsltCompiler c, string body)
         {
             XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();

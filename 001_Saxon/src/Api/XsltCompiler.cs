@@ -568,10 +568,11 @@ namespace Saxon.Api
             // tell it apart from other resource kinds.
             request.Nature = NamespaceConstant.XSLT;
 
-            if (resourceResolver == null)
+            IResource resource = resourceResolver?.Invoke(request);
+            if (resource == null)
             {
-                // With no resolver, the URI itself is the system id, so relative includes resolve
-                // against it.
+                // With no resolver, or one that declines, the URI itself is the system id, so
+                // relative includes resolve against it.
                 source = new StreamSource(uri.ToString());
                 exec = new XsltExecutable(jXsltCompiler.compile(source));
             }
@@ -579,7 +580,6 @@ namespace Saxon.Api
             {
                 // The resolver's result is dispatched on its runtime type. Every branch must
                 // assign exec or throw.
-                IResource resource = resourceResolver(request);
                 if (resource is TextResource)
                 {
                     TextResource textResource = (TextResource)resource;

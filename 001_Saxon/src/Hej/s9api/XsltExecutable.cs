@@ -44,7 +44,6 @@ namespace Saxon.Hej.s9api
             ExpressionPresenter presenter = new ExpressionPresenter(config,
                 destination.getReceiver(config.makePipelineConfiguration(), new SerializationProperties()));
             stylesheet.getTopLevelPackage().export(presenter);
-            presenter.close();
             destination.closeAndNotify();
         }
 

@@ -122,10 +122,11 @@ namespace Saxon.Hej.s9api
             }
         }
 
-        /// <summary>Close the destination of the transformation.</summary>
+        /// <summary>Close the destination of the transformation, then run the actions registered by onClose.</summary>
         public void close()
         {
             destination?.close();
+            closeAndNotify();
         }
 
         /// <summary>Passes events to a builder, then runs an action when they end.</summary>

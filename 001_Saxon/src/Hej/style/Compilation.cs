@@ -127,7 +127,7 @@ namespace Saxon.Hej.style
             builder.setLineNumbering(true);
             try
             {
-                Sender.send(source, builder, null);
+                Sender.send(source, builder, new ParseOptions());
             }
             catch (XPathException e)
             {
@@ -142,14 +142,14 @@ namespace Saxon.Hej.style
                 }
                 return null;
             }
-            DocumentImpl doc = (DocumentImpl)builder.getCurrentRoot();
+            NodeInfo built = builder.getCurrentRoot();
             if (systemId != null)
             {
                 moduleStack.Push(systemId);
             }
             try
             {
-                ElementImpl top = doc.getDocumentElement();
+                ElementImpl top = built as ElementImpl ?? ((DocumentImpl)built).getDocumentElement();
                 if (top is LiteralResultElement lre)
                 {
                     top = lre.makeStylesheet(this);
