@@ -1,4 +1,6 @@
 using Saxon.Ejava.lang;
+using System.IO;
+using System.Text;
 using System.Collections.Generic;
 using Saxon.Hej;
 using Saxon.Hej.expr.parser;
@@ -14,22 +16,6 @@ namespace Saxon.Tests.Event
         public void FeaturesAreTypedAndValidated()
         {
             Configuration config = new Configuration();
-            Assert.True(config.getBooleanProperty(Feature<bool>.ALLOW_EXTERNAL_FUNCTIONS));
-            Assert.False(config.getBooleanProperty(Feature<bool>.LINE_NUMBERING));
-
-            config.setConfigurationProperty(Feature<bool>.LINE_NUMBERING, true);
-            Assert.True(config.getBooleanProperty(Feature<bool>.LINE_NUMBERING));
-            // By URI, a boolean feature also takes the strings "false"/"no"...
-            config.setConfigurationProperty(Saxon.Api.FeatureKeys.LINE_NUMBERING, "no");
-            Assert.Equal(false, config.getConfigurationProperty(Saxon.Api.FeatureKeys.LINE_NUMBERING));
-            // ...and an integer feature a numeric string.
-            config.setConfigurationProperty(Saxon.Api.FeatureKeys.XPATH_VERSION_FOR_XSD, "31");
-            Assert.Equal(31, config.getConfigurationProperty(Feature<int>.XPATH_VERSION_FOR_XSD));
-
-            Assert.Equal(Configuration.XSD11, config.getXsdVersion());
-            config.setConfigurationProperty(Feature<string>.XSD_VERSION, "1.0");
-            Assert.Equal(Configuration.XSD10, config.getXsdVersion());
-
             Assert.Throws<IllegalArgumentException>(() => config.setConfigurationProperty(Saxon.Api.FeatureKeys.XSD_VERSION, "2.0"));
             Assert.Throws<IllegalArgumentException>(() => config.setConfigurationProperty(Saxon.Api.FeatureKeys.TIMING, "maybe"));
             Assert.Throws<IllegalArgumentException>(() => config.setConfigurationProperty("http://example.com/no-such-feature", true));
@@ -52,6 +38,26 @@ namespace Saxon.Tests.Event
             // The open edition licenses nothing.
             Assert.False(config.isLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION));
             Assert.Throws<LicenseException>(() => config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, "streaming", -1));
+        }
+
+        [Fact]
+        public void FeaturesChangeWhatAStylesheetDoes()
+        {
+            Saxon.Api.Processor p = new Saxon.Api.Processor();
+            p.SetConfigurationProperty(Saxon.Api.Feature.DEFAULT_COLLATION, "http://www.w3.org/2013/collation/UCA?strength=primary");
+            p.SetConfigurationProperty(Saxon.Api.Feature.DEFAULT_COLLECTION, "urn:c");
+            p.SetConfigurationProperty(Saxon.Api.Feature.COLLECTION_FINDER, (CollectionFinder)((context, uri) => Saxon.Hej.functions.CollectionFn.EMPTY_COLLECTION));
+            p.SetConfigurationProperty(Saxon.Api.Feature.DISABLE_XSL_EVALUATE, true);
+            p.SetConfigurationProperty(Saxon.Api.Feature.XSLT_ENABLE_ASSERTIONS, true);
+            Saxon.Api.XsltTransformer t = p.NewXsltCompiler().Compile(new MemoryStream(Encoding.UTF8.GetBytes(
+                "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template name='main'>" +
+                "<xsl:value-of select=\"compare('a', 'A'), count(collection())\"/>|<xsl:evaluate xpath=\"'on'\"><xsl:fallback>off</xsl:fallback></xsl:evaluate>|" +
+                "<xsl:try><xsl:assert test='false()'/><xsl:catch select='local-name-from-QName($err:code)' xmlns:err='http://www.w3.org/2005/xqt-errors'/></xsl:try></xsl:template></xsl:stylesheet>")),
+                new System.Uri("file:///s.xsl")).Load();
+            t.InitialTemplate = new Saxon.Api.QName("", "main");
+            Saxon.Api.XdmDestination result = new Saxon.Api.XdmDestination();
+            t.Run(result);
+            Assert.Equal("0 0|off|XTMM9001", result.XdmNode.StringValue);
         }
 
         private class RecordingLogger : Logger

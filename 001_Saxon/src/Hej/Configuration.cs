@@ -44,7 +44,7 @@ namespace Saxon.Hej
         protected TypeHierarchy typeHierarchy;
         private readonly ConversionRules conversionRules = new ConversionRules();
         protected int xsdVersion = XSD11;
-        private readonly Logger logger = new StandardLogger();
+        private Logger logger = new StandardLogger();
 
         /// <summary>Codes of the features that take a boolean value.</summary>
         protected readonly IntHashSet booleanFeatures = new IntHashSet();
@@ -755,7 +755,16 @@ namespace Saxon.Hej
             string name = feature.uri;
             if (booleanFeatures.contains(feature.code))
             {
-                internalSetBooleanProperty(feature.code, name, requireBoolean(name, value));
+                bool b = requireBoolean(name, value);
+                if (feature.code == Api.Feature.XQUERY_ALLOW_UPDATE.Code)
+                {
+                    getDefaultStaticQueryContext().setUpdatingEnabled(b);
+                }
+                else if (feature.code == Api.Feature.XQUERY_SCHEMA_AWARE.Code)
+                {
+                    getDefaultStaticQueryContext().setSchemaAware(b);
+                }
+                internalSetBooleanProperty(feature.code, name, b);
             }
             else if (feature.type == typeof(int))
             {
@@ -799,6 +808,44 @@ namespace Saxon.Hej
                 }
                 featureValues[feature.code] = v;
             }
+            else if (feature.code == Api.Feature.XQUERY_VERSION.Code)
+            {
+                string v = requireString(name, value);
+                getDefaultStaticQueryContext().setLanguageVersion(v == "4.0" ? 40 : 31);
+                featureValues[feature.code] = v;
+            }
+            else if (feature.code == Api.Feature.XQUERY_DEFAULT_ELEMENT_NAMESPACE.Code)
+            {
+                string v = requireString(name, value);
+                getDefaultStaticQueryContext().declareNamespace("", NamespaceUri.of(v));
+                featureValues[feature.code] = v;
+            }
+            else if (feature.code == Api.Feature.TREE_MODEL_NAME.Code)
+            {
+                string v = requireString(name, value);
+                featureValues[Api.Feature.TREE_MODEL.Code] = v switch
+                {
+                    "linkedTree" => 0,
+                    "tinyTree" => 1,
+                    "tinyTreeCondensed" => 2,
+                    _ => throw new IllegalArgumentException(name + " must be \"linkedTree\", \"tinyTree\" or \"tinyTreeCondensed\"")
+                };
+                featureValues[feature.code] = v;
+            }
+            else if (feature.code == Api.Feature.COLLECTION_FINDER.Code)
+            {
+                collectionFinder = value as CollectionFinder ?? throw new IllegalArgumentException(name + " must be a CollectionFinder");
+            }
+            else if (feature.code == Api.Feature.CONFIGURATION_FILE.Code)
+            {
+                readConfigurationFile(new Ejavax.xml.transform.stream.StreamSource(requireString(name, value)));
+                featureValues[feature.code] = value;
+            }
+            else if (feature.code == Api.Feature.STANDARD_ERROR_OUTPUT_FILE.Code)
+            {
+                logger = new StandardLogger(new global::System.IO.StreamWriter(requireString(name, value), true));
+                featureValues[feature.code] = value;
+            }
             else if (feature.code == Api.Feature.NAME_POOL.Code)
             {
                 namePool = value as NamePool ?? throw new IllegalArgumentException(name + " must be a NamePool");
@@ -822,6 +869,10 @@ namespace Saxon.Hej
             if (feature.code == Api.Feature.RESOURCE_RESOLVER.Code)
             {
                 return resourceResolver;
+            }
+            if (feature.code == Api.Feature.COLLECTION_FINDER.Code)
+            {
+                return collectionFinder;
             }
             return featureValues.TryGetValue(feature.code, out object v) ? v : feature.defaultValue;
         }

@@ -40,12 +40,16 @@ namespace Saxon.Hej
         {
         }
 
-        /// <summary>A controller for running the given compiled program.</summary>
+        /// <summary>A controller for running the given compiled program, with the configuration's tree model, default collection, trace listener and unparsed-text resolver.</summary>
         public Controller(Configuration config, expr.instruct.Executable executable)
         {
             this.config = config;
             errorReporter = config.makeErrorReporter();
             this.executable = executable;
+            treeModel = config.getConfigurationProperty(Feature<int>.TREE_MODEL) == 0 ? TreeModel.LINKED_TREE : TreeModel.TINY_TREE;
+            defaultCollection = config.getConfigurationProperty(Feature<string>.DEFAULT_COLLECTION);
+            traceListener = config.getConfigurationProperty(Feature<object>.TRACE_LISTENER) as lib.TraceListener;
+            unparsedTextResolver = config.getConfigurationProperty(Feature<object>.UNPARSED_TEXT_URI_RESOLVER) as UnparsedTextURIResolver;
         }
 
         /// <summary>The compiled program this execution runs, or null.</summary>

@@ -39,11 +39,12 @@ namespace Saxon.Hej
         /// <summary>The serialization parameters the stylesheet declares for its principal result (its unnamed xsl:output).</summary>
         public Saxon.Hej.serialize.SerializationProperties getDeclaredSerializationProperties() => getPrimarySerializationProperties();
 
-        /// <summary>A controller for one transformation, starting in the default mode.</summary>
+        /// <summary>A controller for one transformation, starting in the mode the configuration names (XSLT_INITIAL_MODE), else the default mode.</summary>
         public XsltController newController()
         {
             XsltController controller = new XsltController(getConfiguration(), this);
-            controller.setInitialMode(getDefaultInitialMode());
+            string mode = getConfiguration().getConfigurationProperty(lib.Feature<string>.XSLT_INITIAL_MODE);
+            controller.setInitialMode(mode == null ? getDefaultInitialMode() : getMode(StructuredQName.fromClarkName(mode)));
             return controller;
         }
 

@@ -43,5 +43,22 @@ namespace Saxon.Hej.lib
         public static readonly Feature<int> XPATH_VERSION_FOR_XSLT = new Feature<int>(ApiFeature.XPATH_VERSION_FOR_XSLT.Code);
         public static readonly Feature<int> XPATH_VERSION_FOR_XSD = new Feature<int>(ApiFeature.XPATH_VERSION_FOR_XSD.Code);
         public static readonly Feature<int> THRESHOLD_FOR_FUNCTION_INLINING = new Feature<int>(ApiFeature.THRESHOLD_FOR_FUNCTION_INLINING.Code);
+        public static readonly Feature<bool> XSLT_ENABLE_ASSERTIONS = new Feature<bool>(ApiFeature.XSLT_ENABLE_ASSERTIONS.Code);
+        public static readonly Feature<bool> XSLT_SCHEMA_AWARE = new Feature<bool>(ApiFeature.XSLT_SCHEMA_AWARE.Code);
+        public static readonly Feature<bool> DISABLE_XSL_EVALUATE = new Feature<bool>(ApiFeature.DISABLE_XSL_EVALUATE.Code);
+        public static readonly Feature<bool> XQUERY_INHERIT_NAMESPACES = new Feature<bool>(ApiFeature.XQUERY_INHERIT_NAMESPACES.Code);
+        public static readonly Feature<bool> XQUERY_PRESERVE_BOUNDARY_SPACE = new Feature<bool>(ApiFeature.XQUERY_PRESERVE_BOUNDARY_SPACE.Code);
+        public static readonly Feature<bool> XQUERY_EMPTY_LEAST = new Feature<bool>(ApiFeature.XQUERY_EMPTY_LEAST.Code);
+        public static readonly Feature<string> DEFAULT_COLLATION = new Feature<string>(ApiFeature.DEFAULT_COLLATION.Code);
+        public static readonly Feature<string> DEFAULT_COLLECTION = new Feature<string>(ApiFeature.DEFAULT_COLLECTION.Code);
+        public static readonly Feature<string> XSLT_VERSION = new Feature<string>(ApiFeature.XSLT_VERSION.Code);
+        public static readonly Feature<string> XSLT_INITIAL_MODE = new Feature<string>(ApiFeature.XSLT_INITIAL_MODE.Code);
+        public static readonly Feature<string> XSLT_INITIAL_TEMPLATE = new Feature<string>(ApiFeature.XSLT_INITIAL_TEMPLATE.Code);
+        public static readonly Feature<string> XQUERY_CONSTRUCTION_MODE = new Feature<string>(ApiFeature.XQUERY_CONSTRUCTION_MODE.Code);
+        public static readonly Feature<string> XQUERY_DEFAULT_FUNCTION_NAMESPACE = new Feature<string>(ApiFeature.XQUERY_DEFAULT_FUNCTION_NAMESPACE.Code);
+        public static readonly Feature<int> TREE_MODEL = new Feature<int>(ApiFeature.TREE_MODEL.Code);
+        public static readonly Feature<object> TRACE_LISTENER = new Feature<object>(ApiFeature.TRACE_LISTENER.Code);
+        public static readonly Feature<object> UNPARSED_TEXT_URI_RESOLVER = new Feature<object>(ApiFeature.UNPARSED_TEXT_URI_RESOLVER.Code);
+        public static readonly Feature<object> OUTPUT_URI_RESOLVER = new Feature<object>(ApiFeature.OUTPUT_URI_RESOLVER.Code);
     }
 }

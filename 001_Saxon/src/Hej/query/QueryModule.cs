@@ -95,6 +95,12 @@ namespace Saxon.Hej.query
                 }
             }
             defaultElementNamespace = sqc.getUserDeclaredNamespaces().getURIForPrefix("", true);
+            defaultFunctionNamespace = NamespaceUri.of(config.getConfigurationProperty(Feature<string>.XQUERY_DEFAULT_FUNCTION_NAMESPACE) ?? NamespaceConstant.FN);
+            defaultCollationName = config.getConfigurationProperty(Feature<string>.DEFAULT_COLLATION) ?? NamespaceConstant.CODEPOINT_COLLATION_URI;
+            constructionMode = config.getConfigurationProperty(Feature<string>.XQUERY_CONSTRUCTION_MODE) == "strip" ? Validation.STRIP : Validation.PRESERVE;
+            inheritNamespaces = config.getBooleanProperty(Feature<bool>.XQUERY_INHERIT_NAMESPACES);
+            preserveBoundarySpace = config.getBooleanProperty(Feature<bool>.XQUERY_PRESERVE_BOUNDARY_SPACE);
+            emptyLeast = config.getBooleanProperty(Feature<bool>.XQUERY_EMPTY_LEAST);
             requiredContextItemType = sqc.getRequiredContextItemType();
             setLanguageVersion(sqc.getLanguageVersion());
         }

@@ -26,6 +26,8 @@ namespace Saxon.Hej.s9api
 
         internal XsltTransformer(Processor processor, XsltController controller) : base(processor, controller)
         {
+            string template = controller.getConfiguration().getConfigurationProperty(lib.Feature<string>.XSLT_INITIAL_TEMPLATE);
+            initialTemplate = template == null ? null : new QName(StructuredQName.fromClarkName(template));
         }
 
         /// <summary>Set the node to which templates are first applied; it is also the global context item.</summary>

@@ -48,6 +48,10 @@ namespace Saxon.Hej.style
             {
                 reportAbsence("xpath");
             }
+            if (getConfiguration().getBooleanProperty(lib.Feature<bool>.DISABLE_XSL_EVALUATE))
+            {
+                setValidationError(new XmlProcessingIncident("xsl:evaluate is disabled", "XTDE3175"), OnFailure.REPORT_DYNAMICALLY_UNLESS_FALLBACK_AVAILABLE);
+            }
         }
 
         public override void validate(ComponentDeclaration decl)

@@ -34,6 +34,7 @@ namespace Saxon.Hej.sxpath
         {
             this.config = config;
             packageData = new PackageData(config);
+            defaultCollationName = config.getConfigurationProperty(Feature<string>.DEFAULT_COLLATION) ?? NamespaceConstant.CODEPOINT_COLLATION_URI;
             warningHandler = (message, code, locator) => config.getLogger().warning(message);
         }
 

@@ -24,11 +24,16 @@ namespace Saxon.Hej.trans
         private Saxon.Hej.expr.parser.OptimizerOptions optimizerOptions;
         private List<query.QueryLibrary> queryLibraries;
 
+        /// <summary>Options starting with the configuration's settings: XSLT version, default collation, assertions and schema-awareness.</summary>
         public CompilerInfo(Configuration config)
         {
             this.config = config;
             targetEdition = config.getEditionCode();
             optimizerOptions = config.getOptimizerOptions();
+            xsltVersion = config.getConfigurationProperty(Feature<string>.XSLT_VERSION) == "4.0" ? 40 : 30;
+            defaultCollation = config.getConfigurationProperty(Feature<string>.DEFAULT_COLLATION);
+            assertionsEnabled = config.getBooleanProperty(Feature<bool>.XSLT_ENABLE_ASSERTIONS);
+            setSchemaAware(config.getBooleanProperty(Feature<bool>.XSLT_SCHEMA_AWARE));
         }
 
         /// <summary>A copy of another set of options.</summary>

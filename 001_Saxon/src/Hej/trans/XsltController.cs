@@ -29,6 +29,7 @@ namespace Saxon.Hej.trans
 
         public XsltController(Configuration config, Executable executable) : base(config, executable)
         {
+            resultDocumentResolver = config.getConfigurationProperty(Feature<object>.OUTPUT_URI_RESOLVER) as ResultDocumentResolver;
         }
 
         public Component.M getInitialMode() => initialMode;
