@@ -26,6 +26,8 @@ namespace Saxon.Hej.s9api
 
         internal XsltTransformer(Processor processor, XsltController controller) : base(processor, controller)
         {
+            string template = controller.getConfiguration().getConfigurationProperty(lib.Feature<string>.XSLT_INITIAL_TEMPLATE);
+            initialTemplate = template == null ? null : new QName(StructuredQName.fromClarkName(template));
         }
 
         /// <summary>Set the node to which templates are first applied; it is also the global context item.</summary>
@@ -122,10 +124,11 @@ namespace Saxon.Hej.s9api
             }
         }
 
-        /// <summary>Close the destination of the transformation.</summary>
+        /// <summary>Close the destination of the transformation, then run the actions registered by onClose.</summary>
         public void close()
         {
             destination?.close();
+            closeAndNotify();
         }
 
         /// <summary>Passes events to a builder, then runs an action when they end.</summary>
