@@ -122,6 +122,13 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void KeyWithTwoArgumentsSearchesTheWholeDocument()
+        {
+            Assert.Equal("Two", Run("<xsl:key name='byId' match='book' use='@id'/><xsl:template match='/'><xsl:apply-templates select='//ref'/></xsl:template>" +
+                "<xsl:template match='ref'><xsl:value-of select=\"key('byId', @to)/@t\"/></xsl:template>", "<lib><book id='b2' t='Two'/><refs><ref to='b2'/></refs></lib>"));
+        }
+
+        [Fact]
         public void IterateTryAccumulatorAndAnalyzeString()
         {
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +

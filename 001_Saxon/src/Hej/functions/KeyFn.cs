@@ -42,8 +42,8 @@ namespace Saxon.Hej.functions
             KeyDefinitionSet keySet = manager.getKeyDefinitionSet(qName)
                 ?? throw new XPathException("No key named " + name + " has been declared", "XTDE1260", context);
             return select(manager, keySet, arguments.Length > 2 ? (NodeInfo)arguments[2].head()
-                : context.getContextItem() as NodeInfo ?? throw new XPathException("The context item for key() must be a node",
-                    context.getContextItem() == null ? "XTDE1270" : "XPTY0004", context), arguments[1], context);
+                : (context.getContextItem() as NodeInfo ?? throw new XPathException("The context item for key() must be a node",
+                    context.getContextItem() == null ? "XTDE1270" : "XPTY0004", context)).getRoot(), arguments[1], context);
         }
 
         private static Sequence select(KeyManager manager, KeyDefinitionSet keySet, NodeInfo origin, Sequence values, XPathContext context)
