@@ -129,6 +129,14 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void TailCallsOfTemplateRulesRunWithTheirOwnFocus()
+        {
+            Assert.Equal("(a)(b)", Run("<xsl:template match='/'><xsl:apply-templates select='a, a/b'/></xsl:template><xsl:template match='*'>(<xsl:value-of select='name()'/>)</xsl:template>", "<a><b/></a>"));
+            Assert.Equal("[1 1][2 2]", Run("<xsl:template match='/'><xsl:apply-templates select='*/x'/></xsl:template><xsl:template match='x'><xsl:call-template name='t'/></xsl:template>" +
+                "<xsl:template name='t'>[<xsl:value-of select='@n, position()'/>]</xsl:template>", "<d><x n='1'/><x n='2'/></d>"));
+        }
+
+        [Fact]
         public void IterateTryAccumulatorAndAnalyzeString()
         {
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +

@@ -111,13 +111,10 @@ namespace Saxon.Hej.trans
             Outputter output, XPathContextMajor context, Location locationId)
         {
             FocusIterator iterator = context.getCurrentIterator();
-            TailCall tc = null;
             bool first = true;
             Item item;
             while ((item = iterator.next()) != null)
             {
-                Expression.dispatchTailCall(tc);
-                tc = null;
                 if (separator != null && !first)
                 {
                     output.append(separator, locationId, ReceiverOption.ALL_NAMESPACES);
@@ -137,10 +134,16 @@ namespace Saxon.Hej.trans
                     c2.setLocalParameters(parameters);
                     c2.setTunnelParameters(tunnelParameters);
                     c2.setCurrentTemplateRule(rule);
-                    tc = template.applyLeavingTail(output, c2);
+                    TailCall tc = template.applyLeavingTail(output, c2);
+                    if (tc != null && iterator is tree.iter.LookaheadIterator la && !la.hasNext())
+                    {
+                        return tc;
+                    }
+                    // the tail call runs before the focus moves on, as it may depend on it
+                    Expression.dispatchTailCall(tc);
                 }
             }
-            return tc;
+            return null;
         }
 
         /// <summary>Write the rules of the mode, for diagnostics.</summary>
