@@ -137,6 +137,12 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void ContextItemUnderAnEmptyFocusIsNoStaticError()
+        {
+            Assert.Equal("0 0|", Run("<xsl:template match='/'><xsl:value-of select='count(() ! .), count(()[. = 1])'/>|<xsl:for-each select='()'><xsl:value-of select='.'/></xsl:for-each></xsl:template>"));
+        }
+
+        [Fact]
         public void IterateTryAccumulatorAndAnalyzeString()
         {
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +

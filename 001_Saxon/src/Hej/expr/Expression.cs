@@ -329,7 +329,9 @@ namespace Saxon.Hej.expr
                 {
                     continue;
                 }
-                action(o, o.setsNewFocus() && focus != null ? visitor.getConfiguration().makeContextItemStaticInfo(focus) : contextInfo);
+                // under an empty focus (item type none) the operand is never evaluated, so its context item is no static error
+                action(o, o.setsNewFocus() && focus != null ? (focus is ErrorType ? visitor.getConfiguration().getDefaultContextItemStaticInfo()
+                    : visitor.getConfiguration().makeContextItemStaticInfo(focus)) : contextInfo);
             }
         }
 
