@@ -143,6 +143,13 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void BackwardsCompatibleBehaviourOfVersion10()
+        {
+            Assert.Equal("Ada|NaN|NaN|Ada Alan", Run("<xsl:template match='/' version='1.0'><xsl:value-of select='//p/@name'/>|<xsl:value-of select='@nothing + 1'/>|<xsl:value-of select=\"1 + 'a'\"/>|" +
+                "<xsl:value-of select='//p/@name' version='3.0'/></xsl:template>", "<d><p name='Ada'/><p name='Alan'/></d>"));
+        }
+
+        [Fact]
         public void IterateTryAccumulatorAndAnalyzeString()
         {
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +

@@ -86,7 +86,7 @@ namespace Saxon.Hej.expr
             }
         }
 
-        private AtomicValue operandValue(Expression operand, XPathContext context)
+        protected virtual AtomicValue operandValue(Expression operand, XPathContext context)
         {
             AtomicValue v = Atomizer.atomizeSingle(operand, this, "an arithmetic expression", context);
             return v != null && v.isUntypedAtomic() ? Converter.convert(v, BuiltInAtomicType.DOUBLE, context.getConfiguration().getConversionRules()) : v;

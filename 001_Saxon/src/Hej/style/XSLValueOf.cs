@@ -40,6 +40,11 @@ namespace Saxon.Hej.style
 
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
+            if (select != null && separator == null && xPath10ModeIsEnabled())
+            {
+                // backwards compatible behaviour: only the first item is output
+                select = FirstItemExpression.makeFirstItemExpression(select);
+            }
             return new ValueOf(makeSimpleContent(select, separator, exec, decl), disable, false);
         }
     }

@@ -900,12 +900,12 @@ namespace Saxon.Hej.expr.parser
             if (op == Token.UNION || op == Token.VBAR) return new VennExpression(lhs, OperatorSymbol.UNION, rhs);
             if (op == Token.INTERSECT) return new VennExpression(lhs, OperatorSymbol.INTERSECT, rhs);
             if (op == Token.EXCEPT) return new VennExpression(lhs, OperatorSymbol.EXCEPT, rhs);
-            if (op == Token.PLUS) return new ArithmeticExpression(lhs, OperatorSymbol.PLUS, rhs);
-            if (op == Token.MINUS) return new ArithmeticExpression(lhs, OperatorSymbol.MINUS, rhs);
-            if (op == Token.STAR) return new ArithmeticExpression(lhs, OperatorSymbol.MULT, rhs);
-            if (op == Token.DIV) return new ArithmeticExpression(lhs, OperatorSymbol.DIV, rhs);
-            if (op == Token.IDIV) return new ArithmeticExpression(lhs, OperatorSymbol.IDIV, rhs);
-            if (op == Token.MOD) return new ArithmeticExpression(lhs, OperatorSymbol.MOD, rhs);
+            if (op == Token.PLUS) return arithmetic(lhs, OperatorSymbol.PLUS, rhs);
+            if (op == Token.MINUS) return arithmetic(lhs, OperatorSymbol.MINUS, rhs);
+            if (op == Token.STAR) return arithmetic(lhs, OperatorSymbol.MULT, rhs);
+            if (op == Token.DIV) return arithmetic(lhs, OperatorSymbol.DIV, rhs);
+            if (op == Token.IDIV) return arithmetic(lhs, OperatorSymbol.IDIV, rhs);
+            if (op == Token.MOD) return arithmetic(lhs, OperatorSymbol.MOD, rhs);
             OperatorSymbol sym = comparisonOperator(op);
             if (op == Token.FEQ || op == Token.FNE || op == Token.FLT || op == Token.FLE || op == Token.FGT || op == Token.FGE)
             {
@@ -913,6 +913,10 @@ namespace Saxon.Hej.expr.parser
             }
             return env.isInBackwardsCompatibleMode() ? new GeneralComparison10(lhs, sym, rhs) : (Expression)new GeneralComparison20(lhs, sym, rhs);
         }
+
+        /// <summary>An arithmetic expression, by the XPath 1.0 rules in backwards compatible mode.</summary>
+        private Expression arithmetic(Expression lhs, OperatorSymbol op, Expression rhs) =>
+            env.isInBackwardsCompatibleMode() ? new ArithmeticExpression10(lhs, op, rhs) : new ArithmeticExpression(lhs, op, rhs);
 
         private static OperatorSymbol comparisonOperator(Token op)
         {
@@ -1045,7 +1049,7 @@ namespace Saxon.Hej.expr.parser
             bool negate = t.currentToken == Token.MINUS;
             nextToken();
             Expression operand = parseSignedExpression();
-            Expression exp = negate ? new NegateExpression(operand) : new ArithmeticExpression(Literal.makeLiteral(Int64Value.ZERO), OperatorSymbol.PLUS, operand);
+            Expression exp = negate ? new NegateExpression(operand) : arithmetic(Literal.makeLiteral(Int64Value.ZERO), OperatorSymbol.PLUS, operand);
             setLocation(exp, offset);
             return exp;
         }
