@@ -94,6 +94,13 @@ namespace Saxon.Tests.Query
         }
 
         [Fact]
+        public void DefaultCollationUsedByComparisons()
+        {
+            Assert.Equal("0 true true false", Run("declare default collation 'http://www.w3.org/2013/collation/UCA?strength=primary';"
+                + " compare('a', 'A'), 'a' = 'A', 'a' eq 'A', 'a' lt 'A'"));
+        }
+
+        [Fact]
         public void ExternalVariableAndContextItem()
         {
             XQueryExpression q = Compile("declare variable $x as xs:integer external; declare variable $y external := 2; $x * $y, string(.)");

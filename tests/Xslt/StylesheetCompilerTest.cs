@@ -150,6 +150,16 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void DefaultCollationHtmlCollationAndSortLanguage()
+        {
+            Assert.Equal("0 true true false|true|äbBz|äBbz", Run("<xsl:template match='/' default-collation='http://www.w3.org/2013/collation/UCA?lang=en;strength=primary'>" +
+                "<xsl:value-of select=\"compare('a', 'A'), 'a' eq 'A', 'a' = 'A', 'a' lt 'A'\"/>|" +
+                "<xsl:value-of select=\"compare('aB', 'Ab', 'http://www.w3.org/2005/xpath-functions/collation/html-ascii-case-insensitive') = 0\"/>|" +
+                "<xsl:for-each select=\"'z', 'ä', 'b', 'B'\"><xsl:sort lang='de'/><xsl:value-of select='.'/></xsl:for-each>|" +
+                "<xsl:for-each select=\"'z', 'ä', 'b', 'B'\"><xsl:sort lang='de' case-order='upper-first'/><xsl:value-of select='.'/></xsl:for-each></xsl:template>"));
+        }
+
+        [Fact]
         public void IterateTryAccumulatorAndAnalyzeString()
         {
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +

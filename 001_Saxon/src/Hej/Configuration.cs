@@ -629,7 +629,11 @@ namespace Saxon.Hej
             int q = collationURI.IndexOf('?');
             string baseURI = q < 0 ? collationURI : collationURI.Substring(0, q);
             StringCollator collator = null;
-            if (baseURI == UCA_COLLATION_URI)
+            if (collationURI == HtmlAsciiCaseInsensitiveCollator.URI)
+            {
+                collator = new HtmlAsciiCaseInsensitiveCollator();
+            }
+            else if (baseURI == UCA_COLLATION_URI)
             {
                 collator = Version.platform.makeUcaCollator(collationURI, this);
             }

@@ -95,6 +95,7 @@ namespace Saxon.Hej.expr
         public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
             typeCheckChildren(visitor, contextInfo);
+            comparer ??= ValueComparison.makeDefaultComparer(getRetainedStaticContext());
             bool many0 = Cardinality.allowsMany(getLhsExpression().getCardinality());
             bool many1 = Cardinality.allowsMany(getRhsExpression().getCardinality());
             if (many1 && !many0)
@@ -146,7 +147,7 @@ namespace Saxon.Hej.expr
                 Location loc = gc.getLocation();
                 return context =>
                 {
-                    AtomicComparer c = gc.comparer ?? new GenericAtomicComparer(null, ValueComparison.LANGUAGE_VERSION, context);
+                    AtomicComparer c = gc.comparer?.provideContext(context) ?? new GenericAtomicComparer(null, ValueComparison.LANGUAGE_VERSION, context);
                     try
                     {
                         return evaluateManyToMany(new MappingIterator(lhs(context), ATOMIZE), new MappingIterator(rhs(context), ATOMIZE),

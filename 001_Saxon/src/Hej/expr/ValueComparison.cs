@@ -48,6 +48,7 @@ namespace Saxon.Hej.expr
         public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
             typeCheckChildren(visitor, contextInfo);
+            comparer ??= makeDefaultComparer(getRetainedStaticContext());
             foreach (Operand o in operands())
             {
                 o.setChildExpression(Atomizer.makeAtomizer(o.getChildExpression(), null));
@@ -112,6 +113,14 @@ namespace Saxon.Hej.expr
             }
         }
 
+        /// <summary>A comparer for the default collation of the static context; null for the codepoint collation.</summary>
+        internal static AtomicComparer makeDefaultComparer(RetainedStaticContext rsc)
+        {
+            string uri = rsc?.getDefaultCollationName();
+            return uri == null || uri == NamespaceConstant.CODEPOINT_COLLATION_URI ? null : new GenericAtomicComparer(
+                rsc.getConfiguration().getCollation(uri) ?? throw new XPathException("Unknown collation " + uri, "FOCH0002"), LANGUAGE_VERSION, null);
+        }
+
         /// <summary>Whether values of these two types can be compared (for ordering if !equality).</summary>
         internal static bool comparable(AtomicValue v0, AtomicValue v1, bool equality)
         {
@@ -140,7 +149,7 @@ namespace Saxon.Hej.expr
             }
             try
             {
-                return BooleanValue.get(compare(v0, @operator, v1, comparer ?? new GenericAtomicComparer(null, LANGUAGE_VERSION, context), true));
+                return BooleanValue.get(compare(v0, @operator, v1, comparer?.provideContext(context) ?? new GenericAtomicComparer(null, LANGUAGE_VERSION, context), true));
             }
             catch (XPathException e)
             {

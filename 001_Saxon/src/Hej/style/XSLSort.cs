@@ -58,7 +58,7 @@ namespace Saxon.Hej.style
             if (dataType != null) sk.setDataTypeExpression(dataType);
             if (caseOrder != null) sk.setCaseOrder(caseOrder);
             if (lang != null) sk.setLanguage(lang);
-            sk.setCollationNameExpression(collation ?? new StringLiteral(getDefaultCollationName()));
+            if (collation != null) sk.setCollationNameExpression(collation);
             if (stable != null) sk.setStable(stable);
             sk.setRetainedStaticContext(makeRetainedStaticContext());
             return sk;

@@ -105,18 +105,21 @@ namespace Saxon.Hej.expr.sort
             string dataType = attribute(DATA_TYPE, context);
             string caseOrder = attribute(CASE_ORDER, context) ?? "#default";
             string lang = attribute(LANG, context);
-            string collationName = attribute(COLLATION, context) ?? (lang == null ? getRetainedStaticContext()?.getDefaultCollationName() : null);
-            if (order != "ascending" && order != "descending" || dataType != null && dataType != "text" && dataType != "number")
+            string collationName = attribute(COLLATION, context) ?? (lang == null && caseOrder == "#default" ? getRetainedStaticContext()?.getDefaultCollationName() : null);
+            if (order != "ascending" && order != "descending" || dataType != null && dataType != "text" && dataType != "number"
+                || caseOrder != "#default" && caseOrder != "upper-first" && caseOrder != "lower-first")
             {
-                throw new XPathException("Invalid order or data-type of a sort key: " + order + ", " + dataType, "XTDE0030", getLocation());
+                throw new XPathException("Invalid order, data-type or case-order of a sort key: " + order + ", " + dataType + ", " + caseOrder, "XTDE0030", getLocation());
             }
-            string uri = collationName ?? (lang == null ? null : UCA + "?lang=" + lang);
+            // without a collation, lang and case-order choose a UCA collation
+            string uri = collationName ?? (lang == null && caseOrder == "#default" ? null
+                : UCA + "?lang=" + lang + (caseOrder == "#default" ? "" : ";caseFirst=" + caseOrder.Replace("-first", "")));
             StringCollator collator = context.getConfiguration().getCollation(uri);
             if (collator == null)
             {
                 throw new XPathException("Unknown collation " + uri, "XTDE1035", getLocation());
             }
-            if (caseOrder != "#default")
+            if (caseOrder != "#default" && collationName != null)
             {
                 collator = CaseFirstCollator.makeCaseOrderedCollator(uri, collator, caseOrder);
             }
