@@ -160,6 +160,17 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void StripSpaceAppliesToDocumentsTheStylesheetLoads()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<x>\n  <y/>\n  <z/>\n</x>");
+            string uri = new System.Uri(file).AbsoluteUri;
+            Assert.Equal("2 2 2", Run($"<xsl:strip-space elements='*'/><xsl:template match='/'><xsl:value-of select=\"count(doc('{uri}')/*/node()), count(document('{uri}')/*/node())\"/>" +
+                $"<xsl:source-document href='{uri}'><xsl:value-of select='\" \", count(*/node())' separator=''/></xsl:source-document></xsl:template>"));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void IterateTryAccumulatorAndAnalyzeString()
         {
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +

@@ -110,7 +110,9 @@ namespace Saxon.Hej.functions
                 {
                     throw new XPathException("Cannot retrieve document " + request.uri, "FODC0002", locator);
                 }
-                SpaceStrippingRule rule = options?.getSpaceStrippingRule();
+                // the space-stripping rules of the stylesheet package apply to every document it loads
+                SpaceStrippingRule rule = packageData is style.StylesheetPackage sp && sp.getSpaceStrippingRule() != NoElementsSpaceStrippingRule.INSTANCE
+                    ? sp.getSpaceStrippingRule() : options?.getSpaceStrippingRule();
                 Sender.send(source, rule == null || rule == NoElementsSpaceStrippingRule.INSTANCE ? @out : new Stripper(rule, @out), options);
             }
             catch (XPathException e)

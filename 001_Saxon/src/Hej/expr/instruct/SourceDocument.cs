@@ -75,7 +75,9 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>Read the document named by the href, resolved against the static base URI.</summary>
         private NodeInfo readDocument(XPathContext context)
         {
-            NodeInfo doc = readDocument(getHref().evaluateAsString(context).ToString(), getStaticBaseURIString(), parseOptions, context, getLocation());
+            ParseOptions options = getPackageData() is style.StylesheetPackage sp && sp.getSpaceStrippingRule() != NoElementsSpaceStrippingRule.INSTANCE
+                ? parseOptions.withSpaceStrippingRule(sp.getSpaceStrippingRule()) : parseOptions;
+            NodeInfo doc = readDocument(getHref().evaluateAsString(context).ToString(), getStaticBaseURIString(), options, context, getLocation());
             if (context.getController() is XsltController xc)
             {
                 xc.getAccumulatorManager().setApplicableAccumulators(doc.getTreeInfo(), accumulators ?? new HashSet<Accumulator>());
@@ -97,6 +99,10 @@ namespace Saxon.Hej.expr.instruct
             builder.setSystemId(uri);
             Receiver dest = options.getSchemaValidationMode() is Validation.STRICT or Validation.LAX or Validation.BY_TYPE
                 ? context.getConfiguration().addValidatorToPipeline(options, uri, builder) : builder;
+            if (options.getSpaceStrippingRule() is SelectedElementsSpaceStrippingRule or AllElementsSpaceStrippingRule)
+            {
+                dest = new Stripper(options.getSpaceStrippingRule(), dest);
+            }
             dest.open();
             source.deliver(dest, options);
             dest.close();
