@@ -122,6 +122,55 @@ namespace Saxon.Tests.Xslt
         }
 
         [Fact]
+        public void KeyWithTwoArgumentsSearchesTheWholeDocument()
+        {
+            Assert.Equal("Two", Run("<xsl:key name='byId' match='book' use='@id'/><xsl:template match='/'><xsl:apply-templates select='//ref'/></xsl:template>" +
+                "<xsl:template match='ref'><xsl:value-of select=\"key('byId', @to)/@t\"/></xsl:template>", "<lib><book id='b2' t='Two'/><refs><ref to='b2'/></refs></lib>"));
+        }
+
+        [Fact]
+        public void TailCallsOfTemplateRulesRunWithTheirOwnFocus()
+        {
+            Assert.Equal("(a)(b)", Run("<xsl:template match='/'><xsl:apply-templates select='a, a/b'/></xsl:template><xsl:template match='*'>(<xsl:value-of select='name()'/>)</xsl:template>", "<a><b/></a>"));
+            Assert.Equal("[1 1][2 2]", Run("<xsl:template match='/'><xsl:apply-templates select='*/x'/></xsl:template><xsl:template match='x'><xsl:call-template name='t'/></xsl:template>" +
+                "<xsl:template name='t'>[<xsl:value-of select='@n, position()'/>]</xsl:template>", "<d><x n='1'/><x n='2'/></d>"));
+        }
+
+        [Fact]
+        public void ContextItemUnderAnEmptyFocusIsNoStaticError()
+        {
+            Assert.Equal("0 0|", Run("<xsl:template match='/'><xsl:value-of select='count(() ! .), count(()[. = 1])'/>|<xsl:for-each select='()'><xsl:value-of select='.'/></xsl:for-each></xsl:template>"));
+        }
+
+        [Fact]
+        public void BackwardsCompatibleBehaviourOfVersion10()
+        {
+            Assert.Equal("Ada|NaN|NaN|Ada Alan", Run("<xsl:template match='/' version='1.0'><xsl:value-of select='//p/@name'/>|<xsl:value-of select='@nothing + 1'/>|<xsl:value-of select=\"1 + 'a'\"/>|" +
+                "<xsl:value-of select='//p/@name' version='3.0'/></xsl:template>", "<d><p name='Ada'/><p name='Alan'/></d>"));
+        }
+
+        [Fact]
+        public void DefaultCollationHtmlCollationAndSortLanguage()
+        {
+            Assert.Equal("0 true true false|true|äbBz|äBbz", Run("<xsl:template match='/' default-collation='http://www.w3.org/2013/collation/UCA?lang=en;strength=primary'>" +
+                "<xsl:value-of select=\"compare('a', 'A'), 'a' eq 'A', 'a' = 'A', 'a' lt 'A'\"/>|" +
+                "<xsl:value-of select=\"compare('aB', 'Ab', 'http://www.w3.org/2005/xpath-functions/collation/html-ascii-case-insensitive') = 0\"/>|" +
+                "<xsl:for-each select=\"'z', 'ä', 'b', 'B'\"><xsl:sort lang='de'/><xsl:value-of select='.'/></xsl:for-each>|" +
+                "<xsl:for-each select=\"'z', 'ä', 'b', 'B'\"><xsl:sort lang='de' case-order='upper-first'/><xsl:value-of select='.'/></xsl:for-each></xsl:template>"));
+        }
+
+        [Fact]
+        public void StripSpaceAppliesToDocumentsTheStylesheetLoads()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "<x>\n  <y/>\n  <z/>\n</x>");
+            string uri = new System.Uri(file).AbsoluteUri;
+            Assert.Equal("2 2 2", Run($"<xsl:strip-space elements='*'/><xsl:template match='/'><xsl:value-of select=\"count(doc('{uri}')/*/node()), count(document('{uri}')/*/node())\"/>" +
+                $"<xsl:source-document href='{uri}'><xsl:value-of select='\" \", count(*/node())' separator=''/></xsl:source-document></xsl:template>"));
+            File.Delete(file);
+        }
+
+        [Fact]
         public void IterateTryAccumulatorAndAnalyzeString()
         {
             Assert.Equal("(a)[1:12](b)[3:345]", Run("<xsl:template match='/'><xsl:analyze-string select=\"'a12b345'\" regex='([0-9])[0-9]*'>" +
