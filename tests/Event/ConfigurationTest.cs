@@ -1,5 +1,6 @@
 using Saxon.Ejava.lang;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Collections.Generic;
 using Saxon.Hej;
@@ -58,6 +59,12 @@ namespace Saxon.Tests.Event
             Saxon.Api.XdmDestination result = new Saxon.Api.XdmDestination();
             t.Run(result);
             Assert.Equal("0 0|off|XTMM9001", result.XdmNode.StringValue);
+
+            p.SetConfigurationProperty(Saxon.Api.Feature.LINE_NUMBERING, true);
+            t.InitialTemplate = null;
+            t.SetInputStream(new MemoryStream(Encoding.UTF8.GetBytes("<a>\n<b/></a>")), new System.Uri("file:///a.xml"));
+            t.Run(new Saxon.Api.XdmDestination());
+            Assert.Equal(2, t.InitialContextNode.Children().Single().Children().Last().Implementation.getLineNumber());
         }
 
         private class RecordingLogger : Logger

@@ -20,7 +20,7 @@ namespace Saxon.Hej.expr
 
         public override bool effectiveBooleanValue(XPathContext context)
         {
-            AtomicComparer c = comparer ?? new GenericAtomicComparer(null, ValueComparison.LANGUAGE_VERSION, context);
+            AtomicComparer c = comparer?.provideContext(context) ?? new GenericAtomicComparer(null, ValueComparison.LANGUAGE_VERSION, context);
             GroundedValue v0 = ExpressionTool.eagerEvaluate(getLhsExpression(), context);
             GroundedValue v1 = ExpressionTool.eagerEvaluate(getRhsExpression(), context);
             if (v0.getLength() == 1 && v0.head() is BooleanValue || v1.getLength() == 1 && v1.head() is BooleanValue)

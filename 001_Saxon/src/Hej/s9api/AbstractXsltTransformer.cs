@@ -76,7 +76,8 @@ namespace Saxon.Hej.s9api
             {
                 controller.getConfiguration().checkLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION, "schema validation", -1);
             }
-            Builder builder = controller.makeBuilder();
+            // The tiny tree keeps no line numbers; the linked tree does.
+            Builder builder = controller.getConfiguration().isLineNumbering() ? Saxon.Hej.om.TreeModel.LINKED_TREE.makeBuilder(controller.makePipelineConfiguration()) : controller.makeBuilder();
             Sender.send(source, stripping(builder), controller.getConfiguration().getParseOptions().withSchemaValidationMode(validation));
             return builder.getCurrentRoot();
         }
