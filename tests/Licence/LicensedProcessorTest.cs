@@ -50,6 +50,12 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void ElementAvailableAnswersAsInTheOpenEdition()
+        {
+            Assert.Equal("true false", Run(new Processor(true), "<xsl:template name='main'><xsl:value-of select=\"element-available('xsl:iterate'), element-available('xsl:nothing')\"/></xsl:template>"));
+        }
+
+        [Fact]
         public void WithoutLicenceQueriesRunAndUpdatesAreRefused()
         {
             string dir = Directory.CreateTempSubdirectory().FullName;

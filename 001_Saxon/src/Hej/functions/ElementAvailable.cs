@@ -11,7 +11,8 @@ namespace Saxon.Hej.functions
         {
             string name = arguments[0].head().getStringValue();
             StructuredQName qName = qNameArg(name, true, "element", "XTDE1440", context);
-            return BooleanValue.get(context.getConfiguration().makeStyleNodeFactory(null).isElementAvailable(qName.getNamespaceUri(), qName.getLocalPart(), true));
+            Configuration config = context.getConfiguration();
+            return BooleanValue.get(config.makeStyleNodeFactory(new style.Compilation(config, config.getDefaultXsltCompilerInfo())).isElementAvailable(qName.getNamespaceUri(), qName.getLocalPart(), true));
         }
     }
 }
