@@ -157,6 +157,17 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void IndexedFilterOnNodesKeepsOrderAndComparesUntypedAsDouble()
+        {
+            string doc = "<d a='4'>" + string.Concat(Enumerable.Range(1, 10).Select(i => "<item n='" + (i == 3 ? "3e0" : i.ToString()) + "'/>")) + "</d>";
+            PreparedStylesheet pss = Compile("<xsl:variable name='gd'>" + doc + "</xsl:variable><xsl:variable name='g' select='$gd//item'/><xsl:template name='main'>" +
+                "<xsl:variable name='d'>" + doc + "</xsl:variable><xsl:variable name='items' select='$d//item'/><xsl:variable name='nums' select='1 to 20'/>" +
+                "<xsl:for-each select='1 to 2'><xsl:value-of select=\"count($items[@n = 3]), count($g[@n = 3]), $nums[. = $d/d/@a], $nums[. = (15, 2, 9)], '|'\"/></xsl:for-each></xsl:template>");
+            Assert.Equal(4, MainTree(pss).Count(e => e is IndexedFilterExpression));
+            Assert.Equal("1 1 4 2 9 15 |1 1 4 2 9 15 |", Run(pss));
+        }
+
+        [Fact]
         public void OptimizerRewritesGiveTheUnoptimisedResult()
         {
             string body = "<xsl:function name='f:sq' xmlns:f='f'><xsl:param name='n'/><xsl:sequence select='$n * $n'/></xsl:function><xsl:template name='main'>" +

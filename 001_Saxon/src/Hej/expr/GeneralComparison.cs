@@ -91,10 +91,21 @@ namespace Saxon.Hej.expr
         /// <summary>The same comparison with the operands swapped and the operator inverted.</summary>
         protected internal abstract GeneralComparison getInverseComparison();
 
-        /// <summary>Type-checks the operands and records the comparison cardinality, putting a multi-valued operand first.</summary>
+        /// <summary>
+        /// Type-checks the operands, makes their atomization explicit (except in 1.0 mode, where a boolean operand
+        /// compares with the other one's effective boolean value) and records the comparison cardinality, putting a
+        /// multi-valued operand first.
+        /// </summary>
         public override Expression typeCheck(ExpressionVisitor visitor, ContextItemStaticInfo contextInfo)
         {
             typeCheckChildren(visitor, contextInfo);
+            if (!(this is GeneralComparison10))
+            {
+                foreach (Operand o in operands())
+                {
+                    o.setChildExpression(Atomizer.makeAtomizer(o.getChildExpression(), null));
+                }
+            }
             bool many0 = Cardinality.allowsMany(getLhsExpression().getCardinality());
             bool many1 = Cardinality.allowsMany(getRhsExpression().getCardinality());
             if (many1 && !many0)

@@ -58,6 +58,9 @@ namespace Saxon.Hej.z
             return new IntArrayIterator(contents, count);
         }
 
+        /// <summary>The union, sorted as this set is.</summary>
+        public override IntSet union(IntSet other) => new IntArraySet(base.union(other));
+
         /// <summary>Iterates over the first <c>limit</c> entries of an int array.</summary>
         internal sealed class IntArrayIterator : IntIterator
         {

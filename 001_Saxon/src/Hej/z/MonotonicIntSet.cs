@@ -46,5 +46,8 @@ namespace Saxon.Hej.z
         {
             return new IntArraySet.IntArrayIterator(contents, count);
         }
+
+        /// <summary>A mutable copy that iterates in ascending order, as this set does.</summary>
+        public override IntSet copy() => new IntArraySet(this);
     }
 }

@@ -136,10 +136,10 @@ namespace Saxon.Eej.ee.optim
 					// primitive type, so each distinct primitive type of sought value gets its own
 					// index.
 					targetType = v.getPrimitiveType();
-					if (targetType.Equals(BuiltInAtomicType.INTEGER))
+					if (v is NumericValue)
 					{
-						// any numeric type will do
-						targetType = BuiltInAtomicType.DECIMAL;
+						// untypedAtomic compares with any number as xs:double
+						targetType = BuiltInAtomicType.DOUBLE;
 					}
 				}
 				else
