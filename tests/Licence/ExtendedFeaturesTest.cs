@@ -168,6 +168,12 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void OneZeroComparisonsAreNotRewrittenAsTwoZeroOnes()
+        {
+            Assert.Equal("false", Run(Compile("<xsl:template name='main'><xsl:param name='n' select='5'/><xsl:value-of select=\"$n = '1' or $n = '2' or $n = '3'\"/></xsl:template>", 10)));
+        }
+
+        [Fact]
         public void OptimizerRewritesGiveTheUnoptimisedResult()
         {
             string body = "<xsl:function name='f:sq' xmlns:f='f'><xsl:param name='n'/><xsl:sequence select='$n * $n'/></xsl:function><xsl:template name='main'>" +

@@ -1092,9 +1092,9 @@ namespace Saxon.Eej.ee.optim
                 bool backwardsCompatible, ContextItemStaticInfo contextItemType)
         {
 
-            if (gc is GeneralEqualityEE)
+            if (gc is GeneralEqualityEE || backwardsCompatible)
             {
-                return gc; // don't apply these rewrites recursively
+                return gc; // don't apply these rewrites recursively, nor to a 1.0 comparison
             }
 
             if (!"EE".Equals(visitor.getTargetEdition()))
@@ -2659,7 +2659,8 @@ namespace Saxon.Eej.ee.optim
                 commonParts = gatherOrExpressions(commonParts, visitor, contextItemType, map, otherExps, or.getRhsExpression());
                 return commonParts;
             }
-            if (expr is ComparisonExpression)
+            // A 1.0 comparison keeps its own rules, so it is not gathered into a 2.0 one.
+            if (expr is ComparisonExpression && !(expr is GeneralComparison10))
             {
                 ComparisonExpression ce = (ComparisonExpression)expr;
                 OperatorSymbol operator1;
