@@ -163,7 +163,7 @@ namespace Saxon.Tests.Licence
             PreparedStylesheet pss = Compile("<xsl:variable name='gd'>" + doc + "</xsl:variable><xsl:variable name='g' select='$gd//item'/><xsl:template name='main'>" +
                 "<xsl:variable name='d'>" + doc + "</xsl:variable><xsl:variable name='items' select='$d//item'/><xsl:variable name='nums' select='1 to 20'/>" +
                 "<xsl:for-each select='1 to 2'><xsl:value-of select=\"count($items[@n = 3]), count($g[@n = 3]), $nums[. = $d/d/@a], $nums[. = (15, 2, 9)], '|'\"/></xsl:for-each></xsl:template>");
-            Assert.Equal(4, MainTree(pss).Count(e => e is IndexedFilterExpression));
+            Assert.Equal(3, MainTree(pss).Count(e => e is IndexedFilterExpression));
             Assert.Equal("1 1 4 2 9 15 |1 1 4 2 9 15 |", Run(pss));
         }
 
@@ -188,6 +188,22 @@ namespace Saxon.Tests.Licence
             Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
             Assert.DoesNotContain(tree, e => e is UserFunctionCall);
             Assert.Equal("<i>1A1 false false false b e true true</i><i>2B4 true true false b e true true</i><i>3C9 false true false b e true true</i><i>4E16 false false false b e true true</i><i>5O25 true false false b e true true</i>", Run(pss));
+            Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
+        }
+
+        [Fact]
+        public void NumberGlobalAndLiteralRewritesAreReached()
+        {
+            string body = "<xsl:variable name='gd'><d><item n='1'/><item n='2'/><item n='3'/></d></xsl:variable><xsl:template name='main'>" +
+                "<xsl:variable name='d'><d><item n='1'/><item n='12'/><item n='3'/></d></xsl:variable><xsl:for-each select='$d//item'><xsl:number level='any'/>:" +
+                "<xsl:value-of select='count($gd//item[@n > 1]), @n = (1, 2, 3, 4, 5, 6, 7, 8, 9, 10), count(../none) gt -0.5'/>;</xsl:for-each></xsl:template>";
+            PreparedStylesheet pss = Compile(body);
+            List<Expression> tree = MainTree(pss);
+            Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
+            Assert.Contains(tree, e => e is GlobalVariableReference r && r.getVariableName().getNamespaceUri().Equals(NamespaceUri.SAXON_GENERATED_VARIABLE));
+            Assert.Contains(tree, e => e is Literal l && l.getGroundedValue() is Saxon.Hej.ma.map.MapItem);
+            Assert.DoesNotContain(tree, e => e is ValueComparison);
+            Assert.Equal("1:2 true true;2:2 false true;3:2 true true;", Run(pss));
             Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
         }
 

@@ -24,6 +24,13 @@ namespace Saxon.Hej.expr
 
         protected internal override int computeSpecialProperties() => 0;
 
+        /// <summary>After optimizing the operand, a negated numeric literal becomes a literal.</summary>
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return getBaseExpression() is Literal lit && lit.getGroundedValue() is NumericValue n ? Literal.makeLiteral(n.negate(), this) : this;
+        }
+
         public override int getImplementationMethod() => EVALUATE_METHOD;
 
         public override Item evaluateItem(XPathContext context)

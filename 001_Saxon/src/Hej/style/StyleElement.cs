@@ -487,7 +487,7 @@ namespace Saxon.Hej.style
         {
             try
             {
-                return ExpressionTool.optimizeComponentBody(body, compilation, makeExpressionVisitor(), getConfiguration().getDefaultContextItemStaticInfo(), false);
+                return ExpressionTool.optimizeComponentBody(body, compilation, makeExpressionVisitor(), getConfiguration().getDefaultContextItemStaticInfo(), true);
             }
             catch (XPathException e)
             {

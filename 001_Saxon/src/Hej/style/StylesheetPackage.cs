@@ -53,7 +53,7 @@ namespace Saxon.Hej.style
         public override void addGlobalVariable(GlobalVariable variable)
         {
             base.addGlobalVariable(variable);
-            addComponent(variable.getDeclaringComponent());
+            addComponent(variable.getDeclaringComponent() ?? variable.makeDeclaringComponent(Visibility.PRIVATE, this));
         }
 
         public FunctionLibraryList getFunctionLibrary() => functionLibrary;

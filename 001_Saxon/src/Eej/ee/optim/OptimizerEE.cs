@@ -1005,9 +1005,9 @@ namespace Saxon.Eej.ee.optim
                     }
                 }
 
-                // If the comparison number is negative
+                // If the comparison number is negative (or count(x) >= 0, from a negative fraction such as count(x) > -0.5)
 
-                if (comp < 0)
+                if (comp < 0 || comp == 0 && op == OperatorSymbol.FGE)
                 {
                     Literal result;
                     if (op == OperatorSymbol.FEQ || op == OperatorSymbol.FLE || op == OperatorSymbol.FLT)

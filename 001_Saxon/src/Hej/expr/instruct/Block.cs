@@ -1,6 +1,7 @@
 namespace Saxon.Hej.expr.instruct
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.@event;
     using Saxon.Hej.om;
     using Saxon.Hej.type;
@@ -89,6 +90,15 @@ namespace Saxon.Hej.expr.instruct
                 props &= o.getChildExpression().getSpecialProperties();
             }
             return props & StaticProperty.NO_NODES_NEWLY_CREATED;
+        }
+
+        /// <summary>After optimizing the children, a sequence of literals becomes one literal.</summary>
+        public override Expression optimize(parser.ExpressionVisitor visitor, parser.ContextItemStaticInfo contextInfo)
+        {
+            optimizeChildren(visitor, contextInfo);
+            return operanda.All(o => o.getChildExpression() is Literal)
+                ? Literal.makeLiteral(SequenceExtent.makeSequenceExtent(operanda.SelectMany(o => ((Literal)o.getChildExpression()).getGroundedValue().asIterable()).ToList()), this)
+                : this;
         }
 
         public override SequenceIterator iterate(XPathContext context) => new BlockIterator(operanda, context);

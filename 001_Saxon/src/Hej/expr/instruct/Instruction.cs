@@ -18,6 +18,9 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>True if evaluating the instruction may create new nodes.</summary>
         public virtual bool mayCreateNewNodes() => false;
 
+        /// <summary>Not liftable if it may create new nodes either: they must be new at each evaluation.</summary>
+        public override bool isLiftable(bool forStreaming) => !mayCreateNewNodes() && base.isLiftable(forStreaming);
+
         public override ItemType getItemType() => AnyItemType.INSTANCE;
 
         /// <summary>Push the result to the output: through the instruction's own elaborator, if it has one.</summary>
