@@ -124,6 +124,24 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void SaxonSerializationParametersMeetTheFactoryChecks()
+        {
+            string main = "<xsl:template name='main'><xsl:comment>c</xsl:comment><e b='2' a='1'/></xsl:template>";
+            Assert.Contains("{http://saxon.sf.net/}indent-spaces", Assert.Throws<LicenseException>(() => Compile("<xsl:output saxon:indent-spaces='2'/>" + main)).Message);
+            PreparedStylesheet xquery = Compile("<xsl:output method='saxon:xquery'/>" + main);
+            Assert.Contains("custom serialization", Assert.Throws<LicenseException>(() => Config.getSerializerFactory().getReceiver(new StreamResult(new StringWriter()),
+                xquery.getDeclaredSerializationProperties(), Config.makePipelineConfiguration())).Message);
+            // behind the checks: the parameters as they pass them
+            StringWriter sw = new StringWriter();
+            Saxon.Hej.serialize.SerializationProperties sp = new Saxon.Hej.serialize.SerializationProperties();
+            sp.setProperty("canonical", "yes");
+            sp.setProperty("{http://saxon.sf.net/}newline", "\r\n");
+            ((XsltController)xquery.newController()).callTemplate(xquery.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")),
+                Config.getSerializerFactory().getReceiver(new StreamResult(sw), sp, Config.makePipelineConfiguration()));
+            Assert.Equal("<!--c-->\r\n<e a=\"1\" b=\"2\"></e>", sw.ToString());
+        }
+
+        [Fact]
         public void ForEachWithThreadsGivesTheSameResult()
         {
             string forEach = "<xsl:template name='main'><xsl:for-each select='1 to 30'{0}><xsl:sort select='. mod 4'/><i n='{{., position(), last()}}'/></xsl:for-each></xsl:template>";

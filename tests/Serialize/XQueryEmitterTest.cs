@@ -10,8 +10,7 @@ namespace Saxon.Tests.Serialize
 {
     public class XQueryEmitterTest
     {
-        [Fact]
-        public void LeavesEnclosedExpressionsUnescaped()
+        private static string Emit(string attribute, string content)
         {
             StringWriter sw = new StringWriter();
             XQueryEmitter e = new XQueryEmitter();
@@ -21,12 +20,24 @@ namespace Saxon.Tests.Serialize
             p.setProperty("omit-xml-declaration", "yes");
             e.setOutputProperties(p);
             e.open();
-            start(e, "a", "v", "{$x<1}<");
-            text(e, "{1<2} 3<4 {'&'}");
+            start(e, "a", "v", attribute);
+            text(e, content);
             e.endElement();
             e.close();
+            return sw.ToString();
+        }
+
+        [Fact]
+        public void LeavesEnclosedExpressionsUnescaped()
+        {
             // Inside braces only string literals are escaped.
-            Assert.Equal("<a v=\"{$x<1}&lt;\">{1<2} 3&lt;4 {'&amp;'}</a>", sw.ToString());
+            Assert.Equal("<a v=\"{$x<1}&lt;\">{1<2} 3&lt;4 {'&amp;'}</a>", Emit("{$x<1}<", "{1<2} 3<4 {'&'}"));
+        }
+
+        [Fact]
+        public void DoubledBracesAndUnfinishedRegionsAreEscaped()
+        {
+            Assert.Equal("<a v=\"x&lt;{\">a{{b&lt;c}}d {\"a&lt;b</a>", Emit("x<{", "a{{b<c}}d {\"a<b"));
         }
     }
 }

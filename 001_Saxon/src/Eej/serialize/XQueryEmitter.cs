@@ -22,7 +22,13 @@ namespace Saxon.Eej.serialize
             for (int i = 0; i < chars.length(); i++)
             {
                 int c = chars.codePointAt(i);
-                if (!inBraces && c == '{' && chars.codePointAt(i + 1) != '{')
+                if (!inBraces && c == '{' && i + 1 < chars.length() && chars.codePointAt(i + 1) == '{')
+                {
+                    // "{{" is a brace written as such, not the start of a region
+                    fsb = fsb.append(c);
+                    i++;
+                }
+                else if (!inBraces && c == '{')
                 {
                     inBraces = true;
                     // The marker goes in before the brace, because the brace itself is appended at
@@ -44,8 +50,12 @@ namespace Saxon.Eej.serialize
                     do
                     {
                         fsb = fsb.append(c);
-                        c = chars.codePointAt(i++);
-                    } while (c != '"');
+                        c = i < chars.length() ? chars.codePointAt(i++) : -1;
+                    } while (c != '"' && c >= 0);
+                    if (c < 0)
+                    {
+                        break;   // an unterminated literal runs to the end
+                    }
                     fsb = fsb.append('\0');   // XQuery braced expression delimiter
                     i--;
                 }
@@ -56,8 +66,12 @@ namespace Saxon.Eej.serialize
                     do
                     {
                         fsb = fsb.append(c);
-                        c = chars.codePointAt(i++);
-                    } while (c != '\'');
+                        c = i < chars.length() ? chars.codePointAt(i++) : -1;
+                    } while (c != '\'' && c >= 0);
+                    if (c < 0)
+                    {
+                        break;   // an unterminated literal runs to the end
+                    }
                     fsb = fsb.append('\0');   // XQuery braced expression delimiter
                     i--;
                 }

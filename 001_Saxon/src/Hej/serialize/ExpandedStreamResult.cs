@@ -18,6 +18,7 @@ namespace Saxon.Hej.serialize
         private readonly StreamResult result;
         private readonly string encoding;
         private readonly bool byteOrderMark;
+        private readonly string newline;
         private bool mustClose;
 
         public ExpandedStreamResult(StreamResult result, Properties properties)
@@ -25,17 +26,19 @@ namespace Saxon.Hej.serialize
             this.result = result;
             encoding = properties.getProperty(SaxonOutputKeys.ENCODING) ?? "UTF-8";
             byteOrderMark = "yes".Equals(Saxon.Hej.value.Whitespace.trim(properties.getProperty("byte-order-mark")));
+            newline = properties.getProperty("{http://saxon.sf.net/}newline") ?? "\n";
         }
 
         /// <summary>
         /// The writer for the output: the result's TextWriter if it has one, else a writer in the
-        /// output encoding over its stream (with a byte order mark if byte-order-mark="yes"), else over a new file named by its system ID.
+        /// output encoding over its stream (with a byte order mark if byte-order-mark="yes"), else over a new file named by its system ID;
+        /// each newline written as saxon:newline asks.
         /// </summary>
         public UnicodeWriter obtainUnicodeWriter()
         {
             if (result.getWriter() != null)
             {
-                return new UnicodeWriterToWriter(result.getWriter());
+                return new UnicodeWriterToWriter(result.getWriter(), newline);
             }
             Stream stream = result.getOutputStream();
             if (stream == null)
@@ -55,7 +58,7 @@ namespace Saxon.Hej.serialize
             {
                 enc = new global::System.Text.UTF8Encoding(true);
             }
-            return new UnicodeWriterToWriter(new StreamWriter(stream, enc));
+            return new UnicodeWriterToWriter(new StreamWriter(stream, enc), newline);
         }
 
         /// <summary>True if the writer was opened here (on a file) and so is to be closed after use.</summary>

@@ -178,11 +178,12 @@ namespace Saxon.Hej.serialize
             return expander;
         }
 
-        /// <summary>The XML serializer over an emitter: the emitter itself, or an indenter in front of it if indent="yes".</summary>
+        /// <summary>The XML serializer over an emitter: the emitter itself, or an indenter in front of it if indent="yes" or canonical="yes".</summary>
         protected internal virtual SequenceReceiver createXMLSerializer(XMLEmitter emitter, SerializationProperties parameters)
         {
             Properties props = parameters.getProperties();
-            return "yes".Equals(Whitespace.trim(props.getProperty(SaxonOutputKeys.INDENT))) ? newXMLIndenter(emitter, props) : emitter;
+            return "yes".Equals(Whitespace.trim(props.getProperty(SaxonOutputKeys.INDENT))) || "yes".Equals(props.getProperty(SaxonOutputKeys.CANONICAL))
+                ? newXMLIndenter(emitter, props) : emitter;
         }
 
         /// <summary>

@@ -29,6 +29,7 @@ namespace Saxon.Hej.serialize
         private readonly List<bool> cdataStack = new List<bool>();
         private ISet<string> cdataElements = new global::System.Collections.Generic.HashSet<string>();
         private bool undeclarePrefixes;
+        private bool canonical;
         private int indentForNextAttribute = -1;
 
         public override void setOutputProperties(Properties details)
@@ -36,6 +37,7 @@ namespace Saxon.Hej.serialize
             base.setOutputProperties(details);
             indenting = "yes".Equals(Whitespace.trim(details.getProperty(SaxonOutputKeys.INDENT)));
             undeclarePrefixes = "yes".Equals(Whitespace.trim(details.getProperty(SaxonOutputKeys.UNDECLARE_PREFIXES)));
+            canonical = "yes".Equals(details.getProperty(SaxonOutputKeys.CANONICAL));
             cdataElements = clarkNames(details.getProperty(SaxonOutputKeys.CDATA_SECTION_ELEMENTS));
         }
 
@@ -122,6 +124,10 @@ namespace Saxon.Hej.serialize
             if (standalone == "omit")
             {
                 standalone = null;
+            }
+            if (canonical)
+            {
+                return;
             }
             if ("yes".Equals(omit))
             {
@@ -301,10 +307,10 @@ namespace Saxon.Hej.serialize
             writer.writeCodePoint('>');
         }
 
-        /// <summary>What closes a start tag of an element that turns out to have no content.</summary>
+        /// <summary>What closes a start tag of an element that turns out to have no content (an end tag in canonical output).</summary>
         protected virtual string emptyElementTagCloser(string displayName)
         {
-            return "/>";
+            return canonical ? "></" + displayName + ">" : "/>";
         }
 
         public override void characters(UnicodeString chars, Location locationId, int properties)

@@ -22,7 +22,7 @@ namespace Saxon.Hej.style
 
         public override bool isDeclaration() => true;
 
-        /// <summary>Read serialization attributes of an element (xsl:output or xsl:result-document) into properties, QName values in Clark form.</summary>
+        /// <summary>Read serialization attributes of an element (xsl:output or xsl:result-document) into properties, QName values in Clark form (a method as an EQName).</summary>
         public static void readProperties(StyleElement element, AttributeInfo att, Properties props)
         {
             string name = att.getNodeName().getLocalPart();
@@ -42,7 +42,7 @@ namespace Saxon.Hej.style
                 {
                     StructuredQName qn = name == "use-character-maps" || name == "method" ? element.makeQName(s, "XTSE1570", name)
                         : StructuredQName.fromLexicalQName(s, true, 1, element.getAllNamespaces());
-                    names.Add(qn.getClarkName());
+                    names.Add(name == "method" ? qn.getEQName() : qn.getClarkName());
                 }
                 value = string.Join(" ", names);
             }
@@ -82,6 +82,19 @@ namespace Saxon.Hej.style
                 if (att.getNodeName().hasURI(NamespaceUri.NULL) && isSerializationProperty(att.getNodeName().getLocalPart()))
                 {
                     readProperties(this, att, props);
+                }
+                else if (att.getNodeName().hasURI(NamespaceUri.SAXON))
+                {
+                    // an extension parameter, as the serializer factory checks (and licenses) it
+                    string key = att.getNodeName().getStructuredQName().getClarkName();
+                    try
+                    {
+                        props.setProperty(key, getConfiguration().getSerializerFactory().checkOutputProperty(key, att.getValue()));
+                    }
+                    catch (trans.XPathException e)
+                    {
+                        compileError(e);
+                    }
                 }
             }
         }
