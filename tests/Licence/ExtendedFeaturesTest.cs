@@ -124,6 +124,24 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void SaxonSerializationParametersMeetTheFactoryChecks()
+        {
+            string main = "<xsl:template name='main'><xsl:comment>c</xsl:comment><e b='2' a='1'/></xsl:template>";
+            Assert.Contains("{http://saxon.sf.net/}indent-spaces", Assert.Throws<LicenseException>(() => Compile("<xsl:output saxon:indent-spaces='2'/>" + main)).Message);
+            PreparedStylesheet xquery = Compile("<xsl:output method='saxon:xquery'/>" + main);
+            Assert.Contains("custom serialization", Assert.Throws<LicenseException>(() => Config.getSerializerFactory().getReceiver(new StreamResult(new StringWriter()),
+                xquery.getDeclaredSerializationProperties(), Config.makePipelineConfiguration())).Message);
+            // behind the checks: the parameters as they pass them
+            StringWriter sw = new StringWriter();
+            Saxon.Hej.serialize.SerializationProperties sp = new Saxon.Hej.serialize.SerializationProperties();
+            sp.setProperty("canonical", "yes");
+            sp.setProperty("{http://saxon.sf.net/}newline", "\r\n");
+            ((XsltController)xquery.newController()).callTemplate(xquery.getNamedTemplate(new StructuredQName("", NamespaceUri.NULL, "main")),
+                Config.getSerializerFactory().getReceiver(new StreamResult(sw), sp, Config.makePipelineConfiguration()));
+            Assert.Equal("<!--c-->\r\n<e a=\"1\" b=\"2\"></e>", sw.ToString());
+        }
+
+        [Fact]
         public void ForEachWithThreadsGivesTheSameResult()
         {
             string forEach = "<xsl:template name='main'><xsl:for-each select='1 to 30'{0}><xsl:sort select='. mod 4'/><i n='{{., position(), last()}}'/></xsl:for-each></xsl:template>";
@@ -157,6 +175,23 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void IndexedFilterOnNodesKeepsOrderAndComparesUntypedAsDouble()
+        {
+            string doc = "<d a='4'>" + string.Concat(Enumerable.Range(1, 10).Select(i => "<item n='" + (i == 3 ? "3e0" : i.ToString()) + "'/>")) + "</d>";
+            PreparedStylesheet pss = Compile("<xsl:variable name='gd'>" + doc + "</xsl:variable><xsl:variable name='g' select='$gd//item'/><xsl:template name='main'>" +
+                "<xsl:variable name='d'>" + doc + "</xsl:variable><xsl:variable name='items' select='$d//item'/><xsl:variable name='nums' select='1 to 20'/>" +
+                "<xsl:for-each select='1 to 2'><xsl:value-of select=\"count($items[@n = 3]), count($g[@n = 3]), $nums[. = $d/d/@a], $nums[. = (15, 2, 9)], '|'\"/></xsl:for-each></xsl:template>");
+            Assert.Equal(3, MainTree(pss).Count(e => e is IndexedFilterExpression));
+            Assert.Equal("1 1 4 2 9 15 |1 1 4 2 9 15 |", Run(pss));
+        }
+
+        [Fact]
+        public void OneZeroComparisonsAreNotRewrittenAsTwoZeroOnes()
+        {
+            Assert.Equal("false", Run(Compile("<xsl:template name='main'><xsl:param name='n' select='5'/><xsl:value-of select=\"$n = '1' or $n = '2' or $n = '3'\"/></xsl:template>", 10)));
+        }
+
+        [Fact]
         public void OptimizerRewritesGiveTheUnoptimisedResult()
         {
             string body = "<xsl:function name='f:sq' xmlns:f='f'><xsl:param name='n'/><xsl:sequence select='$n * $n'/></xsl:function><xsl:template name='main'>" +
@@ -171,6 +206,22 @@ namespace Saxon.Tests.Licence
             Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
             Assert.DoesNotContain(tree, e => e is UserFunctionCall);
             Assert.Equal("<i>1A1 false false false b e true true</i><i>2B4 true true false b e true true</i><i>3C9 false true false b e true true</i><i>4E16 false false false b e true true</i><i>5O25 true false false b e true true</i>", Run(pss));
+            Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
+        }
+
+        [Fact]
+        public void NumberGlobalAndLiteralRewritesAreReached()
+        {
+            string body = "<xsl:variable name='gd'><d><item n='1'/><item n='2'/><item n='3'/></d></xsl:variable><xsl:template name='main'>" +
+                "<xsl:variable name='d'><d><item n='1'/><item n='12'/><item n='3'/></d></xsl:variable><xsl:for-each select='$d//item'><xsl:number level='any'/>:" +
+                "<xsl:value-of select='count($gd//item[@n > 1]), @n = (1, 2, 3, 4, 5, 6, 7, 8, 9, 10), count(../none) gt -0.5'/>;</xsl:for-each></xsl:template>";
+            PreparedStylesheet pss = Compile(body);
+            List<Expression> tree = MainTree(pss);
+            Assert.Contains(tree, e => e.ToString().StartsWith("fn:accumulator-before("));
+            Assert.Contains(tree, e => e is GlobalVariableReference r && r.getVariableName().getNamespaceUri().Equals(NamespaceUri.SAXON_GENERATED_VARIABLE));
+            Assert.Contains(tree, e => e is Literal l && l.getGroundedValue() is Saxon.Hej.ma.map.MapItem);
+            Assert.DoesNotContain(tree, e => e is ValueComparison);
+            Assert.Equal("1:2 true true;2:2 false true;3:2 true true;", Run(pss));
             Assert.Equal(Run(pss), Run(Compile(body, options: new OptimizerOptions(0))));
         }
 

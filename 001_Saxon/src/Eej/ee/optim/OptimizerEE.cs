@@ -1005,9 +1005,9 @@ namespace Saxon.Eej.ee.optim
                     }
                 }
 
-                // If the comparison number is negative
+                // If the comparison number is negative (or count(x) >= 0, from a negative fraction such as count(x) > -0.5)
 
-                if (comp < 0)
+                if (comp < 0 || comp == 0 && op == OperatorSymbol.FGE)
                 {
                     Literal result;
                     if (op == OperatorSymbol.FEQ || op == OperatorSymbol.FLE || op == OperatorSymbol.FLT)
@@ -1092,9 +1092,9 @@ namespace Saxon.Eej.ee.optim
                 bool backwardsCompatible, ContextItemStaticInfo contextItemType)
         {
 
-            if (gc is GeneralEqualityEE)
+            if (gc is GeneralEqualityEE || backwardsCompatible)
             {
-                return gc; // don't apply these rewrites recursively
+                return gc; // don't apply these rewrites recursively, nor to a 1.0 comparison
             }
 
             if (!"EE".Equals(visitor.getTargetEdition()))
@@ -2659,7 +2659,8 @@ namespace Saxon.Eej.ee.optim
                 commonParts = gatherOrExpressions(commonParts, visitor, contextItemType, map, otherExps, or.getRhsExpression());
                 return commonParts;
             }
-            if (expr is ComparisonExpression)
+            // A 1.0 comparison keeps its own rules, so it is not gathered into a 2.0 one.
+            if (expr is ComparisonExpression && !(expr is GeneralComparison10))
             {
                 ComparisonExpression ce = (ComparisonExpression)expr;
                 OperatorSymbol operator1;
