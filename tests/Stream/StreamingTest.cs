@@ -80,6 +80,7 @@ namespace Saxon.Tests.Streaming
         [InlineData("<xsl:fork><xsl:sequence><c><xsl:value-of select='count(doc/item)'/></c></xsl:sequence><xsl:sequence><s><xsl:value-of select='sum(doc/item/@n)'/></s></xsl:sequence></xsl:fork>")]
         [InlineData("<xsl:for-each-group select='doc/*' group-adjacent='local-name()'><g k='{current-grouping-key()}' n='{count(current-group())}'/></xsl:for-each-group>")]
         [InlineData("<xsl:apply-templates select='doc/item'/>")]
+        [InlineData("<xsl:fork><xsl:sequence><xsl:value-of select='count(doc/item[@n != 2])'/></xsl:sequence><xsl:sequence><xsl:copy-of select='doc/item[@n = 2]'/></xsl:sequence><xsl:sequence><xsl:apply-templates select='doc/item[@n = 3]'/></xsl:sequence></xsl:fork>")]
         [InlineData("<xsl:for-each select='doc/item'><i c='{accumulator-before(\"c\")}'/></xsl:for-each><n><xsl:value-of select='accumulator-after(\"c\")'/></n>")]
         public void StreamedBodyGivesTheUnstreamedResult(string body)
         {

@@ -135,10 +135,15 @@ public class ForEachAdjunct : TransmissionAdjunct,
             Expression lastSelectStep = expr.getLastStep();
 
             Pattern? sourcePattern = Streamability.toStreamingPattern(lastSelectStep, config);
-            // An anchor as the upper pattern adds no constraint, so only the base pattern is kept.
+            // An anchor as the upper pattern adds no constraint, so only the base pattern is kept
+            // (beneath the predicate, when the last step is filtered).
             if (sourcePattern is AncestorQualifiedPattern && ((AncestorQualifiedPattern)sourcePattern).getUpperPattern() is AnchorPattern)
             {
                 sourcePattern = ((AncestorQualifiedPattern)sourcePattern).getBasePattern();
+            }
+            else if (sourcePattern is BasePatternWithPredicate bp && bp.getBasePattern() is AncestorQualifiedPattern aq && aq.getUpperPattern() is AnchorPattern)
+            {
+                sourcePattern = new BasePatternWithPredicate(aq.getBasePattern(), bp.getPredicate());
             }
 
             int relationship;
