@@ -89,6 +89,13 @@ namespace Tests.Functions
         }
 
         [Fact]
+        public void ForEachAndFilterGiveThePositionToAFunctionThatTakesIt()
+        {
+            Assert.Equal("5,12,6,7", X("for-each((5,6), function($x, $p) { $x * $p }), for-each((5,6), function($x) { $x + 1 })"));
+            Assert.Equal("5,7,6", X("filter((5,6,7), function($x, $p) { $p ne 2 }), filter((5,6,7), function($x) { $x eq 6 })"));
+        }
+
+        [Fact]
         public void SortsStablyByKeysAndComparators()
         {
             const string words = "('pear', 'Fig', 'apple', 'kiwi', 'fig')";

@@ -5,16 +5,21 @@ namespace Saxon.Hej.functions.hof
     using Saxon.Hej.trans;
     using Saxon.Hej.value;
 
-    /// <summary>fn:filter($seq, $f): the items of $seq, in order, for which $f returns true.</summary>
+    /// <summary>fn:filter($seq, $f): the items of $seq, in order, for which $f returns true (given, in 4.0, the item and its position).</summary>
     public class FilterFn : SystemFunction
     {
         public override Sequence call(XPathContext context, Sequence[] arguments)
         {
             FunctionItem f = (FunctionItem)arguments[1].head();
-            Sequence[] args = new Sequence[1];
+            // the 4.0 signature gives the predicate the position too
+            Sequence[] args = new Sequence[f.getArity() > 1 ? 2 : 1];
             SequenceIterator iter = new PositionalFilterIterator(arguments[0].iterate(), (item, pos) =>
             {
                 args[0] = item;
+                if (args.Length > 1)
+                {
+                    args[1] = Int64Value.makeIntegerValue(pos);
+                }
                 return test(f, context, args);
             });
             return SequenceTool.toGroundedValue(iter);
