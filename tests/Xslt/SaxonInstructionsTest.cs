@@ -48,5 +48,15 @@ namespace Saxon.Tests.Xslt
             XPathExpression check = new XPathEvaluator(Config).createExpression("?a?c?1?y, ?a?b, ?a?c?2?y, ?a?c?2?x, ?d");
             Assert.Equal("9 1 9 2 2", string.Join(" ", check.evaluate(check.createDynamicContext(result)).Select(i => i.getStringValue())));
         }
+
+        [Theory]
+        [InlineData("., ?k", "9 9 0")]
+        [InlineData("?k, ?k?m", "0 9 9")]
+        public void DeepUpdateAppliesEachChangeToTheResultOfTheEarlierOnes(string select, string expected)
+        {
+            Item result = new DeepUpdate(X("map{'k': map{'m': map{}}}"), X(select), X("map:put(., 'y', 9)")).iterate(new XsltController(Config, new Executable(Config)).newXPathContext()).next();
+            XPathExpression check = new XPathEvaluator(Config).createExpression("(?y, 0)[1], (?k?y, 0)[1], (?k?m?y, 0)[1]");
+            Assert.Equal(expected, string.Join(" ", check.evaluate(check.createDynamicContext(result)).Select(i => i.getStringValue())));
+        }
     }
 }

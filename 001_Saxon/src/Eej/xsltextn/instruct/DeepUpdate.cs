@@ -274,6 +274,11 @@ namespace Saxon.Eej.xsltextn.instruct
                             Pedigree sibling = pedigreeOf(selected);
                             LabeledItem container = sibling.getContainer();
                             GroundedValue groundedValue = updated;
+                            // A later selection within the selected item (or the root) builds on its new value.
+                            if (updated.getLength() == 1)
+                            {
+                                MapUtils.Put<Item, Item>(replacement, ((LabeledItem)selected).getSubject(), updated.head());
+                            }
 
                             while (container != null)
                             {
