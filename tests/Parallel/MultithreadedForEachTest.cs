@@ -1,10 +1,14 @@
 using System.Linq;
+using System.Threading;
 using Saxon.Eej.ee.parallel;
 using Saxon.Hej;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.instruct;
+using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.sxpath;
+using Saxon.Hej.value;
+using Saxon.Tests.Licence;
 using Xunit;
 
 namespace Saxon.Tests.Parallel
@@ -21,6 +25,34 @@ namespace Saxon.Tests.Parallel
             SequenceIterator iter = mt.iterate(exp.createDynamicContext().getXPathContextObject());
             string result = string.Join(" ", Enumerable.Range(0, 6).Select(_ => iter.next()?.getStringValue()));
             Assert.Equal("106 117 128 139 150 ", result);
+        }
+
+        /// <summary>Q{urn:meet}meet($x): $x once another thread has called it too, or 'alone' after five seconds.</summary>
+        private sealed class Meet : ExtensionFunctionDefinition
+        {
+            private readonly Barrier barrier = new Barrier(2);
+
+            public override StructuredQName getFunctionQName() => new StructuredQName("", NamespaceUri.of("urn:meet"), "meet");
+
+            public override SequenceType[] getArgumentTypes() => new[] { SequenceType.SINGLE_ITEM };
+
+            public override SequenceType getResultType(SequenceType[] suppliedArgumentTypes) => SequenceType.SINGLE_ITEM;
+
+            public override ExtensionFunctionCall makeCallExpression() => new Call(barrier);
+
+            private sealed class Call(Barrier barrier) : ExtensionFunctionCall
+            {
+                public override Sequence call(XPathContext context, Sequence[] arguments) =>
+                    barrier.SignalAndWait(5000) ? arguments[0].head() : new StringValue("alone");
+            }
+        }
+
+        [Fact]
+        public void ForEachWithThreadsWritingToTheResultUsesTheThreads()
+        {
+            Behind.Config.getIntegratedFunctionLibrary().registerFunction(new Meet());
+            Assert.Equal("<i>1</i><i>2</i><i>3</i><i>4</i>", Behind.Run(Behind.Compile(
+                "<xsl:template name='main'><xsl:for-each select='1 to 4' saxon:threads='2'><i><xsl:value-of select='Q{urn:meet}meet(.)'/></i></xsl:for-each></xsl:template>", 30)));
         }
     }
 }

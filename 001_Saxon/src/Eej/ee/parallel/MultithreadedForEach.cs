@@ -1,4 +1,5 @@
 using Saxon.Hej;
+using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.elab;
 using Saxon.Hej.expr.instruct;
@@ -123,6 +124,15 @@ namespace Saxon.Eej.ee.parallel {
         {
             PullEvaluator evaluator = makeElaborator().elaborateForPull();
             return evaluator(context);
+        }
+
+        /// <summary>
+        /// Push the results through the elaborator too (its push evaluator reads the multithreaded
+        /// iterator), so the items are processed in the threads and written in their order.
+        /// </summary>
+        public override void process(Outputter output, XPathContext context)
+        {
+            dispatchTailCall(makeElaborator().elaborateForPush()(output, context));
         }
 
         public override string getExpressionName() {
