@@ -20,10 +20,12 @@ namespace Saxon.Tests.Functions
         /// <summary>A schema (read from its component model, as the licensed schema compiler does) with a global element n of type small: xs:integer up to 9.</summary>
         internal static readonly Saxon.Hej.type.Schema SmallSchema = MakeSmallSchema(Config);
 
+        /// <summary>That schema in the schema component model form.</summary>
+        internal const string SmallScm = "<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'><scm:simpleType id='S1' name='small' variety='atomic' base='#integer'>" +
+            "<scm:maxInclusive value='9'/></scm:simpleType><scm:element id='E1' name='n' global='true' type='S1'/></scm:schema>";
+
         internal static Saxon.Hej.type.Schema MakeSmallSchema(EnterpriseConfiguration config) => new Saxon.Eej.ee.s9api.XsdCompilerEE(new Saxon.Hej.s9api.Processor(config)).importComponents(
-            new Saxon.Ejavax.xml.transform.stream.StreamSource(new System.IO.StringReader(
-            "<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'><scm:simpleType id='S1' name='small' variety='atomic' base='#integer'>" +
-            "<scm:maxInclusive value='9'/></scm:simpleType><scm:element id='E1' name='n' global='true' type='S1'/></scm:schema>"), "file:///s.scm")).getUnderlyingSchema();
+            new Saxon.Ejavax.xml.transform.stream.StreamSource(new System.IO.StringReader(SmallScm), "file:///s.scm")).getUnderlyingSchema();
 
         internal static string X(string xpath, bool saxon = false, int level = 40, System.Action<IndependentContext> setup = null) =>
             string.Join("|", Items(xpath, saxon, level, setup).Select(i => i.getStringValue()));

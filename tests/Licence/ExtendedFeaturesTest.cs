@@ -201,6 +201,21 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void SavedPackageReadsTheSchemaItCarries()
+        {
+            Compilation compiled = CompilePackage("<xsl:param name='p' select='3'/><xsl:template name='main'><xsl:value-of select='$p castable as small, ($p + 20) castable as small'/></xsl:template>",
+                30, schema: Saxon.Tests.Functions.Behind.SmallSchema);
+            Processor p = new Processor(true);
+            MemoryStream sef = new MemoryStream();
+            new XsltPackage(p, new Saxon.Hej.s9api.XsltPackage(p.JProcessor, compiled)).Save(sef);
+            // the schema as the package element of a schema-aware export carries it
+            string dir = Directory.CreateTempSubdirectory().FullName, path = Path.Combine(dir, "s.sef");
+            File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(Encoding.UTF8.GetString(sef.ToArray()), "<package [^>]*>", m => m.Value + Saxon.Tests.Functions.Behind.SmallScm));
+            Assert.Equal("true false", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void SavedStreamableModeIsStreamableWhenLoaded()
         {
             string dir = Directory.CreateTempSubdirectory().FullName, path = Path.Combine(dir, "s.sef");

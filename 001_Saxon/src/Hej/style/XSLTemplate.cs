@@ -282,6 +282,10 @@ namespace Saxon.Hej.style
                 else
                 {
                     compilation.obtainOptimizer().checkStreamability(this, tr);
+                    if (tr.isDeclaredStreamable() && compilation.getConfiguration().getBooleanProperty(lib.Feature<bool>.STRICT_STREAMABILITY))
+                    {
+                        compilation.getConfiguration().checkStrictStreamability(this, body);
+                    }
                 }
             }
         }

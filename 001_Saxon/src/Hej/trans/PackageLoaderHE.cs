@@ -81,6 +81,7 @@ namespace Saxon.Hej.trans
                 }
             }
             packStack.Push(pack);
+            readSchemata(element, config.getDefaultXsltCompilerInfo().getPreLoadedSchemata());
             env.setPackageData(pack);
             pack.setPackageName(element.getAttributeValue(NamespaceUri.NULL, "name"));
             string packageVersion = element.getAttributeValue(NamespaceUri.NULL, "packageVersion");
@@ -325,6 +326,7 @@ namespace Saxon.Hej.trans
             {
                 case "co":
                 case "package":
+                case "schema": // the schemas, read by readSchemata
                     break;
                 case "glob":
                     GlobalContextRequirement gcr = new GlobalContextRequirement();

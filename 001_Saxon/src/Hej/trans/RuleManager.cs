@@ -80,7 +80,7 @@ namespace Saxon.Hej.trans
 
         private static IEnumerable<Pattern> flatten(Pattern p) => p is UnionPattern u ? flatten(u.getLHS()).Concat(flatten(u.getRHS())) : new[] { p };
 
-        /// <summary>Once all rules are registered: add the mode="#all" rules to every mode, and rank the rules and allocate pattern slots in each.</summary>
+        /// <summary>Once all rules are registered: add the mode="#all" rules to every mode, and rank the rules, allocate pattern slots and index the rule chains in each.</summary>
         public void completeModes()
         {
             List<Component.M> all = new List<Component.M>(modes.Values) { unnamedMode };
@@ -93,6 +93,7 @@ namespace Saxon.Hej.trans
                 }
                 mode.allocateAllPatternSlots();
                 mode.computeRankings(1);
+                mode.optimizeRules();
             }
         }
     }

@@ -213,7 +213,11 @@ namespace Saxon.Eej.ee.parallel {
                     // threads sharing it.
                     var fit = c2.getController().makeFocusTracker(ips, true);
                     c2.setCurrentIterator(fit);
-                    return new MultithreadedContextMappingIterator(action, c2, threads);
+                    // The items are mapped in the threads as the iterator is made; then any threads they started are waited for.
+                    XPathContextMajor.ThreadManager threadManager = context.getConfiguration().makeThreadManager();
+                    SequenceIterator result = new MultithreadedContextMappingIterator(action, c2, threads);
+                    threadManager?.waitForChildThreads();
+                    return result;
                 };
             }
 

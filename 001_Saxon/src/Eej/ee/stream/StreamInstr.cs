@@ -80,6 +80,8 @@ namespace Saxon.Eej.ee.stream
             // The return value is discarded; only the call is made.
             pack.getLocalLicenseId();
             List<string> reasonForFailure = new List<string>();
+            // Streamed nodes that the body passes on to its result are copied, and the copies made explicit before the analysis.
+            config.obtainOptimizer().makeCopyOperationsExplicit(this, bodyOp);
             // A non-null result means the body is not streamable and fallback is configured, so
             // the non-streaming expression replaces this one and no inversion is built.
             Expression fallback = checkStreamability(reasonForFailure, config.isStreamabilityEnabled(), false);

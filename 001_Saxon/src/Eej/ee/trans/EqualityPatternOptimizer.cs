@@ -50,7 +50,8 @@ namespace Saxon.Eej.ee.trans {
             // (with an empty base URI), and there can be no reference to the item being matched
             // inside that operand.
 
-            Saxon.Hej.lib.StringCollator collation = ((ComparisonExpression)comp).getStringCollator();
+            // No collator set means the codepoint collation.
+            Saxon.Hej.lib.StringCollator collation = ((ComparisonExpression)comp).getStringCollator() ?? Saxon.Hej.expr.sort.CodepointCollator.getInstance();
             GeneralComparisonOperand charOp = new GeneralComparisonOperand(collation, op1);
             // Equal operands (same expression and collation) are shared across rules, so the
             // operand is evaluated once per item whatever the number of rules testing it.
