@@ -1,4 +1,5 @@
 using Saxon.Hej;
+using Saxon.Hej.@event;
 using Saxon.Hej.expr;
 using Saxon.Hej.expr.elab;
 using Saxon.Hej.expr.instruct;
@@ -125,6 +126,15 @@ namespace Saxon.Eej.ee.parallel {
             return evaluator(context);
         }
 
+        /// <summary>
+        /// Push the results through the elaborator too (its push evaluator reads the multithreaded
+        /// iterator), so the items are processed in the threads and written in their order.
+        /// </summary>
+        public override void process(Outputter output, XPathContext context)
+        {
+            dispatchTailCall(makeElaborator().elaborateForPush()(output, context));
+        }
+
         public override string getExpressionName() {
             return "multithreadedForEach";
         }
@@ -203,7 +213,11 @@ namespace Saxon.Eej.ee.parallel {
                     // threads sharing it.
                     var fit = c2.getController().makeFocusTracker(ips, true);
                     c2.setCurrentIterator(fit);
-                    return new MultithreadedContextMappingIterator(action, c2, threads);
+                    // The items are mapped in the threads as the iterator is made; then any threads they started are waited for.
+                    XPathContextMajor.ThreadManager threadManager = context.getConfiguration().makeThreadManager();
+                    SequenceIterator result = new MultithreadedContextMappingIterator(action, c2, threads);
+                    threadManager?.waitForChildThreads();
+                    return result;
                 };
             }
 
