@@ -345,6 +345,25 @@ namespace Saxon.Tests.Api
             Assert.Equal("[ ]", Run(p, t));
         }
 
+        [Fact]
+        public void NumberStartAtIsAListOfIntegers()
+        {
+            Processor p = new Processor();
+            Assert.Equal("012|1.0.0 1.0.1 1.1.0 1.1.1 ", RunWith(p, p.NewXsltCompiler(), "<xsl:template name='xsl:initial-template'>" +
+                "<xsl:variable name='d'><r><i/><i/><i/></r></xsl:variable><xsl:variable name='m'><r><s><i/><i/></s><s><i/><i/></s></r></xsl:variable>" +
+                "<xsl:for-each select='$d/r/i'><xsl:number start-at='0'/></xsl:for-each>|<xsl:for-each select='$m//i'>" +
+                "<xsl:number level='multiple' count='r|s|i' start-at='1 0' format='1.1 '/></xsl:for-each></xsl:template>"));
+            Assert.Equal("567", Licence.Behind.Run(Licence.Behind.Compile("<xsl:template name='main'><xsl:variable name='d'><r><i/><i/><i/></r></xsl:variable>" +
+                "<xsl:for-each select='$d/r/i'><xsl:number level='any' start-at='5'/></xsl:for-each></xsl:template>")));
+        }
+
+        [Fact]
+        public void NumberUsesTheNumbererOfItsLang()
+        {
+            Processor p = new Processor();
+            Assert.Equal("drei", RunWith(p, p.NewXsltCompiler(), "<xsl:template name='xsl:initial-template'><xsl:number value='3' format='w' lang='de'/></xsl:template>"));
+        }
+
         private static string RunWith(Processor p, XsltCompiler c, string body)
         {
             XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();

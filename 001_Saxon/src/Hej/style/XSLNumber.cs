@@ -63,7 +63,7 @@ namespace Saxon.Hej.style
         public override Expression compile(Compilation exec, ComponentDeclaration decl)
         {
             Expression numbers = value ?? new NumberInstruction(select ?? new ContextItemExpression(), level, count, from, startAt);
-            return new ValueOf(new NumberSequenceFormatter(numbers, format ?? new StringLiteral("1"), groupSize, groupSeparator, letterValue, ordinal), false, false);
+            return new ValueOf(new NumberSequenceFormatter(numbers, format ?? new StringLiteral("1"), groupSize, groupSeparator, letterValue, ordinal, lang), false, false);
         }
     }
 }

@@ -750,7 +750,8 @@ namespace Saxon.Hej.trans
                 return t;
             };
             eMap["numSeqFormat"] = (l, e) => new NumberSequenceFormatter(l.getExpressionWithRole(e, "value"), l.getExpressionWithRole(e, "format"),
-                l.getExpressionWithRole(e, "groupSize"), l.getExpressionWithRole(e, "groupSeparator"), l.getExpressionWithRole(e, "letterValue"), l.getExpressionWithRole(e, "ordinal"));
+                l.getExpressionWithRole(e, "groupSize"), l.getExpressionWithRole(e, "groupSeparator"), l.getExpressionWithRole(e, "letterValue"), l.getExpressionWithRole(e, "ordinal"),
+                l.getExpressionWithRole(e, "lang"));
             foreach (string name in new[] { "applyImports", "nextMatch" })
             {
                 eMap[name] = (l, e) =>

@@ -2912,7 +2912,7 @@ namespace Saxon.Eej.ee.optim
             // matching nodes in document order. The result is accumulator-before(...)[. ne 0]. The
             // filter drops 0, so the result is empty when no counted node has been seen.
             if (ni.getLevel() == NumberInstruction.ANY &&
-                    ni.getSelect() is ContextItemExpression)
+                    ni.getSelect() is ContextItemExpression && ni.getStartAt() == null)
             {
                 Pattern count = ni.getCount();
                 if (count == null)

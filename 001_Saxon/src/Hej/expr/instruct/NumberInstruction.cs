@@ -2,6 +2,7 @@ namespace Saxon.Hej.expr.instruct
 {
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.om;
     using Saxon.Hej.pattern;
     using Saxon.Hej.trans;
@@ -50,6 +51,8 @@ namespace Saxon.Hej.expr.instruct
 
         public Pattern getFrom() => from;
 
+        public Expression getStartAt() => startAtOp?.getChildExpression();
+
         public override IEnumerable<Operand> operands()
         {
             List<Operand> list = new List<Operand>();
@@ -78,7 +81,7 @@ namespace Saxon.Hej.expr.instruct
             {
                 throw new XPathException("The node to be numbered must be a node", item == null && selectOp == null ? "XTTE0990" : "XTTE1000", getLocation());
             }
-            long offset = startAtOp == null ? 0 : ((NumericValue)startAtOp.getChildExpression().evaluateItem(context)).longValue() - 1;
+            string[] startAt = startAtOp == null ? new[] { "1" } : startAtOp.getChildExpression().evaluateAsString(context).ToString().Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
             XPathContextMajor c = context.newContext();
             Func<NodeInfo, bool> counted = count == null
                 ? (n => n.getNodeKind() == node.getNodeKind() && n.getLocalPart() == node.getLocalPart() && n.getNamespaceUri().Equals(node.getNamespaceUri()))
@@ -132,7 +135,15 @@ namespace Saxon.Hej.expr.instruct
                     }
                 }
             }
-            List<Int64Value> result = numbers.ConvertAll(n => new Int64Value(n + offset));
+            List<Int64Value> result = new List<Int64Value>();
+            for (int i = 0; i < numbers.Count; i++)
+            {
+                if (!long.TryParse(startAt.ElementAtOrDefault(Math.Min(i, startAt.Length - 1)), out long start))
+                {
+                    throw new XPathException("The start-at of xsl:number must be a list of integers", "XTDE0030", getLocation());
+                }
+                result.Add(new Int64Value(numbers[i] + start - 1));
+            }
             return new ListIterator.Of<Int64Value>(result);
         }
 

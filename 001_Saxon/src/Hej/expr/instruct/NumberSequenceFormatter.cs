@@ -23,9 +23,10 @@ namespace Saxon.Hej.expr.instruct
         private readonly Operand groupSeparatorOp;
         private readonly Operand letterValueOp;
         private readonly Operand ordinalOp;
+        private readonly Operand langOp;
 
         public NumberSequenceFormatter(Expression value, Expression format, Expression groupSize, Expression groupSeparator,
-            Expression letterValue, Expression ordinal)
+            Expression letterValue, Expression ordinal, Expression lang)
         {
             valueOp = new Operand(this, value, OperandRole.ATOMIC_SEQUENCE);
             formatOp = format == null ? null : new Operand(this, format, OperandRole.SINGLE_ATOMIC);
@@ -33,15 +34,16 @@ namespace Saxon.Hej.expr.instruct
             groupSeparatorOp = groupSeparator == null ? null : new Operand(this, groupSeparator, OperandRole.SINGLE_ATOMIC);
             letterValueOp = letterValue == null ? null : new Operand(this, letterValue, OperandRole.SINGLE_ATOMIC);
             ordinalOp = ordinal == null ? null : new Operand(this, ordinal, OperandRole.SINGLE_ATOMIC);
+            langOp = lang == null ? null : new Operand(this, lang, OperandRole.SINGLE_ATOMIC);
         }
 
         public override string getExpressionName() => "numSeqFormat";
 
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
-            exportElement(@out, new (string, string)[] {}, ("value", valueOp.getChildExpression()), ("format", formatOp?.getChildExpression()), ("groupSize", groupSizeOp?.getChildExpression()), ("groupSeparator", groupSeparatorOp?.getChildExpression()), ("letterValue", letterValueOp?.getChildExpression()), ("ordinal", ordinalOp?.getChildExpression()));
+            exportElement(@out, new (string, string)[] {}, ("value", valueOp.getChildExpression()), ("format", formatOp?.getChildExpression()), ("groupSize", groupSizeOp?.getChildExpression()), ("groupSeparator", groupSeparatorOp?.getChildExpression()), ("letterValue", letterValueOp?.getChildExpression()), ("ordinal", ordinalOp?.getChildExpression()), ("lang", langOp?.getChildExpression()));
 
         public override IEnumerable<Operand> operands() =>
-            operandSparseList(valueOp, formatOp, groupSizeOp, groupSeparatorOp, letterValueOp, ordinalOp);
+            operandSparseList(valueOp, formatOp, groupSizeOp, groupSeparatorOp, letterValueOp, ordinalOp, langOp);
 
         public override ItemType getItemType() => BuiltInAtomicType.STRING;
 
@@ -81,7 +83,7 @@ namespace Saxon.Hej.expr.instruct
                 suffix = separators[separators.Count - 1];
                 separators.RemoveAt(separators.Count - 1);
             }
-            Numberer numberer = new Numberer_en();
+            Numberer numberer = Saxon.Hej.functions.FormatInteger.makeNumberer(context.getConfiguration(), eval(langOp, context, null));
             StringBuilder sb = new StringBuilder();
             SequenceIterator values = valueOp.getChildExpression().iterate(context);
             int n = 0;
@@ -136,7 +138,7 @@ namespace Saxon.Hej.expr.instruct
             NumberSequenceFormatter f = new NumberSequenceFormatter(valueOp.getChildExpression().copy(rebindings),
                 formatOp?.getChildExpression().copy(rebindings), groupSizeOp?.getChildExpression().copy(rebindings),
                 groupSeparatorOp?.getChildExpression().copy(rebindings), letterValueOp?.getChildExpression().copy(rebindings),
-                ordinalOp?.getChildExpression().copy(rebindings));
+                ordinalOp?.getChildExpression().copy(rebindings), langOp?.getChildExpression().copy(rebindings));
             ExpressionTool.copyLocationInfo(this, f);
             return f;
         }
