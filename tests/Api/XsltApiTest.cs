@@ -345,6 +345,17 @@ namespace Saxon.Tests.Api
             Assert.Equal("[ ]", Run(p, t));
         }
 
+        [Fact]
+        public void FunctionArgumentsAreConvertedInXPath10CompatibilityMode()
+        {
+            Processor p = new Processor();
+            XsltTransformer t = p.NewXsltCompiler().Compile(Text(Head.Replace("3.0", "1.0") + "<xsl:output method='text'/><xsl:template match='/'><xsl:value-of select=\"concat(" +
+                "substring(//n, 1), string-length(//n), concat(//n, 'x'), number(//n), name(//n), contains(//n, '4'), substring(12345, 2), string-length(12), substring('abcdef', '2', '3'))\"/>" +
+                "</xsl:template></xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();
+            t.SetInputStream(Text("<v><n>3</n><n>4.5</n></v>"), new Uri("file:///in.xml"));
+            Assert.Equal("313x3nfalse23452bcd", Run(p, t));
+        }
+
         private static string RunWith(Processor p, XsltCompiler c, string body)
         {
             XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();

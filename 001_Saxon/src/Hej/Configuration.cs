@@ -101,8 +101,8 @@ namespace Saxon.Hej
         /// <summary>The type hierarchy used to relate item types under this configuration; made on first use.</summary>
         public virtual TypeHierarchy getTypeHierarchy() => typeHierarchy ??= new TypeHierarchy(this);
 
-        /// <summary>The static type checker; this edition has no separate XPath 1.0 mode checker.</summary>
-        public virtual TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker();
+        /// <summary>The static type checker; in XPath 1.0 compatibility mode it applies the 1.0 argument conversions first.</summary>
+        public virtual TypeChecker getTypeChecker(bool backwardsCompatible) => new TypeChecker(backwardsCompatible);
 
         /// <summary>Static information about a context item of the given type, which must be present.</summary>
         public virtual ContextItemStaticInfo makeContextItemStaticInfo(ItemType itemType) => makeContextItemStaticInfo(itemType, Optionality.REQUIRED);

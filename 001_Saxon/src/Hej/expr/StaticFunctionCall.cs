@@ -29,12 +29,13 @@ namespace Saxon.Hej.expr
         {
             typeCheckChildren(visitor, contextInfo);
             SequenceType[] types = target.getFunctionItemType().getArgumentTypes();
+            TypeChecker tc = visitor.getConfiguration().getTypeChecker(getRetainedStaticContext()?.isBackwardsCompatibility() == true);
             for (int i = 0; types != null && i < getArity(); i++)
             {
                 int n = i;
                 if (types[i] != null)
                 {
-                    setArg(i, new TypeChecker().staticTypeCheck(getArg(i), types[i],
+                    setArg(i, tc.staticTypeCheck(getArg(i), types[i],
                         () => new RoleDiagnostic(RoleDiagnostic.FUNCTION, getFunctionName()?.getDisplayName() ?? target.getDescription(), n), visitor));
                 }
             }

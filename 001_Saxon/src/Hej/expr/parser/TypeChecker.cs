@@ -13,10 +13,26 @@ namespace Saxon.Hej.expr.parser
     /// </summary>
     public class TypeChecker
     {
+        private readonly bool backwardsCompatible;
+
+        /// <summary>A checker that, if <paramref name="backwardsCompatible"/>, first converts a function argument by the XPath 1.0 compatibility-mode rules.</summary>
+        public TypeChecker(bool backwardsCompatible = false)
+        {
+            this.backwardsCompatible = backwardsCompatible;
+        }
+
         public virtual Expression staticTypeCheck(Expression supplied, SequenceType req, Supplier<RoleDiagnostic> role, ExpressionVisitor visitor)
         {
             ItemType reqItemType = req.getPrimaryType();
             int reqCard = req.getCardinality();
+            if (backwardsCompatible && !Cardinality.allowsMany(reqCard))
+            {
+                // Where one item is expected, only the first counts: string() of it for xs:string, number() for xs:double
+                expr.RetainedStaticContext rsc = supplied.getRetainedStaticContext();
+                supplied = Cardinality.allowsMany(supplied.getCardinality()) ? FirstItemExpression.makeFirstItemExpression(supplied) : supplied;
+                string conversion = reqItemType == BuiltInAtomicType.STRING ? "string" : reqItemType == BuiltInAtomicType.DOUBLE ? "number" : null;
+                supplied = conversion == null ? supplied : functions.SystemFunction.makeCall(conversion, rsc, supplied);
+            }
             if (reqItemType is AnyItemType && reqCard == StaticProperty.ALLOWS_ZERO_OR_MORE)
             {
                 return supplied;
