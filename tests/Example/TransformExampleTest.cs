@@ -63,6 +63,8 @@ namespace Saxon.Tests.Example
             {
                 Assert.StartsWith("Error " + expected + " of file:", Transform(xsl, arg).error);
             }
+            File.WriteAllText(xsl, "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>\n<xsl:param name='p' required='yes'/>\n<xsl:template name='main'/></xsl:stylesheet>");
+            Assert.StartsWith("Error XTDE0050 at line 2 of file:", Transform("-it:main", xsl).error);
             Directory.Delete(dir, true);
         }
     }

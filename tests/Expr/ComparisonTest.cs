@@ -56,5 +56,15 @@ namespace Saxon.Tests.Expr
             Assert.True(new CompareToIntegerConstant(Lit(new DoubleValue(double.NaN)), OperatorSymbol.FNE, 2).effectiveBooleanValue(Context));
             Assert.True(new CompareToStringConstant(Lit(new StringValue("b")), OperatorSymbol.FGE, StringView.tidy("abc")).effectiveBooleanValue(Context));
         }
+
+        [Fact]
+        public void FloatComparedWithDecimalPromotesTheDecimalToFloat()
+        {
+            AtomicValue f = new FloatValue(0.1f), d = BigDecimalValue.makeDecimalValue("0.1", true).asAtomic();
+            Assert.True(new ValueComparison(Lit(d), OperatorSymbol.FEQ, Lit(f)).effectiveBooleanValue(Context));
+            Assert.False(new ValueComparison(Lit(f), OperatorSymbol.FLT, Lit(d)).effectiveBooleanValue(Context));
+            Assert.True(General(OperatorSymbol.EQUALS, Lit(f), Lit(d)));
+            Assert.Equal(f.GetHashCode(), d.GetHashCode());
+        }
     }
 }

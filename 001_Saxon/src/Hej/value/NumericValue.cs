@@ -48,12 +48,16 @@ namespace Saxon.Hej.value
 
         public override bool effectiveBooleanValue() => signum() != 0 && !isNaN();
 
-        /// <summary>Compare numerically: as doubles if either is a double or float, else exactly.</summary>
+        /// <summary>Compare numerically: as doubles if either is a double, as floats if either is a float, else exactly.</summary>
         public virtual int compareTo(NumericValue other)
         {
-            if (this is DoubleValue || this is FloatValue || other is DoubleValue || other is FloatValue)
+            if (this is DoubleValue || other is DoubleValue)
             {
                 return getDoubleValue().CompareTo(other.getDoubleValue());
+            }
+            if (this is FloatValue || other is FloatValue)
+            {
+                return getFloatValue().CompareTo(other.getFloatValue());
             }
             if (this is IntegerValue a && other is IntegerValue b)
             {
@@ -130,7 +134,8 @@ namespace Saxon.Hej.value
             {
                 return longValue().GetHashCode();
             }
-            return d.GetHashCode();
+            float f = getFloatValue();
+            return f == (long)f ? ((long)f).GetHashCode() : f.GetHashCode();
         }
     }
 }

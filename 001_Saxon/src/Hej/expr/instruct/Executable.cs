@@ -138,7 +138,7 @@ namespace Saxon.Hej.expr.instruct
                 if (p.isRequiredParam() && parameters.get(p.getVariableQName()) == null)
                 {
                     throw new trans.XPathException("No value supplied for required parameter $" + p.getVariableQName().getDisplayName(),
-                        hostLanguage == Saxon.Api.HostLanguage.XSLT ? "XTDE0050" : "XPDY0002");
+                        hostLanguage == Saxon.Api.HostLanguage.XSLT ? "XTDE0050" : "XPDY0002", p);
                 }
             }
         }
