@@ -345,6 +345,14 @@ namespace Saxon.Tests.Api
             Assert.Equal("[ ]", Run(p, t));
         }
 
+        [Fact]
+        public void ACopiedElementInheritsTheNamespacesOfItsNewParent()
+        {
+            Processor p = new Processor();
+            Assert.Equal("o u xml", RunWith(p, p.NewXsltCompiler(), "<xsl:template name='xsl:initial-template'><xsl:variable name='src'><a xmlns:u='urn:u'/></xsl:variable>" +
+                "<xsl:variable name='out'><out xmlns:o='urn:o'><xsl:copy-of select='$src/a'/></out></xsl:variable><xsl:value-of select='sort(in-scope-prefixes($out/out/a))'/></xsl:template>"));
+        }
+
         private static string RunWith(Processor p, XsltCompiler c, string body)
         {
             XsltTransformer t = c.Compile(Text(Head + body + "</xsl:stylesheet>"), new Uri("file:///s.xsl")).Load();

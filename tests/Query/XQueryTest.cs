@@ -160,6 +160,7 @@ namespace Saxon.Tests.Query
         {
             Assert.Equal("<w><x/></w>", Run("declare copy-namespaces no-preserve, inherit; <w>{<x xmlns:z='urn:z'/>}</w>"));
             Assert.Equal("xml", Run("declare copy-namespaces preserve, no-inherit; in-scope-prefixes(<w xmlns:y='urn:y'>{<x/>}</w>/x)"));
+            Assert.Equal("o u xml", Run("declare copy-namespaces preserve, inherit; let $a := <a xmlns:u='urn:u'/> return sort(in-scope-prefixes(<o xmlns:o='urn:o'>{$a}</o>/a))"));
         }
 
         [Fact]

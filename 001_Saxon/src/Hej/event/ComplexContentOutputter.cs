@@ -366,6 +366,11 @@ namespace Saxon.Hej.@event
             {
                 @namespace(ns.getLocalPart(), NamespaceUri.of(ns.getStringValue()), properties);
             }
+            else if (item is NodeInfo copied && !topLevel)
+            {
+                // copied through this outputter, so that its elements inherit the namespaces in scope here
+                copied.copy(this, CopyOptions.TYPE_ANNOTATIONS | (ReceiverOption.contains(properties, ReceiverOption.ALL_NAMESPACES) ? CopyOptions.ALL_NAMESPACES : 0), location);
+            }
             else
             {
                 startContent();
