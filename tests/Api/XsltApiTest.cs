@@ -147,6 +147,18 @@ namespace Saxon.Tests.Api
         }
 
         [Fact]
+        public void IdAttributesDeclaredInAnExternalDtdAreFound()
+        {
+            string dir = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(dir, "d.dtd"), "<!ATTLIST item key ID #IMPLIED ref IDREF #IMPLIED>");
+            Processor p = new Processor();
+            XsltTransformer t = Compile(p, "<xsl:template match='/'><xsl:value-of select=\"id('b')/@n, count(idref('a')), element-with-id('a')/@n\"/></xsl:template>").Load();
+            t.SetInputStream(Text("<!DOCTYPE doc SYSTEM 'd.dtd'><doc><item key='a' n='1'/><item key='b' n='2' ref='a'/></doc>"), new Uri(Path.Combine(dir, "in.xml")));
+            Assert.Equal("2 1 1", Run(p, t));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void CharacterMapsMayUseMapsDeclaredAfterThem()
         {
             Processor p = new Processor();

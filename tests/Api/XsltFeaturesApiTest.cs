@@ -90,5 +90,20 @@ namespace Saxon.Tests.Api
                 "<xsl:variable name='v' as='item()*'><xsl:for-each select='//x' separator='{count(//y)}'><xsl:sequence select='string(.)'/></xsl:for-each></xsl:variable>" +
                 "<s><xsl:value-of select=\"$v ! (if (. instance of text()) then '-' else .)\" separator=''/>-</s></xsl:template>", "4.0"));
         }
+
+        [Fact]
+        public void TreeModelAndExpandAttributeDefaultsShapeTheSourceDocument()
+        {
+            Processor p = new Processor();
+            p.SetConfigurationProperty(Feature.TREE_MODEL_NAME, "linkedTree");
+            p.SetConfigurationProperty(Feature.EXPAND_ATTRIBUTE_DEFAULTS, false);
+            XsltTransformer t = p.NewXsltCompiler().Compile(new MemoryStream(Encoding.UTF8.GetBytes("<xsl:stylesheet version='3.0' " +
+                "xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:template match='/'><xsl:value-of select='count(/a/@d)'/></xsl:template></xsl:stylesheet>")), new Uri("file:///s.xsl")).Load();
+            t.SetInputStream(new MemoryStream(Encoding.UTF8.GetBytes("<!DOCTYPE a [<!ATTLIST a d CDATA 'x'>]><a/>")), new Uri("file:///in.xml"));
+            XdmDestination d = new XdmDestination();
+            t.Run(d);
+            Assert.Equal("0", d.XdmNode.StringValue);
+            Assert.IsType<Saxon.Hej.tree.linked.DocumentImpl>(t.InitialContextNode.Implementation);
+        }
     }
 }

@@ -77,7 +77,7 @@ namespace Saxon.Hej.s9api
                 controller.getConfiguration().checkLicensedFeature(Configuration.LicenseFeature.SCHEMA_VALIDATION, "schema validation", -1);
             }
             // The tiny tree keeps no line numbers; the linked tree does.
-            Builder builder = controller.getConfiguration().isLineNumbering() ? Saxon.Hej.om.TreeModel.LINKED_TREE.makeBuilder(controller.makePipelineConfiguration()) : controller.makeBuilder();
+            Builder builder = (controller.getConfiguration().isLineNumbering() ? Saxon.Hej.om.TreeModel.LINKED_TREE : controller.getModel()).makeBuilder(controller.makePipelineConfiguration());
             Sender.send(source, stripping(builder), controller.getConfiguration().getParseOptions().withSchemaValidationMode(validation));
             return builder.getCurrentRoot();
         }

@@ -341,11 +341,12 @@ namespace Saxon.Impl.Helpers {
                         "FODC0013");
                 }
 
+                var resolver = new Saxon.Callbacks.XmlResolverWrappingResourceResolver(config.getResourceResolver());
                 var readerSettings = new XmlReaderSettings {
                     DtdProcessing = DtdProcessing.Parse,
                     MaxCharactersFromEntities = 100000,
                     CloseInput = true,
-                    XmlResolver = new Saxon.Callbacks.XmlResolverWrappingResourceResolver(config.getResourceResolver())
+                    XmlResolver = resolver
                 };
 
                 if (options != null && options.getDTDValidationMode() == Validation.STRICT) {
@@ -386,7 +387,7 @@ namespace Saxon.Impl.Helpers {
                     throw new IllegalArgumentException("Unable to establish an XmlReader for supplied Source");
                 }
 
-                var ds = new DotNetPullProvider(reader);
+                var ds = new DotNetPullProvider(reader) { DtdResolver = resolver };
                 ds.setBaseURI(source.getSystemId());
                 if (options != null && options.getDTDValidationMode() == Validation.STRICT) {
                     ds.IgnoreIgnorableWhitespace = true;

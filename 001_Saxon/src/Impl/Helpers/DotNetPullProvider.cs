@@ -2,6 +2,7 @@ namespace Saxon.Impl.Helpers
 {
     using System;
     using System.Collections.Generic;
+    using System.IO;
     using System.Text;
     using System.Text.RegularExpressions;
     using System.Xml;
@@ -39,7 +40,7 @@ namespace Saxon.Impl.Helpers
         private UnicodeString stringValue;
         private Location location = Loc.NONE;
         private List<NamespaceBinding> inScope;   // namespaces of a start element within a larger document
-        private readonly Dictionary<string, int> idAttributes = new Dictionary<string, int>();   // "element attribute" → IS_ID or IS_IDREF, from the ATTLIST declarations of the internal DTD subset
+        private readonly Dictionary<string, int> idAttributes = new Dictionary<string, int>();   // "element attribute" → IS_ID or IS_IDREF, from the ATTLIST declarations of the DTD
 
         /// <summary>The reader is positioned before the document, or on the node (such as an element) to start from.</summary>
         public DotNetPullProvider(XmlReader reader)
@@ -59,6 +60,9 @@ namespace Saxon.Impl.Helpers
         /// it true.
         /// </summary>
         public bool DocTypeOk { get; set; } = true;
+
+        /// <summary>The resolver the reader reads the external DTD subset with (null if it reads none); its ID declarations are read through it too.</summary>
+        public XmlResolver DtdResolver { get; set; }
 
         /// <summary>The base URI used where the reader gives none.</summary>
         public void setBaseURI(string baseURI)
@@ -192,6 +196,13 @@ namespace Saxon.Impl.Helpers
                         return PullEvent.PROCESSING_INSTRUCTION;
                     case XmlNodeType.DocumentType:
                         DocTypeOk = true;
+                        if (DtdResolver != null && reader.GetAttribute("SYSTEM") is string dtd)
+                        {
+                            using (StreamReader text = new StreamReader((Stream)DtdResolver.GetEntity(DtdResolver.ResolveUri(string.IsNullOrEmpty(systemId()) ? null : new Uri(systemId()), dtd), null, typeof(Stream))))
+                            {
+                                readIdAttributes(text.ReadToEnd());
+                            }
+                        }
                         readIdAttributes(reader.Value);
                         break;
                     case XmlNodeType.EntityReference:
@@ -291,7 +302,7 @@ namespace Saxon.Impl.Helpers
                             decls.Add(new NamespaceBinding(reader.Prefix.Length == 0 ? "" : reader.LocalName, NamespaceUri.of(reader.Value)));
                         }
                     }
-                    else
+                    else if (!reader.IsDefault || pipe.getParseOptions().isExpandAttributeDefaults())
                     {
                         atts.Add(new AttributeInfo(makeName(reader.Prefix, reader.NamespaceURI, reader.LocalName),
                             BuiltInAtomicType.UNTYPED_ATOMIC, reader.Value, location,
@@ -306,7 +317,7 @@ namespace Saxon.Impl.Helpers
         }
 
         /// <summary>
-        /// Note the attributes declared ID, IDREF or IDREFS in the internal DTD subset (the reader does not
+        /// Note the attributes declared ID, IDREF or IDREFS in a DTD subset (the reader does not
         /// tell the declared type of an attribute).
         /// </summary>
         private void readIdAttributes(string subset)
