@@ -120,6 +120,36 @@ namespace Saxon.Tests.Api
             }
         }
 
+        [Fact]
+        public void SavedPackageKeepsItsOverridesOfTheUsedPackage()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            const string ns = "version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:f='urn:f' exclude-result-prefixes='f'";
+            c.ImportPackage(c.CompilePackage(Text("<xsl:package name='urn:lib' " + ns + "><xsl:function name='f:g' visibility='public'><xsl:param name='x'/><xsl:sequence select=\"'lib-g:' || $x\"/></xsl:function>" +
+                "<xsl:template name='t' visibility='public'><lib-t/></xsl:template><xsl:variable name='v' visibility='public' select=\"'lib-v'\"/>" +
+                "<xsl:mode name='m' visibility='public'/><xsl:template match='.' mode='m'>lib-m</xsl:template>" +
+                "<xsl:template name='show' visibility='public'><s g='{f:g(1)}' v='{$v}'><xsl:call-template name='t'/><xsl:apply-templates select='1' mode='m'/></s></xsl:template></xsl:package>")));
+            XsltPackage top = c.CompilePackage(Text("<xsl:package name='urn:top' " + ns + "><xsl:use-package name='urn:lib'><xsl:override><xsl:function name='f:g'><xsl:param name='x'/><xsl:sequence select=\"'top-g:' || $x\"/></xsl:function>" +
+                "<xsl:template name='t'><top-t/></xsl:template><xsl:variable name='v' select=\"'top-v'\"/><xsl:template match='.' mode='m'>top-m</xsl:template></xsl:override></xsl:use-package>" +
+                "<xsl:template name='main' visibility='public'><r><xsl:call-template name='show'/><d g='{f:g(2)}' v='{$v}'><xsl:call-template name='t'/></d></r></xsl:template></xsl:package>"));
+            string path = Path.Combine(Path.GetTempPath(), "top-" + Guid.NewGuid() + ".sef");
+            try
+            {
+                using (FileStream fs = File.Create(path))
+                {
+                    top.Save(fs);
+                }
+                string expected = "<r><s g=\"top-g:1\" v=\"top-v\"><top-t/>top-m</s><d g=\"top-g:2\" v=\"top-v\"><top-t/></d></r>";
+                Assert.Equal(expected, RunMain(p, top.Link()));
+                Assert.Equal(expected, RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
         private static string RunMain(Processor p, XsltExecutable exec)
         {
             XsltTransformer t = exec.Load();

@@ -247,6 +247,18 @@ namespace Saxon.Tests.Api
         }
 
         [Fact]
+        public void AFinalModeOfAUsedPackageAppliesItsRulesAndIsNotOverridden()
+        {
+            Processor p = new Processor();
+            XsltCompiler c = p.NewXsltCompiler();
+            c.ImportPackage(c.CompilePackage(Text("<xsl:package name='urn:base' package-version='1.0' version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
+                "<xsl:mode name='fm' visibility='final'/><xsl:template match='.' mode='fm'>F<xsl:value-of select='.'/></xsl:template></xsl:package>"), new Uri("file:///b.xsl")));
+            string Use(string inside) => RunWith(p, c, "<xsl:use-package name='urn:base'>" + inside + "</xsl:use-package><xsl:template name='xsl:initial-template'><xsl:apply-templates select='1, 2' mode='fm'/></xsl:template>");
+            Assert.Equal("F1F2", Use(""));
+            Assert.Equal("XTSE3060", Assert.Throws<SaxonApiException>(() => Use("<xsl:override><xsl:template match='.' mode='fm'/></xsl:override>")).ErrorCode.LocalName);
+        }
+
+        [Fact]
         public void OverridesBindReferencesWithinTheUsedPackage()
         {
             Processor p = new Processor();

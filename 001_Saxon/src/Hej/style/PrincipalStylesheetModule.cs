@@ -133,13 +133,16 @@ namespace Saxon.Hej.style
             {
                 compileError(e);
             }
-            // A public mode of a used package that this package has template rules for (xsl:override) takes the used mode's rules below its own.
+            // A public or final mode of a used package that this package applies or has template rules for (xsl:override) takes the
+            // used mode's rules below its own; a final mode cannot have rules of its own (XTSE3060).
             foreach ((StylesheetPackage used, _) in usedPackages)
             {
                 foreach (Mode m in used.getRuleManager().getAllNamedModes())
                 {
-                    if (m.getDeclaringComponent().getVisibility() == Visibility.PUBLIC && getRuleManager().obtainMode(m.getModeName(), false)?.getActor() is SimpleMode own)
+                    Visibility v = m.getDeclaringComponent().getVisibility();
+                    if ((v == Visibility.PUBLIC || v == Visibility.FINAL) && getRuleManager().obtainMode(m.getModeName(), false)?.getActor() is SimpleMode own)
                     {
+                        own.processRules(r => { if (v == Visibility.FINAL) compileError(new XPathException("The mode " + m.getModeName().getDisplayName() + " of the used package is final and cannot be overridden", "XTSE3060", r.getAction() as s9api.Location)); });
                         int shift = 0;
                         m.processRules(r => shift = System.Math.Max(shift, r.getPrecedence() + 1));
                         m.processRules(r => own.addRule(r.getPattern(), r.getAction(), r.getPrecedence() - shift, r.getMinImportPrecedence() - shift, r.getPriority(), r.getSequence(), r.getPartNumber()));

@@ -135,6 +135,20 @@ namespace Saxon.Hej.trans
             pack.getRuleManager().completeModes();
             // References go through bindings, which a package using this one re-targets to its overrides (xsl:override).
             pack.allocateBindingSlots();
+            // A component (or mode) of the package named as a public or abstract one of a used package overrides it (xsl:override):
+            // the copies of the used components bind to it, as when the package was compiled.
+            foreach (StylesheetPackage used in pack.getUsedPackages())
+            {
+                foreach (Component c in used.getComponentIndex().Values.Concat(used.getRuleManager().getAllNamedModes().Select(m => m.getDeclaringComponent())))
+                {
+                    if (c.getVisibility() is Visibility.PUBLIC or Visibility.ABSTRACT
+                        && (c.getActor() is Mode m ? pack.getRuleManager().obtainMode(m.getModeName(), false) : pack.getComponent(c.getActor().getSymbolicName())) != null)
+                    {
+                        pack.addOverriddenComponent(c);
+                    }
+                }
+                pack.copyUsedComponents(used);
+            }
             // With all rules known, a streamable mode checks and inverts its reloaded template rules.
             foreach (Mode m in pack.getRuleManager().getAllNamedModes().Append(pack.getRuleManager().getUnnamedMode()))
             {
