@@ -186,6 +186,13 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
+        public void IndexedFilterComparesAnUntypedValueWithNumbersAsDouble()
+        {
+            Assert.Equal("1;1;", Run(Compile("<xsl:variable name='nums' select='(1 to 10), 3.0'/><xsl:variable name='u' select=\"parse-xml('&lt;a n=&quot;1.0&quot;/>')/a/@n\"/>" +
+                "<xsl:template name='main'><xsl:for-each select='1 to 2'><xsl:value-of select='count($nums[. = $u])'/>;</xsl:for-each></xsl:template>")));
+        }
+
+        [Fact]
         public void OneZeroComparisonsAreNotRewrittenAsTwoZeroOnes()
         {
             Assert.Equal("false", Run(Compile("<xsl:template name='main'><xsl:param name='n' select='5'/><xsl:value-of select=\"$n = '1' or $n = '2' or $n = '3'\"/></xsl:template>", 10)));

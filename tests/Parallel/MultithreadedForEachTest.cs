@@ -7,6 +7,7 @@ using Saxon.Hej.expr.instruct;
 using Saxon.Hej.lib;
 using Saxon.Hej.om;
 using Saxon.Hej.sxpath;
+using Saxon.Hej.trans;
 using Saxon.Hej.value;
 using Saxon.Tests.Licence;
 using Xunit;
@@ -53,6 +54,15 @@ namespace Saxon.Tests.Parallel
             Behind.Config.getIntegratedFunctionLibrary().registerFunction(new Meet());
             Assert.Equal("<i>1</i><i>2</i><i>3</i><i>4</i>", Behind.Run(Behind.Compile(
                 "<xsl:template name='main'><xsl:for-each select='1 to 4' saxon:threads='2'><i><xsl:value-of select='Q{urn:meet}meet(.)'/></i></xsl:for-each></xsl:template>", 30)));
+        }
+
+        [Fact]
+        public void ThreadsWaitForAGlobalVariableAnotherThreadIsEvaluating()
+        {
+            string i = string.Concat(Enumerable.Repeat("<i v=\"1688895\"/>", 8));
+            Assert.Equal("<r>" + i + "</r>", Behind.Run(Behind.Compile("<xsl:variable name='g' select='string-length(string-join((1 to 300000) ! string(.)))'/>" +
+                "<xsl:template name='main'><r><xsl:for-each select='1 to 8' saxon:threads='4'><i v='{$g}'/></xsl:for-each></r></xsl:template>", 30)));
+            Assert.Equal("XTDE0640", Assert.Throws<XPathException>(() => Behind.Run(Behind.Compile("<xsl:variable name='c' select='$c'/><xsl:template name='main'><xsl:value-of select='$c'/></xsl:template>", 30))).getErrorCodeQName().getLocalPart());
         }
     }
 }

@@ -210,15 +210,15 @@ namespace Saxon.Eej.ee.optim
 
 
 				// For an untypedAtomic sought value the index was built with untypedAtomic as
-				// target, so the value is converted to each type present in the index and every
-				// converted key is looked up in turn.
+				// target, so the value is converted to each type present in the index (to xs:double
+				// for a number) and every converted key is looked up in turn.
 				if (targetType.Equals(BuiltInAtomicType.UNTYPED_ATOMIC))
 				{
 					IntIterator t = index.typesPresent.iterator();
 					while (t.hasNext())
 					{
 						BuiltInAtomicType testType = (BuiltInAtomicType)BuiltInType.getSchemaType(t.next());
-						AtomicValue converted = Converter.convert(v, testType, rules);
+						AtomicValue converted = Converter.convert(v, NumericType.isNumericType(testType) ? BuiltInAtomicType.DOUBLE : testType, rules);
 						IntSet hits = MapUtils.Get(index.index, converted.getXPathMatchKey(collator, implicitTimezone, specVersion));
 						if (hits != null)
 						{

@@ -111,7 +111,10 @@ namespace Saxon.Hej.expr.instruct
         /// <summary>Compute the value from the body, check it against the declared type, and save it.</summary>
         protected GroundedValue actuallyEvaluate(XPathContext context, Bindery bindery)
         {
-            bindery.setExecuting(this);
+            if (bindery.setExecuting(this))
+            {
+                return bindery.getGlobalVariableValue(this);
+            }
             try
             {
                 XPathContextMajor c2 = context.newCleanContext();
