@@ -142,7 +142,10 @@ namespace Saxon.Hej.style
                     Visibility v = m.getDeclaringComponent().getVisibility();
                     if ((v == Visibility.PUBLIC || v == Visibility.FINAL) && getRuleManager().obtainMode(m.getModeName(), false)?.getActor() is SimpleMode own)
                     {
-                        own.processRules(r => { if (v == Visibility.FINAL) compileError(new XPathException("The mode " + m.getModeName().getDisplayName() + " of the used package is final and cannot be overridden", "XTSE3060", r.getAction() as s9api.Location)); });
+                        if (v == Visibility.FINAL)
+                        {
+                            own.processRules(r => compileError(new XPathException("The mode " + m.getModeName().getDisplayName() + " of the used package is final and cannot be overridden", "XTSE3060", r.getAction() as s9api.Location)));
+                        }
                         int shift = 0;
                         m.processRules(r => shift = System.Math.Max(shift, r.getPrecedence() + 1));
                         m.processRules(r => own.addRule(r.getPattern(), r.getAction(), r.getPrecedence() - shift, r.getMinImportPrecedence() - shift, r.getPriority(), r.getSequence(), r.getPartNumber()));
