@@ -1,20 +1,25 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Saxon.Eej.config;
 using Saxon.Eej.ee.config;
 using Saxon.Eej.ee.optim;
+using Saxon.Eej.ee.trans;
 using Saxon.Ejavax.xml.transform.stream;
 using Saxon.Hej;
+using Saxon.Hej.expr;
 using Saxon.Hej.expr.parser;
 using Saxon.Hej.om;
 using Saxon.Hej.serialize;
 using Saxon.Hej.style;
+using Saxon.Hej.trace;
 using Saxon.Hej.trans;
 
 namespace Saxon.Tests.Licence
 {
     /// <summary>
     /// Starts behind the licence check: a compilation whose style nodes come from StyleNodeFactoryEE and whose
-    /// optimizer is OptimizerEE, each made as EnterpriseConfiguration makes them once licensed.
+    /// optimizer is OptimizerEE, with the package StylesheetPackageEE, each made as EnterpriseConfiguration makes them once licensed.
     /// </summary>
     internal static class Behind
     {
@@ -22,7 +27,16 @@ namespace Saxon.Tests.Licence
 
         private class CompilationEE : Compilation
         {
-            public CompilationEE(Configuration config, CompilerInfo info) : base(config, info) { }
+            public CompilationEE(Configuration config, CompilerInfo info) : base(config, info)
+            {
+                // the package the licensed makeStylesheetPackage makes, set up as the Compilation constructor sets up its package
+                StylesheetPackageEE p = new StylesheetPackageEE(config);
+                p.setHostLanguage(Saxon.Api.HostLanguage.XSLT, info.getXsltVersion());
+                p.setRuleManager(new RuleManager(p, info));
+                p.setJustInTimeCompilation(info.isJustInTimeCompilation());
+                p.setSchemaAware(info.isSchemaAware());
+                typeof(Compilation).GetField("packageData", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(this, p);
+            }
 
             public override StyleNodeFactory makeStyleNodeFactory() => new StyleNodeFactoryEE(getConfiguration(), this);
 
@@ -63,6 +77,19 @@ namespace Saxon.Tests.Licence
         }
 
         internal static PreparedStylesheet Compile(string body, int version = 40, OptimizerOptions options = null) => Link(CompilePackage(body, version, options));
+
+        /// <summary>Write a package as the licensed exporter's worker does past its licence checks (its top-level part reads the licence's features).</summary>
+        internal static void Export(StylesheetPackage p, string path)
+        {
+            using FileStream fs = File.Create(path);
+            ExpressionPresenter pr = new ExpressionPresenter(Config, new StreamResult(fs), true);
+            pr.setDefaultNamespace(NamespaceUri.SAXON_XSLT_EXPORT);
+            pr.getOptions().componentMap = new Dictionary<Component, int>();
+            pr.getOptions().packageMap = new Dictionary<StylesheetPackage, int> { [p] = 0 };
+            typeof(StylesheetPackageEE).GetMethod("export", BindingFlags.NonPublic | BindingFlags.Instance, new[] { typeof(ExpressionPresenter), typeof(bool) })
+                .Invoke(p, new object[] { pr, false });
+            pr.close();
+        }
 
         /// <summary>Call the template named main and serialize its result without an XML declaration.</summary>
         internal static string Run(PreparedStylesheet pss)

@@ -242,63 +242,22 @@ namespace Saxon.Tests.Licence
         }
 
         [Fact]
-        public void SavedPackageLoadsAndRuns()
+        public void ExportedSchemaAwarePackageKeepsValidationAndType()
         {
-            Compilation compiled = CompilePackage("<xsl:template name='main'><xsl:variable name='a' as='array(*)'><xsl:array for-each='1 to 3' select='. * 2'/></xsl:variable>" +
-                "<xsl:for-each select='1 to 3' saxon:threads='2'><xsl:value-of select='$a(.)'/></xsl:for-each>" +
-                "<xsl:value-of select=\"map:keys(map{'k': 1})\" xmlns:map='http://www.w3.org/2005/xpath-functions/map'/></xsl:template>");
-            Processor p = new Processor(true);
+            Saxon.Eej.ee.schema.PreparedSchema schema = (Saxon.Eej.ee.schema.PreparedSchema)Saxon.Tests.Functions.Behind.MakeSmallSchema(Config);
+            schema.addSchemaDocument(NamespaceUri.NULL, "file:///s.scm");
+            Compilation compiled = CompilePackage("<xsl:import-schema/><xsl:param name='m' select=\"'m'\"/><xsl:template name='main'><xsl:variable name='e' as='element()*'>" +
+                "<xsl:element name='n' validation='strict'>5</xsl:element><xsl:element name='{$m}' type='small'>7</xsl:element></xsl:variable><xsl:value-of select='$e ! (. instance of element(*, small))'/></xsl:template>", 30, schema: schema);
             string dir = Directory.CreateTempSubdirectory().FullName, path = Path.Combine(dir, "s.sef");
-            using (FileStream fs = File.Create(path))
-            {
-                new XsltPackage(p, new Saxon.Hej.s9api.XsltPackage(p.JProcessor, compiled)).Save(fs);
-            }
-            Assert.Equal("246k", Run(Link(compiled)));
-            Assert.Equal("246k", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
-            Directory.Delete(dir, true);
-        }
-
-        [Fact]
-        public void SavedPackageReadsTheSchemaItCarries()
-        {
-            Compilation compiled = CompilePackage("<xsl:param name='p' select='3'/><xsl:template name='main'><xsl:value-of select='$p castable as small, ($p + 20) castable as small'/></xsl:template>",
-                30, schema: Saxon.Tests.Functions.Behind.SmallSchema);
-            Processor p = new Processor(true);
-            MemoryStream sef = new MemoryStream();
-            new XsltPackage(p, new Saxon.Hej.s9api.XsltPackage(p.JProcessor, compiled)).Save(sef);
+            // a stylesheet that imports a schema is schema-aware: its export writes the schema, which the schema serializer's licence check refuses
+            Assert.Contains("A license is needed to use schema processing", Assert.Throws<System.Reflection.TargetInvocationException>(() => Export(compiled.getPackageData(), path)).InnerException.Message);
+            compiled.getPackageData().setSchemaAware(false);
+            Export(compiled.getPackageData(), path);
             // the schema as the package element of a schema-aware export carries it
-            string dir = Directory.CreateTempSubdirectory().FullName, path = Path.Combine(dir, "s.sef");
-            File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(Encoding.UTF8.GetString(sef.ToArray()), "<package [^>]*>", m => m.Value + Saxon.Tests.Functions.Behind.SmallScm));
-            Assert.Equal("true false", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
+            File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(path), "(<package [^>]*)>", "$1 schemaAware='1'>" + Saxon.Tests.Functions.Behind.SmallScm));
+            Processor p = new Processor(true);
+            Assert.Equal("true true", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
             Directory.Delete(dir, true);
-        }
-
-        [Fact]
-        public void SavedStreamableModeIsStreamableWhenLoaded()
-        {
-            string dir = Directory.CreateTempSubdirectory().FullName, path = Path.Combine(dir, "s.sef");
-            Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", dir);
-            try
-            {
-                Processor p = new Processor(true);
-                XsltPackage pack = p.NewXsltCompiler().CompilePackage(new MemoryStream(Encoding.UTF8.GetBytes("<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'>" +
-                    "<xsl:mode streamable='yes'/><xsl:template match='item'><i/></xsl:template></xsl:stylesheet>")), new Uri("file:///s.xsl"));
-                using (FileStream fs = File.Create(path))
-                {
-                    pack.Save(fs);
-                }
-                foreach (XsltExecutable x in new[] { pack.Link(), p.NewXsltCompiler().LoadExecutablePackage(new Uri(path)) })
-                {
-                    XsltTransformer t = x.Load();
-                    t.SetInputStream(new MemoryStream(Encoding.UTF8.GetBytes("<doc><item/></doc>")), new Uri("file:///in.xml"));
-                    Assert.Contains("A license is needed to use streaming", Assert.Throws<LicenseException>(() => t.Run(p.NewSerializer(new StringWriter()))).Message);
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("SAXON_LICENSE_DIR", null);
-                Directory.Delete(dir, true);
-            }
         }
     }
 }

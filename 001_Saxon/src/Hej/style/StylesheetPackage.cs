@@ -211,14 +211,13 @@ namespace Saxon.Hej.style
         public Component getUsedComponentCopy(Actor actor) => usedComponentCopies.TryGetValue(actor, out Component c) ? c : null;
 
         /// <summary>
-        /// Copy the components of a used package (its own, its modes and those it copied in turn) into this package, their
+        /// Copy the components of a used package (its own, modes among them, and those it copied in turn) into this package, their
         /// bindings re-targeted to the overriding components of this package or else to the other copies.
         /// </summary>
         public void copyUsedComponents(StylesheetPackage used)
         {
             Dictionary<Component, Component> copies = new Dictionary<Component, Component>();
-            foreach (Component c in System.Linq.Enumerable.Concat(used.componentIndex.Values, used.usedComponentCopies.Values)
-                .Concat(used.ruleManager.getAllNamedModes().Append(used.ruleManager.getUnnamedMode()).Select(m => m.getDeclaringComponent())))
+            foreach (Component c in System.Linq.Enumerable.Concat(used.componentIndex.Values, used.usedComponentCopies.Values))
             {
                 copies[c] = Component.makeComponent(c.getActor(), c.getVisibility(), c.getVisibilityProvenance(), this, c.getDeclaringPackage());
                 copies[c].setBaseComponent(c);
@@ -263,81 +262,12 @@ namespace Saxon.Hej.style
         }
 
         /// <summary>
-        /// Write the package in exported form, then close the presenter: a package element (name, versions, default
-        /// mode) holding its components (each a co element), modes with their template rules, keys, output
-        /// definitions, character maps, whitespace stripping rules and decimal formats.
+        /// Write the package in exported form. Exporting a package is licensed: this package refuses, writing nothing; the
+        /// licensed edition's package (StylesheetPackageEE) exports.
         /// </summary>
         public virtual void export(trace.ExpressionPresenter presenter)
         {
-            presenter.setDefaultNamespace(NamespaceUri.SAXON_XSLT_EXPORT);
-            trace.ExpressionPresenter.ExportOptions options = presenter.getOptions();
-            options.componentMap = new Dictionary<Component, int>();
-            options.packageMap = new Dictionary<StylesheetPackage, int> { [this] = 0 };
-            exportPackage(presenter, options);
-            presenter.close();
-        }
-
-        /// <summary>Write the package element; each package it uses is written (once) within the first package element that uses it.</summary>
-        private void exportPackage(trace.ExpressionPresenter presenter, trace.ExpressionPresenter.ExportOptions options)
-        {
-            presenter.startElement("package");
-            presenter.emitAttribute("id", options.packageMap[this].ToString());
-            presenter.emitAttribute("name", packageName);
-            presenter.emitAttribute("packageVersion", packageVersion?.ToString());
-            presenter.emitAttribute("version", getHostLanguageVersion().ToString());
-            presenter.emitAttribute("defaultMode", defaultMode);
-            presenter.emitAttribute("stripType", stripsTypeAnnotations ? "1" : null);
-            foreach (StylesheetPackage used in usedPackages)
-            {
-                if (!options.packageMap.ContainsKey(used))
-                {
-                    options.packageMap[used] = options.packageMap.Count;
-                    used.exportPackage(presenter, options);
-                }
-            }
-            globalContextRequirement?.export(presenter);
-            List<Component> components = new List<Component>(componentIndex.Values);
-            components.Add(ruleManager.getUnnamedMode().getDeclaringComponent());
-            foreach (Mode m in ruleManager.getAllNamedModes())
-            {
-                components.Add(m.getDeclaringComponent());
-            }
-            foreach (Component c in components)
-            {
-                c.export(presenter, options.componentMap, options.packageMap);
-            }
-            getKeyManager().exportKeys(presenter, options.componentMap);
-            exportOutput(presenter, null, defaultOutputProperties);
-            foreach (KeyValuePair<StructuredQName, Properties> e in namedOutputProperties)
-            {
-                exportOutput(presenter, e.Key, e.Value);
-            }
-            foreach (serialize.CharacterMap map in characterMapIndex)
-            {
-                map.export(presenter);
-            }
-            stripperRules?.export(presenter);
-            decimalFormatManager.getDefaultDecimalFormat().export(null, presenter);
-            foreach (StructuredQName name in decimalFormatManager.getDecimalFormatNames())
-            {
-                decimalFormatManager.getNamedDecimalFormat(name).export(name, presenter);
-            }
-            presenter.endElement();
-        }
-
-        private static void exportOutput(trace.ExpressionPresenter presenter, StructuredQName name, Properties properties)
-        {
-            presenter.startElement("output");
-            presenter.emitAttribute("name", name);
-            foreach (string p in properties.stringPropertyNames())
-            {
-                // Names in Clark notation, {uri}local, are written as EQNames, as are the character map names of use-character-maps.
-                presenter.startElement("property");
-                presenter.emitAttribute("name", p.StartsWith("{") ? "Q" + p : p);
-                presenter.emitAttribute("value", p == "use-character-maps" ? properties.getProperty(p).Replace("{", "Q{") : properties.getProperty(p));
-                presenter.endElement();
-            }
-            presenter.endElement();
+            throw new XPathException("Exporting a package requires a license");
         }
 
         private bool stripsTypeAnnotations;

@@ -50,9 +50,10 @@ namespace Saxon.Hej.trans
         private readonly sxpath.IndependentContext env;
         private readonly List<LocalBinding> localBindings = new List<LocalBinding>();
         private readonly Dictionary<SymbolicName, Actor> actors = new Dictionary<SymbolicName, Actor>();
+        private readonly Dictionary<string, Component> componentsById = new Dictionary<string, Component>();
         private FunctionLibraryList functionLibrary;
 
-        /// <summary>Read a package exported by StylesheetPackage.export into the (new, empty) package given.</summary>
+        /// <summary>Read a package exported by the licensed edition's StylesheetPackage.export into the (new, empty) package given.</summary>
         public void loadPackage(Ejavax.xml.transform.Source source, StylesheetPackage pack)
         {
             tree.tiny.TinyBuilder builder = new tree.tiny.TinyBuilder(config.makePipelineConfiguration());
@@ -109,6 +110,7 @@ namespace Saxon.Hej.trans
                 c.setVisibility(vis, VisibilityProvenance.EXPLICIT);
                 actor.setPackageData(pack);
                 actors[actor.getSymbolicName()] = actor;
+                componentsById[co.getAttributeValue(NamespaceUri.NULL, "id")] = c;
                 if (actor is GlobalVariable gv)
                 {
                     pack.addGlobalVariable(gv);
@@ -135,18 +137,9 @@ namespace Saxon.Hej.trans
             pack.getRuleManager().completeModes();
             // References go through bindings, which a package using this one re-targets to its overrides (xsl:override).
             pack.allocateBindingSlots();
-            // A component (or mode) of the package named as a public or abstract one of a used package overrides it (xsl:override):
-            // the copies of the used components bind to it, as when the package was compiled.
+            // The copies of the used components bind to the components of the package that override them, as when the package was compiled.
             foreach (StylesheetPackage used in pack.getUsedPackages())
             {
-                foreach (Component c in used.getComponentIndex().Values.Concat(used.getRuleManager().getAllNamedModes().Select(m => m.getDeclaringComponent())))
-                {
-                    if (c.getVisibility() is Visibility.PUBLIC or Visibility.ABSTRACT
-                        && (c.getActor() is Mode m ? pack.getRuleManager().obtainMode(m.getModeName(), false) : pack.getComponent(c.getActor().getSymbolicName())) != null)
-                    {
-                        pack.addOverriddenComponent(c);
-                    }
-                }
                 pack.copyUsedComponents(used);
             }
             // With all rules known, a streamable mode checks and inverts its reloaded template rules.
@@ -344,6 +337,13 @@ namespace Saxon.Hej.trans
                 case "package":
                 case "schema": // the schemas, read by readSchemata
                     break;
+                case "overridden":
+                    // The components of used packages that this package overrides (xsl:override), by the numbers they were read with.
+                    foreach (NodeInfo co in childElements(e))
+                    {
+                        pack.addOverriddenComponent(componentsById[co.getAttributeValue(NamespaceUri.NULL, "id")]);
+                    }
+                    break;
                 case "glob":
                     GlobalContextRequirement gcr = new GlobalContextRequirement();
                     gcr.setRequiredItemType(getSequenceTypeAttribute(e, "type").getPrimaryType());
@@ -480,6 +480,14 @@ namespace Saxon.Hej.trans
                 }
             }
             return (actual.ToArray(), tunnel.ToArray());
+        }
+
+        /// <summary>The element constructor, with the validation and the type (by name, from the package's schema) written with it.</summary>
+        private Expression withValidation(ElementCreator creator, NodeInfo e)
+        {
+            StructuredQName type = getQNameAttribute(e, "type");
+            creator.setValidationAction(getIntegerAttribute(e, "validation"), type == null ? null : getSchema().getSchemaType(type));
+            return creator;
         }
 
         private static string flags(NodeInfo element) => element.getAttributeValue(NamespaceUri.NULL, "flags") ?? "";
@@ -652,8 +660,8 @@ namespace Saxon.Hej.trans
             eMap["elem"] = (l, e) =>
             {
                 StructuredQName name = l.getQNameAttribute(e, "name");
-                return new FixedElement(new FingerprintedQName(e.getAttributeValue(NamespaceUri.NULL, "prefix") ?? "", name.getNamespaceUri(), name.getLocalPart()),
-                    fromExportedNamespaces(e.getAttributeValue(NamespaceUri.NULL, "nsmap") ?? ""), flags(e).Contains('i'), l.getFirstChildExpression(e));
+                return l.withValidation(new FixedElement(new FingerprintedQName(e.getAttributeValue(NamespaceUri.NULL, "prefix") ?? "", name.getNamespaceUri(), name.getLocalPart()),
+                    fromExportedNamespaces(e.getAttributeValue(NamespaceUri.NULL, "nsmap") ?? ""), flags(e).Contains('i'), l.getFirstChildExpression(e)), e);
             };
             eMap["att"] = (l, e) =>
             {
@@ -717,8 +725,8 @@ namespace Saxon.Hej.trans
             eMap["procInst"] = (l, e) => new ProcessingInstruction(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "select"));
             eMap["copyOf"] = (l, e) => new CopyOf(l.getFirstChildExpression(e), flags(e).Contains('c'), l.getIntegerAttribute(e, "validation"), null, flags(e).Contains('d'));
             eMap["copy"] = (l, e) => new Copy(l.getExpressionWithRole(e, "select"), flags(e).Contains('c'), flags(e).Contains('i'), l.getExpressionWithRole(e, "content"));
-            eMap["compElem"] = (l, e) => new ComputedElement(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "namespace"), flags(e).Contains('i'),
-                l.getExpressionWithRole(e, "content"));
+            eMap["compElem"] = (l, e) => l.withValidation(new ComputedElement(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "namespace"), flags(e).Contains('i'),
+                l.getExpressionWithRole(e, "content")), e);
             eMap["compAtt"] = (l, e) => new ComputedAttribute(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "namespace"), l.getExpressionWithRole(e, "select"));
             eMap["minus"] = (l, e) => new NegateExpression(l.getFirstChildExpression(e));
             eMap["cast"] = (l, e) => new CastExpression(l.getFirstChildExpression(e), l.getAtomicTypeAttribute(e, "as"), flags(e).Contains('e'));
@@ -898,8 +906,8 @@ namespace Saxon.Hej.trans
             config.checkLicensedFeature(Configuration.LicenseFeature.ENTERPRISE_XSLT, feature, -1);
         }
 
-        /// <summary>The schema of the package being read; none in this edition.</summary>
-        public virtual Schema getSchema() => null;
+        /// <summary>The schema of the package being read.</summary>
+        public virtual Schema getSchema() => packStack.Peek().getImportedSchema();
 
         /// <summary>The expression an exported element stands for, rebuilt by the reader registered for its name.</summary>
         public Expression loadExpression(NodeInfo element)

@@ -15,14 +15,14 @@ namespace Saxon.Hej.trans
     /// </summary>
     public class RuleManager
     {
-        private readonly PackageData package;
+        private readonly style.StylesheetPackage package;
         private readonly CompilerInfo compilerInfo;
         private readonly Component.M unnamedMode;
         private readonly Dictionary<StructuredQName, Component.M> modes = new Dictionary<StructuredQName, Component.M>();
         private readonly List<(Pattern, TemplateRule, int, int, double?)> omniRules = new List<(Pattern, TemplateRule, int, int, double?)>();
         private int sequence;
 
-        public RuleManager(PackageData package, CompilerInfo compilerInfo)
+        public RuleManager(style.StylesheetPackage package, CompilerInfo compilerInfo)
         {
             this.package = package;
             this.compilerInfo = compilerInfo;
@@ -33,7 +33,9 @@ namespace Saxon.Hej.trans
         {
             SimpleMode mode = package.getConfiguration().makeMode(name, compilerInfo);
             mode.setPackageData(package);
-            return (Component.M)mode.makeDeclaringComponent(Visibility.PRIVATE, package);
+            Component.M c = (Component.M)mode.makeDeclaringComponent(Visibility.PRIVATE, package);
+            package.addComponent(c);
+            return c;
         }
 
         public SimpleMode getUnnamedMode() => (SimpleMode)unnamedMode.getActor();

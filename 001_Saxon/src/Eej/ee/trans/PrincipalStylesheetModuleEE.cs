@@ -52,6 +52,8 @@ namespace Saxon.Eej.ee.trans
             foreach (ComponentDeclaration decl in topLevel) {
                 if (decl.getSourceElement() is XSLImportSchema i) {
                     include = true;
+                    // A stylesheet that imports a schema is schema-aware.
+                    getStylesheetPackage().setSchemaAware(true);
                     // An import-schema declaration with no role is recorded under the empty-string
                     // role.
                     roles.Add(i.getSchemaRole() ?? "");

@@ -22,7 +22,8 @@ namespace Saxon.Hej.expr.instruct
         public override string getExpressionName() => "compElem";
 
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
-            exportElement(@out, new (string, string)[] {("flags", bequeathNamespacesToChildren ? "i" : "")}, ("name", getNameExp()), ("namespace", getNamespaceExp()), ("content", getContentExpression()));
+            exportElement(@out, new (string, string)[] {("flags", bequeathNamespacesToChildren ? "i" : ""), ("validation", getValidationAction().ToString()),
+                ("type", getSchemaType()?.getEQName())}, ("name", getNameExp()), ("namespace", getNamespaceExp()), ("content", getContentExpression()));
 
         public override string getStreamerName() => "ElementCreator";
 

@@ -21,7 +21,8 @@ namespace Saxon.Hej.expr.instruct
 
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out) => exportElement(@out, new (string, string)[] {
             ("name", elementName.getStructuredQName().getEQName()), ("prefix", elementName.getPrefix()),
-            ("nsmap", Saxon.Hej.trace.ExpressionPresenter.getNamespacesAsString(namespaceBindings, true)), ("flags", bequeathNamespacesToChildren ? "i" : "")},
+            ("nsmap", Saxon.Hej.trace.ExpressionPresenter.getNamespacesAsString(namespaceBindings, true)), ("flags", bequeathNamespacesToChildren ? "i" : ""),
+            ("validation", getValidationAction().ToString()), ("type", getSchemaType()?.getEQName())},
             (null, getContentExpression()));
 
         public override string getStreamerName() => "ElementCreator";
