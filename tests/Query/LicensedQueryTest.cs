@@ -36,12 +36,24 @@ namespace Saxon.Tests.Query
 
         private const string Head = "<xsl:stylesheet version='3.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:saxon='http://saxon.sf.net/' extension-element-prefixes='saxon'>";
 
-        /// <summary>What the licensed configuration's newExpressionParser and makeXQueryExpression make: the EE parser extension and XQueryExpressionEE.</summary>
-        private static XQueryExpression Compile(string query, bool updating = false)
+        /// <summary>A schema whose global element m is a nillable xs:integer, in the component model form.</summary>
+        private static readonly Saxon.Hej.type.Schema NilSchema = new Saxon.Eej.ee.s9api.XsdCompilerEE(new Saxon.Hej.s9api.Processor(Config)).importComponents(new StreamSource(new StringReader(
+            "<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'><scm:element id='E1' name='m' global='true' type='#integer' nillable='true'/></scm:schema>"), "file:///m.scm")).getUnderlyingSchema();
+
+        /// <summary>
+        /// What the licensed configuration's newExpressionParser and makeXQueryExpression make: the EE parser extension and XQueryExpressionEE.
+        /// With a schema, schema-aware as StaticQueryContextEE.setSchemaAware(true) leaves it, the schema imported as the licensed "import schema" sets it.
+        /// </summary>
+        private static XQueryExpression Compile(string query, bool updating = false, Saxon.Hej.type.Schema schema = null)
         {
             StaticQueryContext sqc = Config.newStaticQueryContext();
             sqc.setUpdatingEnabled(updating);
+            typeof(StaticQueryContextEE).GetField("schemaAware", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(sqc, schema != null);
             QueryModule module = new QueryModule(sqc);
+            if (schema != null)
+            {
+                module.getPackageData().setImportedSchema("", schema);
+            }
             XQueryParser parser = new XQueryParser(module);
             parser.setParserExtension(new XQueryParserExtensionEE(parser, updating, null));
             return new XQueryExpressionEE(parser.makeXQueryExpression(query, module, Config).getExpression(), module, false);
@@ -188,6 +200,22 @@ namespace Saxon.Tests.Query
             {
                 Assert.Equal(bad[0], Assert.Throws<XPathException>(() => Compile(bad[1], true)).getErrorCodeQName().getLocalPart());
             }
+        }
+
+        private static string Validated(string query) => string.Join(" ", Compile(query, schema: NilSchema).evaluate(new DynamicQueryContext(Config)).Select(i => i.getStringValue()));
+
+        [Fact]
+        public void ValidateExpressionInSchemaAwareQuery()
+        {
+            Assert.Equal("true 5 false", Validated("(validate { <m>4</m> }) instance of element(m, xs:integer), (validate type xs:integer { <x>4</x> }) + 1, (validate lax { <x/> }) instance of element(*, xs:integer)"));
+            Assert.Equal("XQDY0027", Assert.ThrowsAny<XPathException>(() => Validated("validate strict { <m>x</m> }")).getErrorCodeQName().getLocalPart());
+            Assert.Equal("XQST0075", Assert.Throws<XPathException>(() => Compile("validate { <m/> }")).getErrorCodeQName().getLocalPart());
+        }
+
+        [Fact]
+        public void NilledElementOfBuiltInTypeHasEmptyTypedValue()
+        {
+            Assert.Equal("true true", Validated("let $n := validate { <m xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xsi:nil='true'/> } return (nilled($n), empty(data($n)))"));
         }
 
         [Fact]

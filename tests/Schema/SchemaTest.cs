@@ -196,5 +196,14 @@ namespace Saxon.Tests.Schema
             Assert.Equal("XTSE1505", Code(() => Saxon.Tests.Licence.Behind.CompilePackage("<xsl:template name='main'><xsl:element name='n' type='small' validation='lax'/></xsl:template>", schema: small)));
             Assert.Equal("XTSE1660", Code(() => Saxon.Tests.Licence.Behind.CompilePackage("<xsl:template name='main'><xsl:element name='n' validation='strict'/></xsl:template>")));
         }
+
+        // an "eq" filter that the optimizer turns into a key keeps the type error of the comparison (xs:integer key value, xs:string sought)
+        [Fact]
+        public void EqFilterMadeIntoKeyKeepsTypeError()
+        {
+            Assert.Equal("XPTY0004", Assert.ThrowsAny<XPathException>(() => Saxon.Tests.Licence.Behind.Run(Saxon.Tests.Licence.Behind.Link(Saxon.Tests.Licence.Behind.CompilePackage(
+                "<xsl:variable name='d' as='document-node()'><xsl:document validation='strict'><n>5</n></xsl:document></xsl:variable><xsl:template name='main'><xsl:sequence select=\"$d//n[. eq '5']\"/></xsl:template>",
+                schema: Saxon.Tests.Functions.Behind.MakeSmallSchema(Saxon.Tests.Licence.Behind.Config))))).getErrorCodeQName().getLocalPart());
+        }
     }
 }

@@ -1216,6 +1216,19 @@ namespace Saxon.Hej.query
                     {
                         return null;
                     }
+                    if (module.getPackageData().isSchemaAware())
+                    {
+                        nextToken();
+                        string mode = braced ? "strict" : readName();
+                        string typeName = mode == "type" ? readName() : null;
+                        SchemaType type = typeName == null ? null : schemaType(makeStructuredQName(typeName, module.getDefaultElementNamespace()));
+                        if (typeName != null && type == null)
+                        {
+                            grumble("Unknown type " + typeName, "XQST0104", offset);
+                        }
+                        result = new CopyOf(parseEnclosedExpression(), true, Validation.getCode(mode), type, false);
+                        break;
+                    }
                     string reason = "Schema validation is not available in this configuration";
                     try
                     {

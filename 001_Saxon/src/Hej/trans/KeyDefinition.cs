@@ -58,6 +58,9 @@ namespace Saxon.Hej.trans
             convertUntypedToOther = convert;
         }
 
+        /// <summary>True for a key made from a value comparison (eq): a value sought that cannot be compared with a key value is XPTY0004.</summary>
+        public bool isStrictComparison() => strictComparison;
+
         public void setStrictComparison(bool strict)
         {
             strictComparison = strict;

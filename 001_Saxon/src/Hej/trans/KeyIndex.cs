@@ -1,6 +1,7 @@
 namespace Saxon.Hej.trans
 {
     using System.Collections.Generic;
+    using System.Linq;
     using Saxon.Hej.expr;
     using Saxon.Hej.expr.sort;
     using Saxon.Hej.lib;
@@ -23,6 +24,8 @@ namespace Saxon.Hej.trans
         private readonly type.BuiltInAtomicType indexedType;
         private readonly Dictionary<type.BuiltInAtomicType, IDictionary<AtomicMatchKey, object>> converted = new Dictionary<type.BuiltInAtomicType, IDictionary<AtomicMatchKey, object>>();
         private readonly type.ConversionRules rules;
+        /// <summary>For a key made from "eq": one key value of each primitive type present (null otherwise).</summary>
+        private readonly Dictionary<type.BuiltInAtomicType, AtomicValue> strictValues;
 
         public KeyIndex(KeyDefinitionSet keySet, TreeInfo tree, XPathContext context)
         {
@@ -33,6 +36,7 @@ namespace Saxon.Hej.trans
             untypedEntries = first.isConvertUntypedToOther() ? new List<(AtomicValue, NodeInfo)>() : null;
             indexedType = first.getIndexedItemType();
             rules = context.getConfiguration().getConversionRules();
+            strictValues = first.isStrictComparison() ? new Dictionary<type.BuiltInAtomicType, AtomicValue>() : null;
             index = keySet.isRangeKey()
                 ? new SortedDictionary<AtomicMatchKey, object>(Comparer<AtomicMatchKey>.Create((a, b) =>
                     CodepointCollator.getInstance().compareStrings(a.asAtomic().getUnicodeStringValue(), b.asAtomic().getUnicodeStringValue())))
@@ -87,6 +91,7 @@ namespace Saxon.Hej.trans
                 foreach (AtomicValue v in values)
                 {
                     add(index, getMatchKey(v), node);
+                    strictValues?.TryAdd(v.getPrimitiveType(), v);
                     if (v.isUntypedAtomic())
                     {
                         untypedEntries?.Add((v, node));
@@ -144,6 +149,11 @@ namespace Saxon.Hej.trans
         /// </summary>
         private IEnumerable<object> find(AtomicValue v)
         {
+            AtomicValue k = strictValues?.Values.FirstOrDefault(x => !ValueComparison.comparable(x, v, true));
+            if (k != null)
+            {
+                throw new XPathException("Cannot compare " + k.getItemType().getDisplayName() + " to " + v.getItemType().getDisplayName(), "XPTY0004").asTypeError();
+            }
             if (index.TryGetValue(getMatchKey(v), out object list))
             {
                 yield return list;

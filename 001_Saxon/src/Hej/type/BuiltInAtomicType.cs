@@ -478,7 +478,7 @@ namespace Saxon.Hej.type
         public AtomicSequence atomize(NodeInfo node)
         {
             NamespaceResolver resolver = isNamespaceSensitive() ? node.getAllNamespaces() : null;
-            return getTypedValue(node.getUnicodeStringValue(), resolver, ConversionRules.DEFAULT);
+            return node.isNilled() ? AtomicArray.EMPTY_ATOMIC_ARRAY : getTypedValue(node.getUnicodeStringValue(), resolver, ConversionRules.DEFAULT);
         }
 
         public override string ToString() => getDisplayName();

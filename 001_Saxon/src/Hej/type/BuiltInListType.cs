@@ -135,7 +135,7 @@ namespace Saxon.Hej.type
             return new AtomicArray(values);
         }
 
-        public AtomicSequence atomize(NodeInfo node) => getTypedValue(node.getUnicodeStringValue(), null, ConversionRules.DEFAULT);
+        public AtomicSequence atomize(NodeInfo node) => node.isNilled() ? AtomicArray.EMPTY_ATOMIC_ARRAY : getTypedValue(node.getUnicodeStringValue(), null, ConversionRules.DEFAULT);
 
         public override string ToString() => getDisplayName();
     }

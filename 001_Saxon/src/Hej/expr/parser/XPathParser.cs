@@ -986,7 +986,7 @@ namespace Saxon.Hej.expr.parser
         }
 
         /// <summary>The built-in type, or the type of the imported schema, with this name; null if there is none.</summary>
-        private SchemaType schemaType(StructuredQName qName) => qName.hasURI(NamespaceUri.SCHEMA)
+        protected SchemaType schemaType(StructuredQName qName) => qName.hasURI(NamespaceUri.SCHEMA)
             ? BuiltInType.getSchemaType(StandardNames.getFingerprint(NamespaceUri.SCHEMA, qName.getLocalPart())) : env.getImportedSchema()?.getSchemaType(qName);
 
         /// <summary>cast as / castable as a SingleType: an atomic type name, optionally followed by "?".</summary>
