@@ -196,5 +196,32 @@ namespace Saxon.Tests.Schema
             Assert.Equal("XTSE1505", Code(() => Saxon.Tests.Licence.Behind.CompilePackage("<xsl:template name='main'><xsl:element name='n' type='small' validation='lax'/></xsl:template>", schema: small)));
             Assert.Equal("XTSE1660", Code(() => Saxon.Tests.Licence.Behind.CompilePackage("<xsl:template name='main'><xsl:element name='n' validation='strict'/></xsl:template>")));
         }
+
+        // validation="strip", the default of a literal result element, untypes the nodes it copies; a temporary tree keeps them (XSLT 3.0 9.4)
+        [Fact]
+        public void StripUntypesCopiedNodesButATemporaryTreeKeepsTheirTypes()
+        {
+            Saxon.Hej.type.Schema small = Saxon.Tests.Functions.Behind.MakeSmallSchema(Saxon.Tests.Licence.Behind.Config);
+            Assert.Equal("<r>false true</r>", Saxon.Tests.Licence.Behind.Run(Saxon.Tests.Licence.Behind.Link(Saxon.Tests.Licence.Behind.CompilePackage(
+                "<xsl:template name='main'><xsl:variable name='e' as='element()'><xsl:element name='n' validation='strict'>5</xsl:element></xsl:variable>" +
+                "<xsl:variable name='w' as='element()'><w><xsl:sequence select='$e'/></w></xsl:variable><xsl:variable name='t'><xsl:sequence select='$e'/></xsl:variable>" +
+                "<r><xsl:value-of select='$w/n instance of element(*, small), $t/n instance of element(*, small)'/></r></xsl:template>", schema: small))));
+        }
+
+        // a source sent with options that ask for validation against a schema (as the transformer's, past its licence check) is validated
+        [Fact]
+        public void SourceSentWithValidatingOptionsIsValidated()
+        {
+            EnterpriseConfiguration config = Saxon.Tests.Licence.Behind.Config;
+            ParseOptions options = config.getParseOptions().withSchemaValidationMode(Validation.STRICT).withSchema(Saxon.Tests.Functions.Behind.MakeSmallSchema(config));
+            NodeInfo Send(string doc)
+            {
+                Saxon.Hej.@event.Builder b = TreeModel.TINY_TREE.makeBuilder(config.makePipelineConfiguration());
+                Saxon.Hej.@event.Sender.send(Src(doc, "file:///i.xml"), b, options);
+                return b.getCurrentRoot();
+            }
+            Assert.Equal("small", Send("<n>5</n>").children().First().getSchemaType().getName());
+            Assert.ThrowsAny<XPathException>(() => Send("<n>50</n>"));
+        }
     }
 }

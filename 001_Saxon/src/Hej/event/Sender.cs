@@ -12,6 +12,8 @@ namespace Saxon.Hej.@event
         /// Deliver the source to the receiver, which is opened and closed. The receiver takes the
         /// source's system ID when it has one; null options mean the configuration's parse options, whose rule
         /// for stripping all or selected whitespace text nodes is applied unless the receiver is a stripper already.
+        /// Options that name a schema and ask for strict, lax or by-type validation put a validator against it in front
+        /// (callers name one past their licence check; the configuration's own parse options name none).
         /// Other Sources (a StreamSource, say) are made active by the configuration's resolveSource.
         /// </summary>
         public static void send(Source source, Receiver receiver, ParseOptions options)
@@ -32,6 +34,10 @@ namespace Saxon.Hej.@event
             if ((rule is AllElementsSpaceStrippingRule || rule is SelectedElementsSpaceStrippingRule) && !(receiver is Stripper))
             {
                 receiver = new Stripper(rule, receiver);
+            }
+            if (options.getSchema() != null && options.getSchemaValidationMode() is Validation.STRICT or Validation.LAX or Validation.BY_TYPE)
+            {
+                receiver = config.addValidatorToPipeline(options, source.getSystemId(), receiver);
             }
             active.deliver(receiver, options);
         }

@@ -64,7 +64,7 @@ namespace Saxon.Hej.s9api
         /// <summary>Ask for schema validation of source documents; validation (strict or lax) needs a licensed edition.</summary>
         public void setSchemaValidationMode(ValidationMode mode) => controller.setSchemaValidationMode((int)mode);
 
-        /// <summary>The document of a source (a node is used as it is), read with the validation setting and the stylesheet's xsl:strip-space rules.</summary>
+        /// <summary>The document of a source (a node is used as it is), read with the validation setting (against the stylesheet's schema) and the stylesheet's xsl:strip-space rules.</summary>
         protected NodeInfo buildSource(Source source)
         {
             if (source is NodeInfo node)
@@ -78,7 +78,8 @@ namespace Saxon.Hej.s9api
             }
             // The tiny tree keeps no line numbers; the linked tree does.
             Builder builder = (controller.getConfiguration().isLineNumbering() ? Saxon.Hej.om.TreeModel.LINKED_TREE : controller.getModel()).makeBuilder(controller.makePipelineConfiguration());
-            Sender.send(source, stripping(builder), controller.getConfiguration().getParseOptions().withSchemaValidationMode(validation));
+            Sender.send(source, stripping(builder), controller.getConfiguration().getParseOptions().withSchemaValidationMode(validation)
+                .withSchema(getExecutable().getTopLevelPackage().getImportedSchema()));
             return builder.getCurrentRoot();
         }
 

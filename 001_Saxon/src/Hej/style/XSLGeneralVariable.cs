@@ -108,7 +108,8 @@ namespace Saxon.Hej.style
 
         /// <summary>
         /// The expression giving the value: the select expression; else the content, as a
-        /// temporary document if there is no as attribute; else a zero-length string (no as) or
+        /// temporary document (which keeps the type annotations of its content, as validation
+        /// "preserve") if there is no as attribute; else a zero-length string (no as) or
         /// an empty sequence. It is checked against the declared type.
         /// </summary>
         protected Expression compileValue(Compilation exec, ComponentDeclaration decl, string errorCode)
@@ -122,6 +123,10 @@ namespace Saxon.Hej.style
                     Expression content = compileSequenceConstructor(exec, decl, false);
                     value = declared == null && !(getNumberOfChildren() == 1 && getChildAt(0) is AutoDocumentInhibitor)
                         ? new DocumentInstr(false, content) : content;
+                    if (value != content)
+                    {
+                        ((DocumentInstr)value).setValidationAction(lib.Validation.PRESERVE, null);
+                    }
                     value.setLocation(allocateLocation());
                     value.setRetainedStaticContext(makeRetainedStaticContext());
                 }
