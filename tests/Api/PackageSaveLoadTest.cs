@@ -53,8 +53,6 @@ namespace Saxon.Tests.Api
                 MemoryStream ms = new MemoryStream();
                 Assert.Contains("requires a license", Assert.Throws<SaxonApiException>(() => pack.Save(ms)).Message);
                 Assert.Equal(0, ms.Length);
-                // Explain writes the package in the same exported form
-                Assert.Throws<Saxon.Hej.trans.XPathException>(() => pack.Link().Explain(p.NewSerializer(new StringWriter())));
             }
         }
 
@@ -71,7 +69,8 @@ namespace Saxon.Tests.Api
                 "<xsl:template match='/'><out n='{$g}' k='{count(key(\"k\", \"5\"))}'><xsl:apply-templates select='//item'/>" +
                 "<xsl:call-template name='t'><xsl:with-param name='w' select='7'/></xsl:call-template>" +
                 "<xsl:apply-templates select='doc' mode='m'/><xsl:apply-templates select='doc/item[3]' mode='s'/><xsl:value-of select=\"format-number(1.5, '0,0', 'd')\"/>§<xsl:value-of select=\"doc('data.xml'), namespace-uri-from-QName(xs:QName('f:x'))\"/>" +
-                "<xsl:variable name='a' as='array(*)'><xsl:array for-each='1 to 3' select='. * 2'/></xsl:variable><xsl:for-each select='1 to 3' saxon:threads='2'><xsl:value-of select='$a(.)'/></xsl:for-each></out></xsl:template>" +
+                "<xsl:variable name='a' as='array(*)'><xsl:array for-each='1 to 3' select='. * 2'/></xsl:variable><xsl:for-each select='1 to 3' saxon:threads='2'><xsl:value-of select='$a(.)'/></xsl:for-each><xsl:value-of select=\"accumulator-after('c')\"/></out></xsl:template>" +
+                "<xsl:accumulator name='c' initial-value='0'><xsl:accumulator-rule match='item' select='$value + 1'/></xsl:accumulator>" +
                 "<xsl:template match='item[@v] | other'><i><xsl:value-of select='f:double(@v)'/></i></xsl:template>" +
                 "<xsl:template match='doc/item' priority='-1'/>" +
                 "<xsl:template match='doc' mode='m'><xsl:variable name='l' select='item[last()]'/><m><xsl:for-each select='$l/@*'>" +
@@ -82,7 +81,7 @@ namespace Saxon.Tests.Api
             {
                 Export(compiled.getPackageData(), path);
                 Processor p = new Processor(true);
-                Assert.Equal("<out n=\"3\" k=\"1\"><i>4</i><i>10</i>Q 7<m>va</m><item v=\"5\" a=\"1\"/>1,5SSD urn:f246</out>", Run(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
+                Assert.Equal("<out n=\"3\" k=\"1\"><i>4</i><i>10</i>Q 7<m>va</m><item v=\"5\" a=\"1\"/>1,5SSD urn:f2463</out>", Run(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
                 File.WriteAllText(path, "<package xmlns='http://ns.weldelia.com/xslt/export' version='30'><co id='0' vis='private'><nothing/></co></package>");
                 Assert.Throws<SaxonApiException>(() => p.NewXsltCompiler().LoadLibraryPackage(new Uri(path)));
             }

@@ -316,6 +316,16 @@ namespace Saxon.Tests.Api
         }
 
         [Fact]
+        public void ExplainWritesTheCompiledStylesheet()
+        {
+            Processor p = new Processor();
+            StringWriter sw = new StringWriter();
+            Compile(p, "<xsl:template name='main'><r/></xsl:template>").Explain(p.NewSerializer(sw));
+            Assert.Contains("<stylesheet", sw.ToString());
+            Assert.Contains("main", sw.ToString());
+        }
+
+        [Fact]
         public void OnCloseActionsRunWhenTheTransformerIsClosed()
         {
             Processor p = new Processor();

@@ -247,7 +247,8 @@ namespace Saxon.Tests.Licence
             Saxon.Eej.ee.schema.PreparedSchema schema = (Saxon.Eej.ee.schema.PreparedSchema)Saxon.Tests.Functions.Behind.MakeSmallSchema(Config);
             schema.addSchemaDocument(NamespaceUri.NULL, "file:///s.scm");
             Compilation compiled = CompilePackage("<xsl:import-schema/><xsl:param name='m' select=\"'m'\"/><xsl:template name='main'><xsl:variable name='e' as='element()*'>" +
-                "<xsl:element name='n' validation='strict'>5</xsl:element><xsl:element name='{$m}' type='small'>7</xsl:element></xsl:variable><xsl:value-of select='$e ! (. instance of element(*, small))'/></xsl:template>", 30, schema: schema);
+                "<xsl:element name='n' validation='strict'>5</xsl:element><xsl:element name='{$m}' type='small'>7</xsl:element></xsl:variable><xsl:variable name='t'><xsl:sequence select='$e'/></xsl:variable>" +
+                "<xsl:value-of select='($e, $t/*) ! (. instance of element(*, small))'/></xsl:template>", 30, schema: schema);
             string dir = Directory.CreateTempSubdirectory().FullName, path = Path.Combine(dir, "s.sef");
             // a stylesheet that imports a schema is schema-aware: its export writes the schema, which the schema serializer's licence check refuses
             Assert.Contains("A license is needed to use schema processing", Assert.Throws<System.Reflection.TargetInvocationException>(() => Export(compiled.getPackageData(), path)).InnerException.Message);
@@ -256,7 +257,7 @@ namespace Saxon.Tests.Licence
             // the schema as the package element of a schema-aware export carries it
             File.WriteAllText(path, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(path), "(<package [^>]*)>", "$1 schemaAware='1'>" + Saxon.Tests.Functions.Behind.SmallScm));
             Processor p = new Processor(true);
-            Assert.Equal("true true", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
+            Assert.Equal("true true true true", RunMain(p, p.NewXsltCompiler().LoadExecutablePackage(new Uri(path))));
             Directory.Delete(dir, true);
         }
     }

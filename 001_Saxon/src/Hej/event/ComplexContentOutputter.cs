@@ -43,6 +43,17 @@ namespace Saxon.Hej.@event
 
         public Receiver getReceiver() => nextReceiver;
 
+        private bool untypingCopies;
+
+        /// <summary>Copy the nodes appended without their type annotations, as validation="strip" asks; returns this outputter.</summary>
+        public ComplexContentOutputter untypeCopies()
+        {
+            untypingCopies = true;
+            return this;
+        }
+
+        public bool isUntypingCopies() => untypingCopies;
+
         /// <summary>The language whose error codes are used for construction errors: XSLT's, or else XQuery's.</summary>
         public void setHostLanguage(Saxon.Api.HostLanguage language)
         {
@@ -359,7 +370,7 @@ namespace Saxon.Hej.@event
             }
             if (item is NodeInfo node && node.getNodeKind() == ATTRIBUTE_NODE && !topLevel)
             {
-                SimpleType type = node.getSchemaType() as SimpleType ?? BuiltInAtomicType.UNTYPED_ATOMIC;
+                SimpleType type = (untypingCopies ? null : node.getSchemaType() as SimpleType) ?? BuiltInAtomicType.UNTYPED_ATOMIC;
                 attribute(NameOfNode.makeName(node), type, node.getStringValue(), location, properties);
             }
             else if (item is NodeInfo ns && ns.getNodeKind() == NAMESPACE_NODE && !topLevel)
@@ -369,7 +380,7 @@ namespace Saxon.Hej.@event
             else if (item is NodeInfo copied && !topLevel)
             {
                 // copied through this outputter, so that its elements inherit the namespaces in scope here
-                copied.copy(this, CopyOptions.TYPE_ANNOTATIONS | (ReceiverOption.contains(properties, ReceiverOption.ALL_NAMESPACES) ? CopyOptions.ALL_NAMESPACES : 0), location);
+                copied.copy(this, (untypingCopies ? 0 : CopyOptions.TYPE_ANNOTATIONS) | (ReceiverOption.contains(properties, ReceiverOption.ALL_NAMESPACES) ? CopyOptions.ALL_NAMESPACES : 0), location);
             }
             else
             {

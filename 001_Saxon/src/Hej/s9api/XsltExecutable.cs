@@ -37,13 +37,22 @@ namespace Saxon.Hej.s9api
             return result;
         }
 
-        /// <summary>Write the compiled form of the stylesheet (its package in exported form) as XML to the destination.</summary>
+        /// <summary>
+        /// Write the compiled form of the stylesheet as XML to the destination: a stylesheet element holding the expression tree of
+        /// each component (modes with their template rules). It is not a saved package, which is licensed.
+        /// </summary>
         public void explain(Destination destination)
         {
             Configuration config = processor.getUnderlyingConfiguration();
             ExpressionPresenter presenter = new ExpressionPresenter(config,
                 destination.getReceiver(config.makePipelineConfiguration(), new SerializationProperties()));
-            stylesheet.getTopLevelPackage().export(presenter);
+            presenter.startElement("stylesheet");
+            foreach (expr.Component c in stylesheet.getTopLevelPackage().getComponentIndex().Values)
+            {
+                c.getActor().export(presenter);
+            }
+            presenter.endElement();
+            presenter.close();
             destination.closeAndNotify();
         }
 

@@ -336,6 +336,7 @@ namespace Saxon.Hej.trans
                 case "co":
                 case "package":
                 case "schema": // the schemas, read by readSchemata
+                case "accumulator": // the accumulators once more, each read already from its co element
                     break;
                 case "overridden":
                     // The components of used packages that this package overrides (xsl:override), by the numbers they were read with.
@@ -482,8 +483,8 @@ namespace Saxon.Hej.trans
             return (actual.ToArray(), tunnel.ToArray());
         }
 
-        /// <summary>The element constructor, with the validation and the type (by name, from the package's schema) written with it.</summary>
-        private Expression withValidation(ElementCreator creator, NodeInfo e)
+        /// <summary>The node constructor, with the validation and the type (by name, from the package's schema) written with it.</summary>
+        private Expression withValidation(ParentNodeConstructor creator, NodeInfo e)
         {
             StructuredQName type = getQNameAttribute(e, "type");
             creator.setValidationAction(getIntegerAttribute(e, "validation"), type == null ? null : getSchema().getSchemaType(type));
@@ -724,7 +725,7 @@ namespace Saxon.Hej.trans
             eMap["comment"] = (l, e) => new Comment(l.getFirstChildExpression(e));
             eMap["procInst"] = (l, e) => new ProcessingInstruction(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "select"));
             eMap["copyOf"] = (l, e) => new CopyOf(l.getFirstChildExpression(e), flags(e).Contains('c'), l.getIntegerAttribute(e, "validation"), null, flags(e).Contains('d'));
-            eMap["copy"] = (l, e) => new Copy(l.getExpressionWithRole(e, "select"), flags(e).Contains('c'), flags(e).Contains('i'), l.getExpressionWithRole(e, "content"));
+            eMap["copy"] = (l, e) => l.withValidation(new Copy(l.getExpressionWithRole(e, "select"), flags(e).Contains('c'), flags(e).Contains('i'), l.getExpressionWithRole(e, "content")), e);
             eMap["compElem"] = (l, e) => l.withValidation(new ComputedElement(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "namespace"), flags(e).Contains('i'),
                 l.getExpressionWithRole(e, "content")), e);
             eMap["compAtt"] = (l, e) => new ComputedAttribute(l.getExpressionWithRole(e, "name"), l.getExpressionWithRole(e, "namespace"), l.getExpressionWithRole(e, "select"));
@@ -787,7 +788,7 @@ namespace Saxon.Hej.trans
             }
             eMap["nodeNum"] = (l, e) => new NumberInstruction(l.getExpressionWithRole(e, "select"), l.getIntegerAttribute(e, "level"),
                 (Pattern)l.getExpressionWithRole(e, "count"), (Pattern)l.getExpressionWithRole(e, "from"), l.getExpressionWithRole(e, "startAt"));
-            eMap["doc"] = (l, e) => new DocumentInstr(flags(e).Contains('t'), l.getExpressionWithRole(e, "content"));
+            eMap["doc"] = (l, e) => l.withValidation(new DocumentInstr(flags(e).Contains('t'), l.getExpressionWithRole(e, "content")), e);
             eMap["resultDoc"] = (l, e) =>
             {
                 Saxon.Ejava.util.Properties props = new Saxon.Ejava.util.Properties();

@@ -28,7 +28,8 @@ namespace Saxon.Hej.expr.instruct
         public override string getExpressionName() => "copy";
 
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
-            exportElement(@out, new (string, string)[] {("flags", (copyNamespaces ? "c" : "") + (bequeathNamespacesToChildren ? "i" : ""))}, ("select", getSelect()), ("content", getContentExpression()));
+            exportElement(@out, new (string, string)[] {("flags", (copyNamespaces ? "c" : "") + (bequeathNamespacesToChildren ? "i" : "")),
+                ("validation", getValidationAction().ToString()), ("type", getSchemaType()?.getEQName())}, ("select", getSelect()), ("content", getContentExpression()));
 
         public override string getStreamerName() => "Copy";
 

@@ -17,7 +17,8 @@ namespace Saxon.Hej.expr.instruct
         public override string getExpressionName() => "doc";
 
         public override void export(Saxon.Hej.trace.ExpressionPresenter @out) =>
-            exportElement(@out, new (string, string)[] { ("flags", textOnly ? "t" : "") }, ("content", getContentExpression()));
+            exportElement(@out, new (string, string)[] { ("flags", textOnly ? "t" : ""), ("validation", getValidationAction().ToString()),
+                ("type", getSchemaType()?.getEQName()) }, ("content", getContentExpression()));
 
         public override string getStreamerName() => "DocumentInstr";
 

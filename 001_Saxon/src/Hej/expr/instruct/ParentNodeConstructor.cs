@@ -60,15 +60,14 @@ namespace Saxon.Hej.expr.instruct
 
         /// <summary>
         /// The output, behind a validator of the element named (of a document if element is null), when the validation
-        /// is strict, lax or by type, against the schema imported by the instruction; behind the configuration's
-        /// annotation stripper when it is strip and the output uses type annotations.
+        /// is strict, lax or by type, against the schema imported by the instruction; when it is strip (and the output
+        /// uses type annotations), through an outputter that copies the nodes appended without their type annotations.
         /// </summary>
         public static @event.Outputter validating(@event.Outputter output, Expression instr, int validation, SchemaType type, om.StructuredQName element, string systemId)
         {
             if (validation == Validation.STRIP && output.usesTypeAnnotations())
             {
-                @event.Receiver stripper = output.getPipelineConfiguration().getConfiguration().getAnnotationStripper(output);
-                return stripper == output ? output : new @event.ComplexContentOutputter(stripper);
+                return output is @event.ComplexContentOutputter c && c.isUntypingCopies() ? output : new @event.ComplexContentOutputter(output).untypeCopies();
             }
             if (validation != Validation.STRICT && validation != Validation.LAX && validation != Validation.BY_TYPE)
             {
