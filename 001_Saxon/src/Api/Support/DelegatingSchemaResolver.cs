@@ -49,7 +49,7 @@ namespace Saxon.Api.Support
         public Ejavax.xml.transform.Source[] resolve(string targetNamespace, string baseURI, string[] locations) {
             // The supplied resolver is consulted first and sees only the first location; any
             // further locations are never passed to it. An empty array gives it null.
-            IResource? resource = resolver(targetNamespace, new JavaUri(baseURI), locations.Length == 0 ? null : new JavaUri(locations[0]));
+            IResource? resource = resolver(targetNamespace, baseURI == null ? null : new JavaUri(baseURI, UriKind.RelativeOrAbsolute), locations.Length == 0 ? null : new JavaUri(locations[0], UriKind.RelativeOrAbsolute));
             if (resource != null) {
                 return new Ejavax.xml.transform.Source[]{ResourceToSource.convert(resource)};
             }
