@@ -107,7 +107,7 @@ namespace Saxon.Api
             }
 
             // RelativeOrAbsolute accepts a relative system ID without throwing.
-            ResourceUri = new Uri(source.getSystemId(), UriKind.RelativeOrAbsolute);
+            ResourceUri = source.getSystemId() == null ? null : new Uri(source.getSystemId(), UriKind.RelativeOrAbsolute);
         }
 
 
@@ -159,7 +159,7 @@ namespace Saxon.Api
                 if (reader != null)
                 {
                     // The reader is consumed and closed here. After this, the TextReader property
-                    // still returns this closed reader, not the cached string.
+                    // returns the cached string, not this closed reader.
                     _content = reader.ReadToEnd();
                     reader.Close();
                     return _content;
@@ -204,7 +204,7 @@ namespace Saxon.Api
             {
                 // The reader is returned as is, so a caller that reads it leaves it consumed for
                 // Content.
-                if (reader != null)
+                if (reader != null && _content == null)
                 {
                     return reader;
                 }
