@@ -138,7 +138,7 @@ namespace Saxon.Api
                 // For example, "*" gives '*' and "" (exactly one) gives ' '.
                 char occur = (Cardinality.getOccurrenceIndicator(st.getCardinality()) + " ")[0];
                 XdmSequenceType seqType = new XdmSequenceType(itemType, occur);
-                tenParams.Add(kvp.Key, new ParameterDetails(seqType, false));
+                tenParams.Add(kvp.Key, new ParameterDetails(seqType, kvp.Value.isRequired()));
             }
 
             return tenParams;

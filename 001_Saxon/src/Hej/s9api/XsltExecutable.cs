@@ -32,7 +32,7 @@ namespace Saxon.Hej.s9api
             Dictionary<QName, ParameterDetails> result = new Dictionary<QName, ParameterDetails>();
             foreach (KeyValuePair<StructuredQName, GlobalParam> p in stylesheet.getGlobalParameters())
             {
-                result[new QName(p.Key)] = new ParameterDetails(p.Value.getRequiredType());
+                result[new QName(p.Key)] = new ParameterDetails(p.Value.getRequiredType(), p.Value.isRequiredParam());
             }
             return result;
         }
@@ -60,13 +60,17 @@ namespace Saxon.Hej.s9api
         public class ParameterDetails
         {
             private readonly SequenceType type;
+            private readonly bool required;
 
-            public ParameterDetails(SequenceType type)
+            public ParameterDetails(SequenceType type, bool required)
             {
                 this.type = type;
+                this.required = required;
             }
 
             public SequenceType getUnderlyingDeclaredType() => type;
+
+            public bool isRequired() => required;
         }
     }
 }
