@@ -680,6 +680,10 @@ public override Properties getLicenseFeatures() {
                         staticContextForSystemFunctions = new IndependentContext(this);
                     }
                     FunctionLibrary binder = getExtensionBinder("java");
+                    if (binder == null)
+                    {
+                        return null;
+                    }
                     SymbolicName.F functionName = new SymbolicName.F(name, arity);
                     FunctionItem ref1 = binder.getFunctionItem(functionName, staticContextForSystemFunctions);
                     return ref1;
