@@ -171,9 +171,9 @@ namespace Saxon.Eej.ee.config
             && ((NamedXNodeType)t2).getQNameTest().matches(attrType1.getNodeName()))
             {
                 Affinity a = Subsumption.schemaTypeRelationship(attrType1.getContentType(), ((NamedXNodeType)t2).getContentType());
-                // DISJOINT or SUBSUMED_BY content here still gives SUBSUMED_BY, because the name
+                // SAME_TYPE or SUBSUMED_BY content here gives SUBSUMED_BY, because the name
                 // test already matches.
-                if (a == Affinity.DISJOINT || a == Affinity.SUBSUMED_BY)
+                if (a == Affinity.SAME_TYPE || a == Affinity.SUBSUMED_BY)
                 {
                     return SubsumptionEE.optionalAffinity(Affinity.SUBSUMED_BY);
                 }
@@ -239,7 +239,7 @@ namespace Saxon.Eej.ee.config
                     return SubsumptionEE.optionalAffinity(Affinity.OVERLAPS);
                 }
                 Affinity a = Subsumption.schemaTypeRelationship(t1.getContentType(), ((NamedXNodeType)t2).getContentType());
-                if (a == Affinity.DISJOINT || a == Affinity.SUBSUMED_BY)
+                if (a == Affinity.SAME_TYPE || a == Affinity.SUBSUMED_BY)
                 {
                     return SubsumptionEE.optionalAffinity(Affinity.SUBSUMED_BY);
                 }
