@@ -231,9 +231,9 @@ public class CompileXPath : SystemFunction {
                     UserFunctionParameter usf = new UserFunctionParameter();
                     String parameterName = param.getAttributeValue(NamespaceUri.NULL, "name");
                     result = SequenceType.ANY_SEQUENCE;
-                    // This reads "as" from the function element, not from the parameter, so each
-                    // parameter gets the result type.
-                    requiredType = body.getAttributeValue(NamespaceUri.NULL, "as");
+                    // This reads "as" from the parameter element, so each parameter gets its own
+                    // declared type.
+                    requiredType = param.getAttributeValue(NamespaceUri.NULL, "as");
                     if (requiredType != null) {
                         result = parser.parseSequenceType(requiredType, bodyEnv);
                     }
