@@ -368,7 +368,7 @@ namespace Saxon.Eej.ee.extfn
                 }
                 if (err.getColumnNumber() != -1)
                 {
-                    sm.put(new Twine8("colummn"), Int64Value.makeIntegerValue(err.getColumnNumber()));
+                    sm.put(new Twine8("column"), Int64Value.makeIntegerValue(err.getColumnNumber()));
 
                 }
                 if (err.getSystemId() != null)
