@@ -49,12 +49,12 @@ public class IXSLFunctionSet : BuiltInFunctionSet {
     /// <summary>
     /// Every entry is given a factory creating a new implementation object, so each call gets its
     /// own instance and per-call state such as the call location in ScheduleActionFn is not shared.
-    /// Every function except source is a Stub that compiles but throws when evaluated.
+    /// Every function except source and schedule-action is a Stub that compiles but throws when evaluated.
     /// </summary>
     private void init() {
         register("page", 0,
                  e => e.populate(() => new Stub(), NodeKindType.DOCUMENT, ONE, 8704));
-        // Only source has a real implementation here; it is declared OPT because the
+        // Source has a real implementation here; it is declared OPT because the
         // transformation may have no global context item.
         register("source", 0,
                  e => e.populate(() => new Source(), NodeKindType.DOCUMENT, OPT, LATE));
@@ -93,14 +93,14 @@ public class IXSLFunctionSet : BuiltInFunctionSet {
         // Both arities declare the action argument (index 2) as STAR; ScheduleActionFn rewrites
         // that argument into a literal holding the unevaluated expression.
         register("schedule-action", 3,
-                 e => e.populate(() => new Stub(), AnyItemType.getInstance(), STAR, 8704)
+                 e => e.populate(() => new ScheduleActionFn(), AnyItemType.getInstance(), STAR, 8704)
                          .arg(0, BuiltInAtomicType.INTEGER, ONE, null)
                          .arg(1, BuiltInAtomicType.STRING, OPT, null)
                          .arg(2, AnyItemType.getInstance(), STAR, null));
         // The four-argument form adds an optional map as its last argument, so the positions of
         // the first three arguments match the three-argument form.
         register("schedule-action", 4,
-                 e => e.populate(() => new Stub(), AnyItemType.getInstance(), STAR, 8704)
+                 e => e.populate(() => new ScheduleActionFn(), AnyItemType.getInstance(), STAR, 8704)
                          .arg(0, BuiltInAtomicType.INTEGER, ONE, null)
                          .arg(1, BuiltInAtomicType.STRING, OPT, null)
                          .arg(2, AnyItemType.getInstance(), STAR, null)
@@ -232,7 +232,7 @@ public class IXSLFunctionSet : BuiltInFunctionSet {
             // millis is read but not used in this edition; the action runs at once, with no delay.
             var millis = (IntegerValue)arguments[0].head();
             // An empty second argument makes head() return null; then no documents are loaded and
-            // the action is not run.
+            // the action is run directly.
             var urisArg = (StringValue)arguments[1].head();
             var action = ((ObjectValue<Expression>)arguments[2].head()).getObject();
 
@@ -269,7 +269,7 @@ public class IXSLFunctionSet : BuiltInFunctionSet {
                 // The action runs against the caller's context, lazily, when the result is read.
                 return new LazySequence(action.iterate(context));
             } else {
-                return EmptySequence.INSTANCE;
+                return new LazySequence(action.iterate(context));
             }
         }
     }
