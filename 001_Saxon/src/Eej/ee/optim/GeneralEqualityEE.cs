@@ -515,6 +515,10 @@ namespace Saxon.Eej.ee.optim
                                 rightKeys.Add(key2);
                             }
                         }
+                        else if (!target.Equals(UType.UNTYPED_ATOMIC) && !UType.isPossiblyComparable(t22, target, false))
+                        {
+                            throw new XPathException("Cannot compare " + t22 + " to " + target, "XPTY0004", context).withLocation(loc);
+                        }
 
                         // This mirrors the left-side step: stored non-keyable left items are
                         // compared directly with this right item.
