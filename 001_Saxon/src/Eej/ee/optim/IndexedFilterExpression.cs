@@ -196,7 +196,9 @@ namespace Saxon.Eej.ee.optim {
                     let.setRequiredType(getSearchExpression().getStaticType());
                     Expression eq = new GeneralEqualityEE(
                         getUseExpression(), OperatorSymbol.EQUALS, new LocalVariableReference(let));
-                    eq = eq.typeCheck(visitor, contextItemType);
+                    ItemType BaseExpressionItemType = getBaseExpression().getItemType();
+                    ContextItemStaticInfo tradcontext = visitor.getConfiguration().makeContextItemStaticInfo(BaseExpressionItemType);
+                    eq = eq.typeCheck(visitor, tradcontext);
                     let.setAction(new FilterExpression(getBaseExpression(), eq));
                     ExpressionTool.copyLocationInfo(this, let);
                     return let.optimize(visitor, contextItemType);
