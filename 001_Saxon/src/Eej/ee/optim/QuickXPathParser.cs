@@ -137,6 +137,9 @@ namespace Saxon.Eej.ee.optim {
 				StructuredQName functionName = verifyFunctionQName(((Token.NameToken)tokens[0]).getValue(), env);
 				// An unprefixed argument name is an element child step in the default element
 				// namespace, as in "f(para)".
+				if (env.getUnprefixedElementMatchingPolicy() != UnprefixedElementMatchingPolicy.DEFAULT_NAMESPACE) {
+					return null;
+				}
 				StructuredQName arg = verifyElementQName(((Token.NameToken)tokens[2]).getValue(), env);
 				IList<String> warnings = new List<String>();
 				Expression arg0 = new AxisExpression(AxisInfo.CHILD, NamedXNodeType.make(Type.ELEMENT, arg.getNamespaceUri(), arg.getLocalPart(), env.getConfiguration()));
@@ -150,6 +153,9 @@ namespace Saxon.Eej.ee.optim {
 				Expression arg0 = env.bindVariable(variableName);
 				arg0.setLocation(env.getContainingLocation());
 				StructuredQName functionName = verifyFunctionQName(((Token.NameToken)tokens[0]).getValue(), env);
+				if (env.getConfiguration().isDisabledFunction(functionName)) {
+					return null;
+				}
 				IList<String> warnings = new List<String>();
 				return env.getFunctionLibrary().bind(new SymbolicName.F(functionName, 1), new Expression[] { arg0 }, null, env, warnings);
 			});
@@ -305,6 +311,9 @@ namespace Saxon.Eej.ee.optim {
 				// name is turned into an element test. The attribute and namespace axes are
 				// declined.
 				if (!AxisInfo.isForwards[axis] || (axis == AxisInfo.ATTRIBUTE || axis == AxisInfo.NAMESPACE)) {
+					return null;
+				}
+				if (env.getUnprefixedElementMatchingPolicy() != UnprefixedElementMatchingPolicy.DEFAULT_NAMESPACE) {
 					return null;
 				}
 				StructuredQName qName = verifyElementQName(((Token.NameToken)tokens[2]).getValue(), env);
