@@ -119,11 +119,19 @@ public abstract class SearchableValue : GroundedValue, Sequence
 
    /// <summary>
    /// length is clamped so the sublist does not run past end. With end = 10, start = 7 and length =
-   /// 5, the sublist covers indexes 7 to 9. start itself is not checked.
+   /// 5, the sublist covers indexes 7 to 9. A negative start is treated as 0 and shortens length
+   /// by as much, and a start at or past end gives an empty sequence.
    /// </summary>
    public GroundedValue subsequence(int start, int length) {
+       if (start < 0) {
+           length += start;
+           start = 0;
+       }
        if (length > end - start) {
            length = end - start;
+       }
+       if (length <= 0) {
+           return EmptySequence.INSTANCE;
        }
        return new SequenceExtent.Of<Item>(ListUtils.SubList<Item>(Ejava.util.Arrays.asList<Item>(value), start, start + length));
     }
