@@ -37,9 +37,11 @@ namespace Saxon.Eej.ee.s9api {
 			}
 
 			public void notifyValidationStatistics(IDictionary<SchemaComponent, int> statistics) {
-				// The list is not synchronized, so calls from several threads at once are not
+				// The list is not synchronized, so calls from several threads at once are
 				// serialized here.
-				outerInstance.collectedStats.Add(statistics);
+				lock (outerInstance.collectedStats) {
+					outerInstance.collectedStats.Add(statistics);
+				}
 			}
 		}
 	}
