@@ -157,6 +157,9 @@ namespace Saxon.Eej.ee.schema {
                 // an empty sequence gives false and a single true gives true.
                 return ExpressionTool.effectiveBooleanValue(expression.iterate(ec));
 
+            } catch (UncheckedXPathException ex) {
+                ec.getErrorReporter().report(new XmlProcessingException(ex.getXPathException()).asWarning());
+                return false;
             } catch (XPathException ex) {
                 // A dynamic error in the condition is reported as a warning and counts as
                 // non-conformance. It is not thrown to the caller.
