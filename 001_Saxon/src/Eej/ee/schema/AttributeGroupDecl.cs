@@ -266,6 +266,9 @@ namespace Saxon.Eej.ee.schema
                 }
                 lookForCycles(new Stack<SchemaComponent>(), compiler);
             }
+            if (getFixupStatus() == SchemaValidationStatus.INVALID) {
+                return false;
+            }
             // Reached on re-entry too: a call made while this group is still VALIDATING marks it
             // VALIDATED and returns true.
             setFixupStatus(SchemaValidationStatus.VALIDATED);
