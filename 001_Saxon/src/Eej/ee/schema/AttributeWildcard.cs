@@ -73,6 +73,7 @@ namespace Saxon.Eej.ee.schema
             return false;
         }
 
+        setValidationStatus(Saxon.Hej.type.SchemaValidationStatus.VALIDATED);
         return true;
     }
 
@@ -93,14 +94,6 @@ namespace Saxon.Eej.ee.schema
     public override FunctionItem getComponentAsFunction()
     {
         return wildcard.getComponentAsFunction();
-    }
-
-    /// <summary>
-    /// Always reports UNVALIDATED, whether or not validate has run.
-    /// </summary>
-    public override Saxon.Hej.type.SchemaValidationStatus getValidationStatus()
-    {
-        return Saxon.Hej.type.SchemaValidationStatus.UNVALIDATED;
     }
 }
 }
