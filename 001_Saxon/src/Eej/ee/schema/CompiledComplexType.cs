@@ -444,6 +444,13 @@ public class CompiledComplexType
 
                 if (descendants.contains(elementFingerprint))
                 {
+                    // A child that can contain itself can nest to any depth, so the count cannot
+                    // be bounded.
+                    if (descendants.contains(child))
+                    {
+                        return StaticProperty.ALLOWS_ZERO_OR_MORE;
+                    }
+
                     // Each occurrence of the child can hold the descendant, so the counts
                     // multiply. For example, a child occurring zero-or-more times holding exactly
                     // one descendant gives zero-or-more for that path.
