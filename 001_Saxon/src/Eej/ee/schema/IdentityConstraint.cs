@@ -219,7 +219,7 @@ public abstract class IdentityConstraint : SchemaStructure, UserSchemaComponent,
                 // The cast assumes a field expression always yields a node type. A non-node item
                 // type would throw here.
                 XNodeType fieldType = (XNodeType)field.getSelectExpression().getItemType();
-                AtomicType? atomic = (AtomicType)fieldType.getAtomizedItemType();
+                PlainType? atomic = (PlainType)fieldType.getAtomizedItemType();
                 if (atomic == null)
                 {
                     compiler.warning("The node selected by the field expression cannot be atomized", "SXSD1005", field);
@@ -241,7 +241,7 @@ public abstract class IdentityConstraint : SchemaStructure, UserSchemaComponent,
                 // attribute is serialized.
                 if (atomic != null && atomic.isAtomicType() && (object)contentType != BuiltInAtomicType.ANY_ATOMIC)
                 {
-                    field.setBuiltInBaseType((BuiltInAtomicType)atomic.getBuiltInBaseType(), listValued);
+                    field.setBuiltInBaseType((BuiltInAtomicType)((AtomicType)atomic).getBuiltInBaseType(), listValued);
                 }
             }
         }
