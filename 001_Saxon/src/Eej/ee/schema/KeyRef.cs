@@ -82,10 +82,10 @@ public class KeyRef : IdentityConstraint, ComponentReference
     {
         // resolution must be tried for each referring component, in case two referring components (for example an
         // element declaration and a complex type) refer to the same target
-        if (!dangling)
+        if (!dangling && target == null)
         {
-            // Unlike IdentityConstraintReference, this looks the target up again on every call
-            // that has not yet dangled. A target set by setTargetKey is replaced by the lookup.
+            // The target is looked up only while it is still unknown and has not yet dangled.
+            // A target set by setTargetKey or found earlier is kept.
             target = compiler.getPreparedSchema().getIdentityConstraint(getTargetComponentName());
             if (target == null)
             {
