@@ -72,8 +72,8 @@ namespace Saxon.Eej.ee.schema {
                         throw new SchemaException("The saxon:order facet cannot be varied in a restricted type");
                     }
                 }
-            } else {
-                // Any base that is not a user-defined list type is rejected, including atomic and
+            } else if (@base is null || !@base.isListType()) {
+                // Any base that is not a list type is rejected, including atomic and
                 // union types.
                 throw new SchemaException("The saxon:order facet is allowed only on list types");
             }
