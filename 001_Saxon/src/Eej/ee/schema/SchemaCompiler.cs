@@ -362,9 +362,9 @@ namespace Saxon.Eej.ee.schema
 
         public void setOccurrenceLimits(int minimum, int maximum)
         {
-            // A minimum below 1, or a maximum that is not strictly greater than the minimum, is
-            // rejected. For example (1, 1) fails, while (1, 2) is accepted.
-            if (minimum < 1 || minimum >= maximum)
+            // A minimum below 1, or a maximum that is less than the minimum, is
+            // rejected. For example (1, 1) and (1, 2) are accepted, while (2, 1) fails.
+            if (minimum < 1 || minimum > maximum)
             {
                 throw new IllegalArgumentException("Invalid occurrence limits: min<1 or max<min");
             }
