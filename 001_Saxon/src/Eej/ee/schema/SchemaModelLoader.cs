@@ -1164,7 +1164,7 @@ namespace Saxon.Eej.ee.schema
                     }
                 }
 
-                if (name == null)
+                if (name == null || uri == NamespaceUri.ANONYMOUS)
                 {
                     loader.schema.addAnonymousType(simpleType);
                 }
