@@ -2541,10 +2541,11 @@ namespace Saxon.Eej.ee.schema
 									}
 									return sv;
 								case "particle":
-									if (type.getVariety() == ComplexVariety.MIXED || type.getVariety() == ComplexVariety.ELEMENT_ONLY)
+									if ((type.getVariety() == ComplexVariety.MIXED || type.getVariety() == ComplexVariety.ELEMENT_ONLY) &&
+										((UserComplexType)type).getParticle() != null)
 									{
-										// Mixed and element-only types are assumed to have a
-										// non-null particle here.
+										// Only mixed and element-only types with a particle give
+										// one; the others yield an empty sequence.
 										return ((UserComplexType)type).getParticle().getComponentAsFunction();
 									}
 									else
