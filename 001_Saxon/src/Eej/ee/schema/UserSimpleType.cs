@@ -1164,7 +1164,7 @@ namespace Saxon.Eej.ee.schema
             }
             case StandardNames.XS_NAME: {
                 PatternFacet facet = new PatternFacet(config);
-                facet.setValue("\\i\\c+");
+                facet.setValue("\\i\\c*");
                 extended.Add(facet);
                 break;
             }
@@ -1175,7 +1175,7 @@ namespace Saxon.Eej.ee.schema
             // general name pattern and a second one that excludes colons.
             case StandardNames.XS_IDREF: {
                 PatternFacet facet = new PatternFacet(config);
-                facet.setValue("\\i\\c+");
+                facet.setValue("\\i\\c*");
                 extended.Add(facet);
                 facet = new PatternFacet(config);
                 facet.setValue("[\\i-[:]][\\c-[:]]*");
