@@ -106,10 +106,11 @@ public abstract class SchemaReader
             NamespaceUri targetNamespace) 
     {
         try {
-            // The compiler's schema URI resolver is used directly without a null check, and
+            // The compiler's schema URI resolver is used only when one is set, and
             // targetNamespace must be non-null here, unlike in getSource.
-            Source[] sources =
-                    compiler.getSchemaURIResolver().resolve(targetNamespace.ToString(), baseURI, relativeURIs);
+            SchemaURIResolver resolver = compiler.getSchemaURIResolver();
+            Source[] sources = resolver == null ? null :
+                    resolver.resolve(targetNamespace.ToString(), baseURI, relativeURIs);
             // Only a null array triggers the fallback; individual null entries are returned to the
             // caller as they are.
             if (sources == null) {
