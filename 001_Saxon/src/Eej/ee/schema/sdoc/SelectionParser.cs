@@ -195,6 +195,7 @@ public class SelectionParser : XPathParser
             }
             short principalNodeType = AxisInfo.principalNodeType[axis];
             nextToken();
+            readToken(Token.COLON_COLON);
             if (t.currentToken == Token.STAR) {
                 nextToken();
                 Expression exp = new AxisExpression(axis, NodeKindType.of(principalNodeType));
