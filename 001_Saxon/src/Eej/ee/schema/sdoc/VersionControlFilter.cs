@@ -162,7 +162,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
                                     break;
 
                             }
-                            if (foundVC) {
+                            if (doOmit) {
                                 // Remaining attributes are not parsed once the outcome is fixed,
                                 // so errors in them go unreported.
                                 break; // processing the element is now completely pointless
