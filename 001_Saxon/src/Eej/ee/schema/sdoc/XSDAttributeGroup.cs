@@ -199,6 +199,12 @@ namespace Saxon.Eej.ee.schema.sdoc
                     error("An attribute group redefinition must not be a reference");
                 }
 
+                if (attributeGroupDecl == null)
+                {
+                    // the declaration could not be created; the error is already reported
+                    return;
+                }
+
                 AttributeGroupDecl original = patchUpSelfReferences(
                     attributeGroupDecl.getLocalAttributeGroupReferences(),
                     attributeGroupDecl.getAttributeGroupName(),
