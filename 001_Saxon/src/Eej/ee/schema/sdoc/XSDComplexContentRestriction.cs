@@ -183,8 +183,8 @@ namespace Saxon.Eej.ee.schema.sdoc
         private static readonly int[] state2targets = new int[] { 1, 1, 3, 6};
         private static readonly int[] state3terms = new int[] {StandardNames.XS_ASSERT};
         private static readonly int[] state3targets = new int[] { 6};
-        private static readonly int[] state4terms = new int[] {StandardNames.XS_GROUP, StandardNames.XS_CHOICE, StandardNames.XS_ALL, StandardNames.XS_SEQUENCE};
-        private static readonly int[] state4targets = new int[] { 2, 2, 2, 2};
+        private static readonly int[] state4terms = new int[] {StandardNames.XS_GROUP, StandardNames.XS_CHOICE, StandardNames.XS_ALL, StandardNames.XS_SEQUENCE, StandardNames.XS_ATTRIBUTE, StandardNames.XS_ATTRIBUTE_GROUP, StandardNames.XS_ANY_ATTRIBUTE, StandardNames.XS_ASSERT};
+        private static readonly int[] state4targets = new int[] { 2, 2, 2, 2, 1, 1, 3, 6};
         private static readonly int[] state5terms = new int[] {StandardNames.XS_CHOICE, StandardNames.XS_SEQUENCE, StandardNames.XS_ASSERT, StandardNames.XS_OPEN_CONTENT, StandardNames.XS_ATTRIBUTE_GROUP, StandardNames.XS_ANY_ATTRIBUTE, StandardNames.XS_ALL, StandardNames.XS_ATTRIBUTE, StandardNames.XS_GROUP};
         private static readonly int[] state5targets = new int[] { 2, 2, 6, 4, 1, 3, 2, 1, 2};
         private static readonly int[] state6terms = new int[] {StandardNames.XS_ASSERT};
