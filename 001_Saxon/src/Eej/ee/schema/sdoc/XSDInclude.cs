@@ -88,7 +88,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         private void handleSchemaException(string schemaLocation, SchemaException err)
         {
             Exception cause = err.getException();
-            if (isFileNotFoundException(cause)) {
+            if (cause != null && isFileNotFoundException(cause)) {
                 warning("Included schema document " + schemaLocation + " cannot be located: " +
                         cause.GetType().Name + " (" + cause.Message + ")");
                 includedSchema = new SingleNamespaceSchema(getConfiguration(), NamespaceUri.NULL);
