@@ -74,7 +74,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                     return;
                 }
 
-                if (sc.getExistingSchemaDocument(schemaLocation, getXSDSchemaElement().getTargetNamespace()) != null)
+                if (sc.getExistingSchemaDocument(source.getSystemId(), getXSDSchemaElement().getTargetNamespace()) != null)
                 {
                     error("Saxon can't handle redefinition of a schema document that has already been loaded by a different route");
                 }
