@@ -34,7 +34,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 
             AttributeDecl at4 = new AttributeDecl((EnterpriseConfiguration)doc.getConfiguration(), true);
             at4.setAttributeName(StandardNames.getStructuredQName(StandardNames.XSI_NO_NAMESPACE_SCHEMA_LOCATION));
-            at4.setSimpleType(BuiltInAtomicType.QNAME);
+            at4.setSimpleType(BuiltInAtomicType.ANY_URI);
             doc.addAttributeDecl(at4);
 
             AttributeDecl at3 = new AttributeDecl((EnterpriseConfiguration)doc.getConfiguration(), true);
