@@ -243,9 +243,12 @@ private static Expression replaceVariableReferenceByDot(Expression test, Binding
                         }
                         sweep = Sweep.FREE_RANGING;
                     } else if (posture == Posture.CRAWLING) {
-                        // Absorbing the string or typed value of a striding or crawling element
-                        // reads all its descendants, so the operand becomes consuming.
-                        sweep = Sweep.CONSUMING;
+                        // Absorbing the string or typed value of a crawling selection may need
+                        // nested nodes to be buffered, so the operand becomes free-ranging.
+                        if (reasons != null) {
+                            reasons.Add(describeOperand(target, o) + " reads the string value or typed value of a node in crawling posture (line " + o.getChildExpression().getLocation().getLineNumber() + ")");
+                        }
+                        sweep = Sweep.FREE_RANGING;
                     } else if (posture == Posture.STRIDING) {
                         sweep = Sweep.CONSUMING;
                     }
