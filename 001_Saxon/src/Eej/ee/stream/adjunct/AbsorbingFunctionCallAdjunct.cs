@@ -58,8 +58,8 @@ namespace Saxon.Eej.ee.stream.adjunct {
             }
             ops[0].setUsage(OperandUsage.ABSORPTION);
 
-            // The general rules are applied to call.operands(), not to the adjusted copy ops.
-            return Streamability.generalStreamabilityRules(call, call.operands(), contextInfo, reasons);
+            // The general rules are applied to the adjusted copy ops, not to call.operands().
+            return Streamability.generalStreamabilityRules(call, ops, contextInfo, reasons);
         }
 
         /*@Nullable*/
