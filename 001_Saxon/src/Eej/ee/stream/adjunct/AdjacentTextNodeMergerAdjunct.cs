@@ -109,31 +109,31 @@ namespace Saxon.Eej.ee.stream.adjunct {
             }
 
             public override void startElement(NodeName elemName, SchemaType typeCode, Location location, int properties) {
-                // Structural events only reset the flag and do not flush, so buffered text is not
-                // emitted at these boundaries.
-                prevText = false;
+                // Structural events flush any pending text, so buffered text is emitted at these
+                // boundaries.
+                flush();
                 base.startElement(elemName, typeCode, location, properties);
             }
 
             public override void startElement(
                     NodeName elemName, SchemaType type, AttributeMap attributes, NamespaceMap namespaces,
                     Location location, int properties) {
-                prevText = false;
+                flush();
                 base.startElement(elemName, type, attributes, namespaces, location, properties);
             }
 
             public override void endElement() {
-                prevText = false;
+                flush();
                 base.endElement();
             }
 
             public override void processingInstruction(String name, UnicodeString data, Location location, int properties) {
-                prevText = false;
+                flush();
                 base.processingInstruction(name, data, location, properties);
             }
 
             public override void comment(UnicodeString content, Location location, int properties) {
-                prevText = false;
+                flush();
                 base.comment(content, location, properties);
             }
 
