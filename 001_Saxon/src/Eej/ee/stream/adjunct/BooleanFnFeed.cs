@@ -175,11 +175,12 @@ namespace Saxon.Eej.ee.stream.adjunct
 				// This branch runs only when no node decided the answer, that is when the input
 				// was empty or a single atomic item.
 				getNextOutputter().append((Item)BooleanValue.get(result));
-				if (!closed)
-				{
-					base.close();
-				}
 				done = true;
+			}
+			if (!hasFailed() && !closed)
+			{
+				closed = true;
+				base.close();
 			}
 		}
 
