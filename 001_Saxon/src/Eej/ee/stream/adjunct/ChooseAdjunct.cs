@@ -187,7 +187,7 @@ namespace Saxon.Eej.ee.stream.adjunct
 					{
 						// When the consuming condition is false, the later conditions are tried in
 						// order.
-						for (int i = 1; i < choose.size(); i++)
+						for (int i = consumingCondition + 1; i < choose.size(); i++)
 						{
 							if (booleanEvaluators[i](getContext()))
 							{
