@@ -14,7 +14,7 @@ namespace Saxon.Eej.ee.stream.adjunct;
 
 /// <summary>
 /// This class provides the adjunct for current-merge-group(). When the expression is grounded,
-/// the items of the group are collected as they arrive, and the first of them is delivered
+/// the items of the group are collected as they arrive, and all of them are delivered
 /// when the group is closed.
 /// </summary>
 /// <remarks>
@@ -70,7 +70,9 @@ public class CurrentMergeGroupStreamer : TransmissionAdjunct {
             // Downstream is opened only at close, so it sees nothing until the whole group has
             // arrived.
             getResultFeed().open(getTerminator());
-            ((Receiver)getNextOutputter()).append(group[0]);
+            foreach (Item groupItem in group) {
+                ((Receiver)getNextOutputter()).append(groupItem);
+            }
             getNextOutputter().close();
         }
     }
