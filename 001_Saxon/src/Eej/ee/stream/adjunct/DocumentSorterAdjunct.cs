@@ -171,7 +171,7 @@ namespace Saxon.Eej.ee.stream.adjunct
 					NodeInfo prev = mostRecentAtDepth.get(depth);
 					// The same node may appear in consecutive runs, so the last node emitted at
 					// each depth is remembered to stop it being output twice.
-					if (prev == null || prev != node)
+					if (prev == null || !prev.Equals(node))
 					{
 						q.append(node);
 						mostRecentAtDepth.put(depth, node);
