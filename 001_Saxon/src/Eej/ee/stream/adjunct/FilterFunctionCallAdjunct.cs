@@ -111,6 +111,7 @@ namespace Saxon.Eej.ee.stream.adjunct
             {
                 argValues[0] = item;
                 XPathContextMajor c2 = getContext().newCleanContext();
+                c2.setCurrentComponent(targetComponent);
                 processItems(
                     target.call(c2, argValues).iterate(),
                     getResultFeed());
