@@ -239,7 +239,7 @@ public class ForEachAdjunct : TransmissionAdjunct,
         }
         else
         {
-            Inversion actionInversion = getActionInversion(false);
+            Inversion actionInversion = getActionInversion(forGrouping);
             Pattern? selection = StreamingPatternMaker.makeStreamingPattern(select, config, null);
             // The null-forgiving operator assumes every streamable select has an adjunct. If it
             // had none, the later branches would fail.
