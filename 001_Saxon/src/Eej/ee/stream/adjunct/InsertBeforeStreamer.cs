@@ -173,7 +173,10 @@ namespace Saxon.Eej.ee.stream.adjunct
             public override void close()
             {
                 // Remaining items of argument 0 follow the inserted items.
-                ItemFeed.processItems(arg0iter, getNextOutputter());
+                if (arg0iter != null)
+                {
+                    ItemFeed.processItems(arg0iter, getNextOutputter());
+                }
                 base.close();
             }
 
