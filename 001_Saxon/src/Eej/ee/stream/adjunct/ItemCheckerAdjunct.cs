@@ -23,9 +23,12 @@ namespace Saxon.Eej.ee.stream.adjunct
             {
                 if (itemChecker.getRequiredType() is DocumentNodeType)
                 {
-                    // Reasons is not checked for null here, unlike elsewhere.
-                    reasons.Add(
-                        "The node-test " + itemChecker.getRequiredType() + " requires look-ahead");
+                    // Reasons may be null here, as elsewhere.
+                    if (reasons != null)
+                    {
+                        reasons.Add(
+                            "The node-test " + itemChecker.getRequiredType() + " requires look-ahead");
+                    }
                     return new PostureAndSweep(Posture.ROAMING, Sweep.FREE_RANGING);
                 }
             }
