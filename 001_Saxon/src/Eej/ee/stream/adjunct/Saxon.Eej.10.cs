@@ -66,7 +66,9 @@ namespace Saxon.Eej.ee.stream.adjunct {
             }
             public override void close() {
                 // receiver is only set once a node has been selected.
-                this.receiver.close();
+                if (this.receiver != null) {
+                    this.receiver.close();
+                }
                 base.close();
             }
         }
