@@ -56,9 +56,9 @@ namespace Saxon.Eej.ee.stream.adjunct
         base.open(terminator);
         var call = (SystemFunctionCall)getExpression();
         var fn = (Trace)call.getTargetFunction();
-        // The label comes from the second argument of trace, evaluated once when the feed opens,
+        // The label comes from the second argument of trace, if present, evaluated once when the feed opens,
         // so every message in this pass uses the same label.
-        label = call.getArg(1).evaluateItem(getContext()).getStringValue();
+        label = call.getArity() > 1 ? call.getArg(1).evaluateItem(getContext()).getStringValue() : "trace";
         emit("open", null);
       }
 
