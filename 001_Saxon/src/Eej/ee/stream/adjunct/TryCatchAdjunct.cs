@@ -65,6 +65,9 @@ namespace Saxon.Eej.ee.stream.adjunct
       /// routed through the catch clauses.
       /// </summary>
       public override void close() {
+        if (done) {
+          return;
+        }
         SequenceCollector collector =
           (SequenceCollector)((ComplexContentOutputter)getNextOutputter()).getReceiver();
         collector.close();
@@ -74,6 +77,7 @@ namespace Saxon.Eej.ee.stream.adjunct
           }
         } catch (XPathException e) {
           dynamicError(e);
+          return;
         }
         originalResult.close();
       }
