@@ -116,12 +116,14 @@ namespace Saxon.Eej.ee.stream.adjunct
                 {
                   foreach (Operand op in parent0.operands())
                   {
-                    // Here reasons is assumed to be non-null; a null list would throw when a
-                    // higher-order use is found.
+                    // A reason is recorded only when a reasons list has been supplied.
                     if (op.getChildExpression() == child0 && op.isHigherOrder())
                     {
-                      reasons.Add("A reference to the streaming parameter $" + var.getDisplayName() +
-                                " appears in a higher-order context (that is, it needs to be evaluated repeatedly)");
+                      if (reasons != null)
+                      {
+                        reasons.Add("A reference to the streaming parameter $" + var.getDisplayName() +
+                                  " appears in a higher-order context (that is, it needs to be evaluated repeatedly)");
+                      }
                       return PostureAndSweep.ROAMING_AND_FREE_RANGING;
                     }
                   }
