@@ -389,13 +389,14 @@ namespace Saxon.Eej.ee.stream.adjunct
             public override Receiver startSelectedParentNode(FleetingParentNode node, Location locationId)
             {
                 bool duplicate = previousNode != null && ((FleetingNode)node).isSameNodeInfo(previousNode);
+                Receiver receiver = null;
                 if (!duplicate)
                 {
-                    getResultFeed().startSelectedParentNode(node, locationId);
+                    receiver = getResultFeed().startSelectedParentNode(node, locationId);
                     previousNode = node;
                 }
                 duplicates.Push(duplicate);
-                return null;
+                return receiver;
             }
 
             public override void endSelectedParentNode(Location locationId)
