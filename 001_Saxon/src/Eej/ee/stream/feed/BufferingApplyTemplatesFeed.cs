@@ -86,6 +86,8 @@ public class BufferingApplyTemplatesFeed : ItemFeed {
                 template.apply(result, c2);
             }
         }
+        result.close();
+        base.close();
     }
 
 }
