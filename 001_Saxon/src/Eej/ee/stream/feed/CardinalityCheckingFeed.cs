@@ -141,9 +141,9 @@ public class CardinalityCheckingFeed : ItemFeed {
 
     public override void @namespace(string prefix, NamespaceUri namespaceUri, int properties) {
         if (!hasFailed()) {
-            // Namespace and attribute events also raise the level, and nothing shown lowers it for
-            // them.
-            if (level++ == 0) {
+            // Namespace and attribute events do not change the level; at depth zero each counts
+            // as one item.
+            if (level == 0) {
                 checkCount();
             }
             base.@namespace(prefix, namespaceUri, properties);
@@ -152,7 +152,7 @@ public class CardinalityCheckingFeed : ItemFeed {
 
     public override void attribute(NodeName attName, SimpleType typeCode, string value, Location location, int properties) {
         if (!hasFailed()) {
-            if (level++ == 0) {
+            if (level == 0) {
                 checkCount();
             }
             base.attribute(attName, typeCode, value, location, properties);
