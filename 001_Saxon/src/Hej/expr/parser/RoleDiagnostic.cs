@@ -18,6 +18,8 @@ namespace Saxon.Hej.expr.parser
         public const int FUNCTION_RESULT = 6;
         public const int TEMPLATE_RESULT = 7;
         public const int PARAM = 8;
+        /// <summary>Any other role; the operation is the whole description.</summary>
+        public const int MISC = 9;
         public const int UPDATING_EXPR = 10;
 
         private readonly int kind;

@@ -31,7 +31,7 @@ namespace Saxon.Eej.ee.stream.feed {
         public GNodeCoercerFeed(Expression checker, ItemFeed result, XPathContext context)
             : base(checker, result, context) {
             requiredType = AnyGNodeType.getInstance();
-            role = null;
+            role = new RoleDiagnostic(RoleDiagnostic.MISC, "item", 0);
             this.config = context.getConfiguration();
             Affinity aff = this.config.getTypeHierarchy().relationship(requiredType, NodeKindType.ELEMENT);
             // When the required type includes every element, the per-element check is skipped
