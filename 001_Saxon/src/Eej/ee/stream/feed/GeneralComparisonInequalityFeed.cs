@@ -113,15 +113,15 @@ namespace Saxon.Eej.ee.stream.feed {
                         }
                     } else {
                         AtomicMatchKey k2 = av.getXPathMatchKey(collator, implicitTimezone);
-                        if (!k.Equals(k2)) {
+                        if (firstUntypedStreamed == null && !k.Equals(k2)) {
                             reportDone(true);
                             break;
                         }
-                        // When the first streamed item is untyped, it is also cast to the type
-                        // used for the streamed item and compared with the typed pulled value.
+                        // When the first streamed item is untyped, it is instead cast to the type
+                        // of the pulled value and compared with the typed pulled value.
                         if (firstUntypedStreamed != null) {
                             // we test whether the untyped atomic value, converted to the type of the non-streamed value, is equal
-                            AtomicValue newValue = Converter.convert(firstUntypedStreamed, pa, rules);
+                            AtomicValue newValue = Converter.convert(firstUntypedStreamed, av is NumericValue ? BuiltInAtomicType.DOUBLE : av.getPrimitiveType(), rules);
                             AtomicMatchKey newKey = newValue.getXPathMatchKey(collator, implicitTimezone);
                             if (!k2.Equals(newKey)) {
                                 reportDone(true);
