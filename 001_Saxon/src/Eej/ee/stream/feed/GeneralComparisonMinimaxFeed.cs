@@ -55,6 +55,7 @@ namespace Saxon.Eej.ee.stream.feed {
         public override void open(Terminator terminator) {
             base.open(terminator);
             done = false;
+            closed = false;
         }
 
         /// <summary>
@@ -65,8 +66,8 @@ namespace Saxon.Eej.ee.stream.feed {
         public override void append(Item item) {
             if (!done) {
                 XPathContext context = getContext();
-                // unstreamedValues is not cleared in open or close, so the pulled operand is
-                // evaluated only once for the life of the feed.
+                // unstreamedValues is cleared by a normal close, so the pulled operand is
+                // evaluated once per use of the feed.
                 if (unstreamedValues == null) {
                     unstreamedValues = new System.Collections.Generic.List<AtomicValue>();
                     SequenceIterator iter = pullOperand.iterate(context);
@@ -76,9 +77,9 @@ namespace Saxon.Eej.ee.stream.feed {
                         unstreamedValues.Add(av);
                         if (av.isUntypedAtomic()) {
                             string s = Whitespace.trim(av.getStringValue());
-                            // Only strings made of digits, signs and dots are tried as numbers, so
-                            // for example "1e3" is not counted among the pulled numbers.
-                            if (Regex.IsMatch(s, "^[-+0-9\\.]*$")) {
+                            // Only strings made of digits, signs, dots and exponent markers are
+                            // tried as numbers, so for example "1e3" is counted among the pulled numbers.
+                            if (Regex.IsMatch(s, "^[-+0-9\\.eE]*$")) {
                                 NumericValue n = NumericValue.parseNumber(s);
                                 // NaN is returned if the string is not a valid number
                                 if (!n.isNaN()) {
@@ -176,6 +177,7 @@ namespace Saxon.Eej.ee.stream.feed {
             }
             if (!closed) {
                 base.close();
+                unstreamedValues = null;
                 minUnstreamedNumeric = null;
                 maxUnstreamedNumeric = null;
                 // done is reset after a normal close so the feed can be used again; after an early
