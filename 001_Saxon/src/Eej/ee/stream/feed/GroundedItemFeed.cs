@@ -92,14 +92,13 @@ public abstract class GroundedItemFeed : ItemFeed {
         // A document start with no tree open begins a new tree. One arriving inside an open tree
         // only deepens the nesting, so the outer tree stays the unit that is appended.
         if (buildingOutputter == null) {
-            level = 0;
+            level = 1;
             makeBuilder();
         }
         else {
-            // Here level is raised only for a nested document start, while startElement raises it
-            // on every call. So a top-level document sits at level 0 and a top-level element at
-            // level 1; endDocument and endElement both test for 0 after decrementing, and changing
-            // either rule breaks the pairing.
+            // A top-level document starts at level 1, as a top-level element does; endDocument and
+            // endElement both test for 0 after decrementing, and changing either rule breaks the
+            // pairing.
             level++;
         }
         buildingOutputter.startDocument(0);
@@ -112,9 +111,8 @@ public abstract class GroundedItemFeed : ItemFeed {
      */
 
     public override void endDocument() {
-        // A top-level document ends at -1 here and is never appended, while a nested document end
-        // returns to 0 and closes the whole tree. Keep this matched to the counting in
-        // startDocument.
+        // A top-level document end returns to 0 and closes and appends the whole tree. Keep this
+        // matched to the counting in startDocument.
         level--;
         buildingOutputter.endDocument();
         if (level == 0) {
