@@ -437,9 +437,9 @@ namespace Saxon.Eej.ee.stream.om
 		/// <exception cref="Saxon.Hej.trans.XPathException"></exception>
 		public virtual SequenceIterator iterateAncestorOrSelfAxis(NodePredicate predicate)
 		{
-			// Uses the ancestor axis emptiness test instead of ancestor-or-self, so a node with no
-			// possible ancestors returns empty even though self would match.
-			if (AxisInfo.isAlwaysEmpty(AxisInfo.ANCESTOR, nodeKind))
+			// Uses the ancestor-or-self emptiness test, so a node with no possible ancestors
+			// still yields itself.
+			if (AxisInfo.isAlwaysEmpty(AxisInfo.ANCESTOR_OR_SELF, nodeKind))
 			{
 				return EmptyIterator.INSTANCE;
 			}
