@@ -162,6 +162,8 @@ namespace Saxon.Eej.ee.stream.watch
                     watch.close();
                     endSelectedParentNode(Loc.NONE);
                 } else {
+                    startSelectedNode((FleetingNode)it);
+                    watch.setAnchorNode((FleetingParentNode)it);
                     watch.open(Terminator.getInstance());
                     // Otherwise the watch is registered and fed as later events arrive.
                     getWatchManager().addWatch(watch, true);
