@@ -238,6 +238,7 @@ namespace Saxon.Eej.ee.stream.watch
                             });
                             group.feed = new FilteringFeed(watchManager,
                                 action, getContext(), selectionFilter);
+                            group.feed.open(getTerminator());
                             // Patterns qualified by an ancestor are registered with the watch
                             // manager as well. NoCloseFeed keeps the group's feed from being
                             // closed by the pipeline; close() closes it explicitly.
