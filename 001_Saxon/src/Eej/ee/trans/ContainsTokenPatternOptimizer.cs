@@ -28,7 +28,7 @@ namespace Saxon.Eej.ee.trans
         public override bool appliesTo(Pattern pattern) {
             if (pattern is PatternWithPredicate) {
                 Expression qualifier = ((PatternWithPredicate)pattern).getPredicate();
-                if (qualifier.isCallOn(typeof(Contains))) {
+                if (qualifier.isCallOn(typeof(ContainsToken))) {
                     SystemFunctionCall call = (SystemFunctionCall)qualifier;
                     // The optimization needs a two-argument call with a literal needle and the
                     // codepoint default collation, which is also the collator used in process.
@@ -46,7 +46,7 @@ namespace Saxon.Eej.ee.trans
 
         public override void process(RuleEE rule, Pattern pattern, IDictionary<Precondition, IList<RuleEE>> preconditions,
                                      IDictionary<Characteristic, Characteristic> characteristics) {
-            SystemFunctionCall call = (SystemFunctionCall)((BasePatternWithPredicate)pattern).getPredicate();
+            SystemFunctionCall call = (SystemFunctionCall)((PatternWithPredicate)pattern).getPredicate();
             // Leading and trailing whitespace is trimmed before the key is computed, so " foo bar
             // " gives the key for "foo bar".
             UnicodeString key = Whitespace.trim((((StringLiteral)call.getArg(1)).getUnicodeString()));
