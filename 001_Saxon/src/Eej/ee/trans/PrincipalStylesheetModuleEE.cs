@@ -152,9 +152,9 @@ namespace Saxon.Eej.ee.trans
                 ContextItemStaticInfoEE cisi = (ContextItemStaticInfoEE)getConfiguration().makeContextItemStaticInfo(AnyItemType.INSTANCE, Optionality.OPTIONAL);
                 cisi.setContainer(aSet);
                 PostureAndSweep rating = Streamability.getStreamability(body, cisi, reasons);
-                // An attribute set is streamable only when its body is grounded; any other posture
-                // is reported with the collected reasons.
-                if (rating.getPosture() != Posture.GROUNDED) {
+                // An attribute set is streamable only when its body is grounded and motionless; any
+                // other posture or sweep is reported with the collected reasons.
+                if (rating.getPosture() != Posture.GROUNDED || rating.getSweep() != Sweep.MOTIONLESS) {
                     String message = "Attribute set " + aSet.getObjectName().getDisplayName() +
                             " is declared streamable but is not actually streamable. ";
                     foreach (String s in reasons) {
