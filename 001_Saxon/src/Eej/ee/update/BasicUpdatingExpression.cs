@@ -26,8 +26,8 @@ namespace Saxon.Eej.ee.update
 
         protected internal override int computeCardinality()
         {
-            // Fixed cardinality flag value returned for all updating expressions.
-            return 16384;
+            // Updating expressions always yield an empty sequence.
+            return StaticProperty.EMPTY;
         }
 
 
