@@ -119,9 +119,9 @@ namespace Saxon.Eej.ee.update
                         new ItemChecker(select, AnyXNodeType.getInstance(), role),
                         StaticProperty.EXACTLY_ONE, role);
                 bool preserveNS = ((QueryModule)p.getStaticContext()).isPreserveNamespaces();
-                // Validation is skipped on the copy; the copy is marked for update so that the
+                // Type annotations are preserved on the copy; the copy is marked for update so that the
                 // modify clause can change it.
-                CopyOf copy = new CopyOf(checker, preserveNS, Validation.SKIP, null, true);
+                CopyOf copy = new CopyOf(checker, preserveNS, Validation.PRESERVE, null, true);
                 copy.setCopyForUpdate(true);
                 let.setSequence(copy);
                 // The variable is declared here, before the next clause is parsed, so later copy
