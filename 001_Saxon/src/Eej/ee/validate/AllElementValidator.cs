@@ -368,7 +368,7 @@ namespace Saxon.Eej.ee.validate
                     {
                         if (count >= 0)
                         {    // don't produce two error messages for the same element
-                            string wildcardMin = "In content of " + Hej.trans.Err.wrap(getContainingElement().getDisplayName(), Hej.trans.Err.ELEMENT) + ": " +
+                            string wildcardMin = "In content of " + (getContainingElement() == null ? "element of type " + type.getDescription() : Hej.trans.Err.wrap(getContainingElement().getDisplayName(), Hej.trans.Err.ELEMENT)) + ": " +
                                                  (count == 0 ? "No" : "Only " + count) + " child element" + (count == 1 ? "" : "s") +
                                                  " found to match element wildcard with minOccurs=" + minOccurs;
                             Hej.type.ValidationFailure err = new Hej.type.ValidationFailure(wildcardMin);
