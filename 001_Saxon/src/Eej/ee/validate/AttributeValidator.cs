@@ -105,6 +105,10 @@ namespace Saxon.Eej.ee.validate
 
             PipelineConfiguration pipe = getPipelineConfiguration();
             AttributeMap out1 = EmptyAttributeMap.INSTANCE;
+            if (found != null)
+            {
+                Array.Clear(found, 0, found.Length);
+            }
 
             foreach (AttributeInfo att in @in)
             {
