@@ -159,9 +159,9 @@ namespace Saxon.Eej.ee.validate {
          */
 
         public override void startElement(NodeName elementName, SchemaType typeCode, AttributeMap attributes, NamespaceMap namespaces, Location location, int properties) {
-            if ((properties & SKIP_VALIDATION) != 0) {
-                // Records the depth where skipping starts; a nested flag moves this depth further
-                // in.
+            if ((properties & SKIP_VALIDATION) != 0 && skipValidationLevel < 0) {
+                // Records the depth where skipping starts; a nested flag leaves the outer depth
+                // in place.
                 skipValidationLevel = elementStackTop;
             }
             base.startElement(elementName, typeCode, attributes, namespaces, location, properties);
@@ -181,8 +181,8 @@ namespace Saxon.Eej.ee.validate {
         }
 
         protected internal override bool isSkipValidation() {
-            // A level of 0 does not count as skipping because of the strict greater-than test.
-            return skipValidationLevel > 0;
+            // A level of 0 counts as skipping; only -1 means not skipping.
+            return skipValidationLevel >= 0;
         }
 
 
