@@ -134,7 +134,7 @@ namespace Saxon.Eej.ee.validate {
                     // The default applies only when no text was buffered. An empty buffer counts
                     // as absent, so a default "5" is written out for <e></e> as if it were
                     // <e>5</e>.
-                    if (defaultLex != null && (buffer == null || buffer.isEmpty())) {
+                    if (defaultLex != null && !isNilled() && (buffer == null || buffer.isEmpty())) {
                         // We don't know how to handle the constraint if the schema type allowed element children,
                         // because the instance might or might not supply them, but we check this case when the
                         // type has no element children anyway.
