@@ -139,8 +139,8 @@ namespace Saxon.Eej.ee.validate
             ConversionRules rules = getConfiguration().getConversionRules();
             SimpleType type = (SimpleType)attribute.getSchemaType();
             UnicodeString avalue = attribute.getUnicodeStringValue();
-            // Untyped attributes give no value here. Only annotated attributes contribute to the
-            // key row.
+            // Untyped attributes are recorded as xs:untypedAtomic. Annotated attributes are
+            // converted to their typed value.
             if (!type.Equals(BuiltInAtomicType.UNTYPED_ATOMIC))
             {
                 try
@@ -211,6 +211,10 @@ namespace Saxon.Eej.ee.validate
                     // false.
                     parentWatch.addFieldValue(currentRow, column, atomicVal, false, locationId);
                 }
+            }
+            else
+            {
+                parentWatch.addFieldValue(currentRow, column, StringValue.makeUntypedAtomic(avalue), false, locationId);
             }
         }
 
