@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Saxon.Hej.om;
 using Saxon.Hej.pattern;
 using Saxon.Hej.pattern.nodetest;
@@ -97,7 +98,7 @@ namespace Saxon.Eej.ee.validate
             // member. Otherwise -1 tells callers the name alone cannot select the node.
             if (nodeKind == Type.ELEMENT && groupByName.Count == 1)
             {
-                return head.getFingerprint();
+                return groupByName.Values.First().getFingerprint();
             }
             else
             {
