@@ -200,6 +200,18 @@ namespace Saxon.Eej.ee.validate
                 {
                     // Non-empty content is compared with the fixed value as a typed value, not as
                     // a string, so differing lexical forms of the same value match.
+                    ValidationFailure fail = simpleType.validateContent(
+                            buffer.toUnicodeString(), getNamespaceResolver(), getConfiguration().getConversionRules());
+                    if (fail is not null)
+                    {
+                        ValidationFailure error = new ValidationFailure("The content " + Err.wrap(buffer.ToString(), Err.VALUE)
+                            + " of " + getContainingElementName() + " does not match the required simple type. " + fail.getMessage());
+                        error.setSchemaType(simpleType);
+                        error.setConstraintReference(2, "cvc-datatype-valid", "1");
+                        reportValidationError(error, true, getContainingElementLocationId());
+                        base.endElement();
+                        return;
+                    }
                     AtomicSequence value = simpleType.getTypedValue(
                             buffer.toUnicodeString(), getNamespaceResolver(), getConfiguration().getConversionRules());
                     if (!fixedValue.matches(value))
