@@ -77,7 +77,7 @@ namespace Saxon.Eej.ee.validate
             {
                 atts2 = attributes.apply(att => {
                     int p = att.getProperties();
-                    if (!stripIdProperty && !ReceiverOption.contains(properties, ID_IDREF_CHECKED))
+                    if (!stripIdProperty && !ReceiverOption.contains(p, ID_IDREF_CHECKED))
                     {
                         SimpleType t = att.getType();
                         if (t.isIdType())
