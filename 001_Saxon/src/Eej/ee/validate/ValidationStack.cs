@@ -780,7 +780,10 @@ namespace Saxon.Eej.ee.validate
         private void incrementStatistics(SchemaComponent component)
         {
             // A component's first use adds 1, and each later use adds 1 to its count.
-            MapUtils.Merge(statistics, component, 1, (x, y) => x + y);
+            if (component != null)
+            {
+                MapUtils.Merge(statistics, component, 1, (x, y) => x + y);
+            }
         }
 
         /// <summary>
