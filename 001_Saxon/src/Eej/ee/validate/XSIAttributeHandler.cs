@@ -216,7 +216,7 @@ namespace Saxon.Eej.ee.validate
             if (namespacesEncountered.Contains(uri)) {
                 IList<string> existingSchemaLocations = MapUtils.Get(getValidationContext().getSchema()
                         .getTargetNamespaceMap(), uri);
-                if (schemaDocAddr != null && !existingSchemaLocations.Contains(schemaDocAddr.ToString())) {
+                if (schemaDocAddr != null && (existingSchemaLocations == null || !existingSchemaLocations.Contains(schemaDocAddr.ToString()))) {
                     // Under XSD 1.1 the late location is silently ignored; under XSD 1.0 it is
                     // reported as a validation error.
                     if (getConfiguration().getXsdVersion() == Configuration.XSD11) {
