@@ -190,7 +190,8 @@ namespace Saxon.Eej.expr
                     try
                     {
                         // Get the original root
-                        FunctionItem root = makePinnedRoot(rootEval(context));
+                        Item originalRoot = rootEval(context);
+                        FunctionItem root = makePinnedRoot(originalRoot);
 
                         // Evaluate the select expression consecutively with the root as context item
                         XPathContext c3 = context.newMinorContext();
@@ -205,9 +206,9 @@ namespace Saxon.Eej.expr
                         FocusIterator forEachIter = new FocusTrackingIterator(selectPuller(c3));
                         c4.setCurrentIterator(forEachIter);
                         Item currentItem;
-                        // Stays null if nothing is selected, or if the only selected item is the
-                        // root itself, which has no parent. In that case null is appended.
-                        Item newRoot = null;
+                        // Stays the original root if nothing is selected. If the selected item is
+                        // the root itself, which has no parent, it becomes the action's result.
+                        GroundedValue newRoot = originalRoot;
                         while ((currentItem = forEachIter.next()) != null)
                         {
                             // retrieve the label that marks the position of the item in its parent
@@ -220,6 +221,10 @@ namespace Saxon.Eej.expr
                             GroundedValue translation = actionEval.evaluate(c4).materialize();
                             Item parent = (Item)currentLabel.getU(LabelTool.PARENT_KEY);
                             GroundedValue replacement = translation;
+                            if (parent == null)
+                            {
+                                newRoot = translation;
+                            }
 
                             // To update the XDM tree, we need to start with the lowest level and work upwards towards the root.
                             // This is because replacing a component of an XDM structure between the first component and the root also replaces
@@ -271,7 +276,12 @@ namespace Saxon.Eej.expr
                             // else the only item is the root.
                         }
                         // Return the final value
-                        ((Receiver)output).append(newRoot);
+                        SequenceIterator resultIter = newRoot.iterate();
+                        Item resultItem;
+                        while ((resultItem = resultIter.next()) != null)
+                        {
+                            ((Receiver)output).append(resultItem);
+                        }
                     }
                     catch (XPathException err)
                     {
