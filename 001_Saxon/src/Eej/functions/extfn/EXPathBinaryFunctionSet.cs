@@ -219,7 +219,7 @@ public class EXPathBinaryFunctionSet : BuiltInFunctionSet
 			.arg(2, BuiltInAtomicType.INTEGER, ONE, null));
 
 	register("part", 2, e => e.populate(() => new BinaryPart(), BuiltInAtomicType.BASE64_BINARY, OPT, 0)
-			.arg(0, BuiltInAtomicType.BASE64_BINARY, OPT, EmptySequence.INSTANCE)
+			.arg(0, ANY_BINARY, OPT, EmptySequence.INSTANCE)
 			.arg(1, BuiltInAtomicType.INTEGER, ONE, null));
 
 	register("part", 3, e => e.populate(() => new BinaryPart(), BuiltInAtomicType.BASE64_BINARY, OPT, 0)
