@@ -1620,18 +1620,17 @@ namespace Saxon.Eej.functions.extfn
                     // write into it, write it out again
                     try {
                         long offset = ((NumericValue)arguments[2].head()).longValue();
-                        // Offset must be zero or more; only positive offsets are checked against
-                        // the existing file size.
+                        // Offset must be zero or more; every offset is checked against the size
+                        // of an existing file.
                         if (offset < 0) {
                             throw error("Negative offset in binary write:" + offset, ERROR_INDEX_OUT_OF_BOUNDS);
                         }
                         int writeLength = bin.Length;
                         byte[] result;
-                        // An offset of zero, or a missing file, skips reading, so the output holds
-                        // only the new bytes, preceded by offset zero bytes when the file does not
-                        // exist. For example, offset 4 with 3 bytes on a missing file writes 4
-                        // zero bytes followed by the 3 bytes.
-                        if (f.exists() && offset > 0) {
+                        // A missing file skips reading, so the output holds only the new bytes,
+                        // preceded by offset zero bytes. For example, offset 4 with 3 bytes on a
+                        // missing file writes 4 zero bytes followed by the 3 bytes.
+                        if (f.exists()) {
                             long fsize = f.length();
                             // An offset equal to the file size is allowed and appends; only an
                             // offset strictly beyond the end is rejected.
