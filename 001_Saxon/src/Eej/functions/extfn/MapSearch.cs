@@ -57,9 +57,9 @@ namespace Saxon.Eej.functions.extfn
                 }
                 else
                 {
-                    // The first item that is neither a map nor an array stops the whole search;
-                    // hits already found are still returned.
-                    return;
+                    // An item that is neither a map nor an array is skipped; the search goes on
+                    // with the remaining items.
+                    continue;
                 }
                 // The search descends through every level, so matches in nested maps and inside
                 // arrays are all found.
