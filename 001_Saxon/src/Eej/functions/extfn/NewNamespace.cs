@@ -18,8 +18,8 @@ namespace Saxon.Eej.functions.extfn
             Orphan node = new Orphan(context.getConfiguration());
             node.setNodeKind(Type.NAMESPACE);
             string localName = arguments[0].head().getStringValue();
-            // An empty or invalid prefix is rejected with FORG0001 before any node name is set.
-            if (!NameChecker.isValidNCName(StringTool.codePoints(localName))) {
+            // A non-empty invalid prefix is rejected with FORG0001 before any node name is set.
+            if (localName.Length != 0 && !NameChecker.isValidNCName(StringTool.codePoints(localName))) {
                 throw new XPathException("Name of namespace node must be a valid NCName: " + localName, "FORG0001");
             }
             node.setNodeName(new FingerprintedQName("", NamespaceUri.NULL, localName));
