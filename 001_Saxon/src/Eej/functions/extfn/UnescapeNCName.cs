@@ -71,9 +71,12 @@ namespace Saxon.Eej.functions.extfn
                     output = output.append(c);
                 }
             }
-            // The result is typed as NCName even when decoding creates characters that NCNames do
-            // not allow.
-            return new StringValue(output.toUnicodeString(), BuiltInAtomicType.NCNAME);
+            // The result is typed as NCName only when the decoded value is a valid NCName.
+            UnicodeString result = output.toUnicodeString();
+            if (NameChecker.isValidNCName(result.codePoints())) {
+                return new StringValue(result, BuiltInAtomicType.NCNAME);
+            }
+            return new StringValue(result);
         }
 
         private void escape(int codepoint, UnicodeBuilder sb) {
