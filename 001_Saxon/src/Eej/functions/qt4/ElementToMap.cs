@@ -582,9 +582,10 @@ namespace Saxon.Eej.functions.qt4
                         }
                     }
                     if (element.isNilled()) {
-                        // A nilled element returns a bare "#content" entry that is not wrapped
-                        // under the element's name, so the attributes collected above are dropped.
-                        return new SingleEntryMap(new StringValue("#content"), JSONEmitter.JSON_NULL, 40);
+                        // A nilled element keeps the attributes collected above and maps "#content"
+                        // to JSON null, wrapped under the element's name.
+                        mapb.put(new Twine8("#content"), JSONEmitter.JSON_NULL);
+                        return new SingleEntryMap(new StringValue(cc.makeName(element)), mapb.getCompletedMapConfidently(), 40);
                     } else {
                         cc.elementNameStack.Push(element.getQName());
                         IList<GroundedValue> children = new List<GroundedValue>();
