@@ -832,7 +832,7 @@ public class XPath40FunctionSet : BuiltInFunctionSet {
         register("jkey", 0, e => e
             .populate(() => new ContextItemAccessorFunction(),
                 BuiltInAtomicType.ANY_ATOMIC,
-                ONE,
+                OPT,
                 516));
         
         register("jkey", 1, e => e
