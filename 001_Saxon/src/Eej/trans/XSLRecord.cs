@@ -52,6 +52,7 @@ public class XSLRecord : StyleElement, AutoDocumentInhibitor {
                 if (attName.getLocalPart().Equals("as")) {
                     try {
                         SequenceType requiredItemType = makeSequenceType(attValue);
+                        @as = requiredItemType.getPrimaryType();
                         // Only a bare item type is accepted. Any occurrence indicator, such as "?"
                         // or "*", is rejected with XTSE0010.
                         if (requiredItemType.getCardinality() != StaticProperty.EXACTLY_ONE) {
@@ -120,6 +121,12 @@ public class XSLRecord : StyleElement, AutoDocumentInhibitor {
         Block block = new Block(args);
         Expression mapOp = map40.makeFunction("merge", 2).makeFunctionCall(block, mapReducer);
         mapOp.setRetainedStaticContext(makeRetainedStaticContext());
+        // With xsl:as, the constructed record is checked against the declared item type.
+        if (@as != null) {
+            mapOp = tc.staticTypeCheck(mapOp, SequenceType.one(@as),
+                new Supplier<RoleDiagnostic>(() => new RoleDiagnostic(RoleDiagnostic.INSTRUCTION, "xsl:record/xsl:as", 0)),
+                makeExpressionVisitor());
+        }
         return mapOp;
     }
 }
