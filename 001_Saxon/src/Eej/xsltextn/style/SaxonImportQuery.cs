@@ -53,7 +53,10 @@ namespace Saxon.Eej.xsltextn.style
                 else
                 {
                     checkUnknownAttribute(nn);
-                    moduleURI = NamespaceUri.NULL;
+                    if (moduleURI == null)
+                    {
+                        moduleURI = NamespaceUri.NULL;
+                    }
                 }
             }
             // A missing namespace is reported here; index() then skips the declaration because
