@@ -341,10 +341,11 @@ public class HtmlNodeWrapper : AbstractNodeWrapper, HtmlContainerNodeWrapper, Si
     {
         if (parent == null)
         {
-            // A DOM node with no parent is treated as a child of the document wrapper. Otherwise
-            // its DOM parent is wrapped. Either way the result is cached in parent.
+            // A DOM node with no parent, or whose parent is the document node, is treated as a
+            // child of the document wrapper. Otherwise its DOM parent is wrapped. Either way the
+            // result is cached in parent.
             INode parentNode = node.Parent;
-            return parentNode == null ? parent = docWrapper : parent = makeWrapper(parentNode, docWrapper);
+            return parentNode == null || parentNode.NodeType == NodeType.Document ? parent = docWrapper : parent = makeWrapper(parentNode, docWrapper);
         }
         else
         {
@@ -639,7 +640,7 @@ public class HtmlNodeWrapper : AbstractNodeWrapper, HtmlContainerNodeWrapper, Si
 
         // otherwise, walk up the tree looking for a following sibling
         INode iter = start;
-        while (iter != null)
+        while (iter != null && iter != anchor)
         {
             INode sibling = iter.NextSibling;
             if (sibling != null)
