@@ -25,7 +25,10 @@ public class IOUtils
     public static byte[] readAllBytes(Stream stream) {
         byte[] bytes;
         using (BinaryReader reader = new BinaryReader(stream)) {
-            bytes = reader.ReadBytes((int) stream.Length);
+            using (MemoryStream ms = new MemoryStream()) {
+                stream.CopyTo(ms);
+                bytes = ms.ToArray();
+            }
         }
 
         return bytes;
