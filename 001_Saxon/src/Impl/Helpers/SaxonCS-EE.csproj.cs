@@ -47,6 +47,7 @@ namespace Saxon.Impl.Helpers {
         private Saxon.Hej.Configuration config;
         private StringComparer stringComparer;
         private bool ignoreCase;
+        private CompareOptions compareOptions = CompareOptions.None;
         private CultureInfo cultureInfo = CultureInfo.InvariantCulture;
 
         public UcaCollatorUsingCSharp(string urim, Saxon.Hej.Configuration config)
@@ -137,7 +138,7 @@ namespace Saxon.Impl.Helpers {
                     _ => CompareOptions.None,
                 };
                 // Only strength sets ignoreCase. The substring matching and the collation keys
-                // read ignoreCase and do not see the ignore-* flags.
+                // use the full set of options instead.
                 ignoreCase = strength switch
                 {
                     "primary" => true,
@@ -198,6 +199,7 @@ namespace Saxon.Impl.Helpers {
                 }
             }
             // cultureInfo stays InvariantCulture when no lang is given.
+            compareOptions = options;
             stringComparer = StringComparer.Create(cultureInfo, options);
         }
 
@@ -302,7 +304,7 @@ namespace Saxon.Impl.Helpers {
             // from the culture's sort key.
 
             return new Saxon.Hej.value.Base64BinaryValue(cultureInfo.CompareInfo.GetSortKey(s.ToString(),
-                ignoreCase ? CompareOptions.IgnoreCase : CompareOptions.None).KeyData);
+                compareOptions).KeyData);
         }
 
         private void error(string message)
@@ -324,30 +326,30 @@ namespace Saxon.Impl.Helpers {
 
         public bool contains(Saxon.Hej.str.UnicodeString s1, Saxon.Hej.str.UnicodeString s2)
         {
-            // the comparison uses the current culture, so switch it temporarily to the collation's culture
+            // the comparison uses the collation's culture and options; the current culture is also switched temporarily
             CultureInfo oldLocale = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = cultureInfo;
-            bool result = s1.ToString().Contains(s2.ToString(), ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture);
+            bool result = cultureInfo.CompareInfo.IndexOf(s1.ToString(), s2.ToString(), compareOptions) >= 0;
             Thread.CurrentThread.CurrentCulture = oldLocale;
             return result;
         }
 
         public bool startsWith(Saxon.Hej.str.UnicodeString s1, Saxon.Hej.str.UnicodeString s2)
         {
-            // the comparison uses the current culture, so switch it temporarily to the collation's culture
+            // the comparison uses the collation's culture and options; the current culture is also switched temporarily
             CultureInfo oldLocale = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = cultureInfo;
-            bool result = s1.ToString().StartsWith(s2.ToString(), ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture);
+            bool result = cultureInfo.CompareInfo.IsPrefix(s1.ToString(), s2.ToString(), compareOptions);
             Thread.CurrentThread.CurrentCulture = oldLocale;
             return result;
         }
 
         public bool endsWith(Saxon.Hej.str.UnicodeString s1, Saxon.Hej.str.UnicodeString s2)
         {
-            // the comparison uses the current culture, so switch it temporarily to the collation's culture
+            // the comparison uses the collation's culture and options; the current culture is also switched temporarily
             CultureInfo oldLocale = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = cultureInfo;
-            bool result = s1.ToString().EndsWith(s2.ToString(), ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture);
+            bool result = cultureInfo.CompareInfo.IsSuffix(s1.ToString(), s2.ToString(), compareOptions);
             Thread.CurrentThread.CurrentCulture = oldLocale;
             return result;
         }
@@ -359,7 +361,7 @@ namespace Saxon.Impl.Helpers {
             int i = IndexOf(v1, v2);
             if (i >= 0)
             {
-                return s1.substring(0, i);
+                return Saxon.Hej.str.StringView.of(v1.Substring(0, i));
             }
             return Saxon.Hej.str.EmptyUnicodeString.getInstance();
         }
@@ -371,17 +373,17 @@ namespace Saxon.Impl.Helpers {
             int i = IndexOf(v1, v2);
             if (i >= 0)
             {
-                return s1.substring(i + v2.Length);
+                return Saxon.Hej.str.StringView.of(v1.Substring(i + v2.Length));
             }
             return Saxon.Hej.str.EmptyUnicodeString.getInstance();
         }
 
         private int IndexOf(string s1, string s2)
         {
-            // the comparison uses the current culture, so switch it temporarily to the collation's culture
+            // the comparison uses the collation's culture and options; the current culture is also switched temporarily
             CultureInfo oldLocale = Thread.CurrentThread.CurrentCulture;
             Thread.CurrentThread.CurrentCulture = cultureInfo;
-            int result = s1.ToString().IndexOf(s2.ToString(), ignoreCase ? StringComparison.CurrentCultureIgnoreCase : StringComparison.CurrentCulture);
+            int result = cultureInfo.CompareInfo.IndexOf(s1.ToString(), s2.ToString(), compareOptions);
             Thread.CurrentThread.CurrentCulture = oldLocale;
             return result;
         }
