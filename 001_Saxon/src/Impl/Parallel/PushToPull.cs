@@ -115,6 +115,10 @@ namespace Saxon.Impl.Parallel
                     // from next().
                     receiver.notify(e);
                 }
+                catch (Exception e)
+                {
+                    receiver.notify(XPathException.makeXPathException(e));
+                }
             }
         }
         
@@ -138,7 +142,7 @@ namespace Saxon.Impl.Parallel
                 }
                 try
                 {
-                    queue.Writer.WriteAsync(new Outcome<Item>(item));
+                    queue.Writer.WriteAsync(new Outcome<Item>(item)).AsTask().Wait();
                 }
                 catch (ThreadInterruptedException _)
                 {
@@ -222,8 +226,10 @@ namespace Saxon.Impl.Parallel
 
             public void close()
             {
-                // This only marks the iterator finished; it does not stop the producer thread.
+                // This marks the iterator finished and interrupts the producer thread, which may be
+                // waiting for room in the channel.
                 allDone = true;
+                provider.Interrupt();
             }
 
             public void discharge()
