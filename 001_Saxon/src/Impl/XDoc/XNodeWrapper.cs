@@ -642,7 +642,7 @@ public class XNodeWrapper : AbstractNodeWrapper, SiblingCountingNode
                             // Each namespaced attribute's URI is bound under the prefix in scope
                             // for it, unless that prefix already maps to the same URI.
                             String prefix = elem.GetPrefixOfNamespace(att.Name.Namespace);
-                            if (allNamespaces.getNamespaceUri(prefix) != NamespaceUri.of(att.Name.Namespace.NamespaceName)) {
+                            if (prefix != null && allNamespaces.getNamespaceUri(prefix) != NamespaceUri.of(att.Name.Namespace.NamespaceName)) {
                                 allNamespaces = allNamespaces.put(prefix, NamespaceUri.of(att.Name.Namespace.NamespaceName));
                             }
                         }
