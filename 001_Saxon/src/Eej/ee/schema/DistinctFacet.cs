@@ -51,7 +51,7 @@ public class DistinctFacet : Facet
     public override void checkFacetRestriction(
         UserSimpleType type, SimpleType @base, SchemaCompiler compiler)
     {
-        if (!(@base is UserListType))
+        if (@base is null || !@base.isListType())
         {
             throw new SchemaException("The saxon:distinct facet is allowed only on list types");
         }
