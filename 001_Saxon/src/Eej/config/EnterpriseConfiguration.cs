@@ -68,7 +68,7 @@ namespace Saxon.Eej.config
         private readonly SchemaURIResolver standardSchemaResolver;
         /// <summary>
         /// Index 0 is the minimum and index 1 the maximum; setOccurrenceLimits keeps minimum at
-        /// least 1 and strictly below maximum.
+        /// least 1 and not above maximum.
         /// </summary>
         private int[] occurrenceLimits = { 100, 250 };
         /// <summary>
@@ -549,9 +549,9 @@ namespace Saxon.Eej.config
         /// The default value is 250.</param>
         public void setOccurrenceLimits(int minimum, int maximum)
         {
-            // Requires 1 <= minimum < maximum; equal values are rejected as well, for example
+            // Requires 1 <= minimum <= maximum; equal values are accepted, for example
             // (5,5).
-            if (minimum < 1 || minimum >= maximum)
+            if (minimum < 1 || minimum > maximum)
             {
                 throw new IllegalArgumentException("Invalid occurrence limits: min<1 or max<min");
             }
