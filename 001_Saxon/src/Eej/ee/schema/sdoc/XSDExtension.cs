@@ -110,6 +110,8 @@ namespace Saxon.Eej.ee.schema.sdoc
         private static readonly int[] assertTargets = { 3 };
         private static readonly int[] groupTerms = { StandardNames.XS_GROUP, StandardNames.XS_ALL, StandardNames.XS_CHOICE, StandardNames.XS_SEQUENCE };
         private static readonly int[] groupTargets = { 6, 6, 6, 6 };
+        private static readonly int[] openContentTerms = [.. groupTerms, .. attributeTerms];
+        private static readonly int[] openContentTargets = [.. groupTargets, .. attributeTargets];
         private static readonly int[] startTerms = { StandardNames.XS_ATTRIBUTE, StandardNames.XS_ATTRIBUTE_GROUP, StandardNames.XS_ANY_ATTRIBUTE, StandardNames.XS_ASSERT,
             StandardNames.XS_OPEN_CONTENT, StandardNames.XS_GROUP, StandardNames.XS_ALL, StandardNames.XS_CHOICE, StandardNames.XS_SEQUENCE };
         private static readonly int[] startTargets = { 1, 1, 2, 3, 5, 6, 6, 6, 6 };
@@ -117,8 +119,8 @@ namespace Saxon.Eej.ee.schema.sdoc
         private static readonly int[] complexStartTargets = [4, .. startTargets];
         private static readonly int[] simpleStartTerms = [StandardNames.XS_ANNOTATION, .. attributeTerms];
         private static readonly int[] simpleStartTargets = [4, .. attributeTargets];
-        private static readonly int[][] complexTerms = { complexStartTerms, attributeTerms, assertTerms, assertTerms, startTerms, groupTerms, attributeTerms };
-        private static readonly int[][] complexTargets = { complexStartTargets, attributeTargets, assertTargets, assertTargets, startTargets, groupTargets, attributeTargets };
+        private static readonly int[][] complexTerms = { complexStartTerms, attributeTerms, assertTerms, assertTerms, startTerms, openContentTerms, attributeTerms };
+        private static readonly int[][] complexTargets = { complexStartTargets, attributeTargets, assertTargets, assertTargets, startTargets, openContentTargets, attributeTargets };
         private static readonly int[][] simpleTerms = { simpleStartTerms, attributeTerms, assertTerms, assertTerms, attributeTerms };
         private static readonly int[][] simpleTargets = { simpleStartTargets, attributeTargets, assertTargets, assertTargets, attributeTargets };
     }
