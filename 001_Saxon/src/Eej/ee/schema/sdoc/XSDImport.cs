@@ -228,7 +228,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         private void processSchemaException(string schemaLocation, string nsAtt, SchemaException err)
         {
             Exception cause = err.getException();
-            if (XSDInclude.isFileNotFoundException(cause)) {
+            if (cause != null && XSDInclude.isFileNotFoundException(cause)) {
                 warning("Imported schema document " + schemaLocation + " cannot be located: " +
                         cause.GetType().Name + " (" + cause.Message + ")");
             } else {

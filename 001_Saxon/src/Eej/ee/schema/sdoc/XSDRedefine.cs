@@ -100,7 +100,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         /// </summary>
         private void handleSchemaException(string schemaLocation, SchemaException e)
         {
-            if (XSDInclude.isFileNotFoundException(e.getException()))
+            if (e.getException() != null && XSDInclude.isFileNotFoundException(e.getException()))
             {
                 warning("Failed to locate redefined schema document " + schemaLocation);
                 externalSchema = new SingleNamespaceSchema((EnterpriseConfiguration)getConfiguration(), NamespaceUri.NULL);
