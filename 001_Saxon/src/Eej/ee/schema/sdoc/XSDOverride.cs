@@ -83,7 +83,7 @@ namespace Saxon.Eej.ee.schema.sdoc
 
             // A document already loaded by another route cannot be rewritten by the override
             // transformation, so this case is reported rather than processed.
-            if (sc.getExistingSchemaDocument(schemaLocation, getXSDSchemaElement().getTargetNamespace()) != null)
+            if (sc.getExistingSchemaDocument(source.getSystemId(), getXSDSchemaElement().getTargetNamespace()) != null)
             {
                 error("Saxon can't handle overriding of a schema document that has already been loaded by a different route");
             }
