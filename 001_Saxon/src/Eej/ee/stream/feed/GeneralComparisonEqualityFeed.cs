@@ -50,6 +50,7 @@ namespace Saxon.Eej.ee.stream.feed {
         public override void open(Terminator terminator) {
             base.open(terminator);
             done = false;
+            closed = false;
             lookupTable = null;
         }
 
