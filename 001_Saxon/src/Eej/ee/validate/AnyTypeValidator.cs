@@ -139,7 +139,7 @@ namespace Saxon.Eej.ee.validate
             }
             // If a fixed value was just written into the buffer, this check finds it non-empty. A
             // default is then never added on top of it.
-            if (defaultValue != null && !foundChildren)
+            if (defaultValue != null && !foundChildren && !isNilled())
             {
                 if (buffer == null || buffer.isEmpty())  // element has no character content
                 {

@@ -632,9 +632,9 @@ namespace Saxon.Eej.ee.validate {
             }
 
         }
-        // A default applies only when there were no child elements and no text; once a child has
-        // been seen, empty text does not bring in the default.
-        if (defaultValue != null && !foundChildren) {
+        // A default applies only when the element is not nilled and there were no child elements and
+        // no text; once a child has been seen, empty text does not bring in the default.
+        if (defaultValue != null && !foundChildren && !isNilled()) {
             if (buffer == null || buffer.isEmpty()) {
                 // there are no character events reported to this receiver, so supply one
                 characters(defaultValue, Loc.NONE, 0);
