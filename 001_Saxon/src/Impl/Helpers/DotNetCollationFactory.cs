@@ -205,9 +205,9 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
         if (i < 0) {
             return EmptyUnicodeString.getInstance();
         }
-        var e = i + s2.length32();
+        var e = i + start.Length;
         if (comparer.Compare(s.Substring(i, e - i), start, options) == 0) {
-            return s1.substring(e);
+            return StringView.of(s.Substring(e));
         }
         var index = 0;
         bool isBeforeBeginRegion;
@@ -215,15 +215,15 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
         do {
             index++;
             isBeforeBeginRegion = e - index < i;
-            isAfterEndRegion = e + index >= s1.length();
+            isAfterEndRegion = e + index >= s.Length;
             if (!isAfterEndRegion &&
                 comparer.Compare(s.Substring(i, e + index - i), start, options) == 0) {
-                return s1.substring(e + index);
+                return StringView.of(s.Substring(e + index));
             }
 
             if (!isBeforeBeginRegion &&
                 comparer.Compare(s.Substring(i, e - index - i), start, options) == 0) {
-                return s1.substring(e - index);
+                return StringView.of(s.Substring(e - index));
             }
         } while (!(isBeforeBeginRegion && isAfterEndRegion));
 
@@ -243,7 +243,7 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
         if (i < 0) {
             return EmptyUnicodeString.getInstance();
         } else {
-            return s1.substring(0, i);
+            return StringView.of(s.Substring(0, i));
         }
     }
 
