@@ -41,6 +41,22 @@ namespace Saxon.Tests.Functions
         }
 
         [Fact]
+        public void WriteBinaryAtOffsetZeroKeepsTheRestOfTheFile()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "extfn-" + Guid.NewGuid().ToString("N") + ".txt");
+            try
+            {
+                File.WriteAllText(path, "hello");
+                Assert.Equal("", X("file:write-binary('" + path + "', xs:base64Binary('SGk='), 0)"));
+                Assert.Equal("Hillo", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void FileFunctionsOnlyWhereExternalFunctionsAreAllowed()
         {
             string Exists(bool allowed)
@@ -71,6 +87,12 @@ namespace Saxon.Tests.Functions
                   "$h(bin:part(bin:hex('0aFF'), 1)), $h(bin:and(bin:hex('0aFF'), bin:hex('FFF0'))), bin:find(bin:hex('0aFF01'), 0, bin:hex('FF')), " +
                   "bin:unpack-unsigned-integer(bin:pack-integer(258, 2), 0, 2), bin:decode-string(bin:hex('48C3A9')), $h(bin:encode-string('é')))"));
             Assert.Equal("index-out-of-range", Err("bin:part(bin:hex('0aFF'), 3)"));
+        }
+
+        [Fact]
+        public void PartWithoutLengthTakesHexBinary()
+        {
+            Assert.Equal("FF", X("string(xs:hexBinary(bin:part(xs:hexBinary('0aFF'), 1)))"));
         }
     }
 }

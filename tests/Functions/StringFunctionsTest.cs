@@ -72,6 +72,7 @@ namespace Saxon.Tests.Functions
             Assert.Equal("t||too||abc", X("substring-before('tattoo', 'attoo'), substring-before('tattoo', 'tatto'), substring-after('tattoo', 'tat'), substring-after('tattoo', 'x'), substring-after('abc', '')"));
             Assert.Equal("1|-1|0|true", X($"compare('a', 'B'), compare('a', 'B', {CaseBlind}), compare('a', 'A', {CaseBlind}), compare((), 'A') instance of empty-sequence()"));
             Assert.Equal("true|Ta", X($"starts-with('Tattoo', 'tat', {CaseBlind}), substring-before('TaTtoo', 'tto', {CaseBlind})"));
+            Assert.Equal("a\U0001F600b|c", X($"substring-before('a\U0001F600bXc', 'x', {CaseBlind}), substring-after('a\U0001F600bXc', 'x', {CaseBlind})"));
             Assert.Equal("FOCH0002", Err("compare('a', 'b', 'http://example.com/no-such-collation')"));
             Assert.Equal("true|false|xs:base64Binary", X($"collation-key('a', {CaseBlind}) = collation-key('A', {CaseBlind}), collation-key('a') = collation-key('A'), if (collation-key('a') instance of xs:base64Binary) then 'xs:base64Binary' else 'no'"));
             Assert.Equal("true|true|false|true|false", X($"contains-token('red green blue ', ' green'), contains-token(('a b', 'c'), 'c'), contains-token('red', 'RED'), contains-token('red', 'RED', {CaseBlind}), contains-token('abc', ' ')"));

@@ -150,6 +150,13 @@ namespace Saxon.Tests.Licence
             Assert.Equal(Run(Compile(string.Format(forEach, ""), 30)), Run(threaded));
         }
 
+        [Fact]
+        public void ScheduleActionRunsItsTemplate()
+        {
+            Assert.Equal("<a/><b/>", Run(Compile("<xsl:template name='main' xmlns:ixsl='http://weldelia.com/ns/interactiveXSLT' extension-element-prefixes='ixsl'>" +
+                "<ixsl:schedule-action wait='0'><xsl:call-template name='t'/></ixsl:schedule-action><b/></xsl:template><xsl:template name='t'><a/></xsl:template>", 30)));
+        }
+
         /// <summary>Asks OptimizerEE to turn the first path it can into a key lookup.</summary>
         /// <summary>The expressions of the compiled template named main.</summary>
         private static List<Expression> MainTree(PreparedStylesheet pss)

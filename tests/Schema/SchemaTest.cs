@@ -155,6 +155,20 @@ namespace Saxon.Tests.Schema
             Assert.Equal(("sec-cvc-assertion.0", "/order[1]", 1), (f[3].getConstraintReference(), f[3].getPath().ToString(), f[3].getLineNumber()));
         }
 
+        // a mixed element with a default value that is nilled gets no default, so no content to object to (cvc-elt.5 needs 3.2 not to apply)
+        [Fact]
+        public void NilledMixedElementTakesNoDefault()
+        {
+            XsdCompilerEE c = Compiler();
+            SchemaValidator v = c.combine(c.importComponents(Src("<scm:schema xmlns:scm='http://ns.weldelia.com/schema-component-model' xsdVersion='1.1'>" +
+                "<scm:complexType id='C1' name='mixT' base='#anyType' derivationMethod='restriction' variety='mixed'/>" +
+                "<scm:element id='E1' name='e' global='true' type='C1' nillable='true' default='5'/></scm:schema>", "file:///m.scm"))).newValidator();
+            XdmDestination d = new XdmDestination();
+            v.setDestination(d);
+            v.validate(Src("<e xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xsi:nil='true'/>", "file:///i.xml"));
+            Assert.True(d.getXdmNode().children().First().isNilled());
+        }
+
         [Fact]
         public void SchemaErrorIsReportedWithItsLine()
         {

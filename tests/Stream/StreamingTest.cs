@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using Saxon.Api;
+using Saxon.Eej.config;
+using Saxon.Eej.ee.stream;
 using Saxon.Hej.trans;
 using Saxon.Tests.Licence;
 using Xunit;
@@ -74,14 +77,29 @@ namespace Saxon.Tests.Streaming
             Assert.Contains(reason, e.Message);
         }
 
+        [Fact]
+        public void StringValueOfACrawlingSelectionIsNotStreamable()
+        {
+            var pss = StreamHarness.Compile(new EnterpriseConfiguration(),
+                "<xsl:template name='main'><xsl:source-document href='x.xml' streamable='yes'><r><xsl:value-of select='doc//item'/></r></xsl:source-document></xsl:template>");
+            List<string> reasons = new List<string>();
+            Assert.Equal(Posture.ROAMING, StreamHarness.Analyse(StreamHarness.SourceDocumentOf(pss).getBody(), reasons).getPosture());
+            Assert.Contains(reasons, r => r.Contains("in crawling posture"));
+        }
+
         [Theory]
         [InlineData("<xsl:for-each select='doc/item'><i n='{@n}'><xsl:value-of select='.'/></i></xsl:for-each>")]
+        [InlineData("<xsl:value-of select='boolean(doc/item)'/>")]
         [InlineData("<xsl:for-each select='doc/*'><xsl:sequence select='copy-of(.)'/></xsl:for-each>")]
         [InlineData("<xsl:fork><xsl:sequence><c><xsl:value-of select='count(doc/item)'/></c></xsl:sequence><xsl:sequence><s><xsl:value-of select='sum(doc/item/@n)'/></s></xsl:sequence></xsl:fork>")]
         [InlineData("<xsl:for-each-group select='doc/*' group-adjacent='local-name()'><g k='{current-grouping-key()}' n='{count(current-group())}'/></xsl:for-each-group>")]
+        [InlineData("<xsl:value-of select='insert-before((\"x\", \"y\"), 5, data(doc/item/@n))'/>")]
         [InlineData("<xsl:apply-templates select='doc/item'/>")]
         [InlineData("<xsl:fork><xsl:sequence><xsl:value-of select='count(doc/item[@n != 2])'/></xsl:sequence><xsl:sequence><xsl:copy-of select='doc/item[@n = 2]'/></xsl:sequence><xsl:sequence><xsl:apply-templates select='doc/item[@n = 3]'/></xsl:sequence></xsl:fork>")]
         [InlineData("<xsl:for-each select='doc/item'><i c='{accumulator-before(\"c\")}'/></xsl:for-each><n><xsl:value-of select='accumulator-after(\"c\")'/></n>")]
+        [InlineData("<xsl:value-of select='xml-to-json(doc/nothing)'/>")]
+        [InlineData("<xsl:value-of select='doc/item[1]/@n != 1'/>")]
+        [InlineData("<a c='{count(ancestor-or-self::node())}'/><xsl:for-each select='doc/item'><i c='{count(ancestor::*)}'/></xsl:for-each>")]
         public void StreamedBodyGivesTheUnstreamedResult(string body)
         {
             var (s, u) = StreamHarness.Run("<xsl:accumulator name='c' initial-value='0' streamable='yes'><xsl:accumulator-rule match='item' select='$value + 1'/></xsl:accumulator>"

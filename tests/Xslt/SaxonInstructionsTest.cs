@@ -1,4 +1,5 @@
 using System.Linq;
+using Saxon.Eej.expr;
 using Saxon.Eej.xsltextn.instruct;
 using Saxon.Eej.xsltextn.style;
 using Saxon.Hej.expr;
@@ -57,6 +58,17 @@ namespace Saxon.Tests.Xslt
             Item result = new DeepUpdate(X("map{'k': map{'m': map{}}}"), X(select), X("map:put(., 'y', 9)")).iterate(new XsltController(Config, new Executable(Config)).newXPathContext()).next();
             XPathExpression check = new XPathEvaluator(Config).createExpression("(?y, 0)[1], (?k?y, 0)[1], (?k?m?y, 0)[1]");
             Assert.Equal(expected, string.Join(" ", check.evaluate(check.createDynamicContext(result)).Select(i => i.getStringValue())));
+        }
+
+        // what XQuery's "update map" compiles to: selecting nothing gives the root unchanged, selecting the root gives the action's value
+        [Theory]
+        [InlineData("?z", "1")]
+        [InlineData(".", "2")]
+        public void UpdateMapWithNothingOrTheRootSelected(string select, string expected)
+        {
+            Item result = new DeepUpdate2(UpdateTarget.MAP, X("map{'a': 1}"), X(select), X("map{'a': 2}")).iterate(new XsltController(Config, new Executable(Config)).newXPathContext()).next();
+            XPathExpression check = new XPathEvaluator(Config).createExpression("?a");
+            Assert.Equal(expected, check.evaluate(check.createDynamicContext(result))[0].getStringValue());
         }
     }
 }
