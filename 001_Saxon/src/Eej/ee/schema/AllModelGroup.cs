@@ -13,7 +13,7 @@ namespace Saxon.Eej.ee.schema {
             base.addParticle(particle);
             if (particle is Saxon.Eej.ee.schema.ElementWildcard) {
                 if (this.wildcards == null) {
-                    this.wildcards = (System.Collections.Generic.IList<Saxon.Eej.ee.schema.ElementWildcard>)new System.Collections.Generic.List<Saxon.Eej.ee.schema.ElementWildcard>(4);
+                    this.wildcards = new System.Collections.Generic.List<Saxon.Eej.ee.schema.ElementWildcard>(4);
                 }
                 this.wildcards.Add((Saxon.Eej.ee.schema.ElementWildcard)particle);
             } else {
@@ -97,7 +97,7 @@ namespace Saxon.Eej.ee.schema {
             // simplified content models are already flattened.
             if (this.simplifiedContentModel == null) {
                 System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> simplifiedContentModel = base.getSimplifiedContentModel();
-                System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list = (System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle>)new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
+                System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list = new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
                 foreach (Saxon.Eej.ee.schema.Particle particle in simplifiedContentModel) {
                     if (particle is Saxon.Eej.ee.schema.ModelGroupParticle) {
                         Saxon.Eej.ee.schema.ModelGroup modelGroup = (Saxon.Eej.ee.schema.ModelGroup)particle.getTarget();
@@ -161,9 +161,9 @@ namespace Saxon.Eej.ee.schema {
             // Below 8 entries an array-backed map is used, and above that a hash map. Either way
             // the capacity is one more than the particle count.
             if (simplifiedContentModel.Count < 8) {
-                this.counterMap = (Saxon.Hej.z.IntToIntMap)new Saxon.Hej.z.IntToIntArrayMap(simplifiedContentModel.Count + 1);
+                this.counterMap = new Saxon.Hej.z.IntToIntArrayMap(simplifiedContentModel.Count + 1);
             } else {
-                this.counterMap = (Saxon.Hej.z.IntToIntMap)new Saxon.Hej.z.IntToIntHashMap(simplifiedContentModel.Count + 1);
+                this.counterMap = new Saxon.Hej.z.IntToIntHashMap(simplifiedContentModel.Count + 1);
             }
             this.declarationMap = new Saxon.Hej.z.IntHashMap<Saxon.Eej.ee.schema.ElementDecl>(simplifiedContentModel.Count + 1);
             int i = 0;
@@ -216,7 +216,7 @@ namespace Saxon.Eej.ee.schema {
         }
         public System.Collections.Generic.IList<Saxon.Eej.ee.schema.ElementWildcard> getWildcards() {
             if (this.wildcards == null) {
-                return (System.Collections.Generic.IList<Saxon.Eej.ee.schema.ElementWildcard>)new System.Collections.Generic.List<Saxon.Eej.ee.schema.ElementWildcard>();
+                return new System.Collections.Generic.List<Saxon.Eej.ee.schema.ElementWildcard>();
             }
             return this.wildcards;
         }
@@ -228,8 +228,8 @@ namespace Saxon.Eej.ee.schema {
             Saxon.Eej.ee.schema.ModelGroupParticle allCompositor = @base.getAllCompositor();
             if (sub is Saxon.Eej.ee.schema.UserComplexType) {
                 Saxon.Eej.ee.schema.UserComplexType userComplexType = (Saxon.Eej.ee.schema.UserComplexType)sub;
-                Saxon.Eej.ee.schema.Particle subp = ((Saxon.Eej.ee.schema.UserComplexType)userComplexType).makeExtendedParticle(compiler);
-                return Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(allCompositor, subp, (Saxon.Eej.ee.schema.SchemaCompiler)compiler);
+                Saxon.Eej.ee.schema.Particle subp = userComplexType.makeExtendedParticle(compiler);
+                return Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(allCompositor, subp, compiler);
             }
             return "Type " + sub.getDescription() + " is not a valid restriction of a type defined using <xs:all>";
         }
@@ -238,7 +238,7 @@ namespace Saxon.Eej.ee.schema {
             // can be empty.
             if (subp == null) {
                 if (all.isEmptiable()) {
-                    return (string)null;
+                    return null;
                 }
                 return "The empty xs:all particle is not validly derived from its base type, because the base particle is not emptiable";
             }
@@ -249,7 +249,7 @@ namespace Saxon.Eej.ee.schema {
                 if (((Saxon.Eej.ee.schema.ModelGroupParticle)subp).getGroup().getSimplifiedContentModel().Count != 1) {
                     break;
                 }
-                subp = (Saxon.Eej.ee.schema.Particle)((Saxon.Eej.ee.schema.ModelGroupParticle)subp).getGroup().getSimplifiedContentModel()[0];
+                subp = ((Saxon.Eej.ee.schema.ModelGroupParticle)subp).getGroup().getSimplifiedContentModel()[0];
             }
             if (!(subp is Saxon.Eej.ee.schema.ElementParticle) && !(subp is Saxon.Eej.ee.schema.ElementWildcard)) {
                 if (subp is Saxon.Eej.ee.schema.ModelGroupParticle) {
@@ -263,7 +263,7 @@ namespace Saxon.Eej.ee.schema {
                     if (all.getMaxOccurs() > 0 && all.getMaxOccurs() < subp.getMaxOccurs())
                         return "The derived type has a greater maxOccurs (" + subp.getMaxOccurs().ToString() + ") than the base type (" + all.getMaxOccurs().ToString() + ")";
                     if (group is Saxon.Eej.ee.schema.AllModelGroup || group is Saxon.Eej.ee.schema.SequenceModelGroup || group is Saxon.Eej.ee.schema.ModelGroupDefinition) {
-                        return ((Saxon.Eej.ee.schema.AllModelGroup)all.getGroup()).subsumesAllOrSequence((Saxon.Eej.ee.schema.ModelGroup)group, (Saxon.Eej.ee.schema.SchemaCompiler)compiler);
+                        return ((Saxon.Eej.ee.schema.AllModelGroup)all.getGroup()).subsumesAllOrSequence(group, compiler);
                     }
                     if (group is Saxon.Eej.ee.schema.ChoiceModelGroup) {
                         Saxon.Eej.ee.schema.ChoiceModelGroup choiceModelGroup = (Saxon.Eej.ee.schema.ChoiceModelGroup)group;
@@ -272,13 +272,13 @@ namespace Saxon.Eej.ee.schema {
                         // the first failing branch is reported along with its position, counted
                         // from 1.
                         foreach (Saxon.Eej.ee.schema.Particle particle in choiceModelGroup.getParticles()) {
-                            string text = Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(all, particle, (Saxon.Eej.ee.schema.SchemaCompiler)compiler);
+                            string text = Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(all, particle, compiler);
                             if (text != null) {
                                 return ((num == 1) ? "The first branch" : ("Branch " + num.ToString())) + " of the choice is not a valid restriction of the content model of the base type. " + text;
                             }
                             num++;
                         }
-                        return (string)null;
+                        return null;
                     } else {
                         throw new Saxon.Ejava.lang.AssertionError("Unknown class of ModelGroup " + group.GetType().Name);
                     }
@@ -290,7 +290,7 @@ namespace Saxon.Eej.ee.schema {
             // through the same all-or-sequence comparison.
             Saxon.Eej.ee.schema.SequenceModelGroup sequenceModelGroup = new Saxon.Eej.ee.schema.SequenceModelGroup();
             sequenceModelGroup.addParticle(subp);
-            return ((Saxon.Eej.ee.schema.AllModelGroup)all.getGroup()).subsumesAllOrSequence((Saxon.Eej.ee.schema.ModelGroup)sequenceModelGroup, (Saxon.Eej.ee.schema.SchemaCompiler)compiler);
+            return ((Saxon.Eej.ee.schema.AllModelGroup)all.getGroup()).subsumesAllOrSequence(sequenceModelGroup, compiler);
         }
         private string subsumesAllOrSequence(Saxon.Eej.ee.schema.ModelGroup subg, Saxon.Eej.ee.schema.SchemaCompiler compiler) {
             Saxon.Eej.ee.schema.PreparedSchema preparedSchema = compiler.getPreparedSchema();
@@ -371,14 +371,14 @@ namespace Saxon.Eej.ee.schema {
                                 // accepted only if the derived model also names that element, or
                                 // if the base element's type is anyType. Otherwise the wildcard
                                 // could admit content the element's declared type forbids.
-                                if (elementWildcard.getWildcard().matches(elementParticle.getTargetComponentName(), true, (Saxon.Hej.type.Schema)preparedSchema, (Saxon.Eej.ee.schema.UserComplexType)null)) {
+                                if (elementWildcard.getWildcard().matches(elementParticle.getTargetComponentName(), true, preparedSchema, (Saxon.Eej.ee.schema.UserComplexType)null)) {
                                     bool flag = false;
                                     foreach (Saxon.Eej.ee.schema.Particle particle3 in simplifiedContentModel2) {
                                         if (particle3 is Saxon.Eej.ee.schema.ElementParticle && particle3.getTargetComponentName().Equals(elementParticle.getTargetComponentName())) {
                                             flag = true;
                                         }
                                     }
-                                    if (!flag && ((Saxon.Eej.ee.schema.ElementParticle)elementParticle).getDeclaration().getType() != Saxon.Hej.type.AnyType.INSTANCE) {
+                                    if (!flag && elementParticle.getDeclaration().getType() != Saxon.Hej.type.AnyType.INSTANCE) {
                                         return "The derived type contains a wildcard which matches elements named " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), 1) + " but which allows element content that the element particle for " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), 1) + " in the base type does not allow";
                                     }
                                 }
@@ -484,7 +484,7 @@ namespace Saxon.Eej.ee.schema {
                     }
                 }
             }
-            return (string)null;
+            return null;
         }
         private System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> flattenParticleList(System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> particles, int min, int max) {
             // When the limits are 1 and 1 and no group particles are present, the input list is
@@ -501,7 +501,7 @@ namespace Saxon.Eej.ee.schema {
                     return particles;
                 }
             }
-            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list = (System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle>)new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
+            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list = new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
             foreach (Saxon.Eej.ee.schema.Particle particle2 in particles) {
                 if (particle2 is Saxon.Eej.ee.schema.ModelGroupParticle) {
                     Saxon.Eej.ee.schema.ModelGroup modelGroup = (Saxon.Eej.ee.schema.ModelGroup)particle2.getTarget();
@@ -520,7 +520,7 @@ namespace Saxon.Eej.ee.schema {
                         num2 = max * particle2.getMaxOccurs();
                     }
                     System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list2 = this.flattenParticleList(modelGroup.getSimplifiedContentModel(), num, num2);
-                    Saxon.Impl.Helpers.ListUtils.AddAll<Saxon.Eej.ee.schema.Particle>((System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle>)list, list2);
+                    Saxon.Impl.Helpers.ListUtils.AddAll<Saxon.Eej.ee.schema.Particle>(list, list2);
                 } else if (min == 1 && max == 1) {
                     list.Add(particle2);
                 } else if (particle2 is Saxon.Eej.ee.schema.ElementParticle) {
@@ -529,12 +529,12 @@ namespace Saxon.Eej.ee.schema {
                     Saxon.Eej.ee.schema.ElementParticle elementParticle = ((Saxon.Eej.ee.schema.ElementParticle)particle2).copy();
                     elementParticle.setMinOccurs(particle2.getMinOccurs() * min);
                     elementParticle.setMaxOccurs((max == -1 || particle2.getMaxOccurs() == -1) ? (-1) : (particle2.getMaxOccurs() * max));
-                    list.Add((Saxon.Eej.ee.schema.Particle)elementParticle);
+                    list.Add(elementParticle);
                 } else if (particle2 is Saxon.Eej.ee.schema.ElementWildcard) {
                     Saxon.Eej.ee.schema.ElementWildcard elementWildcard = ((Saxon.Eej.ee.schema.ElementWildcard)particle2).copy();
                     elementWildcard.setMinOccurs(particle2.getMinOccurs() * min);
                     elementWildcard.setMaxOccurs((max == -1 || particle2.getMaxOccurs() == -1) ? (-1) : (particle2.getMaxOccurs() * max));
-                    list.Add((Saxon.Eej.ee.schema.Particle)elementWildcard);
+                    list.Add(elementWildcard);
                 }
             }
             return list;

@@ -3,7 +3,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
         public XmlToJsonFnStreamer() {
         }
         public Saxon.Eej.ee.stream.feed.ItemFeed makeItemFeed(Saxon.Eej.ee.stream.watch.WatchManager watchManager, Saxon.Eej.ee.stream.feed.ItemFeed @out, Saxon.Hej.expr.XPathContext context) {
-            return (Saxon.Eej.ee.stream.feed.ItemFeed)new Saxon.Eej.ee.stream.adjunct.XmlToJsonFnStreamer.ToJsonAction(this.getExpression(), @out, context);
+            return new Saxon.Eej.ee.stream.adjunct.XmlToJsonFnStreamer.ToJsonAction(this.getExpression(), @out, context);
         }
         public override Saxon.Eej.ee.stream.watch.WatchMaker getWatchMaker(bool forGrouping) {
             // Any cardinality check is removed, so a streaming pattern can be built from the
@@ -20,7 +20,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
                     return new Saxon.Eej.ee.stream.watch.Trigger(sr, action, context);
                 });
             }
-            return (Saxon.Eej.ee.stream.watch.WatchMaker)null;
+            return null;
         }
         private class ToJsonAction : Saxon.Eej.ee.stream.feed.ItemFeed {
             private Saxon.Hej.ma.json.JsonReceiver receiver;
@@ -45,7 +45,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
                 // and returns a null receiver, so that node's events are not converted.
                 if (this.foundOneNode) {
                     this.dynamicError(new Saxon.Hej.trans.XPathException("Supplied argument to xml-to-json contains more than one node", "XPTY0004"));
-                    return (Saxon.Hej.@event.Receiver)null;
+                    return null;
                 }
                 this.foundOneNode = true;
                 // The JSON text goes into a string receiver on the next outputter. The receiver is
@@ -53,7 +53,7 @@ namespace Saxon.Eej.ee.stream.adjunct {
                 this.receiver = new Saxon.Hej.ma.json.JsonReceiver(this.getPipelineConfiguration(), this.getContext(), this.getNextOutputter().getStringReceiver(false, locationId));
                 this.receiver.setIndenting(this.indenting);
                 this.receiver.open();
-                return (Saxon.Hej.@event.Receiver)this.receiver;
+                return this.receiver;
             }
             /// <summary>
             /// Input always arrives as node events through startSelectedParentNode, so no item is
