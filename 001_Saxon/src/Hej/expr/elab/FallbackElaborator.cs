@@ -17,7 +17,7 @@ namespace Saxon.Hej.expr.elab
             return (output, context) =>
             {
                 expr.process(output, context);
-                return (TailCall)null;
+                return null;
             };
         }
 

@@ -19,7 +19,7 @@ namespace Saxon.Hej.expr.elab
                 {
                     output.append(item, expr.getLocation(), ReceiverOption.ALL_NAMESPACES);
                 }
-                return (TailCall)null;
+                return null;
             };
         }
 

@@ -477,7 +477,7 @@ namespace Saxon.Eej.ee.stream.adjunct
                 {
                     return getResultFeed().startSelectedParentNode(node, locationId);
                 }
-                return (Receiver)null;
+                return null;
             }
 
             public override void endSelectedParentNode(Location locationId)
