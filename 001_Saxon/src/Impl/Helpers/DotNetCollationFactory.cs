@@ -46,7 +46,6 @@ public static class DotNetCollationFactory {
             CompareInfo comparer;
             CompareOptions options;
             
-            // See bug 4304
             // Java:   UCA Root;       en-US;          en           en_GB            en-US-u-co-file    en-GB-u-co-file    en-u-co-file
             // C#:     InvariantCulture; English(U.S.); English; English(U.K.); InvariantCulture, English(U.S.), English, English(U.K.)
             
@@ -121,7 +120,7 @@ public static class DotNetCollationFactory {
                 noparams = new DotNetComparator(uri, comparer, options);
             }
 
-            // See bug 3248: collator now ineffective
+            // collator now ineffective
             var caseOrder = props.getProperty("case-order");
             if (caseOrder != null && caseOrder != "#default") {
                 options |= CompareOptions.IgnoreCase;
@@ -130,7 +129,6 @@ public static class DotNetCollationFactory {
             }
 
             // If requested with saxon:alphanumeric=yes, wrap the collator to make an alphanumeric collator.
-            // See bug 3253
 
             // With this attribute, strings are compared in such a way that embedded numbers are compared
             // numerically rather than as strings. So, for example, with this option , "A-10" comes
@@ -198,7 +196,6 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
 
 
     public UnicodeString substringAfter(UnicodeString s1, UnicodeString s2) {
-        // See bug 4227
         var s = s1.ToString();
         var start = s2.ToString();
         var i = comparer.IndexOf(s, start, options);
@@ -236,7 +233,6 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
     }
 
     public UnicodeString substringBefore(UnicodeString s1, UnicodeString s2) {
-        // See bug 4139
         var s = s1.ToString();
         var start = s2.ToString();
         var i = comparer.IndexOf(s, start, options);

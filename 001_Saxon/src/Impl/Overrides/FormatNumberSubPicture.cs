@@ -65,7 +65,7 @@ namespace Saxon.Impl.Overrides
 
             if (dval.DecimalPlaces > maxFractionPartSize)
             {
-                // Bug 27779 - if there are too many decimal places in the supplied number, rounding is needed.
+                // If there are too many decimal places in the supplied number, rounding is needed.
                 dval = BigDecimal.Round(dval, maxFractionPartSize, RoundingMode.MidpointToEven);
             }
 

@@ -77,7 +77,6 @@ public class LengthFacet : LengthRangeFacet
             // declares the same minLength without a length facet. The walk stops at the first type
             // that is not a UserSimpleType.
             long minLength2 = minLength.toLong();
-            // bug 4936
             SchemaType baseType = @base;       // base type is deliberately off to one side of this test
             bool ok = false;
             while (baseType is UserSimpleType baseType1)
@@ -111,7 +110,6 @@ public class LengthFacet : LengthRangeFacet
             {
                 throw new SchemaException("The maxLength facet is shorter than the length facet");
             }
-            // bug 4936
             long maxLength2 = maxLength.toLong();
             SchemaType baseType = @base;       // base type is deliberately off to one side of this test
             bool ok = false;

@@ -43,7 +43,6 @@ public class MaxLengthFacet : LengthRangeFacet
                 {
                     throw new SchemaException("In a type derived by restriction, the maxLength facet conflicts with the length of the base type");
                 }
-                // bug 4936
                 SchemaType baseType = @base;       // base type is deliberately off to one side of this test
                 bool ok = false;
                 while (baseType is UserSimpleType)

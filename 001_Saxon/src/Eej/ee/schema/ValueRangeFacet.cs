@@ -115,7 +115,7 @@ namespace Saxon.Eej.ee.schema
             }
             else if (@base is SimpleTypeDefinition)
             {
-                // the schema type may be incomplete - see bug 5149
+                // the schema type may be incomplete
                 if (@base.getValidationStatus() == SchemaValidationStatus.INVALID ||
                         ((SimpleTypeDefinition)@base).getFixupStatus() == SchemaValidationStatus.INVALID)
                 {

@@ -643,7 +643,7 @@ namespace Saxon.Eej.ee.validate {
         // Content ended before the model reached a final state. Nilled elements are exempt, and
         // elements already in error are not reported twice.
         if (!state.isFinalState()) {
-            // Bug #7953. Since this is called from the end() function, it used to be wrong to report the same error twice
+            // Since this is called from the end() function, it used to be wrong to report the same error twice
             // (once for the end tag, and once for the start tag when it's discovered that there's no match for the element);
             // the second error used to be promoted to a warning to avoid reporting it twice.
             // As from 9.6, the end() function passes control to whatever validation was in operation for the remainder of the

@@ -357,7 +357,7 @@ namespace Saxon.Eej.ee.validate
                         cv.setValidationContext(getValidationContext());
                     }
 
-                    // optimize lax processing #2152. Calling getSchemaType for each element has a significant cost
+                    // optimize lax processing. Calling getSchemaType for each element has a significant cost
                     SchemaType piaType = cv.getAnnotation();
                     cv.setConstraintChecker(getConstraintChecker());
                     cv.setNamespaceResolver(namespaces);

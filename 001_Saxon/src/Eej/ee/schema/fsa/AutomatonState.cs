@@ -88,7 +88,6 @@ namespace Saxon.Eej.ee.schema.fsa
 				if (existing.getTerm() == element) {
 					if (existing.getParticle() != null && edge.getParticle() != null &&
 							existing.getParticle() != edge.getParticle()) {
-						// #5264
 						String message = "Ambiguous content model: element particle " + Err.wrap(element.getDisplayName(), Err.ELEMENT) +
 								" appears in more than one place in the content model";
 						String existingMessage = termParticleMessage(element, existing.getParticle());

@@ -538,7 +538,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
             // Either the working type's own status or this definition's fixup status being INVALID
             // makes the result false.
             if (workingType.getValidationStatus() == SchemaValidationStatus.INVALID ||
-                getFixupStatus() == SchemaValidationStatus.INVALID) {    // bug 1932
+                getFixupStatus() == SchemaValidationStatus.INVALID) {
                 setFixupStatus(SchemaValidationStatus.INVALID);
                 return false;
             }
@@ -619,7 +619,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
         private bool checkFacetsForUnionType(SchemaCompiler compiler) {
             foreach (Facet c in getLocalFacetList()) {
                 global::System.Type facetType = c.GetType();
-                // Spec now allows these facets for union types, bug 4014
+                // Spec now allows these facets for union types
                 if (!(facetType.Equals(typeof(PatternFacet)) ||
                     facetType.Equals(typeof(EnumerationFacet)) ||
                     facetType.Equals(typeof(AssertionFacet)))) {

@@ -97,7 +97,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
                                     break;
                                 }
                                 case "maxVersion": {
-                                    // official rule (bug 8846)
+                                    // official rule
                                     DecimalValue maxVersion = parseDecimalValue(att.getValue());
                                     // maxVersion is exclusive: with version 1.1 and maxVersion 1.1
                                     // the element is dropped.

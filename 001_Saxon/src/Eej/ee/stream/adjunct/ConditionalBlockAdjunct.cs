@@ -187,7 +187,7 @@ public class ConditionalBlockAdjunct : TransmissionAdjunct, FeedMaker {
                     });
                 }
             }
-            // this is required to close the watchManager, note issue 6118
+            // this is required to close the watchManager
             Out.close();
         }
 
