@@ -372,7 +372,7 @@ public class SwitchExpression : Expression, ConditionalInstruction
     {
         // A bit set of the evaluation methods implemented natively; the three elaborators below
         // provide item, pull and push evaluation.
-        return 7;
+        return EVALUATE_METHOD | ITERATE_METHOD | PROCESS_METHOD;
     }
 
     public override String getExpressionName()

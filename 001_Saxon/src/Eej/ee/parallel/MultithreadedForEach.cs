@@ -92,8 +92,8 @@ namespace Saxon.Eej.ee.parallel {
         /// <c>ExpressionTool.ITERATE_METHOD</c>, <c>ExpressionTool.PROCESS_METHOD</c>,
         /// and <c>ExpressionTool.EVALUATE_METHOD</c>; there are no negative indications.</returns>
         public override int getImplementationMethod() {
-            // 4 selects the process method as the implementation of this expression.
-            return 4;
+            // The process method is the implementation of this expression.
+            return PROCESS_METHOD;
         }
 
 

@@ -162,7 +162,7 @@ public class IXSLPromise : StyleElement {
         /// </summary>
         /// <returns>the implementation method flags</returns>
 
-        public override int getImplementationMethod() => 4;
+        public override int getImplementationMethod() => PROCESS_METHOD;
 
         /// <summary>
         /// Get the children of this expression instruction.
