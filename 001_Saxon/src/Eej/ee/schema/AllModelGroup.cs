@@ -53,7 +53,7 @@ namespace Saxon.Eej.ee.schema {
                     if (map.get(fingerprint) == null) {
                         map.put(fingerprint, elementParticle.getDeclaration());
                     } else {
-                        compiler.error("Two elements with the same name " + Saxon.Hej.trans.Err.wrap(elementParticle.getName(), 1) + " appear in the content model of <xs:all>. This violates the Unique Particle Attribution constraint.", this);
+                        compiler.error("Two elements with the same name " + Saxon.Hej.trans.Err.wrap(elementParticle.getName(), Saxon.Hej.trans.Err.ELEMENT) + " appear in the content model of <xs:all>. This violates the Unique Particle Attribution constraint.", this);
                         return false;
                     }
                 }
@@ -68,7 +68,7 @@ namespace Saxon.Eej.ee.schema {
                     foreach (Saxon.Eej.ee.schema.ElementDecl elementDecl in preparedSchema.getSubstitutionGroupMembers(current)) {
                         Saxon.Eej.ee.schema.ElementDecl elementDecl2 = intHashMap.put(elementDecl.getFingerprint(), current);
                         if (elementDecl2 != null) {
-                            compiler.error("An element " + Saxon.Hej.trans.Err.wrap(elementDecl.getDisplayName(), 1) + " appears implicitly in the expansion of more than one particle of the xs:all group, because it is a member of the substitution groups of both element " + Saxon.Hej.trans.Err.wrap(elementDecl2.getDisplayName(), 1) + " and element " + Saxon.Hej.trans.Err.wrap(current.getDisplayName(), 1) + ". This violates the Unique Particle Attribution constraint.", this);
+                            compiler.error("An element " + Saxon.Hej.trans.Err.wrap(elementDecl.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " appears implicitly in the expansion of more than one particle of the xs:all group, because it is a member of the substitution groups of both element " + Saxon.Hej.trans.Err.wrap(elementDecl2.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " and element " + Saxon.Hej.trans.Err.wrap(current.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + ". This violates the Unique Particle Attribution constraint.", this);
                             this.setValidationStatus(Saxon.Hej.type.SchemaValidationStatus.INVALID);
                             return false;
                         }
@@ -379,7 +379,7 @@ namespace Saxon.Eej.ee.schema {
                                         }
                                     }
                                     if (!flag && elementParticle.getDeclaration().getType() != Saxon.Hej.type.AnyType.INSTANCE) {
-                                        return "The derived type contains a wildcard which matches elements named " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), 1) + " but which allows element content that the element particle for " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), 1) + " in the base type does not allow";
+                                        return "The derived type contains a wildcard which matches elements named " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " but which allows element content that the element particle for " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " in the base type does not allow";
                                     }
                                 }
                             }
@@ -416,7 +416,7 @@ namespace Saxon.Eej.ee.schema {
                 // means no base particle or substitution group member has that name.
                 if (num3 == this.counterMap.getDefaultValue()) {
                     string displayName = elementParticle2.getDisplayName();
-                    return "The derived type allows element " + Saxon.Hej.trans.Err.wrap(displayName, 1) + " but the base type does not";
+                    return "The derived type allows element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " but the base type does not";
                 }
                 array[num3] += elementParticle2.getMinOccurs();
                 // An unbounded derived particle is only acceptable against an unbounded base
@@ -425,7 +425,7 @@ namespace Saxon.Eej.ee.schema {
                 if (elementParticle2.getMaxOccurs() == -1) {
                     if (this.getMaxima()[num3] != -1) {
                         string displayName2 = elementParticle2.getDisplayName();
-                        return "The derived type allows unlimited occurrences of element " + Saxon.Hej.trans.Err.wrap(displayName2, 1) + " but the base type does not";
+                        return "The derived type allows unlimited occurrences of element " + Saxon.Hej.trans.Err.wrap(displayName2, Saxon.Hej.trans.Err.ELEMENT) + " but the base type does not";
                     }
                 } else {
                     array2[num3] += elementParticle2.getMaxOccurs();
@@ -435,7 +435,7 @@ namespace Saxon.Eej.ee.schema {
                     // which exceeds 3.
                     if (num4 != -1 && array2[num3] > num4) {
                         string displayName3 = elementParticle2.getDisplayName();
-                        return "The derived type allows more occurrences (" + array2[num3].ToString() + ") of element " + Saxon.Hej.trans.Err.wrap(displayName3, 1) + " than the base type allows (" + num4.ToString() + ")";
+                        return "The derived type allows more occurrences (" + array2[num3].ToString() + ") of element " + Saxon.Hej.trans.Err.wrap(displayName3, Saxon.Hej.trans.Err.ELEMENT) + " than the base type allows (" + num4.ToString() + ")";
                     }
                 }
                 // The base declaration comes from the particle indexed by slot, which is the
@@ -449,7 +449,7 @@ namespace Saxon.Eej.ee.schema {
                     elementParticle2.getDeclaration().getType().checkTypeDerivationIsOK(declaration.getType(), declaration.getType().getBlock());
                 } catch (Saxon.Hej.type.SchemaException) {
                     string displayName4 = elementParticle2.getDisplayName();
-                    return "The type of element " + Saxon.Hej.trans.Err.wrap(displayName4, 1) + " in the derived type is not validly derived from the type of the corresponding element in the base type";
+                    return "The type of element " + Saxon.Hej.trans.Err.wrap(displayName4, Saxon.Hej.trans.Err.ELEMENT) + " in the derived type is not validly derived from the type of the corresponding element in the base type";
                 }
             }
             // This runs after every derived particle is counted, because the minimum for a slot
@@ -464,11 +464,11 @@ namespace Saxon.Eej.ee.schema {
                         // appears in the derived type from one that appears only optionally.
                         if (array[num5] == 0) {
                             if (array2[num5] == 0) {
-                                return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, 1) + " is mandatory in the base type, but is not permitted in the derived type";
+                                return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, Saxon.Hej.trans.Err.ELEMENT) + " is mandatory in the base type, but is not permitted in the derived type";
                             }
-                            return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, 1) + " is mandatory in the base type, but is not mandatory in the derived type";
+                            return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, Saxon.Hej.trans.Err.ELEMENT) + " is mandatory in the base type, but is not mandatory in the derived type";
                         }
-                        return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, 1) + " allows a smaller number of occurrences (" + array[num5].ToString() + ") in the derived type than the minimum required by the base type (" + particle4.getMinOccurs().ToString() + ")";
+                        return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, Saxon.Hej.trans.Err.ELEMENT) + " allows a smaller number of occurrences (" + array[num5].ToString() + ") in the derived type than the minimum required by the base type (" + particle4.getMinOccurs().ToString() + ")";
                     }
                 }
             }

@@ -75,11 +75,11 @@ public abstract class LengthRangeFacet : Facet
         }
         catch (NumberFormatException)
         {
-            throw new SchemaException("Value of " + getName() + " facet " + Err.wrap(value, 4) + " is not an integer");
+            throw new SchemaException("Value of " + getName() + " facet " + Err.wrap(value, Err.VALUE) + " is not an integer");
         }
         if (requiredLength < 0)
         {
-            throw new SchemaException("Value of " + getName() + " facet " + Err.wrap(value, 4) + " must be a positive integer");
+            throw new SchemaException("Value of " + getName() + " facet " + Err.wrap(value, Err.VALUE) + " must be a positive integer");
         }
     }
 

@@ -58,7 +58,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
 			// Any other element name leaves modelGroup and particle null and stops before the
 			// occurrence attributes are read.
 			default:
-				error("Invalid compositor element name: " + Err.wrap(getLocalPart(), 1) + "(fp = " + getFingerprint() + ")");
+				error("Invalid compositor element name: " + Err.wrap(getLocalPart(), Err.ELEMENT) + "(fp = " + getFingerprint() + ")");
 				return;
 			}
 			modelGroup.setLocator(this);
