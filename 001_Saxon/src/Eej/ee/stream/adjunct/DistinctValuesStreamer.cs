@@ -21,8 +21,7 @@ namespace Saxon.Eej.ee.stream.adjunct
 			{
 				return getDefaultFeedMaker(arg);
 			}
-			FeedMaker decomposer = this;
-			return decomposer;
+			return this;
 		}
 
 

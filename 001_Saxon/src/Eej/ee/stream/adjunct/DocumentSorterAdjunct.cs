@@ -119,8 +119,7 @@ namespace Saxon.Eej.ee.stream.adjunct
 			{
 				return base.getFeedMaker(arg);
 			}
-			FeedMaker decomposer = this;
-			return decomposer;
+			return this;
 		}
 
 		/// <summary>

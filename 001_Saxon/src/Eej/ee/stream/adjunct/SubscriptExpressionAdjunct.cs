@@ -17,8 +17,7 @@ namespace Saxon.Eej.ee.stream.adjunct
             if(arg != 0) {
                 return getDefaultFeedMaker(arg);
             } else {
-                FeedMaker fm = this;
-                return fm;
+                return this;
             }
         }
         

@@ -19,8 +19,7 @@ namespace Saxon.Eej.ee.stream.adjunct
             if (arg != 0) {
                 return getDefaultFeedMaker(arg);
             } else {
-                FeedMaker fm = this;
-                return fm;
+                return this;
             }
         }
 
