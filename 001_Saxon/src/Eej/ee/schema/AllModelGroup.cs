@@ -296,112 +296,112 @@ namespace Saxon.Eej.ee.schema {
             Saxon.Eej.ee.schema.PreparedSchema preparedSchema = compiler.getPreparedSchema();
             System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> simplifiedContentModel = this.getSimplifiedContentModel();
             Saxon.Hej.z.IntHashMap<Saxon.Eej.ee.schema.ElementParticle> intHashMap = new Saxon.Hej.z.IntHashMap<Saxon.Eej.ee.schema.ElementParticle>(simplifiedContentModel.Count);
-            // array accumulates the derived type's guaranteed minimum occurrences per base slot,
-            // and array2 accumulates its maximum occurrences. -1 in any maxOccurs means unbounded.
-            int[] array = new int[this.getMinima().Length];
-            int[] array2 = new int[this.getMaxima().Length];
-            Saxon.Eej.ee.schema.ElementParticle[] array3 = new Saxon.Eej.ee.schema.ElementParticle[this.getMinima().Length];
+            // derivedMinima accumulates the derived type's guaranteed minimum occurrences per base slot,
+            // and derivedMaxima accumulates its maximum occurrences. -1 in any maxOccurs means unbounded.
+            int[] derivedMinima = new int[this.getMinima().Length];
+            int[] derivedMaxima = new int[this.getMaxima().Length];
+            Saxon.Eej.ee.schema.ElementParticle[] baseParticles = new Saxon.Eej.ee.schema.ElementParticle[this.getMinima().Length];
             foreach (Saxon.Eej.ee.schema.Particle particle in simplifiedContentModel) {
                 if (particle is Saxon.Eej.ee.schema.ElementParticle) {
                     int fingerprint = ((Saxon.Eej.ee.schema.ElementParticle)particle).getDeclaration().getFingerprint();
                     intHashMap.put(fingerprint, (Saxon.Eej.ee.schema.ElementParticle)particle);
                     // Base element particles are recorded by the slot that counterMap gives, so
-                    // array3 lines up with array, array2, getMinima and getMaxima.
-                    array3[this.counterMap.get(fingerprint)] = (Saxon.Eej.ee.schema.ElementParticle)particle;
+                    // baseParticles lines up with derivedMinima, derivedMaxima, getMinima and getMaxima.
+                    baseParticles[this.counterMap.get(fingerprint)] = (Saxon.Eej.ee.schema.ElementParticle)particle;
                 }
             }
-            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> simplifiedContentModel2 = subg.getSimplifiedContentModel();
+            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> derivedParticles = subg.getSimplifiedContentModel();
             // Nested groups in the derived model are expanded into a flat list of element and
             // wildcard particles, with occurrence limits multiplied through, so each entry can be
             // counted against one base slot.
-            simplifiedContentModel2 = this.flattenParticleList(simplifiedContentModel2, 1, 1);
-            for (int i = 0; i < simplifiedContentModel2.Count; i++) {
-                if (!(simplifiedContentModel2[i] is Saxon.Eej.ee.schema.ElementParticle)) {
-                    if (simplifiedContentModel2[i] is Saxon.Eej.ee.schema.ElementWildcard) {
-                        Saxon.Eej.ee.schema.ElementWildcard elementWildcard = (Saxon.Eej.ee.schema.ElementWildcard)simplifiedContentModel2[i];
+            derivedParticles = this.flattenParticleList(derivedParticles, 1, 1);
+            for (int i = 0; i < derivedParticles.Count; i++) {
+                if (!(derivedParticles[i] is Saxon.Eej.ee.schema.ElementParticle)) {
+                    if (derivedParticles[i] is Saxon.Eej.ee.schema.ElementWildcard) {
+                        Saxon.Eej.ee.schema.ElementWildcard elementWildcard = (Saxon.Eej.ee.schema.ElementWildcard)derivedParticles[i];
                         Saxon.Eej.ee.schema.Wildcard wildcard = elementWildcard.getWildcard();
-                        // num tracks the slot of the current base wildcard. It only advances on
+                        // wildcardSlot tracks the slot of the current base wildcard. It only advances on
                         // wildcards, and wildcards occupy the leading slots.
-                        int num = 0;
-                        Saxon.Eej.ee.schema.Wildcard wildcard2 = null;
-                        // num2 sums the maxOccurs of every base wildcard that overlaps the derived
+                        int wildcardSlot = 0;
+                        Saxon.Eej.ee.schema.Wildcard baseWildcardUnion = null;
+                        // overlappingMaxOccurs sums the maxOccurs of every base wildcard that overlaps the derived
                         // wildcard. It becomes -1 and stays there once any of them is unbounded.
-                        int num2 = 0;
-                        foreach (Saxon.Eej.ee.schema.Particle particle2 in simplifiedContentModel) {
-                            if (particle2 is Saxon.Eej.ee.schema.ElementWildcard) {
-                                Saxon.Eej.ee.schema.ElementWildcard elementWildcard2 = (Saxon.Eej.ee.schema.ElementWildcard)particle2;
-                                Saxon.Eej.ee.schema.Wildcard wildcard3 = elementWildcard2.getWildcard();
-                                if (wildcard3.overlaps(wildcard)) {
-                                    if (wildcard2 == null) {
-                                        wildcard2 = wildcard3;
+                        int overlappingMaxOccurs = 0;
+                        foreach (Saxon.Eej.ee.schema.Particle baseParticle in simplifiedContentModel) {
+                            if (baseParticle is Saxon.Eej.ee.schema.ElementWildcard) {
+                                Saxon.Eej.ee.schema.ElementWildcard baseElementWildcard = (Saxon.Eej.ee.schema.ElementWildcard)baseParticle;
+                                Saxon.Eej.ee.schema.Wildcard baseWildcard = baseElementWildcard.getWildcard();
+                                if (baseWildcard.overlaps(wildcard)) {
+                                    if (baseWildcardUnion == null) {
+                                        baseWildcardUnion = baseWildcard;
                                     } else {
-                                        wildcard2 = Saxon.Eej.ee.schema.Wildcard.makeUnion(wildcard2, wildcard3, compiler.getNamePool());
+                                        baseWildcardUnion = Saxon.Eej.ee.schema.Wildcard.makeUnion(baseWildcardUnion, baseWildcard, compiler.getNamePool());
                                     }
-                                    if (wildcard2.isInexpressible()) {
+                                    if (baseWildcardUnion.isInexpressible()) {
                                         return "The union of the wildcards in the base type that match a wildcard in the derived type is inexpressible";
                                     }
                                     // Example: overlapping base wildcards with maxOccurs 2 and 3
-                                    // give num2 = 5. With an unbounded one among them, num2 is -1.
-                                    if (elementWildcard2.getMaxOccurs() == -1 || num2 == -1) {
-                                        num2 = -1;
+                                    // give overlappingMaxOccurs = 5. With an unbounded one among them, overlappingMaxOccurs is -1.
+                                    if (baseElementWildcard.getMaxOccurs() == -1 || overlappingMaxOccurs == -1) {
+                                        overlappingMaxOccurs = -1;
                                     } else {
-                                        num2 += elementWildcard2.getMaxOccurs();
+                                        overlappingMaxOccurs += baseElementWildcard.getMaxOccurs();
                                     }
                                     if (elementWildcard.getMaxOccurs() != -1) {
-                                        array2[num] += elementWildcard.getMaxOccurs();
-                                        int maxOccurs = elementWildcard2.getMaxOccurs();
-                                        if (maxOccurs != -1 && array2[num] > maxOccurs) {
-                                            return "The derived type allows more occurrences (" + array2[num].ToString() + ") of a wildcard than the base type allows (" + maxOccurs.ToString() + ")";
+                                        derivedMaxima[wildcardSlot] += elementWildcard.getMaxOccurs();
+                                        int maxOccurs = baseElementWildcard.getMaxOccurs();
+                                        if (maxOccurs != -1 && derivedMaxima[wildcardSlot] > maxOccurs) {
+                                            return "The derived type allows more occurrences (" + derivedMaxima[wildcardSlot].ToString() + ") of a wildcard than the base type allows (" + maxOccurs.ToString() + ")";
                                         }
                                     }
-                                    if (wildcard3.compareStrength(wildcard) > 0) {
+                                    if (baseWildcard.compareStrength(wildcard) > 0) {
                                         return "A wildcard in the derived type has a less strict processContents than the corresponding wildcard in the base type";
                                     }
                                 }
                                 // Minimum occurrences are credited to a base wildcard only when
                                 // the derived wildcard is a subset of it. Mere overlap does not
                                 // guarantee that the derived occurrences match it.
-                                if (wildcard.isSubset(wildcard3, this.getConfiguration().getNamePool())) {
-                                    array[num] += elementWildcard.getMinOccurs();
+                                if (wildcard.isSubset(baseWildcard, this.getConfiguration().getNamePool())) {
+                                    derivedMinima[wildcardSlot] += elementWildcard.getMinOccurs();
                                 }
-                                num++;
-                            } else if (particle2 is Saxon.Eej.ee.schema.ElementParticle) {
-                                Saxon.Eej.ee.schema.ElementParticle elementParticle = (Saxon.Eej.ee.schema.ElementParticle)particle2;
+                                wildcardSlot++;
+                            } else if (baseParticle is Saxon.Eej.ee.schema.ElementParticle) {
+                                Saxon.Eej.ee.schema.ElementParticle elementParticle = (Saxon.Eej.ee.schema.ElementParticle)baseParticle;
                                 // A derived wildcard that can match a named base element is
                                 // accepted only if the derived model also names that element, or
                                 // if the base element's type is anyType. Otherwise the wildcard
                                 // could admit content the element's declared type forbids.
                                 if (elementWildcard.getWildcard().matches(elementParticle.getTargetComponentName(), true, preparedSchema, (Saxon.Eej.ee.schema.UserComplexType)null)) {
-                                    bool flag = false;
-                                    foreach (Saxon.Eej.ee.schema.Particle particle3 in simplifiedContentModel2) {
-                                        if (particle3 is Saxon.Eej.ee.schema.ElementParticle && particle3.getTargetComponentName().Equals(elementParticle.getTargetComponentName())) {
-                                            flag = true;
+                                    bool namedInDerived = false;
+                                    foreach (Saxon.Eej.ee.schema.Particle derivedParticle in derivedParticles) {
+                                        if (derivedParticle is Saxon.Eej.ee.schema.ElementParticle && derivedParticle.getTargetComponentName().Equals(elementParticle.getTargetComponentName())) {
+                                            namedInDerived = true;
                                         }
                                     }
-                                    if (!flag && elementParticle.getDeclaration().getType() != Saxon.Hej.type.AnyType.INSTANCE) {
+                                    if (!namedInDerived && elementParticle.getDeclaration().getType() != Saxon.Hej.type.AnyType.INSTANCE) {
                                         return "The derived type contains a wildcard which matches elements named " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " but which allows element content that the element particle for " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " in the base type does not allow";
                                     }
                                 }
                             }
                         }
-                        // When num2 is -1 the base allows unlimited matching occurrences, so no
+                        // When overlappingMaxOccurs is -1 the base allows unlimited matching occurrences, so no
                         // maximum comparison is needed.
-                        if (num2 != -1) {
-                            // num2 of 0 means no base wildcard overlaps the derived wildcard.
-                            if (num2 == 0) {
+                        if (overlappingMaxOccurs != -1) {
+                            // overlappingMaxOccurs of 0 means no base wildcard overlaps the derived wildcard.
+                            if (overlappingMaxOccurs == 0) {
                                 return "A wildcard in the derived type allows elements that are not permitted by the base type";
                             }
                             if (elementWildcard.getMaxOccurs() == -1) {
                                 return "A wildcard in the derived type allows unlimited occurrences, but the base type imposes a limit";
                             }
-                            if (elementWildcard.getMaxOccurs() > num2) {
-                                return "A wildcard in the derived type allows more occurrences (" + elementWildcard.getMaxOccurs().ToString() + ") than the maximum allowed by the base type (" + num2.ToString() + ")";
+                            if (elementWildcard.getMaxOccurs() > overlappingMaxOccurs) {
+                                return "A wildcard in the derived type allows more occurrences (" + elementWildcard.getMaxOccurs().ToString() + ") than the maximum allowed by the base type (" + overlappingMaxOccurs.ToString() + ")";
                             }
                         }
-                        // wildcard2 holds the union of all overlapping base wildcards. It is only
-                        // null if nothing overlapped, and in that case num2 is 0 and the method
+                        // baseWildcardUnion holds the union of all overlapping base wildcards. It is only
+                        // null if nothing overlapped, and in that case overlappingMaxOccurs is 0 and the method
                         // has already returned.
-                        if (!wildcard.isSubset(wildcard2, compiler.getNamePool())) {
+                        if (!wildcard.isSubset(baseWildcardUnion, compiler.getNamePool())) {
                             return "A wildcard in the derived type allows elements that do not match any wildcard in the base type";
                         }
                         continue;
@@ -409,66 +409,66 @@ namespace Saxon.Eej.ee.schema {
                         return "?A type derived by restriction from <xs:all> must only contain element particles and wildcard particles in its content model";
                     }
                 }
-                Saxon.Eej.ee.schema.ElementParticle elementParticle2 = (Saxon.Eej.ee.schema.ElementParticle)simplifiedContentModel2[i];
-                int fingerprint2 = elementParticle2.getDeclaration().getFingerprint();
-                int num3 = this.counterMap.get(fingerprint2);
+                Saxon.Eej.ee.schema.ElementParticle derivedElementParticle = (Saxon.Eej.ee.schema.ElementParticle)derivedParticles[i];
+                int fingerprint = derivedElementParticle.getDeclaration().getFingerprint();
+                int slot = this.counterMap.get(fingerprint);
                 // A fingerprint missing from counterMap yields the map's default value, which
                 // means no base particle or substitution group member has that name.
-                if (num3 == this.counterMap.getDefaultValue()) {
-                    string displayName = elementParticle2.getDisplayName();
+                if (slot == this.counterMap.getDefaultValue()) {
+                    string displayName = derivedElementParticle.getDisplayName();
                     return "The derived type allows element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " but the base type does not";
                 }
-                array[num3] += elementParticle2.getMinOccurs();
+                derivedMinima[slot] += derivedElementParticle.getMinOccurs();
                 // An unbounded derived particle is only acceptable against an unbounded base
-                // particle. array2 is left unchanged in that case because it holds finite sums
+                // particle. derivedMaxima is left unchanged in that case because it holds finite sums
                 // only.
-                if (elementParticle2.getMaxOccurs() == -1) {
-                    if (this.getMaxima()[num3] != -1) {
-                        string displayName2 = elementParticle2.getDisplayName();
-                        return "The derived type allows unlimited occurrences of element " + Saxon.Hej.trans.Err.wrap(displayName2, Saxon.Hej.trans.Err.ELEMENT) + " but the base type does not";
+                if (derivedElementParticle.getMaxOccurs() == -1) {
+                    if (this.getMaxima()[slot] != -1) {
+                        string displayName = derivedElementParticle.getDisplayName();
+                        return "The derived type allows unlimited occurrences of element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " but the base type does not";
                     }
                 } else {
-                    array2[num3] += elementParticle2.getMaxOccurs();
-                    int num4 = this.getMaxima()[num3];
+                    derivedMaxima[slot] += derivedElementParticle.getMaxOccurs();
+                    int baseMaxOccurs = this.getMaxima()[slot];
                     // Derived occurrences of one base slot add up across particles. For example,
                     // two derived particles with maxOccurs 2 against a base maxOccurs of 3 give 4,
                     // which exceeds 3.
-                    if (num4 != -1 && array2[num3] > num4) {
-                        string displayName3 = elementParticle2.getDisplayName();
-                        return "The derived type allows more occurrences (" + array2[num3].ToString() + ") of element " + Saxon.Hej.trans.Err.wrap(displayName3, Saxon.Hej.trans.Err.ELEMENT) + " than the base type allows (" + num4.ToString() + ")";
+                    if (baseMaxOccurs != -1 && derivedMaxima[slot] > baseMaxOccurs) {
+                        string displayName = derivedElementParticle.getDisplayName();
+                        return "The derived type allows more occurrences (" + derivedMaxima[slot].ToString() + ") of element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " than the base type allows (" + baseMaxOccurs.ToString() + ")";
                     }
                 }
                 // The base declaration comes from the particle indexed by slot, which is the
                 // head's particle even when the derived element is a substitution group member.
-                Saxon.Eej.ee.schema.ElementDecl declaration = array3[num3].getDeclaration();
-                string text = Saxon.Eej.ee.schema.UserComplexType.elementParticleMatches(declaration, elementParticle2.getDeclaration(), compiler);
-                if (text != null) {
-                    return text;
+                Saxon.Eej.ee.schema.ElementDecl declaration = baseParticles[slot].getDeclaration();
+                string mismatch = Saxon.Eej.ee.schema.UserComplexType.elementParticleMatches(declaration, derivedElementParticle.getDeclaration(), compiler);
+                if (mismatch != null) {
+                    return mismatch;
                 }
                 try {
-                    elementParticle2.getDeclaration().getType().checkTypeDerivationIsOK(declaration.getType(), declaration.getType().getBlock());
+                    derivedElementParticle.getDeclaration().getType().checkTypeDerivationIsOK(declaration.getType(), declaration.getType().getBlock());
                 } catch (Saxon.Hej.type.SchemaException) {
-                    string displayName4 = elementParticle2.getDisplayName();
-                    return "The type of element " + Saxon.Hej.trans.Err.wrap(displayName4, Saxon.Hej.trans.Err.ELEMENT) + " in the derived type is not validly derived from the type of the corresponding element in the base type";
+                    string displayName = derivedElementParticle.getDisplayName();
+                    return "The type of element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " in the derived type is not validly derived from the type of the corresponding element in the base type";
                 }
             }
             // This runs after every derived particle is counted, because the minimum for a slot
             // can only be judged on the total.
             for (int j = 0; j < simplifiedContentModel.Count; j++) {
-                Saxon.Eej.ee.schema.Particle particle4 = simplifiedContentModel[j];
-                if (particle4 is Saxon.Eej.ee.schema.ElementParticle) {
-                    int num5 = this.counterMap.get(((Saxon.Eej.ee.schema.ElementParticle)particle4).getDeclaration().getFingerprint());
-                    if (array[num5] < particle4.getMinOccurs()) {
-                        string displayName5 = particle4.getTargetComponentName().getDisplayName();
-                        // When the minimum total is 0, array2 tells apart an element that never
+                Saxon.Eej.ee.schema.Particle baseParticle = simplifiedContentModel[j];
+                if (baseParticle is Saxon.Eej.ee.schema.ElementParticle) {
+                    int slot = this.counterMap.get(((Saxon.Eej.ee.schema.ElementParticle)baseParticle).getDeclaration().getFingerprint());
+                    if (derivedMinima[slot] < baseParticle.getMinOccurs()) {
+                        string displayName = baseParticle.getTargetComponentName().getDisplayName();
+                        // When the minimum total is 0, derivedMaxima tells apart an element that never
                         // appears in the derived type from one that appears only optionally.
-                        if (array[num5] == 0) {
-                            if (array2[num5] == 0) {
-                                return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, Saxon.Hej.trans.Err.ELEMENT) + " is mandatory in the base type, but is not permitted in the derived type";
+                        if (derivedMinima[slot] == 0) {
+                            if (derivedMaxima[slot] == 0) {
+                                return "Element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " is mandatory in the base type, but is not permitted in the derived type";
                             }
-                            return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, Saxon.Hej.trans.Err.ELEMENT) + " is mandatory in the base type, but is not mandatory in the derived type";
+                            return "Element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " is mandatory in the base type, but is not mandatory in the derived type";
                         }
-                        return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, Saxon.Hej.trans.Err.ELEMENT) + " allows a smaller number of occurrences (" + array[num5].ToString() + ") in the derived type than the minimum required by the base type (" + particle4.getMinOccurs().ToString() + ")";
+                        return "Element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " allows a smaller number of occurrences (" + derivedMinima[slot].ToString() + ") in the derived type than the minimum required by the base type (" + baseParticle.getMinOccurs().ToString() + ")";
                     }
                 }
             }
@@ -476,11 +476,11 @@ namespace Saxon.Eej.ee.schema {
             // to count-1 in list order.
             if (this.wildcards != null) {
                 for (int k = 0; k < this.wildcards.Count; k++) {
-                    if (array[k] < this.wildcards[k].getMinOccurs()) {
-                        if (array[k] == 0) {
+                    if (derivedMinima[k] < this.wildcards[k].getMinOccurs()) {
+                        if (derivedMinima[k] == 0) {
                             return "A wildcard is mandatory in the base type, but is not permitted in the derived type";
                         }
-                        return "A wildcard in the base type allows a smaller number of occurrences (" + array[k].ToString() + ") in the derived type than the minimum required by the base type (" + this.wildcards[k].getMinOccurs().ToString() + ")";
+                        return "A wildcard in the base type allows a smaller number of occurrences (" + derivedMinima[k].ToString() + ") in the derived type than the minimum required by the base type (" + this.wildcards[k].getMinOccurs().ToString() + ")";
                     }
                 }
             }
