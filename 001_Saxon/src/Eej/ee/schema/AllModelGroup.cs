@@ -267,16 +267,16 @@ namespace Saxon.Eej.ee.schema {
                     }
                     if (group is Saxon.Eej.ee.schema.ChoiceModelGroup) {
                         Saxon.Eej.ee.schema.ChoiceModelGroup choiceModelGroup = (Saxon.Eej.ee.schema.ChoiceModelGroup)group;
-                        int num = 1;
+                        int branchNumber = 1;
                         // Every branch of a derived choice must on its own restrict the base, and
                         // the first failing branch is reported along with its position, counted
                         // from 1.
                         foreach (Saxon.Eej.ee.schema.Particle particle in choiceModelGroup.getParticles()) {
-                            string text = Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(all, particle, compiler);
-                            if (text != null) {
-                                return ((num == 1) ? "The first branch" : ("Branch " + num.ToString())) + " of the choice is not a valid restriction of the content model of the base type. " + text;
+                            string mismatch = Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(all, particle, compiler);
+                            if (mismatch != null) {
+                                return ((branchNumber == 1) ? "The first branch" : ("Branch " + branchNumber.ToString())) + " of the choice is not a valid restriction of the content model of the base type. " + mismatch;
                             }
-                            num++;
+                            branchNumber++;
                         }
                         return null;
                     } else {
@@ -487,57 +487,57 @@ namespace Saxon.Eej.ee.schema {
             return null;
         }
         private System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> flattenParticleList(System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> particles, int min, int max) {
-            // When the limits are 1 and 1 and no group particles are present, the input list is
+            // When the limits are 1 and 1 and no group particles are present, the input flattened is
             // returned unchanged instead of being copied.
             if (min == 1 && max == 1) {
-                bool flag = true;
+                bool noGroupParticles = true;
                 foreach (Saxon.Eej.ee.schema.Particle particle in particles) {
                     if (particle is Saxon.Eej.ee.schema.ModelGroupParticle) {
-                        flag = false;
+                        noGroupParticles = false;
                         break;
                     }
                 }
-                if (flag) {
+                if (noGroupParticles) {
                     return particles;
                 }
             }
-            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list = new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
+            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> flattened = new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
             foreach (Saxon.Eej.ee.schema.Particle particle2 in particles) {
                 if (particle2 is Saxon.Eej.ee.schema.ModelGroupParticle) {
                     Saxon.Eej.ee.schema.ModelGroup modelGroup = (Saxon.Eej.ee.schema.ModelGroup)particle2.getTarget();
                     // A choice guarantees none of its branches, so the minimum for its contents
                     // becomes 0.
-                    int num = min * particle2.getMinOccurs();
+                    int nestedMin = min * particle2.getMinOccurs();
                     if (modelGroup is Saxon.Eej.ee.schema.ChoiceModelGroup) {
-                        num = 0;
+                        nestedMin = 0;
                     }
-                    int num2;
+                    int nestedMax;
                     // Limits multiply down the nesting. For example, a group with maxOccurs 3
                     // inside a particle with maxOccurs 2 gives 6, and any -1 makes the result -1.
                     if (max == -1 || particle2.getMaxOccurs() == -1) {
-                        num2 = -1;
+                        nestedMax = -1;
                     } else {
-                        num2 = max * particle2.getMaxOccurs();
+                        nestedMax = max * particle2.getMaxOccurs();
                     }
-                    System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list2 = this.flattenParticleList(modelGroup.getSimplifiedContentModel(), num, num2);
-                    Saxon.Impl.Helpers.ListUtils.AddAll<Saxon.Eej.ee.schema.Particle>(list, list2);
+                    System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> nestedParticles = this.flattenParticleList(modelGroup.getSimplifiedContentModel(), nestedMin, nestedMax);
+                    Saxon.Impl.Helpers.ListUtils.AddAll<Saxon.Eej.ee.schema.Particle>(flattened, nestedParticles);
                 } else if (min == 1 && max == 1) {
-                    list.Add(particle2);
+                    flattened.Add(particle2);
                 } else if (particle2 is Saxon.Eej.ee.schema.ElementParticle) {
                     // The particle is copied before its limits are scaled, so the original
                     // particle in the schema keeps its own occurrence limits.
                     Saxon.Eej.ee.schema.ElementParticle elementParticle = ((Saxon.Eej.ee.schema.ElementParticle)particle2).copy();
                     elementParticle.setMinOccurs(particle2.getMinOccurs() * min);
                     elementParticle.setMaxOccurs((max == -1 || particle2.getMaxOccurs() == -1) ? (-1) : (particle2.getMaxOccurs() * max));
-                    list.Add(elementParticle);
+                    flattened.Add(elementParticle);
                 } else if (particle2 is Saxon.Eej.ee.schema.ElementWildcard) {
                     Saxon.Eej.ee.schema.ElementWildcard elementWildcard = ((Saxon.Eej.ee.schema.ElementWildcard)particle2).copy();
                     elementWildcard.setMinOccurs(particle2.getMinOccurs() * min);
                     elementWildcard.setMaxOccurs((max == -1 || particle2.getMaxOccurs() == -1) ? (-1) : (particle2.getMaxOccurs() * max));
-                    list.Add(elementWildcard);
+                    flattened.Add(elementWildcard);
                 }
             }
-            return list;
+            return flattened;
         }
     }
 }
