@@ -134,8 +134,8 @@ namespace Saxon.Eej.ee.stream.adjunct
                 }
             } else if (exp is LetExpression) {
                 Expression val = ((LetExpression) exp).getAction();
-                // A let whose bound value is known to be consuming needs the B variant; an unknown
-                // or non-consuming sweep gets the plain one.
+                // A let whose return clause is known to be consuming needs the B variant, which binds
+                // the value at open; an unknown or non-consuming sweep gets the plain one.
                 if (Streamability.getPostureAndSweepIfKnown(val) != null && Streamability.getSweep(val) == Sweep.CONSUMING) {
                     return new LetExpressionAdjunctB();
                 } else {
