@@ -46,7 +46,6 @@ public static class DotNetCollationFactory {
             CompareInfo comparer;
             CompareOptions options;
             
-            // See bug 4304
             // Java:   UCA Root;       en-US;          en           en_GB            en-US-u-co-file    en-GB-u-co-file    en-u-co-file
             // C#:     InvariantCulture; English(U.S.); English; English(U.K.); InvariantCulture, English(U.S.), English, English(U.K.)
             
@@ -121,7 +120,7 @@ public static class DotNetCollationFactory {
                 noparams = new DotNetComparator(uri, comparer, options);
             }
 
-            // See bug 3248: collator now ineffective
+            // collator now ineffective
             var caseOrder = props.getProperty("case-order");
             if (caseOrder != null && caseOrder != "#default") {
                 options |= CompareOptions.IgnoreCase;
@@ -130,7 +129,6 @@ public static class DotNetCollationFactory {
             }
 
             // If requested with saxon:alphanumeric=yes, wrap the collator to make an alphanumeric collator.
-            // See bug 3253
 
             // With this attribute, strings are compared in such a way that embedded numbers are compared
             // numerically rather than as strings. So, for example, with this option , "A-10" comes
@@ -198,16 +196,15 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
 
 
     public UnicodeString substringAfter(UnicodeString s1, UnicodeString s2) {
-        // See bug 4227
         var s = s1.ToString();
         var start = s2.ToString();
         var i = comparer.IndexOf(s, start, options);
         if (i < 0) {
             return EmptyUnicodeString.getInstance();
         }
-        var e = i + s2.length32();
+        var e = i + start.Length;
         if (comparer.Compare(s.Substring(i, e - i), start, options) == 0) {
-            return s1.substring(e);
+            return StringView.of(s.Substring(e));
         }
         var index = 0;
         bool isBeforeBeginRegion;
@@ -215,15 +212,15 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
         do {
             index++;
             isBeforeBeginRegion = e - index < i;
-            isAfterEndRegion = e + index >= s1.length();
+            isAfterEndRegion = e + index >= s.Length;
             if (!isAfterEndRegion &&
                 comparer.Compare(s.Substring(i, e + index - i), start, options) == 0) {
-                return s1.substring(e + index);
+                return StringView.of(s.Substring(e + index));
             }
 
             if (!isBeforeBeginRegion &&
                 comparer.Compare(s.Substring(i, e - index - i), start, options) == 0) {
-                return s1.substring(e - index);
+                return StringView.of(s.Substring(e - index));
             }
         } while (!(isBeforeBeginRegion && isAfterEndRegion));
 
@@ -236,14 +233,13 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
     }
 
     public UnicodeString substringBefore(UnicodeString s1, UnicodeString s2) {
-        // See bug 4139
         var s = s1.ToString();
         var start = s2.ToString();
         var i = comparer.IndexOf(s, start, options);
         if (i < 0) {
             return EmptyUnicodeString.getInstance();
         } else {
-            return s1.substring(0, i);
+            return StringView.of(s.Substring(0, i));
         }
     }
 

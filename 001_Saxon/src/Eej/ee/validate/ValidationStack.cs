@@ -357,7 +357,7 @@ namespace Saxon.Eej.ee.validate
                         cv.setValidationContext(getValidationContext());
                     }
 
-                    // optimize lax processing #2152. Calling getSchemaType for each element has a significant cost
+                    // optimize lax processing. Calling getSchemaType for each element has a significant cost
                     SchemaType piaType = cv.getAnnotation();
                     cv.setConstraintChecker(getConstraintChecker());
                     cv.setNamespaceResolver(namespaces);
@@ -780,7 +780,10 @@ namespace Saxon.Eej.ee.validate
         private void incrementStatistics(SchemaComponent component)
         {
             // A component's first use adds 1, and each later use adds 1 to its count.
-            MapUtils.Merge(statistics, component, 1, (x, y) => x + y);
+            if (component != null)
+            {
+                MapUtils.Merge(statistics, component, 1, (x, y) => x + y);
+            }
         }
 
         /// <summary>

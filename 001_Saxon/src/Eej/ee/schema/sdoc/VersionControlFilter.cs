@@ -97,7 +97,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
                                     break;
                                 }
                                 case "maxVersion": {
-                                    // official rule (bug 8846)
+                                    // official rule
                                     DecimalValue maxVersion = parseDecimalValue(att.getValue());
                                     // maxVersion is exclusive: with version 1.1 and maxVersion 1.1
                                     // the element is dropped.
@@ -162,7 +162,7 @@ namespace Saxon.Eej.ee.schema.sdoc {
                                     break;
 
                             }
-                            if (foundVC) {
+                            if (doOmit) {
                                 // Remaining attributes are not parsed once the outcome is fixed,
                                 // so errors in them go unreported.
                                 break; // processing the element is now completely pointless

@@ -74,7 +74,7 @@ namespace Saxon.Eej.ee.schema.sdoc
                     return;
                 }
 
-                if (sc.getExistingSchemaDocument(schemaLocation, getXSDSchemaElement().getTargetNamespace()) != null)
+                if (sc.getExistingSchemaDocument(source.getSystemId(), getXSDSchemaElement().getTargetNamespace()) != null)
                 {
                     error("Saxon can't handle redefinition of a schema document that has already been loaded by a different route");
                 }
@@ -100,7 +100,7 @@ namespace Saxon.Eej.ee.schema.sdoc
         /// </summary>
         private void handleSchemaException(string schemaLocation, SchemaException e)
         {
-            if (XSDInclude.isFileNotFoundException(e.getException()))
+            if (e.getException() != null && XSDInclude.isFileNotFoundException(e.getException()))
             {
                 warning("Failed to locate redefined schema document " + schemaLocation);
                 externalSchema = new SingleNamespaceSchema((EnterpriseConfiguration)getConfiguration(), NamespaceUri.NULL);

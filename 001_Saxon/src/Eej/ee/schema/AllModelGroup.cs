@@ -1,77 +1,3 @@
-namespace Saxon.Eej.ee.stream.adjunct {
-    public class XmlToJsonFnStreamer : StreamingAdjunct, Saxon.Eej.ee.stream.feed.FeedMaker {
-        public XmlToJsonFnStreamer() {
-        }
-        public Saxon.Eej.ee.stream.feed.ItemFeed makeItemFeed(Saxon.Eej.ee.stream.watch.WatchManager watchManager, Saxon.Eej.ee.stream.feed.ItemFeed @out, Saxon.Hej.expr.XPathContext context) {
-            return (Saxon.Eej.ee.stream.feed.ItemFeed)new Saxon.Eej.ee.stream.adjunct.XmlToJsonFnStreamer.ToJsonAction(this.getExpression(), @out, context);
-        }
-        public override Saxon.Eej.ee.stream.watch.WatchMaker getWatchMaker(bool forGrouping) {
-            // Any cardinality check is removed, so a streaming pattern can be built from the
-            // underlying selection. Without a pattern, null is returned and no streaming watch is
-            // made.
-            Saxon.Hej.expr.Expression expression = ((Saxon.Hej.expr.SystemFunctionCall)this.getExpression()).getArg(0);
-            if (expression is Saxon.Hej.expr.CardinalityChecker) {
-                expression = ((Saxon.Hej.expr.CardinalityChecker)expression).getBaseExpression();
-            }
-            Saxon.Hej.pattern.Pattern sr = Saxon.Eej.ee.stream.StreamingPatternMaker.makeStreamingPattern(expression, this.getConfiguration(), null);
-            if (sr != null) {
-                return new Saxon.Eej.ee.stream.watch.WatchMaker((Saxon.Eej.ee.stream.watch.WatchManager watchManager, Saxon.Eej.ee.stream.feed.ItemFeed @out, Saxon.Hej.expr.XPathContext context) => {
-                    Saxon.Eej.ee.stream.adjunct.XmlToJsonFnStreamer.ToJsonAction action = new Saxon.Eej.ee.stream.adjunct.XmlToJsonFnStreamer.ToJsonAction(this.getExpression(), @out, context);
-                    return new Saxon.Eej.ee.stream.watch.Trigger(sr, action, context);
-                });
-            }
-            return (Saxon.Eej.ee.stream.watch.WatchMaker)null;
-        }
-        private class ToJsonAction : Saxon.Eej.ee.stream.feed.ItemFeed {
-            private Saxon.Hej.ma.json.JsonReceiver receiver;
-            private bool indenting;
-            private bool foundOneNode;
-            public ToJsonAction(Saxon.Hej.expr.Expression functionCall, Saxon.Eej.ee.stream.feed.ItemFeed @out, Saxon.Hej.expr.XPathContext context) : base(functionCall, @out, context) {
-            }
-            public override void open(Saxon.Eej.ee.stream.watch.Terminator terminator) {
-                base.open(terminator);
-                Saxon.Hej.expr.SystemFunctionCall expression = (Saxon.Hej.expr.SystemFunctionCall)this.getExpression();
-                Saxon.Hej.ma.json.XMLToJsonFn targetFunction = (Saxon.Hej.ma.json.XMLToJsonFn)expression.getTargetFunction(this.getContext());
-                int hostLanguageVersion = expression.getRetainedStaticContext().getPackageData().getHostLanguageVersion();
-                if (expression.getArity() > 1) {
-                    // Options are read only when a second argument is supplied. Otherwise
-                    // indenting stays false.
-                    System.Collections.Generic.IDictionary<string, Saxon.Hej.om.GroundedValue> m = targetFunction.getDetails().optionDetails.processSuppliedOptions((Saxon.Hej.ma.map.MapItem)expression.getArg(1).evaluateItem(this.getContext()), this.getContext(), hostLanguageVersion);
-                    this.indenting = ((Saxon.Hej.value.BooleanValue)Saxon.Impl.Helpers.MapUtils.Get<string, Saxon.Hej.om.GroundedValue>(m, "indent").head()).getBooleanValue();
-                }
-            }
-            public override Saxon.Hej.@event.Receiver startSelectedParentNode(Saxon.Eej.ee.stream.om.FleetingParentNode node, Saxon.Hej.s9api.Location locationId) {
-                // The argument must hold exactly one node. A second selected node raises XPTY0004
-                // and returns a null receiver, so that node's events are not converted.
-                if (this.foundOneNode) {
-                    this.dynamicError(new Saxon.Hej.trans.XPathException("Supplied argument to xml-to-json contains more than one node", "XPTY0004"));
-                    return (Saxon.Hej.@event.Receiver)null;
-                }
-                this.foundOneNode = true;
-                // The JSON text goes into a string receiver on the next outputter. The receiver is
-                // opened here, and close flushes it.
-                this.receiver = new Saxon.Hej.ma.json.JsonReceiver(this.getPipelineConfiguration(), this.getContext(), this.getNextOutputter().getStringReceiver(false, locationId));
-                this.receiver.setIndenting(this.indenting);
-                this.receiver.open();
-                return (Saxon.Hej.@event.Receiver)this.receiver;
-            }
-            /// <summary>
-            /// Input always arrives as node events through startSelectedParentNode, so no item is
-            /// ever expected here.
-            /// </summary>
-            public override void append(Saxon.Hej.om.Item item) {
-                throw new Saxon.Ejava.lang.AssertionError();
-            }
-            public override void endSelectedParentNode(Saxon.Hej.s9api.Location locationId) {
-            }
-            public override void close() {
-                // receiver is only set once a node has been selected.
-                this.receiver.close();
-                base.close();
-            }
-        }
-    }
-}
 namespace Saxon.Eej.ee.schema {
     public class AllModelGroup : Saxon.Eej.ee.schema.ModelGroup {
         private int[] minima;
@@ -87,7 +13,7 @@ namespace Saxon.Eej.ee.schema {
             base.addParticle(particle);
             if (particle is Saxon.Eej.ee.schema.ElementWildcard) {
                 if (this.wildcards == null) {
-                    this.wildcards = (System.Collections.Generic.IList<Saxon.Eej.ee.schema.ElementWildcard>)new System.Collections.Generic.List<Saxon.Eej.ee.schema.ElementWildcard>(4);
+                    this.wildcards = new System.Collections.Generic.List<Saxon.Eej.ee.schema.ElementWildcard>(4);
                 }
                 this.wildcards.Add((Saxon.Eej.ee.schema.ElementWildcard)particle);
             } else {
@@ -127,7 +53,7 @@ namespace Saxon.Eej.ee.schema {
                     if (map.get(fingerprint) == null) {
                         map.put(fingerprint, elementParticle.getDeclaration());
                     } else {
-                        compiler.error("Two elements with the same name " + Saxon.Hej.trans.Err.wrap(elementParticle.getName(), 1) + " appear in the content model of <xs:all>. This violates the Unique Particle Attribution constraint.", this);
+                        compiler.error("Two elements with the same name " + Saxon.Hej.trans.Err.wrap(elementParticle.getName(), Saxon.Hej.trans.Err.ELEMENT) + " appear in the content model of <xs:all>. This violates the Unique Particle Attribution constraint.", this);
                         return false;
                     }
                 }
@@ -142,7 +68,7 @@ namespace Saxon.Eej.ee.schema {
                     foreach (Saxon.Eej.ee.schema.ElementDecl elementDecl in preparedSchema.getSubstitutionGroupMembers(current)) {
                         Saxon.Eej.ee.schema.ElementDecl elementDecl2 = intHashMap.put(elementDecl.getFingerprint(), current);
                         if (elementDecl2 != null) {
-                            compiler.error("An element " + Saxon.Hej.trans.Err.wrap(elementDecl.getDisplayName(), 1) + " appears implicitly in the expansion of more than one particle of the xs:all group, because it is a member of the substitution groups of both element " + Saxon.Hej.trans.Err.wrap(elementDecl2.getDisplayName(), 1) + " and element " + Saxon.Hej.trans.Err.wrap(current.getDisplayName(), 1) + ". This violates the Unique Particle Attribution constraint.", this);
+                            compiler.error("An element " + Saxon.Hej.trans.Err.wrap(elementDecl.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " appears implicitly in the expansion of more than one particle of the xs:all group, because it is a member of the substitution groups of both element " + Saxon.Hej.trans.Err.wrap(elementDecl2.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " and element " + Saxon.Hej.trans.Err.wrap(current.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + ". This violates the Unique Particle Attribution constraint.", this);
                             this.setValidationStatus(Saxon.Hej.type.SchemaValidationStatus.INVALID);
                             return false;
                         }
@@ -171,7 +97,7 @@ namespace Saxon.Eej.ee.schema {
             // simplified content models are already flattened.
             if (this.simplifiedContentModel == null) {
                 System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> simplifiedContentModel = base.getSimplifiedContentModel();
-                System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list = (System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle>)new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
+                System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list = new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
                 foreach (Saxon.Eej.ee.schema.Particle particle in simplifiedContentModel) {
                     if (particle is Saxon.Eej.ee.schema.ModelGroupParticle) {
                         Saxon.Eej.ee.schema.ModelGroup modelGroup = (Saxon.Eej.ee.schema.ModelGroup)particle.getTarget();
@@ -235,9 +161,9 @@ namespace Saxon.Eej.ee.schema {
             // Below 8 entries an array-backed map is used, and above that a hash map. Either way
             // the capacity is one more than the particle count.
             if (simplifiedContentModel.Count < 8) {
-                this.counterMap = (Saxon.Hej.z.IntToIntMap)new Saxon.Hej.z.IntToIntArrayMap(simplifiedContentModel.Count + 1);
+                this.counterMap = new Saxon.Hej.z.IntToIntArrayMap(simplifiedContentModel.Count + 1);
             } else {
-                this.counterMap = (Saxon.Hej.z.IntToIntMap)new Saxon.Hej.z.IntToIntHashMap(simplifiedContentModel.Count + 1);
+                this.counterMap = new Saxon.Hej.z.IntToIntHashMap(simplifiedContentModel.Count + 1);
             }
             this.declarationMap = new Saxon.Hej.z.IntHashMap<Saxon.Eej.ee.schema.ElementDecl>(simplifiedContentModel.Count + 1);
             int i = 0;
@@ -290,7 +216,7 @@ namespace Saxon.Eej.ee.schema {
         }
         public System.Collections.Generic.IList<Saxon.Eej.ee.schema.ElementWildcard> getWildcards() {
             if (this.wildcards == null) {
-                return (System.Collections.Generic.IList<Saxon.Eej.ee.schema.ElementWildcard>)new System.Collections.Generic.List<Saxon.Eej.ee.schema.ElementWildcard>();
+                return new System.Collections.Generic.List<Saxon.Eej.ee.schema.ElementWildcard>();
             }
             return this.wildcards;
         }
@@ -302,8 +228,8 @@ namespace Saxon.Eej.ee.schema {
             Saxon.Eej.ee.schema.ModelGroupParticle allCompositor = @base.getAllCompositor();
             if (sub is Saxon.Eej.ee.schema.UserComplexType) {
                 Saxon.Eej.ee.schema.UserComplexType userComplexType = (Saxon.Eej.ee.schema.UserComplexType)sub;
-                Saxon.Eej.ee.schema.Particle subp = ((Saxon.Eej.ee.schema.UserComplexType)userComplexType).makeExtendedParticle(compiler);
-                return Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(allCompositor, subp, (Saxon.Eej.ee.schema.SchemaCompiler)compiler);
+                Saxon.Eej.ee.schema.Particle subp = userComplexType.makeExtendedParticle(compiler);
+                return Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(allCompositor, subp, compiler);
             }
             return "Type " + sub.getDescription() + " is not a valid restriction of a type defined using <xs:all>";
         }
@@ -312,7 +238,7 @@ namespace Saxon.Eej.ee.schema {
             // can be empty.
             if (subp == null) {
                 if (all.isEmptiable()) {
-                    return (string)null;
+                    return null;
                 }
                 return "The empty xs:all particle is not validly derived from its base type, because the base particle is not emptiable";
             }
@@ -323,7 +249,7 @@ namespace Saxon.Eej.ee.schema {
                 if (((Saxon.Eej.ee.schema.ModelGroupParticle)subp).getGroup().getSimplifiedContentModel().Count != 1) {
                     break;
                 }
-                subp = (Saxon.Eej.ee.schema.Particle)((Saxon.Eej.ee.schema.ModelGroupParticle)subp).getGroup().getSimplifiedContentModel()[0];
+                subp = ((Saxon.Eej.ee.schema.ModelGroupParticle)subp).getGroup().getSimplifiedContentModel()[0];
             }
             if (!(subp is Saxon.Eej.ee.schema.ElementParticle) && !(subp is Saxon.Eej.ee.schema.ElementWildcard)) {
                 if (subp is Saxon.Eej.ee.schema.ModelGroupParticle) {
@@ -337,22 +263,22 @@ namespace Saxon.Eej.ee.schema {
                     if (all.getMaxOccurs() > 0 && all.getMaxOccurs() < subp.getMaxOccurs())
                         return "The derived type has a greater maxOccurs (" + subp.getMaxOccurs().ToString() + ") than the base type (" + all.getMaxOccurs().ToString() + ")";
                     if (group is Saxon.Eej.ee.schema.AllModelGroup || group is Saxon.Eej.ee.schema.SequenceModelGroup || group is Saxon.Eej.ee.schema.ModelGroupDefinition) {
-                        return ((Saxon.Eej.ee.schema.AllModelGroup)all.getGroup()).subsumesAllOrSequence((Saxon.Eej.ee.schema.ModelGroup)group, (Saxon.Eej.ee.schema.SchemaCompiler)compiler);
+                        return ((Saxon.Eej.ee.schema.AllModelGroup)all.getGroup()).subsumesAllOrSequence(group, compiler);
                     }
                     if (group is Saxon.Eej.ee.schema.ChoiceModelGroup) {
                         Saxon.Eej.ee.schema.ChoiceModelGroup choiceModelGroup = (Saxon.Eej.ee.schema.ChoiceModelGroup)group;
-                        int num = 1;
+                        int branchNumber = 1;
                         // Every branch of a derived choice must on its own restrict the base, and
                         // the first failing branch is reported along with its position, counted
                         // from 1.
                         foreach (Saxon.Eej.ee.schema.Particle particle in choiceModelGroup.getParticles()) {
-                            string text = Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(all, particle, (Saxon.Eej.ee.schema.SchemaCompiler)compiler);
-                            if (text != null) {
-                                return ((num == 1) ? "The first branch" : ("Branch " + num.ToString())) + " of the choice is not a valid restriction of the content model of the base type. " + text;
+                            string mismatch = Saxon.Eej.ee.schema.AllModelGroup.subsumesParticle(all, particle, compiler);
+                            if (mismatch != null) {
+                                return ((branchNumber == 1) ? "The first branch" : ("Branch " + branchNumber.ToString())) + " of the choice is not a valid restriction of the content model of the base type. " + mismatch;
                             }
-                            num++;
+                            branchNumber++;
                         }
-                        return (string)null;
+                        return null;
                     } else {
                         throw new Saxon.Ejava.lang.AssertionError("Unknown class of ModelGroup " + group.GetType().Name);
                     }
@@ -364,118 +290,118 @@ namespace Saxon.Eej.ee.schema {
             // through the same all-or-sequence comparison.
             Saxon.Eej.ee.schema.SequenceModelGroup sequenceModelGroup = new Saxon.Eej.ee.schema.SequenceModelGroup();
             sequenceModelGroup.addParticle(subp);
-            return ((Saxon.Eej.ee.schema.AllModelGroup)all.getGroup()).subsumesAllOrSequence((Saxon.Eej.ee.schema.ModelGroup)sequenceModelGroup, (Saxon.Eej.ee.schema.SchemaCompiler)compiler);
+            return ((Saxon.Eej.ee.schema.AllModelGroup)all.getGroup()).subsumesAllOrSequence(sequenceModelGroup, compiler);
         }
         private string subsumesAllOrSequence(Saxon.Eej.ee.schema.ModelGroup subg, Saxon.Eej.ee.schema.SchemaCompiler compiler) {
             Saxon.Eej.ee.schema.PreparedSchema preparedSchema = compiler.getPreparedSchema();
             System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> simplifiedContentModel = this.getSimplifiedContentModel();
             Saxon.Hej.z.IntHashMap<Saxon.Eej.ee.schema.ElementParticle> intHashMap = new Saxon.Hej.z.IntHashMap<Saxon.Eej.ee.schema.ElementParticle>(simplifiedContentModel.Count);
-            // array accumulates the derived type's guaranteed minimum occurrences per base slot,
-            // and array2 accumulates its maximum occurrences. -1 in any maxOccurs means unbounded.
-            int[] array = new int[this.getMinima().Length];
-            int[] array2 = new int[this.getMaxima().Length];
-            Saxon.Eej.ee.schema.ElementParticle[] array3 = new Saxon.Eej.ee.schema.ElementParticle[this.getMinima().Length];
+            // derivedMinima accumulates the derived type's guaranteed minimum occurrences per base slot,
+            // and derivedMaxima accumulates its maximum occurrences. -1 in any maxOccurs means unbounded.
+            int[] derivedMinima = new int[this.getMinima().Length];
+            int[] derivedMaxima = new int[this.getMaxima().Length];
+            Saxon.Eej.ee.schema.ElementParticle[] baseParticles = new Saxon.Eej.ee.schema.ElementParticle[this.getMinima().Length];
             foreach (Saxon.Eej.ee.schema.Particle particle in simplifiedContentModel) {
                 if (particle is Saxon.Eej.ee.schema.ElementParticle) {
                     int fingerprint = ((Saxon.Eej.ee.schema.ElementParticle)particle).getDeclaration().getFingerprint();
                     intHashMap.put(fingerprint, (Saxon.Eej.ee.schema.ElementParticle)particle);
                     // Base element particles are recorded by the slot that counterMap gives, so
-                    // array3 lines up with array, array2, getMinima and getMaxima.
-                    array3[this.counterMap.get(fingerprint)] = (Saxon.Eej.ee.schema.ElementParticle)particle;
+                    // baseParticles lines up with derivedMinima, derivedMaxima, getMinima and getMaxima.
+                    baseParticles[this.counterMap.get(fingerprint)] = (Saxon.Eej.ee.schema.ElementParticle)particle;
                 }
             }
-            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> simplifiedContentModel2 = subg.getSimplifiedContentModel();
+            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> derivedParticles = subg.getSimplifiedContentModel();
             // Nested groups in the derived model are expanded into a flat list of element and
             // wildcard particles, with occurrence limits multiplied through, so each entry can be
             // counted against one base slot.
-            simplifiedContentModel2 = this.flattenParticleList(simplifiedContentModel2, 1, 1);
-            for (int i = 0; i < simplifiedContentModel2.Count; i++) {
-                if (!(simplifiedContentModel2[i] is Saxon.Eej.ee.schema.ElementParticle)) {
-                    if (simplifiedContentModel2[i] is Saxon.Eej.ee.schema.ElementWildcard) {
-                        Saxon.Eej.ee.schema.ElementWildcard elementWildcard = (Saxon.Eej.ee.schema.ElementWildcard)simplifiedContentModel2[i];
+            derivedParticles = this.flattenParticleList(derivedParticles, 1, 1);
+            for (int i = 0; i < derivedParticles.Count; i++) {
+                if (!(derivedParticles[i] is Saxon.Eej.ee.schema.ElementParticle)) {
+                    if (derivedParticles[i] is Saxon.Eej.ee.schema.ElementWildcard) {
+                        Saxon.Eej.ee.schema.ElementWildcard elementWildcard = (Saxon.Eej.ee.schema.ElementWildcard)derivedParticles[i];
                         Saxon.Eej.ee.schema.Wildcard wildcard = elementWildcard.getWildcard();
-                        // num tracks the slot of the current base wildcard. It only advances on
+                        // wildcardSlot tracks the slot of the current base wildcard. It only advances on
                         // wildcards, and wildcards occupy the leading slots.
-                        int num = 0;
-                        Saxon.Eej.ee.schema.Wildcard wildcard2 = null;
-                        // num2 sums the maxOccurs of every base wildcard that overlaps the derived
+                        int wildcardSlot = 0;
+                        Saxon.Eej.ee.schema.Wildcard baseWildcardUnion = null;
+                        // overlappingMaxOccurs sums the maxOccurs of every base wildcard that overlaps the derived
                         // wildcard. It becomes -1 and stays there once any of them is unbounded.
-                        int num2 = 0;
-                        foreach (Saxon.Eej.ee.schema.Particle particle2 in simplifiedContentModel) {
-                            if (particle2 is Saxon.Eej.ee.schema.ElementWildcard) {
-                                Saxon.Eej.ee.schema.ElementWildcard elementWildcard2 = (Saxon.Eej.ee.schema.ElementWildcard)particle2;
-                                Saxon.Eej.ee.schema.Wildcard wildcard3 = elementWildcard2.getWildcard();
-                                if (wildcard3.overlaps(wildcard)) {
-                                    if (wildcard2 == null) {
-                                        wildcard2 = wildcard3;
+                        int overlappingMaxOccurs = 0;
+                        foreach (Saxon.Eej.ee.schema.Particle baseParticle in simplifiedContentModel) {
+                            if (baseParticle is Saxon.Eej.ee.schema.ElementWildcard) {
+                                Saxon.Eej.ee.schema.ElementWildcard baseElementWildcard = (Saxon.Eej.ee.schema.ElementWildcard)baseParticle;
+                                Saxon.Eej.ee.schema.Wildcard baseWildcard = baseElementWildcard.getWildcard();
+                                if (baseWildcard.overlaps(wildcard)) {
+                                    if (baseWildcardUnion == null) {
+                                        baseWildcardUnion = baseWildcard;
                                     } else {
-                                        wildcard2 = Saxon.Eej.ee.schema.Wildcard.makeUnion(wildcard2, wildcard3, compiler.getNamePool());
+                                        baseWildcardUnion = Saxon.Eej.ee.schema.Wildcard.makeUnion(baseWildcardUnion, baseWildcard, compiler.getNamePool());
                                     }
-                                    if (wildcard2.isInexpressible()) {
+                                    if (baseWildcardUnion.isInexpressible()) {
                                         return "The union of the wildcards in the base type that match a wildcard in the derived type is inexpressible";
                                     }
                                     // Example: overlapping base wildcards with maxOccurs 2 and 3
-                                    // give num2 = 5. With an unbounded one among them, num2 is -1.
-                                    if (elementWildcard2.getMaxOccurs() == -1 || num2 == -1) {
-                                        num2 = -1;
+                                    // give overlappingMaxOccurs = 5. With an unbounded one among them, overlappingMaxOccurs is -1.
+                                    if (baseElementWildcard.getMaxOccurs() == -1 || overlappingMaxOccurs == -1) {
+                                        overlappingMaxOccurs = -1;
                                     } else {
-                                        num2 += elementWildcard2.getMaxOccurs();
+                                        overlappingMaxOccurs += baseElementWildcard.getMaxOccurs();
                                     }
                                     if (elementWildcard.getMaxOccurs() != -1) {
-                                        array2[num] += elementWildcard.getMaxOccurs();
-                                        int maxOccurs = elementWildcard2.getMaxOccurs();
-                                        if (maxOccurs != -1 && array2[num] > maxOccurs) {
-                                            return "The derived type allows more occurrences (" + array2[num].ToString() + ") of a wildcard than the base type allows (" + maxOccurs.ToString() + ")";
+                                        derivedMaxima[wildcardSlot] += elementWildcard.getMaxOccurs();
+                                        int maxOccurs = baseElementWildcard.getMaxOccurs();
+                                        if (maxOccurs != -1 && derivedMaxima[wildcardSlot] > maxOccurs) {
+                                            return "The derived type allows more occurrences (" + derivedMaxima[wildcardSlot].ToString() + ") of a wildcard than the base type allows (" + maxOccurs.ToString() + ")";
                                         }
                                     }
-                                    if (wildcard3.compareStrength(wildcard) > 0) {
+                                    if (baseWildcard.compareStrength(wildcard) > 0) {
                                         return "A wildcard in the derived type has a less strict processContents than the corresponding wildcard in the base type";
                                     }
                                 }
                                 // Minimum occurrences are credited to a base wildcard only when
                                 // the derived wildcard is a subset of it. Mere overlap does not
                                 // guarantee that the derived occurrences match it.
-                                if (wildcard.isSubset(wildcard3, this.getConfiguration().getNamePool())) {
-                                    array[num] += elementWildcard.getMinOccurs();
+                                if (wildcard.isSubset(baseWildcard, this.getConfiguration().getNamePool())) {
+                                    derivedMinima[wildcardSlot] += elementWildcard.getMinOccurs();
                                 }
-                                num++;
-                            } else if (particle2 is Saxon.Eej.ee.schema.ElementParticle) {
-                                Saxon.Eej.ee.schema.ElementParticle elementParticle = (Saxon.Eej.ee.schema.ElementParticle)particle2;
+                                wildcardSlot++;
+                            } else if (baseParticle is Saxon.Eej.ee.schema.ElementParticle) {
+                                Saxon.Eej.ee.schema.ElementParticle elementParticle = (Saxon.Eej.ee.schema.ElementParticle)baseParticle;
                                 // A derived wildcard that can match a named base element is
                                 // accepted only if the derived model also names that element, or
                                 // if the base element's type is anyType. Otherwise the wildcard
                                 // could admit content the element's declared type forbids.
-                                if (elementWildcard.getWildcard().matches(elementParticle.getTargetComponentName(), true, (Saxon.Hej.type.Schema)preparedSchema, (Saxon.Eej.ee.schema.UserComplexType)null)) {
-                                    bool flag = false;
-                                    foreach (Saxon.Eej.ee.schema.Particle particle3 in simplifiedContentModel2) {
-                                        if (particle3 is Saxon.Eej.ee.schema.ElementParticle && particle3.getTargetComponentName().Equals(elementParticle.getTargetComponentName())) {
-                                            flag = true;
+                                if (elementWildcard.getWildcard().matches(elementParticle.getTargetComponentName(), true, preparedSchema, (Saxon.Eej.ee.schema.UserComplexType)null)) {
+                                    bool namedInDerived = false;
+                                    foreach (Saxon.Eej.ee.schema.Particle derivedParticle in derivedParticles) {
+                                        if (derivedParticle is Saxon.Eej.ee.schema.ElementParticle && derivedParticle.getTargetComponentName().Equals(elementParticle.getTargetComponentName())) {
+                                            namedInDerived = true;
                                         }
                                     }
-                                    if (!flag && ((Saxon.Eej.ee.schema.ElementParticle)elementParticle).getDeclaration().getType() != Saxon.Hej.type.AnyType.INSTANCE) {
-                                        return "The derived type contains a wildcard which matches elements named " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), 1) + " but which allows element content that the element particle for " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), 1) + " in the base type does not allow";
+                                    if (!namedInDerived && elementParticle.getDeclaration().getType() != Saxon.Hej.type.AnyType.INSTANCE) {
+                                        return "The derived type contains a wildcard which matches elements named " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " but which allows element content that the element particle for " + Saxon.Hej.trans.Err.wrap(elementParticle.getDisplayName(), Saxon.Hej.trans.Err.ELEMENT) + " in the base type does not allow";
                                     }
                                 }
                             }
                         }
-                        // When num2 is -1 the base allows unlimited matching occurrences, so no
+                        // When overlappingMaxOccurs is -1 the base allows unlimited matching occurrences, so no
                         // maximum comparison is needed.
-                        if (num2 != -1) {
-                            // num2 of 0 means no base wildcard overlaps the derived wildcard.
-                            if (num2 == 0) {
+                        if (overlappingMaxOccurs != -1) {
+                            // overlappingMaxOccurs of 0 means no base wildcard overlaps the derived wildcard.
+                            if (overlappingMaxOccurs == 0) {
                                 return "A wildcard in the derived type allows elements that are not permitted by the base type";
                             }
                             if (elementWildcard.getMaxOccurs() == -1) {
                                 return "A wildcard in the derived type allows unlimited occurrences, but the base type imposes a limit";
                             }
-                            if (elementWildcard.getMaxOccurs() > num2) {
-                                return "A wildcard in the derived type allows more occurrences (" + elementWildcard.getMaxOccurs().ToString() + ") than the maximum allowed by the base type (" + num2.ToString() + ")";
+                            if (elementWildcard.getMaxOccurs() > overlappingMaxOccurs) {
+                                return "A wildcard in the derived type allows more occurrences (" + elementWildcard.getMaxOccurs().ToString() + ") than the maximum allowed by the base type (" + overlappingMaxOccurs.ToString() + ")";
                             }
                         }
-                        // wildcard2 holds the union of all overlapping base wildcards. It is only
-                        // null if nothing overlapped, and in that case num2 is 0 and the method
+                        // baseWildcardUnion holds the union of all overlapping base wildcards. It is only
+                        // null if nothing overlapped, and in that case overlappingMaxOccurs is 0 and the method
                         // has already returned.
-                        if (!wildcard.isSubset(wildcard2, compiler.getNamePool())) {
+                        if (!wildcard.isSubset(baseWildcardUnion, compiler.getNamePool())) {
                             return "A wildcard in the derived type allows elements that do not match any wildcard in the base type";
                         }
                         continue;
@@ -483,66 +409,66 @@ namespace Saxon.Eej.ee.schema {
                         return "?A type derived by restriction from <xs:all> must only contain element particles and wildcard particles in its content model";
                     }
                 }
-                Saxon.Eej.ee.schema.ElementParticle elementParticle2 = (Saxon.Eej.ee.schema.ElementParticle)simplifiedContentModel2[i];
-                int fingerprint2 = elementParticle2.getDeclaration().getFingerprint();
-                int num3 = this.counterMap.get(fingerprint2);
+                Saxon.Eej.ee.schema.ElementParticle derivedElementParticle = (Saxon.Eej.ee.schema.ElementParticle)derivedParticles[i];
+                int fingerprint = derivedElementParticle.getDeclaration().getFingerprint();
+                int slot = this.counterMap.get(fingerprint);
                 // A fingerprint missing from counterMap yields the map's default value, which
                 // means no base particle or substitution group member has that name.
-                if (num3 == this.counterMap.getDefaultValue()) {
-                    string displayName = elementParticle2.getDisplayName();
-                    return "The derived type allows element " + Saxon.Hej.trans.Err.wrap(displayName, 1) + " but the base type does not";
+                if (slot == this.counterMap.getDefaultValue()) {
+                    string displayName = derivedElementParticle.getDisplayName();
+                    return "The derived type allows element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " but the base type does not";
                 }
-                array[num3] += elementParticle2.getMinOccurs();
+                derivedMinima[slot] += derivedElementParticle.getMinOccurs();
                 // An unbounded derived particle is only acceptable against an unbounded base
-                // particle. array2 is left unchanged in that case because it holds finite sums
+                // particle. derivedMaxima is left unchanged in that case because it holds finite sums
                 // only.
-                if (elementParticle2.getMaxOccurs() == -1) {
-                    if (this.getMaxima()[num3] != -1) {
-                        string displayName2 = elementParticle2.getDisplayName();
-                        return "The derived type allows unlimited occurrences of element " + Saxon.Hej.trans.Err.wrap(displayName2, 1) + " but the base type does not";
+                if (derivedElementParticle.getMaxOccurs() == -1) {
+                    if (this.getMaxima()[slot] != -1) {
+                        string displayName = derivedElementParticle.getDisplayName();
+                        return "The derived type allows unlimited occurrences of element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " but the base type does not";
                     }
                 } else {
-                    array2[num3] += elementParticle2.getMaxOccurs();
-                    int num4 = this.getMaxima()[num3];
+                    derivedMaxima[slot] += derivedElementParticle.getMaxOccurs();
+                    int baseMaxOccurs = this.getMaxima()[slot];
                     // Derived occurrences of one base slot add up across particles. For example,
                     // two derived particles with maxOccurs 2 against a base maxOccurs of 3 give 4,
                     // which exceeds 3.
-                    if (num4 != -1 && array2[num3] > num4) {
-                        string displayName3 = elementParticle2.getDisplayName();
-                        return "The derived type allows more occurrences (" + array2[num3].ToString() + ") of element " + Saxon.Hej.trans.Err.wrap(displayName3, 1) + " than the base type allows (" + num4.ToString() + ")";
+                    if (baseMaxOccurs != -1 && derivedMaxima[slot] > baseMaxOccurs) {
+                        string displayName = derivedElementParticle.getDisplayName();
+                        return "The derived type allows more occurrences (" + derivedMaxima[slot].ToString() + ") of element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " than the base type allows (" + baseMaxOccurs.ToString() + ")";
                     }
                 }
                 // The base declaration comes from the particle indexed by slot, which is the
                 // head's particle even when the derived element is a substitution group member.
-                Saxon.Eej.ee.schema.ElementDecl declaration = array3[num3].getDeclaration();
-                string text = Saxon.Eej.ee.schema.UserComplexType.elementParticleMatches(declaration, elementParticle2.getDeclaration(), compiler);
-                if (text != null) {
-                    return text;
+                Saxon.Eej.ee.schema.ElementDecl declaration = baseParticles[slot].getDeclaration();
+                string mismatch = Saxon.Eej.ee.schema.UserComplexType.elementParticleMatches(declaration, derivedElementParticle.getDeclaration(), compiler);
+                if (mismatch != null) {
+                    return mismatch;
                 }
                 try {
-                    elementParticle2.getDeclaration().getType().checkTypeDerivationIsOK(declaration.getType(), declaration.getType().getBlock());
+                    derivedElementParticle.getDeclaration().getType().checkTypeDerivationIsOK(declaration.getType(), declaration.getType().getBlock());
                 } catch (Saxon.Hej.type.SchemaException) {
-                    string displayName4 = elementParticle2.getDisplayName();
-                    return "The type of element " + Saxon.Hej.trans.Err.wrap(displayName4, 1) + " in the derived type is not validly derived from the type of the corresponding element in the base type";
+                    string displayName = derivedElementParticle.getDisplayName();
+                    return "The type of element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " in the derived type is not validly derived from the type of the corresponding element in the base type";
                 }
             }
             // This runs after every derived particle is counted, because the minimum for a slot
             // can only be judged on the total.
             for (int j = 0; j < simplifiedContentModel.Count; j++) {
-                Saxon.Eej.ee.schema.Particle particle4 = simplifiedContentModel[j];
-                if (particle4 is Saxon.Eej.ee.schema.ElementParticle) {
-                    int num5 = this.counterMap.get(((Saxon.Eej.ee.schema.ElementParticle)particle4).getDeclaration().getFingerprint());
-                    if (array[num5] < particle4.getMinOccurs()) {
-                        string displayName5 = particle4.getTargetComponentName().getDisplayName();
-                        // When the minimum total is 0, array2 tells apart an element that never
+                Saxon.Eej.ee.schema.Particle baseParticle = simplifiedContentModel[j];
+                if (baseParticle is Saxon.Eej.ee.schema.ElementParticle) {
+                    int slot = this.counterMap.get(((Saxon.Eej.ee.schema.ElementParticle)baseParticle).getDeclaration().getFingerprint());
+                    if (derivedMinima[slot] < baseParticle.getMinOccurs()) {
+                        string displayName = baseParticle.getTargetComponentName().getDisplayName();
+                        // When the minimum total is 0, derivedMaxima tells apart an element that never
                         // appears in the derived type from one that appears only optionally.
-                        if (array[num5] == 0) {
-                            if (array2[num5] == 0) {
-                                return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, 1) + " is mandatory in the base type, but is not permitted in the derived type";
+                        if (derivedMinima[slot] == 0) {
+                            if (derivedMaxima[slot] == 0) {
+                                return "Element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " is mandatory in the base type, but is not permitted in the derived type";
                             }
-                            return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, 1) + " is mandatory in the base type, but is not mandatory in the derived type";
+                            return "Element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " is mandatory in the base type, but is not mandatory in the derived type";
                         }
-                        return "Element " + Saxon.Hej.trans.Err.wrap(displayName5, 1) + " allows a smaller number of occurrences (" + array[num5].ToString() + ") in the derived type than the minimum required by the base type (" + particle4.getMinOccurs().ToString() + ")";
+                        return "Element " + Saxon.Hej.trans.Err.wrap(displayName, Saxon.Hej.trans.Err.ELEMENT) + " allows a smaller number of occurrences (" + derivedMinima[slot].ToString() + ") in the derived type than the minimum required by the base type (" + baseParticle.getMinOccurs().ToString() + ")";
                     }
                 }
             }
@@ -550,68 +476,68 @@ namespace Saxon.Eej.ee.schema {
             // to count-1 in list order.
             if (this.wildcards != null) {
                 for (int k = 0; k < this.wildcards.Count; k++) {
-                    if (array[k] < this.wildcards[k].getMinOccurs()) {
-                        if (array[k] == 0) {
+                    if (derivedMinima[k] < this.wildcards[k].getMinOccurs()) {
+                        if (derivedMinima[k] == 0) {
                             return "A wildcard is mandatory in the base type, but is not permitted in the derived type";
                         }
-                        return "A wildcard in the base type allows a smaller number of occurrences (" + array[k].ToString() + ") in the derived type than the minimum required by the base type (" + this.wildcards[k].getMinOccurs().ToString() + ")";
+                        return "A wildcard in the base type allows a smaller number of occurrences (" + derivedMinima[k].ToString() + ") in the derived type than the minimum required by the base type (" + this.wildcards[k].getMinOccurs().ToString() + ")";
                     }
                 }
             }
-            return (string)null;
+            return null;
         }
         private System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> flattenParticleList(System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> particles, int min, int max) {
-            // When the limits are 1 and 1 and no group particles are present, the input list is
+            // When the limits are 1 and 1 and no group particles are present, the input flattened is
             // returned unchanged instead of being copied.
             if (min == 1 && max == 1) {
-                bool flag = true;
+                bool noGroupParticles = true;
                 foreach (Saxon.Eej.ee.schema.Particle particle in particles) {
                     if (particle is Saxon.Eej.ee.schema.ModelGroupParticle) {
-                        flag = false;
+                        noGroupParticles = false;
                         break;
                     }
                 }
-                if (flag) {
+                if (noGroupParticles) {
                     return particles;
                 }
             }
-            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list = (System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle>)new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
+            System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> flattened = new System.Collections.Generic.List<Saxon.Eej.ee.schema.Particle>();
             foreach (Saxon.Eej.ee.schema.Particle particle2 in particles) {
                 if (particle2 is Saxon.Eej.ee.schema.ModelGroupParticle) {
                     Saxon.Eej.ee.schema.ModelGroup modelGroup = (Saxon.Eej.ee.schema.ModelGroup)particle2.getTarget();
                     // A choice guarantees none of its branches, so the minimum for its contents
                     // becomes 0.
-                    int num = min * particle2.getMinOccurs();
+                    int nestedMin = min * particle2.getMinOccurs();
                     if (modelGroup is Saxon.Eej.ee.schema.ChoiceModelGroup) {
-                        num = 0;
+                        nestedMin = 0;
                     }
-                    int num2;
+                    int nestedMax;
                     // Limits multiply down the nesting. For example, a group with maxOccurs 3
                     // inside a particle with maxOccurs 2 gives 6, and any -1 makes the result -1.
                     if (max == -1 || particle2.getMaxOccurs() == -1) {
-                        num2 = -1;
+                        nestedMax = -1;
                     } else {
-                        num2 = max * particle2.getMaxOccurs();
+                        nestedMax = max * particle2.getMaxOccurs();
                     }
-                    System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> list2 = this.flattenParticleList(modelGroup.getSimplifiedContentModel(), num, num2);
-                    Saxon.Impl.Helpers.ListUtils.AddAll<Saxon.Eej.ee.schema.Particle>((System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle>)list, list2);
+                    System.Collections.Generic.IList<Saxon.Eej.ee.schema.Particle> nestedParticles = this.flattenParticleList(modelGroup.getSimplifiedContentModel(), nestedMin, nestedMax);
+                    Saxon.Impl.Helpers.ListUtils.AddAll<Saxon.Eej.ee.schema.Particle>(flattened, nestedParticles);
                 } else if (min == 1 && max == 1) {
-                    list.Add(particle2);
+                    flattened.Add(particle2);
                 } else if (particle2 is Saxon.Eej.ee.schema.ElementParticle) {
                     // The particle is copied before its limits are scaled, so the original
                     // particle in the schema keeps its own occurrence limits.
                     Saxon.Eej.ee.schema.ElementParticle elementParticle = ((Saxon.Eej.ee.schema.ElementParticle)particle2).copy();
                     elementParticle.setMinOccurs(particle2.getMinOccurs() * min);
                     elementParticle.setMaxOccurs((max == -1 || particle2.getMaxOccurs() == -1) ? (-1) : (particle2.getMaxOccurs() * max));
-                    list.Add((Saxon.Eej.ee.schema.Particle)elementParticle);
+                    flattened.Add(elementParticle);
                 } else if (particle2 is Saxon.Eej.ee.schema.ElementWildcard) {
                     Saxon.Eej.ee.schema.ElementWildcard elementWildcard = ((Saxon.Eej.ee.schema.ElementWildcard)particle2).copy();
                     elementWildcard.setMinOccurs(particle2.getMinOccurs() * min);
                     elementWildcard.setMaxOccurs((max == -1 || particle2.getMaxOccurs() == -1) ? (-1) : (particle2.getMaxOccurs() * max));
-                    list.Add((Saxon.Eej.ee.schema.Particle)elementWildcard);
+                    flattened.Add(elementWildcard);
                 }
             }
-            return list;
+            return flattened;
         }
     }
 }
