@@ -207,9 +207,6 @@ namespace Saxon.Eej.ee.update
             PendingUpdateList pul = context.getConfiguration().newPendingUpdateList(
                 getRetainedStaticContext().getImportedSchema());
             getUpdateExp().makeElaborator().elaborateForUpdate().Invoke(context, pul);
-            // Updates are applied before the copied nodes are gathered, and the return clause sees
-            // only the updated trees.
-            pul.apply(context, validationMode);
             ISet<NodeInfo> copiedNodes = new HashSet<NodeInfo>();
             SequenceTool.supply(
                 getCopyBindings().iterate(context), node => copiedNodes.Add((NodeInfo) node));
@@ -223,6 +220,9 @@ namespace Saxon.Eej.ee.update
                     .withLocation(getLocation())
                     .withXPathContext(context);
             }
+            // Updates are applied only once every tree they change is known to be a copy, and the
+            // return clause sees only the updated trees.
+            pul.apply(context, validationMode);
         }
 
         public override Elaborator getElaborator()

@@ -53,12 +53,18 @@ namespace Saxon.Eej.ee.update
 		}
 
 		/// <summary>
-		/// Records an action after its conflict checks. Renaming or replacing the same node twice,
-		/// or replacing the value of the same node twice, throws at once. Actions of any other type
-		/// only register their package.
+		/// Records an action, and the tree it changes, after its conflict checks. Renaming or
+		/// replacing the same node twice, or replacing the value of the same node twice, throws at
+		/// once. Actions of any other type only register their package.
 		/// </summary>
 		public void @add(PendingUpdateAction action)
 		{
+			// The tree that an update changes is known before it is applied, so that callers can
+			// check it first; put changes no tree.
+			if (!(action is PutAction) && action.getTargetNode().getRoot() is MutableNodeInfo root)
+			{
+				affectedTrees.Add(root);
+			}
 			int phase = action.getApplyPhase();
 			if (lists.@get(phase) == null)
 			{
