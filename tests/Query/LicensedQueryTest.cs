@@ -184,6 +184,18 @@ namespace Saxon.Tests.Query
         }
 
         [Fact]
+        public void TransformStartsWithCopyDollarAndChangesOnlyItsCopies()
+        {
+            NodeInfo doc = Doc("<r><copy><x>1</x></copy><b/></r>");
+            DynamicQueryContext dqc = new DynamicQueryContext(Config);
+            dqc.setContextValue(doc.iterateChildAxis(null).next());
+            Assert.Equal("1", string.Join(",", Compile("copy/x", true).evaluate(dqc).Select(i => i.getStringValue())));
+            Assert.Equal("XUDY0014", Assert.Throws<XPathException>(() => Compile("copy $c := <a/> modify delete node /r/b return $c", true).evaluate(dqc))
+                .getErrorCodeQName().getLocalPart());
+            Assert.Equal("<r><copy><x>1</x></copy><b/></r>", Serialize(doc));
+        }
+
+        [Fact]
         public void UpdatingExpressionsOnlyWhereAllowed()
         {
             foreach (string ok in new[] { "if (1) then delete node /r else ()", "for $x in /r let $y := 1 where $y return delete node $x",

@@ -116,9 +116,8 @@ namespace Saxon.Eej.ee.update
             // Each update form is recognized by a two-keyword lookahead, so names such as "copy"
             // or "insert" used alone still parse as ordinary expressions.
             if (acceptUpdateSyntax) {
-                // "copy" needs only one keyword, so any ExprSingle that starts with it is parsed
-                // as a transform expression.
-                if (p.isKeyword("copy")) {
+                // A transform expression starts with "copy $".
+                if (p.isKeywordPair("copy", "$")) {
                     return UpdateParser.parseTransformExpression(p);
                 }
                 if (p.isKeywordPair("insert", "node")) {
