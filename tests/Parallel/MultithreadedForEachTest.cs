@@ -28,6 +28,19 @@ namespace Saxon.Tests.Parallel
             Assert.Equal("106 117 128 139 150 ", result);
         }
 
+        private sealed class OddOnly : ItemMappingFunction
+        {
+            public Item mapItem(Item item) => ((IntegerValue)item).longValue() % 2 == 1 ? item : null;
+        }
+
+        [Fact]
+        public void ItemsDroppedByAParallelMappingDoNotEndTheSequence()
+        {
+            XPathExpression exp = new XPathEvaluator(new Configuration()).createExpression("1 to 6");
+            var iter = new Saxon.Impl.Parallel.MultithreadedItemMappingIterator(exp.iterate(exp.createDynamicContext()), new OddOnly(), null);
+            Assert.Equal("1 3 5 ", string.Join(" ", Enumerable.Range(0, 4).Select(_ => iter.next()?.getStringValue())));
+        }
+
         /// <summary>Q{urn:meet}meet($x): $x once another thread has called it too, or 'alone' after five seconds.</summary>
         private sealed class Meet : ExtensionFunctionDefinition
         {

@@ -21,7 +21,8 @@ public class MultithreadedItemMappingIterator : ItemMappingIterator
     public MultithreadedItemMappingIterator(SequenceIterator inputIterator, ItemMappingFunction action, MultithreadingFactory factory) 
         : base(inputIterator, action)
     {
-        result = MappingEnumerable(InputAsEnumerable(inputIterator), action.mapItem, getMaxThreads()).GetEnumerator();
+        // A mapping function may return null to drop an item, so nulls are not passed on.
+        result = MappingEnumerable(InputAsEnumerable(inputIterator), action.mapItem, getMaxThreads()).Where(item => item != null).GetEnumerator();
     }
 
     private static IEnumerable<Item> InputAsEnumerable(SequenceIterator iter)
