@@ -27,12 +27,23 @@ namespace Saxon.Tests.Sort
         private static void Differ(object a, object b) => Assert.False(a.Equals(b));
 
         [Fact]
+        public void ComparingCollationKeepsItsOptionsAndMatchesByUtf16Position()
+        {
+            var c = new Saxon.Api.Support.ComparingCollation("http://example.com/c", System.Globalization.CultureInfo.GetCultureInfo("en").CompareInfo,
+                System.Globalization.CompareOptions.IgnoreSymbols);
+            Assert.True(c.isEqualToEmpty(U("!?")));
+            Assert.Equal("|c|a\U0001F600b", c.substringAfter(U("ab\u00E9"), U("e\u0301")) + "|" + c.substringAfter(U("a\U0001F600bXc"), U("X"))
+                + "|" + c.substringBefore(U("a\U0001F600bXc"), U("X")));
+        }
+
+        [Fact]
         public void CaseBlindCollationMatchesAndHashesCaseVariantsTogether()
         {
             var c = (SubstringMatcher)Make("lang", "en", "ignore-case", "yes");
             Assert.True(c.comparesEqual(U("abc"), U("ABC")));
             Assert.True(c.contains(U("xxABCxx"), U("abc")));
             Assert.Equal("xx", c.substringAfter(U("ABCxx"), U("abc")).ToString());
+            Assert.Equal("|ab", c.substringAfter(U("ab\u00E9"), U("e\u0301")) + "|" + c.substringBefore(U("ab\u00E9"), U("e\u0301")));
             var keys = new HashSet<object> { c.getCollationKey(U("abc")) };
             Assert.Contains(c.getCollationKey(U("ABC")), keys);
         }

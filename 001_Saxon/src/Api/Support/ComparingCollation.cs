@@ -66,7 +66,7 @@ namespace Saxon.Api.Support
 
         public bool isEqualToEmpty(UnicodeString s1)
         {
-            return comparer.Compare(s1.ToString(), "") == 0;
+            return comparer.Compare(s1.ToString(), "", options) == 0;
         }
 
         /**
@@ -128,14 +128,14 @@ namespace Saxon.Api.Support
             {
                 return EmptyUnicodeString.getInstance();
             }
-            int len = s2.length32();
+            int len = sb2.Length;
             int end = start + len;
             // Under culture comparison the matched region need not have the length of s2. For
             // example, a precomposed letter can compare equal to a base letter plus a combining
             // mark. The length of s2 is tried first because it is the common case.
-            if (comparer.Compare(sb1.Substring(start, len), sb2, options) == 0)
+            if (end <= sb1.Length && comparer.Compare(sb1.Substring(start, len), sb2, options) == 0)
             {
-                return s1.substring(end);
+                return StringView.of(sb1.Substring(end));
             }
 
             /*
@@ -154,14 +154,14 @@ namespace Saxon.Api.Support
             {
                 extra++;
                 bool b1 = end - extra < start;
-                bool b2 = end + extra >= s1.length();
+                bool b2 = end + extra >= sb1.Length;
                 if (!b2 && comparer.Compare(sb1.Substring(start, len + extra), sb2, options) == 0)
                 {
-                    return s1.substring(end + extra);
+                    return StringView.of(sb1.Substring(end + extra));
                 }
-                if (!b1 && comparer.Compare(sb1.Substring(start, len - extra), sb2, options) == 0)
+                if (!b1 && end - extra <= sb1.Length && comparer.Compare(sb1.Substring(start, len - extra), sb2, options) == 0)
                 {
-                    return s1.substring(end - extra);
+                    return StringView.of(sb1.Substring(end - extra));
                 }
                 if (b1 && b2) break;
             }
@@ -195,7 +195,7 @@ namespace Saxon.Api.Support
             }
             // Only the start index is needed here, so, unlike substringAfter, no search over match
             // lengths is made.
-            return s1.substring(0, start);
+            return StringView.of(sb1.Substring(0, start));
         }
 
         public AtomicMatchKey getCollationKey(UnicodeString value)

@@ -203,7 +203,7 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
             return EmptyUnicodeString.getInstance();
         }
         var e = i + start.Length;
-        if (comparer.Compare(s.Substring(i, e - i), start, options) == 0) {
+        if (e <= s.Length && comparer.Compare(s.Substring(i, e - i), start, options) == 0) {
             return StringView.of(s.Substring(e));
         }
         var index = 0;
@@ -218,7 +218,7 @@ public class DotNetComparator: SubstringMatcher, StringCollator {
                 return StringView.of(s.Substring(e + index));
             }
 
-            if (!isBeforeBeginRegion &&
+            if (!isBeforeBeginRegion && e - index <= s.Length &&
                 comparer.Compare(s.Substring(i, e - index - i), start, options) == 0) {
                 return StringView.of(s.Substring(e - index));
             }
