@@ -359,6 +359,27 @@ namespace Saxon.Tests.Api
         }
 
         [Fact]
+        public void AModuleReadFromAResolversReaderHasTheRequestedUriAsItsBase()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "inc.xsl"), Head + "<xsl:template name='main'><r/></xsl:template></xsl:stylesheet>");
+            try
+            {
+                Processor p = new Processor();
+                XsltCompiler c = p.NewXsltCompiler();
+                c.StylesheetModuleResolver = r => r.Uri.ToString().EndsWith("main.xsl") ? new TextResource(new StringReader(Head + "<xsl:include href='inc.xsl'/></xsl:stylesheet>"), null) : null;
+                XsltTransformer t = c.Compile(new Uri(Path.Combine(dir, "main.xsl"))).Load();
+                t.InitialTemplate = new QName("", "main");
+                Assert.Equal("<r/>", Run(p, t));
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+
+        [Fact]
         public void StylesheetsAreNotParsedWithTheSourceDocumentOptions()
         {
             Processor p = new Processor();

@@ -591,9 +591,8 @@ namespace Saxon.Api
                     }
                     else
                     {
-                        // For a reader, the base URI comes from the BaseUri property, not from
-                        // uri.
-                        exec = Compile(textResource.TextReader);
+                        // For a reader, as for a stream, the requested uri becomes the base URI.
+                        exec = new XsltExecutable(jXsltCompiler.compile(new StreamSource(textResource.TextReader, uri.ToString())));
                     }
                 }
                 else if (resource is XmlReaderResource)
