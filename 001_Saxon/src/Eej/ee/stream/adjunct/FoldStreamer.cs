@@ -36,7 +36,8 @@ namespace Saxon.Eej.ee.stream.adjunct
             private readonly Fold fold;
             private WatchManager watchManager;
             /// <summary>
-            /// Set when append closes the feed early, before terminating the input.
+            /// Set when append closes the feed early, before terminating the input, so that the
+            /// close() at the end of the input adds nothing more.
             /// </summary>
             private bool closed;
 
@@ -71,8 +72,8 @@ namespace Saxon.Eej.ee.stream.adjunct
                     // where no further input will affect its output.
                     if (fold.isFinished() && watchManager.allowsEarlyExit())
                     {
-                        closed = true;
                         close();
+                        closed = true;
                         getTerminator().terminate();
                     }
 
@@ -81,17 +82,14 @@ namespace Saxon.Eej.ee.stream.adjunct
 
             public override void close()
             {
-                if (!hasFailed())
+                if (!hasFailed() && !closed)
                 {
                     // Output is produced only at close, or at an early exit; a failed fold emits
                     // nothing.
                     Sequence seq = fold.result();
                     Outputter o = getNextOutputter();
                     processItems(seq.iterate(), o);
-                    if (!closed)
-                    {
-                        o.close();
-                    }
+                    o.close();
                 }
             }
         }
