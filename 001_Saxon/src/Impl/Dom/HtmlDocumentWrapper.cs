@@ -164,14 +164,14 @@ public class HtmlDocumentWrapper : AbstractNodeWrapper, HtmlContainerNodeWrapper
 
     public override string getStringValue()
     {
-        // The string value is that of the outermost element only. Top-level text outside it is not
-        // included.
-        return outermostElement.getStringValue();
+        // The string value is that of the outermost element only, or empty when there is none.
+        // Top-level text outside it is not included.
+        return outermostElement == null ? "" : outermostElement.getStringValue();
     }
 
     public override UnicodeString getUnicodeStringValue()
     {
-        return outermostElement.getUnicodeStringValue();
+        return outermostElement == null ? EmptyUnicodeString.getInstance() : outermostElement.getUnicodeStringValue();
     }
 
     /**
@@ -397,7 +397,11 @@ public class HtmlDocumentWrapper : AbstractNodeWrapper, HtmlContainerNodeWrapper
 
     public SteppingNode getSuccessorElement(SteppingNode anchor, NamespaceUri uri, String local)
     {
-        // Returns the outermost element whatever the anchor and name.
-        return outermostElement;
+        // The outermost element if its name matches, else the first match after it.
+        if (outermostElement == null || ((INode)outermostElement.getUnderlyingNode()).NodeName.Equals(local))
+        {
+            return outermostElement;
+        }
+        return outermostElement.getSuccessorElement(null, uri, local);
     }
 }
