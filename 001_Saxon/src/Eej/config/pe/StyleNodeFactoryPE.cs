@@ -159,8 +159,9 @@ namespace Saxon.Eej.config.pe
                 // A creator that throws for this name is treated as offering no such element.
                 try
                 {
+                    // A creator returns null for a name it does not know.
                     StyleElement inst = creator(localName);
-                    return !instructionsOnly || inst.isInstruction();
+                    return inst != null && (!instructionsOnly || inst.isInstruction());
                 }
                 catch (Exception) {
                     return false;
